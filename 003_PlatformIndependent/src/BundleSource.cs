@@ -1,0 +1,12 @@
+using UnityEngine;
+
+using Dalnorex.Mobile.Attribute;
+using Dalnorex.Utility;
+
+/// <summary>
+/// Has no members; only its presence on a GameObject can matter.
+/// </summary>
+public class BundleSource : MonoBehaviour
+{
+
+}

@@ -1,0 +1,63 @@
+using System.Collections;
+using Dalnorex.Utility.ParseExtensions;
+using UnityEngine;
+
+public class GWChatUnblockUserLoader : GWParseLoader<GWChatUnblockUserLoader.Data>
+{
+
+    public class Data
+    {
+        public string error;
+        public Result result;
+    }
+
+    public class Result
+    {
+        public object NewHeroData;
+    }
+
+    /// <summary>
+    /// Set UserId before DoRequest; SetupRequestData reads it when the request is built.
+    /// </summary>
+    public string UserId;
+
+    public override string FunctionName { get { return "unblock_user"; } }
+
+    protected override void SetupRequestData(Port.GenericObject pData)
+    {
+        pData.Set("UserId", UserId);
+    }
+
+    protected override IEnumerator OnLoadFinished(Data loadResult)
+    {
+        yield return GWGameState.Inst.SetUserData(loadResult.result.NewHeroData);
+    }
+
+    public static GWChatUnblockUserLoader Inst
+    {
+        get
+        {
+            return (GWChatUnblockUserLoader)GWLoaderMgr.Inst.Loaders.Find(el => el is GWChatUnblockUserLoader);
+        }
+    }
+
+    public Coroutine DoRequest()
+    {
+        return StartCoroutine(DoRequestAsync());
+    }
+
+    /// <summary>
+    /// Waits for any request in flight to finish before loading again.
+    /// </summary>
+    protected IEnumerator DoRequestAsync()
+    {
+        while (Loading)
+        {
+            yield return null;
+        }
+
+        yield return Load();
+
+        yield break;
+    }
+}

@@ -1,0 +1,91 @@
+using UnityEngine;
+using System.Collections;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using Port;
+using Core;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+
+/// <summary>
+/// Manager containing Data assets
+/// </summary>
+public class GWDataManager : MonoBehaviour
+{
+	public static GWDataManager Inst
+	{
+		get
+		{
+			return GWAssetManager.Inst.DataManager;
+		}
+	}
+
+	List<Entry> _Entries = new List<Entry>();
+	public List<Entry> Entries { get { return _Entries; } }
+
+	/// <summary>
+	/// Add to this manager's entries list given a listing.
+	/// </summary>
+	/// <param name="listing">Listing containing Data entries.</param>
+	public void AppendListing(Listing listing)
+	{
+		var entries = listing.Entries.FindAll(el => el.FileType == "UnityEngine.TextAsset" && el.FilePath.Contains("Data/"));
+		for (var i = 0; i < entries.Count; i++)
+		{
+			var entry = entries[i];
+			var theEntry = new Entry();
+			theEntry.DataListing = entry;
+			this.Entries.Add(theEntry);
+		}
+	}
+
+	public class Entry
+	{
+		public ListingEntry DataListing;
+		public bool Loaded { get; set; }
+		public TextAsset Data { get; set; }
+	}
+
+	public Coroutine LoadData(string filePath)
+	{
+		var entry = this.Entries.Find(el => el.DataListing.FilePath == filePath);
+		return this.LoadData(entry);
+	}
+
+	public Coroutine LoadData(Entry entry)
+	{
+		return StartCoroutine(this.LoadDataAsync(entry));
+	}
+
+	IEnumerator LoadDataAsync(Entry entry)
+	{
+		if (entry == null || entry.Loaded == true)
+			yield break;
+
+		TextAsset data = null;
+		if (entry.DataListing.BundleIdx <= 0)
+		{
+			var dataPath = GWAssetManager.GetResourcesDataPathRelativeToResources();
+			string pathToData = dataPath + entry.DataListing.FilePath;
+			string actualPathToData = pathToData.Remove(pathToData.LastIndexOf("."));
+			data = Resources.Load<TextAsset>(actualPathToData);
+			entry.Data = data;
+			entry.Loaded = true;
+		}
+		else
+		{
+
+			yield return GWAssetManager.Inst.GetAsset<TextAsset>(entry.DataListing, (asset) =>
+			{
+				data = asset;
+			}, false);
+
+			entry.Data = data;
+			entry.Loaded = true;
+		}
+	}
+}

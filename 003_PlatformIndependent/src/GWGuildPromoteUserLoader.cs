@@ -1,0 +1,53 @@
+using System.Collections;
+using Fabric;
+using Pathfinding.Serialization.JsonFx;
+using Dalnorex;
+using UnityEngine;
+
+/// <summary>
+/// Loader that raises a guild member to NextRank.
+/// </summary>
+public class GWGuildPromoteUserLoader : GWParseLoader<GWGuildPromoteUserLoader.Data>
+{
+	public override string FunctionName
+	{
+		get
+		{
+			return "guild_promote_user";
+		}
+	}
+
+	public int NextRank;
+	public string Name;
+
+	public bool ActionSucceeded { get; private set; }
+
+	protected override void SetupRequestData(Port.GenericObject pData)
+	{
+		// Reset each request; true only once a reply is processed.
+		ActionSucceeded = false;
+		pData.Set("NextRank", this.NextRank);
+		pData.Set("Name", this.Name);
+		pData.Set("HeroData", new ParseRequestHeroData());
+		OnError = CheckForUserNoLongerInGuildError;
+	}
+
+	protected override IEnumerator OnLoadFinished(Data loadResult)
+	{
+		ActionSucceeded = true;
+		GWGameState.Inst.GuildData = loadResult.result.GuildData;
+		yield return GWGameState.Inst.SetUserData(loadResult.result.NewHeroData);
+	}
+
+	public class Data
+	{
+		public string error;
+		public Result result;
+	}
+
+	public class Result
+	{
+		public GuildData GuildData;
+		public object NewHeroData;
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Number of invasions for one id.
+/// </summary>
+public class InvasionData
+{
+	public int Id;
+	public int Invasions;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Points held toward a power rank.
+/// </summary>
+public class KingdomPowerRankData
+{
+	public int Points;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class LootStatsData : StatsData
+{
+    public GemWeightDataSet LootBoardGemWeightings;
+
+    public LootStatsData()
+    {
+    }
+}

@@ -1,0 +1,822 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class PuzzleUI : GWMenu
+{
+	private void OnSettingsChanged()
+	{
+		foreach (PuzzlePlayer puzzlePlayer in Players)
+		{
+			foreach (PuzzleTroop puzzleTroop in puzzlePlayer.Troops)
+			{
+				puzzleTroop.GetTroopCard().ManaValue.gameObject.SetActive(GWGameState.Inst.ShowManaValues);
+				if (puzzleTroop.GetTroopCard().WeaponManaValue != null)
+				{
+					puzzleTroop.GetTroopCard().WeaponManaValue.gameObject.SetActive(GWGameState.Inst.ShowManaValues);
+				}
+			}
+		}
+	}
+
+	private void SetupUI()
+	{
+		Callouts.SetActive(!IsTreasureMode);
+		TreasureGroup.SetActive(IsTreasureMode);
+		PlayAreaBlocker.SetActive(false);
+		TroopAreaBlocker.SetActive(false);
+	}
+
+	public void SetupGrid()
+	{
+		m_bGridExists = new bool[m_pGridData.Length][];
+		// Sizes come from m_pGridData, but the loops always run over 8 by 8, so the data must be
+		// at least 8 rows of 8 cells.
+		for (int i = 0; i < 8; i++)
+		{
+			m_bGridExists[i] = new bool[m_pGridData[i].Length];
+			for (int j = 0; j < 8; j++)
+			{
+				m_bGridExists[i][j] = m_pGridData[i][j];
+			}
+		}
+	}
+
+	public Coroutine SetupGems(bool initialSetup, int batchCount = 64)
+	{
+		return GWGameState.Inst.StartCoroutine(SetupGemsAsync(initialSetup, batchCount));
+	}
+
+	private IEnumerator SetupGemsAsync(bool initialSetup, int batchCount)
+	{
+		if (Gems == null)
+		{
+			Gems = new PuzzleGem[8][];
+		}
+		int y = 0;
+		while (y < 8)
+		{
+			if (Gems[y] == null)
+			{
+				Gems[y] = new PuzzleGem[8];
+			}
+			int x = 0;
+			while (x < 8)
+			{
+				if (CheckGridExists(y, x))
+				{
+					PuzzleGem gem = GetGemYX(y, x);
+					if (gem == null)
+					{
+						gem = CreateGem();
+					}
+					// Color None is set first and filled in afterwards by the layout or the
+					// rearrange step.
+					gem.SetupPuzzleGem(GemColor.None, false, initialSetup);
+					// Gems start 8 rows above their final row. StartGemAnimation later sets the
+					// real row and drops them into place.
+					gem.SetGrid(new Point(x, 8 + y));
+					gem.UpdatePosition(true);
+					SetGemYX(gem, y, x);
+					// Yields after every batchCount-th cell so a large board is spread over
+					// several frames. The index counts all 64 cells, including missing ones, so a
+					// missing cell whose index falls on a multiple is never the one that yields.
+					int gemIndex = y * 8 + x;
+					if (gemIndex != 0 && gemIndex % batchCount == 0)
+					{
+						yield return null;
+					}
+				}
+				x++;
+			}
+			y++;
+		}
+		// The custom layout must be applied after every gem exists, because LoadPuzzleLayout
+		// writes a color into each cell through GetGemYX.
+		string[] gemData = SetupCustomBoard();
+		yield return RearrangeStartBoardIfNecessary(gemData);
+		yield break;
+	}
+
+	public void StartGemAnimation()
+	{
+		for (int i = 0; i < 8; i++)
+		{
+			for (int j = 0; j < 8; j++)
+			{
+				if (CheckGridExists(i, j))
+				{
+					PuzzleGem gemYX = GetGemYX(i, j);
+					if (gemYX != null)
+					{
+						Point point = new Point(j, i);
+						gemYX.SetGrid(point);
+						// Each row starts its drop 0.05 seconds after the one below it. Example:
+						// row 7 waits 0.35 seconds.
+						gemYX.DropToGridPos(point, 8, true, (float)i * 0.05f);
+					}
+				}
+			}
+		}
+		m_bGameStarted = true;
+	}
+
+	private void SetTutorialData()
+	{
+		// The tutorial seeds are applied only in this kingdom, and the AI is set to Dumb there
+		// whether or not a seed is set.
+		if (GWGameState.Inst.UserData.CurrentKingdomId == 3031)
+		{
+			m_nAISmartness = AIIntelligence.Dumb;
+			if (GWGameState.Inst.UserData.IsFirstTutorialBattle())
+			{
+				UnityEngine.Random.InitState(FirstTutorialSeed);
+			}
+			else if (GWGameState.Inst.UserData.IsSecondTutorialBattle())
+			{
+				UnityEngine.Random.InitState(SecondTutorialSeed);
+			}
+		}
+	}
+
+	public string[] SetupCustomBoard()
+	{
+		string[] result = null;
+		if (GWGameState.Inst.UserData.IsFirstTutorialBattle())
+		{
+			result = LoadPuzzleLayout("TutorialPuzzle0");
+			EarlyGameGemBias = true;
+		}
+		else if (GWGameState.Inst.UserData.IsSecondTutorialBattle())
+		{
+			result = LoadPuzzleLayout("TutorialPuzzle1");
+			PuzzleTroop puzzleTroop = null;
+			for (int i = 0; i < HumanPlayer.Troops.Count; i++)
+			{
+				puzzleTroop = HumanPlayer.Troops[i];
+				// Gives every human troop half its mana cost, rounded up. Example: a cost of 7
+				// gives 4.
+				puzzleTroop.SetMana(Mathf.CeilToInt((float)puzzleTroop.ManaRequired / 2f));
+			}
+		}
+		else if (GWGameState.Inst.UserData.IsThirdTutorialBattle())
+		{
+			result = LoadPuzzleLayout("TutorialPuzzle2");
+		}
+		else if (GWGameState.Inst.UserData.IsFourthTutorialBattle())
+		{
+			result = LoadPuzzleLayout("TutorialPuzzle3");
+		}
+		else
+		{
+			KingdomData kingdomData = UserData.GetKingdomData(-3);
+			if (kingdomData.BoardSetup != null && (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Delve || GWGameState.Inst.BattleMode == GWGameState.BattleModes.Normal || GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents))
+			{
+				// Kingdom board setups are flattened row by row into 64 entries. More than 64
+				// cells in total would overrun this array.
+				string[] array = new string[64];
+				int num = 0;
+				foreach (string[] array2 in kingdomData.BoardSetup)
+				{
+					foreach (string text in array2)
+					{
+						array[num] = text;
+						num++;
+					}
+				}
+				LoadPuzzleLayout(array, "No name");
+				result = array;
+			}
+		}
+		return result;
+	}
+
+	private int TryLaunchTutorials(PuzzleGem gem, Vector2 tutorialTargetPos, TutorialMenu.VerticalAlignments verticalAlign)
+	{
+		int result = m_nShowingTutorial;
+		// No prompts are shown while start-of-battle traits are playing, before they have played
+		// outside treasure mode, or in SaltyBet mode. In those cases the current count is returned
+		// unchanged.
+		if (m_bStartBattleTraitsPlaying || (!m_bBattleTraitsPlayed && !IsTreasureMode) || IsSaltyBet)
+		{
+			return result;
+		}
+		if (UserData.IsFirstTutorialBattle())
+		{
+			List<MatchData> possibleMatches = GetPossibleMatches(false);
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleMatch1, possibleMatches, GemColor.Red, 3);
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleMatch2, possibleMatches, GemColor.Brown, 3);
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleSkullMatch1, possibleMatches, GemColor.Skull, 3);
+			TutorialMenu.TutorialStep tutorialStep = TutorialMenu.TutorialStep.FirstBattleSkullsBreakdown;
+			// The value below 1 guards all prompts: once a prompt is showing, every later check in
+			// this pass is skipped, so only one appears at a time.
+			if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(tutorialStep))
+			{
+				GameObject[] highlightObjects = new GameObject[]
+				{
+					HumanPlayer.Troops[0].GetTroopCard().AttackIcon.gameObject,
+					AIPlayer.Troops[0].GetTroopCard().ArmorIcon.gameObject,
+					AIPlayer.Troops[0].GetTroopCard().HealthIcon.gameObject
+				};
+				List<Hashtable> list = new List<Hashtable>();
+				List<Hashtable> list2 = new List<Hashtable>();
+				List<float> list3 = new List<float>();
+				list.Add(iTween.Hash(new object[]
+				{
+					"islocal",
+					true,
+					"time",
+					0.55f,
+					"delay",
+					1f,
+					"easetype",
+					iTween.EaseType.easeInOutQuad
+				}));
+				list2.Add(iTween.Hash(new object[]
+				{
+					"islocal",
+					true,
+					"z",
+					90f,
+					"time",
+					0.55f,
+					"delay",
+					1f,
+					"easetype",
+					iTween.EaseType.easeInOutQuad
+				}));
+				list3.Add(1.85f);
+				list.Add(iTween.Hash(new object[]
+				{
+					"islocal",
+					true,
+					"time",
+					0.35f,
+					"easetype",
+					iTween.EaseType.easeInOutQuad
+				}));
+				list2.Add(iTween.Hash(new object[]
+				{
+					"islocal",
+					true,
+					"time",
+					0.35f,
+					"easetype",
+					iTween.EaseType.easeInOutQuad
+				}));
+				list3.Add(1.5f);
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, list.ToArray(), list2.ToArray(), list3.ToArray(), 0f, -300f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, delegate
+				{
+					m_nShowingTutorial = 0;
+					// The follow-up skull prompt runs only after the breakdown prompt closes and
+					// reuses the match list taken earlier. That list can be out of date by then.
+					TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleSkullMatch2, possibleMatches, GemColor.Skull, 3);
+				})) ? 0 : 1);
+			}
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleManaMatch1, possibleMatches, GemColor.Blue, 3);
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleManaMatch2, possibleMatches, GemColor.Blue, 3);
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.FirstBattleSkullMatch3, possibleMatches, GemColor.Skull, 3);
+		}
+		else if (UserData.IsSecondTutorialBattle())
+		{
+			List<MatchData> possibleMatches = GetPossibleMatches(false);
+			TutorialMenu.TutorialStep tutorialStep = TutorialMenu.TutorialStep.SecondBattleIntro;
+			if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(tutorialStep))
+			{
+				List<GameObject> list4 = new List<GameObject>();
+				for (int i = 0; i < HumanPlayer.Troops.Count; i++)
+				{
+					if (HumanPlayer.Troops[i] != null && !HumanPlayer.Troops[i].IsHero && HumanPlayer.Troops[i].GetTroopCard() != null)
+					{
+						TroopCard troopCard = HumanPlayer.Troops[i].GetTroopCard();
+						// Troop cards are disabled only while the intro is shown. The close
+						// callback enables them again.
+						troopCard.Disabled = true;
+						list4.Add(troopCard.gameObject);
+					}
+				}
+				GameObject[] highlightObjects = list4.ToArray();
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, delegate
+				{
+					for (int num = 0; num < HumanPlayer.Troops.Count; num++)
+					{
+						if (HumanPlayer.Troops[num] != null && !HumanPlayer.Troops[num].IsHero && HumanPlayer.Troops[num].GetTroopCard() != null)
+						{
+							HumanPlayer.Troops[num].GetTroopCard().Disabled = false;
+						}
+					}
+					m_nShowingTutorial = 0;
+					TryShowGemMatchTutorial(TutorialMenu.TutorialStep.SecondBattle4Match, possibleMatches, GemColor.None, 4);
+				})) ? 0 : 1);
+			}
+			TryShowGemMatchTutorial(TutorialMenu.TutorialStep.SecondBattleSkullMatch, possibleMatches, GemColor.Skull, 3);
+			if (HumanPlayer.NeedsManaOftype(GemColor.Blue))
+			{
+				TryShowGemMatchTutorial(TutorialMenu.TutorialStep.SecondBattleBlueMatch, possibleMatches, GemColor.Blue, 3);
+			}
+			if (HumanPlayer.NeedsManaOftype(GemColor.Purple))
+			{
+				TryShowGemMatchTutorial(TutorialMenu.TutorialStep.SecondBattlePurpleMatch, possibleMatches, GemColor.Purple, 3);
+			}
+			if (HumanPlayer.NeedsManaOftype(GemColor.Brown))
+			{
+				TryShowGemMatchTutorial(TutorialMenu.TutorialStep.SecondBattleBrownMatch, possibleMatches, GemColor.Brown, 3);
+			}
+			tutorialStep = TutorialMenu.TutorialStep.SecondBattleAIMatch;
+			if (m_nShowingTutorial < 1 && m_pTroopCollectedMana != null && !UserData.HasCompletedTutorial(tutorialStep))
+			{
+				List<GameObject> list5 = new List<GameObject>();
+				for (int j = 0; j < AIPlayer.Troops.Count; j++)
+				{
+					if (AIPlayer.Troops[j] != null && AIPlayer.Troops[j].GetTroopCard() != null && AIPlayer.Troops[j].GetHealth() > 0)
+					{
+						list5.Add(AIPlayer.Troops[j].GetTroopCard().ManaIcon.gameObject);
+					}
+				}
+				GameObject[] highlightObjects = list5.ToArray();
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, null)) ? 0 : 1);
+			}
+			tutorialStep = TutorialMenu.TutorialStep.SecondBattleTroopInfo;
+			if (m_nShowingTutorial < 1 && m_nTurnNumber > 4 && !UserData.HasCompletedTutorial(tutorialStep))
+			{
+				List<GameObject> list6 = new List<GameObject>();
+				List<PuzzleTroop> troops = HumanPlayer.Troops;
+				for (int k = 0; k < troops.Count; k++)
+				{
+					if (troops[k] != null && troops[k].GetTroopCard() != null && troops[k].GetHealth() > 0)
+					{
+						list6.Add(troops[k].GetTroopCard().gameObject);
+					}
+				}
+				troops = AIPlayer.Troops;
+				for (int l = 0; l < troops.Count; l++)
+				{
+					if (troops[l] != null && troops[l].GetTroopCard() != null && troops[l].GetHealth() > 0)
+					{
+						list6.Add(troops[l].GetTroopCard().gameObject);
+					}
+				}
+				GameObject[] highlightObjects = list6.ToArray();
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, null)) ? 0 : 1);
+			}
+			tutorialStep = TutorialMenu.TutorialStep.SecondBattleFreePick;
+			if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(tutorialStep))
+			{
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchTutorialMenu(tutorialStep, 0f, 0f, new GameController.Buttons[]
+				{
+					GameController.Buttons.RStickDown,
+					GameController.Buttons.RStickLeft,
+					GameController.Buttons.RStickRight,
+					GameController.Buttons.RStickUp
+				}, false)) ? 0 : 1);
+			}
+		}
+		else if (MenuSystem.GetTopMenu() == this)
+		{
+			if (IsTreasureMode)
+			{
+				if (!m_bFirstTurn)
+				{
+					if (m_pMatchToShow.Size == 5)
+					{
+						TryShowGemMatchTutorial(TutorialMenu.TutorialStep.TreasureMapGameMatch5, m_pMatchToShow);
+					}
+					else if (m_pMatchToShow.Size == 4)
+					{
+						TryShowGemMatchTutorial(TutorialMenu.TutorialStep.TreasureMapGameMatch4, m_pMatchToShow);
+					}
+					// Only the treasure branch copies the showing count into the result. The other
+					// branches return the value read on entry.
+					if (m_nShowingTutorial == 0 && CountGemsOfType(GemColor.LootSafe, null, false) > 0 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.TreasureMapGameVault))
+					{
+						PuzzleGem[] gemsOfType = GetGemsOfType(GemColor.LootSafe, null);
+						GameObject highlightObject = gemsOfType[0].gameObject;
+						m_nShowingTutorial += ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TreasureMapGameVault, ref highlightObject, 0f, 0f, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Automatic, null)) ? 0 : 1);
+						if (m_nShowingTutorial > 0)
+						{
+							result = m_nShowingTutorial;
+						}
+					}
+				}
+			}
+			else
+			{
+				if (UserData.Level < GWGameState.Inst.Features.DisablePuzzleBoardTutorialsAfterLevel)
+				{
+					TryShowGemMatchTutorial(TutorialMenu.TutorialStep.CriticalHit, GemColor.Skull, 4);
+					if (m_nShowingTutorial < 1 && (!UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.Match5Line) || !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.Match5LShape)))
+					{
+						MatchData matchData = null;
+						TutorialMenu.TutorialStep tid = TutorialMenu.TutorialStep.Match5Line;
+						if (m_pMatchToShow.Size >= 5 && m_pMatchToShow.MatchColor != GemColor.Skull)
+						{
+							if (!UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.Match5Line) && m_pMatchToShow.MatchDirection != MatchDirections.Both)
+							{
+								matchData = m_pMatchToShow;
+							}
+							else if (!UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.Match5LShape) && m_pMatchToShow.MatchDirection == MatchDirections.Both)
+							{
+								matchData = m_pMatchToShow;
+								tid = TutorialMenu.TutorialStep.Match5LShape;
+							}
+						}
+						if (matchData != null)
+						{
+							TryShowGemMatchTutorial(tid, matchData);
+						}
+					}
+				}
+				if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.PuzzleBoardDoomskull))
+				{
+					PuzzleGem[] gemsOfType2 = GetGemsOfType(GemColor.Doomskull, null);
+					if (gemsOfType2.Length > 0)
+					{
+						GameObject[] array2 = new GameObject[gemsOfType2.Length];
+						for (int m = 0; m < gemsOfType2.Length; m++)
+						{
+							array2[m] = gemsOfType2[m].gameObject;
+						}
+						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardDoomskull, ref array2, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
+					}
+				}
+				if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock))
+				{
+					PuzzleGem[] gemsOfType3 = GetGemsOfType(GemColor.Block, null);
+					if (gemsOfType3.Length > 0)
+					{
+						GameObject[] array3 = new GameObject[gemsOfType3.Length];
+						for (int n = 0; n < gemsOfType3.Length; n++)
+						{
+							array3[n] = gemsOfType3[n].gameObject;
+						}
+						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock, ref array3, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	private void TryShowGemMatchTutorial(TutorialMenu.TutorialStep nextStep, GemColor gemMatchColor = GemColor.None, int minGemCount = 3)
+	{
+		if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(nextStep))
+		{
+			List<MatchData> possibleMatches = GetPossibleMatches(false);
+			TryShowGemMatchTutorial(nextStep, possibleMatches, gemMatchColor, minGemCount);
+		}
+	}
+
+	private void TryShowGemMatchTutorial(TutorialMenu.TutorialStep nextStep, List<MatchData> possibleMatches, GemColor gemMatchColor = GemColor.None, int minGemCount = 3)
+	{
+		if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(nextStep))
+		{
+			MatchData matchData = HelperExtensions.FindMatch(possibleMatches, gemMatchColor, minGemCount);
+			if (matchData != null)
+			{
+				TryShowGemMatchTutorial(nextStep, matchData);
+			}
+		}
+	}
+
+	private void TryShowGemMatchTutorial(TutorialMenu.TutorialStep nextStep, MatchData gemMatch)
+	{
+		m_pMatchToShow = gemMatch;
+		Point a = new Point(m_pMatchToShow.ToMatchGridLoc);
+		TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Right;
+		// For targets in the right half, the anchor moves back to the source column and the bubble
+		// goes on the left. This keeps the bubble over the board.
+		if (m_pMatchToShow.ToMatchGridLoc.X >= 4)
+		{
+			a.X += m_pMatchToShow.GridLoc.X - a.X;
+			hAlign = TutorialMenu.HorizontalAlignments.Left;
+		}
+		else if (m_pMatchToShow.MoveDirection == MoveDirections.Right)
+		{
+			a.X++;
+		}
+		// For an upward move in a low row, the anchor moves one row up.
+		if (m_pMatchToShow.ToMatchGridLoc.Y <= 3 && m_pMatchToShow.MoveDirection == MoveDirections.Up)
+		{
+			a.Y++;
+		}
+		Vector3 positionOfChildRelativeToMenu = GetPositionOfChildRelativeToMenu(GetGem(a).gameObject);
+		m_nShowingTutorial = LaunchGemMatchTutorial(nextStep, this, m_pMatchToShow, out OnGemMatchMade, positionOfChildRelativeToMenu.x, positionOfChildRelativeToMenu.y, hAlign, TutorialMenu.VerticalAlignments.Above);
+		if (m_nShowingTutorial > 0)
+		{
+			// Locks selection onto the suggested gem only when the prompt really opened.
+			SetSelectedGem(m_pMatchToShow.ToMatchGridLoc.X, m_pMatchToShow.ToMatchGridLoc.Y);
+		}
+	}
+
+	private int LaunchGemMatchTutorial(TutorialMenu.TutorialStep step, PuzzleUI puzzleBoard, MatchData puzzleMatch, out Action OnMatchMade, float textBubblePosX = 0f, float textBubblePosY = 0f, TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic)
+	{
+		if (MenuSystem.GetTopMenu() != this)
+		{
+			MenuSystem.PopToMenu(typeof(PuzzleUI));
+		}
+		// The hAlign and vAlign given here are not passed on. Automatic alignment is always sent.
+		if (GWMenuSuperSystem.Inst.LaunchMatchGemsTutorialMenu(step, puzzleBoard, puzzleMatch, out OnMatchMade, textBubblePosX, textBubblePosY, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Automatic))
+		{
+			LockToSuggestedMatch = true;
+			return 1;
+		}
+		return 0;
+	}
+
+	private int LaunchInteractionTutorial(TutorialMenu.TutorialStep id, ref GWButton interactionButtons, float textBubblePosX = 0f, float textBubblePosY = 0f, TutorialMenu.OnTutorialControllerEventDelegate onControllerEventHandler = null, GameObject[] highlightObjects = null, Action OnTutorialCloseAction = null, bool showHighlightArrow = true, TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic)
+	{
+		if (GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(id, ref interactionButtons, textBubblePosX, textBubblePosY, showHighlightArrow, onControllerEventHandler, hAlign, vAlign, highlightObjects, OnTutorialCloseAction))
+		{
+			return 1;
+		}
+		return 0;
+	}
+
+	private int LaunchTutorial(TutorialMenu.TutorialStep step, float posX = 0f, float posY = 0f, TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, bool showArrow = true)
+	{
+		GameController.Buttons[] interactButtons = (step != TutorialMenu.TutorialStep.FirstEnemyMana) ? new GameController.Buttons[]
+		{
+			GameController.Buttons.RStickDown,
+			GameController.Buttons.RStickRight,
+			GameController.Buttons.RStickLeft,
+			GameController.Buttons.RStickUp
+		} : null;
+		if (GWMenuSuperSystem.Inst.LaunchTutorialMenu(step, posX, posY, horizontalAlignment, verticalAlignment, showArrow, interactButtons, null, false))
+		{
+			return 1;
+		}
+		return 0;
+	}
+
+	protected bool QuickCastTutorialControllerEvent(ControllerEvent controllerEvent)
+	{
+		if (controllerEvent.Button == GameController.Buttons.LeftBumper)
+		{
+			OnPlayAreaControllerEvent(controllerEvent);
+		}
+		return true;
+	}
+
+	private void LoadPuzzleLayout(string[] gemData, string name = "No name")
+	{
+		GemColor[] array = new GemColor[64];
+		for (int i = 0; i < 64; i++)
+		{
+			GemColor gemColor = GetGemColor(gemData[i], true);
+			if (gemColor == GemColor.None)
+			{
+				// Reports the failing entry as (column, row) in the layout text's own order.
+				// Example: i = 19 reports (3,2).
+				int num = i % 8;
+				int num2 = i / 8;
+				Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. Invalid GemColor at ({1},{2})", name, num, num2));
+			}
+			array[i] = gemColor;
+		}
+		for (int j = 0; j < 8; j++)
+		{
+			for (int k = 0; k < 8; k++)
+			{
+				PuzzleGem gemYX = GetGemYX(j, k);
+				// Layout text lists the top row first, so board row j reads text row 7 - j.
+				// Example: j = 0, k = 2 reads array[2 + 56] = array[58], the third entry of the
+				// last text row.
+				gemYX.SetGemColor(array[k + (7 - j) * 8]);
+			}
+		}
+	}
+
+	private string[] LoadPuzzleLayout(string filename = "TutorialPuzzle0")
+	{
+		TextAsset textAsset = Resources.Load<TextAsset>(filename);
+		string[] array = null;
+		if (textAsset != null)
+		{
+			// Line breaks are stripped before splitting, so a row may end with or without a comma.
+			// A comma at the very start or end is trimmed so it does not add an empty entry.
+			array = textAsset.text.Replace("\n", string.Empty).Replace("\r", string.Empty).Trim(new char[]
+			{
+				','
+			}).Split(new char[]
+			{
+				','
+			});
+			// Only an exact 64-entry layout is applied. Any other count is logged, and the array
+			// is still returned without touching the board, so callers must not take a non-null
+			// result as proof that it loaded.
+			if (array.Length == 64)
+			{
+				LoadPuzzleLayout(array, filename);
+				return array;
+			}
+			Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. GemCount = {1}", filename, array.Length));
+		}
+		return array;
+	}
+
+	public int GetRandomRange(int min, int max)
+	{
+		// Battle tutorials always use Unity's global generator, so the seed set in SetTutorialData
+		// decides their gems. RNG is used only outside tutorials and only when it is set.
+		if (UserData.IsBattleTutorial() || RNG == null)
+		{
+			return UnityEngine.Random.Range(min, max);
+		}
+		return RNG.Range(min, max);
+	}
+
+	public float GetRandomValue()
+	{
+		return (!UserData.IsBattleTutorial() && RNG != null) ? RNG.Value : UnityEngine.Random.value;
+	}
+
+	public GemColor PickRandomGemColor(bool gemBiased = false, bool ignoreGemStorm = false)
+	{
+		// Gem storms never affect treasure boards. On other boards a successful roll returns the
+		// storm color before any weights are read.
+		if (!ignoreGemStorm && GemStormColor != GemColor.None && !IsTreasureMode)
+		{
+			Features features = GWGameState.Inst.Features;
+			// The per-color storm chance is used only when the array covers this color's index.
+			// Otherwise the single shared chance applies.
+			float num = (features.PuzzleStormGemSpawnChanceArray == null || (int)GemStormColor >= features.PuzzleStormGemSpawnChanceArray.Length) ? features.PuzzleStormGemSpawnChance : features.PuzzleStormGemSpawnChanceArray[(int)GemStormColor];
+			if (GetRandomValue() < num)
+			{
+				return GemStormColor;
+			}
+		}
+		// Weights are taken from the fallback for the current mode only while GemWeightData is
+		// unset. After that they are reused, even if the mode changes later.
+		if (GemWeightData == null)
+		{
+			GemWeightData = ((!IsTreasureMode) ? FallbackPuzzleGemWeights : FallbackLootGemWeights);
+		}
+		Dictionary<GemColor, int> dictionary = null;
+		if (gemBiased)
+		{
+			dictionary = GemWeightData.InitialGemWeightings;
+		}
+		else
+		{
+			dictionary = GemWeightData.GemWeightings;
+		}
+		int num2 = 0;
+		foreach (KeyValuePair<GemColor, int> keyValuePair in dictionary)
+		{
+			num2 += keyValuePair.Value;
+		}
+		// Weighted pick: a draw in [0, total) is reduced by each positive weight until it reaches
+		// zero or below. Example: weights 2, 3, 5 with a draw of 0.45 give 4.5, then 2.5, then
+		// -0.5, which picks the third color.
+		float num3 = GetRandomValue() * (float)num2;
+		foreach (KeyValuePair<GemColor, int> keyValuePair2 in dictionary)
+		{
+			int value = keyValuePair2.Value;
+			// Zero and negative weights are skipped, so such colors are never drawn here. They
+			// still count toward the total.
+			if (value > 0)
+			{
+				num3 -= (float)value;
+				if (num3 <= 0f)
+				{
+					return keyValuePair2.Key;
+				}
+			}
+		}
+		// Reached only when no positive weight brings the draw to zero or below, for example when
+		// every weight is zero. The first key in the dictionary's enumeration order is then
+		// returned. An empty dictionary has no Current entry here, so the weight tables must not
+		// be empty.
+		Dictionary<GemColor, int>.Enumerator enumerator3 = dictionary.GetEnumerator();
+		enumerator3.MoveNext();
+		KeyValuePair<GemColor, int> current3 = enumerator3.Current;
+		return current3.Key;
+	}
+
+	private PuzzleGem CreateGem()
+	{
+		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(GemPrefab.gameObject);
+		gameObject.transform.parent = PlayArea.transform;
+		gameObject.transform.position = Vector3.zero;
+		gameObject.transform.rotation = Quaternion.identity;
+		gameObject.transform.localScale = Vector3.one;
+		gameObject.transform.localPosition = Vector3.zero;
+		PuzzleGem component = gameObject.GetComponent<PuzzleGem>();
+		component.Init(this);
+		return component;
+	}
+
+	private GemColor GetGemColor(string gemChar, bool gemBiased = false)
+	{
+		gemChar = gemChar.ToUpper();
+		string text = gemChar;
+		switch (text)
+		{
+		case "B":
+			return GemColor.Blue;
+		case "G":
+			return GemColor.Green;
+		case "R":
+			return GemColor.Red;
+		case "Y":
+			return GemColor.Yellow;
+		case "P":
+			return GemColor.Purple;
+		case "O":
+			return GemColor.Brown;
+		case "S":
+			return GemColor.Skull;
+		case "D":
+			return GemColor.Doomskull;
+		case "=":
+			return GemColor.Block;
+		case ".":
+			return PickRandomGemColor(gemBiased, false);
+		default:
+			return GemColor.None;
+		}
+	}
+
+	public List<MatchData> GetPossibleMatches(bool endOnceFound = false)
+	{
+		List<MatchData> list = new List<MatchData>();
+		for (int i = 0; i < 8; i++)
+		{
+			for (int j = 0; j < 8; j++)
+			{
+				// Match scratch state is cleared before every cell so one cell's check does not
+				// leak into the next.
+				ResetMatchArrays();
+				List<MatchData> list2 = CheckPossibleMatch(j, i);
+				if (list2.Count > 0)
+				{
+					list.AddRange(list2);
+					if (endOnceFound)
+					{
+						return list;
+					}
+				}
+			}
+		}
+		return list;
+	}
+
+	public List<SingleMoveMatchData> GetPossibleSingleMoveMatches()
+	{
+		List<SingleMoveMatchData> list = new List<SingleMoveMatchData>();
+		List<MatchData> possibleMatches = GetPossibleMatches(false);
+		for (int i = 0; i < possibleMatches.Count; i++)
+		{
+			MatchData matchData = possibleMatches[i];
+			bool flag = false;
+			for (int j = 0; j < list.Count; j++)
+			{
+				SingleMoveMatchData singleMoveMatchData = list[j];
+				// Matches reached by the same move are grouped into one entry, so each move
+				// appears only once.
+				if (singleMoveMatchData.IsMatch(matchData))
+				{
+					singleMoveMatchData.AddMatch(matchData);
+					flag = true;
+					break;
+				}
+			}
+			if (!flag)
+			{
+				SingleMoveMatchData singleMoveMatchData2 = new SingleMoveMatchData(matchData);
+				list.Add(singleMoveMatchData2);
+			}
+		}
+		return list;
+	}
+
+	public Vector3 GridToWorld(Point grid)
+	{
+		return new Vector3(this.GridDimensions.x / 8f * (float)grid.X, (float)grid.Y * (this.GridDimensions.y / 8f));
+	}
+
+	public Vector2 WorldToGrid(float xPos, float yPos)
+	{
+		float x = Mathf.Floor(xPos / (this.GridDimensions.x / 8f));
+		// The row is flipped so that the world y value counts upward while row 0 is the top of the
+		// grid.
+		float y = 7f - Mathf.Floor(yPos / (this.GridDimensions.y / 8f));
+		return new Vector2(x, y);
+	}
+
+	private void DeselectAllGems()
+	{
+		for (int i = 0; i < 8; i++)
+		{
+			for (int j = 0; j < 8; j++)
+			{
+				PuzzleGem gemYX = GetGemYX(i, j);
+				if (gemYX != null)
+				{
+					gemYX.Deselect();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,910 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class PuzzleUI : GWMenu
+{
+	public void AdjustPlayerMana(int playerIndex, int[] manaCollected, ref bool activateManaMatchTraits, bool collectedFromBoard = false, bool wasMatch = false, PuzzleTroop pAdjustmentCause = null)
+	{
+		if (!this.IsBattle)
+		{
+			return;
+		}
+		// A negative index is treated as player 0. Any other index that is not 0 makes player 0
+		// the opponent.
+		if (playerIndex < 0)
+		{
+			playerIndex = 0;
+		}
+		PuzzlePlayer player = this.GetPlayer(playerIndex);
+		int playerIndex2;
+		if (playerIndex == 0)
+		{
+			playerIndex2 = 1;
+		}
+		else
+		{
+			playerIndex2 = 0;
+		}
+		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
+		int[] array = new int[9];
+		if (wasMatch)
+		{
+			for (int i = 0; i < manaCollected.Length; i++)
+			{
+				if (manaCollected[i] != 0)
+				{
+					// The bonus goes only into colours that were actually collected. It is
+					// recorded separately in the array so AdjustMana can tell it apart. Note that
+					// manaCollected is the caller's array and is changed in place.
+					array[i] += this.m_nManaBonus[playerIndex][i];
+					manaCollected[i] += this.m_nManaBonus[playerIndex][i];
+				}
+			}
+			// Match traits run only once per call chain. The ref flag is cleared so that later
+			// calls for the same cascade skip them. They also run only when no skull damage was
+			// recorded.
+			if (!this.HasDamageBeenRecorded(manaCollected) && activateManaMatchTraits)
+			{
+				string sEffect = "match_mana";
+				PuzzleTroop activeTroop = player.GetActiveTroop();
+				TraitParams traitParams = new TraitParams();
+				traitParams.nManaCollected = manaCollected;
+				traitParams.nPlayerTurn = this.GetPlayerTurn();
+				TraitParams traitParams2 = this.ActivateTraits(sEffect, activeTroop, traitParams);
+				// A trait may swap the array, so later steps must read the returned one rather
+				// than the original.
+				manaCollected = traitParams2.nManaCollected;
+				activateManaMatchTraits = false;
+			}
+		}
+		int num = 0;
+		// Only mana gem types count toward mana earned. Skull slots in the same array are
+		// excluded.
+		for (int j = 0; j < manaCollected.Length; j++)
+		{
+			if (GemColorFunctions.IsManaGemType((GemColor)j))
+			{
+				num += manaCollected[j];
+			}
+		}
+		player.m_nManaEarned += num;
+		player.AdjustMana(manaCollected, null, array);
+		if (this.HasDamageBeenRecorded(manaCollected))
+		{
+			bool flag = false;
+			int num2 = manaCollected[6];
+			PuzzleTroop damageCause = null;
+			if (collectedFromBoard && player2.IsFirstTroopEligibleForSkullDamage())
+			{
+				if (wasMatch)
+				{
+					damageCause = player.GetActiveTroop();
+					if (damageCause != null)
+					{
+						int attack = damageCause.GetAttack();
+						// The skull count from slot 6 is replaced by the attacker's attack value,
+						// not added to it. With attack 5: a 3-match deals 5, a 4-match deals 6,
+						// and 5 or more deals 7.
+						if (num2 == 4)
+						{
+							num2 = attack + 1;
+						}
+						else if (num2 >= 5)
+						{
+							num2 = attack + 2;
+						}
+						else
+						{
+							num2 = attack;
+						}
+					}
+					// Slot 7 is added after the attack conversion, so it is never replaced by the
+					// attack value. In the non-match branch below it is added to the raw count
+					// instead.
+					num2 += manaCollected[7];
+					if (activateManaMatchTraits)
+					{
+						PuzzleTroop activeTroop2 = player2.GetActiveTroop();
+						string sEffect2 = "match_skulls";
+						PuzzleTroop activeTroop3 = damageCause;
+						TraitParams traitParams = new TraitParams();
+						traitParams.nDamageAmount = num2;
+						traitParams.bTrueDamage = flag;
+						traitParams.pPuzzleTroop = activeTroop2;
+						TraitParams traitParams3 = this.ActivateTraits(sEffect2, activeTroop3, traitParams);
+						num2 = traitParams3.nDamageAmount;
+						flag = traitParams3.bTrueDamage;
+						// An enraged attacker skips the defender's "on_skull_attacked" traits.
+						if (damageCause != null && !damageCause.HasEnraged())
+						{
+							activeTroop2 = player2.GetActiveTroop();
+							string sEffect3 = "on_skull_attacked";
+							PuzzleTroop activeTroop4 = activeTroop2;
+							TraitParams traitParams2 = new TraitParams();
+							traitParams2.nDamageAmount = num2;
+							traitParams2.bTrueDamage = flag;
+							traitParams2.pPuzzleTroop = damageCause;
+							TraitParams traitParams4 = this.ActivateTraits(sEffect3, activeTroop4, traitParams2);
+							num2 = traitParams4.nDamageAmount;
+							flag = traitParams4.bTrueDamage;
+						}
+						activeTroop2 = player2.GetActiveTroop();
+						// The active troop is read again because earlier traits may have changed
+						// who is in front. Dodge, a barrier or zero damage skip "on_skull_damage".
+						if (num2 > 0 && !this.OtherPlayer.IsDodgeActive() && activeTroop2 != null && !activeTroop2.HasBarrier())
+						{
+							string sEffect4 = "on_skull_damage";
+							PuzzleTroop activeTroop5 = damageCause;
+							TraitParams traitParams5 = new TraitParams();
+							traitParams5.nDamageAmount = num2;
+							traitParams5.bTrueDamage = flag;
+							traitParams5.pPuzzleTroop = player2.GetActiveTroop();
+							TraitParams traitParams6 = this.ActivateTraits(sEffect4, activeTroop5, traitParams5);
+							num2 = traitParams6.nDamageAmount;
+							flag = traitParams6.bTrueDamage;
+						}
+						activateManaMatchTraits = false;
+					}
+					// The attack animation keeps the previous troop when there is no active
+					// attacker. ShowTroopAttack clears this field once it plays.
+					this.m_pTroopToAttack = (damageCause ?? this.m_pTroopToAttack);
+					if (damageCause != null && damageCause.HasEnraged())
+					{
+						damageCause.PopEnraged();
+						damageCause.RemoveEnraged();
+						// Enraged damage skips the "received_skull_damage" traits entirely and is
+						// scaled instead. The enraged state is popped and removed before scaling,
+						// so it applies to only one match. Example: 10 damage with a multiplier of
+						// 1.5 rounds to 15.
+						num2 = Mathf.RoundToInt((float)num2 * GWGameState.Inst.Features.EnragedDamageMultiplier);
+					}
+					else if (num2 > 0 && !this.OtherPlayer.IsDodgeActive())
+					{
+						string sEffect5 = "received_skull_damage";
+						PuzzleTroop activeTroop6 = player2.GetActiveTroop();
+						TraitParams traitParams = new TraitParams();
+						traitParams.nDamageAmount = num2;
+						traitParams.bTrueDamage = flag;
+						traitParams.pPuzzleTroop = damageCause;
+						TraitParams traitParams7 = this.ActivateTraits(sEffect5, activeTroop6, traitParams);
+						num2 = traitParams7.nDamageAmount;
+						flag = traitParams7.bTrueDamage;
+					}
+					// Dodge wins over everything above it. Damage is zeroed after all traits have
+					// run, so traits still fire on the enraged path.
+					if (this.OtherPlayer.IsDodgeActive())
+					{
+						num2 = 0;
+					}
+					if (damageCause != null)
+					{
+						if (damageCause.HasSubmerged())
+						{
+							damageCause.RemoveSubmerged(false);
+						}
+						if (damageCause.HasBlessed())
+						{
+							damageCause.RemoveBlessed();
+						}
+					}
+				}
+				else
+				{
+					num2 += manaCollected[7];
+				}
+			}
+			// This doubling applies to every skull-damage path, including collections not taken
+			// from the board. Example: 7 becomes 14.
+			if (this.OtherPlayer.IsFirstTroopAffectedByHuntersMark())
+			{
+				num2 *= 2;
+			}
+			player.m_nCombatDamageDone += num2;
+			// If there was no attacking troop, the caller-supplied cause is credited with the
+			// health change.
+			player2.AdjustHealth(-num2, null, false, flag, false, 1, false, true, false, true, (damageCause != null) ? damageCause : pAdjustmentCause);
+		}
+	}
+
+	public void DoSpell(PuzzlePlayer player, PuzzleTroop troop, AISpellMove spellMove = null)
+	{
+		this.StartedSpellCast(false);
+		this.m_bCanShowHint = false;
+		this.PuzzleSpell.DoSpell(this, player, troop, spellMove);
+	}
+
+	private void DoStatusEffects()
+	{
+		if (!this.IsBattle)
+		{
+			return;
+		}
+		AppliedEffects appliedEffects = new AppliedEffects();
+		// Sounds play once per effect type, however many troops were affected.
+		this.CurrentPlayer.DoStatusEffects(appliedEffects);
+		if (appliedEffects.Poison)
+		{
+			PuzzleTroop.PlayStatusEffectSound(PuzzleTroop.StatusEffect.Poison);
+		}
+		if (appliedEffects.Cleanse)
+		{
+			SoundManager.Inst.PlayByPath("Sounds/FX/Cleanse");
+		}
+		if (appliedEffects.Burning)
+		{
+			PuzzleTroop.PlayStatusEffectSound(PuzzleTroop.StatusEffect.Burning);
+		}
+		if (appliedEffects.DeathMark)
+		{
+			PuzzleTroop.PlayStatusEffectSound(PuzzleTroop.StatusEffect.DeathMark);
+		}
+	}
+
+	private Coroutine StartPlayerAITurn()
+	{
+		return base.StartCoroutine(this.StartAITurn(this.HumanPlayer));
+	}
+
+	private Coroutine StartOpponentAITurn()
+	{
+		return base.StartCoroutine(this.StartAITurn(this.AIPlayer));
+	}
+
+	private System.Collections.IEnumerator StartAITurn(PuzzlePlayer checkPlayer)
+	{
+		if (!this.IsBattle)
+		{
+			yield break;
+		}
+		if (!this.m_bGameOver)
+		{
+			bool moveCast = false;
+
+
+			if (GWGameState.Inst.Features.Use_Enhanced_AI)
+			{
+				PuzzleAI puzzleAI = new PuzzleAI();
+				yield return StartCoroutine(puzzleAI.CalculateWeighting(this, checkPlayer, 1f));
+				if (puzzleAI.MovesAvailable != null)
+				{
+					// The loop keeps asking for the best move until one actually completes.
+					// GetBestMove is expected to drop moves it has already returned, so the loop
+					// ends on null.
+					while (!moveCast)
+					{
+						AIBaseMove bestMove = puzzleAI.GetBestMove();
+						if (bestMove == null) 
+						{
+							break;
+						}
+						yield return StartCoroutine(AIPerformAction(bestMove, () =>
+						{
+							moveCast = true;
+						}));
+					}
+				}
+			}
+			else
+			{
+				yield return new WaitForSeconds(1f);
+			}
+
+			// The fallback runs if enhanced AI is off, found no moves, or every candidate failed.
+			// A skull match or a match of 4 or more is preferred over a spell.
+			if (!moveCast)
+			{
+				if (HasMatchOfType(GemColor.Skull) || HasMatchOfSize(4, true))
+				{
+					StartCoroutine(DoAIMoveV1());
+				}
+				else if (!checkPlayer.DoAISpellV1())
+				{
+					StartCoroutine(DoAIMoveV1());
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The completion callback fires only when a match was started or a spell was cast. Any early
+	/// yield break leaves the caller's loop free to try the next move.
+	/// </summary>
+	private System.Collections.IEnumerator AIPerformAction(AIBaseMove aiMove, Action moveCompleteFunction)
+	{
+		if (aiMove == null)
+		{
+			yield break;
+		}
+		bool moveComplete = false;
+		if (aiMove.Type == AIBaseMove.MoveType.Match)
+		{
+			AIMatchMove aiMatchMove = aiMove as AIMatchMove;
+			if (aiMatchMove == null)
+			{
+				yield break;
+			}
+			PuzzleUI.MatchData matchToMove = aiMatchMove.GetMatchData();
+			if (matchToMove == null)
+			{
+				yield break;
+			}
+			Point newGrid = new Point(matchToMove.GridLoc);
+			// The target cell is the neighbour in the move direction. Down lowers Y, so grid Y
+			// increases upward.
+			if (matchToMove.MoveDirection == PuzzleUI.MoveDirections.Down) 
+			{
+				newGrid.Y--;
+			}
+			else if (matchToMove.MoveDirection == MoveDirections.Up)
+			{
+				newGrid.Y++;
+			}
+			else if (matchToMove.MoveDirection == MoveDirections.Left)
+			{
+				newGrid.X--;
+			}
+			else if (matchToMove.MoveDirection == MoveDirections.Right)
+			{
+				newGrid.X++;
+			}
+
+			StartCoroutine(ShowAIMoveEffect(matchToMove.GridLoc, newGrid));
+			// This waits so the move hint is visible before the gems swap.
+			yield return new WaitForSeconds(0.8f);
+			StartCoroutine(ForceSwapGems(matchToMove.GridLoc, newGrid));
+			this.m_bStartedMove = true;
+			this.m_bDoneHeroicEffort = false;
+			moveComplete = true;
+		}
+		else if (aiMove.Type == AIBaseMove.MoveType.CastSpell)
+		{
+			AISpellMove aiSpellMove = aiMove as AISpellMove;
+			if (aiSpellMove == null)
+			{
+				yield break;
+			}
+			PuzzleTroop castingTroop = aiSpellMove.CastingTroop;
+			if (castingTroop == null || !castingTroop.CanCastSpell())
+			{
+				yield break;
+			}
+			bool flag = GWGameState.Inst.Features.Use_Enhanced_AI_Targetting;
+			// The chosen spell move is passed only when enhanced targeting is on. Otherwise the
+			// troop picks its own target.
+			castingTroop.AICastSpell(flag ? aiSpellMove : null);
+			moveComplete = true;
+		}
+
+		if (moveComplete)
+		{
+			moveCompleteFunction();
+		}
+	}
+
+	private void ShowTurn()
+	{
+		if (this.IsBattle)
+		{
+			this.CurrentPlayer.TurnIndicator.gameObject.SetActive(true);
+			this.OtherPlayer.TurnIndicator.gameObject.SetActive(false);
+		}
+	}
+
+	public void SetDamageOrigin(float fPosX, float fPosY)
+	{
+		this.m_pDamageOrigin = new Vector3(fPosX, fPosY);
+	}
+
+	public void SetDamageOrigin(Vector3 value)
+	{
+		this.m_pDamageOrigin = value;
+	}
+
+	public void ShowDamageEffect(PuzzlePlayer player, int?[] nTroopDamageAmount, int nTargetIndex = -1)
+	{
+		// A zero origin means no origin was set, so the effect is skipped. The origin is reset to
+		// zero after each display, so every damage effect needs a fresh SetDamageOrigin.
+		if (this.m_pDamageOrigin == Vector3.zero)
+		{
+			return;
+		}
+		base.StartCoroutine(this.OnShowDamageEffect(player, nTroopDamageAmount, nTargetIndex));
+	}
+
+	private System.Collections.IEnumerator OnShowDamageEffect(PuzzlePlayer player, int?[] nTroopDamageAmount, int nTargetIndex = -1)
+	{
+		DamageEffectData[] array = new DamageEffectData[4];
+		float num = 0.6f;
+		for (int i = 0; i < nTroopDamageAmount.Length; i++)
+		{
+			if (nTroopDamageAmount[i] != null)
+			{
+				if (nTargetIndex < 0 || i == nTargetIndex)
+				{
+					PuzzleTroop troop = player.GetTroop(i);
+					// Dead troops are shown only when a non-zero amount was dealt to them.
+					if (troop != null && (!troop.IsDead || nTroopDamageAmount[i].Value != 0))
+					{
+						array[i] = new DamageEffectData
+						{
+							pPos = this.GetObjectPosition(troop.GetTroopCard().EffectsGroup),
+							nAmount = nTroopDamageAmount[i].Value,
+							troop = troop
+						};
+						num += 0.3f;
+					}
+				}
+			}
+		}
+		GameObject gameObject = base.CreateGameObject(this.DamageEffectPrefab, base.transform);
+		DamageEffect component = gameObject.GetComponent<DamageEffect>();
+		component.Init(player, this.m_pDamageOrigin, array);
+		base.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
+		this.PlaySound("Sounds/FX/Damage");
+		// With a single target, its neighbours at index ±1 get delayed splash effects that start
+		// from the target's position. Indices are kept within 0..3.
+		if (nTargetIndex >= 0)
+		{
+			Vector3 objectPosition = this.GetObjectPosition(player.GetTroop(nTargetIndex).GetTroopCard().EffectsGroup);
+			int i = nTargetIndex - 1;
+			if (i >= 0 && i < nTroopDamageAmount.Length && nTroopDamageAmount[i] != null)
+			{
+				PuzzleTroop troop2 = player.GetTroop(i);
+				if (troop2 != null)
+				{
+					base.StartCoroutine(this.OnShowDamageEffectSplashDamage(new DamageEffectData
+					{
+						pPos = this.GetObjectPosition(troop2.GetTroopCard().EffectsGroup),
+						nAmount = nTroopDamageAmount[i].Value,
+						troop = troop2
+					}, objectPosition, 0.5f));
+				}
+			}
+			i = nTargetIndex + 1;
+			if (i <= 3 && i < nTroopDamageAmount.Length && nTroopDamageAmount[i] != null)
+			{
+				PuzzleTroop troop3 = player.GetTroop(i);
+				if (troop3 != null)
+				{
+					base.StartCoroutine(this.OnShowDamageEffectSplashDamage(new DamageEffectData
+					{
+						pPos = this.GetObjectPosition(troop3.GetTroopCard().EffectsGroup),
+						nAmount = nTroopDamageAmount[i].Value,
+						troop = troop3
+					}, objectPosition, 0.5f));
+					// Extra effect time is added only for the right-hand splash.
+					num += 1.1f;
+				}
+			}
+		}
+		this.m_pDamageOrigin = Vector3.zero;
+		this.EffectsPlaying(num);
+		yield break;
+	}
+
+	private System.Collections.IEnumerator OnShowDamageEffectSplashDamage(DamageEffectData effectData, Vector3 damageOrigin, float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		// The splash is skipped if the game ended during the delay.
+		if (this.m_bGameOver)
+		{
+			yield break;
+		}
+		int troopIndex = effectData.troop.GetTroopIndex();
+		DamageEffectData[] array = new DamageEffectData[4];
+		// Only the splashed troop's slot is filled, so the effect shows a single hit.
+		array[troopIndex] = effectData;
+		GameObject gameObject = base.CreateGameObject(this.DamageEffectPrefab, base.transform);
+		DamageEffect component = gameObject.GetComponent<DamageEffect>();
+		component.Init(effectData.troop.PuzzlePlayer, damageOrigin, array);
+		yield break;
+	}
+
+	public void ShowTroopAttack(PuzzlePlayer player, int[] nTroopDamageAmount)
+	{
+		if (this.m_pTroopToAttack == null)
+		{
+			return;
+		}
+		base.StartCoroutine(this.OnShowTroopAttack(player, nTroopDamageAmount));
+	}
+
+	private System.Collections.IEnumerator OnShowTroopAttack(PuzzlePlayer player, int[] nTroopDamageAmount)
+	{
+		DamageEffectData[] array = new DamageEffectData[4];
+		float num = 0.4f;
+		for (int i = 0; i < nTroopDamageAmount.Length; i++)
+		{
+			if (nTroopDamageAmount[i] != 0)
+			{
+				PuzzleTroop troop = player.GetTroop(i);
+				if (troop != null)
+				{
+					array[i] = new DamageEffectData
+					{
+						pPos = this.GetObjectPosition(troop.GetTroopCard().EffectsGroup),
+						nAmount = nTroopDamageAmount[i],
+						troop = troop
+					};
+					num += 0.2f;
+				}
+			}
+		}
+		GameObject gameObject = base.CreateGameObject(this.TroopAttackEffectPrefab, base.transform);
+		TroopAttackEffect component = gameObject.GetComponent<TroopAttackEffect>();
+		component.Init(player, this.m_pTroopToAttack, array);
+		this.m_pTroopToAttack = null;
+		this.EffectsPlaying(num);
+		base.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
+		this.PlaySound("Sounds/FX/Damage");
+		yield break;
+	}
+
+	public void SetManaOrigin(PuzzleGem gem)
+	{
+		this.SetManaOrigin(this.GetObjectPosition(gem.gameObject), gem.GemColor);
+	}
+
+	public void SetManaOrigin(Vector3 value, GemColor color)
+	{
+		// The Set overloads replace any stored origins for the colour. The Add overloads append,
+		// but only for mana gem colours.
+		this.m_pManaOrigin[(int)color].Clear();
+		this.m_pManaOrigin[(int)color].Add(value);
+	}
+
+	public void SetManaOrigin(List<Vector3> value, GemColor color)
+	{
+		this.m_pManaOrigin[(int)color].Clear();
+		this.m_pManaOrigin[(int)color].AddRange(value);
+	}
+
+	public void SetManaOrigin(float fPosX, float fPosY, GemColor color)
+	{
+		this.m_pManaOrigin[(int)color].Clear();
+		this.m_pManaOrigin[(int)color].Add(new Vector3(fPosX, fPosY));
+	}
+
+	public void AddToManaOrigin(PuzzleGem gem)
+	{
+		this.AddToManaOrigin(this.GetObjectPosition(gem.gameObject), gem.GemColor);
+	}
+
+	public void AddToManaOrigin(Vector3 value, GemColor color)
+	{
+		if (GemColorFunctions.IsManaGemType(color))
+		{
+			this.m_pManaOrigin[(int)color].Add(value);
+		}
+	}
+
+	public void AddToManaOrigin(List<Vector3> value, GemColor color)
+	{
+		if (GemColorFunctions.IsManaGemType(color))
+		{
+			this.m_pManaOrigin[(int)color].AddRange(value);
+		}
+	}
+
+	public void ShowManaEffect(PuzzlePlayer pPlayer, int[] nTroopManaAmount, GemColor nType, bool[] bTroopReceivedBonus)
+	{
+		// With no recorded origin the effect is skipped. Origins are cleared after display, so
+		// each collection must set them again.
+		if (this.m_pManaOrigin[(int)nType].Count == 0)
+		{
+			return;
+		}
+		List<ManaEffect.DisplayData> list = new List<ManaEffect.DisplayData>();
+		float num = 0.6f;
+		for (int i = 0; i < nTroopManaAmount.Length; i++)
+		{
+			if (nTroopManaAmount[i] != 0)
+			{
+				PuzzleTroop troop = pPlayer.GetTroop(i);
+				// A troop is assumed to exist at every index that has non-zero mana.
+				Vector3 objectPosition = this.GetObjectPosition(troop.GetTroopCard().ManaIcon.gameObject);
+				bool bBonus = bTroopReceivedBonus != null && bTroopReceivedBonus[i];
+				// Every troop entry gets its own copy of all gem origins for this colour.
+				Vector3[] pGemPos = this.m_pManaOrigin[(int)nType].ToArray();
+				list.Add(new ManaEffect.DisplayData
+				{
+					pPos = objectPosition,
+					nAmount = nTroopManaAmount[i],
+					bBonus = bBonus,
+					pGemPos = pGemPos,
+					Troop = troop
+				});
+				num += 0.3f;
+			}
+		}
+		ManaEffect manaEffect = this.CreateManaEffect(this.m_pManaOrigin[(int)nType][0]);
+		manaEffect.Init(pPlayer, this.m_pManaOrigin[(int)nType][0], list, nType);
+		this.m_pManaOrigin[(int)nType].Clear();
+		this.EffectsPlaying(num);
+		this.PlaySound("Sounds/FX/Mana" + (int)nType);
+	}
+
+	public void SelectedSpellTarget(PuzzleSpell.TargetData pData)
+	{
+		this.PuzzleSpell.DoSteps(pData);
+	}
+
+	private void AISpellSelectTroopTarget(int playerIndex, string sTarget, int nTroopCasterIndex)
+	{
+		int playerIndex2 = (playerIndex == 1) ? 0 : 1;
+		PuzzlePlayer player = this.GetPlayer(playerIndex);
+		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
+		PuzzleTroop troop = player.GetTroop(nTroopCasterIndex);
+		Spell spellData = troop.GetSpellData();
+		foreach (PuzzleTroop puzzleTroop in player2.Troops)
+		{
+			// Stealth is removed and "select_spell_target" traits run on all enemy troops before
+			// the AI chooses, even for ally targets.
+			puzzleTroop.MakeTraitStealth(false);
+			this.ActivateTraits("select_spell_target", puzzleTroop, null);
+		}
+		PuzzleSpell.TargetData targetData = null;
+		// The target pick is retried up to 10 times; it may return null on some tries. If it never
+		// succeeds, the cast is ended as having no legal target.
+		int i = 10;
+		while (targetData == null && i > 0)
+		{
+			targetData = PuzzleAISpell.ChooseTroopTarget(this, this, player, player2, nTroopCasterIndex, spellData, sTarget);
+			i--;
+		}
+		if (targetData == null)
+		{
+			this.ShowNoLegalTarget();
+			this.EndedSpellCast();
+			// The move counts as started only when no other spell cast is still open.
+			if (this.m_nCastingSpell == 0)
+			{
+				this.m_bStartedMove = true;
+			}
+			Debug.LogError("Failed to find valid target for spell: " + spellData.Name);
+			return;
+		}
+		this.SelectedSpellTarget(targetData);
+	}
+
+	private void AISpellSelectGridTarget(int playerIndex, List<PuzzleSpell.TargetData> pValidGrids, int nTroopCasterIndex)
+	{
+		int playerIndex2 = (playerIndex == 1) ? 0 : 1;
+		PuzzlePlayer player = this.GetPlayer(playerIndex);
+		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
+		PuzzleTroop troop = player.GetTroop(nTroopCasterIndex);
+		Spell spellData = troop.GetSpellData();
+		PuzzleSpell.TargetData targetData = PuzzleAISpell.ChooseBoardTarget(this, this, player, player2, nTroopCasterIndex, spellData, pValidGrids);
+		this.SelectedSpellTarget(targetData);
+	}
+
+	public void SelectTheSpellTarget(string sTarget, int nPlayerIndex, int nTroopCasterIndex, string sBoardTarget)
+	{
+		List<PuzzleSpell.TargetData> list = new List<PuzzleSpell.TargetData>();
+		PuzzlePlayer player = this.GetPlayer(nPlayerIndex);
+		int playerIndex;
+		if (nPlayerIndex == 0)
+		{
+			playerIndex = 1;
+		}
+		else
+		{
+			playerIndex = 0;
+		}
+		PuzzlePlayer player2 = this.GetPlayer(playerIndex);
+		if (sTarget == "Enemy")
+		{
+			// Player 1 is always AI-controlled. Player 0 is AI-controlled only under the override
+			// or IsSaltyBet.
+			if (nPlayerIndex == 1 || ((GWGameState.PlayerAIOverride || this.IsSaltyBet) && nPlayerIndex == 0))
+			{
+				this.AISpellSelectTroopTarget(nPlayerIndex, sTarget, nTroopCasterIndex);
+			}
+			else
+			{
+				player2.SetWaitingForTargetTroop(true);
+				player2.SetCannotSelectTroopOfIndex(-1);
+				this.ShowSpellTargetInfo("SelectEnemy");
+			}
+		}
+		else if (sTarget == "Ally")
+		{
+			if (nPlayerIndex == 1 || ((GWGameState.PlayerAIOverride || this.IsSaltyBet) && nPlayerIndex == 0))
+			{
+				this.AISpellSelectTroopTarget(nPlayerIndex, sTarget, nTroopCasterIndex);
+			}
+			else
+			{
+				player.SetWaitingForTargetTroop(true);
+				player.SetCannotSelectTroopOfIndex(-1);
+				this.ShowSpellTargetInfo("SelectAlly");
+			}
+		}
+		else if (sTarget == "AllyButNotSelf")
+		{
+			if (nPlayerIndex == 1 || ((GWGameState.PlayerAIOverride || this.IsSaltyBet) && nPlayerIndex == 0))
+			{
+				this.AISpellSelectTroopTarget(nPlayerIndex, sTarget, nTroopCasterIndex);
+			}
+			else
+			{
+				player.SetWaitingForTargetTroop(true);
+				player.SetCannotSelectTroopOfIndex(nTroopCasterIndex);
+				this.ShowSpellTargetInfo("SelectAlly");
+			}
+		}
+		else
+		{
+			List<GemColor> list2 = new List<GemColor>();
+			// Blocks are excluded from every grid target except "AllGemsIncludingBlocks". That
+			// name matches no case below, so it leaves the list empty.
+			if (sTarget != "AllGemsIncludingBlocks")
+			{
+				list2.Add(GemColor.Block);
+			}
+			switch (sTarget)
+			{
+			case "Board":
+				list2.Add(GemColor.Block);
+				list = this.GetGridsOfNotType(list2, true);
+				break;
+			case "BlueGems":
+				list = this.GetGridsOfType(GemColor.Blue, true);
+				break;
+			case "GreenGems":
+				list = this.GetGridsOfType(GemColor.Green, true);
+				break;
+			case "RedGems":
+				list = this.GetGridsOfType(GemColor.Red, true);
+				break;
+			case "YellowGems":
+				list = this.GetGridsOfType(GemColor.Yellow, true);
+				break;
+			case "PurpleGems":
+				list = this.GetGridsOfType(GemColor.Purple, true);
+				break;
+			case "BrownGems":
+				list = this.GetGridsOfType(GemColor.Brown, true);
+				break;
+			case "SkullGems":
+				list = this.GetGridsOfType(GemColor.Skull, true);
+				break;
+			case "DoomskullGems":
+				list = this.GetGridsOfType(GemColor.Doomskull, true);
+				break;
+			case "BlockGems":
+				list = this.GetGridsOfType(GemColor.Block, true);
+				break;
+			case "ManaGemsOnly":
+				list2.Add(GemColor.Skull);
+				list = this.GetGridsOfNotType(list2, true);
+				break;
+			default:
+				// A "Not…" name that is not listed here excludes only blocks.
+				if (sTarget.StartsWith("Not"))
+				{
+					if (sTarget == "NotBlueGems")
+					{
+						list2.Add(GemColor.Blue);
+					}
+					else if (sTarget == "NotBlueOrSkullGems")
+					{
+						list2.Add(GemColor.Blue);
+						list2.Add(GemColor.Skull);
+					}
+					else if (sTarget == "NotGreenGems")
+					{
+						list2.Add(GemColor.Green);
+					}
+					else if (sTarget == "NotGreenOrSkullGems")
+					{
+						list2.Add(GemColor.Green);
+						list2.Add(GemColor.Skull);
+					}
+					else if (sTarget == "NotRedGems")
+					{
+						list2.Add(GemColor.Red);
+					}
+					else if (sTarget == "NotRedOrSkullGems")
+					{
+						list2.Add(GemColor.Red);
+						list2.Add(GemColor.Skull);
+					}
+					else if (sTarget == "NotYellowGems")
+					{
+						list2.Add(GemColor.Yellow);
+					}
+					else if (sTarget == "NotYellowOrSkullGems")
+					{
+						list2.Add(GemColor.Yellow);
+						list2.Add(GemColor.Skull);
+					}
+					else if (sTarget == "NotPurpleGems")
+					{
+						list2.Add(GemColor.Purple);
+					}
+					else if (sTarget == "NotPurpleOrSkullGems")
+					{
+						list2.Add(GemColor.Purple);
+						list2.Add(GemColor.Skull);
+					}
+					else if (sTarget == "NotBrownGems")
+					{
+						list2.Add(GemColor.Brown);
+					}
+					else if (sTarget == "NotBrownOrSkullGems")
+					{
+						list2.Add(GemColor.Brown);
+						list2.Add(GemColor.Skull);
+					}
+					list = this.GetGridsOfNotType(list2, true);
+				}
+				break;
+			}
+			// An empty target list ends the cast straight away. The prompt and highlights are
+			// shown only when there is something to pick.
+			if (list.Count == 0)
+			{
+				this.ShowNoLegalTarget();
+				this.EndedSpellCast();
+				if (this.m_nCastingSpell == 0)
+				{
+					this.m_bStartedMove = true;
+				}
+			}
+			else if (sBoardTarget == "Column")
+			{
+				this.ShowSpellTargetInfo("SelectColumn");
+			}
+			else if (sBoardTarget == "Row")
+			{
+				this.ShowSpellTargetInfo("SelectRow");
+			}
+			else
+			{
+				this.ShowSpellTargetInfo("SelectGem");
+			}
+			if (list.Count > 0)
+			{
+				if (nPlayerIndex == 1 || ((GWGameState.PlayerAIOverride || this.IsSaltyBet) && nPlayerIndex == 0))
+				{
+					this.AISpellSelectGridTarget(nPlayerIndex, list, nTroopCasterIndex);
+				}
+				else
+				{
+					this.HighlightGrids(list);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Casts nest through a counter. Each start must be paired with one EndedSpellCast, and casting
+	/// mode stays on until the count returns to zero.
+	/// </summary>
+	public void StartedSpellCast(bool bMoveStarted = false)
+	{
+		this.m_nCastingSpell++;
+		this.SetSpellCasting(true);
+		if (bMoveStarted)
+		{
+			this.m_bStartedMove = true;
+		}
+	}
+
+	public void EndedSpellCast()
+	{
+		// The counter is clamped at zero, so extra end calls cannot make it negative.
+		this.m_nCastingSpell = Mathf.Max(this.m_nCastingSpell - 1, 0);
+		if (this.m_nCastingSpell == 0)
+		{
+			this.SetSpellCasting(false);
+		}
+	}
+
+	public void OnRetreat()
+	{
+		GWGameState.Inst.StartCoroutine(this.DoRetreat());
+	}
+}

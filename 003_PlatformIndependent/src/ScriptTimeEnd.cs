@@ -1,0 +1,41 @@
+using UnityEngine;
+
+/// <summary>
+/// End marker. Same pattern as ScriptTimer, and its times are subtracted from it to give phase
+/// spans.
+/// </summary>
+public class ScriptTimeEnd : MonoBehaviour {
+
+    private int _updatesRemaining;
+    public bool dontDestroyOnLoad;
+
+    /// <summary>
+    /// Number of Update calls to log after Awake. A value of 0 logs none.
+    /// </summary>
+    [SerializeField] private int _numberOfUpdatesToShow = 1;
+
+    public float AwakeTime { get; private set; }
+    public float StartTime { get; private set; }
+
+    void Awake() {
+        AwakeTime = Time.realtimeSinceStartup;
+        _updatesRemaining = _numberOfUpdatesToShow;
+        Debug.LogWarning(name + " - End Awake " + AwakeTime);
+
+        if (dontDestroyOnLoad) {
+            DontDestroyOnLoad(this);
+        }
+    }
+
+    void Start() {
+        StartTime = Time.realtimeSinceStartup;
+        Debug.LogWarning(name + " - End Start " + StartTime);
+    }
+
+    void Update() {
+        if (_updatesRemaining > 0) {
+            Debug.LogWarning(name + "  - End Update " + _updatesRemaining + " " + Time.realtimeSinceStartup);
+            _updatesRemaining--;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+/// <summary>
+/// Leaderboard row for a guild. It shows a pooled guild shield and highlights the player's own
+/// guild.
+/// </summary>
+public class TowerOfDoomGuildLeaderboardEntry : LiveEventsLeaderboardEntry
+{
+    public Transform ShieldHolder;
+
+    protected Shield GuildShield;
+
+    #region Data Setup
+    protected override void RefreshData()
+    {
+        Name.text = entryData.DisplayName;
+        Score.text = HelperFunctions.LocalizeInt(entryData.Score);
+        Position.text = HelperFunctions.LocalizeInt(position);
+        ThisPlayer.SetActive(GWGameState.Inst.GuildData != null && GWGameState.Inst.UserData.IsInGuild && entryData.Id == GWGameState.Inst.GuildData.Id);
+        // A shield is taken from the pool only once per entry and reused on later refreshes.
+        if (GuildShield == null)
+        {
+            GuildShield = GuildShieldMgr.Inst.GetGuildShieldFromStack(ShieldHolder);
+        }
+
+        GuildShield.Init(entryData);
+    }
+    #endregion
+
+    #region UI
+    public override void OnCloseMenu()
+    {
+        base.OnCloseMenu();
+        // The shield goes back to the pool when the menu closes. The entry's reference to it is
+        // not cleared.
+        GuildShieldMgr.ReturnShieldToPool(GuildShield);
+    }
+    public override void OpenProfileMenu()
+    {
+        GWMenuSuperSystem.Inst.LaunchGuildProfileMenu(entryData.Id);
+    }
+
+    #endregion
+   }
