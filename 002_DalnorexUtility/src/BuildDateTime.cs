@@ -26,7 +26,7 @@ namespace Dalnorex.Utility
 			{
 				// The buffer must hold the whole header struct, but also at least the 4 bytes used
 				// for the offset read.
-				var buffer = new byte[Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), 4)];
+				var buffer = new byte[System.Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), 4)];
 				using (var fileStream = new FileStream(s, FileMode.Open, FileAccess.Read))
 				{
 					try
