@@ -57,9 +57,8 @@ namespace Dalnorex
                          (coords.Y >= 0 && (coords.Y < Height || coords.Y == 0)) &&
                          (coords.Z >= 0 && (coords.Z < Depth || coords.Z == 0)));
             var i = coords.X + _widthMult * (coords.Y + _heightMult * coords.Z);
-            // The bound uses the raw _depth, so with a zero depth every index falls back to 0; any
-            // out-of-range index also reads cell 0 instead of throwing.
-            if (i < 0 || i >= _widthMult*_heightMult*_depth)
+            // Any out-of-range index reads cell 0 instead of throwing.
+            if (i < 0 || i >= _data.Length)
             {
                 // Out-of-range coordinates silently return the first cell's value in release
                 // builds.

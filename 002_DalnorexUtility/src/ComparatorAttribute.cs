@@ -47,9 +47,8 @@ namespace Dalnorex.Utility
 		/// </summary>
 		public override bool Compare(object x, object y)
 		{
-			// Returns true when x is at most y, so this reads as y >= x. Both arguments must be
-			// boxed ints or the cast throws.
-			return (int)x <= (int)y;
+			// Both arguments must be boxed ints or the cast throws.
+			return (int)x >= (int)y;
 		}
 	}
 
@@ -63,9 +62,8 @@ namespace Dalnorex.Utility
 		/// </summary>
 		public override bool Compare(object x, object y)
 		{
-			// Returns true when x is at most y, so this reads as y >= x. Both arguments must be
-			// boxed DateTime values.
-			return (DateTime)x <= (DateTime)y;
+			// Both arguments must be boxed DateTime values.
+			return (DateTime)x >= (DateTime)y;
 		}
 	}
 }

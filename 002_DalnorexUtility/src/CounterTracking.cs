@@ -44,10 +44,10 @@ namespace Dalnorex.Utility
 				counter = Prefix + counter;
 			}
 
-			// Handlers whose Enabled flag is false are still called here; the flag is only ever
-			// set. Handlers must not be changed while this loop runs.
+			// Handlers must not be changed while this loop runs.
 			foreach (var handler in Handlers)
 			{
+				if (!handler.Enabled) continue;
 				try
 				{
 					handler.IncrementCounter(counter, value);
@@ -75,6 +75,7 @@ namespace Dalnorex.Utility
 
 			foreach (var handler in Handlers)
 			{
+				if (!handler.Enabled) continue;
 				try
 				{
 					handler.DecrementCounter(counter, value);

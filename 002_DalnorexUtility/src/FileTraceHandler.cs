@@ -36,9 +36,9 @@ namespace Dalnorex.Utility
                 lock (_lockObject)
                 {
                     _outputFileName = value;
-                    // The new name takes effect only if no open has been attempted yet. After the
-                    // first trace, FileOpenAttempted blocks any reopen.
+                    // The next trace opens the file under the new name.
                     _outputFile = null;
+                    FileOpenAttempted = false;
                 }
             }
         }
@@ -110,10 +110,7 @@ namespace Dalnorex.Utility
                     tmpDir = Environment.GetEnvironmentVariable("temp");
 
                 if (tmpDir == null)
-                {
-                    MelravikDebug.Error("Cannot start file trace: tmp directory not set.\n");
-                    return;
-                }
+                    tmpDir = Path.GetTempPath();
 
                 try
                 {
@@ -190,7 +187,7 @@ namespace Dalnorex.Utility
 
             //Don't place any more MelravikDebug::Trace below this or it will loop!
 
-            MelravikDebug.Trace(_outputFile.GetFileDescription(), false);
+            MelravikDebug.Trace(_outputFile.GetFileDescription());
         }
 
         public void Trace(string message, bool isError)

@@ -129,8 +129,6 @@ namespace Dalnorex.Utility
 				return;
 			}
 			LastWriteBuffer = WriteBuffer;//for anyone who wants to read the last write buffer
-			// Stays -1 if every other channel is held by a reader. Later indexing with it would
-			// then be out of range.
 			WriteBuffer = -1;
 			for (int i = 0; i < ChannelCount; i++)
 			{
@@ -139,6 +137,13 @@ namespace Dalnorex.Utility
 					WriteBuffer = i;
 					break;
 				}
+			}
+
+			// With every other channel held by a reader, writing stays on the channel just written.
+			if (_writeBuffer == -1)
+			{
+				WriteBuffer = LastWriteBuffer;
+				return;
 			}
 
 			// Lets every buffer carry its element count forward. For example, after writing 5

@@ -10,7 +10,6 @@ namespace Dalnorex.Core{
 	public class PriorityQueue<T> where T : struct, IComparable<T>{
 		/// <summary>
 		/// Total capacity of the queue.
-		/// Circular buffer that once filled, old items are overwritten.
 		/// </summary>
 		public readonly int Capacity;
 
@@ -64,9 +63,14 @@ namespace Dalnorex.Core{
 			// and are wrapped with modulo on every access.
 			int pivotIndex = RNG.Next(min, max);
 
+			// The pivot is moved to the region start first, which is where the final swap below
+			// expects it.
+			var pivotValue = Data[pivotIndex % Data.Length];
+			Data[pivotIndex % Data.Length] = Data[min % Data.Length];
+			Data[min % Data.Length] = pivotValue;
+
 			var south = min;
 			var north = max - 1;
-			var pivotValue = Data[pivotIndex % Data.Length];
 			
 			while (south < north) {
 				while (south < max && Data[south % Data.Length].CompareTo(pivotValue) <= 0) 
@@ -114,7 +118,7 @@ namespace Dalnorex.Core{
 		}
 
 		/// <summary>
-		/// Inserts item with respect to region barriers. Trashes old values.
+		/// Inserts item with respect to region barriers.
 		/// </summary>
 		/// <param name='item'>Item.</param>
 		public void Insert(T item){
@@ -128,8 +132,9 @@ namespace Dalnorex.Core{
 			while (true)
 			{
 				// Move first entry out of region
+				// The last region's end is a free slot, so only a pivot moves up into its region.
 				var regionHead = (Pivots[i]++ % Data.Length);
-				Data[Pivots[i] % Data.Length] = Data[regionHead];
+				if (i > 0) Data[Pivots[i] % Data.Length] = Data[regionHead];
 				
 				// If this is the last region, we've found the spot for item
 				// If item belongs in the next region, place item here

@@ -175,7 +175,7 @@ namespace Dalnorex.Utility.ReflectionCache
 
 	public static class CacheManager
 	{
-		private static Dictionary<Guid, object> Cache = new Dictionary<Guid, object>();
+		private static Dictionary<Type, object> Cache = new Dictionary<Type, object>();
 
 		/// <summary>
 		/// The lock covers both the lookup and the insert, so each type's entry is built once even
@@ -186,12 +186,10 @@ namespace Dalnorex.Utility.ReflectionCache
 			lock (Cache)
 			{
 				object o = null;
-				// The key is the type's GUID rather than the Type itself. Types that share a GUID
-				// would share an entry, and the as cast would then return null.
-				if (!Cache.TryGetValue(typeof(TTarget).GUID, out o))
+				if (!Cache.TryGetValue(typeof(TTarget), out o))
 				{
 					o = new CacheEntry<TTarget>();
-					Cache.Add(typeof(TTarget).GUID, o);
+					Cache.Add(typeof(TTarget), o);
 				}
 
 				return o as CacheEntry<TTarget>;
