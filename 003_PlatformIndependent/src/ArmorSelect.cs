@@ -1,8 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleJSON;
-using SmartFoxClientAPI;
-using GameDataModel;
 
 /// <summary>
 /// Lets the player step through owned armour sets with the D-pad and shows whether the selected set

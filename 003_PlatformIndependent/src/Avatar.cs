@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SmartFoxClientAPI;
-using SimpleJSON;
-using GameDataModel;
 
 /// <summary>
 /// Builds a layered hero portrait from atlas images, one UITexture per PartIndex, and shows them

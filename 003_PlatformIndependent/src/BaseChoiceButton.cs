@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MelraDex.Controller;
 
 
 /// <summary>
@@ -120,7 +119,7 @@ public class BaseChoiceButton : GWMenuChild
         {
             // The menu closes before the callback runs, so a callback that opens another menu does
             // not have it closed straight away.
-            Dalnorex.CloseMenu();
+            Menu.CloseMenu();
             if (choiceButtonInfo.OnClickCallback != null)
             {
                 choiceButtonInfo.OnClickCallback();

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MelraDex.Controller;
 
 /// <summary>
 /// Menu that builds one card per ChoiceButtonInfo in a scrolling list, fades them in and may start

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Dalnorex.Mobile.Attribute;
 using Dalnorex.Utility;
 
 /// <summary>

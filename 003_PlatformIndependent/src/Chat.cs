@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using UnityEngine;
-using Dalnorex.Utility.JSON;
 using Dalnorex.Utility;
 
 
@@ -232,15 +231,15 @@ public class Chat : MonoBehaviour {
         // START RaretUltraMessage
         if (msgType == NewChat.MessageType.UltraRare)
         {
-            color = GWTroopDataMgr.Inst.RarityColors[(int)GWTroopDataMgr.Rarity.Epic];
+            color = GWTroopDataMgr.Inst.RarityColors[(int)TroopRarity.Epic];
         }
         else if (msgType == NewChat.MessageType.Legendary)
         {
-            color = GWTroopDataMgr.Inst.RarityColors[(int)GWTroopDataMgr.Rarity.Legendary];
+            color = GWTroopDataMgr.Inst.RarityColors[(int)TroopRarity.Legendary];
         }
         else if (msgType == NewChat.MessageType.Mythic)
         {
-            color = GWTroopDataMgr.Inst.RarityColors[(int)GWTroopDataMgr.Rarity.Mythic];
+            color = GWTroopDataMgr.Inst.RarityColors[(int)TroopRarity.Mythic];
         }
         // END RaretUltraMessage
         else if (msgType == NewChat.MessageType.Special)

@@ -286,7 +286,7 @@ public class ChatLogMessage : GWButtonDraggable
 
     public void LaunchMessageOwnerProfile()
     {
-        if ( Dalnorex.InputBlocked )
+        if ( Menu.InputBlocked )
             return;
 
         // A message with no user id, or one sent by the local user, opens the local user's own

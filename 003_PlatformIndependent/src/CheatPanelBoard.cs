@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZallaVio.GoW.Party;
 
 public class CheatPanelBoard : MonoBehaviour
 {

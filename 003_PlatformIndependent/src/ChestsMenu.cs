@@ -2,10 +2,8 @@ using Port;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UtilityDlls;
 using static Port.GoWUtilities;
 
-using static AA.AudioUtilities;
 
 /// <summary>
 /// Menu for opening chests of one key type, either with owned keys or by paying the chest's

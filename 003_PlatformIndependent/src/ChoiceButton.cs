@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using UnityEngine.Purchasing;
-using PotionReplace;
 
 [SerializeField]
 public class ChoiceButtonInfo

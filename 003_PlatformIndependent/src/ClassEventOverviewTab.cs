@@ -58,7 +58,7 @@ public class ClassEventOverviewTab : LiveEventsOverviewTab
 		if (holdingKingdom != null)
 			TroopType.TextId(holdingKingdom.Name);
 		if (holdingKingdom != null)
-			TroopImage.SetTextureName(HelperFunctions.GetShieldTextureFilePath(false, holdingKingdom.MapIndex), holdingKingdom.FileBase, false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, holdingKingdom.MapIndex), holdingKingdom.FileBase, GWTextureManager.HorizontalAnchor.Center, GWTextureManager.VerticalAnchor.Center, false); }, false);
+			TroopImage.SetTextureName(HelperFunctions.GetShieldTextureFilePath(false, holdingKingdom.MapIndex), holdingKingdom.FileBase, false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, holdingKingdom.MapIndex), holdingKingdom.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, false); }, false);
 
 		GWProgressQuest questData = GWGameState.Inst.UserData.GetQuestProgressData(liveEventsData.QuestId);
 		// A quest status below 3 keeps the button visible; a quest with no progress record counts

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Port;
-using KingdomReferenceNames = Faction.KingdomReferenceNames;
 using System.Linq;
 
 public class ConquestMenu : GWMenu

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using NoZ;
 
 public class DebugTabMenu : GWTabPanelMenu
 {

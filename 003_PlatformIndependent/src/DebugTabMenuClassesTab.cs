@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Dalnorex.Common.Utilities;
 using UnityEngine;
 
 public class DebugTabMenuClassesTab : DebugTabMenuTab

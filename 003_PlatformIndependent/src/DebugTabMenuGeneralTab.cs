@@ -640,7 +640,7 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 	private void StartSaltyBetBattle()
 	{
 		// The debug menu is closed before the battle launches.
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		GWMenuSuperSystem.Inst.LaunchSaltyBetBattle();
 	}
 
@@ -651,25 +651,25 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 
 	public void DownloadAllAssets()
 	{
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		GWAssetManager.Inst.InitAllAssets(false);
 	}
 
 	public void TestWebView()
 	{
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		GWMenuSuperSystem.Inst.LaunchWebViewMenu("https://help.example/hc/en-us");
 	}
 
 	public void TestContentCallout()
 	{
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		GWGameState.Inst.CheckForContentCallout( true );
 	}
 
 	public void TestScreenshotShare()
 	{
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		PlatformIndependent.UtilityManager.Inst.TakeAndShareScreenshot( ( result => { Debug.Log("TakeAndShareScreenshot Test complete with result - " + result); }), "Test Title", "Test Body", "Test Subject");
 	}
 
@@ -716,7 +716,7 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 		if ( !GWGameState.Inst.UserData.RunningOffers.ContainsKey( offerName ) ) GWGameState.Inst.UserData.RunningOffers.Add( offerName, null );
 		GWGameState.Inst.UserData.RunningOffers[ offerName ] = offer;
 
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 		GWMenuSuperSystem.Inst.LaunchPopupOfferMenu( offer.OfferShopData, "PURCHASE", false );
 	}
 
@@ -724,7 +724,7 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 	{
 		GWMenuSuperSystem.Inst.LaunchDebugAlertsMenu();
 
-		Dalnorex.CloseMenu();
+		Menu.CloseMenu();
 	}
 
 	private void TriggerDummySurvey()
@@ -736,8 +736,8 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 	{
 		// Waits for the request under the loading screen, so the survey menu opens only after the
 		// server has answered.
-		yield return Dalnorex.DoWithLoadingScreen(GWSubmitCheatLoader.DoRequest("triggerdummysurvey"));
-		Dalnorex.CloseMenu();
+		yield return Menu.DoWithLoadingScreen(GWSubmitCheatLoader.DoRequest("triggerdummysurvey"));
+		Menu.CloseMenu();
 		GWMenuSuperSystem.Inst.LaunchSurveyMenu();
 	}
 }

@@ -376,7 +376,7 @@ public class DebugTabMenuTroopsTab : DebugTabMenuTab
         }
 
         // The debug menu is closed before the photo menu opens.
-        Dalnorex.CloseMenu();
+        Menu.CloseMenu();
         GWMenuSuperSystem.Inst.LaunchPhotoModeMenu(id);
     }
 }

@@ -43,7 +43,7 @@ public class DebugTabMenuXboneTab : DebugTabMenuTab
 
     string GetStatusText()
     {
-        HeroData heroData = GWGameState.Inst.UserData;
+        GWUserData heroData = GWGameState.Inst.UserData;
         // Shows nothing until user data exists.
         if (heroData == null)
         {

@@ -21,7 +21,7 @@ public class DelveEventOverviewTab : LiveEventsOverviewTab
 
 		GachaTroopData = GWTroopDataMgr.Inst.GetTroopData(liveEventsData.GachaTroop);
 		if(GachaTroopData != null)
-			TroopImage.SetTextureName(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), false, true, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), GachaTroopData.FileBase, GWTextureManager.HorizontalAnchor.Left, GWTextureManager.VerticalAnchor.Bottom, false); }, false);
+			TroopImage.SetTextureName(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), false, true, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), GachaTroopData.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, false); }, false);
 
 		SetBackgrounds(ButtonBackgrounds, BackgroundArea, "Delve");
 		// The current kingdom is set before the backdrop refresh, which reads the current kingdom.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GooglyEyes.SDK;
 
 /// <summary>
 /// Chat menu tab that lists released emoji packs in a scrolling list, built on first activation and

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GooglyEyes.SDK;
 
 /// <summary>
 /// Chat menu tab that lays out released portraits in a grid for gamepad navigation and tracks

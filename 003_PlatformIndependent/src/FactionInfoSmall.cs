@@ -33,8 +33,8 @@ public class FactionInfoSmall : MonoBehaviour
 					// Run once the texture is set, so it fits the loaded shield inside the widget,
 					// centered.
 					FactionIcon.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, factionMapIndex), factionFileBase,
-						GWTextureManager.UITextureExtensions.HorizontalAnchor.Center,
-						GWTextureManager.UITextureExtensions.VerticalAnchor.Center);
+						GWTextureManager_UITextureExtensions.HorizontalAnchor.Center,
+						GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
 				});
 	}
 }

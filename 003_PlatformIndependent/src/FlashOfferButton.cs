@@ -210,7 +210,7 @@ public class FlashOfferButton : GWButton
 		{
 			// The button position is turned into the menu system's local space so the drop-down
 			// opens over this button.
-			var localPosition = Dalnorex.MenuSystem.transform.InverseTransformPoint(transform.position);
+			var localPosition = Menu.MenuSystem.transform.InverseTransformPoint(transform.position);
 			GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(PopupOfferDropDownPrefab, null, false, false, new PopupOfferDropDownMenu.InitData(localPosition, OfferData));
 		}
 		else

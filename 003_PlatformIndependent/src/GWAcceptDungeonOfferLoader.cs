@@ -1,5 +1,4 @@
 using System.Collections;
-using Dalnorex.Utility.ParseExtensions;
 
 /// <summary>
 /// Accepts a dungeon offer and stores the returned dungeon data and hero data.

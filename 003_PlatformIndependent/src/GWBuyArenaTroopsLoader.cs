@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Minotaur;
-using Dalnorex.Utility.ParseExtensions;
 
 public class GWBuyArenaTroopsLoader : GWParseLoader<GWBuyArenaTroopsLoader.Data>
 {

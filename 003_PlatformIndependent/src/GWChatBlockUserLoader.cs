@@ -1,5 +1,4 @@
 using System.Collections;
-using Dalnorex.Utility.ParseExtensions;
 using UnityEngine;
 
 public class GWChatBlockUserLoader : GWParseLoader<GWChatBlockUserLoader.Data>

@@ -1,6 +1,4 @@
 using System.Collections;
-using Dalnorex.Ancora;
-using Dalnorex.Utility.ParseExtensions;
 
 public class GWChatPurchaseLoader : GWParseLoader<GWChatPurchaseLoader.Data>
 {

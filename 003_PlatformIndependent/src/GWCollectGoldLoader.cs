@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using WWWExtension;
 
 /// <summary>
 /// Requests "collect_gold"; has no Inst accessor or DoRequest here, so callers reach it another

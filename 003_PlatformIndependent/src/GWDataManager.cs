@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Port;
-using Core;
 
 #if UNITY_EDITOR
 using UnityEditor;

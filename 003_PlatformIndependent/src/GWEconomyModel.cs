@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json;
 using Dalnorex.Core;
-using Dalnorex.Core.WebService;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

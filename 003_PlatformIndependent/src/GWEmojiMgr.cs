@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dalnorex.Core.WebService;
 using UnityEngine;
 
 public class GWEmojiMgr : EmojiMgr

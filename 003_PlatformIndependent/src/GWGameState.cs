@@ -7,7 +7,6 @@ using System.Globalization;
 using UnityEngine;
 using Facebook.Unity;
 using Newtonsoft.Json;
-using GoWPolls;
 
 public class GWGameState : MonoBehaviour
 {

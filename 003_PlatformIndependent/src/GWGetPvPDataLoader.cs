@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Fabric;
-using Pathfinding.Serialization.JsonFx;
 using Dalnorex;
 using UnityEngine;
 

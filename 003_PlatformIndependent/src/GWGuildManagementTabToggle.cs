@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dalnorex.Core.Social;
 
 /// <summary>
 /// A tab that switches the parent management menu to its assigned ManageType.

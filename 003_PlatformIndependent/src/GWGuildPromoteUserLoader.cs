@@ -1,6 +1,4 @@
 using System.Collections;
-using Fabric;
-using Pathfinding.Serialization.JsonFx;
 using Dalnorex;
 using UnityEngine;
 

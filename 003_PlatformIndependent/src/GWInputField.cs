@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Linq;
-using Dalnorex.NguiExtensions;
-using Dalnorex.Shared.GameWorld;
 using UnityEngine;
 
 public class GWInputField : GWMenuChild {

@@ -1,4 +1,3 @@
-using Dalnorex.NguiExtensions;
 using UnityEngine;
 
 public class GWListDivider : GWMenuChild {

@@ -1,4 +1,3 @@
-using Dalnorex.Helpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

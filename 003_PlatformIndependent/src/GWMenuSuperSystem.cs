@@ -1,4 +1,3 @@
-using Dalnorex.Networking.Client;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Pathfinding.Serialization.JsonFx;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -181,7 +181,7 @@ public class GWPvPRankingTabPanel : GWPvPTabPanel
 			if(selectedButton != null)
 			{
 				shortcutPreviousSelection = selectedButton;
-				Dalnorex.SelectedElement = HeroLeaderboardButton;
+				Menu.SelectedElement = HeroLeaderboardButton;
 				HeroLeaderboardButton.LinkUp = shortcutPreviousSelection;
 			}
 		}

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Jalvanex.Framework.UI;
 
 /// <summary>
 /// Stats tab of the PvP popup; fills labels from the user data each time the tab is activated.

@@ -1,5 +1,4 @@
 using Dalnorex.Core;
-using Dalnorex.Core.Standard;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Dalnorex.Core;
-using Dalnorex.Core.Standard;
 using System.Collections;
 using System.Collections.Generic;
-using InventorySystem;
 
 public class GWShopDataLoader : GWParseLoader<GWShopDataLoader.Data>
 {

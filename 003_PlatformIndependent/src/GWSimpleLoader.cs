@@ -1,6 +1,5 @@
 using System;
 using Dalnorex.Core;
-using Dalnorex.Core.Standard;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Dalnorex.Core;
-using Dalnorex.Core.Standard;
 using System.Collections;
 using System.Collections.Generic;
 

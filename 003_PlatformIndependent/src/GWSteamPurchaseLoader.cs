@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Parse;
 using Port;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Parse;
 using Port;
 using System;
 using System.Collections.Generic;

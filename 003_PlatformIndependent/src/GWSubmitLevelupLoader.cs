@@ -1,5 +1,4 @@
 using System.Collections;
-using Parse;
 using Port;
 using System;
 

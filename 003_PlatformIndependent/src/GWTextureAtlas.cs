@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Port;
-using Core;
 using System.Globalization;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FullSerializer;
 using Dalnorex.Utility;
 using Port;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 
 public class GWUnconsumedPurchasesLoader : GWParseLoader<GWUnconsumedPurchasesLoader.Data>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Facebook.MiniJSON;
 using Dalnorex.Utility;
 using UnityEngine;
 

@@ -4,10 +4,7 @@ using Facebook.Unity;
 
 using PlatformIndependent;
 
-using Dalnorex.ClientServer;
-using Dalnorex.ClientServer.Json;
 using Dalnorex.Utility;
-using Dalnorex.Utility.Network;
 
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using EnvelopKit;
 using Newtonsoft.Json;
 using Dalnorex.Utility;
 using System;

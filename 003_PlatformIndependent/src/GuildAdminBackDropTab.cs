@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Facebook.MiniJSON;
 using System.Linq;
 
 /// <summary>

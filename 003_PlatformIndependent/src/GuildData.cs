@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Port = SmartFox2X.Entities.Data;
 using UnityEngine;
-using Dalnorex.Utility.ObjectModel;
 
 public class GuildStatueData
 {

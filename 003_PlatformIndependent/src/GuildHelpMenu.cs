@@ -1,7 +1,5 @@
-using CielaSpike;
 using System;
 using System.Collections.Generic;
-using Spine;
 
 using UnityEngine;
 

@@ -1,9 +1,5 @@
 using UnityEngine;
 using PlatformIndependent;
-using PlatformIndependent.GameAnalytics;
-using Dalnorex.Core.Social;
-using Dalnorex.Core.Social.Types;
-using Dalnorex.Core.Social.RPC.Classes;
 
 /// <summary>
 /// Shown to players with no guild; it offers joining, or creating a guild for a gold cost.

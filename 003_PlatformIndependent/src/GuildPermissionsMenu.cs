@@ -2,11 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using PlatformIndependent;
-using PlatformIndependent.GameAnalytics;
-using Dalnorex.Core.Social;
-using Dalnorex.Core.Social.Classes;
-using Dalnorex.Core.Social.Types;
-using Dalnorex.Core.Social.RPC.Classes;
 
 /// <summary>
 /// Lists the guild rank titles, highlights the player's own rank, and cycles between the male and

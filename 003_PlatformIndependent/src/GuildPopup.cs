@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using PlatformIndependent;
-using PlatformIndependent.GameAnalytics;
-using Dalnorex.Core.Social;
-using Dalnorex.Core.Social.Types;
-using Dalnorex.Core.Social.RPC.Classes;
 using Dalnorex.Core;
 
 /// <summary>

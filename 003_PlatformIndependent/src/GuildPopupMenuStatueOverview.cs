@@ -165,7 +165,7 @@ public class GuildPopupMenuStatueOverview : GWMenu
         {
             // Fitted only once the texture has loaded, since the callback runs after
             // SetTextureName finishes.
-            MasteryIcon.FitInWidget(filePath, "icon_sm_0" + colorAsInt, GWTextureManager.HorizontalAnchor.Center, GWTextureManager.VerticalAnchor.Center);
+            MasteryIcon.FitInWidget(filePath, "icon_sm_0" + colorAsInt, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
         });
     }
 

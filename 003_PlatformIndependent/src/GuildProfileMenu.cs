@@ -1,5 +1,3 @@
-using FullInspector;
-using I2.Loc;
 using System;
 using System.Collections;
 using System.Collections.Generic;

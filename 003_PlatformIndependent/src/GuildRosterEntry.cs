@@ -209,7 +209,7 @@ public class GuildRosterEntry : GWButtonDraggable
             onDone: delegate () 
             {
                 // Anchored to the bottom so pets stand on the frame's base.
-                PetTexture.FitInWidget(filePath, fileBase, GWTextureManager.HorizontalAnchor.Center, GWTextureManager.VerticalAnchor.Bottom, true);
+                PetTexture.FitInWidget(filePath, fileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, true);
             });
         PetTexture.gameObject.SetActive(true);
         NoPet.gameObject.SetActive(false);

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngineExtensions;
-using Dalnorex.Shared.Data;
 /// <summary>
 /// Task card for the top-tier guild task: progress percentage, the player's guild troop stat
 /// bonuses and two sample troops shown at max level.

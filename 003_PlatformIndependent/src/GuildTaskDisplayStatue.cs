@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngineExtensions;
-using Dalnorex.Shared.Data;
 
 
 /// <summary>

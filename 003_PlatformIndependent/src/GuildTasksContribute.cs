@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Spine;
 
 using UnityEngine;
 
@@ -186,7 +185,7 @@ public class GuildTasksContribute : GWMenu
 		
 		
 		
-		int[] allTroopIDsFromKeys = GWGameState.Inst.GetPossibleTroopsForKeyType(LeaderboardProfile.RewardKeyType.VIPKeys);
+		int[] allTroopIDsFromKeys = GWGameState.Inst.GetPossibleTroopsForKeyType(RewardKeyType.VIPKeys);
 		
 		int[] allTroopsRaritySorted = GWGameState.Inst.GetUniqueRaritySortedTroopList(allTroopIDsFromKeys);
 		
@@ -480,7 +479,7 @@ public class GuildTasksContribute : GWMenu
 			// Reports the total put into the task, made up of earlier progress plus this
 			// contribution.
 			delta.Set("goldCost", Amount+TaskProgress);
-			Dalnorex.Port.GoWUtilities.SendEvent("guildTaskCompleted", delta, false, true, false);
+			Port.GoWUtilities.SendEvent("guildTaskCompleted", delta, false, true, false);
 		}
 		
 		// Waits until the menu has closed before the completion message is shown.

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngineExtensions;
 /// <summary>
 /// One guild war battle slot: rank, points, opponent name and avatar, and a row of loss and win
 /// icons.

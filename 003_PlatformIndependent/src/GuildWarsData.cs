@@ -1,4 +1,3 @@
-using Port = SmartFox2X.Entities.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngineExtensions;
 	
 /// <summary>
 /// Lists guild members' war results grouped by rank, with a divider per rank and keyboard or

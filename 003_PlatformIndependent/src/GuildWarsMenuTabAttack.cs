@@ -253,7 +253,7 @@ public class GuildWarsMenuTabAttack : GuildWarsMenuTab
         if (currentBattle < AttackBattles.Length)
         {
             bool stillHaveTokens = battlesRemaining > 0;
-            Dalnorex.SelectedElement = (stillHaveTokens ? AttackBattles[currentBattle] : null);
+            Menu.SelectedElement = (stillHaveTokens ? AttackBattles[currentBattle] : null);
             battle = AttackBattles[currentBattle];
             // Guarded so repeated refreshes don't add StartGuildBattle more than once.
             if (battle.OnClick.Count == 0)
@@ -267,7 +267,7 @@ public class GuildWarsMenuTabAttack : GuildWarsMenuTab
         }
         else
         {
-            Dalnorex.SelectedElement = null;
+            Menu.SelectedElement = null;
         }
 
         if (gwData.UserGuildWarsTokens <= 0)

@@ -101,7 +101,7 @@ public class GuildWarsMenuTabSchedule : GuildWarsMenuTab
 		// Falls back to the general defense team when no team is stored for this war index.
 		int defenseTeamId = ((GWGameState.Inst.UserData.GuildWarsTeams.Length > warIndex) ? GWGameState.Inst.UserData.GuildWarsTeams[warIndex] : GWGameState.Inst.UserData.DefenseTeam);
 		GuildWarsSetDaysDefenseTeamMenu.InitData data = new GuildWarsSetDaysDefenseTeamMenu.InitData(defenseTeamId, warIndex);
-		Dalnorex.MenuSystem.PushMenu(SetDayDefenseTeamMenuPrefab, null, false, false, data);
+		Menu.MenuSystem.PushMenu(SetDayDefenseTeamMenuPrefab, null, false, false, data);
 	}
 
 	private IEnumerator UpdateTimeToNextStep()

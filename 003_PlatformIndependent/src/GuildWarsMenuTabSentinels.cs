@@ -61,7 +61,7 @@ public class GuildWarsMenuTabSentinels : GuildWarsMenuTab
 		}
 		GWEconomyModel economyModel = GWGameState.Inst.EconomyModel;
 		GuildWarsSentinelData sentinelData = null;
-		GWButton selectedButton = Dalnorex.SelectedElement as GWButton;
+		GWButton selectedButton = Menu.SelectedElement as GWButton;
 		for (int i = 0; i < Sentinels.Length; i++)
 		{
 			// The loop index doubles as the SentinelType value, so the enum order has to match the
@@ -95,7 +95,7 @@ public class GuildWarsMenuTabSentinels : GuildWarsMenuTab
 				}
 			}
 		}
-		Dalnorex.SelectedElement = selectedButton;
+		Menu.SelectedElement = selectedButton;
 		InitialSelection = selectedButton;
 		if (selectedButton != null)
 		{

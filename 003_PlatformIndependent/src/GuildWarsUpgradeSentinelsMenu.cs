@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using PlatformIndependent;
-using PlatformIndependent.GameAnalytics;
-using Dalnorex.Core.Social;
 
 /// <summary>
 /// Menu for buying sentinel levels: the player picks a target level above the current one and pays

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Dalnorex.ContentDataServer.Shared;
 using UnityEngine;
 using UnityEngine.Events;
 

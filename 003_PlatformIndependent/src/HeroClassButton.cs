@@ -1,6 +1,4 @@
 using System.Collections;
-using Dalnorex.NguiExtensions;
-using Dalnorex.Shared.GameWorld;
 using UnityEngine;
 
 public class HeroClassButton : GWButtonDraggable {

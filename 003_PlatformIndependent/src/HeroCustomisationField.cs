@@ -109,9 +109,9 @@ public class HeroCustomisationField : GWMenuChild
 		UpdateCustomisationOption(currentIndex, true);
 
 		// Set the focus to this button when we change someting, only need single click with mouse then
-		if (Dalnorex.SelectedElement != this)
+		if (Menu.SelectedElement != this)
 		{
-			Dalnorex.SelectedElement = this;
+			Menu.SelectedElement = this;
 		}
 	}
 
@@ -135,9 +135,9 @@ public class HeroCustomisationField : GWMenuChild
 		UpdateCustomisationOption(currentIndex, true);
 
 		// Set the focus to this button when we change someting, only need single click with mouse then
-		if (Dalnorex.SelectedElement != this)
+		if (Menu.SelectedElement != this)
 		{
-			Dalnorex.SelectedElement = this;
+			Menu.SelectedElement = this;
 		}
 	}
 	#endregion

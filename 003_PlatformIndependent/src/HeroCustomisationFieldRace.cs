@@ -164,9 +164,9 @@ public class HeroCustomisationFieldRace : HeroCustomisationField
 		UpdateCustomisationOption(currentIndex, true);
 		
 		// Set the focus to this button when we change someting, only need single click with mouse then
-		if (Dalnorex.SelectedElement != this)
+		if (Menu.SelectedElement != this)
 		{
-			Dalnorex.SelectedElement = this;
+			Menu.SelectedElement = this;
 		}
 	}
 	
@@ -187,9 +187,9 @@ public class HeroCustomisationFieldRace : HeroCustomisationField
 		UpdateCustomisationOption(currentIndex, true);
 		
 		// Set the focus to this button when we change someting, only need single click with mouse then
-		if (Dalnorex.SelectedElement != this)
+		if (Menu.SelectedElement != this)
 		{
-			Dalnorex.SelectedElement = this;
+			Menu.SelectedElement = this;
 		}
 	}
 	

@@ -74,15 +74,15 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 		}
 		// Moving down from the list returns to the last bottom button used and makes the bottom
 		// buttons lead back up to the current list item.
-		if (controllerEvent.Button == GameController.Buttons.DPadDown && Dalnorex.SelectedElement is HeroMenuArmourDisplayItem)
+		if (controllerEvent.Button == GameController.Buttons.DPadDown && Menu.SelectedElement is HeroMenuArmourDisplayItem)
 		{
-			SetButtonsLinkUp(Dalnorex.SelectedElement);
-			Dalnorex.SelectedElement = LastBottomButtonSelected;
+			SetButtonsLinkUp(Menu.SelectedElement);
+			Menu.SelectedElement = LastBottomButtonSelected;
 			return true;
 		}
-		if (controllerEvent.Button == GameController.Buttons.DPadUp && !(Dalnorex.SelectedElement is HeroMenuArmourDisplayItem))
+		if (controllerEvent.Button == GameController.Buttons.DPadUp && !(Menu.SelectedElement is HeroMenuArmourDisplayItem))
 		{
-			LastBottomButtonSelected = Dalnorex.SelectedElement;
+			LastBottomButtonSelected = Menu.SelectedElement;
 		}
 		return base.OnControllerEvent(controllerEvent);
 	}
@@ -164,7 +164,7 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 		}
 		else
 		{
-			ChangeNameButton.SetCurrency(new RewardCost(RewardType.Gems, RenameHeroGemCost), true);
+			ChangeNameButton.SetCurrency(new GWButtonCurrency.RewardCost(RewardType.Gems, RenameHeroGemCost), true);
 			ChangeNameFreeMsg.enabled = false;
 		}
 	}

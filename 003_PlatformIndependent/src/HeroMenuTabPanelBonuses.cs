@@ -197,7 +197,7 @@ public class HeroMenuTabPanelBonuses : GWHeroMenuTabPanel
         // The scroll jumps straight to the entry instead of animating. DragInstantly is reset
         // afterwards so that normal scrolling animates again.
         ButtonScrollingList.DragInstantly = true;
-        Dalnorex.SelectedElement = ButtonScrollingList.GetEntry(lastSelected);
+        Menu.SelectedElement = ButtonScrollingList.GetEntry(lastSelected);
         RefreshCollectionList(lastSelected);
         ButtonScrollingList.DragInstantly = false;
     }

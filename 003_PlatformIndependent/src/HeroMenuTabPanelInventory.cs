@@ -60,7 +60,7 @@ public class HeroMenuTabPanelInventory : GWHeroMenuTabPanel
         // Scroll to the last selected entry
         int lastSelected = GetLastCollectionSelectedIndex();
         ButtonScrollingList.DragInstantly = true;
-        Dalnorex.SelectedElement = ButtonScrollingList.GetEntry(lastSelected);
+        Menu.SelectedElement = ButtonScrollingList.GetEntry(lastSelected);
         RefreshCollectionList(lastSelected);
         ButtonScrollingList.DragInstantly = false;
     }

@@ -1,4 +1,3 @@
-using GW;
 using UnityEngine;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dalnorex.Localisation;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -366,7 +366,7 @@ public class KingdomMenu : GWTabPanelMenu
     {
         //portrait
         Lore.KingdomIcon.SetTextureName(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, false, true, new Rect(), ()=>{
-            Lore.KingdomIcon.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, GWTextureManager.UITextureExtensions.HorizontalAnchor.Center, GWTextureManager.UITextureExtensions.VerticalAnchor.Center, false);
+            Lore.KingdomIcon.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, false);
         });
 
         //Lore
@@ -483,7 +483,7 @@ public class KingdomMenu : GWTabPanelMenu
         var mainModule = KingdomIconParticles.main;
         mainModule.startColor = kingdomColor;
         KingdomStarIcon.SetTextureName(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, false, true, new Rect(), ()=>{
-            KingdomStarIcon.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, GWTextureManager.UITextureExtensions.HorizontalAnchor.Center, GWTextureManager.UITextureExtensions.VerticalAnchor.Center, false);
+            KingdomStarIcon.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, Kingdom.MapIndex), Kingdom.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, false);
         });
         KingdomStarGroup.SetActive(true);
         KingdomStarGroup.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);

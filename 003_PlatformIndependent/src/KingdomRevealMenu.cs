@@ -178,7 +178,7 @@ public class KingdomRevealMenu : GWMenu
                 new Rect(),
                 () =>
                 {
-                    this.IconReveal.Troop.FitInWidget(filePath, imageName, UITextureExtensions.HorizontalAnchor.Left, UITextureExtensions.VerticalAnchor.Bottom, true);
+                    this.IconReveal.Troop.FitInWidget(filePath, imageName, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, true);
                 },
                 false
             )
@@ -196,7 +196,7 @@ public class KingdomRevealMenu : GWMenu
                 new Rect(),
                 () =>
                 {
-                    this.BannerReveal.Banner.FitInWidget(bannersFilePath, this.UnlockedKingdomData.FileBase, UITextureExtensions.HorizontalAnchor.Center, UITextureExtensions.VerticalAnchor.Center, true);
+                    this.BannerReveal.Banner.FitInWidget(bannersFilePath, this.UnlockedKingdomData.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, true);
                 },
                 true
             )

@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using GameWizard.I18n;
-using ControlScheme;
 
 /// <summary>
 /// Compact chat overlay driven by ChatMenu: it owns window move/resize, preset sizes, the

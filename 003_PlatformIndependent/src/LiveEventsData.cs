@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dalnorex.Ancora;
 using UnityEngine;
 
 /// <summary>

@@ -195,7 +195,7 @@ public class LiveEventsRewardsDisplay : GWButtonDraggable
 		if (eventType == LiveEventsData.EventType.PetRescue)
 		{
 			TroopImage.gameObject.SetActive(true);
-			TroopImage.SetTextureName(HelperFunctions.GetPetFilePath(false), "icon_rescue", false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetPetFilePath(false), "icon_rescue", GWTextureManager.HorizontalAnchor.Left, GWTextureManager.VerticalAnchor.Bottom, false); }, true);
+			TroopImage.SetTextureName(HelperFunctions.GetPetFilePath(false), "icon_rescue", false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetPetFilePath(false), "icon_rescue", GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, false); }, true);
 		}
 		else if(eventType == LiveEventsData.EventType.Delve)
 		{
@@ -214,14 +214,14 @@ public class LiveEventsRewardsDisplay : GWButtonDraggable
 				bundleLink.FileBase = kingdom.FileBase;
 			}
 			TroopImage.ClearAnchors();
-			TroopImage.SetTextureName(bundleLink.FileName, bundleLink.FileBase, false, true, default(Rect), () => { TroopImage.FitInWidget(bundleLink.FileName, bundleLink.FileBase, GWTextureManager.HorizontalAnchor.Right, GWTextureManager.VerticalAnchor.Bottom, true); }, true);
+			TroopImage.SetTextureName(bundleLink.FileName, bundleLink.FileBase, false, true, default(Rect), () => { TroopImage.FitInWidget(bundleLink.FileName, bundleLink.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Right, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, true); }, true);
 		}
 		else if(displayTroop != null && eventType != LiveEventsData.EventType.Class)
 		{
 			TroopImage.gameObject.SetActive(true);
 
 			string troopFileBase = displayTroop.FileBase;
-			TroopImage.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, GWTextureManager.HorizontalAnchor.Left, GWTextureManager.VerticalAnchor.Bottom, true); }, true);
+			TroopImage.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, false, false, default(Rect), () => { TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, true); }, true);
 		}
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using FullSerializer;
 
 /// <summary>
 /// A mail object representing a mail item sent to a hero or group.

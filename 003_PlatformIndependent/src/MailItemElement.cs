@@ -1,5 +1,3 @@
-using Dalnorex.NguiExtensions;
-using Dalnorex.Shared.GameWorld;
 
 public class MailItemElement : GWButtonDraggable {
 	public ButtonHighlight Hightlight;

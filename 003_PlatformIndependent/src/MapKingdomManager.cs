@@ -358,7 +358,7 @@ public class MapKingdomManager
         MapKingdom mapKindom = FindMapKingdom(kingdomId);
         if (mapKindom != null) {
             // Locked kingdoms are not selected; the camera moves to them instead.
-            if (mapKindom.KingdomProgress.KingdomStatus != KingdomStatusId.Locked) {
+            if (mapKindom.KingdomProgress.KingdomStatus != KingdomStatus.Locked) {
                 SetSelectedKingdom(mapKindom, moveInstantly, checkInView);
             }
             else {

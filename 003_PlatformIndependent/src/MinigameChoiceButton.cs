@@ -73,7 +73,7 @@ public class MinigameChoiceButton : BaseChoiceButton
         // this closure, so each InitAsync call starts with a fresh one.
         EventDelegate.Set(ButtonCurrency.OnClick, delegate
         {
-            Dalnorex.CloseMenu();
+            Menu.CloseMenu();
             if (clicked) { return; }
 
             if (choiceButtonInfo.OnClickCallback != null)

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Pathfinding;
 
 /// <summary>
 /// News entry; the kind comes from NewsTypeString, and its art uses the left troop.

@@ -364,8 +364,8 @@ public class PetCard : GWButtonDraggable
 		
 		// The click is routed through Menu as a South button press, the same path as a controller
 		// confirm.
-		Dalnorex.SelectedElement = this;
-		Dalnorex.OnControllerEvent(new ControllerEvent(GameController.Buttons.South));
+		Menu.SelectedElement = this;
+		Menu.OnControllerEvent(new ControllerEvent(GameController.Buttons.South));
 	}
 
 	public void ReturnCard()

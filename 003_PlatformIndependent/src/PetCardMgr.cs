@@ -1,4 +1,5 @@
 using UnityEngine;
+using Dalnorex;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Dalnorex;
 
 /// <summary>
 /// Full companion card showing art, names, realm, type, level, quantity and upgrade hints.

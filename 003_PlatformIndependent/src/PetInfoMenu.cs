@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ModalMenus;
 
 /// <summary>
 /// Pet detail screen showing pet, bonus and unlock cards, where the focused card is moved to the

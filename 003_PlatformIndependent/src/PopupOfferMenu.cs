@@ -1,7 +1,6 @@
 #region Using Statements
 using System.Collections;
 using System.Collections.Generic;
-using Boomlagoon.JSON;
 using UnityEngine;
 #endregion
 

@@ -1,27 +1,15 @@
-using MiniJSON;
 using Newtonsoft.Json;
-using ModalDialog = Port.GoWUtilities.ModalDialog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
 
-using MyBase;
-using MyBase.Extensions.Collections;
 
-using Dalnorex.Commerce;
 using Dalnorex.Core;
-using Dalnorex.Requests;
-using Dalnorex.Requests.Implementations;
-using Dalnorex.UI.Menus;
 using Dalnorex.Utility;
 
-using Port.AssetPipeline;
-using Port.MessageDialog;
-using Port.Networking;
 
-using Port.GWGlobal;
 
 using Diag = System.Diagnostics;
 
@@ -98,7 +86,7 @@ public class ProfileMenu : GWTabPanelMenu
 
 	public UILabel			PlayerLevel;
 	public int				PvPWinsBeforeWinStreakDescription = 1;
-	public Color			CountsColour = Color.yellow;
+	public UnityEngine.Color			CountsColour = UnityEngine.Color.yellow;
 	public float			AvatarScale = 2.5f;
 
 	private Avatar			avatar;

@@ -40,7 +40,7 @@ public abstract class ProfileMenuTab : GWTabPanel
     public override void Activate()
     {
         // Re-activation restores whatever the menu last had selected.
-        InitialSelection = Dalnorex.SelectedElement;
+        InitialSelection = Menu.SelectedElement;
         base.Activate();
     }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utility;
 
 public class ProfileMenuTabUnderworld : ProfileMenuTab
 {

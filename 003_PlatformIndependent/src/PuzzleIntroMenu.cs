@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Port;
-using I2.Loc;
 
 public class PuzzleIntroMenu : GWMenu, TeamListParent
 {

@@ -2,14 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using System;
-using Dalnorex.Tween;
 using Newtonsoft.Json.Linq;
-using Core;
-using Dalnorex.ManagedTween;
-using Dalnorex.ManagedTween.Easing;
-using DG.Tweening.Core;
 
 public partial class PuzzleUI : GWMenu {
     public enum UIBehaviors
@@ -30,9 +24,6 @@ public partial class PuzzleUI : GWMenu {
             SelfInitialise = selfInitialise;
         }
     }
-
-    private GWUserData UserData { get { return GWPlayer.Inst.user; } }
-    private GWEconomyModel Economy { get {return GWPlayer.Inst.Economy;} }
 
     public void UpdateGemSprites()
     {

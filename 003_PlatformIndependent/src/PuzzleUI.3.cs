@@ -339,20 +339,11 @@ public partial class PuzzleUI : GWMenu
         for (int i = 0; i < MoveDirectionsArray.Length; i++)
         {
             // The loop casts the index to MoveDirections, so MoveDirectionsArray must list its
-            // offsets in the order Left, Right, Up, Down.
+            // offsets in the order Up, Right, Down, Left.
             CheckMatchFromPosition(ref matches, ref pThis, ref gridX, ref gridY, (MoveDirections)i);
         }
 
         return matches;
-    }
-
-    // move direction enums must always be in this order
-    private enum MoveDirections : int
-    {
-        Left = 0,
-        Right = 1,
-        Up = 2,
-        Down = 3
     }
 
         private void CheckMatchFromPosition(ref List<MatchData> matches, ref PuzzleGem thisGem, ref int gridX, ref int gridY, MoveDirections moveDirection)

@@ -85,6 +85,8 @@ public partial class PuzzleUI : GWMenu
 
 	public const int GridWidth = 8;
 	public const int GridHeight = 8;
+	// The board is square; the cursor wrap-around in the controller code uses this one size.
+	public const int GRID_SIZE = 8;
 	public const int MaxTroops = 4;
 	public const int FirstTutorialSeed = 6173;
 	public const int SecondTutorialSeed = 7254;
@@ -250,8 +252,6 @@ public partial class PuzzleUI : GWMenu
 
 	public event RoundResultsOpened OnRoundResultsOpened = delegate { };
 
-	public static UIBehaviors UIBehavior;
-
 	private const float NORMAL_ANIMATION_SPEED = 1f;
 	private bool blockAnimationSpeedChange;
 	private float[] animationSpeedArray;
@@ -376,18 +376,6 @@ public partial class PuzzleUI : GWMenu
 		new Point[] { new Point(-1,-2), new Point(-1,-1), new Point(-1,1) }
 	};
 
-	public static readonly Point[] MoveDirectionsArray = new Point[]
-	{
-		new Point(-1, 0),
-		new Point(1, 0),
-		new Point(0, -1),
-		new Point(0, 1),
-		new Point(1, -1),
-		new Point(-1, -1),
-		new Point(1, 1),
-		new Point(-1, 1)
-	};
-
 	public RNGTest.RNGoddess RNG
 	{
 		get;
@@ -397,9 +385,6 @@ public partial class PuzzleUI : GWMenu
 	public int UIDepthNormal;
 	public int UIDepthForSelection;
 	public int UIDepthGemNormal;
-
-	private static GemWeightDataSet FallbackPuzzleGemWeights;
-	private static GemWeightDataSet FallbackLootGemWeights;
 
 	private void Start()
 	{
@@ -466,7 +451,7 @@ public partial class PuzzleUI : GWMenu
 			}
 			else if (IsLiveEvent)
 			{
-				LiveEventData eventData = GWGameState.Inst.GetLiveEventDataFromId(GWGameState.Inst.LiveEventId);
+				LiveEventsData eventData = GWGameState.Inst.GetLiveEventDataFromId(GWGameState.Inst.LiveEventId);
 				if (eventData != null)
 					KingdomBackdropSetter.Mode = SetKingdomBackdrop.GetLiveEventsBackgroundMode(eventData.Type);
 				else

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using Gamers.Text;
-using DarkTonic.MasterAudio;
-using GameDB;
 
 public class PvPRankMenu : GWMenu
 {

@@ -1,5 +1,5 @@
 using PlatformIndependent;
-using PuzzleTroop;
+using static PuzzleTroop;
 
 using System;
 using System.Collections.Generic;

@@ -423,8 +423,8 @@ public class RoomCard : GWButtonDraggable
             return;
         }
 
-        Dalnorex.SelectedElement = this;
-        Dalnorex.OnControllerEvent(new ControllerEvent(GameController.Buttons.South));
+        Menu.SelectedElement = this;
+        Menu.OnControllerEvent(new ControllerEvent(GameController.Buttons.South));
     }
 
     public void ReturnCard()

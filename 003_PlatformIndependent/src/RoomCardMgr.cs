@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Dalnorex;
 
 /// <summary>
 /// Singleton that keeps one pool per card style and creates new cards when a pool is empty.

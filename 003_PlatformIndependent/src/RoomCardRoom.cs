@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using GameWorks.Util;
-using GameWorks.Meta;
-using GameWorks.Meta.Serial;
-using GameWorks.UserData.State;
 
 using UnityEngine;
+using Dalnorex;
 
 /// <summary>
 /// Room card that shows name, rarity, level, owned count, treasure rewards and an upgrade or ascend

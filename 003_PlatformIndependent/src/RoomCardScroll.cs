@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameWorks.UserData.State;
-using GameWorks.Meta.Serial;
 using System;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using UnityEngine;
-using HanSolo.SplineMovement;
-using Dalnorex.Audio;
-using Dalnorex.CharacterBuilder;
 using Dalnorex.Utility;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Util;
 
 /// <summary>
 /// Picks the menu backdrop each frame: a fixed special scene for most modes, otherwise the backdrop

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Dalnorex.Localisation;
 using UnityEngine;
 
 /// <summary>
@@ -195,7 +194,7 @@ public class SettingsMenu : GWTabPanelMenu
 
         // Indexing TabButtons by the TabType value assumes the buttons are laid out in the same
         // order as the enum.
-        TabButton tabButton = this.TabButtons[(int)TabType.Alert];
+        GWTabToggle tabButton = this.TabButtons[(int)TabType.Alert];
 
         if (!GWGameState.Inst.Features.NotificationsEnabled || ShowLimitedOptions)
         {

@@ -1,5 +1,4 @@
 using System.Collections;
-using Dalnorex.Localisation;
 using PlatformIndependent;
 using UnityEngine;
 
@@ -170,11 +169,11 @@ public class SettingsMenuAccountTab : SettingsMenuTab
             if (userMgr.LoggedIn)
             {
                 // Runs on this tab's component, so the coroutine stops if the tab is disabled.
-                Dalnorex.DoWithLoadingScreen(StartCoroutine(LogOutUserAsync(userMgr)));
+                Menu.DoWithLoadingScreen(StartCoroutine(LogOutUserAsync(userMgr)));
             }
             else
             {
-                Dalnorex.DoWithLoadingScreen(StartCoroutine(LoginUserAsync(userMgr)));
+                Menu.DoWithLoadingScreen(StartCoroutine(LoginUserAsync(userMgr)));
             }
         }
     }

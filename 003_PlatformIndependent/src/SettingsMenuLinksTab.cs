@@ -40,11 +40,11 @@ public class SettingsMenuLinksTab : SettingsMenuTab
 		if (InitialisedCommunityLinks)
 			return;
 
-		Dalnorex.Features features = GWGameState.Inst.Features;
+		Features features = GWGameState.Inst.Features;
 		if (features == null)
 			return;
 
-		Dalnorex.CommunityLink[] links = features.Community_Links;
+		CommunityLink[] links = features.Community_Links;
 		if (links == null)
 			return;
 
@@ -58,7 +58,7 @@ public class SettingsMenuLinksTab : SettingsMenuTab
 
 		for (int index = 0; index < links.Length; index++)
 		{
-			Dalnorex.CommunityLink link = links[index];
+			CommunityLink link = links[index];
 			// A link with no name or an empty URL gets no button.
 			if (link == null || link.Name == null || string.IsNullOrEmpty(link.Link))
 				continue;

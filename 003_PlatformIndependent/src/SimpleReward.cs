@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using ModCore;
-using ModCore.Levels;
 
 /// <summary>
 /// Reward entry deserialized from game data; Type is a lowercase key string and Data selects the

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Dalnorex.Duels;
 
 public class SmallRewardEntry : MonoBehaviour 
 {

@@ -182,7 +182,7 @@ public abstract class SocialItemDisplay : GWButtonDraggable
 					CloseChatMenu();
 					GWMenuSuperSystem.Inst.LaunchStore(GWShopData.Tabs.Gems);
 				}
-			}, null, null, Dalnorex.MenuSystem);
+			}, null, null, Menu.MenuSystem);
 		}
 		else
 		{
@@ -195,7 +195,7 @@ public abstract class SocialItemDisplay : GWButtonDraggable
 				{
 					GWGameState.Inst.StartCoroutine(PurchaseSocialItem());
 				}
-			}, null, null, Dalnorex.MenuSystem);
+			}, null, null, Menu.MenuSystem);
 		}
 
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Game;
 
 /// <summary>
 /// List entry that shows one team, one troop or one weapon; which one is decided by which of

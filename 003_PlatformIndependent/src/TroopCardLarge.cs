@@ -1,7 +1,7 @@
-using SwrveUnity.Helpers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Dalnorex;
 
 /// <summary>
 /// Large card shown in collection and team screens; adds owned quantity, an unowned overlay and

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Dalnorex;
 
 /// <summary>
 /// Singleton that keeps pools of card objects, one stack for each card style.

@@ -1,12 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using PuzzleSpace;
 
 using UnityEngine;
 
-using GoW.Core.Localization;
-using GoWServer;
 
 public class TroopCardPuzzle : TroopCard
 {
@@ -1397,7 +1394,7 @@ public class TroopCardPuzzle : TroopCard
     {
         // With a controller, troops are chosen some other way, so mouse or touch clicks are
         // ignored. Clicks are also ignored while a menu is blocking input.
-        if (UICamera.currentScheme == UICamera.ControlScheme.Controller || Dalnorex.InputBlocked)
+        if (UICamera.currentScheme == UICamera.ControlScheme.Controller || Menu.InputBlocked)
         {
             return;
         }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Dalnorex.Onboarding;
 
 	public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 	{

@@ -3,11 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Dalnorex;
-using Dalnorex.HelperSystems;
-using Dalnorex.TutorialFramework;
 using Dalnorex.Utility;
-using Dalnorex.Utility.AssetManagement;
-using Dalnorex.Weapons;
 using UnityEngine;
 
 public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
@@ -467,7 +463,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                 if (!tutorialCard.Selected)
                 {
                     tutorialCard.Select();
-                    TroopData troopData = ((TroopCard)tutorialCard).TroopData;
+                    TroopShim troopData = ((TroopCard)tutorialCard).TroopData;
                     TrainingMenu.SelectTroopForTraining(troopData, true);
                 }
 

@@ -845,7 +845,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
     private bool IsUIModeDisabled(UIModes uiMode)
     {
-        TabData tabData = TabButtons[(int)uiMode];
+        GWTabToggle tabData = TabButtons[(int)uiMode];
         return tabData.Disabled;
     }
 

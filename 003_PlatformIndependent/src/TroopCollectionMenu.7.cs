@@ -1,24 +1,15 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GiantCollider;
-using Pathfinding.RVO;
-using Pathfinding.Voxels;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Cryptography;
-using DG.Tweening;
-using GiantCollider2;
-using Boomlagoon.JSON;
 using GooglePlayGames;
 using Facebook.Unity;
-using Pathfinding;
-using SmartFox2X.Entities.Data;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
 using UnityEngine.iOSNative.InAppWarCay;
-using Pathfinding.Util;
 using UnityEngine.Purchasing;
 
 

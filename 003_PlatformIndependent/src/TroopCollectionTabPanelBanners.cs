@@ -2,24 +2,15 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GiantCollider;
-using Pathfinding.RVO;
-using Pathfinding.Voxels;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Cryptography;
-using DG.Tweening;
-using GiantCollider2;
-using Boomlagoon.JSON;
 using GooglePlayGames;
 using Facebook.Unity;
-using Pathfinding;
-using SmartFox2X.Entities.Data;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
 using UnityEngine.iOSNative.InAppWarCay;
-using Pathfinding.Util;
 using UnityEngine.Purchasing;
 
 
@@ -109,13 +100,13 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 		// Set initially selected object
 		if (InitialSelection != null && InitialSelection.gameObject.activeSelf)
 		{
-			Dalnorex.SelectedElement = InitialSelection;
+			Menu.SelectedElement = InitialSelection;
 
-			if (Dalnorex.SelectedElement != null)
+			if (Menu.SelectedElement != null)
 			{
 				// The banner is shown as selected only when the team list does not have focus, so
 				// two things never show selection at once.
-				Dalnorex.SelectedElement.Selected = !CollectionMenuParent.TeamList.HasFocus;
+				Menu.SelectedElement.Selected = !CollectionMenuParent.TeamList.HasFocus;
 			}
 		}
 	}
@@ -131,7 +122,7 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 		{
 			if (controllerEvent.Button == GameController.Buttons.DPadUp ||
 				controllerEvent.Button == GameController.Buttons.DPadDown ||
-				(controllerEvent.Button == GameController.Buttons.DPadLeft && Dalnorex.SelectedElement == BannerList.ListEntries[BannerList.FindFirstActiveEntryIndex(0, false)]))
+				(controllerEvent.Button == GameController.Buttons.DPadLeft && Menu.SelectedElement == BannerList.ListEntries[BannerList.FindFirstActiveEntryIndex(0, false)]))
 			{
 				CollectionMenuParent.SelectTeamList();
 				return true;
@@ -394,10 +385,10 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 			//Pick the active
 			if (ParentTabPanelMenu.ActiveTabIndex == TabIndex)
 			{
-				Dalnorex.SelectedElement = BannerEntries[firstActiveE];
-				if (Dalnorex.SelectedElement != null)
+				Menu.SelectedElement = BannerEntries[firstActiveE];
+				if (Menu.SelectedElement != null)
 				{
-					Dalnorex.SelectedElement.Selected = !CollectionMenuParent.TeamList.HasFocus;
+					Menu.SelectedElement.Selected = !CollectionMenuParent.TeamList.HasFocus;
 				}
 			}
 
@@ -451,7 +442,7 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 				BannerList.SetShownEntryIndex(shownBannerIndex);
 				BannerList.ShowEntry(shownBannerIndex);
 
-				Dalnorex.SelectedElement = BannerEntries[SelectedBannerIndex];
+				Menu.SelectedElement = BannerEntries[SelectedBannerIndex];
 				CollectionMenuParent.TeamList.OnLostFocus();
 			}
 			else
@@ -465,7 +456,7 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 					BannerList.SetShownEntryIndex(shownBannerIndex);
 					BannerList.ShowEntry(shownBannerIndex);
 
-					Dalnorex.SelectedElement = BannerEntries[SelectedBannerIndex];
+					Menu.SelectedElement = BannerEntries[SelectedBannerIndex];
 					CollectionMenuParent.TeamList.OnLostFocus();
 				}
 			}

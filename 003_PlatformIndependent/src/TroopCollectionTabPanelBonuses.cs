@@ -2,24 +2,15 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GiantCollider;
-using Pathfinding.RVO;
-using Pathfinding.Voxels;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Cryptography;
-using DG.Tweening;
-using GiantCollider2;
-using Boomlagoon.JSON;
 using GooglePlayGames;
 using Facebook.Unity;
-using Pathfinding;
-using SmartFox2X.Entities.Data;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
 using UnityEngine.iOSNative.InAppWarCay;
-using Pathfinding.Util;
 using UnityEngine.Purchasing;
 
 
@@ -66,7 +57,7 @@ public class TroopCollectionTabPanelBonuses : TroopCollectionTabPanel
 		{
 			if (controllerEvent.Button == GameController.Buttons.DPadUp ||
 				controllerEvent.Button == GameController.Buttons.DPadDown ||
-				(controllerEvent.Button == GameController.Buttons.DPadLeft && Dalnorex.SelectedElement == BonusesEntries[0]))
+				(controllerEvent.Button == GameController.Buttons.DPadLeft && Menu.SelectedElement == BonusesEntries[0]))
 			{
 				CollectionMenuParent.SelectTeamList();
 				return true;
@@ -159,7 +150,7 @@ public class TroopCollectionTabPanelBonuses : TroopCollectionTabPanel
 			InitialSelection = null;
 		}
 
-		Dalnorex.SelectedElement = InitialSelection;
+		Menu.SelectedElement = InitialSelection;
 	}
 
 	void ClearBonusesObjects()

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using KingdomsOfGold;
-using ZENLATOR.Core.Visuals.Updaters;
 using UnityEngine;
 
 /// <summary>

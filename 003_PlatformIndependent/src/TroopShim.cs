@@ -135,7 +135,7 @@ public class TroopShim
     public string Description { get { return Progress != null ? Progress.Description() : Troop != null ? Troop.Description : string.Empty; } }
     public string ReferenceName { get { return Troop != null ? Troop.ReferenceName : string.Empty; } }
 
-    public int GetRarityIndex() { return Troop != null ? Troop.GetRarityIndex() : (int)Rarity.Common; }
+    public int GetRarityIndex() { return Troop != null ? Troop.GetRarityIndex() : (int)TroopRarity.Common; }
 
     public int CurrentRarity
     {

@@ -4,7 +4,6 @@ using System;
 
 using UnityEngine;
 
-using Game.Data;
 
 /// <summary>
 /// Defines a Tutorial Menu

@@ -1,10 +1,8 @@
 using Dalnorex.Utility;
-using Dalnorex.Utility.HelperExtensions;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Port;
+using Port;
 using System.Collections.Generic;
-using GW.RewardTypeHelpers.Logic;
 
 /// <summary>
 /// List entry for one unlocked reward, filled either from an UnlockData or from a SimpleReward;
@@ -677,9 +675,9 @@ public class UnlocksListEntry : GWButtonDraggable
 
     public void OnSelection()
     {
-        if (Dalnorex.SelectedElement != this)
+        if (Menu.SelectedElement != this)
         {
-            Dalnorex.SelectedElement = this;
+            Menu.SelectedElement = this;
         }
 
         if (this.Data != null)

@@ -1,6 +1,5 @@
 using System.Collections;
 using Port;
-using GW;
 using UnityEngine;
 
 /// <summary>

@@ -7,6 +7,8 @@ using System.Collections;
 /// </summary>
 public class UpgradeMenuTabPanel : GWTabPanel
 {
+    protected const string BACKGROUND_FILE_BASE = "AlchemyLab";
+
     protected bool _IsActive = false;
 
     public UpgradeMenu.TabTypes TabType;

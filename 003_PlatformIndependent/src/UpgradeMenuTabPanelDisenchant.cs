@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using GW;
 using Port;
 using UnityEngine;
 
@@ -132,7 +131,7 @@ public class UpgradeMenuTabPanelDisenchant : UpgradeMenuTabPanel
 		if (DisenchantMaxButton.Button.Disabled)
 		{
 			DisenchantMaxButton.Subtitle.TextId(
-				Troop.CurrentRarity < (int)HelperExtensions.TroopRarity.Mythic ?
+				Troop.CurrentRarity < (int)TroopRarity.Mythic ?
 					"[DISENCHANT_NOT_ENOUGH_COPIES_TO_MYTHIC_YET]" : "[DISENCHANT_MAX_NOT_ENOUGH_COPIES]"
 			);
 		}
@@ -143,7 +142,7 @@ public class UpgradeMenuTabPanelDisenchant : UpgradeMenuTabPanel
 
 		// The warning shows while the troop is below mythic, since selling then may use copies
 		// needed to upgrade it.
-		DisenchantRarityWarning.SetActive(Troop.CurrentRarity < (int)HelperExtensions.TroopRarity.Mythic);
+		DisenchantRarityWarning.SetActive(Troop.CurrentRarity < (int)TroopRarity.Mythic);
 	}
 	
 	public override bool OnControllerEvent(ControllerEvent controllerEvent)

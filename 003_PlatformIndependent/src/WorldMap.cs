@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Port;
-using Dalnorex.Purchasing;
 using Dalnorex.Utility;
 using UnityEngine;
 

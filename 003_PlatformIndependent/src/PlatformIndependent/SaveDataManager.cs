@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DalnorexManager;
 
 namespace PlatformIndependent
 {
@@ -81,7 +80,7 @@ namespace PlatformIndependent
             yield return endOfFrameCoroutine;
 
             var saveToCloud = shouldSaveToCloud;
-            SetInt(TimestampKey, DalnorexManager.PlatformHelperFunctions.GetCurrentEpochTime(), true);
+            SetInt(TimestampKey, PlatformHelperFunctions.GetCurrentEpochTime(), true);
             SaveToDiskCoroutine = null;
             shouldSaveToCloud = false;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using SevenZip.Compression.LZMA;
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -53,7 +52,7 @@ namespace PlatformIndependent
 
         public virtual bool DoesAssetExist(string fileName)
         {
-            return Dalnorex.Utility.FileSystem.Exists(DATA_PATH + fileName);
+            return FileSystem.Exists(DATA_PATH + fileName);
         }
 
         public virtual string GetAssetHash(string fileName)
@@ -69,7 +68,7 @@ namespace PlatformIndependent
             {
                 using (MD5 md5 = MD5.Create())
                 {
-                    using (Stream stream = Dalnorex.Utility.FileSystem.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (Stream stream = FileSystem.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         sb = System.BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
                     }
@@ -87,7 +86,7 @@ namespace PlatformIndependent
         {
             if (DoesAssetExist(fileName))
             {
-                Dalnorex.Utility.FileSystem.Delete(DATA_PATH + fileName);
+                FileSystem.Delete(DATA_PATH + fileName);
             }
         }
 
@@ -96,7 +95,7 @@ namespace PlatformIndependent
             data = null;
             if (DoesAssetExist(fileName))
             {
-                data = Dalnorex.Utility.FileSystem.ReadAllText(DATA_PATH + fileName);
+                data = FileSystem.ReadAllText(DATA_PATH + fileName);
             }
         }
         protected virtual void LoadAsset(string fileName, out byte[] data)
@@ -104,17 +103,17 @@ namespace PlatformIndependent
             data = null;
             if (DoesAssetExist(fileName))
             {
-                data = Dalnorex.Utility.FileSystem.ReadAllBytes(DATA_PATH + fileName);
+                data = FileSystem.ReadAllBytes(DATA_PATH + fileName);
             }
         }
 
         protected virtual void SaveAsset(string fileName, string assetToSave)
         {
-            Dalnorex.Utility.FileSystem.WriteAllText(DATA_PATH + fileName, assetToSave);
+            FileSystem.WriteAllText(DATA_PATH + fileName, assetToSave);
         }
         protected virtual void SaveAsset(string fileName, byte[] assetBytes)
         {
-            Dalnorex.Utility.FileSystem.WriteAllBytes(DATA_PATH + fileName, assetBytes);
+            FileSystem.WriteAllBytes(DATA_PATH + fileName, assetBytes);
         }
 
         public virtual bool Load<T>(string fileName, out T data)
