@@ -5,6 +5,16 @@ using UnityEngine;
 
 public class AudioManager : Singleton<AudioManager> 
 {
+	/// <summary>
+	/// Which volume setting a clip plays at.
+	/// </summary>
+	public enum AudioType
+	{
+		SFX,
+		AMBIENT,
+		MUSIC,
+	}
+
 	List<AudioSource> audioSources;
 	public float MusicVolume = 1;
 	public float SFXVolume = 1;

@@ -529,7 +529,7 @@ public class DelveMap : MonoBehaviour
 
             if (delveKingdomProgress != null)
             {
-                PlatformIndependent.AchievementManager.UpdateAchievementStatic(StaticAchievement.ID.DelvesCompleted, delveKingdomProgress.CurrentDelveLevelNoDeaths);
+                PlatformIndependent.AchievementManager.UpdateAchievementStatic(50, delveKingdomProgress.CurrentDelveLevelNoDeaths);
 
                 GWTrophyMgr.Inst.AwardTrophyChecked("Die Another Day", delveKingdomProgress.CurrentDelveLevelNoDeaths >= GWGameState.Inst.Features.DelveStartLevel);
 

@@ -219,7 +219,7 @@ public class DetailedChatMenuTabPanelSettings : DetailedChatMenuTabPanel
 
 	public override void OnChatChannelChanged(NewChat.ChatType chatType, string roomId)
 	{
-		if (chatType == NewChat.ChatType.GlobalChat)
+		if (chatType == NewChat.ChatType.Global)
 		{
 			ChangeChannelBtn.Label.TextId(roomId);
 		}

@@ -216,7 +216,7 @@ public class DropDownOptionsMenu : GWMenu
         DropDownMenuBackground.cachedTransform.localPosition = startPos;
         var endPosVector = startPos;
         endPosVector.y = endPos;
-        yield return HelperFunctions.MoveToTransform(DropDownMenuBackground.cachedTransform, endPosVector, Duration, easing: iTween.EaseType.easeInCubic);
+        yield return HelperFunctions.MoveToTransform(DropDownMenuBackground.cachedTransform, endPosVector, Duration, easetype: iTween.EaseType.easeInCubic);
         if (closeOnFinish)
         {
             // Calls the base close directly because this class's CloseMenu would only start

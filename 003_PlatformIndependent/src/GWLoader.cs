@@ -48,7 +48,13 @@ public abstract class GWLoader : MonoBehaviour
 	public virtual Coroutine Load()
 	{
 		Loading = true;
-		return StartCoroutine(LoadWhenFree());
+		Coroutine load = StartCoroutine(LoadWhenFree());
+		if (load == null)
+		{
+			// The loader's object is inactive, so nothing was started.
+			Loading = false;
+		}
+		return load;
 	}
 
 	private IEnumerator LoadWhenFree()

@@ -83,7 +83,7 @@ public class GWLoginLoader : GWParseLoader<GWLoginLoader.Data>
 		// A zero or negative timeout from the server leaves the current request timeout untouched.
 		if (loadResult.result.pFeatures.Parse_Timeout > 0)
 		{
-			URLRequestManager.DURATION_BEFORE_TIMEOUT = (double)loadResult.result.pFeatures.Parse_Timeout;
+			URLRequestManager.DURATION_BEFORE_TIMEOUT = (float)loadResult.result.pFeatures.Parse_Timeout;
 		}
 		// Only the first successful login announces the user and may clear the asset cache. Later
 		// calls count as refreshes because IsRefresh is set below.

@@ -34,7 +34,11 @@ public class GWMenu : GWMenuElement {
 
 	public enum ePushType {
 		Replace,
-		PopOver
+		PopOver,
+		/// <summary>
+		/// Covers the whole screen: the menu system hides the menus beneath it.
+		/// </summary>
+		FullScreen
 	}
 
 	public enum ShakeAmount

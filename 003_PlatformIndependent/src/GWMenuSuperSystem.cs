@@ -1466,7 +1466,7 @@ public class GWMenuSuperSystem : MonoBehaviour
 
         // Existing troop selection data means the arena draft has already started, so the intro
         // opens in arena mode. Without it, the intro opens in recruit mode.
-        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData != null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.RecruitTroops;
+        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData != null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.ArenaSetup;
 
         yield return Inst.PrimaryMenuSystem.PushMenu(PuzzleIntroMenuPrefab, null, false, false, new PuzzleIntroMenu.InitData(puzzleMode));
     }

@@ -338,13 +338,13 @@ public class SoulforgeLevelTab : SoulforgeTab
 			{
 				upgradeDialogInProgress = true;
 				string message = LocalizationMgr.GetText("[SOULFORGE_LEVELUP_CONFIRMATION]", SoulforgeData.pUpgradeCost.nNumGem);
-				MessageDialog.ShowMessage("[SOULFORGE]", message, "[NO]", "[YES]", delegate(MessageDialog.Results results)
+				MessageDialog.ShowMessage("[SOULFORGE]", message, "[NO]", "[YES]", delegate(int results)
 				{
-					if (results == MessageDialog.Results.CONFIRM && SoulforgeMenu != null)
+					if (results == (int)MessageDialog.Results.CONFIRM && SoulforgeMenu != null)
 					{
 						SoulforgeMenu.StartCoroutine(UpgradeSoulforge());
 					}
-					else if (results == MessageDialog.Results.DECLINE)
+					else if (results == (int)MessageDialog.Results.DECLINE)
 					{
 						RefocusSelectedItem();
 					}
@@ -396,7 +396,7 @@ public class SoulforgeLevelTab : SoulforgeTab
 	{
 		// The A button triggers the upgrade only while the upgrade button is visible, which means
 		// only below max level.
-		if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.A && (bool)UpgradeButton && UpgradeButton.isActiveAndEnabled)
+		if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.South && (bool)UpgradeButton && UpgradeButton.isActiveAndEnabled)
 		{
 			OnUpgradePressed();
 		}
@@ -653,7 +653,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 		{
 			SoulforgeCraftingPanel.IncrementCraftNumber();
 		}
-		else if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.A && (bool)SoulforgeCraftingPanel)
+		else if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.South && (bool)SoulforgeCraftingPanel)
 		{
 			SoulforgeCraftingPanel.CraftButtonPress();
 		}

@@ -23,7 +23,7 @@ public class GWMenuTransitionMove : GWMenuTransition
     // The object jumps to From first, so the move always covers From to To whatever its position
     // was before.
     MoveObject.transform.localPosition= From;
-    iTween.MoveTo(MoveObject, iTween.Hash("position", To, "islocal", true, "duration", Duration, "easetype", EaseType));
+    iTween.MoveTo(MoveObject, iTween.Hash("position", To, "islocal", true, "time", Duration, "easetype", EaseType));
     // The wait matches the tween's duration, so the caller resumes when the move ends.
     yield return new WaitForSeconds(Duration);
   }

@@ -115,7 +115,7 @@ public class GWNewUserLoader : GWParseLoader<GWNewUserLoader.Data>
 		GWGameState.Inst.NextRefreshTime = GWGameState.Inst.CurrentServerTime + (long)GWGameState.Inst.Features.DynamicDataCheck_Time * 1000L;
 		if (loadResult.result.pFeatures.Parse_Timeout > 0)
 		{
-			URLRequestManager.DURATION_BEFORE_TIMEOUT = (double)loadResult.result.pFeatures.Parse_Timeout;
+			URLRequestManager.DURATION_BEFORE_TIMEOUT = (float)loadResult.result.pFeatures.Parse_Timeout;
 		}
 		// ExistingUserFound defaults to 0 here, so a response without the field is treated as a
 		// new user.

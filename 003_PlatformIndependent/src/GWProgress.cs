@@ -6,6 +6,17 @@ using Newtonsoft.Json;
 /// </summary>
 public class GWProgress
 {
+    /// <summary>
+    /// Battle results as sent to the server (0 lost, above 0 won), and the battle status of a
+    /// mastered challenge (see HasCompletedAllChallenges and GWGameState.ChallengeUnlockLevels).
+    /// </summary>
+    public enum BattleResults
+    {
+        Lose = 0,
+        Victory = 1,
+        Mastered = 6,
+    }
+
     #region Serialized Data
     /// <summary>
     /// The raw value is read through KingdomStatus, which can override it.

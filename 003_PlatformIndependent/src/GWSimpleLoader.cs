@@ -98,7 +98,7 @@ public class GWSimpleLoader : GWParseLoader<GWSimpleLoader.Data>
 		return loader.StartCoroutine(loader.SafeLoad(action, null));
 	}
 
-	public static Coroutine LoadAction(string action, Dictionary<string, object> arguements, System.Action onComplete = null)
+	public static Coroutine LoadAction(string action, Dictionary<string, object> arguements = null, System.Action onComplete = null)
 	{
 		GWSimpleLoader loader = GWLoaderMgr.Inst.GetLoader(typeof(GWSimpleLoader)) as GWSimpleLoader;
 		return loader.StartCoroutine(loader.SafeLoad(action, arguements, onComplete));

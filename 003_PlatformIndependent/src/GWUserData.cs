@@ -73,6 +73,13 @@ public partial class GWUserData
      /// Nullable so that a value the server never sent can be told apart from false.
      /// </summary>
      public bool? UGMRestricted;
+     /// <summary>
+     /// Values of Difficulty; 0 is normal (Hero.GetDifficultyString).
+     /// </summary>
+     public enum DifficultyType
+     {
+         Normal = 0,
+     }
      public int Difficulty;
      public int TroopAttackBonus;
      public int TroopArmorBonus;

@@ -400,7 +400,7 @@ public class GuildActivityLog : GWMenu
 		}
 		else
 		{
-			yield return HelperFunctions.MoveToTransform(FilterAreaGroup.transform, new Vector3(0, heightTarget), duration, easingCurve: iTween.EaseType.easeInOutCubic);
+			yield return HelperFunctions.MoveToTransform(FilterAreaGroup.transform, new Vector3(0, heightTarget), duration, easetype: iTween.EaseType.easeInOutCubic);
 		}
 
 		if (show)

@@ -677,7 +677,7 @@ public class KingdomDataMgr : MonoBehaviour
         {
             // Every kingdom-count achievement gets the same owned count, and each achievement
             // applies its own threshold.
-            int normalKingdoms = GWGameState.Inst.UserData.GetKingdomsOwned(WorldMapManager.MapType.Main).Count;
+            int normalKingdoms = GWGameState.Inst.UserData.GetKingdomsOwnedByMapType(WorldMapManager.MapType.Main).Count;
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0040, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0010, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0014, normalKingdoms);
@@ -685,7 +685,7 @@ public class KingdomDataMgr : MonoBehaviour
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0016, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0041, normalKingdoms);
 
-            int underworldKingdoms = GWGameState.Inst.UserData.GetKingdomsOwned(WorldMapManager.MapType.Underworld).Count;
+            int underworldKingdoms = GWGameState.Inst.UserData.GetKingdomsOwnedByMapType(WorldMapManager.MapType.Underworld).Count;
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0055, underworldKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0064, underworldKingdoms);
         }

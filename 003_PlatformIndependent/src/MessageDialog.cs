@@ -156,6 +156,29 @@ public class MessageDialog : GWMenu
     public delegate void Delegate(int results);
     public delegate void InputDelegate(int results, string input);
 
+    /// <summary>
+    /// The result a button gives, by its place: 0 for button 0 (left) and 1 for button 1 (right).
+    /// The dialogs name them after their labels, so each has several names.
+    /// </summary>
+    public enum Results
+    {
+        VALUE_1 = 0,
+        DECLINE = 0,
+        Success = 0,
+
+        VALUE_2 = 1,
+        Button02 = 1,
+        CONFIRM = 1,
+        OK = 1,
+        Yes = 1,
+        Cancel = 1,
+    }
+
+    /// <summary>
+    /// The confirm (right-hand) button's result.
+    /// </summary>
+    public const int OK_RESULT = (int)Results.OK;
+
     public static Coroutine ShowMessage(string title, string message, string button0Text = "[OK]", string button1Text = null, Delegate resultsDelegate = null, LayoutData layoutData = null, InputDelegate inputResultsDelegate = null, GWMenuSystem menuSystem = null)
     {
         return GWGameState.Inst.StartCoroutine(ShowMessageDialog(title, message, button0Text, button1Text, resultsDelegate, false, layoutData, inputResultsDelegate, menuSystem));

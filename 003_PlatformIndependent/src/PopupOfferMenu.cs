@@ -149,7 +149,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 			}
 
 			offerData.ShowHelpForFeatureBundle = showHelpCards;
-			offerData.OverrideHelpCardState = showHelpCards ? TroopInfoMenu.CardStates.Upgrade : offerData.OverrideHelpCardState;
+			offerData.OverrideHelpCardState = showHelpCards ? TroopInfoMenu.CardStates.Traits : offerData.OverrideHelpCardState;
 			offerData.OverrideFeatureBundle = new GWShopBundle(0, runningOffer.TroopId, 5);
 		}
 

@@ -121,13 +121,13 @@ public class PuzzlePlayer : MonoBehaviour
     }
     int SelectedIndex;
     /// <summary>
-    /// Returns the selected troop when direction is None and the troop is still selectable;
+    /// Returns the selected troop when direction is Current and the troop is still selectable;
     /// otherwise it searches forward or back with wraparound. If nothing is selectable, the
     /// selection stays where it was.
     /// </summary>
     public PuzzleTroop ChangeTroopSelection(PuzzleUI.UIDirection direction, bool ignoreStealth)
     {
-        if (direction == PuzzleUI.UIDirection.None)
+        if (direction == PuzzleUI.UIDirection.Current)
         {
             if (Troops[SelectedIndex].Health > 0 && Troops[SelectedIndex].GetTroopIndex() != CannotSelectTroopOfIndex)
             {
@@ -918,7 +918,7 @@ public class PuzzlePlayer : MonoBehaviour
                     thisTroopsDamageDone = thisTroopsDamageDone + pPuzzleTroop.Armor + pPuzzleTroop.Health;   //Since the troop will die from the attack, combat damage will be = to the health + armor of the troop
 
                     bHasNoArmor = pPuzzleTroop.AdjustArmor(-pPuzzleTroop.Armor, false, false, false, bSkullMatchDamage, pAdjustmentCause);
-                    pPuzzleTroop.AdjustHealth(-pPuzzleTroop.Health, bHasNoArmor: bHasNoArmor, pAdjustmentCause: pAdjustmentCause);
+                    pPuzzleTroop.AdjustHealth(-pPuzzleTroop.Health, damageReceivedAlreadyTriggered: bHasNoArmor, pAdjustmentCause: pAdjustmentCause);
                 }
                 else if (!bTrueDamage)
                 {

@@ -1214,7 +1214,7 @@ public class PuzzleTroop
 		PuzzlePlayer.GetOtherPlayer().m_nSpellDamageDone += effectiveBurnDamage;
 
 		PuzzlePlayer.AdjustHealth(-effectiveBurnDamage, new List<int> { TroopIndex }, false, false, false,
-            bDelay: true,bUpdateDisplay: true, pAdjustmentCause: pBurnCause);
+            playAttackEffect: true, forceDisplayUpdate: true, pAdjustmentCause: pBurnCause);
 		UpdateHealthDisplay();
 	}
 

@@ -845,7 +845,7 @@ public partial class PuzzleUI : GWMenu
     /// next. A snapshot array is used so traits that add traits while running do not upset the
     /// loop.
     /// </summary>
-    public TraitParams ActivateTraits(string sActivateType, object pTarget, TraitParams value)
+    public TraitParams ActivateTraits(string sActivateType, object pTarget, TraitParams value = null)
     {
         if (Traits.ContainsKey(sActivateType))
         {

@@ -198,7 +198,7 @@ public partial class PuzzleUI : GWMenu
         if (castingPuzzleTroop == null)
         {
             PuzzlePlayer player;
-            if (UIBehavior == UIBehaviors.SelectCast)
+            if (UIBehavior == UIBehaviors.Normal)
             {
                 player = GetPlayer(UIMode == UIModes.LeftPlayer ? 0 : 1);
             }
@@ -226,7 +226,7 @@ public partial class PuzzleUI : GWMenu
             // there.
             if (!IsTreasureMode)
             {
-                if (UIBehavior == UIBehaviors.SelectCast)
+                if (UIBehavior == UIBehaviors.Normal)
                 {
                     UIMode = controllerEvent.Button == GameController.Buttons.LeftBumper ? UIModes.LeftPlayer : UIModes.RightPlayer;
                     if (SelectedGem != null)
@@ -897,7 +897,7 @@ public partial class PuzzleUI : GWMenu
         }
 
         TroopInfoMenu.ButtonFlags flags =
-            (bIncludeCastButton ? TroopInfoMenu.ButtonFlags.CastButton : TroopInfoMenu.ButtonFlags.None) |
+            (bIncludeCastButton ? TroopInfoMenu.ButtonFlags.Casting : TroopInfoMenu.ButtonFlags.Inspecting) |
             TroopInfoMenu.ButtonFlags.HumanOnlyActions;
 
         GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(

@@ -771,12 +771,16 @@ public partial class PuzzleUI : GWMenu
 	/// <summary>
 	/// Destroys a number of gems randomly and creates another type in its place.
 	/// </summary>
-	public int ConvertGemsOfType(int nAmount, bool[][] nIncludedGrids, GemColor nTypeToConvert=GemColor.None, GemColor nTypeToCreate=GemColor.None, float fDelay = -1f, bool bIncludeSubtypes = true)
+	public int ConvertGemsOfType(int nAmount, bool[][] nIncludedGrids, GemColor nTypeToConvert=GemColor.None, GemColor nTypeToCreate=GemColor.None, float fDelay = -1f, bool bIncludeSubtypes = true, bool skipUiUpdate = false)
 	{
-		return ConvertGemsOfType(nAmount, nIncludedGrids, new GemColor[]{nTypeToConvert}, new GemColor[]{nTypeToCreate}, fDelay, bIncludeSubtypes);
+		return ConvertGemsOfType(nAmount, nIncludedGrids, new GemColor[]{nTypeToConvert}, new GemColor[]{nTypeToCreate}, fDelay, bIncludeSubtypes, skipUiUpdate);
 	}
 
-	public int ConvertGemsOfType(int nAmount, bool[][] nIncludedGrids, GemColor[] nTypeToConvert, GemColor[] nTypeToCreate, float fDelay = -1f, bool bIncludeSubtypes = true)
+	/// <summary>
+	/// skipUiUpdate converts every gem at once and does not hold the board for the conversion
+	/// effects.
+	/// </summary>
+	public int ConvertGemsOfType(int nAmount, bool[][] nIncludedGrids, GemColor[] nTypeToConvert, GemColor[] nTypeToCreate, float fDelay = -1f, bool bIncludeSubtypes = true, bool skipUiUpdate = false)
 	{
 		// Add all gem surrounding grids 
 		List<PuzzleSpell.TargetData> cGridPool = new List<PuzzleSpell.TargetData>();
@@ -834,10 +838,13 @@ public partial class PuzzleUI : GWMenu
 		for(int i = 0; i < nResult; i++)
 		{
 			// A negative fDelay means each gem gets its own random delay between 0 and 0.5 s.
-			float fTempDelay = fDelay < 0f ? UnityEngine.Random.value / 2f : fDelay;
+			float fTempDelay = skipUiUpdate ? 0f : (fDelay < 0f ? UnityEngine.Random.value / 2f : fDelay);
 			ConvertGemAt(cGridPool[i].nGridX, cGridPool[i].nGridY, cCreateList, fTempDelay);
 		}
-		EffectsPlaying(1f);
+		if (!skipUiUpdate)
+		{
+			EffectsPlaying(1f);
+		}
 		return nResult;
 	}
 

@@ -414,7 +414,7 @@ public partial class PuzzleUI : GWMenu {
 			missionResultParams.Set("opponentGuildWarRank", OpponentGuildWarRank);
 			if (isVictory)
 			{
-				AchievementManager.UpdateAchievementStatic((int)GoWAchievement.kGW_Ids.kGW_Ids_OPPONENTS_DEFEATED, OpponentGuildWarRank);
+				AchievementManager.UpdateAchievementStatic(33, OpponentGuildWarRank);
 				// Beating an opponent with guild war rank 4 or higher awards this trophy.
 				if (OpponentGuildWarRank >= 4)
 				{

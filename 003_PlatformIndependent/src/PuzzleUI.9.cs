@@ -317,7 +317,7 @@ public partial class PuzzleUI : GWMenu
 			yield break;
 		}
 		bool moveComplete = false;
-		if (aiMove.Type == AIBaseMove.MoveType.Match)
+		if (aiMove.Type == AIBaseMove.MoveType.BoardMatch)
 		{
 			AIMatchMove aiMatchMove = aiMove as AIMatchMove;
 			if (aiMatchMove == null)
@@ -437,10 +437,10 @@ public partial class PuzzleUI : GWMenu
 				}
 			}
 		}
-		GameObject gameObject = base.CreateGameObject(this.DamageEffectPrefab, base.transform);
+		GameObject gameObject = this.CreateGameObject(this.DamageEffectPrefab, base.transform);
 		DamageEffect component = gameObject.GetComponent<DamageEffect>();
 		component.Init(player, this.m_pDamageOrigin, array);
-		base.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
+		this.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
 		this.PlaySound("Sounds/FX/Damage");
 		// With a single target, its neighbours at index ±1 get delayed splash effects that start
 		// from the target's position. Indices are kept within 0..3.
@@ -495,7 +495,7 @@ public partial class PuzzleUI : GWMenu
 		DamageEffectData[] array = new DamageEffectData[4];
 		// Only the splashed troop's slot is filled, so the effect shows a single hit.
 		array[troopIndex] = effectData;
-		GameObject gameObject = base.CreateGameObject(this.DamageEffectPrefab, base.transform);
+		GameObject gameObject = this.CreateGameObject(this.DamageEffectPrefab, base.transform);
 		DamageEffect component = gameObject.GetComponent<DamageEffect>();
 		component.Init(effectData.troop.PuzzlePlayer, damageOrigin, array);
 		yield break;
@@ -531,12 +531,12 @@ public partial class PuzzleUI : GWMenu
 				}
 			}
 		}
-		GameObject gameObject = base.CreateGameObject(this.TroopAttackEffectPrefab, base.transform);
+		GameObject gameObject = this.CreateGameObject(this.TroopAttackEffectPrefab, base.transform);
 		TroopAttackEffect component = gameObject.GetComponent<TroopAttackEffect>();
 		component.Init(player, this.m_pTroopToAttack, array);
 		this.m_pTroopToAttack = null;
 		this.EffectsPlaying(num);
-		base.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
+		this.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
 		this.PlaySound("Sounds/FX/Damage");
 		yield break;
 	}

@@ -341,10 +341,10 @@ public class PvPRankMenu : GWMenu
     void CheckAchievementsAndAnnouncements()
     {
         // Check new rank for increasing achievement progress.
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievementMgr.AchievementEventType.PvPRankReached, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievementMgr.AchievementEventType.PvPRankReached2, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievementMgr.AchievementEventType.PvPRankReached3, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievementMgr.AchievementEventType.PvPRankReached4, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 34, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 35, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 23, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 15, RankData.RankNew );
 
         // Check new rank for unlocking location trophy.
         bool unlockTenRankTrophy = RankData.RankNew <= 10;

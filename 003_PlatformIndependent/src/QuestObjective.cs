@@ -4,6 +4,15 @@ using System.ComponentModel;
 [System.Serializable]
 public class QuestObjective
 {
+	/// <summary>
+	/// Values of an objective's entry in GWProgressQuest.Progress: 1 while it is in progress, 2 or
+	/// more once it is done.
+	/// </summary>
+	public enum Status
+	{
+		Completed = 2,
+	}
+
 	[DefaultValue(0)]
 	public int Amount;
 	[DefaultValue(0)]

@@ -51,7 +51,7 @@ public static class RewardTypeConverters
 	/// <param name="type"> GWShopData.RewardTypes</param>
 	/// <param name="data"></param>
 	/// <returns>RewardTypeContainer RewardType/id pair</returns>
-	public static RewardTypeContainer ConvertRewardTypesToRewardType(GWShopData.RewardTypes type, int data)
+	public static RewardTypeContainer ConvertRewardTypesToRewardType(GWShopData.RewardTypes type, int data = 0)
 	{
 		// -1 marks "no match"; callers must check for it, since it is not a valid enum member.
 		RewardTypeContainer conversion = new RewardTypeContainer((RewardType)(-1), data);
@@ -455,7 +455,7 @@ public static class RewardTypeConverters
 	/// <summary>
 	/// Only gems and glory are mapped; Count means the cost type has no reward equivalent.
 	/// </summary>
-	public static RewardType ConvertCostTypeToRewardType(GWShopData.CostTypes costType)
+	public static RewardType ConvertCostTypeToRewardType(this GWShopData.CostTypes costType)
 	{
 		switch (costType)
 		{

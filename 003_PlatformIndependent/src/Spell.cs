@@ -37,7 +37,7 @@ public class Spell
             // until it returns text.
             if (string.IsNullOrEmpty(_LocalizedName))
             {
-                _LocalizedName = LocalizationMgr.GetTextNonParams(Name);
+                _LocalizedName = LocalizationMgr.GetTextNonParams(Name, null);
             }
             return _LocalizedName;
         }

@@ -89,6 +89,23 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 		UseTeamOverrideData	= 1 << 12,
 
 		/// <summary>
+		/// Display and permission flags the menus pass in; nothing in the list tests them.
+		/// </summary>
+		BannerColour	= 1 << 13,
+		KingdomRenown	= 1 << 14,
+		Power			= 1 << 15,
+		Scoutable		= 1 << 16,
+		ChangeTeamName	= 1 << 17,
+		ChangeTeamType	= 1 << 18,
+		DisplayAttackPoints	= 1 << 19,
+		DangerousShowOwnedTroopCounts	= 1 << 20,
+		ShowBattleCountNumberLabels	= 1 << 21,
+		ShowFooter		= 1 << 22,
+		AllowTauntsEditting	= 1 << 23,
+		IsGuildWarDefense	= 1 << 24,
+		TappableTroopCards	= 1 << 25,
+
+		/// <summary>
 		/// Combined masks are meant for AreAllFlagsSet; with IsAnyFlagSet, any one bit would match.
 		/// </summary>
 		NoRestraints	= CanEditTeams | UnRestrained,
@@ -1650,7 +1667,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 		}
 		else
 		{
-            TroopInfoMenu.ButtonFlags buttonFlags = (TroopInfoMenu.ButtonFlags)(IsAnyFlagSet(ConfigFlags.TroopsFrozen) ? 0 : TroopInfoMenu.ButtonFlags.Swapping);
+            TroopInfoMenu.ButtonFlags buttonFlags = (TroopInfoMenu.ButtonFlags)(IsAnyFlagSet(ConfigFlags.TroopsFrozen) ? 0 : TroopInfoMenu.ButtonFlags.Removing);
             List<TeamBonus> bonuses = this.Team.GetBonuses(UserData, false, AreAllFlagsSet(ConfigFlags.DefendingTeam) ? 1 : 0);
 			if (Configuration == ConfigFlags.DefendingTeam)
 			{
@@ -1800,7 +1817,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 				}
 				else if (selectedItem.IsTroop)
 				{
-                    buttonFlags = (TroopInfoMenu.ButtonFlags)(AreAllFlagsSet(ConfigFlags.AttackingTeam) ? 0 : TroopInfoMenu.ButtonFlags.Remove);
+                    buttonFlags = (TroopInfoMenu.ButtonFlags)(AreAllFlagsSet(ConfigFlags.AttackingTeam) ? 0 : TroopInfoMenu.ButtonFlags.Removing);
                     buttonFlags |= TroopInfoMenu.ButtonFlags.Recruited | TroopInfoMenu.ButtonFlags.Bonuses;
                     if (AreAllFlagsSet(ConfigFlags.NoRestraints))
                     {
@@ -2279,7 +2296,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 
 		PuzzleIntroMenu puzzleIntroParent = Parent as PuzzleIntroMenu;
 		int tutorialTroopId = -1;
-		if (puzzleIntroParent != null && puzzleIntroParent.Mode == PuzzleIntroMenu.IntroModes.Tutorial)
+		if (puzzleIntroParent != null && puzzleIntroParent.Mode == PuzzleIntroMenu.Modes.Battle)
 		{
 			tutorialTroopId = puzzleIntroParent.GetTutorialRecruitmentTroopId();
 		}

@@ -144,7 +144,7 @@ public class TeamListTeam : TeamListItem
 		}
 
 		// if showing with controller, then only show if selected (suppress showing up teams if don't use this condition
-		if ( show && GameController.PrimaryController.CurrentInputType == GameController.InputTypes.Controller && !Selected)
+		if ( show && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller && !Selected)
 		{
 			show = false;
 		}

@@ -749,6 +749,17 @@ public class TroopCard : GWButton
 			return new Rect(0f, 0f, 0f, 0f);
 		} 
 	}
+
+	/// <summary>
+	/// The UV rect that crops the loaded art of fileName to this card's image and style; false when
+	/// the art or its atlas entry is not known.
+	/// </summary>
+	protected bool CalculateTroopImageUV(string fileName, string fileBase, out Rect uvRect)
+	{
+		GWTextureManager.Entry textureEntry = GWTextureManager.Inst.FindEntry(fileName);
+		Texture mainTexture = (textureEntry != null && textureEntry.MainTexture != null) ? textureEntry.MainTexture : TroopImage.mainTexture;
+		return HelperFunctions.CalculateTroopImageUV(mainTexture, fileBase, new Point(TroopImage.width, TroopImage.height), CardStyle, out uvRect);
+	}
 	
 
 	

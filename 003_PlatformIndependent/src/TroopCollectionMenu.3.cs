@@ -32,7 +32,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         if (!tutorialCard)
         {
             // Try again.
-            LoadTabContents(0);
+            BuildTroopList();
 
             for (int i = 0; i < 6 && !tutorialCard; ++i)
             {
@@ -80,11 +80,11 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             yield return HelperFunctions.waitForEndOfFrame;
         }
-        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuPetRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopMenuTroopRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
     }
 
     /// <summary>
-    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in WeaponMenu,
+    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in its dialog,
     /// then highlight the team's class label. Each launch waits for its onTutorialComplete.
     /// Keep-on-screen is turned off during the flow so the list does not move away from the
     /// highlighted button, and the saved setting is restored at the end unless the flow exits
@@ -108,9 +108,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         GWButton btn = TabButtons[2];
 
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.TroopsMenuWeaponGoToTab, ref btn,
+            TutorialMenu.TutorialStep.WeaponSelectTab, ref btn,
             tutorialPos.x, tutorialPos.y,
-            onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
+            onControllerEventHandler: delegate (ControllerEvent controllerEvent)
             {
                 // Confirm is turned into RightBumper so that pressing confirm on the highlighted
                 // tab changes tabs. Every event returns true, which passes it to the tutorial.
@@ -125,7 +125,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                 return true;
             },
-            onTutorialComplete: () => tutorialClosed = true);
+            OnTutorialCloseAction: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -156,9 +156,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         tutorialPos = menuSystem.transform.InverseTransformPoint(classButton.transform.position);
         btn = classButton;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.TroopsMenuWeaponSelectWeapon, ref btn,
+            TutorialMenu.TutorialStep.WeaponSelect, ref btn,
             tutorialPos.x, tutorialPos.y,
-            onTutorialComplete: () => tutorialClosed = true);
+            OnTutorialCloseAction: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -166,7 +166,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         weaponTab.ScrollingList.ItemSizer.enabled = true;
 
-        WeaponMenu weaponMenu = MenuSystem.GetTopMenu() as WeaponMenu;
+        ClassDialog weaponMenu = MenuSystem.GetTopMenu() as ClassDialog;
         if(weaponMenu == null)
         {
             yield break;
@@ -180,9 +180,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.TroopsMenuWeaponEquip, ref weaponMenu.ChangeBtn,
-            0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
-            onTutorialComplete: () => tutorialClosed = true);
+            TutorialMenu.TutorialStep.WeaponEquip, ref weaponMenu.ChangeBtn,
+            0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
+            OnTutorialCloseAction: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -194,9 +194,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(
-                TutorialMenu.TutorialStep.TroopsMenuWeaponComplete, ref teamListClassGroup,
-                0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
-                onTutorialComplete: () => tutorialClosed = true);
+                TutorialMenu.TutorialStep.WeaponEquipped, ref teamListClassGroup,
+                0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
+                OnTutorialCloseAction: () => tutorialClosed = true);
             while (!tutorialClosed)
             {
                 yield return null;
@@ -273,7 +273,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (!menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassGoToTab, ref tabButton,
                 tutorialPos.x, tutorialPos.y,
-                onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
+                onControllerEventHandler: delegate (ControllerEvent controllerEvent)
                 {
                     if (controllerEvent.IsConfirmButton)
                     {
@@ -285,7 +285,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
 
                     return true;
-                }, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
+                }, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
             {
                 break;
             }
@@ -316,7 +316,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.TroopsMenuClassSelectClass, ref btn,
             tutorialPos.x, tutorialPos.y,
-            onTutorialComplete: () => tutorialClosed = true);
+            OnTutorialCloseAction: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -339,8 +339,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassEquip, ref classDialog.ChangeBtn, 0f, 0f, 
-            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
-            onTutorialComplete: () => tutorialClosed = true);
+            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
+            OnTutorialCloseAction: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -352,8 +352,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassComplete, ref teamListClassGroup, 0f, 0f,
-                horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
-                onTutorialComplete: () => tutorialClosed = true);
+                hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
+                OnTutorialCloseAction: () => tutorialClosed = true);
             while(!tutorialClosed)
             {
                 yield return null;
@@ -386,7 +386,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             return null;
         }
 
-        return StartCoroutine(RunSelectCraftTroopTutorial(tutorialCard, tutorialStepSelectTroop, tutorialStepSelectCrafting, whileTutorialStepIsNotComplete));
+        return StartCoroutine(FreezeCollectionAndLaunchCardTutorial(GWMenuSuperSystem.Inst, whileTutorialStepIsNotComplete, tutorialStepSelectTroop, tutorialCard, tutorialStepSelectCrafting));
     }
 
     /// <summary>
@@ -411,8 +411,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         Vector3 tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
         // A failed launch means another menu is blocking, so the other menus are closed and the
         // launch is tried again on the next frame.
-        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
-            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
+        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
+            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
         {
             GWMenu menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
             while (menu != null)
@@ -435,7 +435,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         bool allTroopsAreSelected = false;
         bool troopActivated = false;
 
-        while (!GameController.Buttons.ConfirmButton.GetButtonDown())
+        while (!GameController.PrimaryController.ButtonJustPressed(GameController.CONFIRM_BUTTON))
         {
             // Runs once, when no troop is left untrained. It closes other menus, unmasks the card
             // if its collider is off, and makes sure the troop is selected for training.
@@ -454,15 +454,15 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                     yield return null;
                 }
-                if (!tutorialCard.ButtonCollider.enabled)
+                if (!tutorialCard.GetComponent<Collider>().enabled)
                 {
                     GameObject group = tutorialCard.transform.parent.gameObject;
-                    GWMenuSuperSystem.Inst.LaunchUnmaskedTutorialMenu(TutorialMenu.TutorialStep.TrainingPanelUnmaskTroop, ref group);
+                    GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStepSelectTroop, ref group);
                     yield return new WaitForSeconds(1f);
                 }
                 if (!tutorialCard.Selected)
                 {
-                    tutorialCard.Select();
+                    SelectedElement = tutorialCard;
                     TroopShim troopData = ((TroopCard)tutorialCard).TroopData;
                     TrainingMenu.SelectTroopForTraining(troopData, true);
                 }
@@ -478,8 +478,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
-                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
+                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
 
@@ -488,7 +488,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             {
                 if (!tutorialCard.Selected)
                 {
-                    tutorialCard.Select();
+                    SelectedElement = tutorialCard;
                     troopActivated = true;
                 }
 
@@ -504,8 +504,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
-                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
+                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (!TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
             }

@@ -9,7 +9,6 @@ using GooglePlayGames;
 using Facebook.Unity;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
-using UnityEngine.iOSNative.InAppWarCay;
 using UnityEngine.Purchasing;
 
 
@@ -48,6 +47,12 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 		Magic		,
 
 		NumSortOrders,
+
+		/// <summary>
+		/// The filter menu leaves this order out while weapons are shown. There is no such order
+		/// to offer, so it lies past NumSortOrders, where the option lists never reach.
+		/// </summary>
+		AbilityType,
 	}
 	#endregion
 

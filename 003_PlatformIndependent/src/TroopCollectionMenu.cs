@@ -494,12 +494,12 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         // weapon one, then the requested step.
         if (runEquipTroopTutorial)
         {
-            StartCoroutine(RunRecruitTroopTutorial(InitialSelectedCardID));
+            StartCoroutine(DoTutorialAddTroop(InitialSelectedCardID));
             yield break;
         }
         if (runEquipWeaponTutorial)
         {
-            StartCoroutine(RunEquipWeaponTutorial());
+            StartCoroutine(DoTutorialEquipWeapon());
             yield break;
         }
         if (!runTutorial)
@@ -537,7 +537,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
                     else
                     {
-                        StartCoroutine(RunSelectCraftTroopTutorial(gWButton, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelect, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelectCrafting, TutorialMenu.TutorialStep.WeaponUpgradeMenuGeneral));
+                        StartCoroutine(FreezeCollectionAndLaunchCardTutorial(GWMenuSuperSystem.Inst, TutorialMenu.TutorialStep.WeaponUpgradeMenuGeneral, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelect, gWButton, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelectCrafting));
                         // The requested step is cleared only when the weapon card was found, so a
                         // missing weapon leaves it set.
                         TutorialStepRunOnEnter = TutorialMenu.TutorialStep.Unset;

@@ -10,7 +10,6 @@ using GooglePlayGames;
 using Facebook.Unity;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
-using UnityEngine.iOSNative.InAppWarCay;
 using UnityEngine.Purchasing;
 
 

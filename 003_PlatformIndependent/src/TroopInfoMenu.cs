@@ -27,7 +27,12 @@ public class TroopInfoMenu : GWMenu
 		Recruited = 0x10,
 		Bonuses = 0x20,
 		RecruitAndCraft = 5,
-		RemoveAndCraft = 6
+		RemoveAndCraft = 6,
+
+		/// <summary>
+		/// Passed for cards opened from a battle; no button depends on it.
+		/// </summary>
+		HumanOnlyActions = 0x40
 	}
 
 	/// <summary>

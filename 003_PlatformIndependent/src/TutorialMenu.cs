@@ -546,6 +546,40 @@ public partial class TutorialMenu : GWMenu
     }
 
     /// <summary>
+    /// Moves position (the highlighted object's centre) to where the arrow points at the sprite
+    /// from beside it, and gives the arrow's rotation, as UpdateArrow does for the target: Left puts
+    /// the arrow left of the sprite turned 90 degrees, Right puts it right turned -90, and Center
+    /// puts it above, unturned. Automatic picks the side facing the screen centre. Without a sprite
+    /// the position is kept and the rotation is zero.
+    /// </summary>
+    private void GetArrowHighlightedObjectLocation(UISprite sprite, ref Vector3 position, out Vector3 rotation, HorizontalAlignments hAlign = HorizontalAlignments.Automatic)
+    {
+        rotation = Vector3.zero;
+        if (sprite == null)
+            return;
+
+        if (hAlign == HorizontalAlignments.Automatic)
+            hAlign = position.x <= 0 ? HorizontalAlignments.Right : HorizontalAlignments.Left;
+
+        float arrowWidth = Arrow != null ? Arrow.width : 0f;
+        float arrowHeight = Arrow != null ? Arrow.height : 0f;
+        if (hAlign == HorizontalAlignments.Left)
+        {
+            position.x -= sprite.width / 2f + arrowWidth / 2f + ArrowXOffset;
+            rotation.z = 90.0f;
+        }
+        else if (hAlign == HorizontalAlignments.Right)
+        {
+            position.x += sprite.width / 2f + arrowWidth / 2f + ArrowXOffset;
+            rotation.z = -90.0f;
+        }
+        else
+        {
+            position.y += sprite.height / 2f + arrowHeight / 2f + ArrowYOffset;
+        }
+    }
+
+    /// <summary>
     /// The box is placed relative to the arrow's current position, so UpdateArrow must run first.
     /// The result is then clamped so the whole background stays on screen.
     /// </summary>

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -7,7 +8,7 @@ namespace Port
 	/// Serialized as a flat JSON object of its Fields, not as an object with a Fields property.
 	/// </summary>
 	[JsonConverter(typeof(GenericObjectConverter))]
-	public class GenericObject
+	public class GenericObject : IEnumerable
 	{
 		public Dictionary<string, object> Fields { get; set; }
 
@@ -74,6 +75,19 @@ namespace Port
 			{
 				Fields[key] = val;
 			}
+		}
+
+		/// <summary>
+		/// Lets a collection initializer fill the fields: new GenericObject { { "key", value } }.
+		/// </summary>
+		public void Add(string key, object val)
+		{
+			Set(key, val);
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return Fields.GetEnumerator();
 		}
 
 		/// <summary>

@@ -55,8 +55,8 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, LoginComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
 			pRequestor.load(pRequest);
 		}
 
@@ -76,8 +76,8 @@ namespace Port {
 			
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, LoginComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnLinkedUserError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnLinkedUserError);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnLinkedUserError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnLinkedUserError);
 			pRequestor.load(pRequest);
 		}
 
@@ -111,9 +111,9 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, LoginComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 
@@ -150,9 +150,9 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 
@@ -172,9 +172,9 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 
@@ -212,9 +212,9 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 
 			return pRequestor;
@@ -244,8 +244,8 @@ namespace Port {
 			
 			URLLoader pLoader = new URLLoader();
 			pLoader.addEventListener(Event.COMPLETE, OnSilentComplete);
-			pLoader.addEventListener (Event.IO_ERROR, OnSilentError);
-			pLoader.addEventListener (Event.SECURITY_ERROR, OnSilentError);
+			pLoader.addEventListener (IOErrorEvent.IO_ERROR, OnSilentError);
+			pLoader.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnSilentError);
 			pLoader.load(pRequest);
 		}
 		
@@ -266,9 +266,9 @@ namespace Port {
 			
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 		
@@ -295,9 +295,9 @@ namespace Port {
 			
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 		
@@ -317,9 +317,9 @@ namespace Port {
 			
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 		
@@ -337,9 +337,9 @@ namespace Port {
 
 			pRequestor = new URLLoader();
 			pRequestor.addEventListener(Event.COMPLETE, OnComplete);
-			pRequestor.addEventListener (Event.IO_ERROR, OnError);
-			pRequestor.addEventListener (Event.SECURITY_ERROR, OnError);
-			pRequestor.addEventListener (Event.HTTP_RESPONSE_STATUS, OnResponseStatus);
+			pRequestor.addEventListener (IOErrorEvent.IO_ERROR, OnError);
+			pRequestor.addEventListener (SecurityErrorEvent.SECURITY_ERROR, OnError);
+			pRequestor.addEventListener (HTTPStatusEvent.HTTP_RESPONSE_STATUS, OnResponseStatus);
 			pRequestor.load(pRequest);
 		}
 		

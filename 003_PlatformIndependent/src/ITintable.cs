@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Something whose colour can be tinted and later given back.
+/// </summary>
+public interface ITintable
+{
+    void Tint(Color tint);
+
+    void RemoveTint();
+}

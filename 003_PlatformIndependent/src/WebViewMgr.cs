@@ -1,0 +1,47 @@
+// Stand-in for the in-game web view (a native browser control the platform provides): this host has none, so pages open in the system's browser.
+using System;
+using System.Collections;
+using UnityEngine;
+
+public class WebViewMgr : MonoBehaviour
+{
+	public static WebViewMgr Inst { get { return GWGameState.Inst == null ? null : GWGameState.Inst.WebViewMgr; } }
+
+	/// <summary>
+	/// Whether pages can be shown inside the game.
+	/// </summary>
+	public bool IsSupported
+	{
+		get { return false; }
+	}
+
+	public bool IsVisible { get; private set; }
+
+	/// <summary>
+	/// The page is handed to the system's browser; no in-game view loads, so onLoaded is not
+	/// called. onError gets an empty address.
+	/// </summary>
+	public IEnumerator ShowWebViewAsync(string url, Action onLoaded, Action<string> onError, bool showToolbar, GWMenuSystem errorMenuSystem)
+	{
+		if (string.IsNullOrEmpty(url))
+		{
+			if (onError != null)
+			{
+				onError("No address given");
+			}
+			yield break;
+		}
+
+		Application.OpenURL(url);
+	}
+
+	public void SetVisibility(bool visible)
+	{
+		IsVisible = visible;
+	}
+
+	public void CloseWebView()
+	{
+		IsVisible = false;
+	}
+}

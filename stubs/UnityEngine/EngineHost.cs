@@ -1,0 +1,97 @@
+// Stand-in for the Unity engine API, written for this game's calls: EngineHost, the host side that the start program and tests use to drive it (not part of the engine's own API).
+using System;
+using System.Collections.Generic;
+using UnityEngine.Purchasing;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        /// <summary>Environment variable that overrides Application.persistentDataPath (PlayerPrefs and saves go there).</summary>
+        public const string PersistentDataPathVariable = "ENGINE_PERSISTENT_DATA_PATH";
+
+        /// <summary>Environment variable that overrides the folder Resources.Load reads from.</summary>
+        public const string ResourcesPathVariable = "ENGINE_RESOURCES_PATH";
+
+        /// <summary>Runs one frame of deltaTime seconds (unscaled): scene loads, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
+        public static void Step(float deltaTime)
+        {
+            EngineLoop.Step(deltaTime);
+        }
+
+        /// <summary>Runs count frames of deltaTime seconds each.</summary>
+        public static void Run(int count, float deltaTime)
+        {
+            for (int i = 0; i < count; i++)
+                EngineLoop.Step(deltaTime);
+        }
+
+        /// <summary>Registers the set-up that builds the scene called name when it is loaded.</summary>
+        public static void RegisterScene(string name, Action setUp)
+        {
+            EngineLoop.RegisterScene(name, setUp);
+        }
+
+        /// <summary>Loads a registered scene at once (what the engine does for the first scene of a build).</summary>
+        public static void LoadScene(string name)
+        {
+            if (!EngineLoop.HasScene(name))
+                throw new ArgumentException("No scene registered under the name " + name);
+            EngineLoop.LoadSceneNow(name);
+        }
+
+        /// <summary>Presses (true) or releases (false) a key or mouse button (KeyCode.Mouse0...); GetKeyDown/Up see it for one frame.</summary>
+        public static void SetKey(KeyCode key, bool held)
+        {
+            Input.SetKey(key, held);
+        }
+
+        /// <summary>Presses or releases a named input button.</summary>
+        public static void SetButton(string name, bool held)
+        {
+            Input.SetButton(name, held);
+        }
+
+        /// <summary>Sets a named input axis (-1..1).</summary>
+        public static void SetAxis(string name, float value)
+        {
+            Input.SetAxis(name, value);
+        }
+
+        /// <summary>Moves the mouse pointer (screen pixels).</summary>
+        public static void SetMousePosition(Vector3 position)
+        {
+            Input.mousePosition = position;
+        }
+
+        /// <summary>Sets the touches on the screen (none to lift every finger).</summary>
+        public static void SetTouches(params Touch[] touches)
+        {
+            Input.SetTouches(touches);
+        }
+
+        /// <summary>Types text: Input.inputString holds it for the next frame.</summary>
+        public static void TypeText(string text)
+        {
+            Input.inputString += text ?? "";
+        }
+
+        /// <summary>True once Application.Quit has been called; the host ends its loop.</summary>
+        public static bool QuitRequested
+        {
+            get { return Application.s_QuitRequested; }
+        }
+
+        /// <summary>Addresses passed to Application.OpenURL, in order.</summary>
+        public static IList<string> OpenedUrls
+        {
+            get { return Application.s_OpenedUrls.AsReadOnly(); }
+        }
+
+        /// <summary>For tests only: makes the store answer purchases as paid (true) or declined (false, the default).</summary>
+        public static void AnswerPurchasesAsPaid(bool paid)
+        {
+            StoreController.s_AnswerAsPaid = paid;
+        }
+    }
+}
