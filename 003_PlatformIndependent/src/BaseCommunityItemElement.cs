@@ -75,13 +75,13 @@ public class BaseCommunityItemElement : MonoBehaviour
             {
                 string troopFileBase = troopData.FileBase;
 
-                runningCoroutines.Add(TroopLeft.SetTextureName(HelperFunctions.GetPetTextureFilePath(troopFileBase), troopFileBase, onLoaded:
+                runningCoroutines.Add(TroopLeft.SetTextureName(HelperFunctions.GetPetTextureFilePath(troopFileBase), troopFileBase, onTextureLoaded:
                     delegate 
                     { 
                         // Pets are centred in the widget, while troops below are anchored to the
                         // bottom left.
                         TroopLeft.FitInWidget(HelperFunctions.GetPetTextureFilePath(troopFileBase), troopFileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
-                    }, keepInBounds: true));
+                    }));
             }
         }
         else if (troopId >= 6000)
@@ -91,11 +91,11 @@ public class BaseCommunityItemElement : MonoBehaviour
             {
                 string troopFileBase = troopData.FileBase;
 
-                runningCoroutines.Add(TroopLeft.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, onLoaded:
+                runningCoroutines.Add(TroopLeft.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, onTextureLoaded:
                     delegate 
                     { 
                         TroopLeft.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom);
-                    }, keepInBounds: true));
+                    }));
             }
         }
 

@@ -40,7 +40,7 @@ public class BaseRevealEffect : MonoBehaviour
 
         if (CenterTexture != null)
         {
-            runningCorouties.Add(CenterTexture.SetTextureName(centerTexture.FileName, centerTexture.FileBase, autoSetDimensions: true));
+            runningCorouties.Add(CenterTexture.SetTextureName(centerTexture.FileName, centerTexture.FileBase, alterTextureSize: true));
         }
 
         if (EffectTextures != null)
@@ -54,7 +54,7 @@ public class BaseRevealEffect : MonoBehaviour
                 else
                 {
                     AssetBundleLink set = effectItems[i];
-                    runningCorouties.Add(EffectTextures[i].SetTextureName(set.FileName, set.FileBase, autoSetDimensions: true));
+                    runningCorouties.Add(EffectTextures[i].SetTextureName(set.FileName, set.FileBase, alterTextureSize: true));
                 }
             }
         }

@@ -161,7 +161,7 @@ public class ChaosPortalMenu : ChestsMenu
 		
 		ChestPanel.FadeChestInfo(0, 0.25f);
 		
-		yield return DoWithLoadingScreen(GWOpenKeysLoader.DoRequest((int)keyTypeNumber, quantity, kingdomId: KingdomId));
+		yield return DoWithLoadingScreen(GWOpenKeysLoader.DoRequest((int)keyTypeNumber, quantity, factionId: KingdomId));
 		
 		ChestPanel.StopJigglingChests();
 		

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 // you are free to add other fields to this prefab as you wish, such as lists, FX, etc
 public class CheatEntry : GWButtonDraggable

@@ -74,7 +74,7 @@ public abstract class DebugTabMenuTab : GWTabPanel
 	/// Order matters here: positions are recomputed before bounds, and bounds before the chosen
 	/// entry is kept on screen.
 	/// </summary>
-	public void RefreshCheatsList(int selectedEntryIndex)
+	public void RefreshCheatsList(int selectedEntryIndex = 0)
 	{
 		ScrollInfo.ButtonScrollingList.SetShownEntryIndex(selectedEntryIndex);
 		ScrollInfo.ButtonScrollingList.ItemSizer.RefreshPositions();
@@ -163,7 +163,7 @@ public abstract class DebugTabMenuTab : GWTabPanel
 		return newEntry;
 	}
 
-	public CheatEntry CreateCheatEntryCheckbox(string sButtonText, bool isCheckedByDefault, CheatEntryCheckbox.CheatFn cheatFn, string sHelpText = null)
+	public CheatEntry CreateCheatEntryCheckbox(string sButtonText, bool isCheckedByDefault, CheatEntryCheckbox.CheatFn cheatFn = null, string sHelpText = null)
 	{
 		CheatEntry newEntry = CheatEntry.CreateCheatEntryCheckbox(DebugTabMenu.CheatUIElements.CheatCheckboxEntryPrefab, sButtonText, cheatFn, isCheckedByDefault, sHelpText);
 
@@ -172,16 +172,16 @@ public abstract class DebugTabMenuTab : GWTabPanel
 		return newEntry;
 	}
 
-	public CheatEntry CreateCheatEntryNumber(string sButtonText, int nDefaultNumber, CheatEntryNumber.CheatFn cheatFn, string sHelpText = null)
+	public CheatEntry CreateCheatEntryNumber(string sButtonText, int nDefaultNumber, CheatEntryNumber.CheatFn cheatFn = null, string desc = null)
 	{
-		CheatEntry newEntry = CheatEntry.CreateCheatEntryNumber(DebugTabMenu.CheatUIElements.CheatNumberEntryPrefab, sButtonText, cheatFn, nDefaultNumber, sHelpText);
+		CheatEntry newEntry = CheatEntry.CreateCheatEntryNumber(DebugTabMenu.CheatUIElements.CheatNumberEntryPrefab, sButtonText, cheatFn, nDefaultNumber, desc);
 
 		PutEntryInList(newEntry);
 
 		return newEntry;
 	}
 
-	public CheatEntry CreateCheatEntryList(string sButtonText, List<string> entries, int nDefaultSelected, CheatEntryList.CheatFn cheatFn, CheatEntryList.CheatFn onChangeFn = null, string sHelpText = null)
+	public CheatEntry CreateCheatEntryList(string sButtonText, List<string> entries, int nDefaultSelected = 0, CheatEntryList.CheatFn cheatFn = null, CheatEntryList.CheatFn onChangeFn = null, string sHelpText = null)
 	{
 		CheatEntry newEntry = CheatEntry.CreateCheatEntryList(DebugTabMenu.CheatUIElements.CheatListEntryPrefab, sButtonText, entries, nDefaultSelected, cheatFn, onChangeFn, sHelpText);
 

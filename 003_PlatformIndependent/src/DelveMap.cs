@@ -214,9 +214,9 @@ public class DelveMap : MonoBehaviour
                     break;
             }
 
-            // This relies on the order of ProgressStatus: every status up to and including Cleared
+            // This relies on the order of ProgressStatus: every status up to and including Preparation
             // leaves the button disabled.
-            CompleteDelveButton.Disabled = DelveProgress.Status <= DelveDataProgress.ProgressStatus.Cleared;
+            CompleteDelveButton.Disabled = DelveProgress.Status <= DelveDataProgress.ProgressStatus.Preparation;
         }
 
         OnControllerInputMethodChanged(GameController.PrimaryController.CurrentInputType);
@@ -446,9 +446,9 @@ public class DelveMap : MonoBehaviour
 
     public void FinishCurrentDelve()
     {
-        // The same status order as the button: nothing up to Cleared can be finished, and
+        // The same status order as the button: nothing up to Preparation can be finished, and
         // IgnoreDelveMode turns off finishing altogether.
-        if (DelveProgress.IgnoreDelveMode || DelveProgress.Status <= DelveDataProgress.ProgressStatus.Cleared)
+        if (DelveProgress.IgnoreDelveMode || DelveProgress.Status <= DelveDataProgress.ProgressStatus.Preparation)
         {
             return;
         }

@@ -39,12 +39,12 @@ public class EventListItem : GWButtonDraggable
         var petData = PetDataMgr.Inst.GetPetData(troopId);
         if (petData != null)
         {
-          Troop.SetTextureName(HelperFunctions.GetPetTextureFilePath(petData.FileBase), petData.FileBase, onComplete: () =>
+          Troop.SetTextureName(HelperFunctions.GetPetTextureFilePath(petData.FileBase), petData.FileBase, onTextureLoaded: () =>
           {
             // Fitting runs in the completion callback because the widget can only be sized once
             // the texture has arrived.
             Troop.FitInWidget(HelperFunctions.GetPetTextureFilePath(petData.FileBase), petData.FileBase);
-          }, replaceMissingWithPlaceholder: true);
+          });
         }
      }
       else if (troopId >= 6000)
@@ -52,10 +52,10 @@ public class EventListItem : GWButtonDraggable
         var troopData = GWTroopDataMgr.Inst.GetTroopData(troopId);
         if(troopData != null)
         {
-         Troop.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopData.FileBase), troopData.FileBase, onComplete: () =>
+         Troop.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopData.FileBase), troopData.FileBase, onTextureLoaded: () =>
          {
             Troop.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopData.FileBase), troopData.FileBase);
-         }, replaceMissingWithPlaceholder: true);
+         });
         }
       }
 

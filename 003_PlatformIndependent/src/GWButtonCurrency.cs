@@ -47,12 +47,12 @@ public class GWButtonCurrency : GWButtonDraggable
 	private RewardCost[] CurrentCosts = null;
 
 	private List<GWButtonCurrencyDisplay> CurrencyObjects = new List<GWButtonCurrencyDisplay>();
-	public void SetCurrency(RewardCost cost, bool disableOnInsufficientCurrencies)
+	public void SetCurrency(RewardCost cost, bool disableOnInsufficientCurrencies = false)
 	{
 		SetCurrencies(new RewardCost[] { cost }, disableOnInsufficientCurrencies);
 	}
 
-	public void SetCurrencies(RewardCost[] costs, bool disableOnInsufficientCurrencies)
+	public void SetCurrencies(RewardCost[] costs, bool disableOnInsufficientCurrencies = false)
 	{
 		int currentObjectCount = CurrencyObjects.Count;
 		if (costs == null)

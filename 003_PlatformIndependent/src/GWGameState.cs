@@ -440,7 +440,7 @@ public class GWGameState : MonoBehaviour
 		{
 			for (int i = 0; i < _CommunityNews.Length; i++)
 			{
-				if (_CommunityNews[i].NewsType == NewsData.Type.SaleEvent)
+				if (_CommunityNews[i].NewsType == NewsItemElement.NewsItemType.SaleEvent)
 				{
                     if (_CommunityNews[i].IsItemValid ())
                     {

@@ -2877,7 +2877,7 @@ public class GWMenuSuperSystem : MonoBehaviour
             }
 
             // this can happen when debugging. Drop down to DelveChoiceMenu so other dialog comes up
-            if (delveProgress == null || delveProgress.Status == DelveDataProgress.DelveStatus.NotStarted)
+            if (delveProgress == null || delveProgress.Status == DelveDataProgress.ProgressStatus.Start)
             {
                 yield return PrimaryMenuSystem.PushMenu(DelveChoiceMenuPrefab, null, false, false, new DelveChoiceMenu.InitData(delveId));
             }

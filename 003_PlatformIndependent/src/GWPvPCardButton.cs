@@ -212,7 +212,7 @@ public class GWPvPCardButton : GWButton
 
         AvatarData data = new AvatarData(userData);
 
-        avatar.SetData(data);
+        avatar.SetData(data, false);
 
         avatar.transform.localScale = AvatarScale;
 

@@ -2,14 +2,14 @@ using UnityEngine;
 
 public static class GWTextureManager_UITextureExtensions
 {
-	public static Coroutine SetTextureName(this UITexture target, string filePath, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action OnComplete = null, bool showDownloadingNotification = false)
+	public static Coroutine SetTextureName(this UITexture target, string filePath, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action onTextureLoaded = null, bool showDownloadNotification = false)
 	{
-		return GWTextureManager.Inst.LoadTexture(filePath, target, null, alterTextureSize, alterTextureRotation, defaultUVRect, OnComplete, showDownloadingNotification);
+		return GWTextureManager.Inst.LoadTexture(filePath, target, null, alterTextureSize, alterTextureRotation, defaultUVRect, onTextureLoaded, showDownloadNotification);
 	}
 
-	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action OnComplete = null, bool showDownloadingNotification = false)
+	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action onTextureLoaded = null, bool showDownloadNotification = false)
 	{
-		return GWTextureManager.Inst.LoadTexture(filePath, target, nameInAtlas, alterTextureSize, alterTextureRotation, defaultUVRect, OnComplete, showDownloadingNotification);
+		return GWTextureManager.Inst.LoadTexture(filePath, target, nameInAtlas, alterTextureSize, alterTextureRotation, defaultUVRect, onTextureLoaded, showDownloadNotification);
 	}
 
 	public static Coroutine SetTextureNameFromGraphicsDir(this UITexture target, string filePath, string nameInAtlas = null, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), bool showDownloadingNotification = false)

@@ -3577,7 +3577,7 @@ public partial class GWUserData
     if (IsBattleTutorial())
     {
       // Tutorial battles use a fixed voice.
-      if (GWGameState.Inst.BattleMode == GWDataConstants.BattleModes.BATTLE) // we should now know a battle is tutorial
+      if (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Quest) // we should now know a battle is tutorial
       {
         overrideGender = 0;
         overrideRace = 3;
@@ -3856,7 +3856,7 @@ public partial class GWUserData
         {
             case WorldMapManager.MapType.Underworld:
                 {
-                    GWProgressQuest progress = GetQuestProgressData(GWGameState.UNDERWORLD_UNLOCK_QUEST_ID);
+                    GWProgressQuest progress = GetQuestProgressData(QuestData.UNDERWORLD_ENTRY_QUEST_ID);
                     // The underworld opens once its quest is done or when the feature unlocks it
                     // automatically.
                     return (progress != null && progress.Status >= (int)QuestDataProgress.Status.Complete) || GWGameState.Inst.Features.UnderworldAutoUnlock;

@@ -310,7 +310,7 @@ public class GuildActivityLog : GWMenu
 		// Focus starts on the first newly created entry, or on null when nothing new was added.
 		InitialSelectedElement = selected;
 
-		ScrollingList.ShowEntry(ScrollingList.FindFirstActiveEntryIndex());
+		ScrollingList.ShowEntry(ScrollingList.FindFirstActiveEntryIndex(0));
 	}
 
 	public void RequestNext100Entries()
@@ -463,7 +463,7 @@ public class GuildActivityLog : GWMenu
 	{
 		LogFilter.PlayerName = PlayerNameInputField.InputField.value;
 		RefreshLogEntries();
-		int firstActive = ScrollingList.FindFirstActiveEntryIndex();
+		int firstActive = ScrollingList.FindFirstActiveEntryIndex(0);
 		// FindFirstActiveEntryIndex may return -1 when nothing passes the filter.
 		if (firstActive >= 0 && firstActive < entries.Count)
 		{
@@ -516,6 +516,6 @@ public class GuildActivityLog : GWMenu
 		var menuStack = GWMenuSuperSystem.Inst.PrimaryMenuSystem;
 		var prefab = DropDownMenuPrefab;
 		DropDownOptionsMenu.InitData mInitData = new(GuildActivityCategoryDropDownOptions, position, GuildActivityCategoryFilterButton.Background.width, selectedIndex);
-		menuStack.PushMenu(prefab, initData: mInitData);
+		menuStack.PushMenu(prefab, menuData: mInitData);
 	}
 }

@@ -120,7 +120,7 @@ public class GuildPopupMenuStatueOverview : GWMenu
         var taskSkillSprite = "icon_skill_" + statueData.TaskSkillBonus.ToLower();
         // TaskBonuses holds an expiry time per colour; a missing entry or null counts as 0, which
         // is always in the past.
-        var skillBonusTime = colorAsInt < GuildData.TaskBonuses.Length ? GuildData.TaskBonuses[colorAsInt].GetValueOrDefault() : 0;
+        var skillBonusTime = colorAsInt < guildData.TaskBonuses.Length ? guildData.TaskBonuses[colorAsInt].GetValueOrDefault() : 0;
 		// After this the value is the time remaining, e.g. expiry 1000 at server time 940 leaves
 		// 60.
 		skillBonusTime -= GWGameState.Inst.CurrentServerTime;
@@ -157,11 +157,11 @@ public class GuildPopupMenuStatueOverview : GWMenu
         int colorAsInt = colorIndex;
         // Both mastery textures come from one atlas chosen by asset quality.
         string filePath = string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY);
-        MasteryBack.SetTextureName(filePath, "spell_mastery_circle_big", false, delegate ()
+        MasteryBack.SetTextureName(filePath, "spell_mastery_circle_big", false, false, default(Rect), delegate ()
         {
             MasteryBack.color = ((GemColor)colorAsInt).GemColorToColor();
         });
-        MasteryIcon.SetTextureName(filePath, "icon_sm_0" + colorAsInt, false, delegate ()
+        MasteryIcon.SetTextureName(filePath, "icon_sm_0" + colorAsInt, false, false, default(Rect), delegate ()
         {
             // Fitted only once the texture has loaded, since the callback runs after
             // SetTextureName finishes.

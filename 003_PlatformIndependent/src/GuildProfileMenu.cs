@@ -342,7 +342,7 @@ public class GuildProfileMenu : GWMenu
 
         // requestingProfileData is cleared only in the nested cutout callback, so AnimateMenuOpen
         // waits for the backdrop to finish.
-        GWTextureManager.Inst.LoadTexture(GuildBackgroundFilePath, null, null, callback: new System.Action(() =>
+        GWTextureManager.Inst.LoadTexture(GuildBackgroundFilePath, null, null, OnComplete: new System.Action(() =>
         {
             HelperFunctions.SetTextureCutout(new UITexture[] { ForegroundImageTexture }, Blocker, GuildBackgroundFilePath, GuildBackgroundFileBase, true, new System.Action(() =>
             {
@@ -408,7 +408,7 @@ public class GuildProfileMenu : GWMenu
             UserHomeKingdomBundleLink = new AssetBundleLink(HelperFunctions.GetBackgroundTextureFilePath(userHomeKingdom.FileBase), userHomeKingdom.FileBase);
 
             //set the background to that user's home kingdom
-            runningCoroutines.Add(GWTextureManager.Inst.LoadTexture(UserHomeKingdomBundleLink.FileName, null, null, callback: new System.Action(() =>
+            runningCoroutines.Add(GWTextureManager.Inst.LoadTexture(UserHomeKingdomBundleLink.FileName, null, null, OnComplete: new System.Action(() =>
             {
                 HelperFunctions.SetTextureCutout(new UITexture[] { BackgroundTexture }, CutoutWidget, UserHomeKingdomBundleLink.FileName, UserHomeKingdomBundleLink.FileBase, true, null);
             })));

@@ -157,7 +157,7 @@ public class GuildRosterEntry : GWButtonDraggable
         // menu twice.
         IsBusy = true;
 
-        yield return ParentRoster.Menu.MenuSystem.PushMenu(ProfileRosterOptions, null, data: new ProfileMenu.IDs(GuildUserData));
+        yield return ParentRoster.Menu.MenuSystem.PushMenu(ProfileRosterOptions, null, menuData: new ProfileMenu.IDs(GuildUserData));
 
         IsBusy = false;
     }
@@ -205,8 +205,8 @@ public class GuildRosterEntry : GWButtonDraggable
         string fileBase = petData.FileBase;
         string filePath = HelperFunctions.GetPetTextureFilePath(fileBase);
 
-        yield return PetTexture.SetTextureName(filePath, fileBase, isMaintainAspectRatio: false, doFitToWidget: true, 
-            onDone: delegate () 
+        yield return PetTexture.SetTextureName(filePath, fileBase,
+            onTextureLoaded: delegate () 
             {
                 // Anchored to the bottom so pets stand on the frame's base.
                 PetTexture.FitInWidget(filePath, fileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, true);

@@ -148,7 +148,7 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 			GWTextureManager.Inst.GetTextureAndAtlasEntries(HelperFunctions.GetBackgroundTextureFilePath("TreasureHunt"), "TreasureHunt", out outBigEntry, out outSmallEntry);
 			if (outBigEntry != null && outSmallEntry != null)
 			{
-				background = GWTextureManager.FitToAtlasAspectRatio(horizontalFit: true, outSmallEntry, background.xMin, background.yMin, background.width, background.height);
+				background = GWTextureManager.FitToAtlasAspectRatio(fitToWidth: true, outSmallEntry, background.xMin, background.yMin, background.width, background.height);
 				HelperFunctions.SetTextureCutout(mainBackground, HelperFunctions.GetBackgroundTextureFilePath("TreasureHunt"), "TreasureHunt", background, null, null);
 				HelperFunctions.SetTextureCutout(statBackground, HelperFunctions.GetBackgroundTextureFilePath("TreasureHunt"), "TreasureHunt", background, null, null);
 			}

@@ -546,7 +546,7 @@ public class GuildTasksContribute : GWMenu
 		
 		if (controllerEvent.IsConfirmButton && SelectedElement is TroopCard)
 		{
-			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu((SelectedElement as TroopCard).TroopId);
+			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu((SelectedElement as TroopCard).TroopId, TroopInfoMenu.ButtonFlags.Inspecting);
 			return true;
 		}
 		

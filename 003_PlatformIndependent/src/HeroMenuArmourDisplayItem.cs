@@ -80,7 +80,7 @@ public class HeroMenuArmourDisplayItem : GWButtonCurrency
 		if (ArmourTexture != null)
 		{
 			string textureName = $"Graphics/{GWAssetManager.ASSETS_QUALITY}/Avatar/{ArmourTextureName}/{Avatar.GetGenderArmorId((Avatar.Genders)GWGameState.Inst.UserData.Gender, ArmourAvatarSkin.FileBase)}.png";
-			ArmourTexture.SetTextureName(textureName, ArmourPartNameInAtlas, onGotTexture: delegate
+			ArmourTexture.SetTextureName(textureName, ArmourPartNameInAtlas, onTextureLoaded: delegate
 			{
 				if (GWTextureManager.Inst.GetTextureAndAtlasEntries(textureName, ArmourPartNameInAtlas, out GWTextureManager.Entry _, out GWTextureAtlas.Entry textureEntry))
 				{

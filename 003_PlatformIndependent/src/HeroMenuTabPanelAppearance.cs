@@ -101,7 +101,7 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 		// gems.
 		if (FreeRenameHero || GWGameState.Inst.UserData.Gems >= RenameHeroGemCost)
 		{
-			InitialCharacterCreationMenu.NameCharacter(GWGameState.Inst.UserData.Name, null, swapName: true);
+			InitialCharacterCreationMenu.NameCharacter(GWGameState.Inst.UserData.Name, null, isRename: true);
 		}
 		else
 		{
@@ -118,7 +118,7 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 
 	public void OnChangeAppearanceBtn()
 	{
-		GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(CustomizeHeroMenuPrefab, null, cutToMenu: false, replaceCurrent: false);
+		GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(CustomizeHeroMenuPrefab, null);
 	}
 
 	private IEnumerator GetRenameHeroInfo(bool retry = false)

@@ -613,7 +613,7 @@ public class KingdomMenu : GWTabPanelMenu
         GWUserData userData = GWGameState.Inst.UserData;
         // All level and power tutorial steps are cleared so the full chain can run again from the
         // start.
-        userData.SetTutorialIncomplete(
+        userData.SetTutorialIncomplete(new TutorialMenu.TutorialStep[] {
             TutorialMenu.TutorialStep.KingdomInfoGeneral1,
             TutorialMenu.TutorialStep.KingdomInfoGeneral2,
             TutorialMenu.TutorialStep.KingdomInfoTribute,
@@ -624,7 +624,7 @@ public class KingdomMenu : GWTabPanelMenu
             TutorialMenu.TutorialStep.KingdomPowerTasks,
             TutorialMenu.TutorialStep.KingdomPowerViewBonuses,
             TutorialMenu.TutorialStep.KingdomPowerComplete
-        );
+        });
 
         RunKingdomLevelTutorial();
     }
@@ -634,7 +634,7 @@ public class KingdomMenu : GWTabPanelMenu
         // TutorialRunning is set only when the first step actually launched.
         if (GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.KingdomInfoGeneral1, 0, 0, 
             TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, false, null,
-            KingdomLevelTutorial_General2 , parentOnTop: true))
+            KingdomLevelTutorial_General2))
         {
             TutorialRunning = true;
             SelectedElement = null;
@@ -645,7 +645,7 @@ public class KingdomMenu : GWTabPanelMenu
     {
         GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.KingdomInfoGeneral2, 0, 0,
             TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, false, null,
-            KingdomLevelTutorial_Tribute, parentOnTop: true);
+            KingdomLevelTutorial_Tribute);
     }
 
     void KingdomLevelTutorial_Tribute()

@@ -356,7 +356,7 @@ public class LocationPopupButton
     /// The icon name is stored in a field, so the fit callback uses the name from the latest call
     /// if another setup happens before the texture finishes loading.
     /// </summary>
-    public void SetupButton(string title, string subtitle, string iconTextureNamePath, string iconNameInAtlas, bool fitIconToWidget)
+    public void SetupButton(string title, string subtitle, string iconTextureNamePath, string iconNameInAtlas, bool fitIconToWidget = true)
     {
         SetupButton(title, subtitle);
 
@@ -379,7 +379,7 @@ public class LocationPopupButton
 	    SetupButton(kingdomData.FileBase, title, subtitle, iconTextureNamePath, iconNameInAtlas, backgroundImageRect, bgTextureEntry, bgAtlasEntry, fitIconToWidget);
     }
 	
-	public void SetupButton(string BackgroundFileBase, string title, string subtitle, string iconTextureNamePath, string iconNameInAtlas, Rect backgroundImageRect, GWTextureManager.Entry bgTextureEntry, GWTextureAtlas.Entry bgAtlasEntry, bool fitIconToWidget)
+	public void SetupButton(string BackgroundFileBase, string title, string subtitle, string iconTextureNamePath, string iconNameInAtlas, Rect backgroundImageRect, GWTextureManager.Entry bgTextureEntry, GWTextureAtlas.Entry bgAtlasEntry, bool fitIconToWidget = true)
     {
         SetupButton(title, subtitle, iconTextureNamePath, iconNameInAtlas, fitIconToWidget);
 

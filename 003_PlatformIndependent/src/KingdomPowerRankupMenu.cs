@@ -69,7 +69,7 @@ public class KingdomPowerRankupMenu : GWMenu
         Title.TextId(MyKingdomData.Name);
         Subtitle.TextId("[POWER_LEVEL_N]", NewKingdomPowerRank);
         KingdomShield.SetTextureName(HelperFunctions.GetShieldTextureFilePath(false, MyKingdomData.MapIndex),
-            MyKingdomData.FileBase, fixPixelPerfect: false, callBack: () => {
+            MyKingdomData.FileBase, alterTextureSize: false, onTextureLoaded: () => {
                 KingdomShield.FitInWidget(HelperFunctions.GetShieldTextureFilePath(false, MyKingdomData.MapIndex),
                     MyKingdomData.FileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
             });
@@ -126,7 +126,7 @@ public class KingdomPowerRankupMenu : GWMenu
         bool[] starSpriteArray = GetStarEnabledSpriteArray(powerLevel);
         for (int i = 0; i < Stars.Length; i++) {
             if (starSpriteArray[i]) {
-                ParticleEffect.Create(StarsUpgradedEffectPrefab, Stars[i].cachedTransform, widget: Stars[i]);
+                ParticleEffect.Create(StarsUpgradedEffectPrefab, Stars[i].cachedTransform, Stars[i], Stars[i].depth);
             }
         }
     }

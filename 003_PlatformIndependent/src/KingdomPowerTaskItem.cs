@@ -116,14 +116,14 @@ public class KingdomPowerTaskItem : GWButtonDraggable
     public void ButtonFunction() {
         string taskString = TaskProgressData.UserTask.Task;
         if (taskString.ContainsCaseInsenitive("Troops")) {
-            GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, kingdomId: TaskProgressData.IntValue1);
+            GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, filteredKingdomId: TaskProgressData.IntValue1);
         }
         else if (taskString.ContainsCaseInsenitive("Weapon")) {
             GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Weapons, -1, false, -1, "All", TaskProgressData.IntValue1,
                 null, false, TutorialMenu.TutorialStep.Unset, TaskProgressData.IntValue1);
         }
         else if (taskString.ContainsCaseInsenitive("Pets")) {
-            GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Pets, kingdomId: TaskProgressData.IntValue1);
+            GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Pets, filteredKingdomId: TaskProgressData.IntValue1);
         }
         else if (taskString.ContainsCaseInsenitive("Classes")) {
             HeroClassData heroClassData = GWGameState.Inst.WorldData.GetHeroClassForKingdom(TaskProgressData.IntValue1);

@@ -232,7 +232,7 @@ public class LevelUpMenu : GWMenu {
             SetBackgroundAsync(row.StatKingdom, HelperFunctions.GetTroopCardTextureFilePath(kingdomTextureName), kingdomTextureName, 1f, 0.9f);
 
             // The tint is applied in the load callback, after the texture arrives.
-            row.StatBackground.SetTextureName(string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY), "spell_mastery_circle_big", updateDimensions: true, onCompleteAction: ColorStatBackgrounds);
+            row.StatBackground.SetTextureName(string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY), "spell_mastery_circle_big", alterTextureSize: true, onTextureLoaded: ColorStatBackgrounds);
         }
     }
 

@@ -80,7 +80,7 @@ public class LiveEventsMenuTab : GWTabPanel
     {
         // The cutout runs only once the texture loads and both entries are found; otherwise the
         // backgrounds stay untouched.
-        GWTextureManager.Inst.LoadTexture(filePath, onTextureLoaded: () =>
+        GWTextureManager.Inst.LoadTexture(filePath, OnComplete: () =>
         {
             GWTextureManager.Entry kingdomBackgroundEntry;
             GWTextureAtlas.Entry atlasEntry;

@@ -353,7 +353,7 @@ public class MapKingdom : WorldMapTouchMovement
         // texture.
         string shieldFileName = HelperFunctions.GetShieldTextureFilePath(false, mapIndex);
 
-        yield return KingdomIcon.SetTextureName(shieldFileName, fileBase, false, true, onComplete:
+        yield return KingdomIcon.SetTextureName(shieldFileName, fileBase, false, true, onTextureLoaded:
         () =>
         {
             KingdomIcon.FitInWidget(shieldFileName, fileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, false);

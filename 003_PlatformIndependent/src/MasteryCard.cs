@@ -56,7 +56,7 @@ public class MasteryCard : GWButton
 
         // The tint is applied in the load callback so it lands on the loaded texture; colours not
         // listed keep whatever tint they had.
-        ManaBack.SetTextureName(string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY), "spell_mastery_circle_big", false, true, onComplete:
+        ManaBack.SetTextureName(string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY), "spell_mastery_circle_big", false, true, onTextureLoaded:
         () =>
         {
             switch (this.Color)
@@ -86,7 +86,7 @@ public class MasteryCard : GWButton
         // The single-digit pad assumes colour values below 10.
         string iconNameInAtlas = "icon_sm_0" + ColorValue;
 
-        ManaIcon.SetTextureName(masteryTextureName, iconNameInAtlas, false, true, onComplete:
+        ManaIcon.SetTextureName(masteryTextureName, iconNameInAtlas, false, true, onTextureLoaded:
         () =>
         {
             ManaIcon.FitInWidget(masteryTextureName, iconNameInAtlas, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center, true);
@@ -160,7 +160,7 @@ public class MasteryCard : GWButton
 
     protected virtual IEnumerator SetBackgroundAsync(string fileName, string fileBase, float xOffsetPercent, bool showDownloadNotification)
     {
-        yield return KingdomBackground.SetTextureName(fileName, fileBase, false, false, onComplete:
+        yield return KingdomBackground.SetTextureName(fileName, fileBase, false, false, onTextureLoaded:
         () =>
         {
             GWTextureManager.Entry backgroundTextureEntry;

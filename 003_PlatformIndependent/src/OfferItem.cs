@@ -84,7 +84,7 @@ public class OfferItem : MonoBehaviour
 
             VIPPoints.TextId("[VIP_POINTS_AMOUNT]", thisShopData.VIPPoints);
 
-            if (thisShopData.GetCostType() == GWShopData.CostTypes.RealMoney)
+            if (thisShopData.GetCostType() == GWShopData.CostTypes.Cash)
             {
                 PurchaseButton.Label.TextId(thisShopData.GetCostString());
             }
@@ -235,7 +235,7 @@ public class OfferItem : MonoBehaviour
             return;
         }
 
-        if (thisShopData.GetCostType() == GWShopData.CostTypes.RealMoney)
+        if (thisShopData.GetCostType() == GWShopData.CostTypes.Cash)
         {
             PurchaseItemWithCash();
         }
@@ -273,7 +273,7 @@ public class OfferItem : MonoBehaviour
                     }
 
                     // The menu closes after the confirm whether or not the purchase went ahead.
-                    parentMenu.OnBackButtonEvent();
+                    parentMenu.OnBackButtonEvent(null);
                 }
             });
     }
@@ -283,7 +283,7 @@ public class OfferItem : MonoBehaviour
         GWShopData thisShopData = this.thisOffer.ShopData;
 
         GWShopData.PurchaseProductWithCash(thisShopData);
-        parentMenu.OnBackButtonEvent();
+        parentMenu.OnBackButtonEvent(null);
     }
 
     private void ChangeLootItemSelection(int dir)

@@ -1218,7 +1218,7 @@ public class PhotoModeMenu : GWMenu
 
         // Hero trait ownership comes from the troop progress with id 1, looked up by this class's
         // code.
-        GWTroopDataProgress heroProgress = userData.GetTroopProgress(1, useClassCode: classData.Code);
+        GWTroopDataProgress heroProgress = userData.GetTroopProgress(1, classCode: classData.Code);
         if (heroProgress != null)
         {
             traitsOwned = heroProgress.TraitsOwned;

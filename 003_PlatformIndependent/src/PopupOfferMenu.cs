@@ -343,7 +343,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 		AnimateIn();
 
 		// Coin offers keep the store open while the popup is shown and close it on pop.
-		if (ShopData != null && ShopData.GetCostType() == GWPrice.CurrencyTypes.Coins)
+		if (ShopData != null && ShopData.GetCostType() == GWShopData.CostTypes.Cash)
 		{
 			GWShopDataMgr.OpenStore();
 		}
@@ -358,7 +358,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 			SendDeltaDNAEvent("Dismiss");
 		}
 
-		if (ShopData != null && ShopData.GetCostType() == GWPrice.CurrencyTypes.Coins)
+		if (ShopData != null && ShopData.GetCostType() == GWShopData.CostTypes.Cash)
 		{
 			GWShopDataMgr.CloseStore(false);
 		}

@@ -1457,10 +1457,10 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 		int liveEventProgress = 0;
 		int liveEventBattleId = 0;
 
-		// Team power is computed without the multiplier for both sides. Opponent power is -1 when
+		// Team power is computed without the estimate for both sides. Opponent power is -1 when
 		// there is no PvP opponent data, and is then left out of the analytics.
-		int opponentTeamPower = (GWGameState.Inst.PvPUserData != null) ? Team.GetTeamScore(GWGameState.Inst.PvPUserData.GetDefenseTeamIndex(), useMultiplier: false, user: GWGameState.Inst.PvPUserData) : -1;
-		int teamPower = Team.GetTeamScore(UserData.LastSelectedTeam, useMultiplier: false, user: UserData);
+		int opponentTeamPower = (GWGameState.Inst.PvPUserData != null) ? Team.GetTeamScore(GWGameState.Inst.PvPUserData.GetDefenseTeamIndex(), false, GWGameState.Inst.PvPUserData) : -1;
+		int teamPower = Team.GetTeamScore(UserData.LastSelectedTeam, false, UserData);
 		
 		GenericObject missionStartedParams = new GenericObject();
 
@@ -1875,7 +1875,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 				}
 			}
 
-			yield return GWTextureManager.Inst.UnloadLoadedEntryBundles(unloadAllAssets, excludes: assetUnloadExcludedAssetFileBases.ToArray());
+			yield return GWTextureManager.Inst.UnloadLoadedEntryBundles(unloadAllAssets, excludeEntries: assetUnloadExcludedAssetFileBases.ToArray());
 			yield return Resources.UnloadUnusedAssets();
 
 			System.GC.Collect();
@@ -1892,8 +1892,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 			if (troopFileBases[i].Contains("Hero") == false)
 			{
 				yield return GWTextureManager.Inst.LoadTexture(
-					HelperFunctions.GetTroopCardTextureFilePath(troopFileBases[i]),
-					loadImmediately: false);
+					HelperFunctions.GetTroopCardTextureFilePath(troopFileBases[i]));
 			}
 		}
 

@@ -84,8 +84,8 @@ public partial class PuzzleUI : GWMenu
             if (stageKingdomData != null)
                 glowState = HelperFunctions.GetKingdomMusicState(stageKingdomData.FileBase);
 
-            // if adventure battle, look for epic or legendary troops and use that music state instead
-            if (battleMode == GWGameState.BattleModes.Adventure)
+            // if quest battle, look for epic or legendary troops and use that music state instead
+            if (battleMode == GWGameState.BattleModes.Quest)
             {
                 // enemy team
                 Nullable<int>[] defenders = GWGameState.Inst.DefendingTeam.Troops;

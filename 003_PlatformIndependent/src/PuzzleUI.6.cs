@@ -356,7 +356,7 @@ public partial class PuzzleUI : GWMenu
     {
         Port.GenericObject theEvent = new Port.GenericObject();
 
-        KingdomData kingdom = UserData.GetKingdomData(KingdomIdentifier.Treasure);
+        KingdomData kingdom = UserData.GetKingdomData(GWDataConstants.KINGDOM_ID_TREASURE_HUNT);
 
         string missionID = "Treasure";
 

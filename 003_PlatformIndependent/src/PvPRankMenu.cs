@@ -187,11 +187,9 @@ public class PvPRankMenu : GWMenu
             // Set troop image
             string troopFileBase = pvpHighlightTroop.TroopData.FileBase;
             TroopImage.SetTextureName(
-                path: HelperFunctions.GetTroopTextureFilePath( troopFileBase ),
-                name: troopFileBase,
-                fitInWidgetAfterAsyncLoad: false,
-                trimEmptyEdges: false,
-                onLoad: () => TroopImage.FitInWidget( HelperFunctions.GetTroopTextureFilePath( troopFileBase ), troopFileBase ) );
+                filePath: HelperFunctions.GetTroopTextureFilePath( troopFileBase ),
+                nameInAtlas: troopFileBase,
+                onTextureLoaded: () => TroopImage.FitInWidget( HelperFunctions.GetTroopTextureFilePath( troopFileBase ), troopFileBase ) );
             TroopImage.gameObject.SetActive( true );
 
 
@@ -559,7 +557,7 @@ public class PvPRankMenu : GWMenu
     #region Honor Methods
     protected void SetHonorBtnData( HonorType honorType )
     {
-        HonorBtn.Label.text = RewardTypeHelperFunctions.GetTextFromType( RewardType.PlayerHonor, 1, (int)honorType, useType: false );
+        HonorBtn.Label.text = RewardTypeHelperFunctions.GetTextFromType( RewardType.PlayerHonor, 1, (int)honorType );
         IconTextureHelper.SetTextureFromType( RewardType.PlayerHonor, (int)honorType, HonorTexture, new IconTextureOptions { FitInWidget = true, TrimEmptyEdges = true } );
 
         // Reset click.

@@ -132,7 +132,7 @@ public class ResourceCard : GWButtonDraggable
                 if (waitForImagesToDownload)
 				{
 					GWTroopData troopData = GWTroopDataMgr.Inst.GetTroopData(id);
-					yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetTroopCardTextureFilePath(troopData.FileBase), null, waitTilLoadDone: true);
+					yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetTroopCardTextureFilePath(troopData.FileBase), null);
                 }
 
                 isTroop = true;
@@ -140,7 +140,7 @@ public class ResourceCard : GWButtonDraggable
                 // Only show the quantity if its greater than 0
                 // This is for the unlock screen animations
                 bool showQuantity = amount > 0;
-                RewardTroopCard.Init(ParentMenu, id, TroopCard.CardStyles.LargeTroop, showQuantity: showQuantity, inspectEnabled: true);
+                RewardTroopCard.Init(ParentMenu, id, TroopCard.CardStyles.LargeTroop, showQuantity: showQuantity);
 				RewardTroopCard.DisableProfileUpdates();
 
                 TroopCardLarge troopCardLarge = RewardTroopCard as TroopCardLarge;
@@ -161,7 +161,7 @@ public class ResourceCard : GWButtonDraggable
                     // is what must be loaded first.
                     Spell weaponSpell = GWGameState.Inst.WorldData.GetSpell(weaponData.SpellId);
 
-                    yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetSpellCardTextureFilePath(weaponSpell.Id.ToString()), null, waitTilLoadDone: true);
+                    yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetSpellCardTextureFilePath(weaponSpell.Id.ToString()), null);
                 }
 
                 RewardTroopCard.InitHeroWeapon(ParentMenu, id);
@@ -188,7 +188,7 @@ public class ResourceCard : GWButtonDraggable
             {
                 PetData petData = PetDataMgr.Inst.GetPetData(id);
                 
-                yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetPetCardTextureFilePath(petData.FileBase), null, waitTilLoadDone: true);
+                yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetPetCardTextureFilePath(petData.FileBase), null);
             }
 
             // Get the pet
@@ -226,7 +226,7 @@ public class ResourceCard : GWButtonDraggable
             {
                 // All resource cards share one texture file, so only it has to be loaded before
                 // showing.
-                yield return GWTextureManager.Inst.LoadTexture(RewardTypeHelperFunctions.GetResourceCardFilename(), null, waitTilLoadDone: true);
+                yield return GWTextureManager.Inst.LoadTexture(RewardTypeHelperFunctions.GetResourceCardFilename(), null);
             }
 
             // activate resource card, deactivate troop card
@@ -371,7 +371,7 @@ public class ResourceCard : GWButtonDraggable
 
             bool alterTextureSize = false;
             bool alterRotation = true;
-            yield return CardBackground.SetTextureName(RewardTypeHelperFunctions.GetResourceCardFilename(), backgroundName, alterTextureSize, alterRotation, waitTilLoadDone: true);
+            yield return CardBackground.SetTextureName(RewardTypeHelperFunctions.GetResourceCardFilename(), backgroundName, alterTextureSize, alterRotation);
         }
     }
 

@@ -150,7 +150,7 @@ public class RoomData
 
     public void UpdateLocalizedName()
     {
-        LocalizedName = LocalizationMgr.GetTextNonParams(Name);
+        LocalizedName = LocalizationMgr.GetTextNonParams(Name, null);
     }
     public TroopRarity GetCardRarity()
     {

@@ -591,7 +591,7 @@ public class RoundResultsMenu : GWMenu
 				Avatar avatarRef = avatarContainer.GetComponent<Avatar>();
 				// Offsets, scale and torso clip come from the virtual properties so a subclass can
 				// change the layout.
-				avatarRef.Init(userData, avatarHolder, AvatarXOffset, AvatarYOffset);
+				avatarRef.Init(userData, avatarHolder, AvatarXOffset, AvatarYOffset, 1f);
 				avatarRef.transform.localScale = AvatarScale;
 				avatarRef.ClipTorsoPct(AvatarClipTorsoPct);
 				(attacker ? AttackerImage : DefenderImage).mainTexture = null;
@@ -1124,9 +1124,9 @@ public class RoundResultsMenu : GWMenu
 		{
 			KingdomBattle challenge = GWGameState.Inst.CurrentBattle;
 			ChallengeButtonInfo.ChallengeUnlockLevel unlockLevel = ChallengeButtonInfo.GetUnlockLevelFromKingdomBattle(challenge.KingdomId, challenge.ChallengeId);
-			// A challenge can be repeated when its unlock level lies between LastChallenge and
-			// Starred3 (exclusive), or when the battle status before this fight was 6.
-			canRepeatChallenge = unlockLevel < ChallengeButtonInfo.ChallengeUnlockLevel.Starred3 && unlockLevel > ChallengeButtonInfo.ChallengeUnlockLevel.LastChallenge || GameResultsLoader.BattleStatusBefore == 6;
+			// A challenge can be repeated when its unlock level lies between Locked and
+			// Mastered (exclusive), or when the battle status before this fight was 6.
+			canRepeatChallenge = unlockLevel < ChallengeButtonInfo.ChallengeUnlockLevel.Mastered && unlockLevel > ChallengeButtonInfo.ChallengeUnlockLevel.Locked || GameResultsLoader.BattleStatusBefore == 6;
 		}
 		// Repeat is only offered for these modes and only from the configured player level.
 		if ((IsTreasureHunt || IsExplore || canRepeatChallenge || IsVault) && GWGameState.Inst.UserData.Level >= GWGameState.Inst.Features.EnableRepeatBattleModesAfterLevel)
@@ -1487,7 +1487,7 @@ public class RoundResultsMenu : GWMenu
 					assetNames [i] = HelperFunctions.GetTroopCardTextureFilePath (HelperFunctions.GetHeroBackdropTextureName (GWMenuSuperSystem.Inst.LevelUpMenuPrefab.StatRows [i].KingdomFilebase));
 				}
 
-				yield return GWTextureManager.Inst.PreloadTextures (assetNames);
+				yield return GWTextureManager.Inst.PreloadTextures (assetNames, false);
 
 				GWMenuSuperSystem.Inst.LaunchLevelUp (GetOldUserStats (), GetNewUserStats (), true, IsQuestBattle);
 

@@ -70,7 +70,7 @@ public class SetDefendersMenu : GWMenu, TeamListParent
 
         if (controllerEvent.IsBackButton)
         {
-            OnBackButtonEvent();
+            OnBackButtonEvent(controllerEvent);
             return true;
         }
 
@@ -137,7 +137,7 @@ public class SetDefendersMenu : GWMenu, TeamListParent
             yield return DoWithLoadingScreen(setDefendersLoader.Load());
         }
 
-        OnBackButtonEvent();
+        OnBackButtonEvent(null);
 
         IsBusy = false;
     }

@@ -511,7 +511,7 @@ public class SettingsMenu : GWTabPanelMenu
         for (int i = 0; i < missingAssetBundles.Length; i++)
         {
             // Bundles are loaded one at a time, each showing the loading UI.
-            yield return assMan.LoadAssetBundle(missingAssetBundles[i], showLoadingUi: true);
+            yield return assMan.LoadAssetBundle(missingAssetBundles[i], showDownloadingNotification: true);
         }
 
         DownloadingMissingAssets = false;

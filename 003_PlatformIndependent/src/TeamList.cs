@@ -1683,7 +1683,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
                     
                     HeroBonusProgress bonusProgress = new HeroBonusProgress(heroProgress, bonuses);
                     
-                    GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, buttonFlags, weaponOverrideId: heroProgress.WeaponOverride);
+                    GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, buttonFlags, weaponOverride: heroProgress.WeaponOverride);
                 }
                 else
                 {
@@ -1792,7 +1792,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 								
 						heroProgress.WeaponOverride = selectedItem.WeaponData.Id;
 						HeroBonusProgress bonusProgress = new HeroBonusProgress(heroProgress, bonuses);
-						GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, TroopInfoMenu.ButtonFlags.Bonuses, weaponOverrideId: bonusProgress.WeaponOverride);
+						GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, TroopInfoMenu.ButtonFlags.Bonuses, weaponOverride: bonusProgress.WeaponOverride);
 					}
 					else if (selectedItem.TroopData != null)
 					{
@@ -1859,7 +1859,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 					}, bonuses);
 					
                     buttonFlags |= TroopInfoMenu.ButtonFlags.Bonuses;
-					GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, buttonFlags, weaponOverrideId: selectedItem.WeaponData.Id);
+					GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, buttonFlags, weaponOverride: selectedItem.WeaponData.Id);
 					TroopInfoMenu troopInfoMenu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu() as TroopInfoMenu;
 					troopInfoMenu.TroopUsageHandler = this as TroopUsageHandler;
 				}
@@ -2301,7 +2301,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 			tutorialTroopId = puzzleIntroParent.GetTutorialRecruitmentTroopId();
 		}
 		
-		GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, tutorialTroopId, forceAddTutorialTroop: false, activeKingdom: activeKingdom, filterClass: activeClass, colorFilters: colorFilters, filterByColor: filterByColor);
+		GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, tutorialTroopId, filteredKingdomId: activeKingdom, filteredTroopType: activeClass, filteredManaColors: colorFilters, filterUseAllManaColors: filterByColor);
 	}
 	
 	// call back for users customizing a custom team information

@@ -170,7 +170,7 @@ public class TributeMenu : GWMenu
         // sprite names in HonorRanks.png.
         string honorRankTextureName = string.Format("honor_rank{0:D2}", PreviousHonorRank);
 
-        HonorRankTexture.SetTextureName(honorRankFilePath, honorRankTextureName, processOnLoad: () =>
+        HonorRankTexture.SetTextureName(honorRankFilePath, honorRankTextureName, onTextureLoaded: () =>
            {
                HonorRankTexture.FitInWidget(honorRankFilePath, honorRankTextureName, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
            });
@@ -436,7 +436,7 @@ public class TributeMenu : GWMenu
 				var newDisplayItem = this.gameObject.InstantiateChild<KingdomTributeDisplay> (KingdomTributeDisplayPrefab, "Kingdom_"+kvPair.Key);
 
 				newDisplayItem.SetData (kvPair.Key, kvPair.Value);
-				TributeList.AddNewEntry (newDisplayItem, tween: false, recenter: true, canBeRemoved: true);
+				TributeList.AddNewEntry (newDisplayItem, resetPosition: true);
 				newDisplayItem.Widget.alpha = 0;
 
 				// The delay comes from the entry's position in the list, which grows by one per
@@ -584,7 +584,7 @@ public class TributeMenu : GWMenu
 
         Vector3 tutorialPos = this.transform.InverseTransformPoint(HonorsGroupInactiveOverlay.transform.position);
         // Waits only if the tutorial actually launched. Otherwise it continues at once.
-        if (GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorsReceived, ref HonorReceivedGroupObjects, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Center, onTutorialComplete: () =>
+        if (GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorsReceived, ref HonorReceivedGroupObjects, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Center, OnTutorialCloseAction: () =>
         {
             tutorialComplete = true;
         }))
@@ -606,7 +606,7 @@ public class TributeMenu : GWMenu
 
         // The callout point moves to the texture's lower edge to match VerticalAlignments.Below.
         tutorialPos.y -= (HonorRankTexture.height / 2f);
-        if(GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorLevel, ref honorRankTextureObject, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Below, onTutorialComplete: () =>
+        if(GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorLevel, ref honorRankTextureObject, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Below, OnTutorialCloseAction: () =>
             {
                 tutorialComplete = true;
             }))
@@ -668,7 +668,7 @@ public class TributeMenu : GWMenu
 			// Fade out, swap the sprite, fade in, so the rank image never changes while visible.
 			yield return HelperFunctions.FadeWidget(HonorRankTexture, HonorRankTexture.alpha, 0f, 0.25f, preProcess: ShouldAnimationSkip);
 			string honorRankFilePath = GWAssetManager.ASSET_GRAPHICS_QUALITY_PATH + "HonorRanks/HonorRanks.png";
-			yield return HonorRankTexture.SetTextureName(honorRankFilePath, string.Format("honor_rank{0:D2}", newHonorRank), processOnLoad: () =>
+			yield return HonorRankTexture.SetTextureName(honorRankFilePath, string.Format("honor_rank{0:D2}", newHonorRank), onTextureLoaded: () =>
 				{
 					HonorRankTexture.FitInWidget(honorRankFilePath, string.Format("honor_rank{0:D2}", newHonorRank), GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);	
 				});

@@ -59,7 +59,7 @@ public class TroopCard : GWButton
 			}
 		
 			string fileName = string.Format("Graphics/{0}/Traits.png", GWAssetManager.ASSETS_QUALITY);
-			yield return Icon.SetTextureName( fileName, traitImageName, overrideAssetQuality: true );
+			yield return Icon.SetTextureName( fileName, traitImageName );
 			
 			GWTextureManager.Entry textureEntry = GWTextureManager.Inst.FindEntry(fileName);
 			GWTextureAtlas atlas = (textureEntry != null) ? textureEntry.Atlas : null;
@@ -592,8 +592,7 @@ public class TroopCard : GWButton
 				if( active )
 					Traits[i].Icon.SetTextureName(
 					    string.Format("Graphics/{0}/Traits.png", GWAssetManager.ASSETS_QUALITY),
-					    wd.GetTraitImageFromCode( TroopData.TraitNames[i] ),
-					    overrideAssetQuality: true);
+					    wd.GetTraitImageFromCode( TroopData.TraitNames[i] ));
 			}
 		}
 	}
@@ -823,7 +822,7 @@ public class TroopCard : GWButton
 		Avatar.LinkedToHero = false;
 		
 		AvatarData data = new AvatarData(TroopData.GuildTroop);
-		Avatar.SetData(data);
+		Avatar.SetData(data, false);
 		
 		Avatar.transform.localScale = AvatarScale;
 		ClipAvatarTorso();

@@ -794,7 +794,7 @@ using System;
 					TroopInfoMenu.ButtonFlags buttonFlags = TroopInfoMenu.ButtonFlags.RecruitAndCraft;
 					// Troop info opens with crafting only in troop mode, and inspection only for
 					// unowned items.
-					if (TeamList.UIMode == UIModes.Troops)
+					if (TeamList.UIMode == global::TeamList.UIModes.TeamSelect)
 					{
 						buttonFlags = TroopInfoMenu.ButtonFlags.Crafting;
 					}

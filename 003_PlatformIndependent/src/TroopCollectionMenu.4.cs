@@ -15,7 +15,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (TabButtons[ActiveTabIndex] != null && ActivePanel as TroopCollectionTabPanel != null)
             {
-                (ActivePanel as TroopCollectionTabPanel).TeamListTeamChanged();
+                (ActivePanel as TroopCollectionTabPanel).TeamListTeamChanged(false);
             }
         }
         else if (eventType == "TeamUnSelected")
@@ -1039,7 +1039,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (useWeapon)
             {
-                return LocalizationMgr.GetTextNonParams(troopShim.Spell.Name);
+                return LocalizationMgr.GetTextNonParams(troopShim.Spell.Name, null);
             }
             else
             {

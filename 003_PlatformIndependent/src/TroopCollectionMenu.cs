@@ -363,9 +363,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
     public void PopulateComplete()
     {
-        TroopsFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
-        PetsFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
-        BannersFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
+        TroopsFilter.Init(true, false, false);
+        PetsFilter.Init(true, false, false);
+        BannersFilter.Init(true, false, false);
         if (TeamList == null)
         {
             UIPanel component = GetComponent<UIPanel>();
@@ -450,8 +450,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         // cards a tutorial points at.
         bool resetFilter = TroopsFilter.DisableKingdoms || TroopsFilter.DisablePetType || TroopsFilter.DisableTroopType || TroopsFilter.DoTroopsHaveManaColorRequirements || runEquipTroopTutorial || runEquipWeaponTutorial || runTutorial;
         TroopsFilter.Init(resetFilter, StartingUIMode == UIModes.Weapons, resetFilter);
-        PetsFilter.Init(PetsFilter.DisableKingdoms || PetsFilter.DisablePetType || PetsFilter.DisableTroopType || PetsFilter.DoTroopsHaveManaColorRequirements, onlyShowwWeapons: false, closeDisableKingdom: false);
-        BannersFilter.Init(BannersFilter.DisableKingdoms || BannersFilter.DisablePetType || BannersFilter.DisableTroopType || BannersFilter.DoTroopsHaveManaColorRequirements, onlyShowwWeapons: false, closeDisableKingdom: false);
+        PetsFilter.Init(PetsFilter.DisableKingdoms || PetsFilter.DisablePetType || PetsFilter.DisableTroopType || PetsFilter.DoTroopsHaveManaColorRequirements, false, false);
+        BannersFilter.Init(BannersFilter.DisableKingdoms || BannersFilter.DisablePetType || BannersFilter.DisableTroopType || BannersFilter.DoTroopsHaveManaColorRequirements, false, false);
         ActiveFilter = ((StartingUIMode == UIModes.Pets) ? PetsFilter : ((StartingUIMode == UIModes.Banners) ? BannersFilter : TroopsFilter));
         ActiveFilter.FilterShowWeapons = (StartingUIMode == UIModes.Weapons);
         RefreshPetMasteryInfo();
@@ -561,7 +561,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
     public override void OnEnter()
     {
         base.OnEnter();
-        ChatButton.ShouldEnableChatButton(active: true);
+        ChatButton.ShouldEnableChatButton(allowTurnOn: true);
         if (HelperFunctions.CheckTeamTroopAmounts(UserData, ref OverrideTeam))
         {
             TeamList.Init(OverrideTeam, TeamList.Configuration);
@@ -618,7 +618,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             }
             if (FilteredTroopCards[i].PetCard != null)
             {
-                FilteredTroopCards[i].PetCard.SetProfileUpdates(enableProfileUpdates: false);
+                FilteredTroopCards[i].PetCard.SetProfileUpdates(updates: false);
             }
         }
         KingdomData kingdomData = KingdomDataMgr.Inst.GetKingdomData(LastKingdomID);

@@ -21,10 +21,10 @@ public class BMSymbol
     public string sequence;
     public string spriteName;
 
-    Rect mUV;
-    int mWidth;
-    int mHeight;
-    int mAdvance;
+    [SerializeField] Rect mUV;
+    [SerializeField] int mWidth;
+    [SerializeField] int mHeight;
+    [SerializeField] int mAdvance;
 
     internal int length { get { return sequence != null ? sequence.Length : 0; } }
     internal int width { get { return mWidth; } }
@@ -73,9 +73,9 @@ public class UIFont : MonoBehaviour
     public List<Glyph> glyphs = new List<Glyph>();
     public int defaultSize = 16;
 
-    Material mMaterial;
-    Rect mUVRect = new Rect(0f, 0f, 1f, 1f);
-    UIFont mReplacement;
+    [SerializeField] Material mMaterial;
+    [SerializeField] Rect mUVRect = new Rect(0f, 0f, 1f, 1f);
+    [SerializeField] UIFont mReplacement;
 
     public UIFont replacement
     {
@@ -155,22 +155,22 @@ public class UILabel : UIWidget
         ShrinkContent,
     }
 
-    string mText = "";
-    UIFont mFont;
-    Material mMaterial;
-    int mFontSize = 16;
-    int mFinalFontSize = 16;
-    NGUIText.Alignment mAlignment = NGUIText.Alignment.Left;
-    Effect mEffectStyle = Effect.None;
-    Overflow mOverflow = Overflow.ShrinkContent;
-    bool mApplyGradient;
-    int mMaxLineCount;
-    bool mUseEmojis;
-    IEmojiProvider mEmojiProvider;
-    NGUIText.EmojiAlignment mEmojiAlignment = NGUIText.EmojiAlignment.Left;
-    bool mShouldProcess = true;
-    Vector2 mPrintedSize;
-    string mProcessedText = "";
+    [SerializeField] string mText = "";
+    [SerializeField] UIFont mFont;
+    [SerializeField] Material mMaterial;
+    [SerializeField] int mFontSize = 16;
+    [SerializeField] int mFinalFontSize = 16;
+    [SerializeField] NGUIText.Alignment mAlignment = NGUIText.Alignment.Left;
+    [SerializeField] Effect mEffectStyle = Effect.None;
+    [SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
+    [SerializeField] bool mApplyGradient;
+    [SerializeField] int mMaxLineCount;
+    [SerializeField] bool mUseEmojis;
+    [SerializeField] IEmojiProvider mEmojiProvider;
+    [SerializeField] NGUIText.EmojiAlignment mEmojiAlignment = NGUIText.EmojiAlignment.Left;
+    [SerializeField] bool mShouldProcess = true;
+    [SerializeField] Vector2 mPrintedSize;
+    [SerializeField] string mProcessedText = "";
 
     /// <summary>The child texture that shows this label's emojis, if it has one.</summary>
     public UITexture emojiTexture;

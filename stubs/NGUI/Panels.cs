@@ -16,14 +16,14 @@ public class UIPanel : UIRect
 
     public Clipping clipping = Clipping.None;
 
-    float mAlpha = 1f;
-    int mDepth;
-    int mSortingOrder;
-    int mStartingRenderQueue = 3000;
-    Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
-    Vector2 mClipOffset = Vector2.zero;
-    UIRoot mRoot;
-    bool mRebuild = true;
+    [SerializeField] float mAlpha = 1f;
+    [SerializeField] int mDepth;
+    [SerializeField] int mSortingOrder;
+    [SerializeField] int mStartingRenderQueue = 3000;
+    [SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
+    [SerializeField] Vector2 mClipOffset = Vector2.zero;
+    [SerializeField] UIRoot mRoot;
+    [SerializeField] bool mRebuild = true;
     readonly List<UIDrawCall> mDrawCalls = new List<UIDrawCall>();
 
     public override float alpha
@@ -374,18 +374,18 @@ public class UIScrollView : MonoBehaviour
     const float MomentumDamping = 0.9f;
     const float RestrictStrength = 13f;
 
-    UIPanel mPanel;
-    Bounds mBounds;
-    bool mCalculatedBounds;
-    bool mPressed;
-    bool mIgnoreCallbacks;
-    Vector3 mMomentum = Vector3.zero;
-    bool mSpring;
-    Vector3 mSpringTarget;
-    float mSpringStrength;
-    UICenterOnChild mSpringSource;
-    UIProgressBar mLinkedH;
-    UIProgressBar mLinkedV;
+    [SerializeField] UIPanel mPanel;
+    [SerializeField] Bounds mBounds;
+    [SerializeField] bool mCalculatedBounds;
+    [SerializeField] bool mPressed;
+    [SerializeField] bool mIgnoreCallbacks;
+    [SerializeField] Vector3 mMomentum = Vector3.zero;
+    [SerializeField] bool mSpring;
+    [SerializeField] Vector3 mSpringTarget;
+    [SerializeField] float mSpringStrength;
+    [SerializeField] UICenterOnChild mSpringSource;
+    [SerializeField] UIProgressBar mLinkedH;
+    [SerializeField] UIProgressBar mLinkedV;
 
     public UIPanel panel
     {

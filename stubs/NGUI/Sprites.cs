@@ -25,11 +25,11 @@ public abstract class UIBasicSprite : UIWidget
         Vertically,
     }
 
-    protected Type mType = Type.Simple;
-    protected FillDirection mFillDirection = FillDirection.Radial360;
-    protected float mFillAmount = 1f;
-    protected bool mInvert;
-    protected Flip mFlip = Flip.Nothing;
+    [SerializeField] protected Type mType = Type.Simple;
+    [SerializeField] protected FillDirection mFillDirection = FillDirection.Radial360;
+    [SerializeField] protected float mFillAmount = 1f;
+    [SerializeField] protected bool mInvert;
+    [SerializeField] protected Flip mFlip = Flip.Nothing;
 
     public virtual Type type
     {
@@ -127,8 +127,8 @@ public class UIAtlas : MonoBehaviour
 /// <summary>A widget showing one sprite of an atlas, looked up by name.</summary>
 public class UISprite : UIBasicSprite
 {
-    UIAtlas mAtlas;
-    string mSpriteName;
+    [SerializeField] UIAtlas mAtlas;
+    [SerializeField] string mSpriteName;
 
     public UIAtlas atlas
     {
@@ -195,11 +195,11 @@ public class UISprite : UIBasicSprite
 /// <summary>A widget showing a whole texture, or the uvRect part of it.</summary>
 public class UITexture : UIBasicSprite
 {
-    Texture mTexture;
-    Texture mAlphaTexture;
-    Texture mMaskTexture;
-    Shader mShader;
-    Rect mRect = new Rect(0f, 0f, 1f, 1f);
+    [SerializeField] Texture mTexture;
+    [SerializeField] Texture mAlphaTexture;
+    [SerializeField] Texture mMaskTexture;
+    [SerializeField] Shader mShader;
+    [SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
 
     public Texture mainTexture
     {

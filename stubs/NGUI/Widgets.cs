@@ -50,11 +50,11 @@ public abstract class UIRect : MonoBehaviour
     public AnchorPoint topAnchor = new AnchorPoint(1f);
     public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
 
-    Transform mTrans;
-    GameObject mGo;
-    UIRect mParent;
-    bool mParentFound;
-    bool mAnchorsPending;
+    [SerializeField] Transform mTrans;
+    [SerializeField] GameObject mGo;
+    [SerializeField] UIRect mParent;
+    [SerializeField] bool mParentFound;
+    [SerializeField] bool mAnchorsPending;
 
     public Transform cachedTransform
     {
@@ -227,19 +227,19 @@ public class UIWidget : UIRect
     /// <summary>Enabled widgets, for the input hit test.</summary>
     internal static readonly List<UIWidget> list = new List<UIWidget>();
 
-    protected Color mColor = Color.white;
-    protected Pivot mPivot = Pivot.Center;
-    protected int mWidth = 100;
-    protected int mHeight = 100;
-    protected int mDepth;
-    protected float mAspectRatio = 1f;
-    protected Vector4 mDrawRegion = new Vector4(0f, 0f, 1f, 1f);
-    protected bool mChanged = true;
+    [SerializeField] protected Color mColor = Color.white;
+    [SerializeField] protected Pivot mPivot = Pivot.Center;
+    [SerializeField] protected int mWidth = 100;
+    [SerializeField] protected int mHeight = 100;
+    [SerializeField] protected int mDepth;
+    [SerializeField] protected float mAspectRatio = 1f;
+    [SerializeField] protected Vector4 mDrawRegion = new Vector4(0f, 0f, 1f, 1f);
+    [SerializeField] protected bool mChanged = true;
 
     public AspectRatioSource keepAspectRatio = AspectRatioSource.Free;
     public bool autoResizeBoxCollider;
 
-    UIPanel mPanel;
+    [SerializeField] UIPanel mPanel;
 
     /// <summary>The draw call the panel put this widget in at its last refresh.</summary>
     public UIDrawCall drawCall { get; internal set; }

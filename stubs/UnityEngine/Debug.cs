@@ -17,11 +17,6 @@ namespace UnityEngine
             Write(message, LogType.Log, null);
         }
 
-        public static void LogWarning(object message)
-        {
-            Write(message, LogType.Warning, null);
-        }
-
         public static void LogWarning(object message, Object context)
         {
             Write(message, LogType.Warning, null);

@@ -227,7 +227,7 @@ namespace UnityEngine
             return GetComponentInChildren<T>(false);
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive)
+        internal T GetComponentInChildren<T>(bool includeInactive)
         {
             List<Transform> nodes = new List<Transform>();
             m_Transform.CollectHierarchy(nodes);
@@ -302,11 +302,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName)
         {
             BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         }
 
         public void BroadcastMessage(string methodName, SendMessageOptions options)

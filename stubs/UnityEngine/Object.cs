@@ -79,16 +79,6 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, null, null);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return ObjectCloner.Clone(original, null, true, position, rotation);

@@ -250,7 +250,7 @@ namespace Port
 			}
 		}
 
-		public static void GetDungeonAnalyticsData(int dungeonBattleId, out string missionName, out string missionId, out string missionType)
+		public static void GetDungeonAnalyticsData(uint dungeonBattleId, out string missionName, out string missionId, out string missionType)
 		{
 			missionName = "Dungeon";
 			missionId = "Dungeon_" + dungeonBattleId;
