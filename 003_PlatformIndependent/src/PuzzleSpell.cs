@@ -206,17 +206,8 @@ public class PuzzleSpell : MonoBehaviour
                 yield return new WaitForSeconds(step.Delay / DELAY_UNITS_PER_SECOND);
             }
 
-            object wait = null;
-            bool acted = false;
-            try
-            {
-                acted = RunStep(cast, step, out wait);
-            }
-            catch (Exception ex)
-            {
-                // One broken step must not leave the cast open, which would stall the battle.
-                Debug.LogError("Spell " + cast.Spell.Name + " (" + cast.Spell.Id + ") step " + i + " '" + step.Type + "' failed: " + ex);
-            }
+            object wait;
+            bool acted = RunStep(cast, step, out wait);
 
             if (wait != null)
             {
