@@ -1,0 +1,120 @@
+// Stand-in for the game's server: the server's own data files (world, economy, features, the new hero, gem weightings).
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	/// <summary>
+	/// The data folder's files, read once at start. The economy model, the features and the gem
+	/// weightings are handed to the game as they stand in their files; the world and the economy are
+	/// also read into the game's own classes for the server's rules.
+	/// </summary>
+	public class GameData
+	{
+		/// <summary>
+		/// pEconomyModel at login (GWEconomyModel's format).
+		/// </summary>
+		public readonly JObject EconomyModelJson;
+
+		/// <summary>
+		/// pFeatures at login (Features' format).
+		/// </summary>
+		public readonly JObject FeaturesJson;
+
+		/// <summary>
+		/// The hero a new user starts with (GWUserData's format).
+		/// </summary>
+		public readonly JObject NewHeroJson;
+
+		/// <summary>
+		/// GemWeightings handed out with each battle (GemWeightDataSet's format).
+		/// </summary>
+		public readonly JObject GemWeightingsJson;
+
+		public readonly WorldData World;
+		public readonly GWEconomyModel Economy;
+
+		public GameData(string folder)
+		{
+			EconomyModelJson = ReadObject(folder, "EconomyModel.json");
+			FeaturesJson = ReadObject(folder, "Features.json");
+			NewHeroJson = ReadObject(folder, "NewHero.json");
+			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
+			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
+		}
+
+		private static JObject ReadObject(string folder, string name)
+		{
+			return JObject.Parse(File.ReadAllText(Path.Combine(folder, name)));
+		}
+
+		public KingdomData GetKingdom(int kingdomId)
+		{
+			foreach (KingdomData kingdom in World.Kingdoms)
+			{
+				if (kingdom.Id == kingdomId)
+					return kingdom;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A kingdom's battle by its battle id: the kingdom's block of 100 ids from 3000 up, as the game
+		/// numbers them (GWUserData.UpdateKingdomBattleLinks).
+		/// </summary>
+		public KingdomBattle GetBattle(int kingdomId, int battleId)
+		{
+			KingdomData kingdom = GetKingdom(kingdomId);
+			if (kingdom == null || kingdom.Battles == null)
+				return null;
+			int index = battleId - (KingdomIds.BaseKingdomId + (kingdomId - KingdomIds.BaseKingdomId) * 100);
+			return (index >= 0 && index < kingdom.Battles.Length) ? kingdom.Battles[index] : null;
+		}
+
+		public QuestData GetQuest(int questId)
+		{
+			foreach (QuestData quest in World.Quests)
+			{
+				if (quest.Id == questId)
+					return quest;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The kingdom's quests in the order they are played.
+		/// </summary>
+		public List<QuestData> GetKingdomQuests(int kingdomId)
+		{
+			List<QuestData> quests = new List<QuestData>();
+			foreach (QuestData quest in World.Quests)
+			{
+				if (quest.KingdomId == kingdomId)
+					quests.Add(quest);
+			}
+			quests.Sort();
+			return quests;
+		}
+
+		/// <summary>
+		/// The links between kingdoms the world map moves its cursor along (pKingdomLinks at login).
+		/// </summary>
+		public JArray KingdomLinks()
+		{
+			JArray links = new JArray();
+			foreach (KingdomData kingdom in World.Kingdoms)
+			{
+				if (kingdom.Links == null)
+					continue;
+				links.Add(new JObject(
+					new JProperty("Kingdom", kingdom.Id),
+					new JProperty("Links", new JArray(kingdom.Links)),
+					new JProperty("Level", kingdom.LevelRequired)));
+			}
+			return links;
+		}
+	}
+}

@@ -1,0 +1,638 @@
+// Stand-in for the game's server: the game functions posted to /call_function, answered from the request and the user's record.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	/// <summary>
+	/// An error answered to the game. Its tag (see GWParseLoader) decides what the game does:
+	/// "&lt;recoverable_error&gt;" shows the message and drops the result.
+	/// </summary>
+	public class FunctionError : Exception
+	{
+		public FunctionError(string message) : base(message)
+		{
+		}
+
+		public static FunctionError Recoverable(string message)
+		{
+			return new FunctionError("<recoverable_error>" + message);
+		}
+	}
+
+	/// <summary>
+	/// The changes a function makes to the hero: they are written to the record's hero and collected
+	/// into NewHeroData, which the game lays over its copy of the hero.
+	/// </summary>
+	public class HeroChanges
+	{
+		public readonly JObject Hero;
+		public readonly JObject Delta = new JObject();
+
+		public HeroChanges(JObject hero)
+		{
+			Hero = hero;
+		}
+
+		public int GetInt(string field)
+		{
+			JToken value = Hero[field];
+			return (value == null || value.Type == JTokenType.Null) ? 0 : (int)value;
+		}
+
+		public void Set(string field, JToken value)
+		{
+			Hero[field] = value;
+			Delta[field] = value.DeepClone();
+		}
+
+		public void Add(string field, int amount)
+		{
+			Set(field, GetInt(field) + amount);
+		}
+
+		/// <summary>
+		/// Sets one entry of a dictionary field (Progress, ProgressQuest, Troops ...).
+		/// </summary>
+		public void SetEntry(string field, string key, JToken value)
+		{
+			JObject table = Hero[field] as JObject;
+			if (table == null)
+			{
+				table = new JObject();
+				Hero[field] = table;
+			}
+			table[key] = value;
+
+			JObject deltaTable = Delta[field] as JObject;
+			if (deltaTable == null)
+			{
+				deltaTable = new JObject();
+				Delta[field] = deltaTable;
+			}
+			deltaTable[key] = value.DeepClone();
+		}
+
+		/// <summary>
+		/// The NewHeroData of the reply; the server's clock goes with it.
+		/// </summary>
+		public JObject NewHeroData(long now)
+		{
+			Hero["ServerTime"] = now;
+			Delta["ServerTime"] = now;
+			return Delta;
+		}
+	}
+
+	public partial class GameFunctions
+	{
+		/// <summary>
+		/// The hero fields the game sends with its calls (ParseRequestHeroData) and the server keeps.
+		/// "Class" is the team's class and "SelectedKingdomId" only the map's selection, so neither is
+		/// kept.
+		/// </summary>
+		private static readonly string[] HeroDataFields =
+		{
+			"Skin_Body", "Skin_Head", "ArenaTroops", "LastDefendCheckTime", "CurrentKingdomId", "ProgressTutorial",
+			"CurrentBattleIndex", "Gender", "Race", "RaceAlt", "Skin_Costume", "Skin_FaceFeature",
+			"Skin_FaceFeatureColor", "Skin_Hair", "Skin_HairColor", "CurrentQuestId", "CurrentObjectiveIndex",
+			"KingdomWeapon", "KingdomTroops", "Teams", "LastSelectedTeam", "DefenseTeam", "Difficulty",
+			"ChatRoomName", "OfferShownTime", "HasViewedAlertsPrompt", "CalloutsDismissed",
+			"ChatFirstMessageTimestamp", "ChatFirstEmojiTimestamp", "HasLinkedAccount",
+		};
+
+		/// <summary>
+		/// List fields the game appends to when a hero is laid over its copy; a whole hero sent as
+		/// NewHeroData or RefreshHeroData leaves them out.
+		/// </summary>
+		private static readonly string[] AppendedListFields = { "CalloutsDismissed", "LocallyConsumedDLC" };
+
+		private const int HeroNameMaxLength = 20;
+		private const long DayMilliseconds = 24L * 60 * 60 * 1000;
+
+		private readonly GameData Data;
+		private readonly UserStore Users;
+		private readonly Dictionary<string, Func<FunctionCall, JToken>> Handlers;
+
+		/// <summary>
+		/// One call: the request, and the user's record once the caller is known.
+		/// </summary>
+		public class FunctionCall
+		{
+			public JObject Request;
+			public Action<string> Log;
+			public UserRecord Record;
+			public HeroChanges Changes;
+			public long Now;
+
+			public string GetString(string field)
+			{
+				JToken value = Request[field];
+				return (value == null || value.Type == JTokenType.Null) ? null : (string)value;
+			}
+
+			public int GetInt(string field, int fallback = 0)
+			{
+				JToken value = Request[field];
+				if (value == null || value.Type == JTokenType.Null)
+					return fallback;
+				int result;
+				return int.TryParse(value.ToString(), out result) ? result : fallback;
+			}
+
+			public bool GetBool(string field)
+			{
+				JToken value = Request[field];
+				return value != null && value.Type == JTokenType.Boolean && (bool)value;
+			}
+		}
+
+		public GameFunctions(GameData data, UserStore users)
+		{
+			Data = data;
+			Users = users;
+			Handlers = new Dictionary<string, Func<FunctionCall, JToken>>
+			{
+				{ "check_maintenance", CheckMaintenance },
+				{ "login_user", LoginUser },
+				{ "new_user", NewUser },
+				{ "save_hero", SaveHero },
+				{ "name_hero", NameHero },
+				{ "user_rename_get_info", UserRenameGetInfo },
+				{ "user_rename", UserRename },
+				{ "refresh_user", RefreshUser },
+				{ "get_store_data", GetStoreData },
+				{ "update_tasks_v2", UpdateTasks },
+				{ "clear_task_rewards", ClearTaskRewards },
+				{ "process_action", ProcessAction },
+				{ "report_error", ReportError },
+				{ "complete_purchase", Unpaid },
+				{ "init_android_purchase", Unpaid },
+				{ "init_steam_purchase", Unpaid },
+				{ "get_unconsumed_purchases", UnconsumedPurchases },
+				{ "start_battle", StartBattle },
+				{ "submit_result", SubmitResult },
+				{ "complete_quest", CompleteQuest },
+				{ "submit_levelup", SubmitLevelup },
+			};
+		}
+
+		/// <summary>
+		/// Answers one call with {"result": ...} or {"error": ...}.
+		/// </summary>
+		public JObject Call(JObject request, Action<string> log)
+		{
+			string functionName = (string)request["functionName"] ?? string.Empty;
+			Func<FunctionCall, JToken> handler;
+			if (!Handlers.TryGetValue(functionName, out handler))
+			{
+				log("  unknown function " + functionName);
+				return new JObject(new JProperty("error", "<recoverable_error>This server does not offer " + functionName + "."));
+			}
+
+			FunctionCall call = new FunctionCall
+			{
+				Request = request,
+				Log = log,
+				Now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+			};
+			try
+			{
+				JToken result = handler(call);
+				if (call.Record != null)
+				{
+					Users.Save(call.Record);
+				}
+				return new JObject(new JProperty("result", result));
+			}
+			catch (FunctionError e)
+			{
+				log("  " + functionName + ": " + e.Message);
+				return new JObject(new JProperty("error", e.Message));
+			}
+		}
+
+		#region Helpers
+
+		private static string NewToken()
+		{
+			return RandomNumberGenerator.GetHexString(32, true);
+		}
+
+		/// <summary>
+		/// Finds the caller's record by the username and password of the call.
+		/// </summary>
+		private void Authenticate(FunctionCall call)
+		{
+			string username = call.GetString("username");
+			UserRecord record = Users.Find(username);
+			if (record == null || record.Password != (call.GetString("password") ?? string.Empty))
+			{
+				throw FunctionError.Recoverable("Unknown user or wrong password.");
+			}
+			call.Record = record;
+			call.Changes = new HeroChanges(record.Hero);
+		}
+
+		/// <summary>
+		/// Keeps the editable hero state the game sends, under "HeroData" or (save_hero) at the top.
+		/// </summary>
+		private static void KeepHeroData(JObject hero, JObject heroData)
+		{
+			if (heroData == null)
+				return;
+			foreach (string field in HeroDataFields)
+			{
+				JToken value = heroData[field];
+				if (value != null)
+					hero[field] = value.DeepClone();
+			}
+		}
+
+		private static JObject WholeHero(JObject hero)
+		{
+			JObject copy = (JObject)hero.DeepClone();
+			foreach (string field in AppendedListFields)
+				copy.Remove(field);
+			return copy;
+		}
+
+		/// <summary>
+		/// The day and week boundaries (UTC) the game counts daily things from, and the clock.
+		/// </summary>
+		private static void SetServerTimes(JObject hero, long now)
+		{
+			long startDay = now - now % DayMilliseconds;
+			// 1 January 1970 was a Thursday; weeks start on Monday.
+			long daysSinceMonday = (startDay / DayMilliseconds + 3) % 7;
+			long startWeek = startDay - daysSinceMonday * DayMilliseconds;
+			hero["ServerTime"] = now;
+			hero["StartDayTime"] = startDay;
+			hero["NextStartDayTime"] = startDay + DayMilliseconds;
+			hero["StartWeekTime"] = startWeek;
+			hero["NextStartWeekTime"] = startWeek + 7 * DayMilliseconds;
+			hero["UnixDateOffset"] = 0;
+		}
+
+		#endregion
+
+		#region Start and sign-in
+
+		private JToken CheckMaintenance(FunctionCall call)
+		{
+			return new JObject(new JProperty("Maintenance", false));
+		}
+
+		/// <summary>
+		/// A known username with its password signs in; an unknown pair creates a user with that pair,
+		/// and a call without a username creates a user with new credentials.
+		/// </summary>
+		private JToken LoginUser(FunctionCall call)
+		{
+			string username = call.GetString("username");
+			string password = call.GetString("password") ?? string.Empty;
+			bool isNew = false;
+			UserRecord record;
+			if (string.IsNullOrEmpty(username))
+			{
+				record = CreateUser(call, null, null);
+				isNew = true;
+			}
+			else
+			{
+				record = Users.Find(username);
+				if (record == null)
+				{
+					record = CreateUser(call, username, password);
+					isNew = true;
+				}
+				else if (record.Password != password)
+				{
+					throw FunctionError.Recoverable("Wrong password for " + username + ".");
+				}
+			}
+			call.Record = record;
+
+			SignIn(call);
+			JObject result = SignInResult(call);
+			result["nLastDynamicDataCheck"] = call.Now;
+			result["pKingdomLinks"] = Data.KingdomLinks();
+			result["pContentCallouts"] = new JArray();
+			result["pDungeonBattleIndex"] = 0;
+			result["pDungeonCurrentBossTroopId"] = 0;
+			result["ChestInfo"] = new JObject();
+			result["pBlockedByList"] = new JArray();
+			result["BasicLiveEventArray"] = new JArray();
+			result["ActiveDelveIdArray"] = new JArray();
+			result["pFestiveGems"] = new JArray();
+			result["pNotificationData"] = new JArray();
+			result["AllowAccountCopying"] = false;
+			result["ExistingUserFound"] = isNew ? 0 : 1;
+			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
+			return result;
+		}
+
+		/// <summary>
+		/// The debug menu's way to start over: always a new user with new credentials.
+		/// </summary>
+		private JToken NewUser(FunctionCall call)
+		{
+			call.Record = CreateUser(call, null, null);
+			SignIn(call);
+			JObject result = SignInResult(call);
+			result["objectId"] = call.Record.Username;
+			result["pChests"] = new JArray();
+			result["ExistingUserFound"] = 0;
+			call.Log("  new user " + call.Record.Username);
+			return result;
+		}
+
+		private UserRecord CreateUser(FunctionCall call, string username, string password)
+		{
+			if (string.IsNullOrEmpty(username))
+			{
+				do
+				{
+					username = "player" + RandomNumberGenerator.GetHexString(12, true);
+				}
+				while (Users.Find(username) != null);
+				password = NewToken();
+			}
+
+			JObject hero = (JObject)Data.NewHeroJson.DeepClone();
+			hero["Id"] = username;
+			hero["NameCode"] = NewNameCode();
+			hero["Gold"] = Data.Economy.Initial_Gold;
+			hero["Gems"] = Data.Economy.Initial_Gems;
+			hero["Souls"] = Data.Economy.Initial_Souls;
+			hero["ConsoleId"] = call.GetString("ConsoleId") ?? string.Empty;
+			hero["GloryTargetNext"] = GloryForLevel(((int?)hero["Level"] ?? 1) + 1);
+
+			// The hero starts past every tutorial step.
+			JObject tutorials = new JObject();
+			foreach (int step in Enum.GetValues(typeof(TutorialMenu.TutorialStep)))
+				tutorials[step.ToString()] = true;
+			hero["ProgressTutorial"] = tutorials;
+
+			UserRecord record = new UserRecord
+			{
+				Username = username,
+				Password = password ?? string.Empty,
+				CreatedTime = call.Now,
+				Hero = hero,
+			};
+			Users.Save(record);
+			return record;
+		}
+
+		/// <summary>
+		/// A friend code of eight capital letters and digits, unique among the records.
+		/// </summary>
+		private string NewNameCode()
+		{
+			const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+			string code;
+			do
+			{
+				code = RandomNumberGenerator.GetString(letters, 8);
+			}
+			while (Users.IsNameCodeTaken(code));
+			return code;
+		}
+
+		private void SignIn(FunctionCall call)
+		{
+			UserRecord record = call.Record;
+			record.SessionToken = NewToken();
+			record.ServerToken = NewToken();
+			record.Hero["LastLoginTime"] = record.LastLoginTime;
+			record.LastLoginTime = call.Now;
+			SetServerTimes(record.Hero, call.Now);
+		}
+
+		/// <summary>
+		/// What login_user and new_user both hand out: the user, the tokens and the game's settings.
+		/// </summary>
+		private JObject SignInResult(FunctionCall call)
+		{
+			UserRecord record = call.Record;
+			return new JObject(
+				new JProperty("ServerToken", record.ServerToken),
+				new JProperty("sSessionToken", record.SessionToken),
+				new JProperty("pCredentials", new JObject(
+					new JProperty("username", record.Username),
+					new JProperty("password", record.Password))),
+				new JProperty("pUser", record.Hero.DeepClone()),
+				new JProperty("pEconomyModel", Data.EconomyModelJson.DeepClone()),
+				new JProperty("pFeatures", Data.FeaturesJson.DeepClone()),
+				new JProperty("pGuildRanks", new JArray()),
+				new JProperty("pCommunityNews", new JArray()),
+				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),
+				new JProperty("pTraitsTable", new JArray()),
+				new JProperty("pBonuses", new JArray()),
+				new JProperty("pEvents", new JArray()),
+				new JProperty("pTasksData", TasksData()));
+		}
+
+		/// <summary>
+		/// The server offers no tasks: every task list is empty.
+		/// </summary>
+		private static JObject TasksData()
+		{
+			return new JObject(
+				new JProperty("DailyTasks", new JObject(
+					new JProperty("LowLevel", new JArray()),
+					new JProperty("MidLevel", new JArray()),
+					new JProperty("HighLevel", new JArray()))),
+				new JProperty("TaskPathA", new JArray()),
+				new JProperty("TaskPathB", new JArray()),
+				new JProperty("TaskPathC", new JArray()),
+				new JProperty("Repeatable", new JArray()),
+				new JProperty("Kingdom", new JArray()),
+				new JProperty("Emoji", new JArray()),
+				new JProperty("Title", new JArray()),
+				new JProperty("Portrait", new JArray()),
+				new JProperty("Sticker", new JArray()));
+		}
+
+		#endregion
+
+		#region The hero
+
+		private JToken SaveHero(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request);
+			foreach (string field in new[] { "DefenseTeamPreferences", "GuildWarsTeams" })
+			{
+				if (call.Request[field] != null)
+					call.Changes.Set(field, call.Request[field].DeepClone());
+			}
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		private JToken NameHero(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject nameData = call.Request["NameData"] as JObject;
+			string name = CheckHeroName(call, nameData == null ? null : (string)nameData["Name"]);
+			call.Changes.Set("Name", name);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// A hero name: 4 to 20 letters, digits or spaces, not "unknown", and not another hero's.
+		/// </summary>
+		private string CheckHeroName(FunctionCall call, string name)
+		{
+			name = (name ?? string.Empty).Trim();
+			if (name.Length < 4)
+				throw FunctionError.Recoverable("[MUST_BE_4_CHARACTERS_LONG]");
+			if (name.Length > HeroNameMaxLength || name.Equals("unknown", StringComparison.OrdinalIgnoreCase))
+				throw FunctionError.Recoverable("[INVALID_NAME]");
+			foreach (char c in name)
+			{
+				if (!char.IsLetterOrDigit(c) && c != ' ')
+					throw FunctionError.Recoverable("[NAME_HAS_INVALID_CHARACTERS]");
+			}
+			if (Users.IsNameTaken(name, call.Record.Username))
+				throw FunctionError.Recoverable("[CHOSEN_NAME_IS_INVALID]");
+			return name;
+		}
+
+		/// <summary>
+		/// The first rename is free; later ones cost the economy's rename price in gems.
+		/// </summary>
+		private JToken UserRenameGetInfo(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(
+				new JProperty("GemCost", Data.Economy.UserRenameGemCost),
+				new JProperty("Free", call.Record.Renames == 0));
+		}
+
+		private JToken UserRename(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			string name = CheckHeroName(call, call.GetString("Name"));
+			if (call.Record.Renames > 0)
+			{
+				int cost = Data.Economy.UserRenameGemCost;
+				if (call.Changes.GetInt("Gems") < cost)
+					throw FunctionError.Recoverable("Not enough gems to rename the hero.");
+				call.Changes.Add("Gems", -cost);
+			}
+			call.Record.Renames++;
+			call.Changes.Set("Name", name);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		private JToken RefreshUser(FunctionCall call)
+		{
+			Authenticate(call);
+			SetServerTimes(call.Record.Hero, call.Now);
+			return new JObject(new JProperty("RefreshHeroData", WholeHero(call.Record.Hero)));
+		}
+
+		#endregion
+
+		#region Shop, tasks, messages and errors
+
+		/// <summary>
+		/// The shop sells nothing.
+		/// </summary>
+		private JToken GetStoreData(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(
+				new JProperty("ShopData", new JArray()),
+				new JProperty("Subscriptions", new JArray()),
+				new JProperty("VIPData", new JArray()),
+				new JProperty("GrowthPacks", new JArray()),
+				new JProperty("LimitData", new JArray()));
+		}
+
+		/// <summary>
+		/// No purchase is ever paid.
+		/// </summary>
+		private JToken Unpaid(FunctionCall call)
+		{
+			throw FunctionError.Recoverable("The purchase was not paid.");
+		}
+
+		private JToken UnconsumedPurchases(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(new JProperty("UnconsumedItems", new JArray()));
+		}
+
+		/// <summary>
+		/// Keeps the task progress the game reports. The server has no tasks, so none is ever
+		/// rewarded.
+		/// </summary>
+		private JToken UpdateTasks(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject progress = call.Request["Progress"] as JObject;
+			if (progress != null)
+				call.Changes.Set("Tasks", progress.DeepClone());
+			return new JObject(
+				new JProperty("Tasks", call.Record.Hero["Tasks"].DeepClone()),
+				new JProperty("Rewards", new JArray()),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		private JToken ClearTaskRewards(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			call.Changes.Set("TaskRewardsData", new JArray());
+			return SimpleResult(call);
+		}
+
+		/// <summary>
+		/// process_action: "MessagesRead" clears the hero's messages once the game has shown them.
+		/// </summary>
+		private JToken ProcessAction(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			string action = call.GetString("Action");
+			if (action != "MessagesRead")
+				throw FunctionError.Recoverable("This server does not offer the action " + action + ".");
+			call.Changes.Set("Messages", new JArray());
+			return SimpleResult(call);
+		}
+
+		private JObject SimpleResult(FunctionCall call)
+		{
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("UnlockData", new JArray()),
+				new JProperty("SimpleRewardArray", new JArray()));
+		}
+
+		/// <summary>
+		/// Logs the report and answers the code it is filed under: the game's own code when it sent
+		/// one.
+		/// </summary>
+		private JToken ReportError(FunctionCall call)
+		{
+			string code = call.GetString("ErrorCode") ?? RandomNumberGenerator.GetHexString(8);
+			call.Log("  error report " + code + " from " + (call.GetString("username") ?? "?")
+				+ (call.GetString("FunctionName") == null ? string.Empty : " in " + call.GetString("FunctionName"))
+				+ ": " + call.GetString("ErrorMessage"));
+			string stackTrace = call.GetString("StackTrace");
+			if (!string.IsNullOrEmpty(stackTrace))
+				call.Log("    " + stackTrace.Replace("\n", "\n    "));
+			return code;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,146 @@
+// Stand-in for the game's server: the per-user records, one JSON file per user in the data folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	/// <summary>
+	/// One player's record: the credentials, the tokens handed out, the battle in progress, the
+	/// results submitted and the hero in the game's GWUserData format.
+	/// </summary>
+	public class UserRecord
+	{
+		public string Username;
+		public string Password;
+		public string SessionToken;
+		public string ServerToken;
+		public long CreatedTime;
+		public long LastLoginTime;
+
+		/// <summary>
+		/// Renames done after the hero was first named; the first is free.
+		/// </summary>
+		public int Renames;
+
+		/// <summary>
+		/// The battle handed out by start_battle and not yet submitted.
+		/// </summary>
+		public BattleTicket Battle;
+
+		public List<BattleResult> Results = new List<BattleResult>();
+
+		public JObject Hero;
+	}
+
+	public class BattleTicket
+	{
+		public string Token;
+		public int KingdomId;
+		public int BattleId;
+		public bool IsQuest;
+		public long StartTime;
+	}
+
+	public class BattleResult
+	{
+		public string Token;
+		public int KingdomId;
+		public int BattleId;
+		public int QuestId;
+		public int Result;
+		public long Time;
+		public int Glory;
+		public int Gold;
+		public int Souls;
+	}
+
+	public class UserStore
+	{
+		private static readonly Regex PlainName = new Regex(@"^[A-Za-z0-9_.-]{1,64}$");
+
+		private readonly string Folder;
+		private readonly object Lock = new object();
+
+		public UserStore(string dataDir)
+		{
+			Folder = Path.Combine(dataDir, "users");
+			Directory.CreateDirectory(Folder);
+		}
+
+		private string FileFor(string username)
+		{
+			string name = PlainName.IsMatch(username) && !username.StartsWith(".", StringComparison.Ordinal)
+				? username
+				: "_" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(username))).ToLowerInvariant();
+			return Path.Combine(Folder, name + ".json");
+		}
+
+		public UserRecord Find(string username)
+		{
+			if (string.IsNullOrEmpty(username))
+				return null;
+
+			lock (Lock)
+			{
+				string file = FileFor(username);
+				if (!File.Exists(file))
+					return null;
+				UserRecord record = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
+				return (record != null && record.Username == username) ? record : null;
+			}
+		}
+
+		public void Save(UserRecord record)
+		{
+			lock (Lock)
+			{
+				string file = FileFor(record.Username);
+				string temp = file + ".tmp";
+				File.WriteAllText(temp, JsonConvert.SerializeObject(record, Formatting.Indented));
+				File.Move(temp, file, true);
+			}
+		}
+
+		/// <summary>
+		/// Whether another user's hero already has this name (names compare without case).
+		/// </summary>
+		public bool IsNameTaken(string heroName, string exceptUsername)
+		{
+			lock (Lock)
+			{
+				foreach (string file in Directory.GetFiles(Folder, "*.json"))
+				{
+					UserRecord record = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
+					if (record == null || record.Username == exceptUsername || record.Hero == null)
+						continue;
+					if (string.Equals((string)record.Hero["Name"], heroName, StringComparison.OrdinalIgnoreCase))
+						return true;
+				}
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Whether any record's hero carries this name code.
+		/// </summary>
+		public bool IsNameCodeTaken(string nameCode)
+		{
+			lock (Lock)
+			{
+				foreach (string file in Directory.GetFiles(Folder, "*.json"))
+				{
+					UserRecord record = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
+					if (record != null && record.Hero != null && (string)record.Hero["NameCode"] == nameCode)
+						return true;
+				}
+				return false;
+			}
+		}
+	}
+}
