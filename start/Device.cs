@@ -1,0 +1,158 @@
+// The player's device in place of a game pad and a screen: typed lines become controller buttons on the engine's input, and the menus' labels are printed as text.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+namespace Start
+{
+	public sealed class Device
+	{
+		// The game pad's buttons, by the names a player types, as GameController reads them:
+		// "joystick 1 button N" with N the GameController.Buttons value.
+		private static readonly Dictionary<string, GameController.Buttons> s_Buttons = new Dictionary<string, GameController.Buttons>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "confirm", GameController.CONFIRM_BUTTON }, { "a", GameController.Buttons.South }, { "south", GameController.Buttons.South },
+			{ "back", GameController.BACK_BUTTON }, { "b", GameController.Buttons.East }, { "east", GameController.Buttons.East },
+			{ "x", GameController.Buttons.West }, { "west", GameController.Buttons.West },
+			{ "y", GameController.Buttons.North }, { "north", GameController.Buttons.North },
+			{ "lb", GameController.Buttons.LeftBumper }, { "rb", GameController.Buttons.RightBumper },
+			{ "select", GameController.Buttons.Select }, { "start", GameController.Buttons.Start },
+			{ "l3", GameController.Buttons.LeftStickClick }, { "r3", GameController.Buttons.RightStickClick },
+		};
+
+		// The d-pad and the triggers are axes.
+		private static readonly Dictionary<string, KeyValuePair<string, float>> s_Axes = new Dictionary<string, KeyValuePair<string, float>>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "up", new KeyValuePair<string, float>("DPad-Y", 1f) }, { "down", new KeyValuePair<string, float>("DPad-Y", -1f) },
+			{ "left", new KeyValuePair<string, float>("DPad-X", -1f) }, { "right", new KeyValuePair<string, float>("DPad-X", 1f) },
+			{ "lt", new KeyValuePair<string, float>("LeftTrigger", 1f) }, { "rt", new KeyValuePair<string, float>("RightTrigger", 1f) },
+		};
+
+		public const string Help = "confirm (a), back (b), x, y, up, down, left, right, lb, rb, lt, rt, select, start, l3, r3, key NAME (a keyboard key), screen, wait SECONDS, quit";
+
+		private readonly List<Action> m_Releases = new List<Action>();
+		private string m_LastStacks = string.Empty;
+
+		public bool QuitAsked { get; private set; }
+
+		/// <summary>Seconds of game time for which no further typed line is taken (the "wait" command).</summary>
+		public float WaitUntil { get; private set; }
+
+		/// <summary>Handles one typed line: presses a button for one frame, prints the screen, waits or quits.</summary>
+		public void Handle(string line)
+		{
+			string[] words = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+				return;
+			string command = words[0];
+			GameController.Buttons button;
+			KeyValuePair<string, float> axis;
+			KeyCode key;
+			float seconds;
+			if (s_Buttons.TryGetValue(command, out button))
+			{
+				KeyCode pad = KeyCode.Joystick1Button0 + (int)button;
+				EngineHost.SetKey(pad, true);
+				m_Releases.Add(() => EngineHost.SetKey(pad, false));
+			}
+			else if (s_Axes.TryGetValue(command, out axis))
+			{
+				EngineHost.SetAxis(axis.Key, axis.Value);
+				m_Releases.Add(() => EngineHost.SetAxis(axis.Key, 0f));
+			}
+			else if (command == "key" && words.Length == 2 && Enum.TryParse(words[1], true, out key))
+			{
+				EngineHost.SetKey(key, true);
+				m_Releases.Add(() => EngineHost.SetKey(key, false));
+			}
+			else if (command == "screen")
+			{
+				Console.Out.Write(ScreenText());
+			}
+			else if (command == "wait" && words.Length == 2 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+			{
+				WaitUntil = Time.realtimeSinceStartup + seconds;
+			}
+			else if (command == "quit")
+			{
+				QuitAsked = true;
+			}
+			else
+			{
+				Console.Out.WriteLine("[device] unknown: " + line.Trim() + ". Commands: " + Help);
+			}
+		}
+
+		/// <summary>After each frame: lets go of the buttons pressed for it, and tells when the menus on the stacks change.</summary>
+		public void AfterFrame()
+		{
+			foreach (Action release in m_Releases)
+				release();
+			m_Releases.Clear();
+
+			string stacks = Stacks();
+			if (stacks != m_LastStacks)
+			{
+				m_LastStacks = stacks;
+				Console.Out.WriteLine("[screen] " + stacks);
+			}
+		}
+
+		private static IEnumerable<KeyValuePair<string, GWMenuSystem>> Systems()
+		{
+			GWMenuSuperSystem menus = GWMenuSuperSystem.Inst;
+			if (menus == null)
+				yield break;
+			yield return new KeyValuePair<string, GWMenuSystem>("Background", menus.BackgroundMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Primary", menus.PrimaryMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Overlay", menus.OverlayMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Loading", menus.LoadingMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Popup", menus.PopupMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Chat", menus.ChatMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Error", menus.ErrorMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("Debug", menus.DebugMenuSystem);
+			yield return new KeyValuePair<string, GWMenuSystem>("WebView", menus.WebViewMenuSystem);
+		}
+
+		// One line: the menus on each stack that has any, bottom first.
+		private static string Stacks()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (KeyValuePair<string, GWMenuSystem> system in Systems())
+			{
+				if (system.Value == null || system.Value.MenuStack == null || system.Value.MenuStack.Count == 0)
+					continue;
+				if (sb.Length > 0)
+					sb.Append(" | ");
+				sb.Append(system.Key).Append(':');
+				foreach (GWMenu menu in system.Value.MenuStack)
+					sb.Append(' ').Append(menu == null ? "(destroyed)" : menu.name + (menu.gameObject.activeInHierarchy ? string.Empty : " (hidden)"));
+			}
+			return sb.Length == 0 ? "(no menus)" : sb.ToString();
+		}
+
+		/// <summary>The text of the active labels of the shown menus on the stacks, menu by menu.</summary>
+		public static string ScreenText()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (KeyValuePair<string, GWMenuSystem> system in Systems())
+			{
+				if (system.Value == null || system.Value.MenuStack == null)
+					continue;
+				foreach (GWMenu menu in system.Value.MenuStack)
+				{
+					if (menu == null || !menu.gameObject.activeInHierarchy)
+						continue;
+					sb.Append(system.Key).Append(" / ").Append(menu.name).AppendLine();
+					foreach (UILabel label in menu.GetComponentsInChildren<UILabel>(false))
+					{
+						if (label.enabled && !string.IsNullOrEmpty(label.text))
+							sb.Append("    ").Append(label.name).Append(": ").Append(label.text.Replace("\n", " / ")).AppendLine();
+					}
+				}
+			}
+			return sb.Length == 0 ? "(nothing on the screen)" + Environment.NewLine : sb.ToString();
+		}
+	}
+}

@@ -1,0 +1,193 @@
+// The game's main scene, built the way the engine would load it from the scene file: its GameObjects with the game's components and the links between them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Start
+{
+	public static class MainScene
+	{
+		/// <summary>The scene's name, as the game loads it.</summary>
+		public const string Name = "Main";
+
+		/// <summary>Makes the scene loadable under its name; the engine builds it with SetUp on each load.</summary>
+		public static void Register()
+		{
+			EngineHost.RegisterScene(Name, SetUp);
+		}
+
+		/// <summary>
+		/// Builds the scene. Every object is made inactive, so that its links are set before it wakes,
+		/// as they would be read from the scene file; then the objects are switched on in order.
+		/// </summary>
+		public static void SetUp()
+		{
+			Placeholders assets = new Placeholders(typeof(GWMaster).Assembly);
+			List<GameObject> roots = new List<GameObject>();
+			List<Component> components = new List<Component>();
+
+			GameObject Root(string name)
+			{
+				GameObject go = new GameObject(name);
+				go.SetActive(false);
+				roots.Add(go);
+				return go;
+			}
+			GameObject Child(GameObject parent, string name)
+			{
+				GameObject go = new GameObject(name);
+				go.transform.SetParent(parent.transform, false);
+				return go;
+			}
+			T Add<T>(GameObject go) where T : Component
+			{
+				T c = go.AddComponent<T>();
+				components.Add(c);
+				assets.AddSceneObject(c);
+				return c;
+			}
+
+			IEnumerable<T> Parts<T>()
+			{
+				return roots.Concat(new[] { assets.Holder }).SelectMany(go => go.GetComponentsInChildren<T>(true));
+			}
+
+			// The master object and what hangs from it.
+			GameObject masterGo = Root("GWMaster");
+			GWMaster master = Add<GWMaster>(masterGo);
+			master.GameInput = Add<GameInput>(masterGo);
+			master.GameInput.PrimaryController = Add<GameController>(masterGo);
+			master.Config = Add<GoWConfigComponent>(masterGo);
+			master.LocalSave = Add<GWLocalSave>(masterGo);
+			master.SoundManager = Add<SoundManager>(masterGo);
+			master.MusicManager = Add<MusicManager>(masterGo);
+			master.MusicStateManager = Add<GWMusicStateManager>(masterGo);
+			// The saved blur quality (0 or 1) indexes this list when the settings are loaded.
+			master.BlurShaders = new[] { Shader.Find("BlurLow"), Shader.Find("BlurHigh") };
+
+			GWGameState gameState = Add<GWGameState>(Child(masterGo, "GWGameState"));
+			master.GameState = gameState;
+			gameState.URLRequests = Add<URLRequestManager>(Child(masterGo, "URLRequestManager"));
+
+			GameObject loadersGo = Child(masterGo, "GWLoaderMgr");
+			gameState.Loaders = Add<GWLoaderMgr>(loadersGo);
+			gameState.Loaders.Loaders = new List<GWLoader>();
+			// One object per loader, named after its class: menus name their loaders by object name.
+			foreach (Type t in typeof(GWLoader).Assembly.GetTypes().Where(t => typeof(GWLoader).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters).OrderBy(t => t.Name, StringComparer.Ordinal))
+			{
+				GWLoader loader = (GWLoader)Child(loadersGo, t.Name).AddComponent(t);
+				components.Add(loader);
+				assets.AddSceneObject(loader);
+				gameState.Loaders.Loaders.Add(loader);
+			}
+			gameState.WorldLoader = gameState.Loaders.Loaders.OfType<GWWorldLoader>().First();
+			gameState.ShopDataLoader = gameState.Loaders.Loaders.OfType<GWShopDataLoader>().First();
+			gameState.LoginLoader = gameState.Loaders.Loaders.OfType<GWLoginLoader>().First();
+
+			GameObject dataGo = Child(masterGo, "DataManagers");
+			gameState.TroopDataMgr = Add<GWTroopDataMgr>(dataGo);
+			gameState.ShopDataMgr = Add<GWShopDataMgr>(dataGo);
+			gameState.TroopImageMgr = Add<GWTroopImageMgr>(dataGo);
+			gameState.CloudDataMgr = Add<CloudDataMgr>(dataGo);
+			gameState.KingdomDataMgr = Add<KingdomDataMgr>(dataGo);
+			gameState.QuestDataMgr = Add<QuestDataMgr>(dataGo);
+			gameState.TrophyMgr = Add<GWTrophyMgr>(dataGo);
+			gameState.RichPresenceMgr = Add<RichPresenceMgr>(dataGo);
+			gameState.SaltyBetMgr = Add<SaltyBetMgr>(dataGo);
+			gameState.PetDataMgr = Add<PetDataMgr>(dataGo);
+			gameState.RoomDataMgr = Add<RoomDataMgr>(dataGo);
+			gameState.WebViewMgr = Add<WebViewMgr>(dataGo);
+			gameState.EmojiMgr = Add<GWEmojiMgr>(dataGo);
+
+			// Objects that keep themselves across scene loads, each on its own object (a duplicate
+			// destroys its object on the next load).
+			Add<PlatformIndependent.PlatformManager>(Root("PlatformManager"));
+			GameObject assetsGo = Root("GWAssetManager");
+			GWAssetManager assetManager = Add<GWAssetManager>(assetsGo);
+			assetManager.TextureManager = Add<GWTextureManager>(assetsGo);
+			assetManager.AudioManager = Add<GWAudioManager>(assetsGo);
+			assetManager.DataManager = Add<GWDataManager>(assetsGo);
+			assetManager.GameObjectManager = Add<GWGameObjectManager>(assetsGo);
+			Add<TaskManager>(Root("TaskManager"));
+			// Found by this object name when its instance is asked for before it woke.
+			Add<GWLocalizationMgr>(Root("GWLocalizationMgr"));
+			Add<GWFontManager>(Root("GWFontManager"));
+			Add<SocialMgr>(Root("SocialMgr"));
+			Add<Chat>(Root("Chat"));
+
+			// The world map's maps and camera.
+			Add<WorldMapManager>(Root("WorldMapManager"));
+
+			// The UI: the menu systems under the UI root.
+			GameObject uiGo = Root("UIRoot");
+			GWMenuSuperSystem menus = Add<GWMenuSuperSystem>(uiGo);
+			menus.UIRoot = Add<UIRoot>(uiGo);
+			// The root's panel draws the widgets that belong to no menu (the kingdom backdrop).
+			Add<UIPanel>(uiGo);
+			GWMenuSystem MenuSystem(string name, GWMenuSystem.MenuSystemTypes type)
+			{
+				GWMenuSystem system = Add<GWMenuSystem>(Child(uiGo, name));
+				system.MenuSystemType = type;
+				return system;
+			}
+			menus.BackgroundMenuSystem = MenuSystem("BackgroundMenuSystem", GWMenuSystem.MenuSystemTypes.Background);
+			menus.PrimaryMenuSystem = MenuSystem("PrimaryMenuSystem", GWMenuSystem.MenuSystemTypes.Primary);
+			menus.OverlayMenuSystem = MenuSystem("OverlayMenuSystem", GWMenuSystem.MenuSystemTypes.Popup);
+			menus.LoadingMenuSystem = MenuSystem("LoadingMenuSystem", GWMenuSystem.MenuSystemTypes.Loading);
+			menus.PopupMenuSystem = MenuSystem("PopupMenuSystem", GWMenuSystem.MenuSystemTypes.Popup);
+			menus.ChatMenuSystem = MenuSystem("ChatMenuSystem", GWMenuSystem.MenuSystemTypes.Chat);
+			menus.ErrorMenuSystem = MenuSystem("ErrorMenuSystem", GWMenuSystem.MenuSystemTypes.Error);
+			menus.DebugMenuSystem = MenuSystem("DebugMenuSystem", GWMenuSystem.MenuSystemTypes.Debug);
+			menus.WebViewMenuSystem = MenuSystem("WebViewMenuSystem", GWMenuSystem.MenuSystemTypes.WebView);
+
+			// The default loading screen is the spinning one: the menu super system takes it as a LoadingSpinMenu.
+			menus.DefaultLoadingMenuPrefab = assets.Asset<LoadingSpinMenu>();
+
+			// Everything not linked above: prefabs, art and the objects' own parts, as blank placeholders.
+			foreach (Component c in components)
+				assets.FillLinks(c, 0);
+			foreach (GWMenuSystem system in uiGo.GetComponentsInChildren<GWMenuSystem>(true))
+			{
+				// The menu systems start with empty stacks; the game pushes their menus.
+				system.InitialMenu = null;
+			}
+
+			// The few prefab settings the boot needs.
+			WorldMap worldMap = assets.Asset<WorldMap>();
+			// The world map loads the world data while its loading screen shows, and runs its own start-up steps around it.
+			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader) };
+			worldMap.HandleLoadersManually = true;
+			// Its loading screen is the initial one, which the first asset download waits for.
+			worldMap.LoadingMenu = assets.Asset<LoadingInitialMenu>();
+			// Its notification icons pulse over this many seconds; at 0 their pulse loop never waits a frame.
+			worldMap.IconPulseTime = 0.5f;
+			// The player's avatar on the map is made from a prefab that carries an Avatar.
+			worldMap.AvatarPrefab = assets.Asset<Avatar>().gameObject;
+
+			// A hero portrait's mask clips the portrait to its size; character creation lays the portraits out by it.
+			AvatarPortrait portrait = assets.Asset<AvatarPortrait>();
+			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
+			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
+
+			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
+			// in its opening animation and never takes input.
+			assets.Asset<MessageDialog>().BackgroundTexture = null;
+
+			// A button leads to another menu only where its prefab names one.
+			foreach (GWButton button in Parts<GWButton>())
+				button.NavMenu = null;
+
+			// A button highlight is drawn on its button's sprite, with runes made from a sprite prefab.
+			foreach (ButtonHighlight highlight in Parts<ButtonHighlight>())
+			{
+				if (highlight.GetComponent<UISprite>() == null)
+					highlight.gameObject.AddComponent<UISprite>();
+				highlight.RunePrefab = assets.Asset<UISprite>().gameObject;
+			}
+
+			foreach (GameObject root in roots)
+				root.SetActive(true);
+		}
+	}
+}
