@@ -67,7 +67,7 @@ namespace Tests.DalnorexUtility
         [Fact]
         public void LocalizationTablesResolveNewestFirst()
         {
-            var mgr = LocalizationMgr.instance;
+            var mgr = global::Dalnorex.Utility.LocalizationMgr.instance;
             mgr.AddTable("t1", "HELLO, Hello, world\nBYE,Bye\\nnow\nHELLO,dup\n");
             mgr.AddTable("t2", "BYE,Later");
             try
