@@ -881,7 +881,7 @@ public partial class PuzzleUI : GWMenu
                 {
                     if (IsBattle == true)
                     {
-                        AdjustPlayerMana(m_nPlayerTurn, nMana, ref triggerColorTraits[(int)nOldColor]);
+                        AdjustPlayerMana(m_nPlayerTurn, nMana, ref triggerColorTraits[(int)nOldColor], true, true);
                         AdjustPlayerMana(m_nPlayerTurn, nExplosionMana, true, false, null);
                     }
                 }

@@ -1,0 +1,205 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GameServer;
+using Start;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one per process: tests that run it must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests.Battle
+{
+	[CollectionDefinition(Name)]
+	public sealed class BattleCollection : ICollectionFixture<BattleHost>
+	{
+		public const string Name = "Battle";
+	}
+
+	/// <summary>
+	/// The game as the start program runs it: its Main scene, booted against the server stand-in
+	/// to the world map with a new player, then battles launched the way the game launches them.
+	/// </summary>
+	public sealed class BattleHost : IDisposable
+	{
+		public const float Frame = 1f / 10f;
+		private const int KingdomId = 3001;
+
+		private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N"));
+		private readonly Device m_Device = new Device();
+		private readonly GameServerHost m_Server = new GameServerHost();
+
+		public BattleHost()
+		{
+			Environment.SetEnvironmentVariable(EngineHost.PersistentDataPathVariable, Path.Combine(m_Dir, "player"));
+			m_Server.Start(0, Path.Combine(m_Dir, "server"));
+			Reset();
+			global::Start.Program.PointAtServer(m_Server.Url);
+			MainScene.Register();
+			EngineHost.LoadScene(MainScene.Name);
+			// A new player continues from the engagement menu with the confirm button.
+			Until(() =>
+			{
+				if (Time.frameCount % 30 == 0 && GWGameState.Inst.UserData != null && GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu() is EngagementMenu)
+					m_Device.Handle("confirm");
+				return GWGameState.Inst.HasGameLoaded;
+			}, 300);
+			AddBattleParts();
+		}
+
+		/// <summary>
+		/// What the battle board needs from the scene and its prefabs beyond the start's blank
+		/// placeholders: the troop card pools, the rarity colours, the board's two sides, its effect
+		/// prefabs with their components, the gem's two atlases, the cheat panel's AI label, and the
+		/// engine's own defaults (a jagged array is not serialised, so stays null; a string is empty).
+		/// </summary>
+		private static void AddBattleParts()
+		{
+			Placeholders assets = new Placeholders(typeof(GWMaster).Assembly);
+			GameObject cards = new GameObject("TroopCardMgr");
+			cards.SetActive(false);
+			assets.FillLinks(cards.AddComponent<TroopCardMgr>(), 0);
+			cards.SetActive(true);
+			TroopCardMgr.InitialisePools();
+			GWTroopDataMgr.Inst.RarityColors = Enumerable.Repeat(Color.white, 7).ToList();
+
+			PuzzleUI board = GWMenuSuperSystem.Inst.PuzzleUIPrefab;
+			board.Gems = null;
+			board.m_bGridExists = null;
+			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
+			board.Players = new PuzzlePlayer[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject side = new GameObject("Player" + i);
+				side.transform.SetParent(board.transform, false);
+				board.Players[i] = side.AddComponent<PuzzlePlayer>();
+				assets.FillLinks(board.Players[i], 1);
+			}
+			foreach (var field in typeof(PuzzleUI).GetFields().Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Prefab")))
+			{
+				Type effect = typeof(PuzzleUI).Assembly.GetType(field.Name.Substring(0, field.Name.Length - "Prefab".Length));
+				if (effect != null && typeof(Component).IsAssignableFrom(effect))
+					field.SetValue(board, ((Component)assets.Asset(effect)).gameObject);
+			}
+			Transform label = board.CheatButtonsPuzzle.transform;
+			foreach (string name in "Row 3/AI Value/label".Split('/'))
+			{
+				GameObject child = new GameObject(name);
+				child.transform.SetParent(label, false);
+				label = child.transform;
+			}
+			label.gameObject.AddComponent<UILabel>();
+			// The engine never leaves a serialised string null: the effects' blank animation file is empty.
+			foreach (Transform holder in new[] { board.transform.parent, assets.Asset<SCMLEffect>().transform.parent })
+				foreach (SCMLEffect effect in holder.GetComponentsInChildren<SCMLEffect>(true))
+					effect.SCMLFile = effect.SCMLFile ?? string.Empty;
+			EngineHost.Run(5, Frame);
+		}
+
+		/// <summary>Runs frames until done is true; fails after the given seconds of game time.</summary>
+		public void Until(Func<bool> done, float seconds = 60f)
+		{
+			for (int frame = 0; !done(); frame++)
+			{
+				Assert.True(frame * Frame < seconds, "Timed out after " + seconds + " s of game time, with on the screen:\n" + Device.ScreenText());
+				EngineHost.Step(Frame);
+				m_Device.AfterFrame();
+				// The server answers in real time.
+				Thread.Sleep(frame % 10 == 0 ? 1 : 0);
+			}
+		}
+
+		/// <summary>
+		/// Opens the battle of the kingdom's first quest as the quest and team screens do: the quest
+		/// battle and the team are set, start_battle hands out the token (and the gem weights, unless
+		/// the test gives its own), and the board is launched with them. Once the board is built,
+		/// and before the first turn, its gems are set from layout (rows from the top, letters as in
+		/// the game's preset boards). Returns when it is the player's move, unless the AI plays the
+		/// player's side.
+		/// </summary>
+		public PuzzleUI Launch(string[] layout, GemWeightDataSet weights = null, bool aiPlaysPlayer = false)
+		{
+			GWMenuSuperSystem menus = GWMenuSuperSystem.Inst;
+			GWMenuSystem primary = menus.PrimaryMenuSystem;
+			// What the last test left above the world map is taken off, with the game's own DestroyMenu.
+			while (!(primary.GetTopMenu() is WorldMap))
+				primary.DestroyMenu(primary.GetTopMenu());
+			Until(() => !primary.Transitioning && menus.ErrorMenuSystem.GetTopMenu() == null);
+			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = aiPlaysPlayer;
+			UnityEngine.Random.InitState(1234);
+
+			// The kingdom's first quest, at its first objective, as the quest screen sets it.
+			GWGameState state = GWGameState.Inst;
+			QuestData quest = state.QuestDataMgr.GetKingdomQuests(KingdomId)[0];
+			state.UserData.CurrentQuestId = quest.Id;
+			state.UserData.CurrentObjectiveIndex = 0;
+			state.SetCurrentBattle(state.KingdomDataMgr.GetKingdomData(KingdomId).GetBattle(quest.Objectives[0].Data), GWGameState.BattleModes.Quest, 1);
+			state.SetAttackingTeam(state.UserData.Teams[0]);
+			state.BattleKingdomId = KingdomId;
+			GWStartBattleLoader start = (GWStartBattleLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWStartBattleLoader));
+			start.BattleData = new BattleData();
+			start.CollectionData = new CollectionData[0];
+			start.KingdomId = KingdomId;
+			start.CurrentBattleId = state.CurrentBattle.Id;
+			start.IsQuest = true;
+			start.VaultBattleIndex = start.DelveId = -1;
+			start.Load();
+			Until(() => !start.Loading);
+			menus.LaunchPuzzleBattle(start.LoadResult.result.BattleToken, weights ?? start.LoadResult.result.GemWeightings);
+
+			// The board is on top of the stack once built, and its first turn waits for its push to end.
+			Until(() => primary.GetTopMenu() is PuzzleUI);
+			PuzzleUI board = (PuzzleUI)primary.GetTopMenu();
+			for (int row = 0; layout != null && row < 8; row++)
+				for (int x = 0; x < 8; x++)
+					board.GetGemYX(7 - row, x).SetupPuzzleGem((GemColor)"BGRYPOSD=".IndexOf(layout[row][x]));
+			Until(() => aiPlaysPlayer || !board.IsBusy);
+			return board;
+		}
+
+		/// <summary>The battles the server has taken results for, in order: true for a victory.</summary>
+		public bool[] SubmittedResults()
+		{
+			string file = Directory.GetFiles(Path.Combine(m_Dir, "server", "users")).Single();
+			for (int attempt = 0; ; attempt++)
+			{
+				try
+				{
+					return Newtonsoft.Json.JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file)).Results.Select(r => r.Result > 0).ToArray();
+				}
+				catch (Exception) when (attempt < 10)
+				{
+					// The server may be writing the record.
+					Thread.Sleep(10);
+				}
+			}
+		}
+
+		/// <summary>
+		/// What outlives a scene in this process goes back to how a new process has it: the settings
+		/// that point the game at its server, the cheat flags, and the loaders' busy flag, which a
+		/// loader that went with an earlier test's scene in mid-request never cleared.
+		/// </summary>
+		private static void Reset()
+		{
+			GoWApplication.STATUS_SERVER_URL = GoWApplication.DELTADNA_API_URL = null;
+			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
+			GWLoader.LoaderIsBusy = false;
+		}
+
+		public void Dispose()
+		{
+			Reset();
+			m_Server.Stop();
+			try
+			{
+				Directory.Delete(m_Dir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}
