@@ -115,6 +115,10 @@ namespace Start
 			Add<GWFontManager>(Root("GWFontManager"));
 			Add<SocialMgr>(Root("SocialMgr"));
 			Add<Chat>(Root("Chat"));
+			// The card pools that troop, pet and room cards are taken from.
+			Add<TroopCardMgr>(Root("TroopCardMgr"));
+			Add<PetCardMgr>(Root("PetCardMgr"));
+			Add<RoomCardMgr>(Root("RoomCardMgr"));
 
 			// The world map's maps and camera.
 			Add<WorldMapManager>(Root("WorldMapManager"));
@@ -156,7 +160,7 @@ namespace Start
 			// The few prefab settings the boot needs.
 			WorldMap worldMap = assets.Asset<WorldMap>();
 			// The world map loads the world data while its loading screen shows, and runs its own start-up steps around it.
-			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader) };
+			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader), nameof(GWTroopCardLoader) };
 			worldMap.HandleLoadersManually = true;
 			// Its loading screen is the initial one, which the first asset download waits for.
 			worldMap.LoadingMenu = assets.Asset<LoadingInitialMenu>();
@@ -169,6 +173,35 @@ namespace Start
 			AvatarPortrait portrait = assets.Asset<AvatarPortrait>();
 			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
 			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
+
+			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
+			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
+
+			// The troop collection has a tab button for each of its modes.
+			TroopCollectionMenu troops = assets.Asset<TroopCollectionMenu>();
+			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
+				troops.TabButtons.Add(Add<GWTabToggle>(Child(troops.gameObject, "Tab" + i)));
+
+			// A scrolling list scrolls its view with a scroll bar.
+			foreach (GWScrollingList list in Parts<GWScrollingList>())
+				list.ScrollView.verticalScrollBar = Add<UIProgressBar>(Child(list.ScrollView.gameObject, "ScrollBar"));
+
+			// A colour for each troop rarity, up to the hero's.
+			gameState.TroopDataMgr.RarityColors = Enumerable.Repeat(Color.white, (int)TroopRarity.Hero + 1).ToList();
+
+			// The battle board: its two sides, the gem's two atlases, and the cheat panel's AI label.
+			PuzzleUI board = assets.Asset<PuzzleUI>();
+			board.Players = new PuzzlePlayer[2];
+			for (int i = 0; i < board.Players.Length; i++)
+			{
+				board.Players[i] = Add<PuzzlePlayer>(Child(board.gameObject, "Player" + i));
+				assets.FillLinks(board.Players[i], 1);
+			}
+			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
+			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
+			foreach (string name in "Row 3/AI Value/label".Split('/'))
+				cheatLabel = Child(cheatLabel, name);
+			cheatLabel.AddComponent<UILabel>();
 
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.

@@ -17,8 +17,8 @@ namespace Start
 	/// each can be shown or hidden on its own), down to a depth limit below which the type's prefab is linked;
 	/// art (textures, materials, shaders, sounds) is a blank asset of the declared type.
 	/// Data assets (TextAsset, ScriptableObject) stay unlinked: a blank one would be read as content.
-	/// Arrays and lists are empty rather than null, and [Serializable] classes are made, as the engine
-	/// leaves every serialised field.
+	/// Strings, arrays and lists are empty rather than null, and [Serializable] classes are made, as the
+	/// engine leaves every serialised field; a nested array, which the engine does not serialise, stays null.
 	/// </summary>
 	public sealed class Placeholders
 	{
@@ -111,10 +111,17 @@ namespace Start
 
 		private object Link(Type type, string name, GameObject owner, int depth)
 		{
+			if (type == typeof(string))
+				return string.Empty;
 			if (type.IsArray)
-				return type.GetArrayRank() == 1 ? Array.CreateInstance(type.GetElementType(), 0) : null;
+				return type.GetArrayRank() == 1 && !type.GetElementType().IsArray ? Array.CreateInstance(type.GetElementType(), 0) : null;
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 				return Activator.CreateInstance(type);
+			// A GameObject field named after a component type (XxxPrefab) links the prefab that carries it.
+			Type carried = type == typeof(GameObject) && name.EndsWith("Prefab", StringComparison.Ordinal) ? m_Game.GetType(name.Substring(0, name.Length - "Prefab".Length)) : null;
+			Component carrier = carried != null && typeof(Component).IsAssignableFrom(carried) ? Asset(carried) as Component : null;
+			if (carrier != null)
+				return carrier.gameObject;
 			if (IsSerialisableClass(type))
 			{
 				// The engine stores such a class by value inside its owner: never null.

@@ -46,56 +46,6 @@ namespace Tests.Battle
 					m_Device.Handle("confirm");
 				return GWGameState.Inst.HasGameLoaded;
 			}, 300);
-			AddBattleParts();
-		}
-
-		/// <summary>
-		/// What the battle board needs from the scene and its prefabs beyond the start's blank
-		/// placeholders: the troop card pools, the rarity colours, the board's two sides, its effect
-		/// prefabs with their components, the gem's two atlases, the cheat panel's AI label, and the
-		/// engine's own defaults (a jagged array is not serialised, so stays null; a string is empty).
-		/// </summary>
-		private static void AddBattleParts()
-		{
-			Placeholders assets = new Placeholders(typeof(GWMaster).Assembly);
-			GameObject cards = new GameObject("TroopCardMgr");
-			cards.SetActive(false);
-			assets.FillLinks(cards.AddComponent<TroopCardMgr>(), 0);
-			cards.SetActive(true);
-			TroopCardMgr.InitialisePools();
-			GWTroopDataMgr.Inst.RarityColors = Enumerable.Repeat(Color.white, 7).ToList();
-
-			PuzzleUI board = GWMenuSuperSystem.Inst.PuzzleUIPrefab;
-			board.Gems = null;
-			board.m_bGridExists = null;
-			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
-			board.Players = new PuzzlePlayer[2];
-			for (int i = 0; i < 2; i++)
-			{
-				GameObject side = new GameObject("Player" + i);
-				side.transform.SetParent(board.transform, false);
-				board.Players[i] = side.AddComponent<PuzzlePlayer>();
-				assets.FillLinks(board.Players[i], 1);
-			}
-			foreach (var field in typeof(PuzzleUI).GetFields().Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Prefab")))
-			{
-				Type effect = typeof(PuzzleUI).Assembly.GetType(field.Name.Substring(0, field.Name.Length - "Prefab".Length));
-				if (effect != null && typeof(Component).IsAssignableFrom(effect))
-					field.SetValue(board, ((Component)assets.Asset(effect)).gameObject);
-			}
-			Transform label = board.CheatButtonsPuzzle.transform;
-			foreach (string name in "Row 3/AI Value/label".Split('/'))
-			{
-				GameObject child = new GameObject(name);
-				child.transform.SetParent(label, false);
-				label = child.transform;
-			}
-			label.gameObject.AddComponent<UILabel>();
-			// The engine never leaves a serialised string null: the effects' blank animation file is empty.
-			foreach (Transform holder in new[] { board.transform.parent, assets.Asset<SCMLEffect>().transform.parent })
-				foreach (SCMLEffect effect in holder.GetComponentsInChildren<SCMLEffect>(true))
-					effect.SCMLFile = effect.SCMLFile ?? string.Empty;
-			EngineHost.Run(5, Frame);
 		}
 
 		/// <summary>Runs frames until done is true; fails after the given seconds of game time.</summary>
@@ -162,7 +112,7 @@ namespace Tests.Battle
 		/// <summary>The battles the server has taken results for, in order: true for a victory.</summary>
 		public bool[] SubmittedResults()
 		{
-			string file = Directory.GetFiles(Path.Combine(m_Dir, "server", "users")).Single();
+			string file = Directory.GetFiles(Path.Combine(m_Dir, "server", "users"), "*.json").Single();
 			for (int attempt = 0; ; attempt++)
 			{
 				try
