@@ -29,9 +29,10 @@ namespace Start
 			{ "lt", new KeyValuePair<string, float>("LeftTrigger", 1f) }, { "rt", new KeyValuePair<string, float>("RightTrigger", 1f) },
 		};
 
-		public const string Help = "confirm (a), back (b), x, y, up, down, left, right, lb, rb, lt, rt, select, start, l3, r3, key NAME (a keyboard key), screen, wait SECONDS, quit";
+		public const string Help = "confirm (a), back (b), x, y, up, down, left, right, lb, rb, lt, rt, select, start, l3, r3, hold BUTTON (held until after the next press), key NAME (a keyboard key), type TEXT (typed into the selected text field), screen, wait SECONDS, quit";
 
 		private readonly List<Action> m_Releases = new List<Action>();
+		private readonly List<Action> m_Held = new List<Action>();
 		private string m_LastStacks = string.Empty;
 
 		public bool QuitAsked { get; private set; }
@@ -56,6 +57,13 @@ namespace Start
 				EngineHost.SetKey(pad, true);
 				m_Releases.Add(() => EngineHost.SetKey(pad, false));
 			}
+			else if (command == "hold" && words.Length == 2 && s_Buttons.TryGetValue(words[1], out button))
+			{
+				// A button held down while the next one is pressed, as the bumper for a troop's quick cast.
+				KeyCode pad = KeyCode.Joystick1Button0 + (int)button;
+				EngineHost.SetKey(pad, true);
+				m_Held.Add(() => EngineHost.SetKey(pad, false));
+			}
 			else if (s_Axes.TryGetValue(command, out axis))
 			{
 				EngineHost.SetAxis(axis.Key, axis.Value);
@@ -65,6 +73,11 @@ namespace Start
 			{
 				EngineHost.SetKey(key, true);
 				m_Releases.Add(() => EngineHost.SetKey(key, false));
+			}
+			else if (command == "type" && words.Length > 1)
+			{
+				// The rest of the line, as the keyboard types it.
+				EngineHost.TypeText(line.Trim().Substring(command.Length).Trim());
 			}
 			else if (command == "screen")
 			{
@@ -84,9 +97,14 @@ namespace Start
 			}
 		}
 
-		/// <summary>After each frame: lets go of the buttons pressed for it, and tells when the menus on the stacks change.</summary>
+		/// <summary>After each frame: lets go of the buttons pressed for it (and of the held ones once another was pressed), and tells when the menus on the stacks change.</summary>
 		public void AfterFrame()
 		{
+			if (m_Releases.Count > 0)
+			{
+				m_Releases.AddRange(m_Held);
+				m_Held.Clear();
+			}
 			foreach (Action release in m_Releases)
 				release();
 			m_Releases.Clear();

@@ -180,11 +180,14 @@ namespace Start
 			// The troop collection has a tab button for each of its modes.
 			TroopCollectionMenu troops = assets.Asset<TroopCollectionMenu>();
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
-				troops.TabButtons.Add(Add<GWTabToggle>(Child(troops.gameObject, "Tab" + i)));
+			{
+				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				assets.FillLinks(troops.TabButtons[i], 2);
+			}
 
 			// A scrolling list scrolls its view with a scroll bar.
 			foreach (GWScrollingList list in Parts<GWScrollingList>())
-				list.ScrollView.verticalScrollBar = Add<UIProgressBar>(Child(list.ScrollView.gameObject, "ScrollBar"));
+				list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
 
 			// A colour for each troop rarity, up to the hero's.
 			gameState.TroopDataMgr.RarityColors = Enumerable.Repeat(Color.white, (int)TroopRarity.Hero + 1).ToList();
@@ -194,7 +197,7 @@ namespace Start
 			board.Players = new PuzzlePlayer[2];
 			for (int i = 0; i < board.Players.Length; i++)
 			{
-				board.Players[i] = Add<PuzzlePlayer>(Child(board.gameObject, "Player" + i));
+				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
@@ -202,10 +205,94 @@ namespace Start
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
 				cheatLabel = Child(cheatLabel, name);
 			cheatLabel.AddComponent<UILabel>();
+			// While a bumper is held for a quick cast, one of the board's two gem-area blockers shows.
+			board.GemAreaBlockers = new[] { Child(board.gameObject, "GemAreaBlocker0"), Child(board.gameObject, "GemAreaBlocker1") };
+			foreach (GameObject blocker in board.GemAreaBlockers)
+				blocker.SetActive(false);
+			// The large trait card lists a troop's three traits.
+			TroopCardLargeTrait traitCard = assets.Asset<TroopCardLargeTrait>();
+			traitCard.TraitItems = new TroopCard.TraitItem[3];
+			for (int i = 0; i < traitCard.TraitItems.Length; i++)
+			{
+				GameObject item = Child(traitCard.gameObject, "Trait" + i);
+				traitCard.TraitItems[i] = new TroopCard.TraitItem { Icon = item.AddComponent<UITexture>(), ProgressIcon = Child(item, "ProgressIcon").AddComponent<UISprite>(), Title = Child(item, "Title").AddComponent<UILabel>(), Description = Child(item, "Description").AddComponent<UILabel>() };
+			}
+			// The troop card opened in battle has its Cast button selected, and the button casts.
+			TroopInfoMenu troopInfo = assets.Asset<TroopInfoMenu>();
+			troopInfo.InitialSelectedElement = troopInfo.CastButton;
+			EventDelegate.Set(troopInfo.CastButton.OnClick, troopInfo.CastSpell);
+			// The battle's results go on with their Continue button.
+			RoundResultsMenu results = assets.Asset<RoundResultsMenu>();
+			EventDelegate.Set(results.ContinueButton.OnClick, results.OnContinuePressed);
 
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+
+			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
+			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
+			worldMap.ShowWorldMap = true;
+			// X on a portrait opens the customize panel, which selects its Continue button; the button
+			// goes on to naming the hero.
+			InitialCharacterCreationMenu creation = assets.Asset<InitialCharacterCreationMenu>();
+			GWButton customizeContinue = Child(creation.CustomizeAvatarContentParent, "ContinueButton").AddComponent<GWButton>();
+			assets.FillLinks(customizeContinue, 2);
+			EventDelegate.Add(customizeContinue.OnClick, creation.CustomizationContinue);
+			creation.CustomizeHeroInitiallySelectedElement = customizeContinue;
+			// The input dialog's field is its text input, whose label shows and reports the text; the
+			// field is selected first (confirm starts and ends typing) and leads down to the confirm button.
+			MessageDialogInput inputDialog = assets.Asset<MessageDialogInput>();
+			inputDialog.uiInput = inputDialog.InputField.InputField;
+			inputDialog.uiInput.label = Child(inputDialog.uiInput.gameObject, "Label").AddComponent<UILabel>();
+			inputDialog.InputText = inputDialog.uiInput.label;
+			inputDialog.InitialSelectedElement = inputDialog.InputField;
+			inputDialog.InputField.LinkDown = inputDialog.Button1;
+			inputDialog.Button1.LinkUp = inputDialog.InputField;
+			// The loading screen's backgrounds cycle through the two built-in loading splashes (until
+			// the kingdoms are known), on two textures in turn.
+			BackgroundAnimator backgrounds = assets.Asset<BackgroundAnimator>();
+			backgrounds.KingdomAnimationData = new List<KingdomAnimationData>
+			{
+				new KingdomAnimationData { Id = 0, SplashIndex = 0 },
+				new KingdomAnimationData { Id = 1, SplashIndex = 1 },
+			};
+			backgrounds.CycleTextures = new[]
+			{
+				Child(backgrounds.gameObject, "CycleTexture0").AddComponent<UITexture>(),
+				Child(backgrounds.gameObject, "CycleTexture1").AddComponent<UITexture>(),
+			};
+
+			// The pad's way from the world map to a kingdom's battle.
+			// The map's kingdom menu is the kingdom popup; its quests button, selected first, opens the kingdom's quest.
+			KingdomPopupMenu kingdomPopup = assets.Asset<KingdomPopupMenu>();
+			worldMap.KingdomMenu = kingdomPopup;
+			kingdomPopup.InitialSelectedElement = kingdomPopup.QuestsBtn.ButtonComponent;
+			EventDelegate.Set(kingdomPopup.QuestsBtn.ButtonComponent.OnClick, kingdomPopup.ShowQuestMenuIfPossible);
+			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
+			QuestMenu quest = assets.Asset<QuestMenu>();
+			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);
+			EventDelegate.Set(quest.Cutscene.NextButton.OnClick, quest.GoToNextConversationStep);
+			EventDelegate.Set(quest.ObjectiveList.FightButton.OnClick, quest.InitiateRoar);
+			// Each show state's parts sit in its group, which the menu shows or hides as a whole; the quest progress strip is a sprite.
+			foreach (object part in new object[] { quest.Cutscene, quest.Dialogue, quest.ObjectiveList, quest.MonsterRoar, quest.BossRoar, quest.TutorialDialogue, quest.Blank })
+			{
+				Transform group = ((GameObject)part.GetType().GetField("Group").GetValue(part)).transform;
+				foreach (System.Reflection.FieldInfo field in part.GetType().GetFields())
+				{
+					object value = field.GetValue(part);
+					Transform t = value is GameObject go ? go.transform : value is Component c ? c.transform : null;
+					if (t != null && t != group && t.parent == quest.transform)
+						t.SetParent(group, false);
+				}
+			}
+			quest.ObjectiveList.ProgressGroup.AddComponent<UISprite>();
+			// The team screen shows each side's team in a team list; its battle button, selected first, starts the battle.
+			PuzzleIntroMenu teamScreen = assets.Asset<PuzzleIntroMenu>();
+			// The two team lists are made from that prefab when the screen starts: the prefab links none.
+			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListAttacker.gameObject);
+			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
+			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
+			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -318,6 +318,7 @@ namespace GameServer
 			if (KingdomStatusOf(call.Record.Hero, kingdomId) < (int)global::KingdomStatus.Owned)
 			{
 				SetKingdomStatus(call, kingdomId, (int)global::KingdomStatus.Owned);
+				call.Changes.Add("NumKingdomsOwned", 1);
 				call.Log("  kingdom " + kingdomId + " owned");
 			}
 

@@ -351,6 +351,8 @@ namespace UnityEngine
                 (c.m_Phase == Coroutine.Phase.Poll && c.m_Frame < Time.frameCount && !c.m_KeepWaiting()));
             CallOnAll("LateUpdate");
 
+            // Objects made during this frame's updates start before its end-of-frame work.
+            RunStarts();
             InEndOfFramePhase = true;
             try
             {

@@ -211,9 +211,18 @@ namespace UnityEngine
             {
                 if (value == null)
                     return true;
-                object copy = Activator.CreateInstance(value.GetType(), true);
+                // Like the engine's deserialiser, a class without a parameterless constructor is made without one.
+                Type kind = value.GetType();
+                object copy = kind.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(kind, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(kind);
                 CopySerializedFields(value, copy, map, depth + 1);
                 result = copy;
+                return true;
+            }
+            // A serialised callback (a button's click target) on an object of the copied hierarchy calls the copy's object.
+            if (typeof(Delegate).IsAssignableFrom(type) && value is Delegate callback && callback.Target is Object target && callback.GetInvocationList().Length == 1)
+            {
+                result = Delegate.CreateDelegate(type, map.Remap(target), callback.Method);
                 return true;
             }
             return false;

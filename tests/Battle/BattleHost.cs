@@ -61,6 +61,14 @@ namespace Tests.Battle
 			}
 		}
 
+		/// <summary>One typed line of the start's device, then the given seconds of game time and the end of the menus' transition.</summary>
+		public void Press(string line, float seconds)
+		{
+			m_Device.Handle(line);
+			float end = Time.realtimeSinceStartup + seconds;
+			Until(() => Time.realtimeSinceStartup >= end && !GWMenuSuperSystem.Inst.PrimaryMenuSystem.Transitioning);
+		}
+
 		/// <summary>
 		/// Opens the battle of the kingdom's first quest as the quest and team screens do: the quest
 		/// battle and the team are set, start_battle hands out the token (and the gem weights, unless
@@ -112,12 +120,19 @@ namespace Tests.Battle
 		/// <summary>The battles the server has taken results for, in order: true for a victory.</summary>
 		public bool[] SubmittedResults()
 		{
+			return Record().Results.Select(r => r.Result > 0).ToArray();
+		}
+
+		/// <summary>The player's record as the server keeps it.</summary>
+		public UserRecord Record()
+		{
+			// The server writes the record to a .tmp file first and then moves it over.
 			string file = Directory.GetFiles(Path.Combine(m_Dir, "server", "users"), "*.json").Single();
 			for (int attempt = 0; ; attempt++)
 			{
 				try
 				{
-					return Newtonsoft.Json.JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file)).Results.Select(r => r.Result > 0).ToArray();
+					return Newtonsoft.Json.JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
 				}
 				catch (Exception) when (attempt < 10)
 				{
