@@ -168,9 +168,30 @@ namespace Start
 						if (label.enabled && !string.IsNullOrEmpty(label.text))
 							sb.Append("    ").Append(label.name).Append(": ").Append(label.text.Replace("\n", " / ")).AppendLine();
 					}
+					if (menu is PuzzleUI board && board.Gems != null)
+						Board(board, sb);
 				}
 			}
 			return sb.Length == 0 ? "(nothing on the screen)" + Environment.NewLine : sb.ToString();
+		}
+
+		// The board's gems, top row first: Blue, Green, Red, Yellow, Purple, brOwn, Skull, Doomskull, X a block,
+		// * any other; the gem the cursor is on is in brackets.
+		private static void Board(PuzzleUI board, StringBuilder sb)
+		{
+			for (int y = PuzzleUI.GridWidth - 1; y >= 0; y--)
+			{
+				sb.Append("    ").Append(y).Append(' ');
+				for (int x = 0; x < PuzzleUI.GridWidth; x++)
+				{
+					PuzzleGem gem = board.GetGemYX(y, x);
+					char letter = gem == null ? '.' : (int)gem.GemColor >= 0 && (int)gem.GemColor < 9 ? "BGRYPOSDX"[(int)gem.GemColor] : '*';
+					bool selected = gem != null && gem == board.GetSelectedGem();
+					sb.Append(selected ? '[' : ' ').Append(letter).Append(selected ? ']' : ' ');
+				}
+				sb.AppendLine();
+			}
+			sb.Append("       0  1  2  3  4  5  6  7").AppendLine();
 		}
 	}
 }
