@@ -88,8 +88,7 @@ public static partial class HelperFunctions
   /// </summary>
   public static string ColourToHex( Color colour )
   {
-    Color32 c = colour;
-    return string.Format( "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b );
+    return ColorUtility.ToHtmlStringRGB( colour );
   }
 
   /// <summary>

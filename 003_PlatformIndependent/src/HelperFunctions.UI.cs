@@ -239,16 +239,7 @@ public static partial class HelperFunctions
     if ( textures == null || area == null )
       return;
 
-    Coroutine[] loads = new Coroutine[textures.Length];
-    for ( int i = 0; i < textures.Length; i++ )
-    {
-      if ( textures[i] == null )
-        continue;
-      if ( setPivot )
-        textures[i].pivot = area.pivot;
-      loads[i] = textures[i].SetTextureName( filePath, fileBase, false, false, default( Rect ), null, false );
-    }
-
+    Coroutine[] loads = LoadCutoutTextures( textures, filePath, fileBase, setPivot, area.pivot );
     Runner.StartCoroutine( ApplyCutoutsWhenLoaded( loads, delegate
     {
       GWTextureManager.Entry textureEntry;
@@ -275,16 +266,7 @@ public static partial class HelperFunctions
     if ( textures == null )
       return;
 
-    Coroutine[] loads = new Coroutine[textures.Length];
-    for ( int i = 0; i < textures.Length; i++ )
-    {
-      if ( textures[i] == null )
-        continue;
-      if ( setPivot )
-        textures[i].pivot = UIWidget.Pivot.Center;
-      loads[i] = textures[i].SetTextureName( filePath, fileBase, false, false, default( Rect ), null, false );
-    }
-
+    Coroutine[] loads = LoadCutoutTextures( textures, filePath, fileBase, setPivot, UIWidget.Pivot.Center );
     Runner.StartCoroutine( ApplyCutoutsWhenLoaded( loads, delegate
     {
       GWTextureManager.Entry textureEntry;
@@ -305,6 +287,24 @@ public static partial class HelperFunctions
         ApplyCutout( texture, rect, imageRect, atlasEntry );
       }
     }, null ) );
+  }
+
+  /// <summary>
+  /// Starts loading the texture on every widget, first giving it the pivot when setPivot is set.
+  /// </summary>
+  private static Coroutine[] LoadCutoutTextures( UITexture[] textures, string filePath, string fileBase, bool setPivot,
+    UIWidget.Pivot pivot )
+  {
+    Coroutine[] loads = new Coroutine[textures.Length];
+    for ( int i = 0; i < textures.Length; i++ )
+    {
+      if ( textures[i] == null )
+        continue;
+      if ( setPivot )
+        textures[i].pivot = pivot;
+      loads[i] = textures[i].SetTextureName( filePath, fileBase, false, false, default( Rect ), null, false );
+    }
+    return loads;
   }
 
   private static IEnumerator ApplyCutoutsWhenLoaded( Coroutine[] loads, Action apply, Action onComplete )

@@ -55,14 +55,7 @@ public static partial class HelperFunctions
 
   public static Coroutine DoActionAtEndOfFrame( Action action )
   {
-    return Runner.StartCoroutine( DoActionAtEndOfFrameAsync( action ) );
-  }
-
-  private static IEnumerator DoActionAtEndOfFrameAsync( Action action )
-  {
-    yield return waitForEndOfFrame;
-    if ( action != null )
-      action();
+    return Runner.StartCoroutine( PlatformIndependent.PlatformHelperFunctions.DoActionAtEndOfFrameCoroutine( action ) );
   }
 
   /// <summary>
@@ -171,7 +164,7 @@ public static partial class HelperFunctions
 
   public static int GetXPForLevelTriangular( int level )
   {
-    return ( level * ( level + 1 ) ) / 2;
+    return FactionTreasureHoardMenuTab.GetXPForLevel( level );
   }
 
   /// <summary>
@@ -287,10 +280,7 @@ public static partial class HelperFunctions
   {
     if ( values == null )
       return new int[0];
-    int[] result = new int[values.Length];
-    for ( int i = 0; i < values.Length; i++ )
-      result[i] = values[i].GetValueOrDefault( 0 );
-    return result;
+    return new List<int?>( values ).ToIntArray();
   }
 
   #endregion

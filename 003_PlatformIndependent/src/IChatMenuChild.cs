@@ -35,7 +35,5 @@ public interface IChatMenuChild
 
     void SetChatRoomData(List<ChatMenu.ChatRoomInfo> availableChatRooms);
 
-    NewChat.ChatType GetActiveChatType();
-
     bool OnControllerEvent(ControllerEvent controllerEvent);
 }

@@ -1,11 +1,6 @@
-using UnityEngine;
-
 /// <summary>
 /// Something whose colour can be tinted and later given back.
 /// </summary>
 public interface ITintable
 {
-    void Tint(Color tint);
-
-    void RemoveTint();
 }

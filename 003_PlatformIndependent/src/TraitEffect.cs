@@ -28,29 +28,13 @@ public class TraitEffect : MonoBehaviour
 
     private IEnumerator Play()
     {
-        Vector3 start = transform.localPosition;
-        Vector3 end = start + new Vector3(0f, RiseDistance, 0f);
-
-        float elapsed = 0f;
-        while (elapsed < RiseDuration)
-        {
-            elapsed += Time.deltaTime;
-            transform.localPosition = Vector3.Lerp(start, end, elapsed / RiseDuration);
-            yield return null;
-        }
-        transform.localPosition = end;
+        yield return transform.MoveTransform(new Vector3(0f, RiseDistance, 0f), RiseDuration, -1f, iTween.EaseType.linear, this);
 
         yield return new WaitForSeconds(HoldDuration);
 
-        elapsed = 0f;
-        while (elapsed < FadeDuration)
+        if (TraitName != null)
         {
-            elapsed += Time.deltaTime;
-            if (TraitName != null)
-            {
-                TraitName.alpha = 1f - Mathf.Clamp01(elapsed / FadeDuration);
-            }
-            yield return null;
+            yield return TraitName.FadeWidget(1f, 0f, FadeDuration, -1f, null, null, this);
         }
 
         gameObject.SafeDestroy();

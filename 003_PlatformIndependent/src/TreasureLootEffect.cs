@@ -40,26 +40,18 @@ public class TreasureLootEffect : MonoBehaviour
 
     private IEnumerator Play()
     {
-        Vector3 start = transform.localPosition;
-        Vector3 end = start + new Vector3(0f, RiseDistance, 0f);
-        float elapsed = 0f;
-        while (elapsed < Duration)
+        // Fully visible for the first half, then fading.
+        float half = Duration * 0.5f;
+        if (Icon != null)
         {
-            elapsed += Time.deltaTime;
-            float t = Mathf.Clamp01(elapsed / Duration);
-            transform.localPosition = Vector3.Lerp(start, end, t);
-            // Fully visible for the first half, then fading.
-            float alpha = t < 0.5f ? 1f : 1f - (t - 0.5f) * 2f;
-            if (Icon != null)
-            {
-                Icon.alpha = alpha;
-            }
-            if (AmountLabel != null)
-            {
-                AmountLabel.alpha = alpha;
-            }
-            yield return null;
+            Icon.alpha = 1f;
+            Icon.FadeWidget(1f, 0f, half, half, null, null, this);
         }
+        if (AmountLabel != null)
+        {
+            AmountLabel.FadeWidget(1f, 0f, half, half, null, null, this);
+        }
+        yield return transform.MoveTransform(new Vector3(0f, RiseDistance, 0f), Duration, -1f, iTween.EaseType.linear, this);
 
         gameObject.SafeDestroy();
     }

@@ -386,7 +386,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             return null;
         }
 
-        return StartCoroutine(FreezeCollectionAndLaunchCardTutorial(GWMenuSuperSystem.Inst, whileTutorialStepIsNotComplete, tutorialStepSelectTroop, tutorialCard, tutorialStepSelectCrafting));
+        return StartCoroutine(RunSelectCraftTroopTutorial(tutorialCard, tutorialStepSelectTroop, tutorialStepSelectCrafting, whileTutorialStepIsNotComplete));
     }
 
     /// <summary>

@@ -494,12 +494,12 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         // weapon one, then the requested step.
         if (runEquipTroopTutorial)
         {
-            StartCoroutine(DoTutorialAddTroop(InitialSelectedCardID));
+            StartCoroutine(RunRecruitTroopTutorial(InitialSelectedCardID));
             yield break;
         }
         if (runEquipWeaponTutorial)
         {
-            StartCoroutine(DoTutorialEquipWeapon());
+            StartCoroutine(RunEquipWeaponTutorial());
             yield break;
         }
         if (!runTutorial)
@@ -537,7 +537,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
                     else
                     {
-                        StartCoroutine(FreezeCollectionAndLaunchCardTutorial(GWMenuSuperSystem.Inst, TutorialMenu.TutorialStep.WeaponUpgradeMenuGeneral, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelect, gWButton, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelectCrafting));
+                        StartCoroutine(RunSelectCraftTroopTutorial(gWButton, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelect, TutorialMenu.TutorialStep.TroopMenuWeaponUpgradeSelectCrafting, TutorialMenu.TutorialStep.WeaponUpgradeMenuGeneral));
                         // The requested step is cleared only when the weapon card was found, so a
                         // missing weapon leaves it set.
                         TutorialStepRunOnEnter = TutorialMenu.TutorialStep.Unset;

@@ -15,11 +15,9 @@ public class WebViewMgr : MonoBehaviour
 		get { return false; }
 	}
 
-	public bool IsVisible { get; private set; }
-
 	/// <summary>
 	/// The page is handed to the system's browser; no in-game view loads, so onLoaded is not
-	/// called. onError gets an empty address.
+	/// called. An empty address goes to onError.
 	/// </summary>
 	public IEnumerator ShowWebViewAsync(string url, Action onLoaded, Action<string> onError, bool showToolbar, GWMenuSystem errorMenuSystem)
 	{
@@ -37,11 +35,9 @@ public class WebViewMgr : MonoBehaviour
 
 	public void SetVisibility(bool visible)
 	{
-		IsVisible = visible;
 	}
 
 	public void CloseWebView()
 	{
-		IsVisible = false;
 	}
 }

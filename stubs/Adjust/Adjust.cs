@@ -1,25 +1,10 @@
-// Stand-in for the Adjust attribution SDK wrapper (keeps the events it is sent and sends them nowhere), written for this game's calls.
-using System.Collections.Generic;
-
+// Stand-in for the Adjust attribution SDK wrapper (there is no attribution server: the events it is sent go nowhere), written for this game's calls.
 namespace com.adjust.sdk
 {
     public enum AdjustLogLevel
     {
         Debug,
         Suppress,
-    }
-
-    /// <summary>
-    /// One tracked event: a named tracking event (with revenue details for purchases), or a
-    /// purchase handed in for validation.
-    /// </summary>
-    public class AdjustEvent
-    {
-        public Adjust.AdjustTrackingEvents? TrackingEvent;
-        public double Revenue;
-        public string Currency;
-        public string TransactionId;
-        public object Purchase;
     }
 
     public static class Adjust
@@ -34,19 +19,8 @@ namespace com.adjust.sdk
             luther,
         }
 
-        private static readonly List<AdjustEvent> sentEvents = new List<AdjustEvent>();
-
         /// <summary>
-        /// The events sent so far, oldest first.
-        /// </summary>
-        public static IReadOnlyList<AdjustEvent> SentEvents
-        {
-            get { return sentEvents; }
-        }
-
-        /// <summary>
-        /// There is no attribution server to register with, so starting takes no action; events
-        /// are kept whether or not it was called.
+        /// There is no attribution server to register with, so starting takes no action.
         /// </summary>
         public static void Init(bool isProduction, AdjustLogLevel logLevel, bool eventBuffering, bool sendInBackground, bool launchDeferredDeeplink, string appToken)
         {
@@ -54,18 +28,10 @@ namespace com.adjust.sdk
 
         public static void SendEvent(AdjustTrackingEvents trackingEvent)
         {
-            sentEvents.Add(new AdjustEvent { TrackingEvent = trackingEvent });
         }
 
         public static void SendEvent(AdjustTrackingEvents trackingEvent, double revenue, string currency, string transactionId)
         {
-            sentEvents.Add(new AdjustEvent
-            {
-                TrackingEvent = trackingEvent,
-                Revenue = revenue,
-                Currency = currency,
-                TransactionId = transactionId,
-            });
         }
 
         /// <summary>
@@ -73,7 +39,6 @@ namespace com.adjust.sdk
         /// </summary>
         public static void ValidatePurchaseEvent(object purchase)
         {
-            sentEvents.Add(new AdjustEvent { Purchase = purchase });
         }
     }
 }

@@ -46,7 +46,6 @@ namespace GameServer
 				KingdomId = kingdomId,
 				BattleId = battleId,
 				IsQuest = call.GetBool("IsQuest"),
-				StartTime = call.Now,
 			};
 			call.Log("  battle " + battleId + " in kingdom " + kingdomId + (call.Record.Battle.IsQuest ? " (quest)" : string.Empty));
 
@@ -105,19 +104,13 @@ namespace GameServer
 			changes.Add("Souls", souls);
 			AddGlory(changes, glory);
 
-			int questId = 0;
 			if (victory && ticket.IsQuest)
-				questId = MarkQuestObjective(call, ticket);
+				MarkQuestObjective(call, ticket);
 
 			record.Results.Add(new BattleResult
 			{
-				Token = ticket.Token,
-				KingdomId = ticket.KingdomId,
-				BattleId = ticket.BattleId,
-				QuestId = questId,
 				Result = victory ? 1 : 0,
 				Time = call.Now,
-				Glory = glory,
 				Gold = gold,
 				Souls = souls,
 			});
@@ -130,11 +123,9 @@ namespace GameServer
 				new JProperty("RewardData", new JObject(
 					new JProperty("Glory", glory),
 					new JProperty("Gold", gold),
-					new JProperty("Souls", souls),
-					new JProperty("Kills", kills))),
+					new JProperty("Souls", souls))),
 				new JProperty("UnlockData", new JArray()),
 				new JProperty("SimpleRewardArray", new JArray()),
-				new JProperty("EventScore", 0),
 				new JProperty("BasicLiveEventArray", new JArray()));
 		}
 
@@ -189,13 +180,13 @@ namespace GameServer
 
 		/// <summary>
 		/// Marks the won objective of the quest the game names, when it is the battle the token was
-		/// handed out for, and moves the quest on to its next objective. Returns the quest's id, or 0.
+		/// handed out for, and moves the quest on to its next objective.
 		/// </summary>
-		private int MarkQuestObjective(FunctionCall call, BattleTicket ticket)
+		private void MarkQuestObjective(FunctionCall call, BattleTicket ticket)
 		{
 			JObject questData = call.Request["QuestData"] as JObject;
 			if (questData == null)
-				return 0;
+				return;
 
 			int questId = (int?)questData["QuestId"] ?? 0;
 			int objective = (int?)questData["Objective"] ?? -1;
@@ -204,7 +195,7 @@ namespace GameServer
 				|| objective < 0 || objective >= quest.Objectives.Length || quest.Objectives[objective].Data != ticket.BattleId)
 			{
 				call.Log("  quest " + questId + " objective " + objective + " is not battle " + ticket.BattleId + "; no quest progress");
-				return 0;
+				return;
 			}
 
 			JObject entry = QuestProgressEntry(call.Record.Hero, quest);
@@ -219,7 +210,6 @@ namespace GameServer
 				}
 			}
 			call.Changes.SetEntry("ProgressQuest", questId.ToString(), entry);
-			return questId;
 		}
 
 		/// <summary>

@@ -51,14 +51,13 @@ namespace GameServer
 			return JObject.Parse(File.ReadAllText(Path.Combine(folder, name)));
 		}
 
+		/// <summary>
+		/// The world's kingdom; ids below the first kingdom's (the game's stand-ins for the player's
+		/// current kingdoms) name none here.
+		/// </summary>
 		public KingdomData GetKingdom(int kingdomId)
 		{
-			foreach (KingdomData kingdom in World.Kingdoms)
-			{
-				if (kingdom.Id == kingdomId)
-					return kingdom;
-			}
-			return null;
+			return kingdomId < KingdomIds.BaseKingdomId ? null : World.GetKingdom(kingdomId);
 		}
 
 		/// <summary>

@@ -93,15 +93,9 @@ namespace GameServer
 		/// "Class" is the team's class and "SelectedKingdomId" only the map's selection, so neither is
 		/// kept.
 		/// </summary>
-		private static readonly string[] HeroDataFields =
-		{
-			"Skin_Body", "Skin_Head", "ArenaTroops", "LastDefendCheckTime", "CurrentKingdomId", "ProgressTutorial",
-			"CurrentBattleIndex", "Gender", "Race", "RaceAlt", "Skin_Costume", "Skin_FaceFeature",
-			"Skin_FaceFeatureColor", "Skin_Hair", "Skin_HairColor", "CurrentQuestId", "CurrentObjectiveIndex",
-			"KingdomWeapon", "KingdomTroops", "Teams", "LastSelectedTeam", "DefenseTeam", "Difficulty",
-			"ChatRoomName", "OfferShownTime", "HasViewedAlertsPrompt", "CalloutsDismissed",
-			"ChatFirstMessageTimestamp", "ChatFirstEmojiTimestamp", "HasLinkedAccount",
-		};
+		private static readonly string[] HeroDataFields = Array.ConvertAll(
+			Array.FindAll(typeof(ParseRequestHeroData).GetFields(), f => f.Name != nameof(ParseRequestHeroData.Class) && f.Name != nameof(ParseRequestHeroData.SelectedKingdomId)),
+			f => f.Name);
 
 		/// <summary>
 		/// List fields the game appends to when a hero is laid over its copy; a whole hero sent as
@@ -260,19 +254,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The day and week boundaries (UTC) the game counts daily things from, and the clock.
+		/// The day boundaries (UTC) the game counts daily things from, and the clock.
 		/// </summary>
 		private static void SetServerTimes(JObject hero, long now)
 		{
 			long startDay = now - now % DayMilliseconds;
-			// 1 January 1970 was a Thursday; weeks start on Monday.
-			long daysSinceMonday = (startDay / DayMilliseconds + 3) % 7;
-			long startWeek = startDay - daysSinceMonday * DayMilliseconds;
 			hero["ServerTime"] = now;
 			hero["StartDayTime"] = startDay;
 			hero["NextStartDayTime"] = startDay + DayMilliseconds;
-			hero["StartWeekTime"] = startWeek;
-			hero["NextStartWeekTime"] = startWeek + 7 * DayMilliseconds;
 			hero["UnixDateOffset"] = 0;
 		}
 
@@ -317,7 +306,6 @@ namespace GameServer
 
 			SignIn(call);
 			JObject result = SignInResult(call);
-			result["nLastDynamicDataCheck"] = call.Now;
 			result["pKingdomLinks"] = Data.KingdomLinks();
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
@@ -343,7 +331,6 @@ namespace GameServer
 			SignIn(call);
 			JObject result = SignInResult(call);
 			result["objectId"] = call.Record.Username;
-			result["pChests"] = new JArray();
 			result["ExistingUserFound"] = 0;
 			call.Log("  new user " + call.Record.Username);
 			return result;
@@ -367,7 +354,6 @@ namespace GameServer
 			hero["Gold"] = Data.Economy.Initial_Gold;
 			hero["Gems"] = Data.Economy.Initial_Gems;
 			hero["Souls"] = Data.Economy.Initial_Souls;
-			hero["ConsoleId"] = call.GetString("ConsoleId") ?? string.Empty;
 			hero["GloryTargetNext"] = GloryForLevel(((int?)hero["Level"] ?? 1) + 1);
 
 			// The hero starts past every tutorial step.
@@ -380,7 +366,6 @@ namespace GameServer
 			{
 				Username = username,
 				Password = password ?? string.Empty,
-				CreatedTime = call.Now,
 				Hero = hero,
 			};
 			Users.Save(record);

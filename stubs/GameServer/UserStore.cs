@@ -20,7 +20,6 @@ namespace GameServer
 		public string Password;
 		public string SessionToken;
 		public string ServerToken;
-		public long CreatedTime;
 		public long LastLoginTime;
 
 		/// <summary>
@@ -44,18 +43,12 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
-		public long StartTime;
 	}
 
 	public class BattleResult
 	{
-		public string Token;
-		public int KingdomId;
-		public int BattleId;
-		public int QuestId;
 		public int Result;
 		public long Time;
-		public int Glory;
 		public int Gold;
 		public int Souls;
 	}
@@ -112,18 +105,8 @@ namespace GameServer
 		/// </summary>
 		public bool IsNameTaken(string heroName, string exceptUsername)
 		{
-			lock (Lock)
-			{
-				foreach (string file in Directory.GetFiles(Folder, "*.json"))
-				{
-					UserRecord record = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
-					if (record == null || record.Username == exceptUsername || record.Hero == null)
-						continue;
-					if (string.Equals((string)record.Hero["Name"], heroName, StringComparison.OrdinalIgnoreCase))
-						return true;
-				}
-				return false;
-			}
+			return AnyHero(record => record.Username != exceptUsername
+				&& string.Equals((string)record.Hero["Name"], heroName, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
@@ -131,12 +114,20 @@ namespace GameServer
 		/// </summary>
 		public bool IsNameCodeTaken(string nameCode)
 		{
+			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// Whether a record with a hero matches.
+		/// </summary>
+		private bool AnyHero(Func<UserRecord, bool> match)
+		{
 			lock (Lock)
 			{
 				foreach (string file in Directory.GetFiles(Folder, "*.json"))
 				{
 					UserRecord record = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
-					if (record != null && record.Hero != null && (string)record.Hero["NameCode"] == nameCode)
+					if (record != null && record.Hero != null && match(record))
 						return true;
 				}
 				return false;

@@ -5,26 +5,20 @@ namespace GooglePlayGames.BasicApi
 {
     public class PlayGamesClientConfiguration
     {
-        private PlayGamesClientConfiguration(bool savedGamesEnabled)
+        private PlayGamesClientConfiguration()
         {
-            SavedGamesEnabled = savedGamesEnabled;
         }
-
-        public bool SavedGamesEnabled { get; private set; }
 
         public class Builder
         {
-            private bool savedGamesEnabled;
-
             public Builder EnableSavedGames()
             {
-                savedGamesEnabled = true;
                 return this;
             }
 
             public PlayGamesClientConfiguration Build()
             {
-                return new PlayGamesClientConfiguration(savedGamesEnabled);
+                return new PlayGamesClientConfiguration();
             }
         }
     }

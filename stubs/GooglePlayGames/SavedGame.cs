@@ -31,35 +31,25 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public class SavedGameMetadataUpdate
     {
-        private SavedGameMetadataUpdate(TimeSpan? playedTime, string description)
+        private SavedGameMetadataUpdate()
         {
-            UpdatedPlayedTime = playedTime;
-            UpdatedDescription = description;
         }
-
-        public TimeSpan? UpdatedPlayedTime { get; private set; }
-        public string UpdatedDescription { get; private set; }
 
         public class Builder
         {
-            private TimeSpan? playedTime;
-            private string description;
-
             public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime)
             {
-                playedTime = newPlayedTime;
                 return this;
             }
 
             public Builder WithUpdatedDescription(string newDescription)
             {
-                description = newDescription;
                 return this;
             }
 
             public SavedGameMetadataUpdate Build()
             {
-                return new SavedGameMetadataUpdate(playedTime, description);
+                return new SavedGameMetadataUpdate();
             }
         }
     }

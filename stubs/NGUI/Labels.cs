@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Supplies the emoji symbols a label shows in place of character sequences, and the texture they
-/// are cut from.
+/// Supplies the emoji symbols a label shows in place of character sequences.
 /// </summary>
 public interface IEmojiProvider
 {
-    Texture mainTexture { get; }
-    Texture alphaTexture { get; }
-
     /// <summary>The symbol whose sequence starts at offset in text, or null.</summary>
     BMSymbol MatchEmoji(string text, int offset, int length, bool checkUserOwnsEmoji);
 }
@@ -21,30 +17,21 @@ public class BMSymbol
     public string sequence;
     public string spriteName;
 
-    [SerializeField] Rect mUV;
-    [SerializeField] int mWidth;
     [SerializeField] int mHeight;
     [SerializeField] int mAdvance;
 
     internal int length { get { return sequence != null ? sequence.Length : 0; } }
-    internal int width { get { return mWidth; } }
     internal int height { get { return mHeight; } }
     internal int advance { get { return mAdvance; } }
-    internal Rect uvRect { get { return mUV; } }
 
     /// <summary>
-    /// Takes the symbol's size and texture coordinates from the sprite. False when there is no
-    /// sprite or texture to take them from.
+    /// Takes the symbol's height and advance from the sprite. False when there is no sprite or
+    /// texture to take them from.
     /// </summary>
     public bool Validate(UISpriteData sprite, Texture texture)
     {
         if (sprite == null || texture == null || texture.width <= 0 || texture.height <= 0) return false;
 
-        float tw = texture.width;
-        float th = texture.height;
-        // Sprite y runs down from the texture's top; texture coordinates run up from its bottom.
-        mUV = new Rect(sprite.x / tw, 1f - (sprite.y + sprite.height) / th, sprite.width / tw, sprite.height / th);
-        mWidth = sprite.width;
         mHeight = sprite.height;
         mAdvance = sprite.width + sprite.paddingLeft + sprite.paddingRight;
         return true;
@@ -170,7 +157,6 @@ public class UILabel : UIWidget
     [SerializeField] NGUIText.EmojiAlignment mEmojiAlignment = NGUIText.EmojiAlignment.Left;
     [SerializeField] bool mShouldProcess = true;
     [SerializeField] Vector2 mPrintedSize;
-    [SerializeField] string mProcessedText = "";
 
     /// <summary>The child texture that shows this label's emojis, if it has one.</summary>
     public UITexture emojiTexture;
@@ -326,16 +312,6 @@ public class UILabel : UIWidget
         }
     }
 
-    /// <summary>The text without markup, wrapped and cut to what fits.</summary>
-    internal string processedText
-    {
-        get
-        {
-            if (mShouldProcess) ProcessText();
-            return mProcessedText;
-        }
-    }
-
     public override void MarkAsChanged()
     {
         mShouldProcess = true;
@@ -383,7 +359,6 @@ public class UILabel : UIWidget
             size = NGUIText.MeasureLines(lines);
         }
 
-        mProcessedText = string.Join("\n", lines.ToArray());
         mPrintedSize = size;
         PushSettings();
     }

@@ -189,7 +189,6 @@ public class UIPanel : UIRect
             dc.sortingOrder = mSortingOrder;
             mDrawCalls.Add(dc);
             sorted[i].drawCall = dc;
-            sorted[i].hasChanged = false;
         }
     }
 
@@ -382,7 +381,6 @@ public class UIScrollView : MonoBehaviour
     [SerializeField] Vector3 mMomentum = Vector3.zero;
     [SerializeField] bool mSpring;
     [SerializeField] Vector3 mSpringTarget;
-    [SerializeField] float mSpringStrength;
     [SerializeField] UICenterOnChild mSpringSource;
     [SerializeField] UIProgressBar mLinkedH;
     [SerializeField] UIProgressBar mLinkedV;
@@ -576,7 +574,6 @@ public class UIScrollView : MonoBehaviour
         Vector3 start = mSpring ? mSpringTarget : transform.localPosition;
         mSpringTarget = start + offset;
         mSpringSource = source;
-        mSpringStrength = RestrictStrength;
         mMomentum = Vector3.zero;
         mSpring = true;
     }
@@ -659,7 +656,7 @@ public class UIScrollView : MonoBehaviour
         float dt = Time.deltaTime;
         if (mSpring)
         {
-            float strength = mSpringSource != null ? mSpringSource.springStrength : mSpringStrength;
+            float strength = mSpringSource != null ? mSpringSource.springStrength : RestrictStrength;
             Vector3 pos = transform.localPosition;
             Vector3 next = Vector3.Lerp(pos, mSpringTarget, 1f - Mathf.Exp(-strength * dt));
             if ((next - mSpringTarget).sqrMagnitude < 0.01f)

@@ -234,7 +234,6 @@ public class UIWidget : UIRect
     [SerializeField] protected int mDepth;
     [SerializeField] protected float mAspectRatio = 1f;
     [SerializeField] protected Vector4 mDrawRegion = new Vector4(0f, 0f, 1f, 1f);
-    [SerializeField] protected bool mChanged = true;
 
     public AspectRatioSource keepAspectRatio = AspectRatioSource.Free;
     public bool autoResizeBoxCollider;
@@ -400,13 +399,6 @@ public class UIWidget : UIRect
         }
     }
 
-    /// <summary>Set since the last panel refresh whenever something about the widget changed.</summary>
-    internal bool hasChanged
-    {
-        get { return mChanged; }
-        set { mChanged = value; }
-    }
-
     public void SetDimensions(int w, int h)
     {
         SetDimensions(w, h, true);
@@ -480,7 +472,6 @@ public class UIWidget : UIRect
 
     public virtual void MarkAsChanged()
     {
-        mChanged = true;
         if (mPanel != null) mPanel.MarkForRebuild();
     }
 
@@ -532,7 +523,6 @@ public class UIWidget : UIRect
         base.OnEnable();
         mPanel = null;
         if (!list.Contains(this)) list.Add(this);
-        mChanged = true;
         UIPanel p = panel;
         if (p != null) p.MarkForRebuild();
     }

@@ -1,27 +1,16 @@
-// Stand-in for the NativeShare plugin (gathers a share's title, subject, text and files; there is no share sheet here), written for this game's calls.
-using System.Collections.Generic;
-
+// Stand-in for the NativeShare plugin (there is no share sheet here: a share's title, subject, text and files go nowhere), written for this game's calls.
 public class NativeShare
 {
-    private string title = string.Empty;
-    private string subject = string.Empty;
-    private string text = string.Empty;
-    private readonly List<string> files = new List<string>();
-    private readonly List<string> mimes = new List<string>();
-
     public void SetTitle(string title)
     {
-        this.title = title ?? string.Empty;
     }
 
     public void SetSubject(string subject)
     {
-        this.subject = subject ?? string.Empty;
     }
 
     public void SetText(string text)
     {
-        this.text = text ?? string.Empty;
     }
 
     /// <summary>
@@ -29,11 +18,6 @@ public class NativeShare
     /// </summary>
     public void AddFile(string filePath, string mime)
     {
-        if (!string.IsNullOrEmpty(filePath))
-        {
-            files.Add(filePath);
-            mimes.Add(mime);
-        }
     }
 
     /// <summary>

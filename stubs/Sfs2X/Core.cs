@@ -23,7 +23,6 @@ namespace Sfs2X.Core
 
     public class SFSEvent : BaseEvent
     {
-        public const string CONNECTION = "connection";
         public const string CONNECTION_LOST = "connectionLost";
         public const string LOGIN = "login";
         public const string LOGIN_ERROR = "loginError";

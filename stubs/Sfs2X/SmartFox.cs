@@ -112,8 +112,7 @@ namespace Sfs2X
 
         /// <summary>
         /// Starts connecting and returns at once: IsConnecting stays true until the attempt ends,
-        /// then a CONNECTION event tells whether it succeeded ("success") and, if not, why
-        /// ("errorMessage").
+        /// then IsConnected tells whether it succeeded.
         /// </summary>
         public void Connect(ConfigData cfg)
         {
@@ -258,7 +257,6 @@ namespace Sfs2X
                 if (current)
                 {
                     Logger.Info("Connection to " + host + ":" + port + " failed: " + e.Message);
-                    Raise(SFSEvent.CONNECTION, "success", false, "errorMessage", e.Message);
                 }
                 return;
             }
@@ -281,7 +279,6 @@ namespace Sfs2X
             }
 
             Logger.Info("Connected to " + host + ":" + port);
-            Raise(SFSEvent.CONNECTION, "success", true);
 
             string reason = "unknown";
             try
@@ -385,7 +382,6 @@ namespace Sfs2X
                     case "publicMessage":
                         Raise(SFSEvent.PUBLIC_MESSAGE,
                             "room", GetRoom(Wire.GetString(root, "room")),
-                            "sender", new User(Wire.GetString(root, "sender")),
                             "message", Wire.GetString(root, "message"),
                             "data", Wire.GetObject(root, "data"));
                         break;

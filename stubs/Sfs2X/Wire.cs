@@ -16,7 +16,7 @@ namespace Sfs2X
     ///   {"event":"login","user":NAME}
     ///   {"event":"loginError","errorCode":N,"errorParams":[TEXT,...]}
     ///   {"event":"roomJoin","room":NAME}
-    ///   {"event":"publicMessage","room":NAME,"sender":NAME,"message":TEXT,"data":{...}}
+    ///   {"event":"publicMessage","room":NAME,"message":TEXT,"data":{...}}
     ///   {"event":"extensionResponse","cmd":C,"room":NAME or null,"params":{...}}
     /// A data object is a JSON object: strings, numbers, booleans, arrays of strings, arrays of
     /// objects and nested objects.

@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine API, written for this game's calls: EngineHost, the host side that the start program and tests use to drive it (not part of the engine's own API).
 using System;
-using System.Collections.Generic;
-using UnityEngine.Purchasing;
 
 namespace UnityEngine
 {
@@ -17,13 +15,6 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             EngineLoop.Step(deltaTime);
-        }
-
-        /// <summary>Runs count frames of deltaTime seconds each.</summary>
-        public static void Run(int count, float deltaTime)
-        {
-            for (int i = 0; i < count; i++)
-                EngineLoop.Step(deltaTime);
         }
 
         /// <summary>Registers the set-up that builds the scene called name when it is loaded.</summary>
@@ -46,28 +37,10 @@ namespace UnityEngine
             Input.SetKey(key, held);
         }
 
-        /// <summary>Presses or releases a named input button.</summary>
-        public static void SetButton(string name, bool held)
-        {
-            Input.SetButton(name, held);
-        }
-
         /// <summary>Sets a named input axis (-1..1).</summary>
         public static void SetAxis(string name, float value)
         {
             Input.SetAxis(name, value);
-        }
-
-        /// <summary>Moves the mouse pointer (screen pixels).</summary>
-        public static void SetMousePosition(Vector3 position)
-        {
-            Input.mousePosition = position;
-        }
-
-        /// <summary>Sets the touches on the screen (none to lift every finger).</summary>
-        public static void SetTouches(params Touch[] touches)
-        {
-            Input.SetTouches(touches);
         }
 
         /// <summary>Types text: Input.inputString holds it for the next frame.</summary>
@@ -80,18 +53,6 @@ namespace UnityEngine
         public static bool QuitRequested
         {
             get { return Application.s_QuitRequested; }
-        }
-
-        /// <summary>Addresses passed to Application.OpenURL, in order.</summary>
-        public static IList<string> OpenedUrls
-        {
-            get { return Application.s_OpenedUrls.AsReadOnly(); }
-        }
-
-        /// <summary>For tests only: makes the store answer purchases as paid (true) or declined (false, the default).</summary>
-        public static void AnswerPurchasesAsPaid(bool paid)
-        {
-            StoreController.s_AnswerAsPaid = paid;
         }
     }
 }

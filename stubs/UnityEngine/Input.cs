@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum TouchPhase
     {
-        Began = 0,
         Moved = 1,
     }
 
@@ -54,40 +53,13 @@ namespace UnityEngine
 
         public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 
-        // Key names as written in input settings: "a", "1", "space", "left shift", "up",
-        // "mouse 0", "joystick button 3", "joystick 1 button 3".
+        // Key names as written in input settings; the game names joystick buttons: "joystick 1 button 3".
         private static KeyCode KeyFromName(string name)
         {
-            string n = (name ?? "").Trim().ToLowerInvariant();
-            string[] parts = n.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = (name ?? "").Trim().ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             int a, b;
-            if (parts.Length == 2 && parts[0] == "mouse" && int.TryParse(parts[1], out a) && a >= 0 && a <= 6)
-                return KeyCode.Mouse0 + a;
-            if (parts.Length == 3 && parts[0] == "joystick" && parts[1] == "button" && int.TryParse(parts[2], out b) && b >= 0 && b < 20)
-                return KeyCode.JoystickButton0 + b;
             if (parts.Length == 4 && parts[0] == "joystick" && parts[2] == "button" && int.TryParse(parts[1], out a) && int.TryParse(parts[3], out b) && a >= 1 && a <= 8 && b >= 0 && b < 20)
                 return KeyCode.JoystickButton0 + 20 * a + b;
-            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z')
-                return KeyCode.A + (n[0] - 'a');
-            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9')
-                return KeyCode.Alpha0 + (n[0] - '0');
-            if (n.Length == 3 && n[0] == '[' && n[2] == ']' && n[1] >= '0' && n[1] <= '9')
-                return KeyCode.Keypad0 + (n[1] - '0');
-            switch (n)
-            {
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "enter": return KeyCode.KeypadEnter;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "page up": return KeyCode.PageUp;
-                case "page down": return KeyCode.PageDown;
-            }
-            KeyCode key;
-            if (n.Length > 0 && Enum.TryParse(n.Replace(" ", ""), true, out key) && !char.IsDigit(n[0]))
-                return key;
             throw new ArgumentException("Input Key named: " + name + " is unknown");
         }
 
@@ -136,24 +108,9 @@ namespace UnityEngine
                 s_KeysUp.Add(key);
         }
 
-        internal static void SetButton(string name, bool held)
-        {
-            if (held && s_Buttons.Add(name))
-                s_ButtonsDown.Add(name);
-            else if (!held && s_Buttons.Remove(name))
-                s_ButtonsUp.Add(name);
-        }
-
         internal static void SetAxis(string name, float value)
         {
             s_Axes[name] = Mathf.Clamp(value, -1f, 1f);
-        }
-
-        internal static void SetTouches(Touch[] touches)
-        {
-            s_Touches.Clear();
-            if (touches != null)
-                s_Touches.AddRange(touches);
         }
 
         // Presses and releases count for one frame; the scroll delta too.

@@ -110,11 +110,6 @@ namespace UnityEngine
             m_Stack.Push(routine);
         }
 
-        internal bool IsDone
-        {
-            get { return m_Finished; }
-        }
-
         internal void Stop()
         {
             if (m_Finished)

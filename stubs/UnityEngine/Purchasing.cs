@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.Purchasing: the store initialises and answers every purchase as not paid, unless a test calls EngineHost.AnswerPurchasesAsPaid), written for this game's calls.
-using System;
+// Stand-in for the Unity engine API (UnityEngine.Purchasing: the store initialises and answers every purchase as not paid), written for this game's calls.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -29,7 +28,6 @@ namespace UnityEngine.Purchasing
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable = 0,
     }
 
     public enum PurchaseFailureReason
@@ -50,8 +48,6 @@ namespace UnityEngine.Purchasing
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
-        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product i, PurchaseFailureReason p);
     }
 
@@ -161,11 +157,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product product)
-        {
-            purchasedProduct = product;
-        }
-
         public Product purchasedProduct { get; private set; }
     }
 
@@ -229,8 +220,6 @@ namespace UnityEngine.Purchasing
 
     internal sealed class StoreController : IStoreController, IExtensionProvider
     {
-        internal static bool s_AnswerAsPaid;
-
         private readonly IStoreListener m_Listener;
 
         internal StoreController(IStoreListener listener, ProductCollection products)
@@ -241,7 +230,7 @@ namespace UnityEngine.Purchasing
 
         public ProductCollection products { get; private set; }
 
-        // Answered on the next frame: declined, unless a test has set purchases to be answered as paid.
+        // Answered on the next frame: declined.
         public void InitiatePurchase(string productId, string payload)
         {
             Product product = products.WithID(productId);
@@ -251,15 +240,7 @@ namespace UnityEngine.Purchasing
                 EngineLoop.Post(() => m_Listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
                 return;
             }
-            if (!s_AnswerAsPaid)
-            {
-                EngineLoop.Post(() => m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
-                return;
-            }
-            string transaction = Guid.NewGuid().ToString("N");
-            product.transactionID = transaction;
-            product.receipt = "{\"Store\":\"EngineStandIn\",\"TransactionID\":\"" + transaction + "\",\"Payload\":\"" + (payload ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
-            EngineLoop.Post(() => m_Listener.ProcessPurchase(new PurchaseEventArgs(product)));
+            EngineLoop.Post(() => m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine API (Time, Application, Screen, SystemInfo, QualitySettings, Cursor, ScreenCapture), written for this game's calls.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
@@ -60,7 +59,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4,
@@ -72,7 +70,6 @@ namespace UnityEngine
 
         public delegate void LowMemoryCallback();
 
-        internal static readonly List<string> s_OpenedUrls = new List<string>();
         internal static bool s_QuitRequested;
 
         public static event LogCallback logMessageReceived;
@@ -154,10 +151,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Nothing is opened; the address is kept for the host (EngineHost.OpenedUrls).</summary>
+        /// <summary>Nothing is opened; the address is written to the console.</summary>
         public static void OpenURL(string url)
         {
-            s_OpenedUrls.Add(url);
             Console.WriteLine("[engine] OpenURL " + url);
         }
 
@@ -213,7 +209,6 @@ namespace UnityEngine
 
     public static class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 

@@ -276,8 +276,8 @@ public class iTween : MonoBehaviour
         this.args = args;
         duration = Math.Max(0f, GetFloat("time", DefaultTime));
         delayLeft = GetFloat("delay", 0f);
-        ease = GetEasingFunction(GetEase());
-        loopType = GetLoopType();
+        ease = GetEasingFunction(GetEnum("easetype", DefaultEase));
+        loopType = GetEnum("looptype", LoopType.none);
         isLocal = GetBool("islocal", false);
 
         // A From tween shows its starting state straight away, through any delay.
@@ -415,23 +415,19 @@ public class iTween : MonoBehaviour
             return;
         }
 
+        Apply(1f);
+        Call("onupdate");
         switch (loopType)
         {
             case LoopType.loop:
-                Apply(1f);
-                Call("onupdate");
                 elapsed = 0f;
                 Apply(0f);
                 break;
             case LoopType.pingPong:
-                Apply(1f);
-                Call("onupdate");
                 elapsed = 0f;
                 reversed = !reversed;
                 break;
             default:
-                Apply(1f);
-                Call("onupdate");
                 Finish();
                 Call("oncomplete");
                 break;
@@ -448,19 +444,20 @@ public class iTween : MonoBehaviour
             progress = 1f - progress;
         }
 
+        float eased = ease(0f, 1f, progress);
         switch (method)
         {
             case Method.MoveTo:
             case Method.MoveFrom:
-                SetPosition(Lerp(fromVector, toVector, ease(0f, 1f, progress)));
+                SetPosition(Vector3.LerpUnclamped(fromVector, toVector, eased));
                 break;
             case Method.ScaleTo:
             case Method.ScaleFrom:
-                transform.localScale = Lerp(fromVector, toVector, ease(0f, 1f, progress));
+                transform.localScale = Vector3.LerpUnclamped(fromVector, toVector, eased);
                 break;
             case Method.RotateTo:
             case Method.RotateBy:
-                SetRotation(Lerp(fromVector, toVector, ease(0f, 1f, progress)));
+                SetRotation(Vector3.LerpUnclamped(fromVector, toVector, eased));
                 break;
             case Method.PunchScale:
                 // A wobble of two swings that dies away to nothing at the end.
@@ -478,7 +475,6 @@ public class iTween : MonoBehaviour
             case Method.FadeTo:
             case Method.FadeFrom:
             case Method.ColorTo:
-                float eased = ease(0f, 1f, progress);
                 foreach (ColourTarget part in colourTargets)
                 {
                     part.Set(LerpColour(part.From, part.To, eased));
@@ -692,32 +688,17 @@ public class iTween : MonoBehaviour
         return args.TryGetValue(name, out value) && value != null ? value.ToString() : fallback;
     }
 
-    private EaseType GetEase()
+    private T GetEnum<T>(string name, T fallback) where T : struct
     {
         object value;
-        if (!args.TryGetValue("easetype", out value) || value == null)
+        if (!args.TryGetValue(name, out value) || value == null)
         {
-            return DefaultEase;
+            return fallback;
         }
-        return value is EaseType ? (EaseType)value : (EaseType)Enum.Parse(typeof(EaseType), value.ToString(), true);
-    }
-
-    private LoopType GetLoopType()
-    {
-        object value;
-        if (!args.TryGetValue("looptype", out value) || value == null)
-        {
-            return LoopType.none;
-        }
-        return value is LoopType ? (LoopType)value : (LoopType)Enum.Parse(typeof(LoopType), value.ToString(), true);
+        return value is T ? (T)value : (T)Enum.Parse(typeof(T), value.ToString(), true);
     }
 
     // ---- maths ----
-
-    private static Vector3 Lerp(Vector3 from, Vector3 to, float t)
-    {
-        return from + (to - from) * t;
-    }
 
     private static Color LerpColour(Color from, Color to, float t)
     {

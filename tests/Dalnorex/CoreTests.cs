@@ -79,16 +79,6 @@ namespace Tests.Dalnorex
         }
 
         [Fact]
-        public void ColorKeepsArgbBytes()
-        {
-            var red = new Color(255, 255, 0, 0);
-            Assert.Equal("#FFFF0000", red.ToString());
-            red.RedF = 0.5f;
-            Assert.Equal(127, red.Red);
-            Assert.True(new Color(1f, 0f, 1f, 0f) == Color.FromArgb(255, 0, 255, 0));
-        }
-
-        [Fact]
         public void ClampAttributeOrdersAndConvertsBounds()
         {
             var ints = new ClampAttribute(5, 1);

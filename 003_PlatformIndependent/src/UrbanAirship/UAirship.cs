@@ -1,16 +1,11 @@
-// Stand-in for the Urban Airship plugin's UAirship, beside the plugin's PushMessage (no push service: no channel and no push, channel or deep-link events; tags, named user and custom events are kept), written for this game's calls.
+// Stand-in for the Urban Airship plugin's UAirship, beside the plugin's PushMessage (no push service: no channel and no push, channel or deep-link events; tags and custom events go nowhere), written for this game's calls.
 using System;
-using System.Collections.Generic;
 
 namespace UrbanAirship
 {
     public class UAirship
     {
         private static readonly UAirship shared = new UAirship();
-
-        private readonly HashSet<string> tags = new HashSet<string>();
-        private readonly Dictionary<string, HashSet<string>> namedUserTagGroups = new Dictionary<string, HashSet<string>>();
-        private readonly List<CustomEvent> customEvents = new List<CustomEvent>();
 
         private UAirship()
         {
@@ -39,25 +34,19 @@ namespace UrbanAirship
 
         public void AddTag(string tag)
         {
-            tags.Add(tag);
         }
 
         public void RemoveTag(string tag)
         {
-            tags.Remove(tag);
         }
 
-        /// <summary>
-        /// Each change made through the editor takes effect at once.
-        /// </summary>
         public TagGroupEditor EditNamedUserTagGroups()
         {
-            return new TagGroupEditor(namedUserTagGroups);
+            return new TagGroupEditor();
         }
 
         public void AddCustomEvent(CustomEvent customEvent)
         {
-            customEvents.Add(customEvent);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Dalnorex.Utility;
 
 namespace ValvaLor
 {

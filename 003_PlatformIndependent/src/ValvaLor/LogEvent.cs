@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dalnorex.Utility;
 
 namespace ValvaLor
 {
