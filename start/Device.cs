@@ -29,10 +29,11 @@ namespace Start
 			{ "lt", new KeyValuePair<string, float>("LeftTrigger", 1f) }, { "rt", new KeyValuePair<string, float>("RightTrigger", 1f) },
 		};
 
-		public const string Help = "confirm (a), back (b), x, y, up, down, left, right, lb, rb, lt, rt, select, start, l3, r3, hold BUTTON (held until after the next press), key NAME (a keyboard key), type TEXT (typed into the selected text field), screen, wait SECONDS, quit";
+		public const string Help = "confirm (a), back (b), x, y, up, down, left, right (with SECONDS: held that long), lb, rb, lt, rt, select, start, l3, r3, hold BUTTON (held until after the next press), key NAME (a keyboard key), type TEXT (typed into the selected text field), screen, wait SECONDS, quit";
 
 		private readonly List<Action> m_Releases = new List<Action>();
 		private readonly List<Action> m_Held = new List<Action>();
+		private readonly List<KeyValuePair<float, Action>> m_Timed = new List<KeyValuePair<float, Action>>();
 		private string m_LastStacks = string.Empty;
 
 		public bool QuitAsked { get; private set; }
@@ -67,7 +68,11 @@ namespace Start
 			else if (s_Axes.TryGetValue(command, out axis))
 			{
 				EngineHost.SetAxis(axis.Key, axis.Value);
-				m_Releases.Add(() => EngineHost.SetAxis(axis.Key, 0f));
+				// "right 0.3": the d-pad held that many seconds, as the map's cursor moves while it is held.
+				if (words.Length == 2 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+					m_Timed.Add(new KeyValuePair<float, Action>(Time.realtimeSinceStartup + seconds, () => EngineHost.SetAxis(axis.Key, 0f)));
+				else
+					m_Releases.Add(() => EngineHost.SetAxis(axis.Key, 0f));
 			}
 			else if (command == "key" && words.Length == 2 && Enum.TryParse(words[1], true, out key))
 			{
@@ -108,6 +113,11 @@ namespace Start
 			foreach (Action release in m_Releases)
 				release();
 			m_Releases.Clear();
+			foreach (KeyValuePair<float, Action> timed in m_Timed.FindAll(t => t.Key <= Time.realtimeSinceStartup))
+			{
+				timed.Value();
+				m_Timed.Remove(timed);
+			}
 
 			string stacks = Stacks();
 			if (stacks != m_LastStacks)

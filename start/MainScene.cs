@@ -306,6 +306,60 @@ namespace Start
 				highlight.RunePrefab = assets.Asset<UISprite>().gameObject;
 			}
 
+			// The world map and its kingdoms. A tutorial shows over whatever is shown, so the map
+			// stays up (and pans) under it.
+			assets.Asset<TutorialMenu>().IgnoreShowMapState = true;
+			// The map's layer is the one its manager moves; the manager and the kingdoms' manager share
+			// the kingdoms' layer and the cursor on it.
+			worldMap.MapManager.MapLayer = worldMap.MapLayer;
+			worldMap.MapManager.KingdomsLayer = worldMap.KingdomManager.KingdomsLayer;
+			worldMap.MapManager.SelectedHighlight = worldMap.KingdomManager.SelectedHighlight;
+			// The kingdom popup's other buttons: explore, challenges, and the kingdom's own menu.
+			EventDelegate.Set(kingdomPopup.ExploreBtn.ButtonComponent.OnClick, kingdomPopup.ShowExploreMenu);
+			EventDelegate.Set(kingdomPopup.ChallengesBtn.ButtonComponent.OnClick, kingdomPopup.ShowChallengesMenu);
+			KingdomMenu kingdomMenu = assets.Asset<KingdomMenu>();
+			kingdomPopup.KingdomBtn.ButtonComponent.NavMenu = kingdomMenu;
+			kingdomPopup.QuestsBtn.ButtonComponent.LinkDown = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkUp = kingdomPopup.QuestsBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkDown = kingdomPopup.ChallengesBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkUp = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkDown = kingdomPopup.KingdomBtn.ButtonComponent;
+			kingdomPopup.KingdomBtn.ButtonComponent.LinkUp = kingdomPopup.ChallengesBtn.ButtonComponent;
+			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), the
+			// power tab's panel among them; three breakdown labels and mana icons; its buttons.
+			for (int i = 0; i < (int)KingdomMenu.KingdomTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(kingdomMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				assets.FillLinks(tab, 2);
+				KingdomMenuTabPanel panel = i == (int)KingdomMenu.KingdomTabs.Power ? kingdomMenu.PowerTabPanel : Child(kingdomMenu.gameObject, "TabPanel" + i).AddComponent<KingdomMenuTabPanel>();
+				panel.TabType = (KingdomMenu.KingdomTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				kingdomMenu.TabButtons.Add(tab);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(kingdomMenu.gameObject, "OverallBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(kingdomMenu.gameObject, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Lore.ManaColorIcons[i] = Child(kingdomMenu.gameObject, "ManaColorIcon" + i).AddComponent<UITexture>();
+				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(kingdomMenu.gameObject, "ManaColorBackground" + i).AddComponent<UITexture>();
+			}
+			EventDelegate.Set(kingdomMenu.Level.LevelUpButton.OnClick, kingdomMenu.TryToLevelUpKingdom);
+			EventDelegate.Set(kingdomMenu.Income.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.Tribute.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.PowerTabPanel.ViewBonusesButton.OnClick, kingdomMenu.PowerTabPanel.ShowKingdomBonuses);
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Level].ActivatedPanel.InitialSelection = kingdomMenu.Level.LevelUpButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Income].ActivatedPanel.InitialSelection = kingdomMenu.Income.SetHomeButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Tribute].ActivatedPanel.InitialSelection = kingdomMenu.Tribute.SetHomeButton;
+			kingdomMenu.PowerTabPanel.InitialSelection = kingdomMenu.PowerTabPanel.ViewBonusesButton;
+			// An unlocked kingdom's conquest screen buys it with its purchase button.
+			ConquestMenu conquest = assets.Asset<ConquestMenu>();
+			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The tribute screen goes on with its continue button (the first press skips its count-up).
+			TributeMenu tribute = assets.Asset<TributeMenu>();
+			tribute.InitialSelectedElement = tribute.ContinueButton;
+			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
+
 			foreach (GameObject root in roots)
 				root.SetActive(true);
 		}

@@ -35,7 +35,8 @@ namespace GameServer
 			int battleId = call.GetInt("CurrentBattleId");
 			if (Data.GetKingdom(kingdomId) == null)
 				throw FunctionError.Recoverable("There is no kingdom " + kingdomId + ".");
-			if (Data.GetBattle(kingdomId, battleId) == null)
+			// An explore battle is made up by the game from the kingdom's troops; every other is one of the kingdom's own.
+			if (!call.GetBool("Explore") && Data.GetBattle(kingdomId, battleId) == null)
 				throw FunctionError.Recoverable("This server offers the kingdoms' own battles only.");
 			if (KingdomStatusOf(call.Record.Hero, kingdomId) < (int)global::KingdomStatus.Unlocked)
 				throw FunctionError.Recoverable("The kingdom is locked.");
@@ -308,6 +309,7 @@ namespace GameServer
 			if (KingdomStatusOf(call.Record.Hero, kingdomId) < (int)global::KingdomStatus.Owned)
 			{
 				SetKingdomStatus(call, kingdomId, (int)global::KingdomStatus.Owned);
+				call.Changes.SetEntry("KingdomLevels", kingdomId.ToString(), KingdomLevelOf(call.Record.Hero, kingdomId));
 				call.Changes.Add("NumKingdomsOwned", 1);
 				call.Log("  kingdom " + kingdomId + " owned");
 			}

@@ -170,6 +170,12 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "unlock_kingdom", UnlockKingdom },
+				{ "set_home_kingdom", SetHomeKingdom },
+				{ "levelup_kingdom", LevelupKingdom },
+				{ "kingdom_power_rankup_viewed", KingdomPowerRankupViewed },
+				{ "collect_gold", CollectGold },
+				{ "submit_retreat", SubmitRetreat },
 			};
 		}
 

@@ -34,6 +34,11 @@ namespace GameServer
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
+		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
 		public JObject Hero;
 	}
 
