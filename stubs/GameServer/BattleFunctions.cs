@@ -106,6 +106,8 @@ namespace GameServer
 
 			if (victory && ticket.IsQuest)
 				MarkQuestObjective(call, ticket);
+			AdvanceTasks(call, victory, gold);
+			AddEventPoints(call, victory, ticket.IsQuest);
 
 			record.Results.Add(new BattleResult
 			{

@@ -33,6 +33,16 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject GemWeightingsJson;
 
+		/// <summary>
+		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
+		/// </summary>
+		public readonly JObject TasksJson;
+
+		/// <summary>
+		/// The events (EventData's format) handed out while they run.
+		/// </summary>
+		public readonly JObject EventsJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -42,6 +52,8 @@ namespace GameServer
 			FeaturesJson = ReadObject(folder, "Features.json");
 			NewHeroJson = ReadObject(folder, "NewHero.json");
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			TasksJson = ReadObject(folder, "Tasks.json");
+			EventsJson = ReadObject(folder, "Events.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -160,6 +160,7 @@ namespace GameServer
 				{ "get_store_data", GetStoreData },
 				{ "update_tasks_v2", UpdateTasks },
 				{ "clear_task_rewards", ClearTaskRewards },
+				{ "claim_event_reward", ClaimEventReward },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
 				{ "complete_purchase", Unpaid },
@@ -395,6 +396,7 @@ namespace GameServer
 			record.Hero["LastLoginTime"] = record.LastLoginTime;
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
+			AssignTasks(call);
 		}
 
 		/// <summary>
@@ -417,29 +419,8 @@ namespace GameServer
 				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),
 				new JProperty("pTraitsTable", new JArray()),
 				new JProperty("pBonuses", new JArray()),
-				new JProperty("pEvents", new JArray()),
-				new JProperty("pTasksData", TasksData()));
-		}
-
-		/// <summary>
-		/// The server offers no tasks: every task list is empty.
-		/// </summary>
-		private static JObject TasksData()
-		{
-			return new JObject(
-				new JProperty("DailyTasks", new JObject(
-					new JProperty("LowLevel", new JArray()),
-					new JProperty("MidLevel", new JArray()),
-					new JProperty("HighLevel", new JArray()))),
-				new JProperty("TaskPathA", new JArray()),
-				new JProperty("TaskPathB", new JArray()),
-				new JProperty("TaskPathC", new JArray()),
-				new JProperty("Repeatable", new JArray()),
-				new JProperty("Kingdom", new JArray()),
-				new JProperty("Emoji", new JArray()),
-				new JProperty("Title", new JArray()),
-				new JProperty("Portrait", new JArray()),
-				new JProperty("Sticker", new JArray()));
+				new JProperty("pEvents", RunningEvents(call.Now)),
+				new JProperty("pTasksData", Data.TasksJson.DeepClone()));
 		}
 
 		#endregion
@@ -525,7 +506,7 @@ namespace GameServer
 
 		#endregion
 
-		#region Shop, tasks, messages and errors
+		#region Shop, messages and errors
 
 		/// <summary>
 		/// The shop sells nothing.
@@ -553,31 +534,6 @@ namespace GameServer
 		{
 			Authenticate(call);
 			return new JObject(new JProperty("UnconsumedItems", new JArray()));
-		}
-
-		/// <summary>
-		/// Keeps the task progress the game reports. The server has no tasks, so none is ever
-		/// rewarded.
-		/// </summary>
-		private JToken UpdateTasks(FunctionCall call)
-		{
-			Authenticate(call);
-			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
-			JObject progress = call.Request["Progress"] as JObject;
-			if (progress != null)
-				call.Changes.Set("Tasks", progress.DeepClone());
-			return new JObject(
-				new JProperty("Tasks", call.Record.Hero["Tasks"].DeepClone()),
-				new JProperty("Rewards", new JArray()),
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
-		}
-
-		private JToken ClearTaskRewards(FunctionCall call)
-		{
-			Authenticate(call);
-			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
-			call.Changes.Set("TaskRewardsData", new JArray());
-			return SimpleResult(call);
 		}
 
 		/// <summary>

@@ -28,6 +28,16 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The day (its start, UTC) the hero's daily task was given.
+		/// </summary>
+		public long DailyTaskDay;
+
+		/// <summary>
+		/// The start of the progress event the hero's EventPoints were earned in.
+		/// </summary>
+		public long EventStartTime;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
