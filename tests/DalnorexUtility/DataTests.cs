@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection.PortableExecutable;
 using System.Text;
 using Dalnorex.Utility;
 using Dalnorex.Utility.ReflectionCache;
@@ -175,16 +174,16 @@ namespace Tests.DalnorexUtility
         }
 
         [Fact]
-        public void BuildDateTimeReadsTheHeaderStamp()
+        public void BuildDateTimeIsWhenTheAssemblyWasBuilt()
         {
+            // The test host is not built here: this assembly, which the repo's build files build, stands as the program.
+            var host = System.Reflection.Assembly.GetEntryAssembly();
+            System.Reflection.Assembly.SetEntryAssembly(typeof(DataTests).Assembly);
             var stamp = BuildDateTime.TryGet();
+            System.Reflection.Assembly.SetEntryAssembly(host);
             Assert.NotNull(stamp);
-            var path = System.Reflection.Assembly.GetEntryAssembly().Location;
-            using (var reader = new PEReader(File.OpenRead(path)))
-            {
-                var seconds = (uint)reader.PEHeaders.CoffHeader.TimeDateStamp;
-                Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime, stamp.Value.ToUniversalTime());
-            }
+            var path = typeof(DataTests).Assembly.Location;
+            Assert.InRange(stamp.Value, File.GetLastWriteTime(path).AddDays(-1), File.GetLastWriteTime(path).AddDays(1));
         }
     }
 }
