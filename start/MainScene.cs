@@ -200,6 +200,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
