@@ -294,6 +294,68 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
+			// each calls the map's handler, and the first is selected first.
+			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
+			{
+				("ShopButton", worldMap.OnShopSelected),
+				("ChestButton", worldMap.OnChestsSelected),
+				("OffersButton", worldMap.OnOffersSelected),
+				("CalendarsButton", worldMap.OnCalendarSelected),
+			};
+			worldMap.ActionButtons = mapButtons.Select(b =>
+			{
+				GWButton button = Child(worldMap.gameObject, b.Name).AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, b.OnClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < worldMap.ActionButtons.Length; i++)
+			{
+				worldMap.ActionButtons[i].LinkLeft = worldMap.ActionButtons[i - 1];
+				worldMap.ActionButtons[i - 1].LinkRight = worldMap.ActionButtons[i];
+			}
+			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
+			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
+			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+
+			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
+			KeysMenu keys = assets.Asset<KeysMenu>();
+			foreach (ChestButton chest in new[] { keys.ChestButtonLarge, keys.ChestButtonSmall })
+				EventDelegate.Set(chest.OnClick, chest.LaunchChestMenu);
+			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
+			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
+			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
+			// two subtitles, and three reward descriptions, icons and pictures.
+			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
+			T[] Row<T>(string name, int count) where T : Component
+			{
+				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+			}
+			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+			// Its chest opens with an animator, whose clip's last event ends each reveal.
+			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+			chestPanel.ChestAnimationVariables = chestAnimation;
+			// The daily login reward's first button opens the login calendar.
+			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
+			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();
+			assets.FillLinks(calendarButton, 2);
+			EventDelegate.Set(calendarButton.OnClick, loginReward.ShowLoginCalendar);
+			loginReward.InitialSelectedElement = calendarButton;
+			// The login calendar has a tab for its first calendar; further calendars copy it.
+			LoginCalendarMenu calendar = assets.Asset<LoginCalendarMenu>();
+			GWTabToggle calendarTab = Child(calendar.TabButtonController.gameObject, "Tab0").AddComponent<GWTabToggle>();
+			assets.FillLinks(calendarTab, 2);
+			calendar.TabButtonController.Toggles.Add(calendarTab);
+			calendar.TabButtonController.ToggleNames.Add(string.Empty);
+			calendar.TabButtons.Add(calendarTab);
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;

@@ -52,6 +52,7 @@ public class GWDoDailyBonusLoader : GWParseLoader<GWDoDailyBonusLoader.Data>
 {
     public class Data
     {
+        public string error;
         public Result result;
     }
 

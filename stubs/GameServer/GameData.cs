@@ -33,6 +33,17 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject GemWeightingsJson;
 
+		/// <summary>
+		/// The chests (ChestInfo at login, ChestData's format, by key type) and the weights of each
+		/// troop rarity that a key draws.
+		/// </summary>
+		public readonly JObject ChestsJson;
+
+		/// <summary>
+		/// The login calendar (LoginCalendarData's format, without the player's day).
+		/// </summary>
+		public readonly JObject LoginCalendarJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -42,6 +53,8 @@ namespace GameServer
 			FeaturesJson = ReadObject(folder, "Features.json");
 			NewHeroJson = ReadObject(folder, "NewHero.json");
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			ChestsJson = ReadObject(folder, "Chests.json");
+			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -170,6 +170,8 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "open_key", OpenKey },
+				{ "do_daily_bonus", DoDailyBonus },
 			};
 		}
 
@@ -310,11 +312,12 @@ namespace GameServer
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
-			result["ChestInfo"] = new JObject();
+			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
 			result["BasicLiveEventArray"] = new JArray();
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;

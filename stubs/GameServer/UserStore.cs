@@ -34,6 +34,14 @@ namespace GameServer
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
+		/// <summary>
+		/// When the daily bonus was last taken, the days in a row it was taken, and the login
+		/// calendar's days taken.
+		/// </summary>
+		public long LastDailyBonusTime;
+		public int DaysLoggedIn;
+		public int CalendarDays;
+
 		public JObject Hero;
 	}
 
