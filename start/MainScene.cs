@@ -185,6 +185,30 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The debug menu (a development build's): a tab for each of its panels in the order of its
+			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
+			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
+			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
+			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			{
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = debugTabs;
+				if (panelType != null)
+				{
+					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+					assets.FillLinks(panel, 2);
+					panel.gameObject.SetActive(false);
+					tab.ActivatedPanel = panel;
+				}
+				assets.FillLinks(tab, 2);
+				debugMenu.TabButtons.Add(tab);
+			}
+
 			// A scrolling list scrolls its view with a scroll bar.
 			foreach (GWScrollingList list in Parts<GWScrollingList>())
 				list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();

@@ -12,11 +12,12 @@ namespace Start
 	public static class Program
 	{
 		private const string Usage =
-			"Start [--server http://127.0.0.1:PORT/] [--data DIR] [--seconds N]\n" +
+			"Start [--server http://127.0.0.1:PORT/] [--data DIR] [--seconds N] [--cheats]\n" +
 			"  --server   the game's server: where the server status file is fetched from (GOW_STATUS_SERVER_URL is\n" +
 			"             set to SERVER/status/) and where analytics go (GOW_DELTADNA_API_URL, SERVER/analytics/)\n" +
 			"  --data     the player's folder: PlayerPrefs, saves and downloads (" + EngineHost.PersistentDataPathVariable + ")\n" +
 			"  --seconds  once the input has ended, how long the game runs on (default 120)\n" +
+			"  --cheats   a development build: the debug menus open (hold x, then rb)\n" +
 			"Typed lines: " + Device.Help;
 
 		private const float FrameSeconds = 1f / 30f;
@@ -34,6 +35,8 @@ namespace Start
 					Environment.SetEnvironmentVariable(EngineHost.PersistentDataPathVariable, Path.GetFullPath(args[++i]));
 				else if (args[i] == "--seconds" && value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 					i++;
+				else if (args[i] == "--cheats")
+					GoWApplication.CHEATS = true;
 				else
 				{
 					Console.Error.WriteLine(Usage);

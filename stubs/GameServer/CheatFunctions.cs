@@ -1,0 +1,134 @@
+// Stand-in for the game's server: submit_cheat, the debug menu's cheats (a development build's only), applied to the record.
+using System;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class GameFunctions
+	{
+		/// <summary>
+		/// One cheat of the debug menu (GWSubmitCheatLoader): Name, IntValue0, IntValue1, StringValue0.
+		/// "field_N" sets one of the hero's counts (gold_N, gems_N, souls_N, glory_N, TreasureMaps_N ...)
+		/// to N; setglory_N the week's glory; addtrophies_N adds guild trophies; addtroop_ID adds
+		/// IntValue0 of a troop of the world's (5999: of every troop); setlevel, awardkeys, awardorb,
+		/// awardingots, awardjewels, awardforgescrolls, awardpetfood and setunixdateoffset as their
+		/// names say. A cheat this server does not know, or a value out of range, is refused.
+		/// </summary>
+		private JToken SubmitCheat(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			HeroChanges changes = call.Changes;
+			string name = call.GetString("Name") ?? string.Empty;
+			int value0 = call.GetInt("IntValue0");
+			int value1 = call.GetInt("IntValue1");
+
+			int cut = name.LastIndexOf('_');
+			string head = cut > 0 ? name.Substring(0, cut) : name;
+			int number = 0;
+			bool numbered = cut > 0 && int.TryParse(name.Substring(cut + 1), out number) && number >= 0;
+
+			if (numbered && head == "setglory")
+				changes.Set("WeeklyTokens", new JObject(new JProperty("Amount", number)));
+			else if (numbered && head == "addtrophies")
+				changes.Add("GuildTrophiesTotal", number);
+			else if (numbered && head == "addtroop")
+				AddTroops(changes, number, value0);
+			else if (numbered && HeroCount(head) != null)
+				changes.Set(HeroCount(head), number);
+			else if (name == "setlevel")
+				SetLevel(changes, value0);
+			else if (name == "awardkeys")
+				AddToList(changes, "KeyTypes", value0, value1);
+			else if (name == "awardingots")
+				AddToList(changes, "Ingots", value0, value1);
+			else if (name == "awardjewels")
+				AddToList(changes, "Jewels", value0, value1);
+			else if (name == "awardforgescrolls")
+				AddToList(changes, "ForgeScrolls", value0, value1);
+			else if (name == "awardpetfood")
+				for (int i = 0; i < 6; i++)
+					AddToList(changes, "PetFood", i, CheatAward);
+			else if (name == "awardorb" && value0 >= 0 && value0 < Enum.GetValues(typeof(OrbType)).Length && value1 > 0)
+				changes.SetEntry("Orbs", value0.ToString(), ((int?)(changes.Hero["Orbs"] as JObject)?[value0.ToString()] ?? 0) + value1);
+			else if (name == "setunixdateoffset")
+				changes.Set("UnixDateOffset", value0);
+			else
+				throw FunctionError.Recoverable("This server does not offer the cheat " + name + " with " + value0 + ", " + value1 + ".");
+
+			call.Log("  cheat " + name + " " + value0 + " " + value1);
+			return new JObject(new JProperty("NewHeroData", changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>What awardpetfood gives of each food.</summary>
+		private const int CheatAward = 100;
+
+		/// <summary>
+		/// The hero's count field (an int field of GWUserData) a "field_N" cheat names, in any case.
+		/// </summary>
+		private static string HeroCount(string name)
+		{
+			FieldInfo field = typeof(GWUserData).GetField(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+			return field != null && field.FieldType == typeof(int) ? field.Name : null;
+		}
+
+		private static void AddToList(HeroChanges changes, string field, int index, int amount)
+		{
+			JArray list = (JArray)((changes.Hero[field] as JArray) ?? new JArray()).DeepClone();
+			// awardkeys' last entry (past the key types) asks for the new keys' reset: nothing is new here.
+			if (field == "KeyTypes" && index == list.Count)
+				return;
+			if (index < 0 || index >= list.Count || amount <= 0)
+				throw FunctionError.Recoverable("There is no " + field + " " + index + " to give " + amount + " of.");
+			list[index] = (int)list[index] + amount;
+			changes.Set(field, list);
+		}
+
+		/// <summary>
+		/// The hero at a level, with the glory it starts at; levels gained raise their stats as
+		/// submit_levelup does.
+		/// </summary>
+		private void SetLevel(HeroChanges changes, int level)
+		{
+			int maxLevel = Data.Economy.HeroMaxLevel > 0 ? Data.Economy.HeroMaxLevel : int.MaxValue;
+			if (level < 1 || level > maxLevel)
+				throw FunctionError.Recoverable("There is no level " + level + ".");
+			int from = Math.Max(changes.GetInt("LevelNew"), changes.GetInt("Level"));
+			for (int l = from + 1; l <= level; l++)
+			{
+				string stat = LevelUpStat(l);
+				if (stat != null)
+					changes.Add(stat + "New", 1);
+			}
+			foreach (string stat in new[] { "Attack", "Armor", "MaxHealth", "SpellPower" })
+				changes.Set(stat, Math.Max(changes.GetInt(stat), changes.GetInt(stat + "New")));
+			changes.Set("Level", level);
+			changes.Set("LevelNew", level);
+			changes.Set("Glory", GloryForLevel(level));
+			changes.Set("GloryTargetPrev", GloryForLevel(level));
+			changes.Set("GloryTargetNext", GloryForLevel(level + 1));
+		}
+
+		/// <summary>Adds copies of a world troop to the collection; 5999 stands for every troop.</summary>
+		private void AddTroops(HeroChanges changes, int troopId, int amount)
+		{
+			const int AllTroops = 5999;
+			bool any = false;
+			foreach (GWTroopData troop in Data.World.Troops)
+			{
+				if (troop.Id != troopId && troopId != AllTroops)
+					continue;
+				if (amount <= 0)
+					break;
+				JObject owned = (JObject)(((changes.Hero["Troops"] as JObject)?[troop.Id.ToString()] as JObject) ?? new JObject(
+					new JProperty("TroopId", troop.Id), new JProperty("Level", 1), new JProperty("Amount", 0))).DeepClone();
+				owned["Amount"] = ((int?)owned["Amount"] ?? 0) + amount;
+				changes.SetEntry("Troops", troop.Id.ToString(), owned);
+				any = true;
+			}
+			if (!any)
+				throw FunctionError.Recoverable("There is no troop " + troopId + " to give " + amount + " of.");
+		}
+	}
+}
