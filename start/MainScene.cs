@@ -65,6 +65,8 @@ namespace Start
 			master.MusicStateManager = Add<GWMusicStateManager>(masterGo);
 			// The saved blur quality (0 or 1) indexes this list when the settings are loaded.
 			master.BlurShaders = new[] { Shader.Find("BlurLow"), Shader.Find("BlurHigh") };
+			// The blur material, whose shader that quality sets.
+			master.BlurMaterial = new Material(master.BlurShaders[0]);
 
 			GWGameState gameState = Add<GWGameState>(Child(masterGo, "GWGameState"));
 			master.GameState = gameState;

@@ -249,6 +249,13 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> m_Properties = new Dictionary<string, object>();
 
+        public Material(Shader shader)
+        {
+            m_Properties["_MainTex"] = null;
+            m_Properties["_Color"] = Color.white;
+            this.shader = shader;
+        }
+
         public Material(Material source)
         {
             m_Properties["_MainTex"] = null;
