@@ -252,6 +252,10 @@ namespace GameServer
 			{
 				// The client has gone.
 			}
+			catch (ObjectDisposedException)
+			{
+				// The server has stopped.
+			}
 		}
 
 		private static readonly object LogLock = new object();
