@@ -44,6 +44,16 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject LoginCalendarJson;
 
+		/// <summary>
+		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
+		/// </summary>
+		public readonly JObject TasksJson;
+
+		/// <summary>
+		/// The events (EventData's format) handed out while they run.
+		/// </summary>
+		public readonly JObject EventsJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -55,6 +65,8 @@ namespace GameServer
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
 			ChestsJson = ReadObject(folder, "Chests.json");
 			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
+			TasksJson = ReadObject(folder, "Tasks.json");
+			EventsJson = ReadObject(folder, "Events.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}
