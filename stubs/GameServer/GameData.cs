@@ -33,6 +33,27 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject GemWeightingsJson;
 
+		/// <summary>
+		/// The chests (ChestInfo at login, ChestData's format, by key type) and the weights of each
+		/// troop rarity that a key draws.
+		/// </summary>
+		public readonly JObject ChestsJson;
+
+		/// <summary>
+		/// The login calendar (LoginCalendarData's format, without the player's day).
+		/// </summary>
+		public readonly JObject LoginCalendarJson;
+
+		/// <summary>
+		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
+		/// </summary>
+		public readonly JObject TasksJson;
+
+		/// <summary>
+		/// The events (EventData's format) handed out while they run.
+		/// </summary>
+		public readonly JObject EventsJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -42,6 +63,10 @@ namespace GameServer
 			FeaturesJson = ReadObject(folder, "Features.json");
 			NewHeroJson = ReadObject(folder, "NewHero.json");
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			ChestsJson = ReadObject(folder, "Chests.json");
+			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
+			TasksJson = ReadObject(folder, "Tasks.json");
+			EventsJson = ReadObject(folder, "Events.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -28,11 +28,29 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The day (its start, UTC) the hero's daily task was given.
+		/// </summary>
+		public long DailyTaskDay;
+
+		/// <summary>
+		/// The start of the progress event the hero's EventPoints were earned in.
+		/// </summary>
+		public long EventStartTime;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
 
 		public List<BattleResult> Results = new List<BattleResult>();
+
+		/// <summary>
+		/// When the daily bonus was last taken, the days in a row it was taken, and the login
+		/// calendar's days taken.
+		/// </summary>
+		public long LastDailyBonusTime;
+		public int DaysLoggedIn;
+		public int CalendarDays;
 
 		public JObject Hero;
 	}
