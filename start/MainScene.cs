@@ -65,6 +65,8 @@ namespace Start
 			master.MusicStateManager = Add<GWMusicStateManager>(masterGo);
 			// The saved blur quality (0 or 1) indexes this list when the settings are loaded.
 			master.BlurShaders = new[] { Shader.Find("BlurLow"), Shader.Find("BlurHigh") };
+			// The blur material, whose shader that quality sets.
+			master.BlurMaterial = new Material(master.BlurShaders[0]);
 
 			GWGameState gameState = Add<GWGameState>(Child(masterGo, "GWGameState"));
 			master.GameState = gameState;
@@ -185,6 +187,30 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The debug menu (a development build's): a tab for each of its panels in the order of its
+			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
+			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
+			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
+			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			{
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = debugTabs;
+				if (panelType != null)
+				{
+					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+					assets.FillLinks(panel, 2);
+					panel.gameObject.SetActive(false);
+					tab.ActivatedPanel = panel;
+				}
+				assets.FillLinks(tab, 2);
+				debugMenu.TabButtons.Add(tab);
+			}
+
 			// A scrolling list scrolls its view with a scroll bar.
 			foreach (GWScrollingList list in Parts<GWScrollingList>())
 				list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
@@ -200,6 +226,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
@@ -293,6 +325,68 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+
+			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
+			// each calls the map's handler, and the first is selected first.
+			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
+			{
+				("ShopButton", worldMap.OnShopSelected),
+				("ChestButton", worldMap.OnChestsSelected),
+				("OffersButton", worldMap.OnOffersSelected),
+				("CalendarsButton", worldMap.OnCalendarSelected),
+			};
+			worldMap.ActionButtons = mapButtons.Select(b =>
+			{
+				GWButton button = Child(worldMap.gameObject, b.Name).AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, b.OnClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < worldMap.ActionButtons.Length; i++)
+			{
+				worldMap.ActionButtons[i].LinkLeft = worldMap.ActionButtons[i - 1];
+				worldMap.ActionButtons[i - 1].LinkRight = worldMap.ActionButtons[i];
+			}
+			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
+			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
+			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+
+			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
+			KeysMenu keys = assets.Asset<KeysMenu>();
+			foreach (ChestButton chest in new[] { keys.ChestButtonLarge, keys.ChestButtonSmall })
+				EventDelegate.Set(chest.OnClick, chest.LaunchChestMenu);
+			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
+			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
+			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
+			// two subtitles, and three reward descriptions, icons and pictures.
+			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
+			T[] Row<T>(string name, int count) where T : Component
+			{
+				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+			}
+			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+			// Its chest opens with an animator, whose clip's last event ends each reveal.
+			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+			chestPanel.ChestAnimationVariables = chestAnimation;
+			// The daily login reward's first button opens the login calendar.
+			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
+			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();
+			assets.FillLinks(calendarButton, 2);
+			EventDelegate.Set(calendarButton.OnClick, loginReward.ShowLoginCalendar);
+			loginReward.InitialSelectedElement = calendarButton;
+			// The login calendar has a tab for its first calendar; further calendars copy it.
+			LoginCalendarMenu calendar = assets.Asset<LoginCalendarMenu>();
+			GWTabToggle calendarTab = Child(calendar.TabButtonController.gameObject, "Tab0").AddComponent<GWTabToggle>();
+			assets.FillLinks(calendarTab, 2);
+			calendar.TabButtonController.Toggles.Add(calendarTab);
+			calendar.TabButtonController.ToggleNames.Add(string.Empty);
+			calendar.TabButtons.Add(calendarTab);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -34,6 +34,17 @@ namespace GameServer
 		public readonly JObject GemWeightingsJson;
 
 		/// <summary>
+		/// The chests (ChestInfo at login, ChestData's format, by key type) and the weights of each
+		/// troop rarity that a key draws.
+		/// </summary>
+		public readonly JObject ChestsJson;
+
+		/// <summary>
+		/// The login calendar (LoginCalendarData's format, without the player's day).
+		/// </summary>
+		public readonly JObject LoginCalendarJson;
+
+		/// <summary>
 		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
 		/// </summary>
 		public readonly JObject TasksJson;
@@ -52,6 +63,8 @@ namespace GameServer
 			FeaturesJson = ReadObject(folder, "Features.json");
 			NewHeroJson = ReadObject(folder, "NewHero.json");
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			ChestsJson = ReadObject(folder, "Chests.json");
+			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
