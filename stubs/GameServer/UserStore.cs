@@ -28,6 +28,16 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The day (its start, UTC) the hero's daily task was given.
+		/// </summary>
+		public long DailyTaskDay;
+
+		/// <summary>
+		/// The start of the progress event the hero's EventPoints were earned in.
+		/// </summary>
+		public long EventStartTime;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
@@ -38,6 +48,14 @@ namespace GameServer
 		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
 		/// </summary>
 		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
+		/// When the daily bonus was last taken, the days in a row it was taken, and the login
+		/// calendar's days taken.
+		/// </summary>
+		public long LastDailyBonusTime;
+		public int DaysLoggedIn;
+		public int CalendarDays;
 
 		public JObject Hero;
 	}
