@@ -294,6 +294,22 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
