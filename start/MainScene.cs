@@ -310,6 +310,35 @@ namespace Start
 			}
 			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
 
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button collects them),
+			// each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;

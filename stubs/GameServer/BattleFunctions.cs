@@ -30,6 +30,8 @@ namespace GameServer
 		{
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			if (call.GetInt("LiveEventId") > 0)
+				return StartLiveEventBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
@@ -108,6 +110,7 @@ namespace GameServer
 				MarkQuestObjective(call, ticket);
 			AdvanceTasks(call, victory, gold);
 			AddEventPoints(call, victory, ticket.IsQuest);
+			AddLiveEventWin(call, ticket, victory);
 
 			record.Results.Add(new BattleResult
 			{

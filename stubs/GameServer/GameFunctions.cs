@@ -161,6 +161,9 @@ namespace GameServer
 				{ "update_tasks_v2", UpdateTasks },
 				{ "clear_task_rewards", ClearTaskRewards },
 				{ "claim_event_reward", ClaimEventReward },
+				{ "live_event_get_info", LiveEventGetInfo },
+				{ "live_event_save_team", LiveEventSaveTeam },
+				{ "live_event_collect_rewards", LiveEventCollectRewards },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
 				{ "complete_purchase", Unpaid },
@@ -313,7 +316,7 @@ namespace GameServer
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = new JObject();
 			result["pBlockedByList"] = new JArray();
-			result["BasicLiveEventArray"] = new JArray();
+			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
 			result["pNotificationData"] = new JArray();

@@ -44,6 +44,11 @@ namespace GameServer
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
+		/// <summary>
+		/// The hero's progress in each live event, by the event's id.
+		/// </summary>
+		public JObject LiveEvents = new JObject();
+
 		public JObject Hero;
 	}
 
@@ -53,6 +58,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public int LiveEventId;
 	}
 
 	public class BattleResult

@@ -1,0 +1,235 @@
+// Stand-in for the game's server: the live events (live_event_get_info, live_event_save_team, live_event_collect_rewards, their battles), from the data's Events.json and the record's progress.
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class GameFunctions
+	{
+		/// <summary>
+		/// The data's live events that run now (LiveEventsData's dates are in seconds).
+		/// </summary>
+		private JArray RunningLiveEvents(long now)
+		{
+			JArray running = new JArray();
+			foreach (JObject ev in Data.EventsJson["LiveEvents"].Children<JObject>())
+			{
+				if ((long)ev["StartDate"] * 1000 < now && now < (long)ev["EndDate"] * 1000)
+					running.Add(ev);
+			}
+			return running;
+		}
+
+		/// <summary>
+		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format).
+		/// </summary>
+		private JArray BasicLiveEvents(long now)
+		{
+			JArray basic = new JArray();
+			foreach (JObject ev in RunningLiveEvents(now).Children<JObject>())
+			{
+				basic.Add(new JObject(
+					new JProperty("Id", ev["Id"]),
+					new JProperty("Type", ev["Type"]),
+					new JProperty("StartDate", ev["StartDate"]),
+					new JProperty("EndDate", ev["EndDate"]),
+					new JProperty("GachaTroop", ev["GachaTroop"])));
+			}
+			return basic;
+		}
+
+		/// <summary>
+		/// The running live event with the field's value (its Type or its Id), or a refusal.
+		/// </summary>
+		private JObject RunningLiveEvent(FunctionCall call, string field, int value)
+		{
+			foreach (JObject ev in RunningLiveEvents(call.Now).Children<JObject>())
+			{
+				if ((int)ev[field] == value)
+					return ev;
+			}
+			throw FunctionError.Recoverable("This live event does not run now.");
+		}
+
+		/// <summary>
+		/// The hero's progress in the event: its battles won, energy (EnergyPerDay again each day),
+		/// team and the reward stages collected.
+		/// </summary>
+		private JObject LiveEventProgress(FunctionCall call, JObject ev)
+		{
+			string id = ((int)ev["Id"]).ToString();
+			JObject progress = call.Record.LiveEvents[id] as JObject;
+			if (progress == null)
+			{
+				progress = new JObject(new JProperty("Wins", 0), new JProperty("Team", null), new JProperty("Collected", new JArray()));
+				call.Record.LiveEvents[id] = progress;
+			}
+			long startDay = call.Now - call.Now % DayMilliseconds;
+			if ((long?)progress["EnergyDay"] != startDay)
+			{
+				progress["EnergyDay"] = startDay;
+				progress["Energy"] = ev["EnergyPerDay"];
+			}
+			return progress;
+		}
+
+		/// <summary>
+		/// LiveEventData: the event with the hero's progress. The stages (StageArray, battles won
+		/// each) before the battles won are complete and the next one is active; a reward stage
+		/// (RewardStageArray, battles won in all) is ready once reached, complete once collected.
+		/// </summary>
+		private JObject LiveEventData(FunctionCall call, JObject ev)
+		{
+			JObject progress = LiveEventProgress(call, ev);
+			int wins = (int)progress["Wins"];
+			JObject data = (JObject)ev.DeepClone();
+			data["Energy"] = progress["Energy"];
+			data["EventTeam"] = progress["Team"].DeepClone();
+			data["ProgressArray"] = new JArray(wins, wins, 0);
+			data["NextResetDate"] = ((long)progress["EnergyDay"] + DayMilliseconds) / 1000;
+
+			int before = 0;
+			int current = -1;
+			JArray stages = (JArray)data["StageArray"];
+			for (int i = 0; i < stages.Count; i++)
+			{
+				int total = (int)stages[i]["Total"];
+				bool done = wins >= before + total;
+				if (!done && current < 0)
+					current = i;
+				stages[i]["State"] = (int)(done ? LiveEventsReward.RewardState.Complete : i == current ? LiveEventsReward.RewardState.Active : LiveEventsReward.RewardState.Locked);
+				stages[i]["Current"] = Math.Clamp(wins - before, 0, total);
+				before += total;
+			}
+			data["CurrentBattleIndex"] = Math.Min(current < 0 ? stages.Count - 1 : current, ((JArray)data["BattleArray"]).Count - 1);
+
+			bool active = false;
+			JArray rewards = (JArray)data["RewardStageArray"];
+			for (int i = 0; i < rewards.Count; i++)
+			{
+				LiveEventsReward.RewardState state = LiveEventsReward.RewardState.Locked;
+				if (((JArray)progress["Collected"]).Values<int>().Contains(i))
+					state = LiveEventsReward.RewardState.Complete;
+				else if (wins >= (int)rewards[i]["Total"])
+					state = LiveEventsReward.RewardState.Ready;
+				else if (!active)
+				{
+					state = LiveEventsReward.RewardState.Active;
+					active = true;
+				}
+				rewards[i]["State"] = (int)state;
+				rewards[i]["Current"] = Math.Min(wins, (int)rewards[i]["Total"]);
+			}
+			return data;
+		}
+
+		private JToken LiveEventGetInfo(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject ev = RunningLiveEvent(call, "Type", call.GetInt("EventType", -1));
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("LiveEventData", LiveEventData(call, ev)));
+		}
+
+		/// <summary>
+		/// Keeps the team the event's battles are fought with: one to four of the hero's own troops.
+		/// </summary>
+		private JToken LiveEventSaveTeam(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("EventId", -1));
+			JObject team = call.Request["Team"] as JObject;
+			JArray troops = team == null ? null : team["Troops"] as JArray;
+			JObject owned = call.Record.Hero["Troops"] as JObject;
+			if (troops == null || troops.Count == 0 || troops.Count > 4)
+				throw FunctionError.Recoverable("A team has one to four troops.");
+			foreach (JToken troop in troops)
+			{
+				if (owned == null || owned[troop.ToString()] == null)
+					throw FunctionError.Recoverable("The team has a troop the hero does not own.");
+			}
+			LiveEventProgress(call, ev)["Team"] = team.DeepClone();
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("LiveEventData", LiveEventData(call, ev)));
+		}
+
+		/// <summary>
+		/// Pays every reward stage the hero's battles won have reached and that is not collected
+		/// yet, once.
+		/// </summary>
+		private JToken LiveEventCollectRewards(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("EventId", -1));
+			if ((int)ev["Type"] != call.GetInt("EventType", -1))
+				throw FunctionError.Recoverable("This live event is of another type.");
+			JObject progress = LiveEventProgress(call, ev);
+			JArray collected = (JArray)progress["Collected"];
+			JArray paid = new JArray();
+			JArray rewards = (JArray)ev["RewardStageArray"];
+			for (int i = 0; i < rewards.Count; i++)
+			{
+				if ((int)progress["Wins"] < (int)rewards[i]["Total"] || collected.Values<int>().Contains(i))
+					continue;
+				foreach (JToken reward in (JArray)rewards[i]["RewardArray"])
+				{
+					string field;
+					if (TaskRewardFields.TryGetValue((string)reward["Type"], out field))
+						call.Changes.Add(field, (int)reward["Amount"]);
+					paid.Add(reward.DeepClone());
+				}
+				collected.Add(i);
+			}
+			if (paid.Count == 0)
+				throw FunctionError.Recoverable("No live event reward to collect.");
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("LiveEventData", LiveEventData(call, ev)),
+				new JProperty("UnlockData", new JArray()),
+				new JProperty("SimpleRewardArray", paid));
+		}
+
+		/// <summary>
+		/// start_battle in LiveEvents mode: the event's current battle, fought in its kingdom, for
+		/// one energy.
+		/// </summary>
+		private JToken StartLiveEventBattle(FunctionCall call)
+		{
+			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("LiveEventId", -1));
+			JObject progress = LiveEventProgress(call, ev);
+			if ((int)progress["Energy"] <= 0)
+				throw FunctionError.Recoverable("[LIVE_EVENT_NO_ENERGY]");
+			progress["Energy"] = (int)progress["Energy"] - 1;
+			call.Record.Battle = new BattleTicket
+			{
+				Token = NewToken(),
+				KingdomId = (int)ev["Kingdom"],
+				BattleId = (int)LiveEventData(call, ev)["CurrentBattleIndex"],
+				LiveEventId = (int)ev["Id"],
+			};
+			call.Log("  live event " + ev["Id"] + " battle " + call.Record.Battle.BattleId);
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("BattleToken", call.Record.Battle.Token),
+				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+		}
+
+		/// <summary>
+		/// A won battle of a live event counts for its stages and rewards.
+		/// </summary>
+		private void AddLiveEventWin(FunctionCall call, BattleTicket ticket, bool victory)
+		{
+			if (!victory || ticket.LiveEventId <= 0)
+				return;
+			JObject progress = call.Record.LiveEvents[ticket.LiveEventId.ToString()] as JObject;
+			if (progress != null)
+				progress["Wins"] = (int)progress["Wins"] + 1;
+		}
+	}
+}
