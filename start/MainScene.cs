@@ -338,8 +338,8 @@ namespace Start
 
 			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
 			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
-			// stages, which starts the stage's battle) and its rewards (whose collect button collects them),
-			// each showing its panel.
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
 			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
 			bountyGo.AddComponent<UIPanel>();
 			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
@@ -362,6 +362,7 @@ namespace Start
 			}
 			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
 				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
