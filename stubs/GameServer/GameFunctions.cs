@@ -174,6 +174,8 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "open_key", OpenKey },
+				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 			};
 		}
@@ -315,11 +317,12 @@ namespace GameServer
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
-			result["ChestInfo"] = new JObject();
+			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
