@@ -254,6 +254,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
