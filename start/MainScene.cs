@@ -226,6 +226,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
@@ -254,6 +260,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
