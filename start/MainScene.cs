@@ -260,6 +260,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
@@ -326,6 +333,52 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -334,6 +387,8 @@ namespace Start
 				("ChestButton", worldMap.OnChestsSelected),
 				("OffersButton", worldMap.OnOffersSelected),
 				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
 		/// The day (its start, UTC) the hero's daily task was given.
 		/// </summary>
 		public long DailyTaskDay;
@@ -45,9 +50,9 @@ namespace GameServer
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		/// <summary>
-		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// The hero's progress in each live event, by the event's id.
 		/// </summary>
-		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+		public JObject LiveEvents = new JObject();
 
 		/// <summary>
 		/// When the daily bonus was last taken, the days in a row it was taken, and the login
@@ -66,6 +71,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public int LiveEventId;
 	}
 
 	public class BattleResult
