@@ -182,7 +182,61 @@ namespace Start
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
 			{
 				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				// Each tab shows its mode's panel: the weapons, banners, classes and bonuses have panels of their own.
+				Type[] panelTypes = { typeof(TroopCollectionTabPanel), typeof(TroopCollectionTabPanelEquipment), typeof(TroopCollectionTabPanelBanners), typeof(TroopCollectionTabPanelClasses), typeof(TroopCollectionTabPanelBonuses), typeof(TroopCollectionTabPanel) };
+				TroopCollectionTabPanel panel = (TroopCollectionTabPanel)Child(troops.gameObject, "TabPanel" + i).AddComponent(panelTypes[i]);
+				panel.TabType = (TroopCollectionMenu.UIModes)i;
+				panel.CollectionMenuParent = troops;
+				troops.TabButtons[i].ActivatedPanel = panel;
+				assets.FillLinks(panel, 2);
 				assets.FillLinks(troops.TabButtons[i], 2);
+			}
+
+			// The cards are laid out four a row, a row below the last.
+			troops.TroopLayoutData.TroopsInRow = 4;
+			troops.TroopLayoutData.YOffset = -250f;
+			troops.TroopLayoutData.CardScale = 1f;
+
+			// The card pools' prefabs each carry their card's style, which the pools sort returned cards by.
+			TroopCardMgr cardPools = Parts<TroopCardMgr>().First();
+			cardPools.TroopCardLargeTroopPrefab.CardStyle = TroopCard.CardStyles.LargeTroop;
+			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
+			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
+
+			// The upgrade menu has a tab for each of its kinds, each with its panel. The upgrade tab's
+			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
+			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
+			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
+			for (int i = 0; i < upgradePanelTypes.Length; i++)
+			{
+				GWTabToggle tab = Child(upgrade.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
+				panel.TabType = (UpgradeMenu.TabTypes)i;
+				tab.ActivatedPanel = panel;
+				upgrade.TabButtons.Add(tab);
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+			}
+			UpgradeMenuTabPanelUpgrade upgradeTab = (UpgradeMenuTabPanelUpgrade)upgrade.TabButtons[0].ActivatedPanel;
+			upgradeTab.InitialSelection = upgradeTab.LevelUpButton;
+			upgradeTab.LevelUpButton.LinkDown = upgradeTab.TraitsButton;
+			upgradeTab.TraitsButton.LinkUp = upgradeTab.LevelUpButton;
+			upgradeTab.TraitsButton.LinkDown = upgradeTab.AscensionButton;
+			upgradeTab.AscensionButton.LinkUp = upgradeTab.TraitsButton;
+			EventDelegate.Set(upgradeTab.LevelUpButton.OnClick, upgradeTab.OpenLevelUp);
+			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
+			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
+			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
+			levelUp.InitialSelectedElement = levelUp.SubmitButton;
+			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The connecting screen pulses its arcs, a pair at a time, left and right.
+			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc" + i).AddComponent<UISprite>());
+				connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc" + i).AddComponent<UISprite>());
 			}
 
 			// A scrolling list scrolls its view with a scroll bar.

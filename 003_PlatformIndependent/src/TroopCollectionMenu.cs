@@ -371,7 +371,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             UIPanel component = GetComponent<UIPanel>();
             TeamList = global::TeamList.Create(this, TeamListPrefab.gameObject, TeamListObject.transform, component.depth + 5);
             TeamList.transform.localPosition -= new Vector3(0f, TeamList.Background.height / 2f);
-            TeamList.Init(UserData, 0, TeamList.ConfigFlags.ChangeTeamName | TeamList.ConfigFlags.ChangeTeamType | TeamList.ConfigFlags.DefendingTeam | TeamList.ConfigFlags.DisplayAttackPoints | TeamList.ConfigFlags.DangerousShowOwnedTroopCounts);
+            TeamList.Init(UserData, 0, TeamList.ConfigFlags.ChangeTeamName | TeamList.ConfigFlags.ChangeTeamType | TeamList.ConfigFlags.NoRestraints | TeamList.ConfigFlags.DisplayAttackPoints | TeamList.ConfigFlags.DangerousShowOwnedTroopCounts);
         }
     }
 
@@ -436,7 +436,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             int selectedTeamId = (SelectedTeam >= 0) ? SelectedTeam : (IsDefendMode ? userData.DefenseTeam : num);
             TeamList.IsSelectingDefenseTeam = IsDefendMode;
             TeamList.ShowTeamSelection = ShowSelectedTeam;
-            TeamList.Init(userData, selectedTeamId, TeamList.ConfigFlags.ChangeTeamName | TeamList.ConfigFlags.ChangeTeamType | TeamList.ConfigFlags.DefendingTeam | TeamList.ConfigFlags.DisplayAttackPoints | TeamList.ConfigFlags.DangerousShowOwnedTroopCounts);
+            TeamList.Init(userData, selectedTeamId, TeamList.ConfigFlags.ChangeTeamName | TeamList.ConfigFlags.ChangeTeamType | TeamList.ConfigFlags.NoRestraints | TeamList.ConfigFlags.DisplayAttackPoints | TeamList.ConfigFlags.DangerousShowOwnedTroopCounts);
         }
         TabButtons[0].gameObject.SetActive(!IsArenaMode);
         TabButtons[4].gameObject.SetActive(!IsArenaMode);

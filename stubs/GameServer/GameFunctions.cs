@@ -170,6 +170,7 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "train_troop_v2", TrainTroop },
 			};
 		}
 
