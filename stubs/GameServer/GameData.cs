@@ -43,6 +43,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject EventsJson;
 
+		/// <summary>
+		/// The soulforge's levels (the cost to reach the next) and recipes (SoulforgeRecipe's format).
+		/// </summary>
+		public readonly JObject SoulforgeJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -54,6 +59,7 @@ namespace GameServer
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
+			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

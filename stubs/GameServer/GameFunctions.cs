@@ -172,6 +172,9 @@ namespace GameServer
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
 				{ "train_troop_v2", TrainTroop },
+				{ "soulforge_get_info", SoulforgeGetInfo },
+				{ "soulforge_forge", SoulforgeForge },
+				{ "soulforge_upgrade", SoulforgeUpgrade },
 			};
 		}
 

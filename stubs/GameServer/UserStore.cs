@@ -38,6 +38,11 @@ namespace GameServer
 		public long EventStartTime;
 
 		/// <summary>
+		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
+		/// </summary>
+		public string SoulforgeToken;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
