@@ -175,6 +175,7 @@ namespace GameServer
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
 				{ "soulforge_upgrade", SoulforgeUpgrade },
+				{ "submit_cheat", SubmitCheat },
 			};
 		}
 
