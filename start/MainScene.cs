@@ -280,6 +280,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
@@ -308,6 +314,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
@@ -373,6 +386,116 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
+			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
+			// each calls the map's handler, and the first is selected first.
+			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
+			{
+				("ShopButton", worldMap.OnShopSelected),
+				("ChestButton", worldMap.OnChestsSelected),
+				("OffersButton", worldMap.OnOffersSelected),
+				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
+			};
+			worldMap.ActionButtons = mapButtons.Select(b =>
+			{
+				GWButton button = Child(worldMap.gameObject, b.Name).AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, b.OnClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < worldMap.ActionButtons.Length; i++)
+			{
+				worldMap.ActionButtons[i].LinkLeft = worldMap.ActionButtons[i - 1];
+				worldMap.ActionButtons[i - 1].LinkRight = worldMap.ActionButtons[i];
+			}
+			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
+			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
+			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+
+			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
+			KeysMenu keys = assets.Asset<KeysMenu>();
+			foreach (ChestButton chest in new[] { keys.ChestButtonLarge, keys.ChestButtonSmall })
+				EventDelegate.Set(chest.OnClick, chest.LaunchChestMenu);
+			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
+			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
+			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
+			// two subtitles, and three reward descriptions, icons and pictures.
+			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
+			T[] Row<T>(string name, int count) where T : Component
+			{
+				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+			}
+			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+			// Its chest opens with an animator, whose clip's last event ends each reveal.
+			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+			chestPanel.ChestAnimationVariables = chestAnimation;
+			// The daily login reward's first button opens the login calendar.
+			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
+			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();
+			assets.FillLinks(calendarButton, 2);
+			EventDelegate.Set(calendarButton.OnClick, loginReward.ShowLoginCalendar);
+			loginReward.InitialSelectedElement = calendarButton;
+			// The login calendar has a tab for its first calendar; further calendars copy it.
+			LoginCalendarMenu calendar = assets.Asset<LoginCalendarMenu>();
+			GWTabToggle calendarTab = Child(calendar.TabButtonController.gameObject, "Tab0").AddComponent<GWTabToggle>();
+			assets.FillLinks(calendarTab, 2);
+			calendar.TabButtonController.Toggles.Add(calendarTab);
+			calendar.TabButtonController.ToggleNames.Add(string.Empty);
+			calendar.TabButtons.Add(calendarTab);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

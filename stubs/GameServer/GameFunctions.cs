@@ -161,6 +161,9 @@ namespace GameServer
 				{ "update_tasks_v2", UpdateTasks },
 				{ "clear_task_rewards", ClearTaskRewards },
 				{ "claim_event_reward", ClaimEventReward },
+				{ "live_event_get_info", LiveEventGetInfo },
+				{ "live_event_save_team", LiveEventSaveTeam },
+				{ "live_event_collect_rewards", LiveEventCollectRewards },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
 				{ "complete_purchase", Unpaid },
@@ -175,6 +178,8 @@ namespace GameServer
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
 				{ "soulforge_upgrade", SoulforgeUpgrade },
+				{ "open_key", OpenKey },
+				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 			};
 		}
@@ -316,11 +321,12 @@ namespace GameServer
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
-			result["ChestInfo"] = new JObject();
+			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
-			result["BasicLiveEventArray"] = new JArray();
+			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;

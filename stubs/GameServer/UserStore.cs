@@ -49,6 +49,19 @@ namespace GameServer
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
+		/// <summary>
+		/// The hero's progress in each live event, by the event's id.
+		/// </summary>
+		public JObject LiveEvents = new JObject();
+
+		/// <summary>
+		/// When the daily bonus was last taken, the days in a row it was taken, and the login
+		/// calendar's days taken.
+		/// </summary>
+		public long LastDailyBonusTime;
+		public int DaysLoggedIn;
+		public int CalendarDays;
+
 		public JObject Hero;
 	}
 
@@ -58,6 +71,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public int LiveEventId;
 	}
 
 	public class BattleResult
