@@ -395,6 +395,26 @@ namespace Start
 			calendar.TabButtonController.ToggleNames.Add(string.Empty);
 			calendar.TabButtons.Add(calendarTab);
 
+			// The shop has a tab for each of the shop's tabs, each showing its items; an item opens
+			// its purchase popup.
+			ShopMenu shop = assets.Asset<ShopMenu>();
+			// The engine keeps no array of a class it does not serialise: the shop's items stay unloaded
+			// until get_store_data (the map asks for them while there are none).
+			gameState.ShopDataMgr.ShopDatas = null;
+			for (int i = 0; i < (int)GWShopData.Tabs.Count; i++)
+			{
+				GWTabToggle tab = Child(shop.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				ShopBaseTabMenu panel = Child(shop.gameObject, "TabPanel" + i).AddComponent<ShopBaseTabMenu>();
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (GWShopData.Tabs)i;
+				tab.ActivatedPanel = panel;
+				shop.TabButtons.Add(tab);
+			}
+			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
+			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
+			shop.ShopListEntryPrefabs = new[] { shopItem };
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;

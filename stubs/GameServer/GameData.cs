@@ -45,6 +45,11 @@ namespace GameServer
 		public readonly JObject LoginCalendarJson;
 
 		/// <summary>
+		/// The shop's items (GWShopData's format), handed out by get_store_data.
+		/// </summary>
+		public readonly JObject ShopJson;
+
+		/// <summary>
 		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
 		/// </summary>
 		public readonly JObject TasksJson;
@@ -65,6 +70,7 @@ namespace GameServer
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
 			ChestsJson = ReadObject(folder, "Chests.json");
 			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
+			ShopJson = ReadObject(folder, "Shop.json");
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));

@@ -163,8 +163,8 @@ namespace GameServer
 				{ "claim_event_reward", ClaimEventReward },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
-				{ "complete_purchase", Unpaid },
-				{ "init_android_purchase", Unpaid },
+				{ "complete_purchase", CompletePurchase },
+				{ "init_android_purchase", InitAndroidPurchase },
 				{ "init_steam_purchase", Unpaid },
 				{ "get_unconsumed_purchases", UnconsumedPurchases },
 				{ "start_battle", StartBattle },
@@ -511,20 +511,6 @@ namespace GameServer
 		#endregion
 
 		#region Shop, messages and errors
-
-		/// <summary>
-		/// The shop sells nothing.
-		/// </summary>
-		private JToken GetStoreData(FunctionCall call)
-		{
-			Authenticate(call);
-			return new JObject(
-				new JProperty("ShopData", new JArray()),
-				new JProperty("Subscriptions", new JArray()),
-				new JProperty("VIPData", new JArray()),
-				new JProperty("GrowthPacks", new JArray()),
-				new JProperty("LimitData", new JArray()));
-		}
 
 		/// <summary>
 		/// No purchase is ever paid.
