@@ -184,7 +184,61 @@ namespace Start
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
 			{
 				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				// Each tab shows its mode's panel: the weapons, banners, classes and bonuses have panels of their own.
+				Type[] panelTypes = { typeof(TroopCollectionTabPanel), typeof(TroopCollectionTabPanelEquipment), typeof(TroopCollectionTabPanelBanners), typeof(TroopCollectionTabPanelClasses), typeof(TroopCollectionTabPanelBonuses), typeof(TroopCollectionTabPanel) };
+				TroopCollectionTabPanel panel = (TroopCollectionTabPanel)Child(troops.gameObject, "TabPanel" + i).AddComponent(panelTypes[i]);
+				panel.TabType = (TroopCollectionMenu.UIModes)i;
+				panel.CollectionMenuParent = troops;
+				troops.TabButtons[i].ActivatedPanel = panel;
+				assets.FillLinks(panel, 2);
 				assets.FillLinks(troops.TabButtons[i], 2);
+			}
+
+			// The cards are laid out four a row, a row below the last.
+			troops.TroopLayoutData.TroopsInRow = 4;
+			troops.TroopLayoutData.YOffset = -250f;
+			troops.TroopLayoutData.CardScale = 1f;
+
+			// The card pools' prefabs each carry their card's style, which the pools sort returned cards by.
+			TroopCardMgr cardPools = Parts<TroopCardMgr>().First();
+			cardPools.TroopCardLargeTroopPrefab.CardStyle = TroopCard.CardStyles.LargeTroop;
+			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
+			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
+
+			// The upgrade menu has a tab for each of its kinds, each with its panel. The upgrade tab's
+			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
+			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
+			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
+			for (int i = 0; i < upgradePanelTypes.Length; i++)
+			{
+				GWTabToggle tab = Child(upgrade.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
+				panel.TabType = (UpgradeMenu.TabTypes)i;
+				tab.ActivatedPanel = panel;
+				upgrade.TabButtons.Add(tab);
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+			}
+			UpgradeMenuTabPanelUpgrade upgradeTab = (UpgradeMenuTabPanelUpgrade)upgrade.TabButtons[0].ActivatedPanel;
+			upgradeTab.InitialSelection = upgradeTab.LevelUpButton;
+			upgradeTab.LevelUpButton.LinkDown = upgradeTab.TraitsButton;
+			upgradeTab.TraitsButton.LinkUp = upgradeTab.LevelUpButton;
+			upgradeTab.TraitsButton.LinkDown = upgradeTab.AscensionButton;
+			upgradeTab.AscensionButton.LinkUp = upgradeTab.TraitsButton;
+			EventDelegate.Set(upgradeTab.LevelUpButton.OnClick, upgradeTab.OpenLevelUp);
+			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
+			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
+			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
+			levelUp.InitialSelectedElement = levelUp.SubmitButton;
+			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The connecting screen pulses its arcs, a pair at a time, left and right.
+			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc" + i).AddComponent<UISprite>());
+				connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc" + i).AddComponent<UISprite>());
 			}
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
@@ -333,6 +387,52 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -341,6 +441,8 @@ namespace Start
 				("ChestButton", worldMap.OnChestsSelected),
 				("OffersButton", worldMap.OnOffersSelected),
 				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

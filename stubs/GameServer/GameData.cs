@@ -59,6 +59,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject EventsJson;
 
+		/// <summary>
+		/// The soulforge's levels (the cost to reach the next) and recipes (SoulforgeRecipe's format).
+		/// </summary>
+		public readonly JObject SoulforgeJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -73,6 +78,7 @@ namespace GameServer
 			ShopJson = ReadObject(folder, "Shop.json");
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
+			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

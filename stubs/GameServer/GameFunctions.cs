@@ -161,6 +161,9 @@ namespace GameServer
 				{ "update_tasks_v2", UpdateTasks },
 				{ "clear_task_rewards", ClearTaskRewards },
 				{ "claim_event_reward", ClaimEventReward },
+				{ "live_event_get_info", LiveEventGetInfo },
+				{ "live_event_save_team", LiveEventSaveTeam },
+				{ "live_event_collect_rewards", LiveEventCollectRewards },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
 				{ "complete_purchase", CompletePurchase },
@@ -171,6 +174,10 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "train_troop_v2", TrainTroop },
+				{ "soulforge_get_info", SoulforgeGetInfo },
+				{ "soulforge_forge", SoulforgeForge },
+				{ "soulforge_upgrade", SoulforgeUpgrade },
 				{ "open_key", OpenKey },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
@@ -316,7 +323,7 @@ namespace GameServer
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
-			result["BasicLiveEventArray"] = new JArray();
+			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
 			result["pLoginCalendarData"] = LoginCalendar(record);

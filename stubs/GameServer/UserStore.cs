@@ -38,11 +38,21 @@ namespace GameServer
 		public long EventStartTime;
 
 		/// <summary>
+		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
+		/// </summary>
+		public string SoulforgeToken;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
 
 		public List<BattleResult> Results = new List<BattleResult>();
+
+		/// <summary>
+		/// The hero's progress in each live event, by the event's id.
+		/// </summary>
+		public JObject LiveEvents = new JObject();
 
 		/// <summary>
 		/// When the daily bonus was last taken, the days in a row it was taken, and the login
@@ -61,6 +71,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public int LiveEventId;
 	}
 
 	public class BattleResult
