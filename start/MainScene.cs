@@ -230,6 +230,14 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its buttons answer by their place (0 left, 1 right); the left one is selected first, and
+			// they lead to each other.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
@@ -295,6 +303,89 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+
+			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
+			// toggle group; each button shows its tab's panel.
+			SettingsMenu settings = assets.Asset<SettingsMenu>();
+			GWToggleGroup settingsTabs = Child(settings.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			Type[] settingsPanels = { typeof(SettingsMenuGeneralTab), typeof(SettingsMenuGraphicsTab), typeof(SettingsMenuLinksTab), typeof(SettingsMenuAccountTab), typeof(SettingsMenuAlertTab), typeof(SettingsMenuLanguageTab) };
+			for (int i = 0; i < settingsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(settingsTabs.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = settingsTabs;
+				SettingsMenuTab panel = (SettingsMenuTab)Child(settings.gameObject, settingsPanels[i].Name).AddComponent(settingsPanels[i]);
+				panel.TabType = (SettingsMenu.TabType)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				settings.TabButtons.Add(tab);
+			}
+
+			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
+			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
+			// The alert rows are listed in the alert tab's own scrolling list.
+			GWScrollingList alerts = ((SettingsMenuAlertTab)settings.TabButtons[(int)SettingsMenu.TabType.Alert].ActivatedPanel).ScrollingList;
+			alerts.EntryParent = Child(alerts.gameObject, "Entries");
+			// The account tab's buttons, one a row: register an e-mail, link an account, show the
+			// password, and the platform's sign-in and achievements (shown on Android).
+			SettingsMenuAccountTab account = (SettingsMenuAccountTab)settings.TabButtons[(int)SettingsMenu.TabType.Account].ActivatedPanel;
+			GWButton AccountButton(string name, EventDelegate.Callback onClick)
+			{
+				GWButton button = Child(account.gameObject, name).AddComponent<GWButton>();
+				assets.FillLinks(button, 3);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}
+			GWButton[] accountButtons =
+			{
+				AccountButton("RegisterButton", account.OnAccountRegisterButton),
+				AccountButton("LinkButton", account.OnAccountLinkButton),
+				account.ShowPasswordButton, account.SignInOutButton, account.AchievementButton,
+			};
+			EventDelegate.Set(account.ShowPasswordButton.OnClick, account.OnShowPasswordButton);
+			EventDelegate.Set(account.SignInOutButton.OnClick, account.OnSignInOutButton);
+			EventDelegate.Set(account.AchievementButton.OnClick, account.OnShowAchievementsButton);
+			foreach (GWButton button in new[] { account.SignInOutButton, account.AchievementButton })
+				button.gameObject.AddComponent<DisplayObjectPerPlatform>().DisplayOnPlatforms = new[] { GoWApplication.Platforms.Android };
+			account.AllButtons = accountButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The language tab has a button for each language, in the order of the languages, one a row.
+			SettingsMenuLanguageTab language = (SettingsMenuLanguageTab)settings.TabButtons[(int)SettingsMenu.TabType.Language].ActivatedPanel;
+			EventDelegate.Callback[] languages = { language.OnChangeLanguageUS, language.OnChangeLanguageFR, language.OnChangeLanguageIT, language.OnChangeLanguageDE, language.OnChangeLanguageES, language.OnChangeLanguageRU, language.OnChangeLanguageZH, language.OnChangeLanguageJP, language.OnChangeLanguageKR };
+			for (int i = 0; i < languages.Length; i++)
+			{
+				language.LanguageButtons[i] = Child(language.gameObject, "Language" + i).AddComponent<GWButton>();
+				assets.FillLinks(language.LanguageButtons[i], 3);
+				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
+			}
+			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The account menus' e-mail and password fields are text inputs whose labels show the text;
+			// the first field is selected first and each leads down to the next, the last to Submit.
+			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
+			{
+				EventDelegate.Set(submit.OnClick, onSubmit);
+				menu.InitialSelectedElement = fields[0];
+				GWMenuElement[] order = fields.Concat(new GWMenuElement[] { submit }).ToArray();
+				for (int i = 0; i < order.Length; i++)
+				{
+					if (i < fields.Length)
+						fields[i].InputField.label = Child(fields[i].InputField.gameObject, "Label").AddComponent<UILabel>();
+					order[i].LinkDown = i + 1 < order.Length ? order[i + 1] : null;
+					order[i].LinkUp = i > 0 ? order[i - 1] : null;
+				}
+			}
+			RegisterDeviceMenu register = assets.Asset<RegisterDeviceMenu>();
+			Form(register, register.SubmitButton, register.OnSubmit, register.EmailInput, register.ValidateEmailInput);
+			LinkAccountMenu link = assets.Asset<LinkAccountMenu>();
+			Form(link, link.SubmitButton, link.OnSubmit, link.EmailInput, link.PasswordInput);
+			// The link menu's recovery group holds the button to the recovery menu, right of Submit.
+			GWButton recover = Child(link.RecoverGroup, "RecoverButton").AddComponent<GWButton>();
+			assets.FillLinks(recover, 3);
+			EventDelegate.Set(recover.OnClick, link.ShowAccountRecovery);
+			link.SubmitButton.LinkRight = recover;
+			recover.LinkLeft = link.SubmitButton;
+			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
+			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -171,6 +171,10 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "update_settings", UpdateSettings },
+				{ "link_email", LinkEmail },
+				{ "recover_account", RecoverAccount },
+				{ "get_other_account", GetOtherAccount },
 			};
 		}
 
@@ -316,7 +320,7 @@ namespace GameServer
 			result["BasicLiveEventArray"] = new JArray();
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
-			result["pNotificationData"] = new JArray();
+			result["pNotificationData"] = NotificationData(record);
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);

@@ -44,6 +44,11 @@ namespace GameServer
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
+		/// <summary>
+		/// The flags of each alert type, as the game last saved them (update_settings).
+		/// </summary>
+		public JArray NotificationData;
+
 		public JObject Hero;
 	}
 
@@ -125,6 +130,16 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The record whose hero has this e-mail address linked (addresses compare without case).
+		/// </summary>
+		public UserRecord FindByEmail(string email)
+		{
+			UserRecord found = null;
+			AnyHero(record => (bool?)record.Hero["EmailLinked"] == true && string.Equals((string)record.Hero["Email"], email, StringComparison.OrdinalIgnoreCase) && (found = record) != null);
+			return found;
 		}
 
 		/// <summary>
