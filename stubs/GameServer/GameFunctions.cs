@@ -175,6 +175,9 @@ namespace GameServer
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
+				{ "open_key", OpenKey },
+				{ "do_daily_bonus", DoDailyBonus },
+				{ "submit_cheat", SubmitCheat },
 			};
 		}
 
@@ -315,12 +318,13 @@ namespace GameServer
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
-			result["ChestInfo"] = new JObject();
+			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
 			result["BasicLiveEventArray"] = new JArray();
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
 			result["pNotificationData"] = NotificationData(record);
+			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
