@@ -415,6 +415,52 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -423,6 +469,8 @@ namespace Start
 				("ChestButton", worldMap.OnChestsSelected),
 				("OffersButton", worldMap.OnOffersSelected),
 				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
