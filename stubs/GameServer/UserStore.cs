@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
 		/// The day (its start, UTC) the hero's daily task was given.
 		/// </summary>
 		public long DailyTaskDay;
