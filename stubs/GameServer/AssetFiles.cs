@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the asset files the game downloads (asset lists, the English language file, the world data).
+// Stand-in for the game's server: the asset files the game downloads (asset lists, the language files, the world data).
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -17,7 +17,7 @@ namespace GameServer
 		private static readonly Regex TimestampName = new Regex(@"^AssetsTimestamp\d+_\w+\.json$");
 		private static readonly Regex RemoteListName = new Regex(@"^AssetsRemote\d+_\w+\.json$");
 		private static readonly Regex ListingsName = new Regex(@"^AssetListings\d+_\w+\.json$");
-		private static readonly Regex EnglishName = new Regex(@"^Localization/[^/]+_English\.json$");
+		private static readonly Regex LanguageName = new Regex(@"^Localization/[^/]+_(\w+)\.json$");
 
 		private readonly string Folder;
 
@@ -57,9 +57,12 @@ namespace GameServer
 			{
 				return new JArray().ToString(Formatting.None);
 			}
-			if (EnglishName.IsMatch(name))
+			Match language = LanguageName.Match(name);
+			if (language.Success)
 			{
-				return File.ReadAllText(EnglishFile);
+				// A language the data folder has no file for is not served.
+				string file = Path.Combine(Folder, "Localization", language.Groups[1].Value + ".json");
+				return File.Exists(file) ? File.ReadAllText(file) : null;
 			}
 			if (name == "World.json")
 			{
