@@ -176,6 +176,13 @@ namespace Start
 			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
 			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
 
+			// The kingdom backdrop is shaken (by a quest's roar) as a menu of its own.
+			menus.KingdomBackdrop.KingdomBackgroundMenu = menus.KingdomBackdrop.gameObject.AddComponent<GWMenu>();
+
+			// An avatar draws each of its parts on a texture of its own, in the order of its part index.
+			foreach (Avatar avatar in Parts<Avatar>())
+				avatar.Textures = Enumerable.Range(0, (int)Avatar.PartIndex.Count).Select(i => Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>()).ToArray();
+
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
 

@@ -222,6 +222,15 @@ namespace UnityEngine
                 }
             }
             go.transform.DetachForDestroy();
+            // What an OnDestroy moved out of the hierarchy is not destroyed with it, and wakes again where it now is.
+            List<Transform> before = nodes;
+            nodes = new List<Transform>();
+            go.transform.CollectHierarchy(nodes);
+            foreach (Transform t in before)
+            {
+                if (!nodes.Contains(t))
+                    t.gameObject.OnActivated();
+            }
             foreach (Transform t in nodes)
             {
                 GameObject node = t.gameObject;

@@ -46,7 +46,10 @@ namespace Tests.Battle
 				}
 				host.Press("back", 1f);
 				host.Press("back", 1f);
-				Assert.Equal(new[] { typeof(WorldMap) }, primary.MenuStack.Select(m => m.GetType()));
+				// The map shows its tutorial again while its first quest is not done.
+				Assert.Equal(new[] { typeof(WorldMap) }, primary.MenuStack.Select(m => m.GetType()).Where(t => t != typeof(TutorialMenu)));
+				// Its kingdom, which the tutorial lifts over its fade, is still on the map.
+				Assert.True(GWMenuSuperSystem.Inst.WorldMap.KingdomManager.SelectedKingdom != null);
 			}
 		}
 	}
