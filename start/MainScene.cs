@@ -233,6 +233,24 @@ namespace Start
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
 
+			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
+			// the recipe lists, each with its crafting panel.
+			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
+			{
+				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				soulforge.TabButtons.Add(tab);
+			}
+			// A recipe picked in a list shows in its tab's crafting panel.
+			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
+			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
+
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
 			for (int i = 0; i < 2; i++)

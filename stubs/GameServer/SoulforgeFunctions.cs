@@ -119,8 +119,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Forges a recipe of the hero's soulforge level nQuantity times: its sources are taken from the
-		/// hero and its target given.
+		/// Forges a recipe of the hero's soulforge level nQuantity times, up to its forge limit: its sources
+		/// are taken from the hero and its target given.
 		/// </summary>
 		private JToken SoulforgeForge(FunctionCall call)
 		{
@@ -134,7 +134,7 @@ namespace GameServer
 				if ((int)entry["RecipeId"] == recipeId && (int)entry["Level"] <= call.Changes.GetInt("SoulforgeLevel") + 1)
 					recipe = (JObject)entry;
 			}
-			if (recipe == null || quantity <= 0)
+			if (recipe == null || quantity <= 0 || quantity > (int)recipe["ForgeLimit"])
 				throw FunctionError.Recoverable("The soulforge has no such recipe.");
 			foreach (JObject source in recipe["Source"])
 			{
