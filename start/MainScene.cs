@@ -461,6 +461,7 @@ namespace Start
 				("CalendarsButton", worldMap.OnCalendarSelected),
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
+				("TroopsButton", worldMap.OnTroopsSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
