@@ -405,6 +405,88 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
+			// toggle group; each button shows its tab's panel.
+			SettingsMenu settings = assets.Asset<SettingsMenu>();
+			GWToggleGroup settingsTabs = Child(settings.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			Type[] settingsPanels = { typeof(SettingsMenuGeneralTab), typeof(SettingsMenuGraphicsTab), typeof(SettingsMenuLinksTab), typeof(SettingsMenuAccountTab), typeof(SettingsMenuAlertTab), typeof(SettingsMenuLanguageTab) };
+			for (int i = 0; i < settingsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(settingsTabs.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = settingsTabs;
+				SettingsMenuTab panel = (SettingsMenuTab)Child(settings.gameObject, settingsPanels[i].Name).AddComponent(settingsPanels[i]);
+				panel.TabType = (SettingsMenu.TabType)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				settings.TabButtons.Add(tab);
+			}
+
+			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
+			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
+			// The alert rows are listed in the alert tab's own scrolling list.
+			GWScrollingList alerts = ((SettingsMenuAlertTab)settings.TabButtons[(int)SettingsMenu.TabType.Alert].ActivatedPanel).ScrollingList;
+			alerts.EntryParent = Child(alerts.gameObject, "Entries");
+			// The account tab's buttons, one a row: register an e-mail, link an account, show the
+			// password, and the platform's sign-in and achievements (shown on Android).
+			SettingsMenuAccountTab account = (SettingsMenuAccountTab)settings.TabButtons[(int)SettingsMenu.TabType.Account].ActivatedPanel;
+			GWButton AccountButton(string name, EventDelegate.Callback onClick)
+			{
+				GWButton button = Child(account.gameObject, name).AddComponent<GWButton>();
+				assets.FillLinks(button, 3);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}
+			GWButton[] accountButtons =
+			{
+				AccountButton("RegisterButton", account.OnAccountRegisterButton),
+				AccountButton("LinkButton", account.OnAccountLinkButton),
+				account.ShowPasswordButton, account.SignInOutButton, account.AchievementButton,
+			};
+			EventDelegate.Set(account.ShowPasswordButton.OnClick, account.OnShowPasswordButton);
+			EventDelegate.Set(account.SignInOutButton.OnClick, account.OnSignInOutButton);
+			EventDelegate.Set(account.AchievementButton.OnClick, account.OnShowAchievementsButton);
+			foreach (GWButton button in new[] { account.SignInOutButton, account.AchievementButton })
+				button.gameObject.AddComponent<DisplayObjectPerPlatform>().DisplayOnPlatforms = new[] { GoWApplication.Platforms.Android };
+			account.AllButtons = accountButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The language tab has a button for each language, in the order of the languages, one a row.
+			SettingsMenuLanguageTab language = (SettingsMenuLanguageTab)settings.TabButtons[(int)SettingsMenu.TabType.Language].ActivatedPanel;
+			EventDelegate.Callback[] languages = { language.OnChangeLanguageUS, language.OnChangeLanguageFR, language.OnChangeLanguageIT, language.OnChangeLanguageDE, language.OnChangeLanguageES, language.OnChangeLanguageRU, language.OnChangeLanguageZH, language.OnChangeLanguageJP, language.OnChangeLanguageKR };
+			for (int i = 0; i < languages.Length; i++)
+			{
+				language.LanguageButtons[i] = Child(language.gameObject, "Language" + i).AddComponent<GWButton>();
+				assets.FillLinks(language.LanguageButtons[i], 3);
+				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
+			}
+			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The account menus' e-mail and password fields are text inputs whose labels show the text;
+			// the first field is selected first and each leads down to the next, the last to Submit.
+			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
+			{
+				EventDelegate.Set(submit.OnClick, onSubmit);
+				menu.InitialSelectedElement = fields[0];
+				GWMenuElement[] order = fields.Concat(new GWMenuElement[] { submit }).ToArray();
+				for (int i = 0; i < order.Length; i++)
+				{
+					if (i < fields.Length)
+						fields[i].InputField.label = Child(fields[i].InputField.gameObject, "Label").AddComponent<UILabel>();
+					order[i].LinkDown = i + 1 < order.Length ? order[i + 1] : null;
+					order[i].LinkUp = i > 0 ? order[i - 1] : null;
+				}
+			}
+			RegisterDeviceMenu register = assets.Asset<RegisterDeviceMenu>();
+			Form(register, register.SubmitButton, register.OnSubmit, register.EmailInput, register.ValidateEmailInput);
+			LinkAccountMenu link = assets.Asset<LinkAccountMenu>();
+			Form(link, link.SubmitButton, link.OnSubmit, link.EmailInput, link.PasswordInput);
+			// The link menu's recovery group holds the button to the recovery menu, right of Submit.
+			GWButton recover = Child(link.RecoverGroup, "RecoverButton").AddComponent<GWButton>();
+			assets.FillLinks(recover, 3);
+			EventDelegate.Set(recover.OnClick, link.ShowAccountRecovery);
+			link.SubmitButton.LinkRight = recover;
+			recover.LinkLeft = link.SubmitButton;
+			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
+			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();
@@ -516,6 +598,26 @@ namespace Start
 			calendar.TabButtonController.ToggleNames.Add(string.Empty);
 			calendar.TabButtons.Add(calendarTab);
 
+			// The shop has a tab for each of the shop's tabs, each showing its items; an item opens
+			// its purchase popup.
+			ShopMenu shop = assets.Asset<ShopMenu>();
+			// The engine keeps no array of a class it does not serialise: the shop's items stay unloaded
+			// until get_store_data (the map asks for them while there are none).
+			gameState.ShopDataMgr.ShopDatas = null;
+			for (int i = 0; i < (int)GWShopData.Tabs.Count; i++)
+			{
+				GWTabToggle tab = Child(shop.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				ShopBaseTabMenu panel = Child(shop.gameObject, "TabPanel" + i).AddComponent<ShopBaseTabMenu>();
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (GWShopData.Tabs)i;
+				tab.ActivatedPanel = panel;
+				shop.TabButtons.Add(tab);
+			}
+			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
+			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
+			shop.ShopListEntryPrefabs = new[] { shopItem };
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
@@ -527,6 +629,60 @@ namespace Start
 					highlight.gameObject.AddComponent<UISprite>();
 				highlight.RunePrefab = assets.Asset<UISprite>().gameObject;
 			}
+
+			// The world map and its kingdoms. A tutorial shows over whatever is shown, so the map
+			// stays up (and pans) under it.
+			assets.Asset<TutorialMenu>().IgnoreShowMapState = true;
+			// The map's layer is the one its manager moves; the manager and the kingdoms' manager share
+			// the kingdoms' layer and the cursor on it.
+			worldMap.MapManager.MapLayer = worldMap.MapLayer;
+			worldMap.MapManager.KingdomsLayer = worldMap.KingdomManager.KingdomsLayer;
+			worldMap.MapManager.SelectedHighlight = worldMap.KingdomManager.SelectedHighlight;
+			// The kingdom popup's other buttons: explore, challenges, and the kingdom's own menu.
+			EventDelegate.Set(kingdomPopup.ExploreBtn.ButtonComponent.OnClick, kingdomPopup.ShowExploreMenu);
+			EventDelegate.Set(kingdomPopup.ChallengesBtn.ButtonComponent.OnClick, kingdomPopup.ShowChallengesMenu);
+			KingdomMenu kingdomMenu = assets.Asset<KingdomMenu>();
+			kingdomPopup.KingdomBtn.ButtonComponent.NavMenu = kingdomMenu;
+			kingdomPopup.QuestsBtn.ButtonComponent.LinkDown = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkUp = kingdomPopup.QuestsBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkDown = kingdomPopup.ChallengesBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkUp = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkDown = kingdomPopup.KingdomBtn.ButtonComponent;
+			kingdomPopup.KingdomBtn.ButtonComponent.LinkUp = kingdomPopup.ChallengesBtn.ButtonComponent;
+			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), the
+			// power tab's panel among them; three breakdown labels and mana icons; its buttons.
+			for (int i = 0; i < (int)KingdomMenu.KingdomTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(kingdomMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				assets.FillLinks(tab, 2);
+				KingdomMenuTabPanel panel = i == (int)KingdomMenu.KingdomTabs.Power ? kingdomMenu.PowerTabPanel : Child(kingdomMenu.gameObject, "TabPanel" + i).AddComponent<KingdomMenuTabPanel>();
+				panel.TabType = (KingdomMenu.KingdomTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				kingdomMenu.TabButtons.Add(tab);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(kingdomMenu.gameObject, "OverallBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(kingdomMenu.gameObject, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Lore.ManaColorIcons[i] = Child(kingdomMenu.gameObject, "ManaColorIcon" + i).AddComponent<UITexture>();
+				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(kingdomMenu.gameObject, "ManaColorBackground" + i).AddComponent<UITexture>();
+			}
+			EventDelegate.Set(kingdomMenu.Level.LevelUpButton.OnClick, kingdomMenu.TryToLevelUpKingdom);
+			EventDelegate.Set(kingdomMenu.Income.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.Tribute.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.PowerTabPanel.ViewBonusesButton.OnClick, kingdomMenu.PowerTabPanel.ShowKingdomBonuses);
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Level].ActivatedPanel.InitialSelection = kingdomMenu.Level.LevelUpButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Income].ActivatedPanel.InitialSelection = kingdomMenu.Income.SetHomeButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Tribute].ActivatedPanel.InitialSelection = kingdomMenu.Tribute.SetHomeButton;
+			kingdomMenu.PowerTabPanel.InitialSelection = kingdomMenu.PowerTabPanel.ViewBonusesButton;
+			// An unlocked kingdom's conquest screen buys it with its purchase button.
+			ConquestMenu conquest = assets.Asset<ConquestMenu>();
+			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The tribute screen goes on with its continue button (the first press skips its count-up).
+			TributeMenu tribute = assets.Asset<TributeMenu>();
+			tribute.InitialSelectedElement = tribute.ContinueButton;
+			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
 
 			foreach (GameObject root in roots)
 				root.SetActive(true);

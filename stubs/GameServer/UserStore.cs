@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
 		/// The day (its start, UTC) the hero's daily task was given.
 		/// </summary>
 		public long DailyTaskDay;
@@ -48,6 +53,11 @@ namespace GameServer
 		public BattleTicket Battle;
 
 		public List<BattleResult> Results = new List<BattleResult>();
+
+		/// <summary>
+		/// The flags of each alert type, as the game last saved them (update_settings).
+		/// </summary>
+		public JArray NotificationData;
 
 		/// <summary>
 		/// The hero's progress in each live event, by the event's id.
@@ -144,6 +154,16 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The record whose hero has this e-mail address linked (addresses compare without case).
+		/// </summary>
+		public UserRecord FindByEmail(string email)
+		{
+			UserRecord found = null;
+			AnyHero(record => (bool?)record.Hero["EmailLinked"] == true && string.Equals((string)record.Hero["Email"], email, StringComparison.OrdinalIgnoreCase) && (found = record) != null);
+			return found;
 		}
 
 		/// <summary>
