@@ -176,6 +176,13 @@ namespace Start
 			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
 			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
 
+			// The kingdom backdrop is shaken (by a quest's roar) as a menu of its own.
+			menus.KingdomBackdrop.KingdomBackgroundMenu = menus.KingdomBackdrop.gameObject.AddComponent<GWMenu>();
+
+			// An avatar draws each of its parts on a texture of its own, in the order of its part index.
+			foreach (Avatar avatar in Parts<Avatar>())
+				avatar.Textures = Enumerable.Range(0, (int)Avatar.PartIndex.Count).Select(i => Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>()).ToArray();
+
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
 
@@ -232,6 +239,24 @@ namespace Start
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
+			// the recipe lists, each with its crafting panel.
+			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
+			{
+				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				soulforge.TabButtons.Add(tab);
+			}
+			// A recipe picked in a list shows in its tab's crafting panel.
+			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
+			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
@@ -525,6 +550,7 @@ namespace Start
 				("CalendarsButton", worldMap.OnCalendarSelected),
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
+				("TroopsButton", worldMap.OnTroopsSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
