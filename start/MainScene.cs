@@ -176,6 +176,13 @@ namespace Start
 			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
 			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
 
+			// The kingdom backdrop is shaken (by a quest's roar) as a menu of its own.
+			menus.KingdomBackdrop.KingdomBackgroundMenu = menus.KingdomBackdrop.gameObject.AddComponent<GWMenu>();
+
+			// An avatar draws each of its parts on a texture of its own, in the order of its part index.
+			foreach (Avatar avatar in Parts<Avatar>())
+				avatar.Textures = Enumerable.Range(0, (int)Avatar.PartIndex.Count).Select(i => Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>()).ToArray();
+
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
 
@@ -232,6 +239,24 @@ namespace Start
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
+			// the recipe lists, each with its crafting panel.
+			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
+			{
+				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				soulforge.TabButtons.Add(tab);
+			}
+			// A recipe picked in a list shows in its tab's crafting panel.
+			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
+			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
@@ -387,6 +412,88 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
+			// toggle group; each button shows its tab's panel.
+			SettingsMenu settings = assets.Asset<SettingsMenu>();
+			GWToggleGroup settingsTabs = Child(settings.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			Type[] settingsPanels = { typeof(SettingsMenuGeneralTab), typeof(SettingsMenuGraphicsTab), typeof(SettingsMenuLinksTab), typeof(SettingsMenuAccountTab), typeof(SettingsMenuAlertTab), typeof(SettingsMenuLanguageTab) };
+			for (int i = 0; i < settingsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(settingsTabs.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = settingsTabs;
+				SettingsMenuTab panel = (SettingsMenuTab)Child(settings.gameObject, settingsPanels[i].Name).AddComponent(settingsPanels[i]);
+				panel.TabType = (SettingsMenu.TabType)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				settings.TabButtons.Add(tab);
+			}
+
+			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
+			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
+			// The alert rows are listed in the alert tab's own scrolling list.
+			GWScrollingList alerts = ((SettingsMenuAlertTab)settings.TabButtons[(int)SettingsMenu.TabType.Alert].ActivatedPanel).ScrollingList;
+			alerts.EntryParent = Child(alerts.gameObject, "Entries");
+			// The account tab's buttons, one a row: register an e-mail, link an account, show the
+			// password, and the platform's sign-in and achievements (shown on Android).
+			SettingsMenuAccountTab account = (SettingsMenuAccountTab)settings.TabButtons[(int)SettingsMenu.TabType.Account].ActivatedPanel;
+			GWButton AccountButton(string name, EventDelegate.Callback onClick)
+			{
+				GWButton button = Child(account.gameObject, name).AddComponent<GWButton>();
+				assets.FillLinks(button, 3);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}
+			GWButton[] accountButtons =
+			{
+				AccountButton("RegisterButton", account.OnAccountRegisterButton),
+				AccountButton("LinkButton", account.OnAccountLinkButton),
+				account.ShowPasswordButton, account.SignInOutButton, account.AchievementButton,
+			};
+			EventDelegate.Set(account.ShowPasswordButton.OnClick, account.OnShowPasswordButton);
+			EventDelegate.Set(account.SignInOutButton.OnClick, account.OnSignInOutButton);
+			EventDelegate.Set(account.AchievementButton.OnClick, account.OnShowAchievementsButton);
+			foreach (GWButton button in new[] { account.SignInOutButton, account.AchievementButton })
+				button.gameObject.AddComponent<DisplayObjectPerPlatform>().DisplayOnPlatforms = new[] { GoWApplication.Platforms.Android };
+			account.AllButtons = accountButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The language tab has a button for each language, in the order of the languages, one a row.
+			SettingsMenuLanguageTab language = (SettingsMenuLanguageTab)settings.TabButtons[(int)SettingsMenu.TabType.Language].ActivatedPanel;
+			EventDelegate.Callback[] languages = { language.OnChangeLanguageUS, language.OnChangeLanguageFR, language.OnChangeLanguageIT, language.OnChangeLanguageDE, language.OnChangeLanguageES, language.OnChangeLanguageRU, language.OnChangeLanguageZH, language.OnChangeLanguageJP, language.OnChangeLanguageKR };
+			for (int i = 0; i < languages.Length; i++)
+			{
+				language.LanguageButtons[i] = Child(language.gameObject, "Language" + i).AddComponent<GWButton>();
+				assets.FillLinks(language.LanguageButtons[i], 3);
+				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
+			}
+			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The account menus' e-mail and password fields are text inputs whose labels show the text;
+			// the first field is selected first and each leads down to the next, the last to Submit.
+			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
+			{
+				EventDelegate.Set(submit.OnClick, onSubmit);
+				menu.InitialSelectedElement = fields[0];
+				GWMenuElement[] order = fields.Concat(new GWMenuElement[] { submit }).ToArray();
+				for (int i = 0; i < order.Length; i++)
+				{
+					if (i < fields.Length)
+						fields[i].InputField.label = Child(fields[i].InputField.gameObject, "Label").AddComponent<UILabel>();
+					order[i].LinkDown = i + 1 < order.Length ? order[i + 1] : null;
+					order[i].LinkUp = i > 0 ? order[i - 1] : null;
+				}
+			}
+			RegisterDeviceMenu register = assets.Asset<RegisterDeviceMenu>();
+			Form(register, register.SubmitButton, register.OnSubmit, register.EmailInput, register.ValidateEmailInput);
+			LinkAccountMenu link = assets.Asset<LinkAccountMenu>();
+			Form(link, link.SubmitButton, link.OnSubmit, link.EmailInput, link.PasswordInput);
+			// The link menu's recovery group holds the button to the recovery menu, right of Submit.
+			GWButton recover = Child(link.RecoverGroup, "RecoverButton").AddComponent<GWButton>();
+			assets.FillLinks(recover, 3);
+			EventDelegate.Set(recover.OnClick, link.ShowAccountRecovery);
+			link.SubmitButton.LinkRight = recover;
+			recover.LinkLeft = link.SubmitButton;
+			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
+			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();
@@ -443,6 +550,7 @@ namespace Start
 				("CalendarsButton", worldMap.OnCalendarSelected),
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
+				("TroopsButton", worldMap.OnTroopsSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

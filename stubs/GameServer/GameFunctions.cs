@@ -180,6 +180,10 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "update_settings", UpdateSettings },
+				{ "link_email", LinkEmail },
+				{ "recover_account", RecoverAccount },
+				{ "get_other_account", GetOtherAccount },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
@@ -332,8 +336,8 @@ namespace GameServer
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pNotificationData"] = NotificationData(record);
 			result["pLoginCalendarData"] = LoginCalendar(record);
-			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
