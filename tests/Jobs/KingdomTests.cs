@@ -1,0 +1,139 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// The world map's kingdoms, from the map with the pad: a kingdom bought on its conquest screen,
+	/// its kingdom menu, the home kingdom's tribute, and a kingdom's explore battle.
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class KingdomTests
+	{
+		private const int Home = 3001;
+		private const int Second = 3002;
+		private const int Third = 3003;
+
+		private readonly JobsHost m_Host;
+
+		public KingdomTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		private JObject Kingdom(int id)
+		{
+			return (JObject)m_Host.Record().Hero["Progress"][id.ToString()];
+		}
+
+		/// <summary>The map's cursor, in its map mode, moved with the held d-pad to the kingdom there; then confirm.</summary>
+		private void SelectOnMap(int kingdomId, params string[] dpad)
+		{
+			m_Host.ToMap();
+			m_Host.Press("y", 1f);
+			foreach (string line in dpad)
+				m_Host.Press(line, 1f);
+			Assert.Equal(kingdomId, ((WorldMap)m_Host.Primary.GetTopMenu()).KingdomManager.SelectedKingdom.Kingdom.Id);
+			m_Host.Press("confirm", 2f);
+		}
+
+		/// <summary>The second kingdom, unlocked by the first's quests, is bought from its conquest screen.</summary>
+		private void UnlockSecond()
+		{
+			if ((int)Kingdom(Second)["Status"] == (int)KingdomStatus.Owned)
+				return;
+			SelectOnMap(Second, "down 0.3", "left 0.3", "right 0.2");
+			Assert.IsType<ConquestMenu>(m_Host.Primary.GetTopMenu());
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			m_Host.Press("confirm", 3f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is KingdomRevealMenu);
+			Assert.Equal((int)KingdomStatus.Owned, (int)Kingdom(Second)["Status"]);
+			Assert.Equal(gold - GWGameState.Inst.EconomyModel.UnlockKingdom_Gold[0], (int)m_Host.Record().Hero["Gold"]);
+		}
+
+		[Fact]
+		public void AKingdomIsBoughtWithGold_AndOneTheRecordCannotPayForIsRefused()
+		{
+			UnlockSecond();
+			// Owning it reveals its neighbour, whose price (for a third kingdom) is more than the hero has.
+			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
+			SelectOnMap(Third, "down 0.3", "left 0.3", "right 0.2", "up 0.2");
+			Assert.IsType<ConquestMenu>(m_Host.Primary.GetTopMenu());
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			Assert.True(gold < GWGameState.Inst.EconomyModel.UnlockKingdom_Gold[1]);
+			m_Host.Press("confirm", 2f);
+			Assert.Contains("[NOT_ENOUGH_GOLD_UNLOCK]", global::Start.Device.ScreenText());
+			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
+			Assert.Equal(gold, (int)m_Host.Record().Hero["Gold"]);
+			m_Host.Press("confirm", 1f);
+		}
+
+		[Fact]
+		public void TheHomeKingdomsTributeIsCollectedFromTheMap()
+		{
+			GWUserData user = GWGameState.Inst.UserData;
+			// The tribute builds up from the start, and is collected at most once in the economy's wait.
+			Assert.True(user.CanCollectGoldFromKingdom(Home));
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			SelectOnMap(Home, "down 0.3", "left 0.3");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TributeMenu);
+			GWCollectGoldLoader.Result collected = ((GWCollectGoldLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWCollectGoldLoader))).Results;
+			Assert.True(collected.HomeGoldToCollect > 0);
+			Assert.Equal(gold + collected.GoldToCollect + collected.TributeGoldToCollect, (int)m_Host.Record().Hero["Gold"]);
+			Assert.False(GWGameState.Inst.UserData.CanCollectGoldFromKingdom(Home));
+			m_Host.Press("confirm", 1f);
+			m_Host.Press("confirm", 1f);
+		}
+
+		[Fact]
+		public void AKingdomsMenuLevelsItUpForGold_AndShowsItsPowerTab()
+		{
+			UnlockSecond();
+			SelectOnMap(Second, "down 0.3", "left 0.3", "right 0.2");
+			foreach (string line in new[] { "down", "down", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			KingdomMenu menu = Assert.IsType<KingdomMenu>(m_Host.Primary.GetTopMenu());
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			Assert.Equal(KingdomMenu.KingdomTabs.Level, menu.ActiveTab);
+			m_Host.Press("confirm", 3f);
+			Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Second.ToString()]);
+			Assert.Equal(gold - GWGameState.Inst.EconomyModel.KingdomLevelCost[1], (int)m_Host.Record().Hero["Gold"]);
+			foreach (string line in new[] { "rb", "rb", "rb" })
+				m_Host.Press(line, 1f);
+			Assert.Equal(KingdomMenu.KingdomTabs.Power, menu.ActiveTab);
+			Assert.True(menu.PowerTabPanel.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void AnExploreBattleStartsFromAKingdomsPopup()
+		{
+			UnlockSecond();
+			// Explore opens after a kingdom's quests, or with the debug menu's unlock of all modes.
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				SelectOnMap(Second, "down 0.3", "left 0.3", "right 0.2");
+				Assert.IsType<KingdomPopupMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.Press("down", 1f);
+				m_Host.Press("confirm", 2f);
+				Assert.IsType<PuzzleIntroMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI);
+				Assert.Equal(GWGameState.BattleModes.Explore, GWGameState.Inst.BattleMode);
+				Assert.Equal(Second, m_Host.Record().Battle.KingdomId);
+
+				// The game's AI plays it out; its result goes to the server and shows.
+				GWGameState.PlayerAIOverride = true;
+				int results = m_Host.Record().Results.Count;
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu, 600);
+				Assert.Equal(results + 1, m_Host.Record().Results.Count);
+				Assert.Null(m_Host.Record().Battle);
+				m_Host.ToMap();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = GWGameState.PlayerAIOverride = false;
+			}
+		}
+	}
+}
