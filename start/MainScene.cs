@@ -65,6 +65,8 @@ namespace Start
 			master.MusicStateManager = Add<GWMusicStateManager>(masterGo);
 			// The saved blur quality (0 or 1) indexes this list when the settings are loaded.
 			master.BlurShaders = new[] { Shader.Find("BlurLow"), Shader.Find("BlurHigh") };
+			// The blur material, whose shader that quality sets.
+			master.BlurMaterial = new Material(master.BlurShaders[0]);
 
 			GWGameState gameState = Add<GWGameState>(Child(masterGo, "GWGameState"));
 			master.GameState = gameState;
@@ -182,7 +184,85 @@ namespace Start
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
 			{
 				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				// Each tab shows its mode's panel: the weapons, banners, classes and bonuses have panels of their own.
+				Type[] panelTypes = { typeof(TroopCollectionTabPanel), typeof(TroopCollectionTabPanelEquipment), typeof(TroopCollectionTabPanelBanners), typeof(TroopCollectionTabPanelClasses), typeof(TroopCollectionTabPanelBonuses), typeof(TroopCollectionTabPanel) };
+				TroopCollectionTabPanel panel = (TroopCollectionTabPanel)Child(troops.gameObject, "TabPanel" + i).AddComponent(panelTypes[i]);
+				panel.TabType = (TroopCollectionMenu.UIModes)i;
+				panel.CollectionMenuParent = troops;
+				troops.TabButtons[i].ActivatedPanel = panel;
+				assets.FillLinks(panel, 2);
 				assets.FillLinks(troops.TabButtons[i], 2);
+			}
+
+			// The cards are laid out four a row, a row below the last.
+			troops.TroopLayoutData.TroopsInRow = 4;
+			troops.TroopLayoutData.YOffset = -250f;
+			troops.TroopLayoutData.CardScale = 1f;
+
+			// The card pools' prefabs each carry their card's style, which the pools sort returned cards by.
+			TroopCardMgr cardPools = Parts<TroopCardMgr>().First();
+			cardPools.TroopCardLargeTroopPrefab.CardStyle = TroopCard.CardStyles.LargeTroop;
+			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
+			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
+
+			// The upgrade menu has a tab for each of its kinds, each with its panel. The upgrade tab's
+			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
+			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
+			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
+			for (int i = 0; i < upgradePanelTypes.Length; i++)
+			{
+				GWTabToggle tab = Child(upgrade.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
+				panel.TabType = (UpgradeMenu.TabTypes)i;
+				tab.ActivatedPanel = panel;
+				upgrade.TabButtons.Add(tab);
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+			}
+			UpgradeMenuTabPanelUpgrade upgradeTab = (UpgradeMenuTabPanelUpgrade)upgrade.TabButtons[0].ActivatedPanel;
+			upgradeTab.InitialSelection = upgradeTab.LevelUpButton;
+			upgradeTab.LevelUpButton.LinkDown = upgradeTab.TraitsButton;
+			upgradeTab.TraitsButton.LinkUp = upgradeTab.LevelUpButton;
+			upgradeTab.TraitsButton.LinkDown = upgradeTab.AscensionButton;
+			upgradeTab.AscensionButton.LinkUp = upgradeTab.TraitsButton;
+			EventDelegate.Set(upgradeTab.LevelUpButton.OnClick, upgradeTab.OpenLevelUp);
+			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
+			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
+			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
+			levelUp.InitialSelectedElement = levelUp.SubmitButton;
+			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The connecting screen pulses its arcs, a pair at a time, left and right.
+			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc" + i).AddComponent<UISprite>());
+				connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc" + i).AddComponent<UISprite>());
+			}
+
+			// The debug menu (a development build's): a tab for each of its panels in the order of its
+			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
+			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
+			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
+			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			{
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = debugTabs;
+				if (panelType != null)
+				{
+					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+					assets.FillLinks(panel, 2);
+					panel.gameObject.SetActive(false);
+					tab.ActivatedPanel = panel;
+				}
+				assets.FillLinks(tab, 2);
+				debugMenu.TabButtons.Add(tab);
 			}
 
 			// A scrolling list scrolls its view with a scroll bar.
@@ -200,6 +280,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
@@ -228,6 +314,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
@@ -293,6 +386,136 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
+			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
+			// each calls the map's handler, and the first is selected first.
+			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
+			{
+				("ShopButton", worldMap.OnShopSelected),
+				("ChestButton", worldMap.OnChestsSelected),
+				("OffersButton", worldMap.OnOffersSelected),
+				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
+			};
+			worldMap.ActionButtons = mapButtons.Select(b =>
+			{
+				GWButton button = Child(worldMap.gameObject, b.Name).AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, b.OnClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < worldMap.ActionButtons.Length; i++)
+			{
+				worldMap.ActionButtons[i].LinkLeft = worldMap.ActionButtons[i - 1];
+				worldMap.ActionButtons[i - 1].LinkRight = worldMap.ActionButtons[i];
+			}
+			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
+			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
+			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+
+			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
+			KeysMenu keys = assets.Asset<KeysMenu>();
+			foreach (ChestButton chest in new[] { keys.ChestButtonLarge, keys.ChestButtonSmall })
+				EventDelegate.Set(chest.OnClick, chest.LaunchChestMenu);
+			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
+			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
+			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
+			// two subtitles, and three reward descriptions, icons and pictures.
+			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
+			T[] Row<T>(string name, int count) where T : Component
+			{
+				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+			}
+			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+			// Its chest opens with an animator, whose clip's last event ends each reveal.
+			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+			chestPanel.ChestAnimationVariables = chestAnimation;
+			// The daily login reward's first button opens the login calendar.
+			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
+			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();
+			assets.FillLinks(calendarButton, 2);
+			EventDelegate.Set(calendarButton.OnClick, loginReward.ShowLoginCalendar);
+			loginReward.InitialSelectedElement = calendarButton;
+			// The login calendar has a tab for its first calendar; further calendars copy it.
+			LoginCalendarMenu calendar = assets.Asset<LoginCalendarMenu>();
+			GWTabToggle calendarTab = Child(calendar.TabButtonController.gameObject, "Tab0").AddComponent<GWTabToggle>();
+			assets.FillLinks(calendarTab, 2);
+			calendar.TabButtonController.Toggles.Add(calendarTab);
+			calendar.TabButtonController.ToggleNames.Add(string.Empty);
+			calendar.TabButtons.Add(calendarTab);
+
+			// The shop has a tab for each of the shop's tabs, each showing its items; an item opens
+			// its purchase popup.
+			ShopMenu shop = assets.Asset<ShopMenu>();
+			// The engine keeps no array of a class it does not serialise: the shop's items stay unloaded
+			// until get_store_data (the map asks for them while there are none).
+			gameState.ShopDataMgr.ShopDatas = null;
+			for (int i = 0; i < (int)GWShopData.Tabs.Count; i++)
+			{
+				GWTabToggle tab = Child(shop.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				ShopBaseTabMenu panel = Child(shop.gameObject, "TabPanel" + i).AddComponent<ShopBaseTabMenu>();
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (GWShopData.Tabs)i;
+				tab.ActivatedPanel = panel;
+				shop.TabButtons.Add(tab);
+			}
+			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
+			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
+			shop.ShopListEntryPrefabs = new[] { shopItem };
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
