@@ -37,7 +37,7 @@ namespace Tests.Battle
 				Assert.True((victory ? board.AIPlayer : board.HumanPlayer).IsDead());
 				Assert.False((victory ? board.HumanPlayer : board.AIPlayer).IsDead());
 
-				// Continue on the results skips their animations, then goes back to the quest screen; back leaves it and the kingdom for the map.
+				// Continue on the results skips their animations, then goes back to the quest screen, which the map's first quest keeps open (back does nothing there).
 				host.Until(() => primary.GetTopMenu() is RoundResultsMenu && !RoundResultsMenu.IntroAnimationRunning);
 				for (int presses = 0; !(primary.GetTopMenu() is QuestMenu); presses++)
 				{
@@ -45,8 +45,7 @@ namespace Tests.Battle
 					host.Press("confirm", 1f);
 				}
 				host.Press("back", 1f);
-				host.Press("back", 1f);
-				Assert.Equal(new[] { typeof(WorldMap) }, primary.MenuStack.Select(m => m.GetType()));
+				Assert.Equal(new[] { typeof(WorldMap), typeof(KingdomPopupMenu), typeof(QuestMenu) }, primary.MenuStack.Select(m => m.GetType()));
 			}
 		}
 	}
