@@ -189,27 +189,36 @@ namespace Start
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
 			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
-			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
 			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
 			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
-			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), typeof(DebugTabMenuTasksTab), typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
 			{
-				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+				panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+				panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+				assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+				assets.FillLinks(panel, 2);
+				panel.gameObject.SetActive(false);
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + panel.TabType).AddComponent<GWTabToggle>();
 				tab.ToggleGroup = debugTabs;
-				if (panelType != null)
-				{
-					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
-					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
-					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
-					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
-					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
-					assets.FillLinks(panel, 2);
-					panel.gameObject.SetActive(false);
-					tab.ActivatedPanel = panel;
-				}
+				tab.ActivatedPanel = panel;
 				assets.FillLinks(tab, 2);
 				debugMenu.TabButtons.Add(tab);
 			}
+
+			// The exhibition's intro and outro show each of the two sides in its own parts.
+			SaltyBetIntroOutroMenu saltyBet = assets.Asset<SaltyBetIntroOutroMenu>();
+			foreach (System.Reflection.FieldInfo field in typeof(SaltyBetIntroOutroMenu).GetFields())
+			{
+				if (field.FieldType.IsArray && field.DeclaringType == typeof(SaltyBetIntroOutroMenu))
+					field.SetValue(saltyBet, assets.Entries(field.FieldType.GetElementType(), field.Name, saltyBet.gameObject, 2, 1));
+			}
+
+			// The connecting screen animates its arcs, one on each side at a time.
+			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
+			connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc").AddComponent<UISprite>());
+			connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc").AddComponent<UISprite>());
 
 			// A scrolling list scrolls its view with a scroll bar.
 			foreach (GWScrollingList list in Parts<GWScrollingList>())

@@ -90,6 +90,15 @@ namespace Start
 			FillFields(owner, owner.gameObject, depth);
 		}
 
+		/// <summary>An array field's entries, as many as the prefab holds: each linked as a single field of the element type would be.</summary>
+		public Array Entries(Type elementType, string name, GameObject owner, int count, int depth)
+		{
+			Array entries = Array.CreateInstance(elementType, count);
+			for (int i = 0; i < count; i++)
+				entries.SetValue(Link(elementType, name + i, owner, depth), i);
+			return entries;
+		}
+
 		// The fields of a component, or of a plain class the engine stores inside one (then host is the component's object).
 		private void FillFields(object target, GameObject host, int depth)
 		{

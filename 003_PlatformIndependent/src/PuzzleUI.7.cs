@@ -320,7 +320,7 @@ public partial class PuzzleUI : GWMenu
 		}
 		if (GoWApplication.CHEATS)
 		{
-			this.CheatButtonsPuzzle.transform.Find("Row 3/AI Value/label").GetComponentInChildren<UILabel>().text = $"AI x{m_adaptiveAIFactor}";
+			this.CheatButtonsPuzzle.transform.Find("Row 3/AI Value/label").GetComponentInChildren<UILabel>(true).text = $"AI x{m_adaptiveAIFactor}";
 		}
 	}
 	private void SetupPlayers()

@@ -172,6 +172,7 @@ namespace GameServer
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
 				{ "submit_cheat", SubmitCheat },
+				{ "saltybet_get_teams", SaltyBetGetTeams },
 			};
 		}
 

@@ -45,6 +45,11 @@ namespace GameServer
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		public JObject Hero;
+
+		/// <summary>
+		/// The hero's results as a fighter of the AI-versus-AI exhibition (saltybet_get_teams).
+		/// </summary>
+		public SaltyBetMgr.SaltyBetData.SaltyBetRecord SaltyBet;
 	}
 
 	public class BattleTicket
@@ -125,6 +130,21 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The records with a hero that match.
+		/// </summary>
+		public List<UserRecord> Heroes(Func<UserRecord, bool> match)
+		{
+			List<UserRecord> found = new List<UserRecord>();
+			AnyHero(record =>
+			{
+				if (match(record))
+					found.Add(record);
+				return false;
+			});
+			return found;
 		}
 
 		/// <summary>
