@@ -184,7 +184,79 @@ namespace Start
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
 			{
 				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				// Each tab shows its mode's panel: the weapons, banners, classes and bonuses have panels of their own.
+				Type[] panelTypes = { typeof(TroopCollectionTabPanel), typeof(TroopCollectionTabPanelEquipment), typeof(TroopCollectionTabPanelBanners), typeof(TroopCollectionTabPanelClasses), typeof(TroopCollectionTabPanelBonuses), typeof(TroopCollectionTabPanel) };
+				TroopCollectionTabPanel panel = (TroopCollectionTabPanel)Child(troops.gameObject, "TabPanel" + i).AddComponent(panelTypes[i]);
+				panel.TabType = (TroopCollectionMenu.UIModes)i;
+				panel.CollectionMenuParent = troops;
+				troops.TabButtons[i].ActivatedPanel = panel;
+				assets.FillLinks(panel, 2);
 				assets.FillLinks(troops.TabButtons[i], 2);
+			}
+
+			// The cards are laid out four a row, a row below the last.
+			troops.TroopLayoutData.TroopsInRow = 4;
+			troops.TroopLayoutData.YOffset = -250f;
+			troops.TroopLayoutData.CardScale = 1f;
+
+			// The card pools' prefabs each carry their card's style, which the pools sort returned cards by.
+			TroopCardMgr cardPools = Parts<TroopCardMgr>().First();
+			cardPools.TroopCardLargeTroopPrefab.CardStyle = TroopCard.CardStyles.LargeTroop;
+			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
+			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
+
+			// The upgrade menu has a tab for each of its kinds, each with its panel. The upgrade tab's
+			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
+			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
+			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
+			for (int i = 0; i < upgradePanelTypes.Length; i++)
+			{
+				GWTabToggle tab = Child(upgrade.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
+				panel.TabType = (UpgradeMenu.TabTypes)i;
+				tab.ActivatedPanel = panel;
+				upgrade.TabButtons.Add(tab);
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+			}
+			UpgradeMenuTabPanelUpgrade upgradeTab = (UpgradeMenuTabPanelUpgrade)upgrade.TabButtons[0].ActivatedPanel;
+			upgradeTab.InitialSelection = upgradeTab.LevelUpButton;
+			upgradeTab.LevelUpButton.LinkDown = upgradeTab.TraitsButton;
+			upgradeTab.TraitsButton.LinkUp = upgradeTab.LevelUpButton;
+			upgradeTab.TraitsButton.LinkDown = upgradeTab.AscensionButton;
+			upgradeTab.AscensionButton.LinkUp = upgradeTab.TraitsButton;
+			EventDelegate.Set(upgradeTab.LevelUpButton.OnClick, upgradeTab.OpenLevelUp);
+			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
+			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
+			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
+			levelUp.InitialSelectedElement = levelUp.SubmitButton;
+			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+
+			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
+			// the recipe lists, each with its crafting panel.
+			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
+			{
+				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				soulforge.TabButtons.Add(tab);
+			}
+			// A recipe picked in a list shows in its tab's crafting panel.
+			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
+			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
+
+			// The connecting screen pulses its arcs, a pair at a time, left and right.
+			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc" + i).AddComponent<UISprite>());
+				connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc" + i).AddComponent<UISprite>());
 			}
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
@@ -235,6 +307,12 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
+			board.TroopYOffset = -150f;
+			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
+			board.Players[1].TroopsGroup.transform.localPosition = new Vector3(500f, 225f);
+			// A damage effect shows each hit's number in a label of its own.
+			assets.Asset<DamageEffect>().DamageTextPrefab = assets.Asset<UILabel>().gameObject;
 			board.GemPrefab.Atlases = new[] { assets.Asset<UIAtlas>(), assets.Asset<UIAtlas>() };
 			GameObject cheatLabel = board.CheatButtonsPuzzle.gameObject;
 			foreach (string name in "Row 3/AI Value/label".Split('/'))
@@ -263,6 +341,13 @@ namespace Start
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
 			assets.Asset<MessageDialog>().BackgroundTexture = null;
+			// Its first button, selected first, answers 0 and its second, to the right, answers 1.
+			MessageDialog dialog = assets.Asset<MessageDialog>();
+			dialog.InitialSelectedElement = dialog.Button0;
+			dialog.Button0.LinkRight = dialog.Button1;
+			dialog.Button1.LinkLeft = dialog.Button0;
+			EventDelegate.Set(dialog.Button0.OnClick, dialog.OnButtonCancel);
+			EventDelegate.Set(dialog.Button1.OnClick, dialog.OnButtonConfirm);
 
 			// Character creation with a pad, the naming dialog, the map shown, and the loading screen's backgrounds.
 			// The world map menu shows the map: pushing a menu sets the map shown as that menu asks.
@@ -329,6 +414,219 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
+			// toggle group; each button shows its tab's panel.
+			SettingsMenu settings = assets.Asset<SettingsMenu>();
+			GWToggleGroup settingsTabs = Child(settings.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			Type[] settingsPanels = { typeof(SettingsMenuGeneralTab), typeof(SettingsMenuGraphicsTab), typeof(SettingsMenuLinksTab), typeof(SettingsMenuAccountTab), typeof(SettingsMenuAlertTab), typeof(SettingsMenuLanguageTab) };
+			for (int i = 0; i < settingsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(settingsTabs.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = settingsTabs;
+				SettingsMenuTab panel = (SettingsMenuTab)Child(settings.gameObject, settingsPanels[i].Name).AddComponent(settingsPanels[i]);
+				panel.TabType = (SettingsMenu.TabType)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				settings.TabButtons.Add(tab);
+			}
+
+			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
+			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
+			// The alert rows are listed in the alert tab's own scrolling list.
+			GWScrollingList alerts = ((SettingsMenuAlertTab)settings.TabButtons[(int)SettingsMenu.TabType.Alert].ActivatedPanel).ScrollingList;
+			alerts.EntryParent = Child(alerts.gameObject, "Entries");
+			// The account tab's buttons, one a row: register an e-mail, link an account, show the
+			// password, and the platform's sign-in and achievements (shown on Android).
+			SettingsMenuAccountTab account = (SettingsMenuAccountTab)settings.TabButtons[(int)SettingsMenu.TabType.Account].ActivatedPanel;
+			GWButton AccountButton(string name, EventDelegate.Callback onClick)
+			{
+				GWButton button = Child(account.gameObject, name).AddComponent<GWButton>();
+				assets.FillLinks(button, 3);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}
+			GWButton[] accountButtons =
+			{
+				AccountButton("RegisterButton", account.OnAccountRegisterButton),
+				AccountButton("LinkButton", account.OnAccountLinkButton),
+				account.ShowPasswordButton, account.SignInOutButton, account.AchievementButton,
+			};
+			EventDelegate.Set(account.ShowPasswordButton.OnClick, account.OnShowPasswordButton);
+			EventDelegate.Set(account.SignInOutButton.OnClick, account.OnSignInOutButton);
+			EventDelegate.Set(account.AchievementButton.OnClick, account.OnShowAchievementsButton);
+			foreach (GWButton button in new[] { account.SignInOutButton, account.AchievementButton })
+				button.gameObject.AddComponent<DisplayObjectPerPlatform>().DisplayOnPlatforms = new[] { GoWApplication.Platforms.Android };
+			account.AllButtons = accountButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The language tab has a button for each language, in the order of the languages, one a row.
+			SettingsMenuLanguageTab language = (SettingsMenuLanguageTab)settings.TabButtons[(int)SettingsMenu.TabType.Language].ActivatedPanel;
+			EventDelegate.Callback[] languages = { language.OnChangeLanguageUS, language.OnChangeLanguageFR, language.OnChangeLanguageIT, language.OnChangeLanguageDE, language.OnChangeLanguageES, language.OnChangeLanguageRU, language.OnChangeLanguageZH, language.OnChangeLanguageJP, language.OnChangeLanguageKR };
+			for (int i = 0; i < languages.Length; i++)
+			{
+				language.LanguageButtons[i] = Child(language.gameObject, "Language" + i).AddComponent<GWButton>();
+				assets.FillLinks(language.LanguageButtons[i], 3);
+				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
+			}
+			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The account menus' e-mail and password fields are text inputs whose labels show the text;
+			// the first field is selected first and each leads down to the next, the last to Submit.
+			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
+			{
+				EventDelegate.Set(submit.OnClick, onSubmit);
+				menu.InitialSelectedElement = fields[0];
+				GWMenuElement[] order = fields.Concat(new GWMenuElement[] { submit }).ToArray();
+				for (int i = 0; i < order.Length; i++)
+				{
+					if (i < fields.Length)
+						fields[i].InputField.label = Child(fields[i].InputField.gameObject, "Label").AddComponent<UILabel>();
+					order[i].LinkDown = i + 1 < order.Length ? order[i + 1] : null;
+					order[i].LinkUp = i > 0 ? order[i - 1] : null;
+				}
+			}
+			RegisterDeviceMenu register = assets.Asset<RegisterDeviceMenu>();
+			Form(register, register.SubmitButton, register.OnSubmit, register.EmailInput, register.ValidateEmailInput);
+			LinkAccountMenu link = assets.Asset<LinkAccountMenu>();
+			Form(link, link.SubmitButton, link.OnSubmit, link.EmailInput, link.PasswordInput);
+			// The link menu's recovery group holds the button to the recovery menu, right of Submit.
+			GWButton recover = Child(link.RecoverGroup, "RecoverButton").AddComponent<GWButton>();
+			assets.FillLinks(recover, 3);
+			EventDelegate.Set(recover.OnClick, link.ShowAccountRecovery);
+			link.SubmitButton.LinkRight = recover;
+			recover.LinkLeft = link.SubmitButton;
+			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
+			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The events menu has a tab for the news and one for the events, each showing its panel, and a
+			// content item prefab for each, in the order of BaseCommunityData.MenuType.
+			EventsMenu events = assets.Asset<EventsMenu>();
+			for (int i = 0; i < (int)EventsMenu.TabTypes.Count; i++)
+			{
+				GWTabToggle tab = Child(events.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				EventsMenuPanel panel = Child(events.gameObject, "Panel" + i).AddComponent<EventsMenuPanel>();
+				panel.TabType = (EventsMenu.TabTypes)i;
+				panel.CollectionMenuParent = events;
+				tab.ActivatedPanel = panel;
+				events.TabButtons.Add(tab);
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+			}
+			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
+
+			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
+			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
+			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
+			// collects them), each showing its panel.
+			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
+			bountyGo.AddComponent<UIPanel>();
+			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
+			bounty.MenuType = LiveEventsData.EventType.Bounty;
+			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			bounty.HandleLoadersManually = true;
+			bounty.TabButtons = new List<GWTabToggle>();
+			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
+			fights.FightStageDisplays = new LiveEventsFightStage[3];
+			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
+			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
+			for (int i = 0; i < bountyTabs.Length; i++)
+			{
+				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = bountyTabs[i];
+				bounty.TabButtons.Add(tab);
+			}
+			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			rewards.InitialSelection = rewards.CollectButton;
+			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+			menus.BountyMenuPrefab = bounty;
+
+			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
+			// each calls the map's handler, and the first is selected first.
+			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
+			{
+				("ShopButton", worldMap.OnShopSelected),
+				("ChestButton", worldMap.OnChestsSelected),
+				("OffersButton", worldMap.OnOffersSelected),
+				("CalendarsButton", worldMap.OnCalendarSelected),
+				("EventsButton", worldMap.OnEventsSelected),
+				("MinigameButton", worldMap.OnMinigameSelected),
+				("TroopsButton", worldMap.OnTroopsSelected),
+			};
+			worldMap.ActionButtons = mapButtons.Select(b =>
+			{
+				GWButton button = Child(worldMap.gameObject, b.Name).AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, b.OnClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < worldMap.ActionButtons.Length; i++)
+			{
+				worldMap.ActionButtons[i].LinkLeft = worldMap.ActionButtons[i - 1];
+				worldMap.ActionButtons[i - 1].LinkRight = worldMap.ActionButtons[i];
+			}
+			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
+			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
+			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+
+			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
+			KeysMenu keys = assets.Asset<KeysMenu>();
+			foreach (ChestButton chest in new[] { keys.ChestButtonLarge, keys.ChestButtonSmall })
+				EventDelegate.Set(chest.OnClick, chest.LaunchChestMenu);
+			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
+			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
+			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
+			// two subtitles, and three reward descriptions, icons and pictures.
+			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
+			T[] Row<T>(string name, int count) where T : Component
+			{
+				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+			}
+			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+			// Its chest opens with an animator, whose clip's last event ends each reveal.
+			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+			chestPanel.ChestAnimationVariables = chestAnimation;
+			// The daily login reward's first button opens the login calendar.
+			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
+			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();
+			assets.FillLinks(calendarButton, 2);
+			EventDelegate.Set(calendarButton.OnClick, loginReward.ShowLoginCalendar);
+			loginReward.InitialSelectedElement = calendarButton;
+			// The login calendar has a tab for its first calendar; further calendars copy it.
+			LoginCalendarMenu calendar = assets.Asset<LoginCalendarMenu>();
+			GWTabToggle calendarTab = Child(calendar.TabButtonController.gameObject, "Tab0").AddComponent<GWTabToggle>();
+			assets.FillLinks(calendarTab, 2);
+			calendar.TabButtonController.Toggles.Add(calendarTab);
+			calendar.TabButtonController.ToggleNames.Add(string.Empty);
+			calendar.TabButtons.Add(calendarTab);
+
+			// The shop has a tab for each of the shop's tabs, each showing its items; an item opens
+			// its purchase popup.
+			ShopMenu shop = assets.Asset<ShopMenu>();
+			// The engine keeps no array of a class it does not serialise: the shop's items stay unloaded
+			// until get_store_data (the map asks for them while there are none).
+			gameState.ShopDataMgr.ShopDatas = null;
+			for (int i = 0; i < (int)GWShopData.Tabs.Count; i++)
+			{
+				GWTabToggle tab = Child(shop.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				ShopBaseTabMenu panel = Child(shop.gameObject, "TabPanel" + i).AddComponent<ShopBaseTabMenu>();
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (GWShopData.Tabs)i;
+				tab.ActivatedPanel = panel;
+				shop.TabButtons.Add(tab);
+			}
+			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
+			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
+			shop.ShopListEntryPrefabs = new[] { shopItem };
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
@@ -340,6 +638,60 @@ namespace Start
 					highlight.gameObject.AddComponent<UISprite>();
 				highlight.RunePrefab = assets.Asset<UISprite>().gameObject;
 			}
+
+			// The world map and its kingdoms. A tutorial shows over whatever is shown, so the map
+			// stays up (and pans) under it.
+			assets.Asset<TutorialMenu>().IgnoreShowMapState = true;
+			// The map's layer is the one its manager moves; the manager and the kingdoms' manager share
+			// the kingdoms' layer and the cursor on it.
+			worldMap.MapManager.MapLayer = worldMap.MapLayer;
+			worldMap.MapManager.KingdomsLayer = worldMap.KingdomManager.KingdomsLayer;
+			worldMap.MapManager.SelectedHighlight = worldMap.KingdomManager.SelectedHighlight;
+			// The kingdom popup's other buttons: explore, challenges, and the kingdom's own menu.
+			EventDelegate.Set(kingdomPopup.ExploreBtn.ButtonComponent.OnClick, kingdomPopup.ShowExploreMenu);
+			EventDelegate.Set(kingdomPopup.ChallengesBtn.ButtonComponent.OnClick, kingdomPopup.ShowChallengesMenu);
+			KingdomMenu kingdomMenu = assets.Asset<KingdomMenu>();
+			kingdomPopup.KingdomBtn.ButtonComponent.NavMenu = kingdomMenu;
+			kingdomPopup.QuestsBtn.ButtonComponent.LinkDown = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkUp = kingdomPopup.QuestsBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkDown = kingdomPopup.ChallengesBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkUp = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkDown = kingdomPopup.KingdomBtn.ButtonComponent;
+			kingdomPopup.KingdomBtn.ButtonComponent.LinkUp = kingdomPopup.ChallengesBtn.ButtonComponent;
+			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), the
+			// power tab's panel among them; three breakdown labels and mana icons; its buttons.
+			for (int i = 0; i < (int)KingdomMenu.KingdomTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(kingdomMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				assets.FillLinks(tab, 2);
+				KingdomMenuTabPanel panel = i == (int)KingdomMenu.KingdomTabs.Power ? kingdomMenu.PowerTabPanel : Child(kingdomMenu.gameObject, "TabPanel" + i).AddComponent<KingdomMenuTabPanel>();
+				panel.TabType = (KingdomMenu.KingdomTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				kingdomMenu.TabButtons.Add(tab);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(kingdomMenu.gameObject, "OverallBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(kingdomMenu.gameObject, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Lore.ManaColorIcons[i] = Child(kingdomMenu.gameObject, "ManaColorIcon" + i).AddComponent<UITexture>();
+				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(kingdomMenu.gameObject, "ManaColorBackground" + i).AddComponent<UITexture>();
+			}
+			EventDelegate.Set(kingdomMenu.Level.LevelUpButton.OnClick, kingdomMenu.TryToLevelUpKingdom);
+			EventDelegate.Set(kingdomMenu.Income.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.Tribute.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.PowerTabPanel.ViewBonusesButton.OnClick, kingdomMenu.PowerTabPanel.ShowKingdomBonuses);
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Level].ActivatedPanel.InitialSelection = kingdomMenu.Level.LevelUpButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Income].ActivatedPanel.InitialSelection = kingdomMenu.Income.SetHomeButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Tribute].ActivatedPanel.InitialSelection = kingdomMenu.Tribute.SetHomeButton;
+			kingdomMenu.PowerTabPanel.InitialSelection = kingdomMenu.PowerTabPanel.ViewBonusesButton;
+			// An unlocked kingdom's conquest screen buys it with its purchase button.
+			ConquestMenu conquest = assets.Asset<ConquestMenu>();
+			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The tribute screen goes on with its continue button (the first press skips its count-up).
+			TributeMenu tribute = assets.Asset<TributeMenu>();
+			tribute.InitialSelectedElement = tribute.ContinueButton;
+			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
 
 			foreach (GameObject root in roots)
 				root.SetActive(true);

@@ -34,6 +34,22 @@ namespace GameServer
 		public readonly JObject GemWeightingsJson;
 
 		/// <summary>
+		/// The chests (ChestInfo at login, ChestData's format, by key type) and the weights of each
+		/// troop rarity that a key draws.
+		/// </summary>
+		public readonly JObject ChestsJson;
+
+		/// <summary>
+		/// The login calendar (LoginCalendarData's format, without the player's day).
+		/// </summary>
+		public readonly JObject LoginCalendarJson;
+
+		/// <summary>
+		/// The shop's items (GWShopData's format), handed out by get_store_data.
+		/// </summary>
+		public readonly JObject ShopJson;
+
+		/// <summary>
 		/// pTasksData at login (TaskData's format): the tasks update_tasks_v2 hands out.
 		/// </summary>
 		public readonly JObject TasksJson;
@@ -42,6 +58,11 @@ namespace GameServer
 		/// The events (EventData's format) handed out while they run.
 		/// </summary>
 		public readonly JObject EventsJson;
+
+		/// <summary>
+		/// The soulforge's levels (the cost to reach the next) and recipes (SoulforgeRecipe's format).
+		/// </summary>
+		public readonly JObject SoulforgeJson;
 
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
@@ -52,8 +73,12 @@ namespace GameServer
 			FeaturesJson = ReadObject(folder, "Features.json");
 			NewHeroJson = ReadObject(folder, "NewHero.json");
 			GemWeightingsJson = ReadObject(folder, "GemWeightings.json");
+			ChestsJson = ReadObject(folder, "Chests.json");
+			LoginCalendarJson = ReadObject(folder, "LoginCalendar.json");
+			ShopJson = ReadObject(folder, "Shop.json");
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
+			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
 		/// The day (its start, UTC) the hero's daily task was given.
 		/// </summary>
 		public long DailyTaskDay;
@@ -38,11 +43,34 @@ namespace GameServer
 		public long EventStartTime;
 
 		/// <summary>
+		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
+		/// </summary>
+		public string SoulforgeToken;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
 
 		public List<BattleResult> Results = new List<BattleResult>();
+
+		/// <summary>
+		/// The flags of each alert type, as the game last saved them (update_settings).
+		/// </summary>
+		public JArray NotificationData;
+
+		/// <summary>
+		/// The hero's progress in each live event, by the event's id.
+		/// </summary>
+		public JObject LiveEvents = new JObject();
+
+		/// <summary>
+		/// When the daily bonus was last taken, the days in a row it was taken, and the login
+		/// calendar's days taken.
+		/// </summary>
+		public long LastDailyBonusTime;
+		public int DaysLoggedIn;
+		public int CalendarDays;
 
 		public JObject Hero;
 
@@ -58,6 +86,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public int LiveEventId;
 	}
 
 	public class BattleResult
@@ -144,6 +173,16 @@ namespace GameServer
 					found.Add(record);
 				return false;
 			});
+			return found;
+		}
+
+		/// <summary>
+		/// The record whose hero has this e-mail address linked (addresses compare without case).
+		/// </summary>
+		public UserRecord FindByEmail(string email)
+		{
+			UserRecord found = null;
+			AnyHero(record => (bool?)record.Hero["EmailLinked"] == true && string.Equals((string)record.Hero["Email"], email, StringComparison.OrdinalIgnoreCase) && (found = record) != null);
 			return found;
 		}
 
