@@ -294,11 +294,6 @@ namespace Start
 					field.SetValue(saltyBet, assets.Entries(field.FieldType.GetElementType(), field.Name, saltyBet.gameObject, 2, 1));
 			}
 
-			// The connecting screen animates its arcs, one on each side at a time.
-			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
-			connecting.LeftArcs.Add(Child(connecting.gameObject, "LeftArc").AddComponent<UISprite>());
-			connecting.RightArcs.Add(Child(connecting.gameObject, "RightArc").AddComponent<UISprite>());
-
 			// A scrolling list scrolls its view with a scroll bar.
 			foreach (GWScrollingList list in Parts<GWScrollingList>())
 				list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
