@@ -378,11 +378,13 @@ namespace GameServer
 			hero["Souls"] = Data.Economy.Initial_Souls;
 			hero["GloryTargetNext"] = GloryForLevel(((int?)hero["Level"] ?? 1) + 1);
 
-			// The hero starts past every tutorial step.
+			// The hero starts past every tutorial step,
 			JObject tutorials = new JObject();
 			foreach (int step in Enum.GetValues(typeof(TutorialMenu.TutorialStep)))
 				tutorials[step.ToString()] = true;
 			hero["ProgressTutorial"] = tutorials;
+			// and past the tutorial's quest, which opens the settings and chat.
+			hero["ProgressQuest"][QuestData.TUTORIAL_QUEST_ID.ToString()] = new JObject(new JProperty("Status", QuestComplete), new JProperty("Progress", new JArray()));
 
 			UserRecord record = new UserRecord
 			{
