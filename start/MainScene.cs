@@ -305,6 +305,8 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The board covers the whole screen: the menus beneath it (the team screen's loading popup) are hidden.
+			board.PushType = GWMenu.ePushType.FullScreen;
 			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
 			board.TroopYOffset = -150f;
 			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);

@@ -27,6 +27,8 @@ namespace Tests.Battle
 					host.Press("confirm", 4f);
 				host.Until(() => primary.GetTopMenu() is PuzzleUI);
 				PuzzleUI board = (PuzzleUI)primary.GetTopMenu();
+				// It covers the screen: the team screen and its loading popup beneath it are hidden.
+				host.Until(() => primary.MenuStack.All(m => m == board || !m.gameObject.activeSelf), 10);
 				Assert.Equal(new int?[] { 6000, 6001, 6002, 6003 }, primary.MenuStack.OfType<PuzzleIntroMenu>().Single().TeamListAttacker.Team.Troops);
 				Assert.Equal(3100, host.Record().Battle.BattleId);
 
