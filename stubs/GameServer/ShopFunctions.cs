@@ -7,7 +7,7 @@ namespace GameServer
 	public partial class GameFunctions
 	{
 		/// <summary>
-		/// The shop's items from the data; no subscriptions, VIP levels, growth packs or limits.
+		/// The shop's items and the VIP levels from the data; no subscriptions, growth packs or limits.
 		/// </summary>
 		private JToken GetStoreData(FunctionCall call)
 		{
@@ -15,7 +15,7 @@ namespace GameServer
 			return new JObject(
 				new JProperty("ShopData", Data.ShopJson["ShopData"].DeepClone()),
 				new JProperty("Subscriptions", new JArray()),
-				new JProperty("VIPData", new JArray()),
+				new JProperty("VIPData", Data.ShopJson["VIPData"].DeepClone()),
 				new JProperty("GrowthPacks", new JArray()),
 				new JProperty("LimitData", new JArray()));
 		}
