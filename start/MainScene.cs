@@ -473,6 +473,11 @@ namespace Start
 				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
 			}
 			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The settings' links tab lists its credits button first, which opens the credits.
+			SettingsMenuLinksTab linksTab = (SettingsMenuLinksTab)assets.Asset<SettingsMenu>().TabButtons[(int)SettingsMenu.TabType.Links].ActivatedPanel;
+			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
+			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
+
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.
 			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
