@@ -258,6 +258,23 @@ namespace Start
 			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
+			// The pet upgrade menu's buttons, its level-up first, open their popups; the level-up popup's
+			// max-level button, selected first, feeds the pet the food it shows.
+			PetUpgradeMenu petUpgrade = assets.Asset<PetUpgradeMenu>();
+			GWButton petLevelButton = Child(petUpgrade.gameObject, "LevelButton").AddComponent<GWButton>();
+			assets.FillLinks(petLevelButton, 2);
+			petUpgrade.InitialSelectedElement = petLevelButton;
+			petLevelButton.LinkDown = petUpgrade.AscensionButton;
+			petUpgrade.AscensionButton.LinkUp = petLevelButton;
+			petUpgrade.AscensionButton.LinkDown = petUpgrade.TradeButton;
+			petUpgrade.TradeButton.LinkUp = petUpgrade.AscensionButton;
+			EventDelegate.Set(petLevelButton.OnClick, petUpgrade.OnClickLevelPet);
+			EventDelegate.Set(petUpgrade.AscensionButton.OnClick, petUpgrade.OnClickAscendPet);
+			EventDelegate.Set(petUpgrade.TradeButton.OnClick, petUpgrade.OnClickTradePet);
+			PetUpgradeMenuLevelUp petLevelUp = assets.Asset<PetUpgradeMenuLevelUp>();
+			petLevelUp.InitialSelectedElement = petLevelUp.MaxLevelButton;
+			EventDelegate.Set(petLevelUp.MaxLevelButton.OnClick, petLevelUp.OnMaxButtonClicked);
+
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
 			for (int i = 0; i < 2; i++)
