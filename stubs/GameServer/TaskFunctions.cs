@@ -156,7 +156,7 @@ namespace GameServer
 					string id = current == null ? string.Empty : (string)current["Id"];
 					if (current == null || (bool)current["Completed"] || !(id.Contains("Repeatable") || id.Contains("Daily")))
 						throw FunctionError.Recoverable("This task cannot be skipped.");
-					if (call.Changes.GetInt("LastTaskResetTime") >= call.Now - call.Now % DayMilliseconds)
+					if (((long?)call.Record.Hero["LastTaskResetTime"] ?? 0) >= call.Now - call.Now % DayMilliseconds)
 						throw FunctionError.Recoverable("A task was skipped today already.");
 					JObject task = NextTask(slot, level, id, false);
 					if ((string)task["Id"] == id)
