@@ -73,6 +73,11 @@ namespace GameServer
 		public int CalendarDays;
 
 		public JObject Hero;
+
+		/// <summary>
+		/// The hero's results as a fighter of the AI-versus-AI exhibition (saltybet_get_teams).
+		/// </summary>
+		public SaltyBetMgr.SaltyBetData.SaltyBetRecord SaltyBet;
 	}
 
 	public class BattleTicket
@@ -154,6 +159,21 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The records with a hero that match.
+		/// </summary>
+		public List<UserRecord> Heroes(Func<UserRecord, bool> match)
+		{
+			List<UserRecord> found = new List<UserRecord>();
+			AnyHero(record =>
+			{
+				if (match(record))
+					found.Add(record);
+				return false;
+			});
+			return found;
 		}
 
 		/// <summary>
