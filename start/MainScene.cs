@@ -177,6 +177,13 @@ namespace Start
 			portrait.AvatarMask.clipping = UIPanel.Clipping.SoftClip;
 			portrait.AvatarMask.SetRect(0f, 0f, 100f, 100f);
 
+			// The kingdom backdrop is shaken (by a quest's roar) as a menu of its own.
+			menus.KingdomBackdrop.KingdomBackgroundMenu = menus.KingdomBackdrop.gameObject.AddComponent<GWMenu>();
+
+			// An avatar draws each of its parts on a texture of its own, in the order of its part index.
+			foreach (Avatar avatar in Parts<Avatar>())
+				avatar.Textures = Enumerable.Range(0, (int)Avatar.PartIndex.Count).Select(i => Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>()).ToArray();
+
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
 
@@ -234,6 +241,41 @@ namespace Start
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
 
+			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
+			// the recipe lists, each with its crafting panel.
+			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
+			{
+				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				soulforge.TabButtons.Add(tab);
+			}
+			// A recipe picked in a list shows in its tab's crafting panel.
+			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
+			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
+
+			// The pet upgrade menu's buttons, its level-up first, open their popups; the level-up popup's
+			// max-level button, selected first, feeds the pet the food it shows.
+			PetUpgradeMenu petUpgrade = assets.Asset<PetUpgradeMenu>();
+			GWButton petLevelButton = Child(petUpgrade.gameObject, "LevelButton").AddComponent<GWButton>();
+			assets.FillLinks(petLevelButton, 2);
+			petUpgrade.InitialSelectedElement = petLevelButton;
+			petLevelButton.LinkDown = petUpgrade.AscensionButton;
+			petUpgrade.AscensionButton.LinkUp = petLevelButton;
+			petUpgrade.AscensionButton.LinkDown = petUpgrade.TradeButton;
+			petUpgrade.TradeButton.LinkUp = petUpgrade.AscensionButton;
+			EventDelegate.Set(petLevelButton.OnClick, petUpgrade.OnClickLevelPet);
+			EventDelegate.Set(petUpgrade.AscensionButton.OnClick, petUpgrade.OnClickAscendPet);
+			EventDelegate.Set(petUpgrade.TradeButton.OnClick, petUpgrade.OnClickTradePet);
+			PetUpgradeMenuLevelUp petLevelUp = assets.Asset<PetUpgradeMenuLevelUp>();
+			petLevelUp.InitialSelectedElement = petLevelUp.MaxLevelButton;
+			EventDelegate.Set(petLevelUp.MaxLevelButton.OnClick, petLevelUp.OnMaxButtonClicked);
+
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
 			for (int i = 0; i < 2; i++)
@@ -244,26 +286,30 @@ namespace Start
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
 			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
-			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
 			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
 			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
-			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), typeof(DebugTabMenuTasksTab), typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
 			{
-				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+				panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+				panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+				assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+				assets.FillLinks(panel, 2);
+				panel.gameObject.SetActive(false);
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + panel.TabType).AddComponent<GWTabToggle>();
 				tab.ToggleGroup = debugTabs;
-				if (panelType != null)
-				{
-					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
-					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
-					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
-					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
-					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
-					assets.FillLinks(panel, 2);
-					panel.gameObject.SetActive(false);
-					tab.ActivatedPanel = panel;
-				}
+				tab.ActivatedPanel = panel;
 				assets.FillLinks(tab, 2);
 				debugMenu.TabButtons.Add(tab);
+			}
+
+			// The exhibition's intro and outro show each of the two sides in its own parts.
+			SaltyBetIntroOutroMenu saltyBet = assets.Asset<SaltyBetIntroOutroMenu>();
+			foreach (System.Reflection.FieldInfo field in typeof(SaltyBetIntroOutroMenu).GetFields())
+			{
+				if (field.FieldType.IsArray && field.DeclaringType == typeof(SaltyBetIntroOutroMenu))
+					field.SetValue(saltyBet, assets.Entries(field.FieldType.GetElementType(), field.Name, saltyBet.gameObject, 2, 1));
 			}
 
 			// A scrolling list scrolls its view with a scroll bar.
@@ -283,6 +329,8 @@ namespace Start
 				board.Players[i] = Child(board.gameObject, "Player" + i).AddComponent<PuzzlePlayer>();
 				assets.FillLinks(board.Players[i], 1);
 			}
+			// The board covers the whole screen: the menus beneath it (the team screen's loading popup) are hidden.
+			board.PushType = GWMenu.ePushType.FullScreen;
 			// The sides' troop cards stand left and right of the gems, top down; spell effects fly from the caster's card.
 			board.TroopYOffset = -150f;
 			board.Players[0].TroopsGroup.transform.localPosition = new Vector3(-500f, 225f);
@@ -401,6 +449,93 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
+			// toggle group; each button shows its tab's panel.
+			SettingsMenu settings = assets.Asset<SettingsMenu>();
+			GWToggleGroup settingsTabs = Child(settings.gameObject, "Tabs").AddComponent<GWToggleGroup>();
+			Type[] settingsPanels = { typeof(SettingsMenuGeneralTab), typeof(SettingsMenuGraphicsTab), typeof(SettingsMenuLinksTab), typeof(SettingsMenuAccountTab), typeof(SettingsMenuAlertTab), typeof(SettingsMenuLanguageTab) };
+			for (int i = 0; i < settingsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(settingsTabs.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = settingsTabs;
+				SettingsMenuTab panel = (SettingsMenuTab)Child(settings.gameObject, settingsPanels[i].Name).AddComponent(settingsPanels[i]);
+				panel.TabType = (SettingsMenu.TabType)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				settings.TabButtons.Add(tab);
+			}
+
+			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
+			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
+			// The alert rows are listed in the alert tab's own scrolling list.
+			GWScrollingList alerts = ((SettingsMenuAlertTab)settings.TabButtons[(int)SettingsMenu.TabType.Alert].ActivatedPanel).ScrollingList;
+			alerts.EntryParent = Child(alerts.gameObject, "Entries");
+			// The account tab's buttons, one a row: register an e-mail, link an account, show the
+			// password, and the platform's sign-in and achievements (shown on Android).
+			SettingsMenuAccountTab account = (SettingsMenuAccountTab)settings.TabButtons[(int)SettingsMenu.TabType.Account].ActivatedPanel;
+			GWButton AccountButton(string name, EventDelegate.Callback onClick)
+			{
+				GWButton button = Child(account.gameObject, name).AddComponent<GWButton>();
+				assets.FillLinks(button, 3);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}
+			GWButton[] accountButtons =
+			{
+				AccountButton("RegisterButton", account.OnAccountRegisterButton),
+				AccountButton("LinkButton", account.OnAccountLinkButton),
+				account.ShowPasswordButton, account.SignInOutButton, account.AchievementButton,
+			};
+			EventDelegate.Set(account.ShowPasswordButton.OnClick, account.OnShowPasswordButton);
+			EventDelegate.Set(account.SignInOutButton.OnClick, account.OnSignInOutButton);
+			EventDelegate.Set(account.AchievementButton.OnClick, account.OnShowAchievementsButton);
+			foreach (GWButton button in new[] { account.SignInOutButton, account.AchievementButton })
+				button.gameObject.AddComponent<DisplayObjectPerPlatform>().DisplayOnPlatforms = new[] { GoWApplication.Platforms.Android };
+			account.AllButtons = accountButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The language tab has a button for each language, in the order of the languages, one a row.
+			SettingsMenuLanguageTab language = (SettingsMenuLanguageTab)settings.TabButtons[(int)SettingsMenu.TabType.Language].ActivatedPanel;
+			EventDelegate.Callback[] languages = { language.OnChangeLanguageUS, language.OnChangeLanguageFR, language.OnChangeLanguageIT, language.OnChangeLanguageDE, language.OnChangeLanguageES, language.OnChangeLanguageRU, language.OnChangeLanguageZH, language.OnChangeLanguageJP, language.OnChangeLanguageKR };
+			for (int i = 0; i < languages.Length; i++)
+			{
+				language.LanguageButtons[i] = Child(language.gameObject, "Language" + i).AddComponent<GWButton>();
+				assets.FillLinks(language.LanguageButtons[i], 3);
+				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
+			}
+			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The settings' links tab lists its credits button first, which opens the credits.
+			SettingsMenuLinksTab linksTab = (SettingsMenuLinksTab)assets.Asset<SettingsMenu>().TabButtons[(int)SettingsMenu.TabType.Links].ActivatedPanel;
+			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
+			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
+
+			// The account menus' e-mail and password fields are text inputs whose labels show the text;
+			// the first field is selected first and each leads down to the next, the last to Submit.
+			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
+			{
+				EventDelegate.Set(submit.OnClick, onSubmit);
+				menu.InitialSelectedElement = fields[0];
+				GWMenuElement[] order = fields.Concat(new GWMenuElement[] { submit }).ToArray();
+				for (int i = 0; i < order.Length; i++)
+				{
+					if (i < fields.Length)
+						fields[i].InputField.label = Child(fields[i].InputField.gameObject, "Label").AddComponent<UILabel>();
+					order[i].LinkDown = i + 1 < order.Length ? order[i + 1] : null;
+					order[i].LinkUp = i > 0 ? order[i - 1] : null;
+				}
+			}
+			RegisterDeviceMenu register = assets.Asset<RegisterDeviceMenu>();
+			Form(register, register.SubmitButton, register.OnSubmit, register.EmailInput, register.ValidateEmailInput);
+			LinkAccountMenu link = assets.Asset<LinkAccountMenu>();
+			Form(link, link.SubmitButton, link.OnSubmit, link.EmailInput, link.PasswordInput);
+			// The link menu's recovery group holds the button to the recovery menu, right of Submit.
+			GWButton recover = Child(link.RecoverGroup, "RecoverButton").AddComponent<GWButton>();
+			assets.FillLinks(recover, 3);
+			EventDelegate.Set(recover.OnClick, link.ShowAccountRecovery);
+			link.SubmitButton.LinkRight = recover;
+			recover.LinkLeft = link.SubmitButton;
+			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
+			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();
@@ -457,6 +592,7 @@ namespace Start
 				("CalendarsButton", worldMap.OnCalendarSelected),
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
+				("TroopsButton", worldMap.OnTroopsSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -542,6 +678,60 @@ namespace Start
 					highlight.gameObject.AddComponent<UISprite>();
 				highlight.RunePrefab = assets.Asset<UISprite>().gameObject;
 			}
+
+			// The world map and its kingdoms. A tutorial shows over whatever is shown, so the map
+			// stays up (and pans) under it.
+			assets.Asset<TutorialMenu>().IgnoreShowMapState = true;
+			// The map's layer is the one its manager moves; the manager and the kingdoms' manager share
+			// the kingdoms' layer and the cursor on it.
+			worldMap.MapManager.MapLayer = worldMap.MapLayer;
+			worldMap.MapManager.KingdomsLayer = worldMap.KingdomManager.KingdomsLayer;
+			worldMap.MapManager.SelectedHighlight = worldMap.KingdomManager.SelectedHighlight;
+			// The kingdom popup's other buttons: explore, challenges, and the kingdom's own menu.
+			EventDelegate.Set(kingdomPopup.ExploreBtn.ButtonComponent.OnClick, kingdomPopup.ShowExploreMenu);
+			EventDelegate.Set(kingdomPopup.ChallengesBtn.ButtonComponent.OnClick, kingdomPopup.ShowChallengesMenu);
+			KingdomMenu kingdomMenu = assets.Asset<KingdomMenu>();
+			kingdomPopup.KingdomBtn.ButtonComponent.NavMenu = kingdomMenu;
+			kingdomPopup.QuestsBtn.ButtonComponent.LinkDown = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkUp = kingdomPopup.QuestsBtn.ButtonComponent;
+			kingdomPopup.ExploreBtn.ButtonComponent.LinkDown = kingdomPopup.ChallengesBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkUp = kingdomPopup.ExploreBtn.ButtonComponent;
+			kingdomPopup.ChallengesBtn.ButtonComponent.LinkDown = kingdomPopup.KingdomBtn.ButtonComponent;
+			kingdomPopup.KingdomBtn.ButtonComponent.LinkUp = kingdomPopup.ChallengesBtn.ButtonComponent;
+			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), the
+			// power tab's panel among them; three breakdown labels and mana icons; its buttons.
+			for (int i = 0; i < (int)KingdomMenu.KingdomTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(kingdomMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				assets.FillLinks(tab, 2);
+				KingdomMenuTabPanel panel = i == (int)KingdomMenu.KingdomTabs.Power ? kingdomMenu.PowerTabPanel : Child(kingdomMenu.gameObject, "TabPanel" + i).AddComponent<KingdomMenuTabPanel>();
+				panel.TabType = (KingdomMenu.KingdomTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				kingdomMenu.TabButtons.Add(tab);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(kingdomMenu.gameObject, "OverallBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(kingdomMenu.gameObject, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Lore.ManaColorIcons[i] = Child(kingdomMenu.gameObject, "ManaColorIcon" + i).AddComponent<UITexture>();
+				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(kingdomMenu.gameObject, "ManaColorBackground" + i).AddComponent<UITexture>();
+			}
+			EventDelegate.Set(kingdomMenu.Level.LevelUpButton.OnClick, kingdomMenu.TryToLevelUpKingdom);
+			EventDelegate.Set(kingdomMenu.Income.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.Tribute.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
+			EventDelegate.Set(kingdomMenu.PowerTabPanel.ViewBonusesButton.OnClick, kingdomMenu.PowerTabPanel.ShowKingdomBonuses);
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Level].ActivatedPanel.InitialSelection = kingdomMenu.Level.LevelUpButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Income].ActivatedPanel.InitialSelection = kingdomMenu.Income.SetHomeButton;
+			kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Tribute].ActivatedPanel.InitialSelection = kingdomMenu.Tribute.SetHomeButton;
+			kingdomMenu.PowerTabPanel.InitialSelection = kingdomMenu.PowerTabPanel.ViewBonusesButton;
+			// An unlocked kingdom's conquest screen buys it with its purchase button.
+			ConquestMenu conquest = assets.Asset<ConquestMenu>();
+			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The tribute screen goes on with its continue button (the first press skips its count-up).
+			TributeMenu tribute = assets.Asset<TributeMenu>();
+			tribute.InitialSelectedElement = tribute.ContinueButton;
+			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
 
 			foreach (GameObject root in roots)
 				root.SetActive(true);

@@ -171,16 +171,32 @@ namespace GameServer
 				{ "init_steam_purchase", Unpaid },
 				{ "get_unconsumed_purchases", UnconsumedPurchases },
 				{ "start_battle", StartBattle },
+				{ "unlock_kingdom", UnlockKingdom },
+				{ "set_home_kingdom", SetHomeKingdom },
+				{ "levelup_kingdom", LevelupKingdom },
+				{ "kingdom_power_rankup_viewed", KingdomPowerRankupViewed },
+				{ "collect_gold", CollectGold },
+				{ "submit_retreat", SubmitRetreat },
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "update_settings", UpdateSettings },
+				{ "link_email", LinkEmail },
+				{ "recover_account", RecoverAccount },
+				{ "get_other_account", GetOtherAccount },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
 				{ "soulforge_upgrade", SoulforgeUpgrade },
+				{ "feed_pet", FeedPet },
+				{ "fuse_pet", FusePet },
+				{ "name_pet", NamePet },
+				{ "trade_pet_for_food", TradePetForFood },
+				{ "user_equip_pet", UserEquipPet },
 				{ "open_key", OpenKey },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
+				{ "saltybet_get_teams", SaltyBetGetTeams },
 			};
 		}
 
@@ -326,8 +342,8 @@ namespace GameServer
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pNotificationData"] = NotificationData(record);
 			result["pLoginCalendarData"] = LoginCalendar(record);
-			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
@@ -368,11 +384,13 @@ namespace GameServer
 			hero["Souls"] = Data.Economy.Initial_Souls;
 			hero["GloryTargetNext"] = GloryForLevel(((int?)hero["Level"] ?? 1) + 1);
 
-			// The hero starts past every tutorial step.
+			// The hero starts past every tutorial step,
 			JObject tutorials = new JObject();
 			foreach (int step in Enum.GetValues(typeof(TutorialMenu.TutorialStep)))
 				tutorials[step.ToString()] = true;
 			hero["ProgressTutorial"] = tutorials;
+			// and past the tutorial's quest, which opens the settings and chat.
+			hero["ProgressQuest"][QuestData.TUTORIAL_QUEST_ID.ToString()] = new JObject(new JProperty("Status", QuestComplete), new JProperty("Progress", new JArray()));
 
 			UserRecord record = new UserRecord
 			{

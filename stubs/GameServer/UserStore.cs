@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The tribute chances (percent) each owned kingdom has gathered since it last paid tribute.
+		/// </summary>
+		public Dictionary<int, int> TributeChances = new Dictionary<int, int>();
+
+		/// <summary>
 		/// The day (its start, UTC) the hero's daily task was given.
 		/// </summary>
 		public long DailyTaskDay;
@@ -50,6 +55,11 @@ namespace GameServer
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		/// <summary>
+		/// The flags of each alert type, as the game last saved them (update_settings).
+		/// </summary>
+		public JArray NotificationData;
+
+		/// <summary>
 		/// The hero's progress in each live event, by the event's id.
 		/// </summary>
 		public JObject LiveEvents = new JObject();
@@ -63,6 +73,11 @@ namespace GameServer
 		public int CalendarDays;
 
 		public JObject Hero;
+
+		/// <summary>
+		/// The hero's results as a fighter of the AI-versus-AI exhibition (saltybet_get_teams).
+		/// </summary>
+		public SaltyBetMgr.SaltyBetData.SaltyBetRecord SaltyBet;
 	}
 
 	public class BattleTicket
@@ -144,6 +159,31 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The records with a hero that match.
+		/// </summary>
+		public List<UserRecord> Heroes(Func<UserRecord, bool> match)
+		{
+			List<UserRecord> found = new List<UserRecord>();
+			AnyHero(record =>
+			{
+				if (match(record))
+					found.Add(record);
+				return false;
+			});
+			return found;
+		}
+
+		/// <summary>
+		/// The record whose hero has this e-mail address linked (addresses compare without case).
+		/// </summary>
+		public UserRecord FindByEmail(string email)
+		{
+			UserRecord found = null;
+			AnyHero(record => (bool?)record.Hero["EmailLinked"] == true && string.Equals((string)record.Hero["Email"], email, StringComparison.OrdinalIgnoreCase) && (found = record) != null);
+			return found;
 		}
 
 		/// <summary>

@@ -27,6 +27,8 @@ namespace Tests.Battle
 					host.Press("confirm", 4f);
 				host.Until(() => primary.GetTopMenu() is PuzzleUI);
 				PuzzleUI board = (PuzzleUI)primary.GetTopMenu();
+				// It covers the screen: the team screen and its loading popup beneath it are hidden.
+				host.Until(() => primary.MenuStack.All(m => m == board || !m.gameObject.activeSelf), 10);
 				Assert.Equal(new int?[] { 6000, 6001, 6002, 6003 }, primary.MenuStack.OfType<PuzzleIntroMenu>().Single().TeamListAttacker.Team.Troops);
 				Assert.Equal(3100, host.Record().Battle.BattleId);
 
@@ -46,6 +48,8 @@ namespace Tests.Battle
 				}
 				host.Press("back", 1f);
 				Assert.Equal(new[] { typeof(WorldMap), typeof(KingdomPopupMenu), typeof(QuestMenu) }, primary.MenuStack.Select(m => m.GetType()));
+				// The map's kingdom, which the tutorial lifts over its fade, is still on the map.
+				Assert.True(GWMenuSuperSystem.Inst.WorldMap.KingdomManager.SelectedKingdom != null);
 			}
 		}
 	}
