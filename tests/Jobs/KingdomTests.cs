@@ -66,6 +66,7 @@ namespace Tests.Jobs
 			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
 			Assert.Equal(gold, (int)m_Host.Record().Hero["Gold"]);
 			m_Host.Press("confirm", 1f);
+			m_Host.ToMap();
 		}
 
 		[Fact]
@@ -83,6 +84,7 @@ namespace Tests.Jobs
 			Assert.False(GWGameState.Inst.UserData.CanCollectGoldFromKingdom(Home));
 			m_Host.Press("confirm", 1f);
 			m_Host.Press("confirm", 1f);
+			m_Host.ToMap();
 		}
 
 		[Fact]
@@ -102,6 +104,7 @@ namespace Tests.Jobs
 				m_Host.Press(line, 1f);
 			Assert.Equal(KingdomMenu.KingdomTabs.Power, menu.ActiveTab);
 			Assert.True(menu.PowerTabPanel.gameObject.activeSelf);
+			m_Host.ToMap();
 		}
 
 		[Fact]
