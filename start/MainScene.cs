@@ -294,6 +294,44 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// An avatar draws each of its parts on a texture of its own.
+			foreach (Avatar avatar in Parts<Avatar>())
+			{
+				avatar.Textures = new UITexture[(int)Avatar.PartIndex.Count];
+				for (int i = 0; i < avatar.Textures.Length; i++)
+					avatar.Textures[i] = Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>();
+			}
+
+			// The hero menu has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			HeroMenu heroMenu = assets.Asset<HeroMenu>();
+			Type[] heroPanels = { typeof(HeroMenuTabPanelSkills), typeof(HeroMenuTabPanelMasteries), typeof(HeroMenuTabPanelArmour), typeof(HeroMenuTabPanelAppearance), typeof(HeroMenuTabPanelInventory), typeof(HeroMenuTabPanelBonuses) };
+			GWToggleGroup heroTabGroup = Child(heroMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < (int)HeroMenu.HeroTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(heroMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = heroTabGroup;
+				GWHeroMenuTabPanel panel = (GWHeroMenuTabPanel)Child(heroMenu.gameObject, ((HeroMenu.HeroTabs)i) + "Panel").AddComponent(heroPanels[i]);
+				panel.TabType = (HeroMenu.HeroTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				// A panel's list is filled down to its entries' parent.
+				assets.FillLinks(panel, 1);
+				heroMenu.TabButtons.Add(tab);
+			}
+			// An armour in the armour tab's list is put on with its button; the appearance tab's list, made from a
+			// copy of that prefab, puts on a costume.
+			HeroMenuArmourDisplayItem armourItem = assets.Asset<HeroMenuArmourDisplayItem>();
+			EventDelegate.Set(armourItem.OnClick, armourItem.OnArmourSelected);
+			HeroMenuArmourDisplayItem costumeItem = UnityEngine.Object.Instantiate(armourItem, assets.Holder.transform);
+			costumeItem.SetCostume = true;
+			heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true).HeroMenuArmourDisplayItemPrefab = costumeItem;
+			// The skills tab has a card for each of attack, magic, life and armour.
+			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
+			heroSkills.SkillLabels = new HeroMenuTabPanelSkills.SkillBreakdownLabels[4];
+			for (int i = 0; i < heroSkills.SkillLabels.Length; i++)
+				heroSkills.SkillLabels[i] = assets.Fill(new HeroMenuTabPanelSkills.SkillBreakdownLabels(), Child(heroSkills.gameObject, "Skill" + i), 3);
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;

@@ -90,6 +90,13 @@ namespace Start
 			FillFields(owner, owner.gameObject, depth);
 		}
 
+		/// <summary>Fills the empty links of a plain class the engine stores inside a component on host (an entry of a serialised array).</summary>
+		public T Fill<T>(T inner, GameObject host, int depth)
+		{
+			FillFields(inner, host, depth);
+			return inner;
+		}
+
 		// The fields of a component, or of a plain class the engine stores inside one (then host is the component's object).
 		private void FillFields(object target, GameObject host, int depth)
 		{

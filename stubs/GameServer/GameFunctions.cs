@@ -170,6 +170,10 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "upgrade_weapon", UpgradeWeapon },
+				{ "hero_class_gain_wins", HeroClassGainWins },
+				{ "get_hero_profile", GetHeroProfile },
+				{ "honor_player", HonorPlayer },
 			};
 		}
 
@@ -450,6 +454,7 @@ namespace GameServer
 		{
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request);
+			KeepCostumeBonus(call.Changes);
 			foreach (string field in new[] { "DefenseTeamPreferences", "GuildWarsTeams" })
 			{
 				if (call.Request[field] != null)

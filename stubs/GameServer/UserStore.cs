@@ -28,6 +28,11 @@ namespace GameServer
 		public int Renames;
 
 		/// <summary>
+		/// The honours other players gave this one, counted by HonorType.
+		/// </summary>
+		public int[] HonorsReceived = new int[Enum.GetValues(typeof(HonorType)).Length];
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
