@@ -175,6 +175,8 @@ namespace GameServer
 				{ "hero_class_gain_wins", HeroClassGainWins },
 				{ "get_hero_profile", GetHeroProfile },
 				{ "honor_player", HonorPlayer },
+				{ "open_key", OpenKey },
+				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 			};
 		}
@@ -316,11 +318,12 @@ namespace GameServer
 			result["pContentCallouts"] = new JArray();
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
-			result["ChestInfo"] = new JObject();
+			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = new JArray();
 			result["BasicLiveEventArray"] = new JArray();
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
+			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["pNotificationData"] = new JArray();
 			result["AllowAccountCopying"] = false;
 			result["ExistingUserFound"] = isNew ? 0 : 1;
