@@ -43,6 +43,11 @@ namespace GameServer
 		public int[] HonorsReceived = new int[Enum.GetValues(typeof(HonorType)).Length];
 
 		/// <summary>
+		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
+		/// </summary>
+		public string SoulforgeToken;
+
+		/// <summary>
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
