@@ -121,6 +121,8 @@ namespace Start
 			Add<TroopCardMgr>(Root("TroopCardMgr"));
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
+			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
+			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
 			// The world map's maps and camera.
 			Add<WorldMapManager>(Root("WorldMapManager"));
@@ -419,6 +421,30 @@ namespace Start
 			HeroMenuArmourDisplayItem costumeItem = UnityEngine.Object.Instantiate(armourItem, assets.Holder.transform);
 			costumeItem.SetCostume = true;
 			heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true).HeroMenuArmourDisplayItemPrefab = costumeItem;
+			// A weapon's level in the upgrade menu is bought with its button.
+			WeaponUpgradeLevelButton weaponLevel = assets.Asset<WeaponUpgradeMenu>().WeaponLevelButtonPrefab;
+			EventDelegate.Set(weaponLevel.OnClick, weaponLevel.OnTryLevel);
+			// Below the appearance tab's list, its rename button (where the pad goes down to first) renames the hero.
+			HeroMenuTabPanelAppearance appearance = heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true);
+			appearance.InitialSelection = appearance.ChangeNameButton;
+			appearance.BelowArmourListButtons = new GWButton[] { appearance.ChangeNameButton };
+			EventDelegate.Set(appearance.ChangeNameButton.OnClick, appearance.OnChangeNameBtn);
+			// The profile has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			ProfileMenu profile = assets.Asset<ProfileMenu>();
+			Type[] profilePanels = { typeof(ProfileMenuTabStats), typeof(ProfileMenuTabPvP), typeof(ProfileMenuTabUnderworld) };
+			GWToggleGroup profileTabGroup = Child(profile.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < profilePanels.Length; i++)
+			{
+				GWTabToggle tab = Child(profile.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = profileTabGroup;
+				ProfileMenuTab panel = (ProfileMenuTab)Child(profile.gameObject, ((ProfileMenu.ProfileTabs)i) + "Panel").AddComponent(profilePanels[i]);
+				panel.TabType = (ProfileMenu.ProfileTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				profile.TabButtons.Add(tab);
+			}
 			// The skills tab has a card for each of attack, magic, life and armour.
 			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
 			heroSkills.SkillLabels = new HeroMenuTabPanelSkills.SkillBreakdownLabels[4];
