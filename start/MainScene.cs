@@ -445,6 +445,23 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				profile.TabButtons.Add(tab);
 			}
+			// The honour menu has a button and an icon for each honour a player gives, in HonorType's order, the pad
+			// walking the buttons left and right from the first.
+			ProfileHonorMenu honor = assets.Asset<ProfileHonorMenu>();
+			honor.HonorBtns = new GWButton[3];
+			honor.HonorIcons = new UITexture[honor.HonorBtns.Length];
+			for (int i = 0; i < honor.HonorBtns.Length; i++)
+			{
+				honor.HonorBtns[i] = Child(honor.gameObject, "HonorButton" + i).AddComponent<GWButton>();
+				assets.FillLinks(honor.HonorBtns[i], 2);
+				honor.HonorIcons[i] = Child(honor.HonorBtns[i].gameObject, "Icon").AddComponent<UITexture>();
+				if (i > 0)
+				{
+					honor.HonorBtns[i].LinkLeft = honor.HonorBtns[i - 1];
+					honor.HonorBtns[i - 1].LinkRight = honor.HonorBtns[i];
+				}
+			}
+			honor.InitialSelectedElement = honor.HonorBtns[0];
 			// The skills tab has a card for each of attack, magic, life and armour.
 			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
 			heroSkills.SkillLabels = new HeroMenuTabPanelSkills.SkillBreakdownLabels[4];
