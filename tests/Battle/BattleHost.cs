@@ -22,7 +22,7 @@ namespace Tests.Battle
 	/// The game as the start program runs it: its Main scene, booted against the server stand-in
 	/// to the world map with a new player, then battles launched the way the game launches them.
 	/// </summary>
-	public sealed class BattleHost : IDisposable
+	public class BattleHost : IDisposable
 	{
 		public const float Frame = 1f / 10f;
 		private const int KingdomId = 3001;
@@ -30,6 +30,10 @@ namespace Tests.Battle
 		private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N"));
 		private readonly Device m_Device = new Device();
 		private readonly GameServerHost m_Server = new GameServerHost();
+
+		/// <summary>The server stand-in the game talks to; its records are in Dir/server.</summary>
+		public GameServerHost Server => m_Server;
+		public string Dir => m_Dir;
 
 		public BattleHost()
 		{

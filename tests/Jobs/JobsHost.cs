@@ -1,0 +1,60 @@
+using Tests.Battle;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[CollectionDefinition(Name)]
+	public sealed class JobsCollection : ICollectionFixture<JobsHost>
+	{
+		public const string Name = "Jobs";
+	}
+
+	/// <summary>
+	/// One game for all the job tests: the start's scene booted against the server stand-in with a new
+	/// player, who names the hero and wins the map's first two quests (the game's AI plays the player's
+	/// side), so that the world map's buttons mode opens to the pad.
+	/// </summary>
+	public sealed class JobsHost : BattleHost
+	{
+		public GWMenuSystem Primary => GWMenuSuperSystem.Inst.PrimaryMenuSystem;
+
+		public JobsHost()
+		{
+			Until(() => Primary.GetTopMenu() is InitialCharacterCreationMenu);
+			foreach (string line in new[] { "x", "confirm", "confirm", "type Aldric", "confirm", "down", "confirm" })
+				Press(line, 2f);
+			Until(() => Primary.GetTopMenu() is TutorialMenu && (string)Record().Hero["Name"] == "Aldric");
+
+			// The pad confirms its way through the quests' screens; each battle is won with the game's own
+			// debug cheat (CheatWinGame) on the player's first turn.
+			GoWApplication.CHEATS = true;
+			Until(() =>
+			{
+				GWMenu top = Primary.GetTopMenu();
+				PuzzleUI board = top as PuzzleUI;
+				if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
+					board.CheatWinGame();
+				else if (board == null && !Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+					Press("confirm", 0f);
+				GWUserData user = GWGameState.Inst.UserData;
+				return user.IsFirstMapQuestComplete() && user.IsSecondMapQuestComplete() && board == null;
+			}, 900);
+			GoWApplication.CHEATS = false;
+			ToMap();
+		}
+
+		/// <summary>Back to the bare world map, in its buttons mode.</summary>
+		public void ToMap()
+		{
+			for (int presses = 0; Primary.MenuStack.Count > 1 || !(Primary.GetTopMenu() is WorldMap); presses++)
+			{
+				Assert.True(presses < 20, "Still on " + Primary.GetTopMenu() + " with on the screen:\n" + global::Start.Device.ScreenText());
+				Press("back", 1f);
+			}
+			WorldMap map = (WorldMap)Primary.GetTopMenu();
+			if (map.MapMode != WorldMap.MapBehavior.UI)
+				Press("y", 1f);
+			Assert.Equal(WorldMap.MapBehavior.UI, map.MapMode);
+		}
+	}
+}
