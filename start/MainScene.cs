@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Start
@@ -301,6 +302,8 @@ namespace Start
 
 			// The battle board: its two sides, the gem's two atlases, and the cheat panel's AI label.
 			PuzzleUI board = assets.Asset<PuzzleUI>();
+			// The board covers the whole screen: the menus beneath it are hidden while it is up, and set up anew when it goes.
+			board.PushType = GWMenu.ePushType.FullScreen;
 			board.Players = new PuzzlePlayer[2];
 			for (int i = 0; i < board.Players.Length; i++)
 			{
@@ -393,6 +396,17 @@ namespace Start
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);
 			EventDelegate.Set(quest.Cutscene.NextButton.OnClick, quest.GoToNextConversationStep);
 			EventDelegate.Set(quest.ObjectiveList.FightButton.OnClick, quest.InitiateRoar);
+			// Once its battles are won, the reward button shows the quest's end conversation, whose end completes the quest.
+			EventDelegate.Set(quest.ObjectiveList.RewardButton.OnClick, quest.ShowEndConversation);
+			// A level-up's mastery choice: the left card selected first, the right beside it; the card clicked is chosen.
+			MasteryChoiceMenu mastery = assets.Asset<MasteryChoiceMenu>();
+			mastery.InitialSelectedElement = mastery.LeftChoice;
+			mastery.LeftChoice.LinkRight = mastery.RightChoice;
+			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
+			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
+			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
+			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
 			// Each show state's parts sit in its group, which the menu shows or hides as a whole; the quest progress strip is a sprite.
 			foreach (object part in new object[] { quest.Cutscene, quest.Dialogue, quest.ObjectiveList, quest.MonsterRoar, quest.BossRoar, quest.TutorialDialogue, quest.Blank })
 			{
@@ -776,6 +790,12 @@ namespace Start
 
 			foreach (GameObject root in roots)
 				root.SetActive(true);
+		}
+
+		/// <summary>A mastery card's click, made on the menu: the card under the cursor is chosen.</summary>
+		private static void ChooseSelectedCard(MasteryChoiceMenu menu)
+		{
+			menu.ChooseCard((MasteryCard)menu.SelectedElement);
 		}
 	}
 }

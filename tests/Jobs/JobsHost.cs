@@ -37,7 +37,7 @@ namespace Tests.Jobs
 				else if (board == null && !Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
 					Press("confirm", 0f);
 				GWUserData user = GWGameState.Inst.UserData;
-				return user.IsFirstMapQuestComplete() && user.IsSecondMapQuestComplete() && board == null;
+				return user.IsFirstMapQuestComplete() && user.IsSecondMapQuestComplete() && !Primary.MenuStack.Exists(m => m is QuestMenu || m is RoundResultsMenu || m is MasteryChoiceMenu);
 			}, 900);
 			GoWApplication.CHEATS = false;
 			ToMap();
