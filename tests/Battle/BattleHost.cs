@@ -131,7 +131,8 @@ namespace Tests.Battle
 		public UserRecord Record()
 		{
 			// The server writes the record to a .tmp file first and then moves it over.
-			string file = Directory.GetFiles(Path.Combine(m_Dir, "server", "users"), "*.json").Single();
+			// Other players may have records beside it.
+			string file = Path.Combine(m_Dir, "server", "users", GWGameState.Inst.UserData.Id + ".json");
 			for (int attempt = 0; ; attempt++)
 			{
 				try
