@@ -261,6 +261,23 @@ namespace Start
 			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
+			// The pet upgrade menu's buttons, its level-up first, open their popups; the level-up popup's
+			// max-level button, selected first, feeds the pet the food it shows.
+			PetUpgradeMenu petUpgrade = assets.Asset<PetUpgradeMenu>();
+			GWButton petLevelButton = Child(petUpgrade.gameObject, "LevelButton").AddComponent<GWButton>();
+			assets.FillLinks(petLevelButton, 2);
+			petUpgrade.InitialSelectedElement = petLevelButton;
+			petLevelButton.LinkDown = petUpgrade.AscensionButton;
+			petUpgrade.AscensionButton.LinkUp = petLevelButton;
+			petUpgrade.AscensionButton.LinkDown = petUpgrade.TradeButton;
+			petUpgrade.TradeButton.LinkUp = petUpgrade.AscensionButton;
+			EventDelegate.Set(petLevelButton.OnClick, petUpgrade.OnClickLevelPet);
+			EventDelegate.Set(petUpgrade.AscensionButton.OnClick, petUpgrade.OnClickAscendPet);
+			EventDelegate.Set(petUpgrade.TradeButton.OnClick, petUpgrade.OnClickTradePet);
+			PetUpgradeMenuLevelUp petLevelUp = assets.Asset<PetUpgradeMenuLevelUp>();
+			petLevelUp.InitialSelectedElement = petLevelUp.MaxLevelButton;
+			EventDelegate.Set(petLevelUp.MaxLevelButton.OnClick, petLevelUp.OnMaxButtonClicked);
+
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
 			for (int i = 0; i < 2; i++)
@@ -271,26 +288,30 @@ namespace Start
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
 			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
-			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
 			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
 			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
-			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), typeof(DebugTabMenuTasksTab), typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
 			{
-				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+				panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+				panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+				assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+				assets.FillLinks(panel, 2);
+				panel.gameObject.SetActive(false);
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + panel.TabType).AddComponent<GWTabToggle>();
 				tab.ToggleGroup = debugTabs;
-				if (panelType != null)
-				{
-					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
-					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
-					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
-					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
-					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
-					assets.FillLinks(panel, 2);
-					panel.gameObject.SetActive(false);
-					tab.ActivatedPanel = panel;
-				}
+				tab.ActivatedPanel = panel;
 				assets.FillLinks(tab, 2);
 				debugMenu.TabButtons.Add(tab);
+			}
+
+			// The exhibition's intro and outro show each of the two sides in its own parts.
+			SaltyBetIntroOutroMenu saltyBet = assets.Asset<SaltyBetIntroOutroMenu>();
+			foreach (System.Reflection.FieldInfo field in typeof(SaltyBetIntroOutroMenu).GetFields())
+			{
+				if (field.FieldType.IsArray && field.DeclaringType == typeof(SaltyBetIntroOutroMenu))
+					field.SetValue(saltyBet, assets.Entries(field.FieldType.GetElementType(), field.Name, saltyBet.gameObject, 2, 1));
 			}
 
 			// A scrolling list scrolls its view with a scroll bar.
@@ -505,9 +526,7 @@ namespace Start
 			honor.InitialSelectedElement = honor.HonorBtns[0];
 			// The skills tab has a card for each of attack, magic, life and armour.
 			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
-			heroSkills.SkillLabels = new HeroMenuTabPanelSkills.SkillBreakdownLabels[4];
-			for (int i = 0; i < heroSkills.SkillLabels.Length; i++)
-				heroSkills.SkillLabels[i] = assets.Fill(new HeroMenuTabPanelSkills.SkillBreakdownLabels(), Child(heroSkills.gameObject, "Skill" + i), 3);
+			heroSkills.SkillLabels = (HeroMenuTabPanelSkills.SkillBreakdownLabels[])assets.Entries(typeof(HeroMenuTabPanelSkills.SkillBreakdownLabels), "Skill", heroSkills.gameObject, 4, 1);
 
 
 			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one

@@ -90,11 +90,13 @@ namespace Start
 			FillFields(owner, owner.gameObject, depth);
 		}
 
-		/// <summary>Fills the empty links of a plain class the engine stores inside a component on host (an entry of a serialised array).</summary>
-		public T Fill<T>(T inner, GameObject host, int depth)
+		/// <summary>An array field's entries, as many as the prefab holds: each linked as a single field of the element type would be.</summary>
+		public Array Entries(Type elementType, string name, GameObject owner, int count, int depth)
 		{
-			FillFields(inner, host, depth);
-			return inner;
+			Array entries = Array.CreateInstance(elementType, count);
+			for (int i = 0; i < count; i++)
+				entries.SetValue(Link(elementType, name + i, owner, depth), i);
+			return entries;
 		}
 
 		// The fields of a component, or of a plain class the engine stores inside one (then host is the component's object).

@@ -200,6 +200,7 @@ namespace GameServer
 				{ "open_key", OpenKey },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
+				{ "saltybet_get_teams", SaltyBetGetTeams },
 			};
 		}
 
