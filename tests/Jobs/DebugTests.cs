@@ -1,0 +1,120 @@
+using System.IO;
+using System.Linq;
+using GameServer;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>The debug and cheat menus of a development build (the start's --cheats), opened with the pad.</summary>
+	[Collection(JobsCollection.Name)]
+	public class DebugTests
+	{
+		private readonly JobsHost m_Host;
+
+		public DebugTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		/// <summary>Opens the debug menu with the pad, on the given tab (it opens on the tab it was left on).</summary>
+		public static DebugTabMenu OpenDebugMenu(JobsHost host, DebugTabMenu.TabType tab)
+		{
+			host.Press("hold x", 0f);
+			host.Press("rb", 2f);
+			DebugTabMenu menu = Assert.IsType<DebugTabMenu>(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+			for (int i = 0; i < (int)DebugTabMenu.TabType.Count && menu.ActiveTab != tab; i++)
+				host.Press("rb", 1f);
+			Assert.Equal(tab, menu.ActiveTab);
+			return menu;
+		}
+
+		[Fact]
+		public void AGoldCheatFromTheGeneralTabIsKeptInTheRecord()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = false;
+			m_Host.Press("hold x", 0f);
+			m_Host.Press("rb", 2f);
+			Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+
+			GoWApplication.CHEATS = true;
+			try
+			{
+				OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				int gold = (int)m_Host.Record().Hero["Gold"];
+				// Add Gold is the list's sixth entry; y held with right adds a hundred.
+				for (int i = 0; i < 5; i++)
+					m_Host.Press("down", 0.5f);
+				m_Host.Press("hold y", 0f);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int)m_Host.Record().Hero["Gold"] == gold + 100);
+				Assert.Equal(gold + 100, GWGameState.Inst.UserData.Gold);
+				m_Host.Press("back", 2f);
+				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+
+		[Fact]
+		public void TheTroopsTabsSwitchLetsTheAIPlayThePlayersSide()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				OpenDebugMenu(m_Host, DebugTabMenu.TabType.Troops);
+				for (int i = 0; i < 4; i++)
+					m_Host.Press("down", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				Assert.True(GWGameState.PlayerAIOverride);
+				m_Host.Press("confirm", 0.5f);
+				Assert.False(GWGameState.PlayerAIOverride);
+				m_Host.Press("back", 2f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
+			}
+		}
+	
+
+		[Fact]
+		public void TheGeneralTabsExhibitionIsPlayedByTheAIOnBothSidesToItsEnd()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				// Start SaltyBet Battle is the list's third entry.
+				m_Host.Press("down", 0.5f);
+				m_Host.Press("down", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SaltyBetIntroOutroMenu);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && board.IsSaltyBet, 30);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SaltyBetIntroOutroMenu outro && outro.DisplayResults != SaltyBetMgr.Results.NotStarted, 900);
+
+				// The next round sends the results: the fighters who are players keep them in their records.
+				SaltyBetMgr.SaltyBetData[] fought = (SaltyBetMgr.SaltyBetData[])SaltyBetMgr.Inst.SelectedTeams.Clone();
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SaltyBetIntroOutroMenu intro && intro.DisplayResults == SaltyBetMgr.Results.NotStarted, 60);
+				foreach (string userId in fought.Select(f => f.UserId).Where(id => id != null).Distinct())
+				{
+					SaltyBetMgr.SaltyBetData.SaltyBetRecord kept = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", userId + ".json"))).SaltyBet;
+					Assert.Equal(fought.Count(f => f.UserId == userId), kept.Wins + kept.Losses + kept.Draws);
+					Assert.Equal((int)fought.Last(f => f.UserId == userId).Result, kept.LastResult);
+				}
+				m_Host.Primary.PopToMenu(typeof(WorldMap));
+				m_Host.Until(() => !m_Host.Primary.Transitioning && !GWGameState.Inst.IsSaltyBetMode());
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+	}
+}

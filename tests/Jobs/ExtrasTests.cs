@@ -1,0 +1,56 @@
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>Photo mode and the credits, from the pad.</summary>
+	[Collection(JobsCollection.Name)]
+	public class ExtrasTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ExtrasTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheDebugTroopsTabOpensPhotoModeOnATroop()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.Troops);
+				// Open Photo Mode is the list's last entry (up from the first); right picks its troops mode.
+				m_Host.Press("up", 0.5f);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PhotoModeMenu && !m_Host.Primary.Transitioning);
+				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+				m_Host.Press("back", 2f);
+				Assert.Null(m_Host.Primary.FindMenuByType(typeof(PhotoModeMenu)));
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+
+		[Fact]
+		public void TheSettingsLinksTabsCreditsScrollUntilBack()
+		{
+			m_Host.ToMap();
+			m_Host.Press("start", 1f);
+			SettingsMenu settings = Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu());
+			while (settings.ActiveTab != SettingsMenu.TabType.Links)
+				m_Host.Press("rb", 0.5f);
+			m_Host.Press("confirm", 2f);
+			CreditsMenu credits = Assert.IsType<CreditsMenu>(m_Host.Primary.GetTopMenu());
+			float y = credits.EntryGroup.transform.localPosition.y;
+			m_Host.Press("wait", 2f);
+			Assert.True(credits.EntryGroup.transform.localPosition.y > y);
+			m_Host.Press("back", 2f);
+			Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu());
+		}
+	}
+}
