@@ -122,6 +122,8 @@ namespace Start
 			Add<TroopCardMgr>(Root("TroopCardMgr"));
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
+			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
+			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
 			// The world map's maps and camera.
 			Add<WorldMapManager>(Root("WorldMapManager"));
@@ -449,6 +451,84 @@ namespace Start
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
 
+			// An avatar draws each of its parts on a texture of its own.
+			foreach (Avatar avatar in Parts<Avatar>())
+			{
+				avatar.Textures = new UITexture[(int)Avatar.PartIndex.Count];
+				for (int i = 0; i < avatar.Textures.Length; i++)
+					avatar.Textures[i] = Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>();
+			}
+
+			// The hero menu has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			HeroMenu heroMenu = assets.Asset<HeroMenu>();
+			Type[] heroPanels = { typeof(HeroMenuTabPanelSkills), typeof(HeroMenuTabPanelMasteries), typeof(HeroMenuTabPanelArmour), typeof(HeroMenuTabPanelAppearance), typeof(HeroMenuTabPanelInventory), typeof(HeroMenuTabPanelBonuses) };
+			GWToggleGroup heroTabGroup = Child(heroMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < (int)HeroMenu.HeroTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(heroMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = heroTabGroup;
+				GWHeroMenuTabPanel panel = (GWHeroMenuTabPanel)Child(heroMenu.gameObject, ((HeroMenu.HeroTabs)i) + "Panel").AddComponent(heroPanels[i]);
+				panel.TabType = (HeroMenu.HeroTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				// A panel's list is filled down to its entries' parent.
+				assets.FillLinks(panel, 1);
+				heroMenu.TabButtons.Add(tab);
+			}
+			// An armour in the armour tab's list is put on with its button; the appearance tab's list, made from a
+			// copy of that prefab, puts on a costume.
+			HeroMenuArmourDisplayItem armourItem = assets.Asset<HeroMenuArmourDisplayItem>();
+			EventDelegate.Set(armourItem.OnClick, armourItem.OnArmourSelected);
+			HeroMenuArmourDisplayItem costumeItem = UnityEngine.Object.Instantiate(armourItem, assets.Holder.transform);
+			costumeItem.SetCostume = true;
+			heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true).HeroMenuArmourDisplayItemPrefab = costumeItem;
+			// A weapon's level in the upgrade menu is bought with its button.
+			WeaponUpgradeLevelButton weaponLevel = assets.Asset<WeaponUpgradeMenu>().WeaponLevelButtonPrefab;
+			EventDelegate.Set(weaponLevel.OnClick, weaponLevel.OnTryLevel);
+			// Below the appearance tab's list, its rename button (where the pad goes down to first) renames the hero.
+			HeroMenuTabPanelAppearance appearance = heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true);
+			appearance.InitialSelection = appearance.ChangeNameButton;
+			appearance.BelowArmourListButtons = new GWButton[] { appearance.ChangeNameButton };
+			EventDelegate.Set(appearance.ChangeNameButton.OnClick, appearance.OnChangeNameBtn);
+			// The profile has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			ProfileMenu profile = assets.Asset<ProfileMenu>();
+			Type[] profilePanels = { typeof(ProfileMenuTabStats), typeof(ProfileMenuTabPvP), typeof(ProfileMenuTabUnderworld) };
+			GWToggleGroup profileTabGroup = Child(profile.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < profilePanels.Length; i++)
+			{
+				GWTabToggle tab = Child(profile.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = profileTabGroup;
+				ProfileMenuTab panel = (ProfileMenuTab)Child(profile.gameObject, ((ProfileMenu.ProfileTabs)i) + "Panel").AddComponent(profilePanels[i]);
+				panel.TabType = (ProfileMenu.ProfileTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				profile.TabButtons.Add(tab);
+			}
+			// The honour menu has a button and an icon for each honour a player gives, in HonorType's order, the pad
+			// walking the buttons left and right from the first.
+			ProfileHonorMenu honor = assets.Asset<ProfileHonorMenu>();
+			honor.HonorBtns = new GWButton[3];
+			honor.HonorIcons = new UITexture[honor.HonorBtns.Length];
+			for (int i = 0; i < honor.HonorBtns.Length; i++)
+			{
+				honor.HonorBtns[i] = Child(honor.gameObject, "HonorButton" + i).AddComponent<GWButton>();
+				assets.FillLinks(honor.HonorBtns[i], 2);
+				honor.HonorIcons[i] = Child(honor.HonorBtns[i].gameObject, "Icon").AddComponent<UITexture>();
+				if (i > 0)
+				{
+					honor.HonorBtns[i].LinkLeft = honor.HonorBtns[i - 1];
+					honor.HonorBtns[i - 1].LinkRight = honor.HonorBtns[i];
+				}
+			}
+			honor.InitialSelectedElement = honor.HonorBtns[0];
+			// The skills tab has a card for each of attack, magic, life and armour.
+			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
+			heroSkills.SkillLabels = (HeroMenuTabPanelSkills.SkillBreakdownLabels[])assets.Entries(typeof(HeroMenuTabPanelSkills.SkillBreakdownLabels), "Skill", heroSkills.gameObject, 4, 1);
+
+
 			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
 			// toggle group; each button shows its tab's panel.
 			SettingsMenu settings = assets.Asset<SettingsMenu>();
@@ -593,6 +673,7 @@ namespace Start
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
+				("HeroButton", worldMap.OnHeroSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
