@@ -18,12 +18,12 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The troops button, the last of the map's row: the pad walks right to it from the first.</summary>
+		/// <summary>The troops button, in the map's row: the pad walks right to it from the first.</summary>
 		private void OpenCollection()
 		{
 			m_Host.ToMap();
 			WorldMap map = (WorldMap)m_Host.Primary.GetTopMenu();
-			while (map.SelectedElement != map.ActionButtons[map.ActionButtons.Length - 1])
+			while (map.SelectedElement.name != "TroopsButton")
 				m_Host.Press("right", 0.2f);
 			m_Host.Press("confirm", 3f);
 			Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
