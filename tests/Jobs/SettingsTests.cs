@@ -1,0 +1,120 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// The settings menu from the map (start): the alert tab's setting kept by update_settings, the
+	/// account tab's e-mail menus (link_email, recover_account), and the language tab.
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class SettingsTests
+	{
+		private readonly JobsHost m_Host;
+
+		public SettingsTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		/// <summary>Opens the settings on the given tab: start, then the right bumper from the general tab.</summary>
+		private SettingsMenu OpenSettings(SettingsMenu.TabType tab)
+		{
+			m_Host.ToMap();
+			m_Host.Press("start", 1f);
+			SettingsMenu settings = Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu());
+			while (settings.ActiveTab != tab)
+				m_Host.Press("rb", 0.5f);
+			return settings;
+		}
+
+		/// <summary>The message or error dialog, once it shows.</summary>
+		private MessageDialog Dialog()
+		{
+			GWMenuSystem[] systems = { GWMenuSuperSystem.Inst.PopupMenuSystem, GWMenuSuperSystem.Inst.ErrorMenuSystem };
+			m_Host.Until(() => systems.Any(s => s.GetTopMenu() is MessageDialog && !s.Transitioning));
+			return systems.Select(s => s.GetTopMenu()).OfType<MessageDialog>().First();
+		}
+
+		private void Type(string text)
+		{
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Press("type " + text, 0.5f);
+			m_Host.Press("confirm", 0.5f);
+		}
+
+		[Fact]
+		public void DeviceAlertsTurnedOnAreKeptInTheRecordAndHandedOutAtTheNextSignIn()
+		{
+			OpenSettings(SettingsMenu.TabType.Alert);
+			Assert.Equal(new[] { 0, 0 }, m_Host.Record().Hero["NotificationsEnabled"].ToObject<int[]>());
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => (int)m_Host.Record().Hero["NotificationsEnabled"][0] == 1);
+
+			// A second start signs in with the same credentials and is handed the setting.
+			GameServer.UserRecord record = m_Host.Record();
+			JObject login = new JObject(new JProperty("functionName", "login_user"), new JProperty("username", record.Username), new JProperty("password", record.Password));
+			using HttpClient http = new HttpClient();
+			JObject reply = JObject.Parse(http.PostAsync(m_Host.Server.Url + "call_function", new StringContent(login.ToString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+			Assert.Equal(1, (int)reply["result"]["pUser"]["NotificationsEnabled"][0]);
+			Assert.All(reply["result"]["pNotificationData"], type => Assert.True((bool)type["Device"]));
+		}
+
+		[Fact]
+		public void AnEmailIsLinkedToTheAccountAndARecoveryForAnUnknownOneIsRefused()
+		{
+			OpenSettings(SettingsMenu.TabType.Account);
+			// Register the device: the e-mail twice, submit, and yes.
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<RegisterDeviceMenu>(m_Host.Primary.GetTopMenu());
+			Type("hero@example.com");
+			m_Host.Press("down", 0.5f);
+			Type("hero@example.com");
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			Dialog();
+			m_Host.Press("right", 0.5f);
+			m_Host.Press("confirm", 1f);
+			Assert.Contains("Your e-mail address is linked to your account.", Dialog().Message.text);
+			Assert.Equal("hero@example.com", (string)m_Host.Record().Hero["Email"]);
+			Assert.True((bool)m_Host.Record().Hero["EmailLinked"]);
+			m_Host.Press("confirm", 1f);
+
+			// Link an account, then its recovery button, right of Submit, with an e-mail no account has.
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<LinkAccountMenu>(m_Host.Primary.GetTopMenu());
+			foreach (string line in new[] { "down", "down", "right", "confirm" })
+				m_Host.Press(line, 0.5f);
+			Assert.IsType<RecoverAccountMenu>(m_Host.Primary.GetTopMenu());
+			Type("nobody@example.com");
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 1f);
+			Assert.Contains("No account is linked to nobody@example.com.", Dialog().Message.text);
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<RecoverAccountMenu>(m_Host.Primary.GetTopMenu());
+		}
+
+		[Fact]
+		public void TheLanguageTabSwitchesToTheServersFrenchFileAndBack()
+		{
+			// The tab selects English first; French is below it. The game reloads in the new language,
+			// back to the map, whose mode label (in buttons mode it names the map mode) shows the language's text.
+			foreach ((string move, LocalizationMgr.Languages language, string label) in new[] { ("down", LocalizationMgr.Languages.French, "Carte"), ("wait 0", LocalizationMgr.Languages.English, "Map") })
+			{
+				OpenSettings(SettingsMenu.TabType.Language);
+				m_Host.Press(move, 0.5f);
+				m_Host.Press("confirm", 1f);
+				Dialog();
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => LocalizationMgr.Inst.Language == language && m_Host.Primary.GetTopMenu() is WorldMap, 120);
+				m_Host.ToMap();
+				Assert.Equal(label, ((WorldMap)m_Host.Primary.GetTopMenu()).NavigationButton.text);
+			}
+		}
+	}
+}
