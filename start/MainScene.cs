@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Start
@@ -121,6 +122,8 @@ namespace Start
 			Add<TroopCardMgr>(Root("TroopCardMgr"));
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
+			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
+			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
 			// The world map's maps and camera.
 			Add<WorldMapManager>(Root("WorldMapManager"));
@@ -258,6 +261,23 @@ namespace Start
 			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
+			// The pet upgrade menu's buttons, its level-up first, open their popups; the level-up popup's
+			// max-level button, selected first, feeds the pet the food it shows.
+			PetUpgradeMenu petUpgrade = assets.Asset<PetUpgradeMenu>();
+			GWButton petLevelButton = Child(petUpgrade.gameObject, "LevelButton").AddComponent<GWButton>();
+			assets.FillLinks(petLevelButton, 2);
+			petUpgrade.InitialSelectedElement = petLevelButton;
+			petLevelButton.LinkDown = petUpgrade.AscensionButton;
+			petUpgrade.AscensionButton.LinkUp = petLevelButton;
+			petUpgrade.AscensionButton.LinkDown = petUpgrade.TradeButton;
+			petUpgrade.TradeButton.LinkUp = petUpgrade.AscensionButton;
+			EventDelegate.Set(petLevelButton.OnClick, petUpgrade.OnClickLevelPet);
+			EventDelegate.Set(petUpgrade.AscensionButton.OnClick, petUpgrade.OnClickAscendPet);
+			EventDelegate.Set(petUpgrade.TradeButton.OnClick, petUpgrade.OnClickTradePet);
+			PetUpgradeMenuLevelUp petLevelUp = assets.Asset<PetUpgradeMenuLevelUp>();
+			petLevelUp.InitialSelectedElement = petLevelUp.MaxLevelButton;
+			EventDelegate.Set(petLevelUp.MaxLevelButton.OnClick, petLevelUp.OnMaxButtonClicked);
+
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
 			for (int i = 0; i < 2; i++)
@@ -268,26 +288,30 @@ namespace Start
 
 			// The debug menu (a development build's): a tab for each of its panels in the order of its
 			// tab types, one group switched with the bumpers; each panel lists its cheats from top to bottom.
-			// The tasks panel lists the server's tasks, which it has yet to offer: its tab has no panel (disabled).
 			DebugTabMenu debugMenu = assets.Asset<DebugTabMenu>();
 			GWToggleGroup debugTabs = Child(debugMenu.gameObject, "Tabs").AddComponent<GWToggleGroup>();
-			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), null, typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
+			foreach (Type panelType in new[] { typeof(DebugTabMenuGeneralTab), typeof(DebugTabMenuTroopsTab), typeof(DebugTabMenuTasksTab), typeof(DebugTabMenuClassesTab), typeof(DebugTabMenuSoulforgeTab), typeof(DebugTabMenuLiveEventsTab), typeof(DebugTabMenuXboneTab) })
 			{
-				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + (DebugTabMenu.TabType)debugMenu.TabButtons.Count).AddComponent<GWTabToggle>();
+				DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
+				panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
+				panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
+				panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+				assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
+				assets.FillLinks(panel, 2);
+				panel.gameObject.SetActive(false);
+				GWTabToggle tab = Child(debugTabs.gameObject, "Tab" + panel.TabType).AddComponent<GWTabToggle>();
 				tab.ToggleGroup = debugTabs;
-				if (panelType != null)
-				{
-					DebugTabMenuTab panel = (DebugTabMenuTab)Child(debugMenu.gameObject, panelType.Name).AddComponent(panelType);
-					panel.TabType = (DebugTabMenu.TabType)debugMenu.TabButtons.Count;
-					panel.ScrollInfo = new DebugTabMenuTab.ScrollListInfo { ButtonScrollingList = Child(panel.gameObject, "List").AddComponent<GWButtonScrollingList>() };
-					panel.ScrollInfo.ButtonScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
-					assets.FillLinks(panel.ScrollInfo.ButtonScrollingList, 2);
-					assets.FillLinks(panel, 2);
-					panel.gameObject.SetActive(false);
-					tab.ActivatedPanel = panel;
-				}
+				tab.ActivatedPanel = panel;
 				assets.FillLinks(tab, 2);
 				debugMenu.TabButtons.Add(tab);
+			}
+
+			// The exhibition's intro and outro show each of the two sides in its own parts.
+			SaltyBetIntroOutroMenu saltyBet = assets.Asset<SaltyBetIntroOutroMenu>();
+			foreach (System.Reflection.FieldInfo field in typeof(SaltyBetIntroOutroMenu).GetFields())
+			{
+				if (field.FieldType.IsArray && field.DeclaringType == typeof(SaltyBetIntroOutroMenu))
+					field.SetValue(saltyBet, assets.Entries(field.FieldType.GetElementType(), field.Name, saltyBet.gameObject, 2, 1));
 			}
 
 			// A scrolling list scrolls its view with a scroll bar.
@@ -299,6 +323,8 @@ namespace Start
 
 			// The battle board: its two sides, the gem's two atlases, and the cheat panel's AI label.
 			PuzzleUI board = assets.Asset<PuzzleUI>();
+			// The board covers the whole screen: the menus beneath it are hidden while it is up, and set up anew when it goes.
+			board.PushType = GWMenu.ePushType.FullScreen;
 			board.Players = new PuzzlePlayer[2];
 			for (int i = 0; i < board.Players.Length; i++)
 			{
@@ -393,6 +419,17 @@ namespace Start
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);
 			EventDelegate.Set(quest.Cutscene.NextButton.OnClick, quest.GoToNextConversationStep);
 			EventDelegate.Set(quest.ObjectiveList.FightButton.OnClick, quest.InitiateRoar);
+			// Once its battles are won, the reward button shows the quest's end conversation, whose end completes the quest.
+			EventDelegate.Set(quest.ObjectiveList.RewardButton.OnClick, quest.ShowEndConversation);
+			// A level-up's mastery choice: the left card selected first, the right beside it; the card clicked is chosen.
+			MasteryChoiceMenu mastery = assets.Asset<MasteryChoiceMenu>();
+			mastery.InitialSelectedElement = mastery.LeftChoice;
+			mastery.LeftChoice.LinkRight = mastery.RightChoice;
+			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
+			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
+			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
+			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
 			// Each show state's parts sit in its group, which the menu shows or hides as a whole; the quest progress strip is a sprite.
 			foreach (object part in new object[] { quest.Cutscene, quest.Dialogue, quest.ObjectiveList, quest.MonsterRoar, quest.BossRoar, quest.TutorialDialogue, quest.Blank })
 			{
@@ -413,6 +450,84 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+
+			// An avatar draws each of its parts on a texture of its own.
+			foreach (Avatar avatar in Parts<Avatar>())
+			{
+				avatar.Textures = new UITexture[(int)Avatar.PartIndex.Count];
+				for (int i = 0; i < avatar.Textures.Length; i++)
+					avatar.Textures[i] = Child(avatar.gameObject, ((Avatar.PartIndex)i).ToString()).AddComponent<UITexture>();
+			}
+
+			// The hero menu has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			HeroMenu heroMenu = assets.Asset<HeroMenu>();
+			Type[] heroPanels = { typeof(HeroMenuTabPanelSkills), typeof(HeroMenuTabPanelMasteries), typeof(HeroMenuTabPanelArmour), typeof(HeroMenuTabPanelAppearance), typeof(HeroMenuTabPanelInventory), typeof(HeroMenuTabPanelBonuses) };
+			GWToggleGroup heroTabGroup = Child(heroMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < (int)HeroMenu.HeroTabs.Count; i++)
+			{
+				GWTabToggle tab = Child(heroMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = heroTabGroup;
+				GWHeroMenuTabPanel panel = (GWHeroMenuTabPanel)Child(heroMenu.gameObject, ((HeroMenu.HeroTabs)i) + "Panel").AddComponent(heroPanels[i]);
+				panel.TabType = (HeroMenu.HeroTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				// A panel's list is filled down to its entries' parent.
+				assets.FillLinks(panel, 1);
+				heroMenu.TabButtons.Add(tab);
+			}
+			// An armour in the armour tab's list is put on with its button; the appearance tab's list, made from a
+			// copy of that prefab, puts on a costume.
+			HeroMenuArmourDisplayItem armourItem = assets.Asset<HeroMenuArmourDisplayItem>();
+			EventDelegate.Set(armourItem.OnClick, armourItem.OnArmourSelected);
+			HeroMenuArmourDisplayItem costumeItem = UnityEngine.Object.Instantiate(armourItem, assets.Holder.transform);
+			costumeItem.SetCostume = true;
+			heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true).HeroMenuArmourDisplayItemPrefab = costumeItem;
+			// A weapon's level in the upgrade menu is bought with its button.
+			WeaponUpgradeLevelButton weaponLevel = assets.Asset<WeaponUpgradeMenu>().WeaponLevelButtonPrefab;
+			EventDelegate.Set(weaponLevel.OnClick, weaponLevel.OnTryLevel);
+			// Below the appearance tab's list, its rename button (where the pad goes down to first) renames the hero.
+			HeroMenuTabPanelAppearance appearance = heroMenu.GetComponentInChildren<HeroMenuTabPanelAppearance>(true);
+			appearance.InitialSelection = appearance.ChangeNameButton;
+			appearance.BelowArmourListButtons = new GWButton[] { appearance.ChangeNameButton };
+			EventDelegate.Set(appearance.ChangeNameButton.OnClick, appearance.OnChangeNameBtn);
+			// The profile has a tab button for each of its tabs, in one group, each showing its tab's panel.
+			ProfileMenu profile = assets.Asset<ProfileMenu>();
+			Type[] profilePanels = { typeof(ProfileMenuTabStats), typeof(ProfileMenuTabPvP), typeof(ProfileMenuTabUnderworld) };
+			GWToggleGroup profileTabGroup = Child(profile.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < profilePanels.Length; i++)
+			{
+				GWTabToggle tab = Child(profile.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = profileTabGroup;
+				ProfileMenuTab panel = (ProfileMenuTab)Child(profile.gameObject, ((ProfileMenu.ProfileTabs)i) + "Panel").AddComponent(profilePanels[i]);
+				panel.TabType = (ProfileMenu.ProfileTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				profile.TabButtons.Add(tab);
+			}
+			// The honour menu has a button and an icon for each honour a player gives, in HonorType's order, the pad
+			// walking the buttons left and right from the first.
+			ProfileHonorMenu honor = assets.Asset<ProfileHonorMenu>();
+			honor.HonorBtns = new GWButton[3];
+			honor.HonorIcons = new UITexture[honor.HonorBtns.Length];
+			for (int i = 0; i < honor.HonorBtns.Length; i++)
+			{
+				honor.HonorBtns[i] = Child(honor.gameObject, "HonorButton" + i).AddComponent<GWButton>();
+				assets.FillLinks(honor.HonorBtns[i], 2);
+				honor.HonorIcons[i] = Child(honor.HonorBtns[i].gameObject, "Icon").AddComponent<UITexture>();
+				if (i > 0)
+				{
+					honor.HonorBtns[i].LinkLeft = honor.HonorBtns[i - 1];
+					honor.HonorBtns[i - 1].LinkRight = honor.HonorBtns[i];
+				}
+			}
+			honor.InitialSelectedElement = honor.HonorBtns[0];
+			// The skills tab has a card for each of attack, magic, life and armour.
+			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
+			heroSkills.SkillLabels = (HeroMenuTabPanelSkills.SkillBreakdownLabels[])assets.Entries(typeof(HeroMenuTabPanelSkills.SkillBreakdownLabels), "Skill", heroSkills.gameObject, 4, 1);
+
 
 			// The settings menu: a tab button for each of its tabs, in the order of its TabType, in one
 			// toggle group; each button shows its tab's panel.
@@ -469,6 +584,11 @@ namespace Start
 				EventDelegate.Set(language.LanguageButtons[i].OnClick, languages[i]);
 			}
 			language.AllButtons = language.LanguageButtons.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { b } }).ToArray();
+			// The settings' links tab lists its credits button first, which opens the credits.
+			SettingsMenuLinksTab linksTab = (SettingsMenuLinksTab)assets.Asset<SettingsMenu>().TabButtons[(int)SettingsMenu.TabType.Links].ActivatedPanel;
+			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
+			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
+
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.
 			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
@@ -553,6 +673,7 @@ namespace Start
 				("EventsButton", worldMap.OnEventsSelected),
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
+				("HeroButton", worldMap.OnHeroSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -695,6 +816,12 @@ namespace Start
 
 			foreach (GameObject root in roots)
 				root.SetActive(true);
+		}
+
+		/// <summary>A mastery card's click, made on the menu: the card under the cursor is chosen.</summary>
+		private static void ChooseSelectedCard(MasteryChoiceMenu menu)
+		{
+			menu.ChooseCard((MasteryCard)menu.SelectedElement);
 		}
 	}
 }

@@ -180,6 +180,10 @@ namespace GameServer
 				{ "submit_result", SubmitResult },
 				{ "complete_quest", CompleteQuest },
 				{ "submit_levelup", SubmitLevelup },
+				{ "upgrade_weapon", UpgradeWeapon },
+				{ "hero_class_gain_wins", HeroClassGainWins },
+				{ "get_hero_profile", GetHeroProfile },
+				{ "honor_player", HonorPlayer },
 				{ "update_settings", UpdateSettings },
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
@@ -196,6 +200,7 @@ namespace GameServer
 				{ "open_key", OpenKey },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
+				{ "saltybet_get_teams", SaltyBetGetTeams },
 			};
 		}
 
@@ -459,6 +464,7 @@ namespace GameServer
 		{
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request);
+			KeepCostumeBonus(call.Changes);
 			foreach (string field in new[] { "DefenseTeamPreferences", "GuildWarsTeams" })
 			{
 				if (call.Request[field] != null)

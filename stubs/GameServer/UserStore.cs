@@ -43,6 +43,11 @@ namespace GameServer
 		public long EventStartTime;
 
 		/// <summary>
+		/// The honours other players gave this one, counted by HonorType.
+		/// </summary>
+		public int[] HonorsReceived = new int[Enum.GetValues(typeof(HonorType)).Length];
+
+		/// <summary>
 		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
 		/// </summary>
 		public string SoulforgeToken;
@@ -73,6 +78,11 @@ namespace GameServer
 		public int CalendarDays;
 
 		public JObject Hero;
+
+		/// <summary>
+		/// The hero's results as a fighter of the AI-versus-AI exhibition (saltybet_get_teams).
+		/// </summary>
+		public SaltyBetMgr.SaltyBetData.SaltyBetRecord SaltyBet;
 	}
 
 	public class BattleTicket
@@ -154,6 +164,21 @@ namespace GameServer
 		public bool IsNameCodeTaken(string nameCode)
 		{
 			return AnyHero(record => (string)record.Hero["NameCode"] == nameCode);
+		}
+
+		/// <summary>
+		/// The records with a hero that match.
+		/// </summary>
+		public List<UserRecord> Heroes(Func<UserRecord, bool> match)
+		{
+			List<UserRecord> found = new List<UserRecord>();
+			AnyHero(record =>
+			{
+				if (match(record))
+					found.Add(record);
+				return false;
+			});
+			return found;
 		}
 
 		/// <summary>
