@@ -43,6 +43,11 @@ namespace GameServer
 		public long EventStartTime;
 
 		/// <summary>
+		/// The honours other players gave this one, counted by HonorType.
+		/// </summary>
+		public int[] HonorsReceived = new int[Enum.GetValues(typeof(HonorType)).Length];
+
+		/// <summary>
 		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
 		/// </summary>
 		public string SoulforgeToken;
