@@ -81,7 +81,24 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
 			}
 		}
-	
+	}
+
+	/// <summary>The exhibition goes on round after round once started, so it is played in a game of its own.</summary>
+	[CollectionDefinition(Name)]
+	public sealed class ExhibitionCollection : ICollectionFixture<JobsHost>
+	{
+		public const string Name = "Exhibition";
+	}
+
+	[Collection(ExhibitionCollection.Name)]
+	public class ExhibitionTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ExhibitionTests(JobsHost host)
+		{
+			m_Host = host;
+		}
 
 		[Fact]
 		public void TheGeneralTabsExhibitionIsPlayedByTheAIOnBothSidesToItsEnd()
@@ -90,7 +107,7 @@ namespace Tests.Jobs
 			GoWApplication.CHEATS = true;
 			try
 			{
-				OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
 				// Start SaltyBet Battle is the list's third entry.
 				m_Host.Press("down", 0.5f);
 				m_Host.Press("down", 0.5f);
