@@ -674,6 +674,7 @@ namespace Start
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
+				("MailButton", worldMap.OnMailSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -747,6 +748,21 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+
+			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
+			// mail's row opens the mail, whose claim button, selected first, accepts it.
+			MailMenu mailMenu = assets.Asset<MailMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				GWTabToggle tab = Child(mailMenu.TabButtonParent.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.gameObject.AddComponent<UIEventTrigger>();
+				assets.FillLinks(tab, 2);
+				mailMenu.TabButtonParent.Toggles.Add(tab);
+			}
+			MailItemElement mailItem = assets.Asset<MailItemElement>();
+			mailMenu.MailItemPrefab = mailItem.gameObject;
+			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
+			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

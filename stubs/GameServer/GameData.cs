@@ -64,6 +64,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject SoulforgeJson;
 
+		/// <summary>
+		/// The mail the server files: NewUser, a new hero's welcome (MailData's format, with DaysToExpire).
+		/// </summary>
+		public readonly JObject MailJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -79,6 +84,7 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			MailJson = ReadObject(folder, "Mail.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

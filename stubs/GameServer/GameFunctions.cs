@@ -201,6 +201,8 @@ namespace GameServer
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
+				{ "get_mail", GetMail },
+				{ "accept_mail", AcceptMail },
 			};
 		}
 
@@ -402,6 +404,8 @@ namespace GameServer
 				Password = password ?? string.Empty,
 				Hero = hero,
 			};
+			foreach (JObject mail in Data.MailJson["NewUser"])
+				FileMail(record, mail, call.Now);
 			Users.Save(record);
 			return record;
 		}

@@ -77,6 +77,12 @@ namespace GameServer
 		public int DaysLoggedIn;
 		public int CalendarDays;
 
+		/// <summary>
+		/// The hero's mail (MailData's format): the inbox, and the collected mail, latest first.
+		/// </summary>
+		public JArray Mail = new JArray();
+		public JArray MailCollected = new JArray();
+
 		public JObject Hero;
 
 		/// <summary>

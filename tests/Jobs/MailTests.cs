@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class MailTests
+	{
+		private readonly JobsHost m_Host;
+
+		public MailTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheWelcomeMailIsOpenedFromTheMapAndPaysItsRewardOnce()
+		{
+			m_Host.ToMap();
+			UserRecord before = m_Host.Record();
+			// The server filed a new hero's welcome mail in the record.
+			JObject welcome = (JObject)Assert.Single(before.Mail);
+
+			m_Host.MapButton("MailButton");
+			MailMenu mail = Assert.IsType<MailMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Until(() => mail.SelectedElement is MailItemElement);
+			Assert.Equal("Welcome, hero", ((MailItemElement)mail.SelectedElement).Title.text);
+			m_Host.Press("confirm", 1f);
+			MailOpenMenu open = Assert.IsType<MailOpenMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal("The Royal Court", open.Sender.text);
+
+			// Claimed: the rewards are paid and the mail moves to the collected mail.
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Record().Mail.Count == 0 && m_Host.Primary.GetTopMenu() is UnlocksListMenu);
+			UserRecord after = m_Host.Record();
+			Assert.Equal((int)before.Hero["Gems"] + 20, (int)after.Hero["Gems"]);
+			Assert.Equal((int)before.Hero["Gold"] + 500, (int)after.Hero["Gold"]);
+			Assert.Equal((string)welcome["Id"], (string)Assert.Single(after.MailCollected)["Id"]);
+
+			// The same mail sent again is refused and pays nothing.
+			GWSimpleLoader.LoadAction("accept_mail", new Dictionary<string, object> { { "Index", 0 }, { "Mail", new[] { open.MailData } } });
+			Assert.Contains("no longer in your inbox", m_Host.ErrorShown());
+			Assert.Equal((int)after.Hero["Gems"], (int)m_Host.Record().Hero["Gems"]);
+			m_Host.ToMap();
+		}
+	}
+}
