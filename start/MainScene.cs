@@ -675,6 +675,7 @@ namespace Start
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("ChatButton", worldMap.OnChatSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -763,6 +764,12 @@ namespace Start
 			mailMenu.MailItemPrefab = mailItem.gameObject;
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
+
+			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
+			ChatMenu chatMenu = assets.Asset<ChatMenu>();
+			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
+			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
+			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -430,6 +430,7 @@ namespace GameServer
 			UserRecord record = call.Record;
 			record.SessionToken = NewToken();
 			record.ServerToken = NewToken();
+			record.Hero["ChatToken"] = NewToken();
 			record.Hero["LastLoginTime"] = record.LastLoginTime;
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
@@ -450,7 +451,7 @@ namespace GameServer
 					new JProperty("password", record.Password))),
 				new JProperty("pUser", record.Hero.DeepClone()),
 				new JProperty("pEconomyModel", Data.EconomyModelJson.DeepClone()),
-				new JProperty("pFeatures", Data.FeaturesJson.DeepClone()),
+				new JProperty("pFeatures", Features()),
 				new JProperty("pGuildRanks", new JArray()),
 				new JProperty("pCommunityNews", new JArray()),
 				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),

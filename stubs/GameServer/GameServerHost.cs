@@ -25,6 +25,7 @@ namespace GameServer
 		private Thread ListenThread;
 		private AssetFiles Assets;
 		private GameFunctions Functions;
+		private ChatServer Chat;
 
 		public int Port { get; private set; }
 
@@ -56,7 +57,9 @@ namespace GameServer
 
 			Directory.CreateDirectory(dataDir);
 			Assets = new AssetFiles(ContentFolder);
-			Functions = new GameFunctions(new GameData(ContentFolder), new UserStore(dataDir));
+			UserStore users = new UserStore(dataDir);
+			Chat = new ChatServer(users, dataDir);
+			Functions = new GameFunctions(new GameData(ContentFolder), users) { ChatHost = IPAddress.Loopback.ToString(), ChatPort = Chat.Start() };
 
 			int listenPort = (port == 0) ? FindFreePort() : port;
 			Listener = new HttpListener();
@@ -78,6 +81,7 @@ namespace GameServer
 
 			Listener.Stop();
 			Listener.Close();
+			Chat.Stop();
 			ListenThread.Join();
 			Listener = null;
 			ListenThread = null;

@@ -1,0 +1,43 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class ChatTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ChatTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheChatOpensFromTheMapWithTheRoomsMessagesFromTheChatServer()
+		{
+			m_Host.ToMap();
+			// The game signed in to the chat server with the chat token of its sign-in and joined the global room.
+			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			ChatMenu chat = ChatMenu.Inst;
+			Assert.Equal("[GLOBAL_CHAT]", chat.LiteChat.ChatTitleLabel.text);
+
+			// A message to the room comes back from the chat server with the hero's name, shows in the log,
+			// and is kept in the room's history in the server's data folder.
+			Chat.SendMessage("Well met, travellers", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
+			m_Host.Until(() => chat.GetComponentsInChildren<UILabel>().Any(l => l.text.EndsWith("Aldric[-][/b]: Well met, travellers")));
+			JArray history = JArray.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "chat", Chat.NewChatInst.GetGlobalRoom().RoomId + ".json")));
+			JToken sent = history.Last(m => (string)m["Body"] == "Well met, travellers");
+			Assert.Equal(GWGameState.Inst.UserData.Id, (string)sent["UserId"]);
+			Assert.Equal("Aldric", (string)sent["Name"]);
+
+			// Back hides the chat over the map.
+			m_Host.Press("back", 1f);
+			Assert.False(ChatMenu.IsChatActive);
+		}
+	}
+}
