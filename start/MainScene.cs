@@ -427,6 +427,10 @@ namespace Start
 			mastery.LeftChoice.LinkRight = mastery.RightChoice;
 			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
 			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			// Its row of the six colours' masteries: each colour's value, its icon and the icon's back.
+			mastery.MasteryValues = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryValue" + i).AddComponent<UILabel>()).ToList();
+			mastery.MasteryIcons = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIcon" + i).AddComponent<UITexture>()).ToList();
+			mastery.MasteryIconsBack = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIconBack" + i).AddComponent<UITexture>()).ToList();
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
@@ -747,6 +751,11 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
+			// challenge with its five difficulty stars).
+			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
+			challengeButton.DifficultyStars = (UISprite[])assets.Entries(typeof(UISprite), "DifficultyStar", challengeButton.DifficultyStarsHolder, 5, 2);
+			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -38,8 +38,11 @@ namespace GameServer
 			if (Data.GetKingdom(kingdomId) == null)
 				throw FunctionError.Recoverable("There is no kingdom " + kingdomId + ".");
 			// An explore battle is made up by the game from the kingdom's troops; every other is one of the kingdom's own.
-			if (!call.GetBool("Explore") && Data.GetBattle(kingdomId, battleId) == null)
+			KingdomBattle battle = Data.GetBattle(kingdomId, battleId);
+			if (!call.GetBool("Explore") && battle == null)
 				throw FunctionError.Recoverable("This server offers the kingdoms' own battles only.");
+			if (!call.GetBool("Explore") && battle.Type == "Challenge" && ChallengeStatus(call.Record.Hero, kingdomId, battle) == (int)ChallengeButtonInfo.ChallengeUnlockLevel.Locked)
+				throw FunctionError.Recoverable("[COMPLETE_QUESTS_TO_UNLOCK]");
 			if (KingdomStatusOf(call.Record.Hero, kingdomId) < (int)global::KingdomStatus.Unlocked)
 				throw FunctionError.Recoverable("The kingdom is locked.");
 
@@ -109,6 +112,8 @@ namespace GameServer
 
 			if (victory && ticket.IsQuest)
 				MarkQuestObjective(call, ticket);
+			if (victory && battle != null && battle.Type == "Challenge" && !call.GetBool("Explore"))
+				RaiseChallenge(call, ticket.KingdomId, battle);
 			AdvanceTasks(call, victory, gold);
 			AddEventPoints(call, victory, ticket.IsQuest);
 			AddLiveEventWin(call, ticket, victory);
@@ -283,7 +288,10 @@ namespace GameServer
 					lastInLine = false;
 			}
 			if (lastInLine)
+			{
 				OwnKingdom(call, quest.KingdomId);
+				OpenChallenges(call, quest.KingdomId);
+			}
 
 			return new JObject(
 				new JProperty("NewHeroData", changes.NewHeroData(call.Now)),

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// A kingdom's challenges, from its popup on the map: the challenge battle won raises the challenge's
+	/// difficulty in the record; and the level the glory of such battles reaches, taken with the mastery
+	/// choice (submit_levelup).
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class ChallengeTests
+	{
+		private const int Home = 3001;
+
+		private readonly JobsHost m_Host;
+
+		public ChallengeTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		private int ChallengeStatus()
+		{
+			return (int)m_Host.Record().Hero["Progress"][Home.ToString()]["Battles"][0];
+		}
+
+		/// <summary>
+		/// From the map to the home kingdom's challenges (its tribute, when due, collected on the way),
+		/// the first challenge's team screen and its battle, won with the game's debug cheat on the
+		/// player's turn; then the results and what follows them are confirmed away. Returns the menus
+		/// shown after the battle (for a mastery choice, the masteries it showed).
+		/// </summary>
+		private Dictionary<Type, string> WinChallenge()
+		{
+			m_Host.ToMap();
+			m_Host.Press("y", 1f);
+			m_Host.Press("down 0.3", 1f);
+			m_Host.Press("left 0.3", 1f);
+			Assert.Equal(Home, ((WorldMap)m_Host.Primary.GetTopMenu()).KingdomManager.SelectedKingdom.Kingdom.Id);
+			m_Host.Press("confirm", 3f);
+			if (m_Host.Primary.GetTopMenu() is TributeMenu)
+			{
+				m_Host.Press("confirm", 1f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Press("confirm", 3f);
+			}
+			Assert.IsType<KingdomPopupMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("down", 1f);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 3f);
+			ChallengesChoiceMenu menu = Assert.IsType<ChallengesChoiceMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal("Hill Giant", menu.Buttons[0].Heading.text);
+			m_Host.Press("confirm", 3f);
+			Assert.IsType<PuzzleIntroMenu>(m_Host.Primary.GetTopMenu());
+
+			int results = m_Host.Record().Results.Count;
+			Dictionary<Type, string> shown = new Dictionary<Type, string>();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() =>
+				{
+					GWMenu top = m_Host.Primary.GetTopMenu();
+					PuzzleUI board = top as PuzzleUI;
+					if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
+						board.CheatWinGame();
+					return m_Host.Record().Results.Count > results && top is RoundResultsMenu;
+				}, 120);
+				Assert.Equal(GWGameState.BattleModes.Challenge, GWGameState.Inst.BattleMode);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			Assert.Equal(1, m_Host.Record().Results.Last().Result);
+			m_Host.Until(() =>
+			{
+				GWMenu top = m_Host.Primary.GetTopMenu();
+				shown[top.GetType()] = top is MasteryChoiceMenu choice ? string.Join(",", choice.MasteryValues.Select(l => l.text)) : string.Empty;
+				if (!(top is ChallengesChoiceMenu) && !m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+					m_Host.Press("confirm", 0f);
+				return top is ChallengesChoiceMenu && !m_Host.Primary.Transitioning;
+			}, 60);
+			m_Host.ToMap();
+			return shown;
+		}
+
+		[Fact]
+		public void AChallengeWonFromAKingdomsPopupRaisesItsDifficulty()
+		{
+			// The home kingdom's quests, done, opened its challenge.
+			int status = ChallengeStatus();
+			Assert.True(status >= (int)ChallengeButtonInfo.ChallengeUnlockLevel.Normal);
+			WinChallenge();
+			Assert.Equal(Math.Min(status + 1, (int)GWProgress.BattleResults.Mastered), ChallengeStatus());
+			Assert.Equal(ChallengeStatus(), GWGameState.Inst.UserData.GetKingdomProgressData(Home).GetBattleStatus(0));
+		}
+
+		[Fact]
+		public void TheGloryOfAWonBattleGainsALevel_TakenWithAMasteryChoice()
+		{
+			JObject hero = m_Host.Record().Hero;
+			int level = (int)hero["Level"];
+			int[] masteries = ((JArray)hero["GemMastery"]).Select(m => (int)m).ToArray();
+			// The debug menu's Add XP (the general tab's fifth entry, y held for hundreds) brings the hero's
+			// glory up to the next level; the battle's glory then passes it.
+			int hundreds = (50 * (level + 1) * level - (int)hero["Glory"] + 99) / 100;
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				for (int i = 0; i < 4; i++)
+					m_Host.Press("down", 0.5f);
+				for (int i = 0; i < hundreds; i++)
+				{
+					m_Host.Press("hold y", 0f);
+					m_Host.Press("right", 0.5f);
+				}
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int)m_Host.Record().Hero["Glory"] == (int)hero["Glory"] + 100 * hundreds);
+				m_Host.Press("back", 2f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			Assert.Equal(level, (int)m_Host.Record().Hero["Level"]);
+
+			Dictionary<Type, string> shown = WinChallenge();
+			hero = m_Host.Record().Hero;
+			Assert.Contains(typeof(LevelUpMenu), shown.Keys);
+			// The mastery choice showed the masteries before it, and the colour chosen gained one.
+			Assert.Equal(string.Join(",", masteries), shown[typeof(MasteryChoiceMenu)]);
+			Assert.Equal(level + 1, (int)hero["Level"]);
+			Assert.Equal((int)hero["LevelNew"], (int)hero["Level"]);
+			Assert.Equal(masteries.Sum() + 1, ((JArray)hero["GemMastery"]).Sum(m => (int)m));
+			Assert.Equal(level + 1, GWGameState.Inst.UserData.Level);
+		}
+	}
+}
