@@ -662,6 +662,30 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The plain choice menu (the guild's) makes its cards from the plain choice card.
+			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
+
+			// Creating a guild: the name field (whose label the menu reads the name from), selected first, leads
+			// down to the create button.
+			CreateGuildMenu createGuild = assets.Asset<CreateGuildMenu>();
+			createGuild.InputField.InputField.label = createGuild.GuildNameLabel;
+			createGuild.InitialSelectedElement = createGuild.InputField;
+			createGuild.InputField.LinkDown = createGuild.CreateButton;
+			createGuild.CreateButton.LinkUp = createGuild.InputField;
+			EventDelegate.Set(createGuild.CreateButton.OnClick, createGuild.OnClickCreate);
+			// The guild's hub: its guild button, selected first, opens the guild menu; the admin button (or the
+			// leave button, by rank) is beside it, and guild wars beside that.
+			GuildPopup guildHub = assets.Asset<GuildPopup>();
+			guildHub.InitialSelectedElement = guildHub.GuildBtn.ButtonComponent;
+			EventDelegate.Set(guildHub.GuildBtn.ButtonComponent.OnClick, guildHub.OpenGuildMenu);
+			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
+			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
+			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
+			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
+			// The guild menu loads the player's guild (get_user_guild) each time it opens.
+			GuildMenu guildMenu = assets.Asset<GuildMenu>();
+			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -674,6 +698,7 @@ namespace Start
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
+				("GuildButton", worldMap.OnGuildChoiceSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

@@ -201,6 +201,12 @@ namespace GameServer
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
+				{ "create_guild", CreateGuild },
+				{ "download_guild_names", DownloadGuildNames },
+				{ "search_guilds", SearchGuilds },
+				{ "join_guild", JoinGuild },
+				{ "get_user_guild", GetUserGuild },
+				{ "get_guild_data", GetGuildData },
 			};
 		}
 

@@ -107,10 +107,13 @@ namespace GameServer
 		private static readonly Regex PlainName = new Regex(@"^[A-Za-z0-9_.-]{1,64}$");
 
 		private readonly string Folder;
+		/// <summary>The server's data folder, which the users' folder is in.</summary>
+		public readonly string DataDir;
 		private readonly object Lock = new object();
 
 		public UserStore(string dataDir)
 		{
+			DataDir = dataDir;
 			Folder = Path.Combine(dataDir, "users");
 			Directory.CreateDirectory(Folder);
 		}

@@ -1,0 +1,200 @@
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class GameFunctions
+	{
+		#region Guilds
+
+		private const int GuildNameMinLength = 6;
+		private const int GuildNameMaxLength = 20;
+		/// <summary>The rank of a guild's leader, who made it; a member who joins starts at the lowest rank.</summary>
+		private const int GuildLeaderRank = 1;
+		private const int GuildLowestRank = global::GuildData.MAX_RANKS;
+		/// <summary>How many members each rank above the lowest holds (the lowest holds the rest).</summary>
+		private static readonly int[] GuildRankMax = { 1, 2, 4, 8 };
+
+		private string GuildFile(string guildId)
+		{
+			return Path.Combine(Users.DataDir, "guilds", guildId + ".json");
+		}
+
+		/// <summary>The guild's own record, as the game's GuildData holds it (without its members), or null.</summary>
+		private JObject FindGuild(string guildId)
+		{
+			if (string.IsNullOrEmpty(guildId) || guildId.Any(c => !Uri.IsHexDigit(c)) || !File.Exists(GuildFile(guildId)))
+				return null;
+			return JObject.Parse(File.ReadAllText(GuildFile(guildId)));
+		}
+
+		private void SaveGuild(JObject guild)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(GuildFile((string)guild["Id"])));
+			File.WriteAllText(GuildFile((string)guild["Id"]), guild.ToString());
+		}
+
+		private IEnumerable<JObject> AllGuilds()
+		{
+			string folder = Path.Combine(Users.DataDir, "guilds");
+			return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json").Select(f => JObject.Parse(File.ReadAllText(f))) : Enumerable.Empty<JObject>();
+		}
+
+		/// <summary>The guild the caller's hero is in; a hero in none is refused.</summary>
+		private JObject CallersGuild(FunctionCall call)
+		{
+			JObject guild = FindGuild((string)call.Record.Hero["GuildId"]);
+			if (guild == null)
+				throw FunctionError.Recoverable("[ERROR_USER_NOT_IN_GUILD]");
+			return guild;
+		}
+
+		/// <summary>
+		/// The guild as the game reads it: its record, with its members (their heroes' fields that a guild's
+		/// user entry has, by the user's id) and the counts of each rank. The caller's record stands for itself,
+		/// as it is before it is saved.
+		/// </summary>
+		private JObject GuildAnswer(JObject guild, UserRecord caller)
+		{
+			string id = (string)guild["Id"];
+			List<UserRecord> members = Users.Heroes(r => r.Username != caller.Username && (string)r.Hero["GuildId"] == id);
+			if ((string)caller.Hero["GuildId"] == id)
+				members.Add(caller);
+			string[] userFields = typeof(UserGuildResponseUsers).GetFields().Select(f => f.Name).ToArray();
+			JObject data = (JObject)guild.DeepClone();
+			data["Users"] = new JArray(members.Select(m =>
+			{
+				JObject user = new JObject(userFields.Where(f => m.Hero[f] != null).Select(f => new JProperty(f, m.Hero[f].DeepClone())));
+				user["Id"] = m.Username;
+				return user;
+			}));
+			int membersMax = global::GuildData.GetMaxMembers((int)guild["Level"]);
+			data["TotalMembers"] = members.Count;
+			data["MembersMax"] = membersMax;
+			for (int rank = 1; rank <= global::GuildData.MAX_RANKS; rank++)
+			{
+				data["Rank" + rank + "Max"] = rank <= GuildRankMax.Length ? GuildRankMax[rank - 1] : membersMax;
+				data["Rank" + rank + "Members"] = members.Count(m => (int?)m.Hero["GuildRank"] == rank);
+			}
+			return data;
+		}
+
+		/// <summary>The hero's fields that tell its guild.</summary>
+		private static void SetHeroGuild(HeroChanges changes, JObject guild, int rank, long now)
+		{
+			changes.Set("GuildId", guild == null ? "none" : (string)guild["Id"]);
+			changes.Set("GuildName", guild == null ? "none" : (string)guild["Name"]);
+			changes.Set("GuildRank", rank);
+			changes.Set("GuildJoinTime", guild == null ? null : (JToken)now);
+		}
+
+		/// <summary>
+		/// Founds a guild under a name no other guild has (compared without case), for the economy's
+		/// gold; its founder leads it.
+		/// </summary>
+		private JToken CreateGuild(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			string name = (call.GetString("Name") ?? string.Empty).Trim();
+			if (FindGuild((string)call.Record.Hero["GuildId"]) != null)
+				throw FunctionError.Recoverable("You're in a guild already.");
+			if (name.Length < GuildNameMinLength || name.Length > GuildNameMaxLength || AllGuilds().Any(g => string.Equals((string)g["Name"], name, StringComparison.OrdinalIgnoreCase)))
+				throw FunctionError.Recoverable("[INVALID_GUILD_NAME]");
+			if (call.Changes.GetInt("Gold") < Data.Economy.CreateGuild_Gold)
+				throw FunctionError.Recoverable("[NOT_ENOUGH_GOLD]");
+
+			JObject guild = new JObject(
+				new JProperty("Id", NewToken()),
+				new JProperty("Name", name),
+				new JProperty("Level", 1),
+				new JProperty("Xp", 0),
+				new JProperty("Active", 1),
+				new JProperty("InviteOnly", 0),
+				new JProperty("PlayerLevelRequirement", 0),
+				new JProperty("Announcement", string.Empty),
+				new JProperty("StatueLevels", new JArray(new int[global::GuildData.STATUE_COUNT])),
+				new JProperty("StatueXp", new JArray(new int[global::GuildData.STATUE_COUNT])));
+			SaveGuild(guild);
+			call.Changes.Add("Gold", -Data.Economy.CreateGuild_Gold);
+			SetHeroGuild(call.Changes, guild, GuildLeaderRank, call.Now);
+			call.Log("  guild " + name + " founded by " + call.Record.Username);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>The names of the guilds whose name holds the text (without case).</summary>
+		private JToken DownloadGuildNames(FunctionCall call)
+		{
+			string text = call.GetString("SearchText") ?? string.Empty;
+			return new JObject(new JProperty("GuildNames", new JArray(AllGuilds()
+				.Where(g => ((string)g["Name"]).Contains(text, StringComparison.OrdinalIgnoreCase))
+				.Select(g => new JObject(new JProperty("Name", g["Name"]))))));
+		}
+
+		/// <summary>
+		/// The guilds a player could join: not full, open to all, whose level requirement the hero meets,
+		/// filtered by name (part of it, without case) and, with the filters, by the guild's least level.
+		/// </summary>
+		private JToken SearchGuilds(FunctionCall call)
+		{
+			Authenticate(call);
+			string name = call.GetString("Name") ?? string.Empty;
+			int minLevel = call.GetBool("UseFilters") ? call.GetInt("MinGuildLevel") : 0;
+			int heroLevel = call.Changes.GetInt("Level");
+			return new JObject(new JProperty("GuildData", new JArray(AllGuilds()
+				.Where(g => ((string)g["Name"]).Contains(name, StringComparison.OrdinalIgnoreCase) && (int)g["Level"] >= minLevel
+					&& (int)g["InviteOnly"] == 0 && (int)g["PlayerLevelRequirement"] <= heroLevel)
+				.Select(g => GuildAnswer(g, call.Record))
+				.Where(g => (int)g["TotalMembers"] < (int)g["MembersMax"]))));
+		}
+
+		/// <summary>A hero in no guild joins one that is open to it and not full, at the lowest rank.</summary>
+		private JToken JoinGuild(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = FindGuild(call.GetString("GuildId"));
+			if (guild == null)
+				throw FunctionError.Recoverable("[GUILD_NOT_FOUND]");
+			if (FindGuild((string)call.Record.Hero["GuildId"]) != null)
+				throw FunctionError.Recoverable("You're in a guild already.");
+			JObject data = GuildAnswer(guild, call.Record);
+			if ((int)data["TotalMembers"] >= (int)data["MembersMax"])
+				throw FunctionError.Recoverable("[GUILD_FULL]");
+			if ((int)guild["InviteOnly"] != 0 || (int)guild["PlayerLevelRequirement"] > call.Changes.GetInt("Level"))
+				throw FunctionError.Recoverable("[GUILD_JOIN_REFUSED]");
+
+			SetHeroGuild(call.Changes, guild, GuildLowestRank, call.Now);
+			call.Log("  " + call.Record.Username + " joins guild " + guild["Name"]);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>The caller's guild.</summary>
+		private JToken GetUserGuild(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
+				new JProperty("GloryData", new JArray()));
+		}
+
+		/// <summary>The caller's guild, with the hero as the server has it.</summary>
+		private JToken GetGuildData(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		#endregion
+	}
+}
