@@ -207,6 +207,8 @@ namespace GameServer
 				{ "join_guild", JoinGuild },
 				{ "get_user_guild", GetUserGuild },
 				{ "get_guild_data", GetGuildData },
+				{ "get_mail", GetMail },
+				{ "accept_mail", AcceptMail },
 			};
 		}
 
@@ -408,6 +410,8 @@ namespace GameServer
 				Password = password ?? string.Empty,
 				Hero = hero,
 			};
+			foreach (JObject mail in Data.MailJson["NewUser"])
+				FileMail(record, mail, call.Now);
 			Users.Save(record);
 			return record;
 		}
