@@ -64,6 +64,12 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject SoulforgeJson;
 
+		/// <summary>
+		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
+		/// </summary>
+		public readonly JArray TraitRecipesJson;
+		public readonly TraitRecipe[] TraitRecipes;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -79,6 +85,8 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
+			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}
