@@ -70,6 +70,11 @@ namespace GameServer
 		public readonly JArray TraitRecipesJson;
 		public readonly TraitRecipe[] TraitRecipes;
 
+		/// <summary>
+		/// The mail the server files: NewUser, a new hero's welcome (MailData's format, with DaysToExpire).
+		/// </summary>
+		public readonly JObject MailJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -87,6 +92,7 @@ namespace GameServer
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
+			MailJson = ReadObject(folder, "Mail.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}
