@@ -666,6 +666,30 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The plain choice menu (the guild's) makes its cards from the plain choice card.
+			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
+
+			// Creating a guild: the name field (whose label the menu reads the name from), selected first, leads
+			// down to the create button.
+			CreateGuildMenu createGuild = assets.Asset<CreateGuildMenu>();
+			createGuild.InputField.InputField.label = createGuild.GuildNameLabel;
+			createGuild.InitialSelectedElement = createGuild.InputField;
+			createGuild.InputField.LinkDown = createGuild.CreateButton;
+			createGuild.CreateButton.LinkUp = createGuild.InputField;
+			EventDelegate.Set(createGuild.CreateButton.OnClick, createGuild.OnClickCreate);
+			// The guild's hub: its guild button, selected first, opens the guild menu; the admin button (or the
+			// leave button, by rank) is beside it, and guild wars beside that.
+			GuildPopup guildHub = assets.Asset<GuildPopup>();
+			guildHub.InitialSelectedElement = guildHub.GuildBtn.ButtonComponent;
+			EventDelegate.Set(guildHub.GuildBtn.ButtonComponent.OnClick, guildHub.OpenGuildMenu);
+			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
+			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
+			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
+			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
+			// The guild menu loads the player's guild (get_user_guild) each time it opens.
+			GuildMenu guildMenu = assets.Asset<GuildMenu>();
+			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -678,6 +702,8 @@ namespace Start
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
+				("GuildButton", worldMap.OnGuildChoiceSelected),
+				("MailButton", worldMap.OnMailSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -756,6 +782,21 @@ namespace Start
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
 			challengeButton.DifficultyStars = (UISprite[])assets.Entries(typeof(UISprite), "DifficultyStar", challengeButton.DifficultyStarsHolder, 5, 2);
 			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
+
+			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
+			// mail's row opens the mail, whose claim button, selected first, accepts it.
+			MailMenu mailMenu = assets.Asset<MailMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				GWTabToggle tab = Child(mailMenu.TabButtonParent.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.gameObject.AddComponent<UIEventTrigger>();
+				assets.FillLinks(tab, 2);
+				mailMenu.TabButtonParent.Toggles.Add(tab);
+			}
+			MailItemElement mailItem = assets.Asset<MailItemElement>();
+			mailMenu.MailItemPrefab = mailItem.gameObject;
+			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
+			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
