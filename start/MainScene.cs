@@ -804,6 +804,8 @@ namespace Start
 			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
 			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
 			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
+			// Its log scrolls in a clipping panel of its own.
+			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

@@ -26,12 +26,8 @@ namespace Tests.Jobs
 			}
 			if (GWMenuSuperSystem.Inst.WorldMap.MapMode != WorldMap.MapBehavior.UI)
 				Host.Press("y", 1f);
-			// The map keeps the button last selected: left to the first of its row, then right to the button.
-			for (int i = 0; i < 8; i++)
-				Host.Press("left", 0.2f);
-			for (int i = 0; i < 4; i++)
-				Host.Press("right", 0.2f);
-			Host.Press("confirm", 4f);
+			Host.MapButton("EventsButton");
+			Host.Press("wait 2", 2f);
 			EventsMenu menu = Assert.IsType<EventsMenu>(Host.Primary.GetTopMenu());
 			EventItemElement item = Assert.IsType<EventItemElement>(menu.CommunityItems[0]);
 			Assert.True(item.CanCollectRewards);
