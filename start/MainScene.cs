@@ -551,6 +551,10 @@ namespace Start
 				settings.TabButtons.Add(tab);
 			}
 
+			// The general tab's retreat button (shown in a battle) asks, then gives the battle up.
+			SettingsMenuGeneralTab general = (SettingsMenuGeneralTab)settings.TabButtons[(int)SettingsMenu.TabType.General].ActivatedPanel;
+			EventDelegate.Set(general.RetreatButton.OnClick, general.RetreatFromBattle);
+			general.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { general.RetreatButton } } };
 			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
 			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
 			// The alert rows are listed in the alert tab's own scrolling list.

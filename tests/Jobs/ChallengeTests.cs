@@ -29,12 +29,10 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>
-		/// From the map to the home kingdom's challenges (its tribute, when due, collected on the way),
-		/// the first challenge's team screen and its battle, won with the game's debug cheat on the
-		/// player's turn; then the results and what follows them are confirmed away. Returns the menus
-		/// shown after the battle (for a mastery choice, the masteries it showed).
+		/// From the map to the home kingdom's challenges (its tribute, when due, collected on the way)
+		/// and the first challenge's team screen.
 		/// </summary>
-		private Dictionary<Type, string> WinChallenge()
+		private void OpenChallenge()
 		{
 			m_Host.ToMap();
 			m_Host.Press("y", 1f);
@@ -56,7 +54,16 @@ namespace Tests.Jobs
 			Assert.Equal("Hill Giant", menu.Buttons[0].Heading.text);
 			m_Host.Press("confirm", 3f);
 			Assert.IsType<PuzzleIntroMenu>(m_Host.Primary.GetTopMenu());
+		}
 
+		/// <summary>
+		/// The first challenge's battle, won with the game's debug cheat on the player's turn; then the
+		/// results and what follows them are confirmed away. Returns the menus shown after the battle
+		/// (for a mastery choice, the masteries it showed).
+		/// </summary>
+		private Dictionary<Type, string> WinChallenge()
+		{
+			OpenChallenge();
 			int results = m_Host.Record().Results.Count;
 			Dictionary<Type, string> shown = new Dictionary<Type, string>();
 			GoWApplication.CHEATS = true;
@@ -102,6 +109,29 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void ARetreatFromTheSettingsGivesTheBattleUpAsLost()
+		{
+			int status = ChallengeStatus();
+			OpenChallenge();
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && !board.IsBusy && !board.CurrentPlayer.IsAI);
+			Assert.NotNull(m_Host.Record().Battle);
+			int results = m_Host.Record().Results.Count;
+			// Start opens the settings on their general tab, whose retreat button is selected first; it asks first.
+			m_Host.Press("start", 2f);
+			Assert.Equal("RetreatButton", Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu()).SelectedElement.name);
+			m_Host.Press("confirm", 2f);
+			Assert.IsType<MessageDialog>(GWMenuSuperSystem.Inst.PopupMenuSystem.GetTopMenu());
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ChallengesChoiceMenu && m_Host.Record().Results.Count > results);
+			Assert.Equal(0, m_Host.Record().Results.Last().Result);
+			Assert.Null(m_Host.Record().Battle);
+			Assert.Equal(status, ChallengeStatus());
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void TheGloryOfAWonBattleGainsALevel_TakenWithAMasteryChoice()
 		{
 			JObject hero = m_Host.Record().Hero;
@@ -142,5 +172,6 @@ namespace Tests.Jobs
 			Assert.Equal(masteries.Sum() + 1, ((JArray)hero["GemMastery"]).Sum(m => (int)m));
 			Assert.Equal(level + 1, GWGameState.Inst.UserData.Level);
 		}
+
 	}
 }
