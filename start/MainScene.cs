@@ -708,6 +708,7 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("BonusesButton", worldMap.OnBonusesSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

@@ -300,7 +300,7 @@ public class PuzzlePlayer : MonoBehaviour
     void InitFromUserData(GWUserData userData)
     {
         UserData = userData;
-        GemMasteries = UserData.GemMastery;
+        GemMasteries = (int[])UserData.GemMastery.Clone();
         int nTroopIndex = -1;
         List<GWTroopDataProgress> troopProgressList;
         bool[] treasureGnomeFlags;

@@ -88,7 +88,7 @@ namespace Tests.Jobs
 			m_Host.Until(() =>
 			{
 				GWMenu top = m_Host.Primary.GetTopMenu();
-				shown[top.GetType()] = top is MasteryChoiceMenu choice ? string.Join(",", choice.MasteryValues.Select(l => l.text)) : string.Empty;
+				shown.TryAdd(top.GetType(), top is MasteryChoiceMenu choice ? string.Join(",", choice.MasteryValues.Select(l => l.text)) : string.Empty);
 				if (!(top is ChallengesChoiceMenu) && !m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
 					m_Host.Press("confirm", 0f);
 				return top is ChallengesChoiceMenu && !m_Host.Primary.Transitioning;
@@ -137,6 +137,9 @@ namespace Tests.Jobs
 			JObject hero = m_Host.Record().Hero;
 			int level = (int)hero["Level"];
 			int[] masteries = ((JArray)hero["GemMastery"]).Select(m => (int)m).ToArray();
+			// The game's masteries: the hero's own and the owned kingdoms' bonuses (which a battle adds
+			// to its side's masteries only).
+			string shownMasteries = string.Join(",", Enumerable.Range(0, 6).Select(i => GWGameState.Inst.UserData.GetGemMastery((GemColor)i)));
 			// The debug menu's Add XP (the general tab's fifth entry, y held for hundreds) brings the hero's
 			// glory up to the next level; the battle's glory then passes it.
 			int hundreds = (50 * (level + 1) * level - (int)hero["Glory"] + 99) / 100;
@@ -166,7 +169,7 @@ namespace Tests.Jobs
 			hero = m_Host.Record().Hero;
 			Assert.Contains(typeof(LevelUpMenu), shown.Keys);
 			// The mastery choice showed the masteries before it, and the colour chosen gained one.
-			Assert.Equal(string.Join(",", masteries), shown[typeof(MasteryChoiceMenu)]);
+			Assert.Equal(shownMasteries, shown[typeof(MasteryChoiceMenu)]);
 			Assert.Equal(level + 1, (int)hero["Level"]);
 			Assert.Equal((int)hero["LevelNew"], (int)hero["Level"]);
 			Assert.Equal(masteries.Sum() + 1, ((JArray)hero["GemMastery"]).Sum(m => (int)m));
