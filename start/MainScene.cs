@@ -239,6 +239,22 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The disenchant tab's buttons, the chosen count's first (left and right set the count), sell the
+			// troop's copies: the count's, those past what its last rarity needs, and every troop's extras.
+			UpgradeMenuTabPanelDisenchant disenchantTab = (UpgradeMenuTabPanelDisenchant)upgrade.TabButtons[2].ActivatedPanel;
+			disenchantTab.InitialSelection = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantSelectedButton.Button.LinkDown = disenchantTab.DisenchantMaxButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkUp = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkDown = disenchantTab.DisenchantAllButton.Button;
+			disenchantTab.DisenchantAllButton.Button.LinkUp = disenchantTab.DisenchantMaxButton.Button;
+			foreach (KeyValuePair<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> sell in new Dictionary<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> {
+				{ disenchantTab.DisenchantSelectedButton, nameof(disenchantTab.DisenchantCount) }, { disenchantTab.DisenchantMaxButton, nameof(disenchantTab.DisenchantCountPastMythic) } })
+			{
+				EventDelegate click = new EventDelegate(disenchantTab, nameof(disenchantTab.TryDisenchantTroops));
+				click.parameters[0] = new EventDelegate.Parameter(disenchantTab, sell.Value);
+				sell.Key.Button.OnClick.Add(click);
+			}
+			EventDelegate.Set(disenchantTab.DisenchantAllButton.Button.OnClick, disenchantTab.DisenchantAllExtraTroops);
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);

@@ -1,0 +1,74 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// The upgrade menu's other tabs, from a troop's card in the collection: copies disenchanted for
+	/// souls; traits and ascensions the record cannot pay for refused.
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class TroopUpgradeTests
+	{
+		private const string Archer = "6001";
+		private readonly JobsHost m_Host;
+
+		public TroopUpgradeTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		/// <summary>The troops button, the first card (A to Z: the Archer), its upgrade menu.</summary>
+		private UpgradeMenu OpenArcherUpgrades()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("TroopsButton");
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
+			m_Host.Press("y", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			return (UpgradeMenu)m_Host.Primary.GetTopMenu();
+		}
+
+		[Fact]
+		public void ACopyIsDisenchantedForSouls()
+		{
+			// Spare copies, from the debug menu's cheat.
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("addtroop_" + Archer, 2, 0);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			UpgradeMenu upgrade = OpenArcherUpgrades();
+			m_Host.Press("rb", 1f);
+			m_Host.Press("rb", 1f);
+			Assert.IsType<UpgradeMenuTabPanelDisenchant>(upgrade.ActivePanel);
+			JObject before = m_Host.Record().Hero;
+			// One copy chosen, its button, and the dialog's second button (disenchant).
+			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (int)m_Host.Record().Hero["Troops"][Archer]["Amount"] != (int)before["Troops"][Archer]["Amount"], 20f);
+
+			JObject after = m_Host.Record().Hero;
+			Assert.Equal((int)before["Troops"][Archer]["Amount"] - 1, (int)after["Troops"][Archer]["Amount"]);
+			Assert.Equal((int)before["Souls"] + GWGameState.Inst.EconomyModel.Disenchant_Souls[0], (int)after["Souls"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void TraitsAndAscensionsTheRecordCannotPayForAreRefused()
+		{
+			m_Host.ToMap();
+			JObject before = m_Host.Record().Hero;
+			GWTroopDataProgress troop = GWGameState.Inst.UserData.GetTroopProgress(6002);
+			// The next trait wants its recipe's traitstones; an ascension wants its card cost in spare copies.
+			troop.UnlockTrait(troop.TraitsOwned);
+			Assert.Contains("traitstones", m_Host.ErrorShown());
+			troop.Ascend(troop.Amount);
+			Assert.Contains("copies", m_Host.ErrorShown());
+
+			JObject after = m_Host.Record().Hero;
+			Assert.Equal(before["Troops"]["6002"].ToString(), after["Troops"]["6002"].ToString());
+			Assert.Equal(before["Runes"].ToString(), after["Runes"].ToString());
+		}
+	}
+}
