@@ -32,6 +32,8 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetInt("DungeonBattleId") > 0)
+				return StartDungeonBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
@@ -91,7 +93,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;
@@ -112,6 +114,7 @@ namespace GameServer
 			AdvanceTasks(call, victory, gold);
 			AddEventPoints(call, victory, ticket.IsQuest);
 			AddLiveEventWin(call, ticket, victory);
+			JArray simpleRewards = AddDungeonWin(call, ticket, victory);
 
 			record.Results.Add(new BattleResult
 			{
@@ -131,7 +134,7 @@ namespace GameServer
 					new JProperty("Gold", gold),
 					new JProperty("Souls", souls))),
 				new JProperty("UnlockData", new JArray()),
-				new JProperty("SimpleRewardArray", new JArray()),
+				new JProperty("SimpleRewardArray", simpleRewards),
 				new JProperty("BasicLiveEventArray", new JArray()));
 		}
 

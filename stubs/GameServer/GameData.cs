@@ -64,6 +64,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject SoulforgeJson;
 
+		/// <summary>
+		/// The dungeon's three battles of the day (DungeonBattle's format) and its gem and paid offers.
+		/// </summary>
+		public readonly JObject DungeonJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -79,6 +84,7 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			DungeonJson = ReadObject(folder, "Dungeon.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

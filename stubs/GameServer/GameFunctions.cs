@@ -201,6 +201,8 @@ namespace GameServer
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
+				{ "dungeon_get_info", DungeonGetInfo },
+				{ "dungeon_accept_offer", DungeonAcceptOffer },
 			};
 		}
 

@@ -70,6 +70,11 @@ namespace GameServer
 		public JObject LiveEvents = new JObject();
 
 		/// <summary>
+		/// The hero's dungeon day: its start, the battles won that day and whether its gem offer was taken.
+		/// </summary>
+		public JObject Dungeon = new JObject();
+
+		/// <summary>
 		/// When the daily bonus was last taken, the days in a row it was taken, and the login
 		/// calendar's days taken.
 		/// </summary>
@@ -92,6 +97,7 @@ namespace GameServer
 		public int BattleId;
 		public bool IsQuest;
 		public int LiveEventId;
+		public int DungeonBattleId;
 	}
 
 	public class BattleResult
