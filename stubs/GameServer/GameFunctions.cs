@@ -213,6 +213,12 @@ namespace GameServer
 				{ "saltybet_get_teams", SaltyBetGetTeams },
 				{ "dungeon_get_info", DungeonGetInfo },
 				{ "dungeon_accept_offer", DungeonAcceptOffer },
+				{ "create_guild", CreateGuild },
+				{ "download_guild_names", DownloadGuildNames },
+				{ "search_guilds", SearchGuilds },
+				{ "join_guild", JoinGuild },
+				{ "get_user_guild", GetUserGuild },
+				{ "get_guild_data", GetGuildData },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
 			};
