@@ -443,6 +443,10 @@ namespace Start
 			mastery.LeftChoice.LinkRight = mastery.RightChoice;
 			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
 			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			// Its row of the six colours' masteries: each colour's value, its icon and the icon's back.
+			mastery.MasteryValues = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryValue" + i).AddComponent<UILabel>()).ToList();
+			mastery.MasteryIcons = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIcon" + i).AddComponent<UITexture>()).ToList();
+			mastery.MasteryIconsBack = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIconBack" + i).AddComponent<UITexture>()).ToList();
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
@@ -678,6 +682,45 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
+			// button (the pad's confirm clicks it).
+			MinigameChoiceMenu minigames = assets.Asset<MinigameChoiceMenu>();
+			MinigameChoiceButton minigameCard = assets.Asset<MinigameChoiceButton>();
+			minigameCard.ButtonCurrency = minigameCard.Button;
+			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
+			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
+
+			// The dungeon's cards are made from the opponent card's prefab, each with a slot for each of its rewards.
+			DungeonOpponentCard dungeonCard = assets.Asset<DungeonOpponentCard>();
+			assets.Asset<DungeonMenu>().OpponentPrefab = dungeonCard.gameObject;
+			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
+
+			// The plain choice menu (the guild's) makes its cards from the plain choice card.
+			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
+
+			// Creating a guild: the name field (whose label the menu reads the name from), selected first, leads
+			// down to the create button.
+			CreateGuildMenu createGuild = assets.Asset<CreateGuildMenu>();
+			createGuild.InputField.InputField.label = createGuild.GuildNameLabel;
+			createGuild.InitialSelectedElement = createGuild.InputField;
+			createGuild.InputField.LinkDown = createGuild.CreateButton;
+			createGuild.CreateButton.LinkUp = createGuild.InputField;
+			EventDelegate.Set(createGuild.CreateButton.OnClick, createGuild.OnClickCreate);
+			// The guild's hub: its guild button, selected first, opens the guild menu; the admin button (or the
+			// leave button, by rank) is beside it, and guild wars beside that.
+			GuildPopup guildHub = assets.Asset<GuildPopup>();
+			guildHub.InitialSelectedElement = guildHub.GuildBtn.ButtonComponent;
+			EventDelegate.Set(guildHub.GuildBtn.ButtonComponent.OnClick, guildHub.OpenGuildMenu);
+			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
+			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
+			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
+			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
+			// The guild menu loads the player's guild (get_user_guild) each time it opens.
+			GuildMenu guildMenu = assets.Asset<GuildMenu>();
+			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -690,6 +733,7 @@ namespace Start
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
+				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
@@ -764,6 +808,11 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
+			// challenge with its five difficulty stars).
+			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
+			challengeButton.DifficultyStars = (UISprite[])assets.Entries(typeof(UISprite), "DifficultyStar", challengeButton.DifficultyStarsHolder, 5, 2);
+			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
 
 			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
 			// mail's row opens the mail, whose claim button, selected first, accepts it.

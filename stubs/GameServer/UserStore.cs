@@ -70,6 +70,11 @@ namespace GameServer
 		public JObject LiveEvents = new JObject();
 
 		/// <summary>
+		/// The hero's dungeon day: its start, the battles won that day and whether its gem offer was taken.
+		/// </summary>
+		public JObject Dungeon = new JObject();
+
+		/// <summary>
 		/// When the daily bonus was last taken, the days in a row it was taken, and the login
 		/// calendar's days taken.
 		/// </summary>
@@ -98,6 +103,7 @@ namespace GameServer
 		public int BattleId;
 		public bool IsQuest;
 		public int LiveEventId;
+		public int DungeonBattleId;
 	}
 
 	public class BattleResult
@@ -113,10 +119,13 @@ namespace GameServer
 		private static readonly Regex PlainName = new Regex(@"^[A-Za-z0-9_.-]{1,64}$");
 
 		private readonly string Folder;
+		/// <summary>The server's data folder, which the users' folder is in.</summary>
+		public readonly string DataDir;
 		private readonly object Lock = new object();
 
 		public UserStore(string dataDir)
 		{
+			DataDir = dataDir;
 			Folder = Path.Combine(dataDir, "users");
 			Directory.CreateDirectory(Folder);
 		}
