@@ -122,6 +122,8 @@ namespace Start
 			Add<TroopCardMgr>(Root("TroopCardMgr"));
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
+			// The pool that guild shields are taken from.
+			Add<GuildShieldMgr>(Root("GuildShieldMgr"));
 			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
 			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
@@ -685,6 +687,25 @@ namespace Start
 			// The guild menu loads the player's guild (get_user_guild) each time it opens.
 			GuildMenu guildMenu = assets.Asset<GuildMenu>();
 			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+			// It has a tab for each of its tabs, in the order of GuildTabs, in one group, each showing its panel.
+			Type[] guildPanels = { typeof(GuildMenuTabStatues), typeof(GuildMenuTabTasks), typeof(GuildMenuTabSeals), typeof(GuildMenuTabRoster), typeof(GuildMenuTabShop), typeof(GuildMenuTabLeague) };
+			GWToggleGroup guildTabGroup = Child(guildMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < guildPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(guildMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = guildTabGroup;
+				GWTabPanel panel = (GWTabPanel)Child(guildMenu.gameObject, ((GuildMenu.GuildTabs)i) + "Panel").AddComponent(guildPanels[i]);
+				if (panel is GuildMenuTab guildTab)
+				{
+					guildTab.TabType = (GuildMenu.GuildTabs)i;
+					guildTab.GuildMenu = guildMenu;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				guildMenu.TabButtons.Add(tab);
+			}
 
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.

@@ -217,6 +217,7 @@ namespace GameServer
 				{ "join_guild", JoinGuild },
 				{ "get_user_guild", GetUserGuild },
 				{ "get_guild_data", GetGuildData },
+				{ "get_guild_scores", GetGuildScores },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
 			};

@@ -18,6 +18,8 @@ namespace GameServer
 		private const int GuildLowestRank = global::GuildData.MAX_RANKS;
 		/// <summary>How many members each rank above the lowest holds (the lowest holds the rest).</summary>
 		private static readonly int[] GuildRankMax = { 1, 2, 4, 8 };
+		/// <summary>How many guilds the league's top list shows.</summary>
+		private const int GuildLeagueTop = 20;
 
 		private string GuildFile(string guildId)
 		{
@@ -193,6 +195,27 @@ namespace GameServer
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// The guilds' league: all guilds by their trophies (the most first), each with its place; the top ones,
+		/// and the caller's own.
+		/// </summary>
+		private JToken GetGuildScores(FunctionCall call)
+		{
+			Authenticate(call);
+			JObject own = CallersGuild(call);
+			List<JObject> ranked = AllGuilds().OrderByDescending(g => (int?)g["Trophies"] ?? 0).ThenBy(g => (string)g["Name"], StringComparer.Ordinal).ToList();
+			JObject Entry(JObject guild)
+			{
+				JObject entry = GuildAnswer(guild, call.Record);
+				entry.Remove("Users");
+				entry["Rank"] = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
+				return entry;
+			}
+			return new JObject(
+				new JProperty("TopGuildData", new JArray(ranked.Take(GuildLeagueTop).Select(Entry))),
+				new JProperty("YourGuildData", new JArray(Entry(own))));
 		}
 
 		#endregion

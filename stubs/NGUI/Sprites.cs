@@ -236,9 +236,14 @@ public class UITexture : UIBasicSprite
         }
     }
 
+    /// <summary>The texture's shader; a texture given none draws with the kit's plain transparent one.</summary>
     public Shader shader
     {
-        get { return mShader; }
+        get
+        {
+            if (mShader == null) mShader = Shader.Find("Unlit/Transparent Colored");
+            return mShader;
+        }
         set
         {
             if (mShader == value) return;

@@ -41,6 +41,15 @@ namespace Tests.Jobs
 			Assert.Equal(1, (int)hero["GuildRank"]);
 			Assert.Equal("Dragons Den", (string)hero["GuildName"]);
 			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", hero["GuildId"] + ".json")));
+
+			// The hub's guild button, selected first, opens the guild menu with the guild from the server
+			// (get_user_guild): the founder is its one member.
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenu && !m_Host.Primary.Transitioning);
+			Assert.Equal("Dragons Den", ((GuildMenu)m_Host.Primary.GetTopMenu()).GuildTitle.text);
+			UserGuildResponseUsers founder = Assert.Single(GWGameState.Inst.GuildData.Users);
+			Assert.Equal(m_Host.Record().Username, founder.Id);
+			Assert.Equal(1, founder.GuildRank);
 			m_Host.ToMap();
 		}
 	}
