@@ -429,6 +429,10 @@ namespace Start
 			mastery.LeftChoice.LinkRight = mastery.RightChoice;
 			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
 			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			// Its row of the six colours' masteries: each colour's value, its icon and the icon's back.
+			mastery.MasteryValues = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryValue" + i).AddComponent<UILabel>()).ToList();
+			mastery.MasteryIcons = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIcon" + i).AddComponent<UITexture>()).ToList();
+			mastery.MasteryIconsBack = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIconBack" + i).AddComponent<UITexture>()).ToList();
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
@@ -664,6 +668,21 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
+			// button (the pad's confirm clicks it).
+			MinigameChoiceMenu minigames = assets.Asset<MinigameChoiceMenu>();
+			MinigameChoiceButton minigameCard = assets.Asset<MinigameChoiceButton>();
+			minigameCard.ButtonCurrency = minigameCard.Button;
+			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
+			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
+
+			// The dungeon's cards are made from the opponent card's prefab, each with a slot for each of its rewards.
+			DungeonOpponentCard dungeonCard = assets.Asset<DungeonOpponentCard>();
+			assets.Asset<DungeonMenu>().OpponentPrefab = dungeonCard.gameObject;
+			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
+
 			// The plain choice menu (the guild's) makes its cards from the plain choice card.
 			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
 
@@ -794,6 +813,11 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
+			// challenge with its five difficulty stars).
+			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
+			challengeButton.DifficultyStars = (UISprite[])assets.Entries(typeof(UISprite), "DifficultyStar", challengeButton.DifficultyStarsHolder, 5, 2);
+			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
 
 			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
 			// mail's row opens the mail, whose claim button, selected first, accepts it.

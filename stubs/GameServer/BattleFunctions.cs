@@ -32,14 +32,19 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetInt("DungeonBattleId") > 0)
+				return StartDungeonBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
 			if (Data.GetKingdom(kingdomId) == null)
 				throw FunctionError.Recoverable("There is no kingdom " + kingdomId + ".");
 			// An explore battle is made up by the game from the kingdom's troops; every other is one of the kingdom's own.
-			if (!call.GetBool("Explore") && Data.GetBattle(kingdomId, battleId) == null)
+			KingdomBattle battle = Data.GetBattle(kingdomId, battleId);
+			if (!call.GetBool("Explore") && battle == null)
 				throw FunctionError.Recoverable("This server offers the kingdoms' own battles only.");
+			if (!call.GetBool("Explore") && battle.Type == "Challenge" && ChallengeStatus(call.Record.Hero, kingdomId, battle) == (int)ChallengeButtonInfo.ChallengeUnlockLevel.Locked)
+				throw FunctionError.Recoverable("[COMPLETE_QUESTS_TO_UNLOCK]");
 			if (KingdomStatusOf(call.Record.Hero, kingdomId) < (int)global::KingdomStatus.Unlocked)
 				throw FunctionError.Recoverable("The kingdom is locked.");
 
@@ -91,7 +96,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;
@@ -109,9 +114,12 @@ namespace GameServer
 
 			if (victory && ticket.IsQuest)
 				MarkQuestObjective(call, ticket);
+			if (victory && battle != null && battle.Type == "Challenge" && !call.GetBool("Explore"))
+				RaiseChallenge(call, ticket.KingdomId, battle);
 			AdvanceTasks(call, victory, gold);
 			AddEventPoints(call, victory, ticket.IsQuest);
 			AddLiveEventWin(call, ticket, victory);
+			JArray simpleRewards = AddDungeonWin(call, ticket, victory);
 
 			record.Results.Add(new BattleResult
 			{
@@ -131,7 +139,7 @@ namespace GameServer
 					new JProperty("Gold", gold),
 					new JProperty("Souls", souls))),
 				new JProperty("UnlockData", new JArray()),
-				new JProperty("SimpleRewardArray", new JArray()),
+				new JProperty("SimpleRewardArray", simpleRewards),
 				new JProperty("BasicLiveEventArray", new JArray()));
 		}
 
@@ -283,7 +291,10 @@ namespace GameServer
 					lastInLine = false;
 			}
 			if (lastInLine)
+			{
 				OwnKingdom(call, quest.KingdomId);
+				OpenChallenges(call, quest.KingdomId);
+			}
 
 			return new JObject(
 				new JProperty("NewHeroData", changes.NewHeroData(call.Now)),

@@ -65,6 +65,11 @@ namespace GameServer
 		public readonly JObject SoulforgeJson;
 
 		/// <summary>
+		/// The dungeon's three battles of the day (DungeonBattle's format) and its gem and paid offers.
+		/// </summary>
+		public readonly JObject DungeonJson;
+
+		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -90,6 +95,7 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			DungeonJson = ReadObject(folder, "Dungeon.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");

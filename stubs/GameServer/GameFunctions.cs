@@ -211,6 +211,8 @@ namespace GameServer
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
+				{ "dungeon_get_info", DungeonGetInfo },
+				{ "dungeon_accept_offer", DungeonAcceptOffer },
 				{ "create_guild", CreateGuild },
 				{ "download_guild_names", DownloadGuildNames },
 				{ "search_guilds", SearchGuilds },
