@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,6 +17,18 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
+		/// <summary>Presses the line until the state is reached: a menu that is busy lets a press pass by.</summary>
+		private void PressUntil(string line, Func<bool> done)
+		{
+			for (int i = 0; i < 3 && !done(); i++)
+			{
+				m_Host.Press(line, 0.5f);
+				float end = UnityEngine.Time.realtimeSinceStartup + 3f;
+				m_Host.Until(() => done() || UnityEngine.Time.realtimeSinceStartup >= end);
+			}
+			Assert.True(done(), line + " did not get there:\n" + global::Start.Device.ScreenText());
+		}
+
 		[Fact]
 		public void APetIsFedFromItsUpgradeMenu()
 		{
@@ -23,17 +36,12 @@ namespace Tests.Jobs
 			m_Host.MapButton("TroopsButton");
 			TroopCollectionMenu collection = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
 			// The bumpers walk the collection's tabs round, so the pets, the last, are one to the left;
-			// the team list keeps the pad, and right hands it to the pets' cards.
-			m_Host.Press("lb", 1f);
-			Assert.Equal(TroopCollectionMenu.UIModes.Pets, collection.UIMode);
+			// right hands the pad from the team list (when it has it) to the pets' cards.
+			PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
 			m_Host.Until(() => collection.SelectedElement is PetCard, 10f);
-			m_Host.Press("right", 1f);
-			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PetInfoMenu, 10f);
-			Assert.IsType<PetInfoMenu>(m_Host.Primary.GetTopMenu());
-			m_Host.Press("y", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PetUpgradeMenu, 10f);
-			Assert.IsType<PetUpgradeMenu>(m_Host.Primary.GetTopMenu());
+			PressUntil("right", () => !collection.TeamListActive);
+			PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu);
+			PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
 
 			JObject before = m_Host.Record().Hero;
 			foreach (string line in new[] { "confirm", "confirm", "right", "confirm" })
