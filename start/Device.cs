@@ -186,7 +186,7 @@ namespace Start
 		}
 
 		// The board's gems, top row first: Blue, Green, Red, Yellow, Purple, brOwn, Skull, Doomskull, X a block,
-		// * any other; the gem the cursor is on is in brackets.
+		// the treasure hunt's loot from a (bronze) to h (safe), * any other; the gem the cursor is on is in brackets.
 		private static void Board(PuzzleUI board, StringBuilder sb)
 		{
 			for (int y = PuzzleUI.GridWidth - 1; y >= 0; y--)
@@ -195,7 +195,7 @@ namespace Start
 				for (int x = 0; x < PuzzleUI.GridWidth; x++)
 				{
 					PuzzleGem gem = board.GetGemYX(y, x);
-					char letter = gem == null ? '.' : (int)gem.GemColor >= 0 && (int)gem.GemColor < 9 ? "BGRYPOSDX"[(int)gem.GemColor] : '*';
+					char letter = gem == null ? '.' : (int)gem.GemColor >= 0 && (int)gem.GemColor < 18 ? "BGRYPOSDX*abcdefgh"[(int)gem.GemColor] : '*';
 					bool selected = gem != null && gem == board.GetSelectedGem();
 					sb.Append(selected ? '[' : ' ').Append(letter).Append(selected ? ']' : ' ');
 				}

@@ -662,6 +662,14 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
+			// button (the pad's confirm clicks it).
+			MinigameChoiceMenu minigames = assets.Asset<MinigameChoiceMenu>();
+			MinigameChoiceButton minigameCard = assets.Asset<MinigameChoiceButton>();
+			minigameCard.ButtonCurrency = minigameCard.Button;
+			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
+			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>

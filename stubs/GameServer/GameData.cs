@@ -64,6 +64,12 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject SoulforgeJson;
 
+		/// <summary>
+		/// The treasure hunt: the weights its board's loot gems are drawn with (GemWeightDataSet's
+		/// format), the hero fields its loot types name, and the loot of each tier of gem.
+		/// </summary>
+		public readonly JObject LootJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -79,6 +85,7 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			LootJson = ReadObject(folder, "Loot.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -198,6 +198,8 @@ namespace GameServer
 				{ "trade_pet_for_food", TradePetForFood },
 				{ "user_equip_pet", UserEquipPet },
 				{ "open_key", OpenKey },
+				{ "start_loot", StartLoot },
+				{ "submit_loot", SubmitLoot },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
