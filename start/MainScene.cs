@@ -427,6 +427,10 @@ namespace Start
 			mastery.LeftChoice.LinkRight = mastery.RightChoice;
 			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
 			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			// Its row of the six colours' masteries: each colour's value, its icon and the icon's back.
+			mastery.MasteryValues = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryValue" + i).AddComponent<UILabel>()).ToList();
+			mastery.MasteryIcons = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIcon" + i).AddComponent<UITexture>()).ToList();
+			mastery.MasteryIconsBack = Enumerable.Range(0, 6).Select(i => Child(mastery.gameObject, "MasteryIconBack" + i).AddComponent<UITexture>()).ToList();
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
@@ -670,6 +674,30 @@ namespace Start
 			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
 			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
 
+			// The plain choice menu (the guild's) makes its cards from the plain choice card.
+			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
+
+			// Creating a guild: the name field (whose label the menu reads the name from), selected first, leads
+			// down to the create button.
+			CreateGuildMenu createGuild = assets.Asset<CreateGuildMenu>();
+			createGuild.InputField.InputField.label = createGuild.GuildNameLabel;
+			createGuild.InitialSelectedElement = createGuild.InputField;
+			createGuild.InputField.LinkDown = createGuild.CreateButton;
+			createGuild.CreateButton.LinkUp = createGuild.InputField;
+			EventDelegate.Set(createGuild.CreateButton.OnClick, createGuild.OnClickCreate);
+			// The guild's hub: its guild button, selected first, opens the guild menu; the admin button (or the
+			// leave button, by rank) is beside it, and guild wars beside that.
+			GuildPopup guildHub = assets.Asset<GuildPopup>();
+			guildHub.InitialSelectedElement = guildHub.GuildBtn.ButtonComponent;
+			EventDelegate.Set(guildHub.GuildBtn.ButtonComponent.OnClick, guildHub.OpenGuildMenu);
+			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
+			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
+			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
+			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
+			// The guild menu loads the player's guild (get_user_guild) each time it opens.
+			GuildMenu guildMenu = assets.Asset<GuildMenu>();
+			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -682,6 +710,8 @@ namespace Start
 				("MinigameButton", worldMap.OnMinigameSelected),
 				("TroopsButton", worldMap.OnTroopsSelected),
 				("HeroButton", worldMap.OnHeroSelected),
+				("GuildButton", worldMap.OnGuildChoiceSelected),
+				("MailButton", worldMap.OnMailSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -755,6 +785,26 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
+			// challenge with its five difficulty stars).
+			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
+			challengeButton.DifficultyStars = (UISprite[])assets.Entries(typeof(UISprite), "DifficultyStar", challengeButton.DifficultyStarsHolder, 5, 2);
+			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
+
+			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
+			// mail's row opens the mail, whose claim button, selected first, accepts it.
+			MailMenu mailMenu = assets.Asset<MailMenu>();
+			for (int i = 0; i < 2; i++)
+			{
+				GWTabToggle tab = Child(mailMenu.TabButtonParent.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.gameObject.AddComponent<UIEventTrigger>();
+				assets.FillLinks(tab, 2);
+				mailMenu.TabButtonParent.Toggles.Add(tab);
+			}
+			MailItemElement mailItem = assets.Asset<MailItemElement>();
+			mailMenu.MailItemPrefab = mailItem.gameObject;
+			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
+			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())

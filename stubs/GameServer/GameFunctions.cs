@@ -197,12 +197,30 @@ namespace GameServer
 				{ "name_pet", NamePet },
 				{ "trade_pet_for_food", TradePetForFood },
 				{ "user_equip_pet", UserEquipPet },
+				{ "upgrade_trait", UpgradeTrait },
+				{ "use_power_orb", UsePowerOrb },
+				{ "set_champion_traits", SetChampionTraits },
+				{ "sell_troop", SellTroop },
+				{ "sell_extra_troop", SellExtraTroop },
+				{ "sell_extra_all_troop", SellExtraAllTroop },
+				{ "sell_troops_of_amount", SellTroopsOfAmount },
+				{ "refund_troop", RefundTroop },
+				{ "fuse_troop", FuseTroop },
+				{ "fuse_all_troops", FuseAllTroops },
 				{ "open_key", OpenKey },
 				{ "start_loot", StartLoot },
 				{ "submit_loot", SubmitLoot },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
+				{ "create_guild", CreateGuild },
+				{ "download_guild_names", DownloadGuildNames },
+				{ "search_guilds", SearchGuilds },
+				{ "join_guild", JoinGuild },
+				{ "get_user_guild", GetUserGuild },
+				{ "get_guild_data", GetGuildData },
+				{ "get_mail", GetMail },
+				{ "accept_mail", AcceptMail },
 			};
 		}
 
@@ -404,6 +422,8 @@ namespace GameServer
 				Password = password ?? string.Empty,
 				Hero = hero,
 			};
+			foreach (JObject mail in Data.MailJson["NewUser"])
+				FileMail(record, mail, call.Now);
 			Users.Save(record);
 			return record;
 		}
@@ -452,7 +472,7 @@ namespace GameServer
 				new JProperty("pGuildRanks", new JArray()),
 				new JProperty("pCommunityNews", new JArray()),
 				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),
-				new JProperty("pTraitsTable", new JArray()),
+				new JProperty("pTraitsTable", Data.TraitRecipesJson.DeepClone()),
 				new JProperty("pBonuses", new JArray()),
 				new JProperty("pEvents", RunningEvents(call.Now)),
 				new JProperty("pTasksData", Data.TasksJson.DeepClone()));
