@@ -674,6 +674,13 @@ namespace Start
 			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
 			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
 
+			// The dungeon's cards are made from the opponent card's prefab, each with a slot for each of its rewards.
+			DungeonOpponentCard dungeonCard = assets.Asset<DungeonOpponentCard>();
+			assets.Asset<DungeonMenu>().OpponentPrefab = dungeonCard.gameObject;
+			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
+
 			// The plain choice menu (the guild's) makes its cards from the plain choice card.
 			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
 

@@ -71,6 +71,11 @@ namespace GameServer
 		public readonly JObject LootJson;
 
 		/// <summary>
+		/// The dungeon's three battles of the day (DungeonBattle's format) and its gem and paid offers.
+		/// </summary>
+		public readonly JObject DungeonJson;
+
+		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -97,6 +102,7 @@ namespace GameServer
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			LootJson = ReadObject(folder, "Loot.json");
+			DungeonJson = ReadObject(folder, "Dungeon.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");
