@@ -208,6 +208,8 @@ namespace GameServer
 				{ "fuse_troop", FuseTroop },
 				{ "fuse_all_troops", FuseAllTroops },
 				{ "open_key", OpenKey },
+				{ "start_loot", StartLoot },
+				{ "submit_loot", SubmitLoot },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
