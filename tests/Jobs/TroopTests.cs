@@ -79,8 +79,13 @@ namespace Tests.Jobs
 			OpenCollection();
 			int?[] team = (int?[])GWGameState.Inst.UserData.Teams[0].Troops.Clone();
 			// The first team, its second troop, swapped with the first.
+			TroopCollectionMenu collection = (TroopCollectionMenu)m_Host.Primary.GetTopMenu();
 			foreach (string line in new[] { "confirm", "down", "x", "confirm" })
+			{
 				m_Host.Press(line, 1f);
+				// The team list takes no input while its troops come in, their art from the asset server.
+				m_Host.Until(() => !collection.TeamList.ChangingUIMode);
+			}
 			m_Host.Press("back", 2f);
 
 			int?[] kept = ((JArray)m_Host.Record().Hero["Teams"][0]["Troops"]).ToObject<int?[]>();
