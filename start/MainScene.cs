@@ -725,6 +725,23 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The roster lists its members top down; a member's entry opens the member's options: promote,
+			// selected first, then demote and kick to its right.
+			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
+			roster.RosterListParent.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+			EventDelegate.Set(roster.GuildRosterEntryPrefab.OnClick, roster.GuildRosterEntryPrefab.PushOptionsMenu);
+			// An entry's roster is the one that lists it, set when it is listed: the prefab links none.
+			UnityEngine.Object.DestroyImmediate(roster.GuildRosterEntryPrefab.ParentRoster.gameObject);
+			roster.GuildRosterEntryPrefab.ParentRoster = null;
+			ProfileHonorGuildMenu memberOptions = roster.GuildRosterEntryPrefab.ProfileRosterOptions;
+			memberOptions.InitialSelectedElement = memberOptions.Promote;
+			memberOptions.Promote.LinkRight = memberOptions.Demote;
+			memberOptions.Demote.LinkLeft = memberOptions.Promote;
+			memberOptions.Demote.LinkRight = memberOptions.Kick;
+			memberOptions.Kick.LinkLeft = memberOptions.Demote;
+			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
+			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
+			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
 
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.

@@ -220,6 +220,9 @@ namespace GameServer
 				{ "get_user_guild", GetUserGuild },
 				{ "get_guild_data", GetGuildData },
 				{ "get_guild_scores", GetGuildScores },
+				{ "guild_promote_user", GuildPromoteUser },
+				{ "guild_demote_user", GuildDemoteUser },
+				{ "guild_kick_user", GuildKickUser },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
 			};

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -194,6 +194,68 @@ namespace GameServer
 			Authenticate(call);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// The member of the caller's guild with the name code the game sends (as Name), other than the caller,
+		/// whom the caller outranks and the caller's rank lets it act on; else the call is refused.
+		/// </summary>
+		private UserRecord GuildMemberActedOn(FunctionCall call, JObject guild, int rankRequired, string noAuthority)
+		{
+			string nameCode = call.GetString("Name");
+			UserRecord member = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["NameCode"] == nameCode && (string)r.Hero["GuildId"] == (string)guild["Id"]).FirstOrDefault();
+			if (member == null)
+				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
+			int rank = call.Changes.GetInt("GuildRank");
+			if (rank > rankRequired || rank >= (int)member.Hero["GuildRank"])
+				throw FunctionError.Recoverable(noAuthority);
+			return member;
+		}
+
+		/// <summary>A member moved one rank up (promote) or down (demote), into a rank that has room.</summary>
+		private JToken ChangeGuildRank(FunctionCall call, int step)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			UserRecord member = step < 0
+				? GuildMemberActedOn(call, guild, Data.Economy.GuildRankRequiredToPromote, "[GUILD_PROMOTE_NO_AUTHORITY]")
+				: GuildMemberActedOn(call, guild, Data.Economy.GuildRankRequiredToDemote, "[GUILD_DEMOTE_NO_AUTHORITY]");
+			int next = (int)member.Hero["GuildRank"] + step;
+			JObject data = GuildAnswer(guild, call.Record);
+			if (call.GetInt("NextRank") != next || next < 1 || next > global::GuildData.MAX_RANKS || (int)data["Rank" + next + "Members"] >= (int)data["Rank" + next + "Max"])
+				throw FunctionError.Recoverable(step < 0 ? "[GUILD_PROMOTE_ERROR_FULL]" : "[GUILD_DEMOTE_ERROR_FULL]");
+			member.Hero["GuildRank"] = next;
+			Users.Save(member);
+			call.Log("  " + member.Username + " to guild rank " + next + " by " + call.Record.Username);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		private JToken GuildPromoteUser(FunctionCall call)
+		{
+			return ChangeGuildRank(call, -1);
+		}
+
+		private JToken GuildDemoteUser(FunctionCall call)
+		{
+			return ChangeGuildRank(call, 1);
+		}
+
+		/// <summary>A member put out of the guild by one who outranks it.</summary>
+		private JToken GuildKickUser(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			UserRecord member = GuildMemberActedOn(call, guild, Data.Economy.GuildRankRequiredToKick, "[GUILD_KICK_NO_AUTHORITY]");
+			SetHeroGuild(new HeroChanges(member.Hero), null, 0, call.Now);
+			Users.Save(member);
+			call.Log("  " + member.Username + " put out of guild " + guild["Name"] + " by " + call.Record.Username);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
 

@@ -1,4 +1,8 @@
 using System.IO;
+using System.Linq;
+using System.Net.Http;
+using GameServer;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -14,8 +18,22 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
+		/// <summary>A call to the server as another player's game posts it, with that player's credentials.</summary>
+		private JObject CallAs(UserRecord player, JObject request)
+		{
+			request["username"] = player.Username;
+			request["password"] = player.Password;
+			using (HttpClient client = new HttpClient())
+				return JObject.Parse(client.PostAsync(m_Host.Server.Url + "call_function", new StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		private UserRecord Player(string username)
+		{
+			return JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", username + ".json")));
+		}
+
 		[Fact]
-		public void AGuildIsCreatedFromTheMapsGuildButtonForItsGold()
+		public void AGuildIsCreatedForItsGoldJoinedByAnotherPlayerWhoIsPromotedByRank()
 		{
 			m_Host.ToMap();
 			int gold = (int)m_Host.Record().Hero["Gold"];
@@ -36,21 +54,49 @@ namespace Tests.Jobs
 			Assert.Equal("Dragons Den", ((GuildPopup)m_Host.Primary.GetTopMenu()).Title.text);
 
 			// The founder leads the guild, which has its record on the server; the gold is paid.
-			JObject hero = m_Host.Record().Hero;
-			Assert.Equal(gold - 500, (int)hero["Gold"]);
-			Assert.Equal(1, (int)hero["GuildRank"]);
-			Assert.Equal("Dragons Den", (string)hero["GuildName"]);
-			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", hero["GuildId"] + ".json")));
+			UserRecord leader = m_Host.Record();
+			Assert.Equal(gold - 500, (int)leader.Hero["Gold"]);
+			Assert.Equal(1, (int)leader.Hero["GuildRank"]);
+			Assert.Equal("Dragons Den", (string)leader.Hero["GuildName"]);
+			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", leader.Hero["GuildId"] + ".json")));
+
+			// Another real player joins it (join_guild, as that player's game sends it), at the lowest rank.
+			UserRecord member = HeroTests.SecondPlayer(m_Host, "Godfrey", "guildmember");
+			Assert.Null(CallAs(member, new JObject { ["functionName"] = "join_guild", ["GuildId"] = leader.Hero["GuildId"], ["HeroData"] = new JObject() })["error"]);
+			Assert.Equal(5, (int)Player(member.Username).Hero["GuildRank"]);
 
 			// The hub's guild button, selected first, opens the guild menu with the guild from the server
-			// (get_user_guild): the founder is its one member.
+			// (get_user_guild); on its roster tab the new member is listed below the leader.
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenu && !m_Host.Primary.Transitioning);
-			Assert.Equal("Dragons Den", ((GuildMenu)m_Host.Primary.GetTopMenu()).GuildTitle.text);
-			UserGuildResponseUsers founder = Assert.Single(GWGameState.Inst.GuildData.Users);
-			Assert.Equal(m_Host.Record().Username, founder.Id);
-			Assert.Equal(1, founder.GuildRank);
+			GuildMenu guild = (GuildMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal("Dragons Den", guild.GuildTitle.text);
+			Assert.Equal(new[] { leader.Username, member.Username }, GWGameState.Inst.GuildData.Users.Select(u => u.Id).OrderBy(id => id == member.Username));
+			foreach (string line in new[] { "rb", "rb", "rb" })
+				m_Host.Press(line, 1f);
+			Assert.Equal(GuildMenu.GuildTabs.Roster, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
+
+			// The member's entry opens the member's options; the leader promotes the member (guild_promote_user),
+			// confirmed in its dialog.
+			m_Host.Press("down", 1f);
+			Assert.Equal(member.Username, Assert.IsType<GuildRosterEntry>(guild.SelectedElement).GuildUserData.Id);
+			m_Host.Press("confirm", 2f);
+			Assert.IsType<ProfileHonorGuildMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("confirm", 2f);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (int)Player(member.Username).Hero["GuildRank"] == 4);
+			Assert.Equal(4, GWGameState.Inst.GuildData.FindUserByUserId(member.Username).GuildRank);
+			// The dialog that tells it is closed.
+			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.ToMap();
+
+			// A member below the rank that kicks may not put the leader out: refused, and nothing changes.
+			Assert.Equal("<recoverable_error>[GUILD_KICK_NO_AUTHORITY]", (string)CallAs(member, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = leader.Hero["NameCode"], ["HeroData"] = new JObject() })["error"]);
+			Assert.Equal(leader.Hero["GuildId"], m_Host.Record().Hero["GuildId"]);
 		}
 	}
 }

@@ -103,11 +103,11 @@ namespace Tests.Jobs
 		/// A second real player: the start program with a player folder of its own, against the same server,
 		/// past the engagement menu to a hero named by the pad. Returns the player's record once the name is kept.
 		/// </summary>
-		private GameServer.UserRecord SecondPlayer(string name)
+		internal static GameServer.UserRecord SecondPlayer(JobsHost host, string name, string folder = "second")
 		{
-			string users = Path.Combine(m_Host.Dir, "server", "users");
+			string users = Path.Combine(host.Dir, "server", "users");
 			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			foreach (string arg in new[] { typeof(global::Start.Program).Assembly.Location, "--server", m_Host.Server.Url, "--data", Path.Combine(m_Host.Dir, "second"), "--seconds", "1" })
+			foreach (string arg in new[] { typeof(global::Start.Program).Assembly.Location, "--server", host.Server.Url, "--data", Path.Combine(host.Dir, folder), "--seconds", "1" })
 				info.ArgumentList.Add(arg);
 			using (Process second = Process.Start(info))
 			{
@@ -125,7 +125,7 @@ namespace Tests.Jobs
 				second.BeginOutputReadLine();
 				GameServer.UserRecord record = null;
 				// The other start runs in real time: a few minutes of this game's time.
-				m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && (record = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name)) != null, 3000);
+				host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && (record = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name)) != null, 3000);
 				second.StandardInput.WriteLine("quit");
 				second.WaitForExit(30000);
 				return record;
@@ -136,7 +136,7 @@ namespace Tests.Jobs
 		public void AnotherPlayersProfileIsHonouredAndTheirRecordCountsIt()
 		{
 			m_Host.ToMap();
-			GameServer.UserRecord other = SecondPlayer("Berengar");
+			GameServer.UserRecord other = SecondPlayer(m_Host, "Berengar");
 			int honours = (int)m_Host.Record().Hero["HonorToAward"];
 
 			// The other player's honour profile (as chat, the guild roster and PvP open it): its first honour button,
