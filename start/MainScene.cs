@@ -122,6 +122,8 @@ namespace Start
 			Add<TroopCardMgr>(Root("TroopCardMgr"));
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
+			// The pool that guild shields are taken from.
+			Add<GuildShieldMgr>(Root("GuildShieldMgr"));
 			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
 			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
@@ -239,6 +241,22 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The disenchant tab's buttons, the chosen count's first (left and right set the count), sell the
+			// troop's copies: the count's, those past what its last rarity needs, and every troop's extras.
+			UpgradeMenuTabPanelDisenchant disenchantTab = (UpgradeMenuTabPanelDisenchant)upgrade.TabButtons[2].ActivatedPanel;
+			disenchantTab.InitialSelection = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantSelectedButton.Button.LinkDown = disenchantTab.DisenchantMaxButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkUp = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkDown = disenchantTab.DisenchantAllButton.Button;
+			disenchantTab.DisenchantAllButton.Button.LinkUp = disenchantTab.DisenchantMaxButton.Button;
+			foreach (KeyValuePair<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> sell in new Dictionary<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> {
+				{ disenchantTab.DisenchantSelectedButton, nameof(disenchantTab.DisenchantCount) }, { disenchantTab.DisenchantMaxButton, nameof(disenchantTab.DisenchantCountPastMythic) } })
+			{
+				EventDelegate click = new EventDelegate(disenchantTab, nameof(disenchantTab.TryDisenchantTroops));
+				click.parameters[0] = new EventDelegate.Parameter(disenchantTab, sell.Value);
+				sell.Key.Button.OnClick.Add(click);
+			}
+			EventDelegate.Set(disenchantTab.DisenchantAllButton.Button.OnClick, disenchantTab.DisenchantAllExtraTroops);
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
@@ -670,6 +688,21 @@ namespace Start
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
 
+			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
+			// button (the pad's confirm clicks it).
+			MinigameChoiceMenu minigames = assets.Asset<MinigameChoiceMenu>();
+			MinigameChoiceButton minigameCard = assets.Asset<MinigameChoiceButton>();
+			minigameCard.ButtonCurrency = minigameCard.Button;
+			minigames.SubButton.ButtonCurrency = minigames.SubButton.Button;
+			minigames.ButtonTypePrefabs = new BaseChoiceButton[] { minigameCard, assets.Asset<ChallengesChoiceButton>() };
+
+			// The dungeon's cards are made from the opponent card's prefab, each with a slot for each of its rewards.
+			DungeonOpponentCard dungeonCard = assets.Asset<DungeonOpponentCard>();
+			assets.Asset<DungeonMenu>().OpponentPrefab = dungeonCard.gameObject;
+			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
+			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
+
 			// The plain choice menu (the guild's) makes its cards from the plain choice card.
 			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();
 
@@ -693,6 +726,42 @@ namespace Start
 			// The guild menu loads the player's guild (get_user_guild) each time it opens.
 			GuildMenu guildMenu = assets.Asset<GuildMenu>();
 			guildMenu.RequiredEveryLoaders = new List<string> { nameof(GWUserGuildLoader) };
+			// It has a tab for each of its tabs, in the order of GuildTabs, in one group, each showing its panel.
+			Type[] guildPanels = { typeof(GuildMenuTabStatues), typeof(GuildMenuTabTasks), typeof(GuildMenuTabSeals), typeof(GuildMenuTabRoster), typeof(GuildMenuTabShop), typeof(GuildMenuTabLeague) };
+			GWToggleGroup guildTabGroup = Child(guildMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < guildPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(guildMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = guildTabGroup;
+				GWTabPanel panel = (GWTabPanel)Child(guildMenu.gameObject, ((GuildMenu.GuildTabs)i) + "Panel").AddComponent(guildPanels[i]);
+				if (panel is GuildMenuTab guildTab)
+				{
+					guildTab.TabType = (GuildMenu.GuildTabs)i;
+					guildTab.GuildMenu = guildMenu;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				guildMenu.TabButtons.Add(tab);
+			}
+			// The roster lists its members top down; a member's entry opens the member's options: promote,
+			// selected first, then demote and kick to its right.
+			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
+			roster.RosterListParent.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+			EventDelegate.Set(roster.GuildRosterEntryPrefab.OnClick, roster.GuildRosterEntryPrefab.PushOptionsMenu);
+			// An entry's roster is the one that lists it, set when it is listed: the prefab links none.
+			UnityEngine.Object.DestroyImmediate(roster.GuildRosterEntryPrefab.ParentRoster.gameObject);
+			roster.GuildRosterEntryPrefab.ParentRoster = null;
+			ProfileHonorGuildMenu memberOptions = roster.GuildRosterEntryPrefab.ProfileRosterOptions;
+			memberOptions.InitialSelectedElement = memberOptions.Promote;
+			memberOptions.Promote.LinkRight = memberOptions.Demote;
+			memberOptions.Demote.LinkLeft = memberOptions.Promote;
+			memberOptions.Demote.LinkRight = memberOptions.Kick;
+			memberOptions.Kick.LinkLeft = memberOptions.Demote;
+			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
+			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
+			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
 
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
