@@ -18,14 +18,12 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The troops button, in the map's row: the pad walks right to it from the first.</summary>
+		/// <summary>The troops button, in the map's row: the pad walks to it.</summary>
 		private void OpenCollection()
 		{
 			m_Host.ToMap();
-			WorldMap map = (WorldMap)m_Host.Primary.GetTopMenu();
-			while (map.SelectedElement.name != "TroopsButton")
-				m_Host.Press("right", 0.2f);
-			m_Host.Press("confirm", 3f);
+			m_Host.MapButton("TroopsButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
 			Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
 		}
 
