@@ -741,6 +741,18 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The seals tab: a row of the seal chest's tiers, and its button to use an orb of clans, selected first,
+			// with the claim button to its right.
+			GuildMenuTabSeals sealsTab = guildMenu.GetComponentInChildren<GuildMenuTabSeals>(true);
+			sealsTab.SealChestIcons = (UISprite[])assets.Entries(typeof(UISprite), "SealChestIcon", sealsTab.gameObject, 3, 2);
+			sealsTab.SealChestUpgradeText = (UILabel[])assets.Entries(typeof(UILabel), "SealChestUpgradeText", sealsTab.gameObject, 3, 2);
+			GWButton useOrb = Child(sealsTab.gameObject, "UseOrbButton").AddComponent<GWButton>();
+			assets.FillLinks(useOrb, 2);
+			EventDelegate.Set(useOrb.OnClick, sealsTab.OpenUseOrbMenu);
+			EventDelegate.Set(sealsTab.BtnClaimAll.OnClick, sealsTab.ClaimSeals);
+			sealsTab.InitialSelection = useOrb;
+			useOrb.LinkRight = sealsTab.BtnClaimAll;
+			sealsTab.BtnClaimAll.LinkLeft = useOrb;
 			// The roster lists its members top down; a member's entry opens the member's options: promote,
 			// selected first, then demote and kick to its right.
 			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);

@@ -225,6 +225,7 @@ namespace GameServer
 				{ "guild_promote_user", GuildPromoteUser },
 				{ "guild_demote_user", GuildDemoteUser },
 				{ "guild_kick_user", GuildKickUser },
+				{ "claim_seals", ClaimSeals },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
 			};

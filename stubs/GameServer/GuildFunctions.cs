@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -254,6 +254,51 @@ namespace GameServer
 			SetHeroGuild(new HeroChanges(member.Hero), null, 0, call.Now);
 			Users.Save(member);
 			call.Log("  " + member.Username + " put out of guild " + guild["Name"] + " by " + call.Record.Username);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// Seals for the caller and its guild, up to the week's caps: an orb of clans used (OrbUsed, one or
+		/// OrbUsedCount of them) gives the economy's seals for its kind; with no orb, the seal tasks the hero
+		/// completed are claimed, each paying its reward's seals.
+		/// </summary>
+		private JToken ClaimSeals(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			int orb = call.GetInt("OrbUsed", -1);
+			int seals = 0;
+			if (orb == (int)OrbType.Clans || orb == (int)OrbType.ClansMajor)
+			{
+				int count = Math.Max(1, call.GetInt("OrbUsedCount", 1));
+				int orbs = (int?)(call.Record.Hero["Orbs"] as JObject)?[orb.ToString()] ?? 0;
+				if (orbs < count)
+					throw FunctionError.Recoverable("[NOT_ENOUGH_ORBS]");
+				call.Changes.SetEntry("Orbs", orb.ToString(), orbs - count);
+				seals = count * Data.Economy.OrbPowerIncrements[orb];
+			}
+			else if (orb == (int)OrbType.None)
+			{
+				int[] done = call.Record.Hero["SealsTasksCompleteWeekly"]?.ToObject<int[]>() ?? new int[0];
+				for (int i = 0; i < done.Length && i < Data.Economy.GuildSealsRewards.Length; i++)
+					seals += done[i] * Data.Economy.GuildSealsRewards[i].Amount;
+				if (seals == 0)
+					throw FunctionError.Recoverable("[NO_SEALS_TO_CLAIM]");
+				call.Changes.Set("SealsTasksCompleteWeekly", new JArray(new int[Data.Economy.GuildSealsRewards.Length]));
+			}
+			else
+				throw FunctionError.Recoverable("An orb of " + (OrbType)orb + " gives no seals.");
+
+			seals = Math.Min(seals, Math.Max(0, Data.Economy.GuildSealsWeeklyMaxUser - call.Changes.GetInt("GuildSealsWeekly")));
+			call.Changes.Add("GuildSealsWeekly", seals);
+			call.Changes.Add("GuildSealsTotal", seals);
+			guild["SealsWeekly"] = Math.Min(Data.Economy.GuildSealsWeeklyMaxGuild, ((int?)guild["SealsWeekly"] ?? 0) + seals);
+			guild["ChestLevel"] = Data.Economy.GuildSealsChestUpgrades.Count(needed => (int)guild["SealsWeekly"] >= needed);
+			SaveGuild(guild);
+			call.Log("  " + seals + " seals for " + call.Record.Username + " and guild " + guild["Name"]);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));

@@ -33,15 +33,19 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
-		public void AGuildIsCreatedForItsGoldJoinedByAnotherPlayerWhoIsPromotedByRank()
+		public void AGuildIsCreatedForItsGoldJoinedByAnotherPlayerWhoIsPromotedByRankAndSealsAreClaimed()
 		{
 			m_Host.ToMap();
 			int gold = (int)m_Host.Record().Hero["Gold"];
 
 			// A player in no guild is offered to join one or, on the right, to create one for its gold.
 			m_Host.MapButton("GuildButton");
-			Assert.Equal(BaseChoiceMenu.MenuType.GuildNone, Assert.IsType<BaseChoiceMenu>(m_Host.Primary.GetTopMenu()).Type);
-			m_Host.Press("right", 1f);
+			BaseChoiceMenu choice = Assert.IsType<BaseChoiceMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal(BaseChoiceMenu.MenuType.GuildNone, choice.Type);
+			// (Once its cards have come in: until then the menu keeps its focus on the first.)
+			m_Host.Until(() => choice.Buttons != null && choice.Buttons.All(b => b.HasLoaded));
+			for (int i = 0; i < 5 && choice.SelectedElement != choice.Buttons[1]; i++)
+				m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 2f);
 			CreateGuildMenu create = Assert.IsType<CreateGuildMenu>(m_Host.Primary.GetTopMenu());
 
@@ -92,6 +96,27 @@ namespace Tests.Jobs
 			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
+			m_Host.Press("back", 1f);
+			Assert.IsType<GuildMenu>(m_Host.Primary.GetTopMenu());
+
+			// On the seals tab, an orb of clans (the debug menu's cheat gives one) is used for the guild's seals
+			// (claim_seals), confirmed in its dialog: the hero's and the guild's seals of the week grow by its seals.
+			GWSubmitCheatLoader.DoRequest("awardorb", (int)OrbType.Clans, 1);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && m_Host.Record().Hero["Orbs"]?[((int)OrbType.Clans).ToString()] != null);
+			int orbs = (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Clans).ToString()];
+			m_Host.Press("lb", 1f);
+			Assert.Equal(GuildMenu.GuildTabs.Seals, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
+			m_Host.Press("confirm", 2f);
+			BaseChoiceMenu orbChoice = Assert.IsType<BaseChoiceMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal(BaseChoiceMenu.MenuType.UseClanOrb, orbChoice.Type);
+			m_Host.Until(() => orbChoice.Buttons != null && orbChoice.Buttons.All(b => b.HasLoaded));
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == 1);
+			Assert.Equal(orbs - 1, (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Clans).ToString()]);
+			m_Host.Until(() => GWGameState.Inst.GuildData.SealsWeekly == 1 && popups.GetTopMenu() == null);
 			m_Host.ToMap();
 
 			// A member below the rank that kicks may not put the leader out: refused, and nothing changes.
