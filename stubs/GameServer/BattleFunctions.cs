@@ -34,6 +34,8 @@ namespace GameServer
 				return StartLiveEventBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
 				return StartDungeonBattle(call);
+			if (call.GetInt("VaultBattleIndex", -1) >= 0)
+				return StartVaultBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
@@ -96,7 +98,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			KingdomBattle battle = MinigameBattle(ticket) ?? Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the dungeon (dungeon_get_info, dungeon_accept_offer, its battles), from the data's Dungeon.json and the record's dungeon day.
+// Stand-in for the game's server: the dungeon (dungeon_get_info, dungeon_accept_offer, its battles), from the data's Dungeon.json and the record's dungeon day; the vault's battles, from the features' vault battles.
 using System;
 using Newtonsoft.Json.Linq;
 
@@ -142,11 +142,43 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The dungeon battle's line-up, which its kills are counted from.
+		/// A dungeon or vault battle's line-up, which its kills are counted from; null for other battles.
 		/// </summary>
-		private KingdomBattle DungeonKingdomBattle(BattleTicket ticket)
+		private KingdomBattle MinigameBattle(BattleTicket ticket)
 		{
-			return new KingdomBattle { TroopIds = Data.DungeonJson["Battles"][ticket.BattleId]["TroopIdArray"].ToObject<int[]>() };
+			if (ticket.DungeonBattleId > 0)
+				return new KingdomBattle { TroopIds = Data.DungeonJson["Battles"][ticket.BattleId]["TroopIdArray"].ToObject<int[]>() };
+			if (ticket.IsVault)
+				return new KingdomBattle { TroopIds = Data.FeaturesJson["VaultBattleTroops"][ticket.BattleId].ToObject<int[]>() };
+			return null;
+		}
+
+		/// <summary>
+		/// start_battle in Vault mode: one of the features' vault battles, fought in the vault's
+		/// kingdom, for the economy's vault keys.
+		/// </summary>
+		private JToken StartVaultBattle(FunctionCall call)
+		{
+			int index = call.GetInt("VaultBattleIndex");
+			JArray battles = (JArray)Data.FeaturesJson["VaultBattleTroops"];
+			if (call.GetInt("KingdomId") != (int)Data.FeaturesJson["VaultKingdomId"] || index >= battles.Count)
+				throw FunctionError.Recoverable("There is no such vault battle.");
+			int cost = Data.Economy.MiniGameCostVault_VaultKeys;
+			if (call.Changes.GetInt("VaultKeys") < cost)
+				throw FunctionError.Recoverable("Not enough vault keys.");
+			call.Changes.Add("VaultKeys", -cost);
+			call.Record.Battle = new BattleTicket
+			{
+				Token = NewToken(),
+				KingdomId = call.GetInt("KingdomId"),
+				BattleId = index,
+				IsVault = true,
+			};
+			call.Log("  vault battle " + index + " for " + cost + " vault keys");
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("BattleToken", call.Record.Battle.Token),
+				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
 		}
 
 		/// <summary>

@@ -104,6 +104,7 @@ namespace GameServer
 		public bool IsQuest;
 		public int LiveEventId;
 		public int DungeonBattleId;
+		public bool IsVault;
 	}
 
 	public class BattleResult

@@ -79,5 +79,63 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
+
+		[Fact]
+		public void AVaultBattleCostsAVaultKey()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// The debug menu's general tab: Add Vault Keys (its fifteenth entry) by one.
+				DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				for (int i = 0; i < 14; i++)
+					m_Host.Press("down", 0.3f);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int)m_Host.Record().Hero["VaultKeys"] == 1);
+				m_Host.Press("back", 2f);
+				GoWApplication.CHEATS = false;
+
+				// The minigames' vault (the grid's first row, second column) goes straight to its team screen.
+				m_Host.MapButton("MinigameButton");
+				GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("right", 0.5f);
+				Assert.Equal("Vault", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+				int results = m_Host.Record().Results.Count;
+				GoWApplication.CHEATS = true;
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() =>
+				{
+					PuzzleUI board = m_Host.Primary.GetTopMenu() as PuzzleUI;
+					if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
+						board.CheatWinGame();
+					return m_Host.Record().Results.Count > results;
+				}, 300);
+				Assert.Equal(GWGameState.BattleModes.Vault, GWGameState.Inst.BattleMode);
+				Assert.Equal(0, (int)m_Host.Record().Hero["VaultKeys"]);
+				Assert.Equal(1, m_Host.Record().Results[results].Result);
+				m_Host.Until(() =>
+				{
+					GWMenu top = m_Host.Primary.GetTopMenu();
+					if (!(top is WorldMap) && !m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+						m_Host.Press("confirm", 0f);
+					return top is WorldMap;
+				}, 60);
+
+				// Without a key, no vault battle starts.
+				GWStartBattleLoader startBattle = (GWStartBattleLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWStartBattleLoader));
+				startBattle.Load();
+				Assert.Contains("Not enough vault keys", m_Host.ErrorShown());
+				m_Host.ToMap();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
 	}
 }
