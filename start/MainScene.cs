@@ -241,6 +241,22 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The disenchant tab's buttons, the chosen count's first (left and right set the count), sell the
+			// troop's copies: the count's, those past what its last rarity needs, and every troop's extras.
+			UpgradeMenuTabPanelDisenchant disenchantTab = (UpgradeMenuTabPanelDisenchant)upgrade.TabButtons[2].ActivatedPanel;
+			disenchantTab.InitialSelection = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantSelectedButton.Button.LinkDown = disenchantTab.DisenchantMaxButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkUp = disenchantTab.DisenchantSelectedButton.Button;
+			disenchantTab.DisenchantMaxButton.Button.LinkDown = disenchantTab.DisenchantAllButton.Button;
+			disenchantTab.DisenchantAllButton.Button.LinkUp = disenchantTab.DisenchantMaxButton.Button;
+			foreach (KeyValuePair<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> sell in new Dictionary<UpgradeMenuTabPanelDisenchant.DisenchantButton, string> {
+				{ disenchantTab.DisenchantSelectedButton, nameof(disenchantTab.DisenchantCount) }, { disenchantTab.DisenchantMaxButton, nameof(disenchantTab.DisenchantCountPastMythic) } })
+			{
+				EventDelegate click = new EventDelegate(disenchantTab, nameof(disenchantTab.TryDisenchantTroops));
+				click.parameters[0] = new EventDelegate.Parameter(disenchantTab, sell.Value);
+				sell.Key.Button.OnClick.Add(click);
+			}
+			EventDelegate.Set(disenchantTab.DisenchantAllButton.Button.OnClick, disenchantTab.DisenchantAllExtraTroops);
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
@@ -553,6 +569,10 @@ namespace Start
 				settings.TabButtons.Add(tab);
 			}
 
+			// The general tab's retreat button (shown in a battle) asks, then gives the battle up.
+			SettingsMenuGeneralTab general = (SettingsMenuGeneralTab)settings.TabButtons[(int)SettingsMenu.TabType.General].ActivatedPanel;
+			EventDelegate.Set(general.RetreatButton.OnClick, general.RetreatFromBattle);
+			general.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { general.RetreatButton } } };
 			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
 			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
 			// The alert rows are listed in the alert tab's own scrolling list.
@@ -725,6 +745,23 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The roster lists its members top down; a member's entry opens the member's options: promote,
+			// selected first, then demote and kick to its right.
+			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
+			roster.RosterListParent.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+			EventDelegate.Set(roster.GuildRosterEntryPrefab.OnClick, roster.GuildRosterEntryPrefab.PushOptionsMenu);
+			// An entry's roster is the one that lists it, set when it is listed: the prefab links none.
+			UnityEngine.Object.DestroyImmediate(roster.GuildRosterEntryPrefab.ParentRoster.gameObject);
+			roster.GuildRosterEntryPrefab.ParentRoster = null;
+			ProfileHonorGuildMenu memberOptions = roster.GuildRosterEntryPrefab.ProfileRosterOptions;
+			memberOptions.InitialSelectedElement = memberOptions.Promote;
+			memberOptions.Promote.LinkRight = memberOptions.Demote;
+			memberOptions.Demote.LinkLeft = memberOptions.Promote;
+			memberOptions.Demote.LinkRight = memberOptions.Kick;
+			memberOptions.Kick.LinkLeft = memberOptions.Demote;
+			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
+			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
+			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
 
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
@@ -740,6 +777,7 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("BonusesButton", worldMap.OnBonusesSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

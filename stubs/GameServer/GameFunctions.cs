@@ -208,6 +208,8 @@ namespace GameServer
 				{ "fuse_troop", FuseTroop },
 				{ "fuse_all_troops", FuseAllTroops },
 				{ "open_key", OpenKey },
+				{ "start_loot", StartLoot },
+				{ "submit_loot", SubmitLoot },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
@@ -220,6 +222,9 @@ namespace GameServer
 				{ "get_user_guild", GetUserGuild },
 				{ "get_guild_data", GetGuildData },
 				{ "get_guild_scores", GetGuildScores },
+				{ "guild_promote_user", GuildPromoteUser },
+				{ "guild_demote_user", GuildDemoteUser },
+				{ "guild_kick_user", GuildKickUser },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
 			};
