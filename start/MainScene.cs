@@ -206,6 +206,15 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The collection's filter menu: the pair of toggles for whether a troop must use all the chosen
+			// colours, a toggle for each kind of card shown (owned, unowned, all) and a button for each
+			// mana colour; it opens on its apply button.
+			TroopCollectionFilterMenu filter = assets.Asset<TroopCollectionFilterMenu>();
+			filter.ToggleOnMustUseManaColours = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnMustUseManaColours", filter.gameObject, 2, 1);
+			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
+			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
+			filter.InitialSelectedElement = filter.ApplyFilterButton;
+
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
 			troops.TroopLayoutData.YOffset = -250f;

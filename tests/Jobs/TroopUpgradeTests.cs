@@ -55,6 +55,25 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheCollectionOpensItsFilterAndItsBreakdown()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("TroopsButton");
+			TroopCollectionMenu collection = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
+			// From the cards: y the filter, which y applies and closes; x the breakdown, which back closes.
+			m_Host.Press("right", 1f);
+			m_Host.Press("y", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionFilterMenu, 10f);
+			m_Host.Press("y", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == collection, 10f);
+			m_Host.Press("x", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionBreakdownMenu, 10f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == collection, 10f);
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void TraitsAndAscensionsTheRecordCannotPayForAreRefused()
 		{
 			m_Host.ToMap();
