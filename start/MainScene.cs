@@ -206,6 +206,15 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The collection's filter menu: the pair of toggles for whether a troop must use all the chosen
+			// colours, a toggle for each kind of card shown (owned, unowned, all) and a button for each
+			// mana colour; it opens on its apply button.
+			TroopCollectionFilterMenu filter = assets.Asset<TroopCollectionFilterMenu>();
+			filter.ToggleOnMustUseManaColours = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnMustUseManaColours", filter.gameObject, 2, 1);
+			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
+			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
+			filter.InitialSelectedElement = filter.ApplyFilterButton;
+
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
 			troops.TroopLayoutData.YOffset = -250f;
@@ -745,6 +754,18 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The seals tab: a row of the seal chest's tiers, and its button to use an orb of clans, selected first,
+			// with the claim button to its right.
+			GuildMenuTabSeals sealsTab = guildMenu.GetComponentInChildren<GuildMenuTabSeals>(true);
+			sealsTab.SealChestIcons = (UISprite[])assets.Entries(typeof(UISprite), "SealChestIcon", sealsTab.gameObject, 3, 2);
+			sealsTab.SealChestUpgradeText = (UILabel[])assets.Entries(typeof(UILabel), "SealChestUpgradeText", sealsTab.gameObject, 3, 2);
+			GWButton useOrb = Child(sealsTab.gameObject, "UseOrbButton").AddComponent<GWButton>();
+			assets.FillLinks(useOrb, 2);
+			EventDelegate.Set(useOrb.OnClick, sealsTab.OpenUseOrbMenu);
+			EventDelegate.Set(sealsTab.BtnClaimAll.OnClick, sealsTab.ClaimSeals);
+			sealsTab.InitialSelection = useOrb;
+			useOrb.LinkRight = sealsTab.BtnClaimAll;
+			sealsTab.BtnClaimAll.LinkLeft = useOrb;
 			// The roster lists its members top down; a member's entry opens the member's options: promote,
 			// selected first, then demote and kick to its right.
 			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
