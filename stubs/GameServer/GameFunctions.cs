@@ -228,6 +228,10 @@ namespace GameServer
 				{ "claim_seals", ClaimSeals },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
+				{ "block_user", BlockUser },
+				{ "unblock_user", UnblockUser },
+				{ "report_user", ReportUser },
+				{ "download_user_names", DownloadUserNames },
 			};
 		}
 
@@ -369,7 +373,7 @@ namespace GameServer
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
-			result["pBlockedByList"] = new JArray();
+			result["pBlockedByList"] = BlockedBy(record);
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();

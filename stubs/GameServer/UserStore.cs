@@ -88,6 +88,11 @@ namespace GameServer
 		public JArray Mail = new JArray();
 		public JArray MailCollected = new JArray();
 
+		/// <summary>
+		/// The reports other players filed on this one (report_user): By, Category, Time.
+		/// </summary>
+		public JArray Reports = new JArray();
+
 		public JObject Hero;
 
 		/// <summary>

@@ -39,5 +39,26 @@ namespace Tests.Jobs
 			m_Host.Press("back", 1f);
 			Assert.False(ChatMenu.IsChatActive);
 		}
+	
+
+		[Fact]
+		public void AnotherPlayerIsBlockedAndUnblocked_AndAnUnknownOneIsRefused()
+		{
+			m_Host.ToMap();
+			GameServer.UserRecord other = HeroTests.SecondPlayer(m_Host, "Cedric", "chat-second");
+			// The hero's block list, as the profile's block button and the chat settings' unblock change it.
+			GWGameState.Inst.UserData.BlockUser(other.Username);
+			m_Host.Until(() => GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Equal("Cedric", (string)Assert.Single((JArray)m_Host.Record().Hero["ChatBlockList"])["Name"]);
+			GWGameState.Inst.UserData.UnblockUser(other.Username);
+			m_Host.Until(() => !GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+
+			// A player the server keeps no record of is refused.
+			GWGameState.Inst.UserData.BlockUser("nobody");
+			Assert.NotNull(m_Host.ErrorShown());
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+			m_Host.ToMap();
+		}
 	}
 }
