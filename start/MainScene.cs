@@ -427,6 +427,10 @@ namespace Start
 			mastery.LeftChoice.LinkRight = mastery.RightChoice;
 			mastery.RightChoice.LinkLeft = mastery.LeftChoice;
 			mastery.SelectEffects = Enumerable.Repeat(assets.Asset<ParticleEffect>(), 6).ToList();
+			// The hero's six masteries, one label, backing and icon a colour.
+			mastery.MasteryValues = ((UILabel[])assets.Entries(typeof(UILabel), "MasteryValue", mastery.MasteryGroup.gameObject, 6, 2)).ToList();
+			mastery.MasteryIconsBack = ((UITexture[])assets.Entries(typeof(UITexture), "MasteryIconBack", mastery.MasteryGroup.gameObject, 6, 2)).ToList();
+			mastery.MasteryIcons = ((UITexture[])assets.Entries(typeof(UITexture), "MasteryIcon", mastery.MasteryGroup.gameObject, 6, 2)).ToList();
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
