@@ -77,6 +77,12 @@ namespace GameServer
 		public int DaysLoggedIn;
 		public int CalendarDays;
 
+		/// <summary>
+		/// The hero's mail (MailData's format): the inbox, and the collected mail, latest first.
+		/// </summary>
+		public JArray Mail = new JArray();
+		public JArray MailCollected = new JArray();
+
 		public JObject Hero;
 
 		/// <summary>
@@ -107,10 +113,13 @@ namespace GameServer
 		private static readonly Regex PlainName = new Regex(@"^[A-Za-z0-9_.-]{1,64}$");
 
 		private readonly string Folder;
+		/// <summary>The server's data folder, which the users' folder is in.</summary>
+		public readonly string DataDir;
 		private readonly object Lock = new object();
 
 		public UserStore(string dataDir)
 		{
+			DataDir = dataDir;
 			Folder = Path.Combine(dataDir, "users");
 			Directory.CreateDirectory(Folder);
 		}
