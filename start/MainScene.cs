@@ -204,6 +204,10 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The classes tab's buttons go into its list's own entries.
+			GWScrollingList classList = ((TroopCollectionTabPanelClasses)troops.TabButtons[(int)TroopCollectionMenu.UIModes.Class].ActivatedPanel).ScrollingList;
+			classList.EntryParent = Child(classList.gameObject, "Entries");
+
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
 			troops.TroopLayoutData.YOffset = -250f;
@@ -239,6 +243,33 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The orbs tab has a button for each orb an upgrade uses, in a row, the first selected; a click asks
+			// to use the button's orb.
+			UpgradeMenuTabPanelOrbs orbsTab = (UpgradeMenuTabPanelOrbs)upgrade.TabButtons[(int)UpgradeMenu.TabTypes.Orbs].ActivatedPanel;
+			OrbType[] upgradeOrbs = { OrbType.Growth, OrbType.GrowthMajor, OrbType.Wisdom, OrbType.WisdomMajor, OrbType.Ascension, OrbType.AscensionMajor, OrbType.Power };
+			orbsTab.OrbButtons = new UpgradeMenuOrbButton[upgradeOrbs.Length];
+			MethodInfo useOrb = typeof(MainScene).GetMethod(nameof(UseButtonsOrb), BindingFlags.NonPublic | BindingFlags.Static);
+			for (int i = 0; i < upgradeOrbs.Length; i++)
+			{
+				UpgradeMenuOrbButton orb = Child(orbsTab.gameObject, "Orb" + upgradeOrbs[i]).AddComponent<UpgradeMenuOrbButton>();
+				assets.FillLinks(orb, 2);
+				orb.OrbType = upgradeOrbs[i];
+				EventDelegate.Set(orb.OnClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), orb, useOrb));
+				if (i > 0)
+				{
+					orb.LinkLeft = orbsTab.OrbButtons[i - 1];
+					orbsTab.OrbButtons[i - 1].LinkRight = orb;
+				}
+				orbsTab.OrbButtons[i] = orb;
+			}
+			orbsTab.InitialSelection = orbsTab.OrbButtons[0];
+			// A class's dialog: customise (which the game selects first), below it the change of the team's class.
+			ClassDialog classDialog = assets.Asset<ClassDialog>();
+			classDialog.CustomizeBtn.LinkDown = classDialog.ChangeBtn;
+			classDialog.ChangeBtn.LinkUp = classDialog.CustomizeBtn;
+			EventDelegate.Set(classDialog.CustomizeBtn.OnClick, classDialog.CustomizeClass);
+			EventDelegate.Set(classDialog.ChangeBtn.OnClick, classDialog.SelectClass);
+			EventDelegate.Set(classDialog.ScreenshotBtn.OnClick, classDialog.ScreenshotClass);
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
@@ -872,6 +903,12 @@ namespace Start
 		private static void ChooseSelectedCard(MasteryChoiceMenu menu)
 		{
 			menu.ChooseCard((MasteryCard)menu.SelectedElement);
+		}
+
+		/// <summary>An orb button's click, made on the button: its tab asks to use its orb.</summary>
+		private static void UseButtonsOrb(UpgradeMenuOrbButton button)
+		{
+			button.GetComponentInParent<UpgradeMenuTabPanelOrbs>().UseOrb(button.OrbType);
 		}
 	}
 }

@@ -248,7 +248,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Completes a quest whose battles are all won: Quest_Gold and Quest_XP, and when it was the
-		/// kingdom's last quest, the kingdom is owned and the kingdoms it links to are unlocked.
+		/// kingdom's last quest, the kingdom is owned, the kingdoms it links to are unlocked and its classes
+		/// join the hero's.
 		/// </summary>
 		private JToken CompleteQuest(FunctionCall call)
 		{
@@ -291,6 +292,7 @@ namespace GameServer
 			{
 				OwnKingdom(call, quest.KingdomId);
 				OpenChallenges(call, quest.KingdomId);
+				GainKingdomClasses(call, quest.KingdomId);
 			}
 
 			return new JObject(

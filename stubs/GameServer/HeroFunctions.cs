@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the hero's functions (upgrade_weapon, hero_class_gain_wins), another hero's profile (get_hero_profile) and honour (honor_player).
+// Stand-in for the game's server: the hero's functions (upgrade_weapon, hero_class_gain_wins, the classes a kingdom's quests give), another hero's profile (get_hero_profile) and honour (honor_player).
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -77,6 +77,24 @@ namespace GameServer
 			call.Changes.SetEntry("Orbs", orb.ToString(), orbs - 1);
 			call.Changes.SetEntry("ClassData", classCode, updated);
 			return SimpleResult(call);
+		}
+
+		/// <summary>A class's rows of champion traits, none chosen at first (the champion menu's seven).</summary>
+		private const int ChampionTraitRows = 7;
+
+		/// <summary>
+		/// The classes of a kingdom whose quest line is done (the line's last quest stands for its
+		/// class) join the hero's, at their first level.
+		/// </summary>
+		private void GainKingdomClasses(FunctionCall call, int kingdomId)
+		{
+			foreach (HeroClassData heroClass in Data.World.HeroClasses ?? new HeroClassData[0])
+			{
+				if (heroClass.KingdomId != kingdomId || (call.Record.Hero["ClassData"] as JObject)?[heroClass.Code] != null)
+					continue;
+				call.Changes.SetEntry("ClassData", heroClass.Code, JObject.FromObject(new HeroClassProgress { Level = 1, Spell = -1, ChampionTraits = new int[ChampionTraitRows] }));
+				call.Log("  class " + heroClass.Code + " gained");
+			}
 		}
 
 		/// <summary>
