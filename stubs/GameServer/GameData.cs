@@ -65,6 +65,17 @@ namespace GameServer
 		public readonly JObject SoulforgeJson;
 
 		/// <summary>
+		/// The treasure hunt: the weights its board's loot gems are drawn with (GemWeightDataSet's
+		/// format), the hero fields its loot types name, and the loot of each tier of gem.
+		/// </summary>
+		public readonly JObject LootJson;
+
+		/// <summary>
+		/// The dungeon's three battles of the day (DungeonBattle's format) and its gem and paid offers.
+		/// </summary>
+		public readonly JObject DungeonJson;
+
+		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -90,6 +101,8 @@ namespace GameServer
 			TasksJson = ReadObject(folder, "Tasks.json");
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
+			LootJson = ReadObject(folder, "Loot.json");
+			DungeonJson = ReadObject(folder, "Dungeon.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");
