@@ -210,6 +210,15 @@ namespace Start
 			GWScrollingList classList = ((TroopCollectionTabPanelClasses)troops.TabButtons[(int)TroopCollectionMenu.UIModes.Class].ActivatedPanel).ScrollingList;
 			classList.EntryParent = Child(classList.gameObject, "Entries");
 
+			// The collection's filter menu: the pair of toggles for whether a troop must use all the chosen
+			// colours, a toggle for each kind of card shown (owned, unowned, all) and a button for each
+			// mana colour; it opens on its apply button.
+			TroopCollectionFilterMenu filter = assets.Asset<TroopCollectionFilterMenu>();
+			filter.ToggleOnMustUseManaColours = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnMustUseManaColours", filter.gameObject, 2, 1);
+			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
+			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
+			filter.InitialSelectedElement = filter.ApplyFilterButton;
+
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
 			troops.TroopLayoutData.YOffset = -250f;
@@ -600,6 +609,10 @@ namespace Start
 				settings.TabButtons.Add(tab);
 			}
 
+			// The general tab's retreat button (shown in a battle) asks, then gives the battle up.
+			SettingsMenuGeneralTab general = (SettingsMenuGeneralTab)settings.TabButtons[(int)SettingsMenu.TabType.General].ActivatedPanel;
+			EventDelegate.Set(general.RetreatButton.OnClick, general.RetreatFromBattle);
+			general.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { general.RetreatButton } } };
 			// An alert type's row has a toggle button made from a prefab that reflects the row's flag.
 			assets.Asset<SettingsAlertSelector>().AlertButtonPrefab = assets.Asset<GWReflectorToggle>();
 			// The alert rows are listed in the alert tab's own scrolling list.
@@ -804,6 +817,7 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("BonusesButton", worldMap.OnBonusesSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
