@@ -259,13 +259,13 @@ namespace Start
 			UpgradeMenuTabPanelOrbs orbsTab = (UpgradeMenuTabPanelOrbs)upgrade.TabButtons[(int)UpgradeMenu.TabTypes.Orbs].ActivatedPanel;
 			OrbType[] upgradeOrbs = { OrbType.Growth, OrbType.GrowthMajor, OrbType.Wisdom, OrbType.WisdomMajor, OrbType.Ascension, OrbType.AscensionMajor, OrbType.Power };
 			orbsTab.OrbButtons = new UpgradeMenuOrbButton[upgradeOrbs.Length];
-			MethodInfo useOrb = typeof(MainScene).GetMethod(nameof(UseButtonsOrb), BindingFlags.NonPublic | BindingFlags.Static);
+			MethodInfo useButtonsOrb = typeof(MainScene).GetMethod(nameof(UseButtonsOrb), BindingFlags.NonPublic | BindingFlags.Static);
 			for (int i = 0; i < upgradeOrbs.Length; i++)
 			{
 				UpgradeMenuOrbButton orb = Child(orbsTab.gameObject, "Orb" + upgradeOrbs[i]).AddComponent<UpgradeMenuOrbButton>();
 				assets.FillLinks(orb, 2);
 				orb.OrbType = upgradeOrbs[i];
-				EventDelegate.Set(orb.OnClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), orb, useOrb));
+				EventDelegate.Set(orb.OnClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), orb, useButtonsOrb));
 				if (i > 0)
 				{
 					orb.LinkLeft = orbsTab.OrbButtons[i - 1];
