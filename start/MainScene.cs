@@ -778,6 +778,7 @@ namespace Start
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
+				("LocationChangeButton", worldMap.OnLocationChangeSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

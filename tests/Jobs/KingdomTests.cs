@@ -138,5 +138,27 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = GWGameState.PlayerAIOverride = false;
 			}
 		}
+
+		[Fact]
+		public void TheMapsLocationButtonOffersTheUnderworld_LockedUntilItsQuest()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("LocationChangeButton");
+			// With the home kingdom's tribute due, the button collects it first.
+			if (m_Host.Primary.GetTopMenu() is TributeMenu)
+			{
+				m_Host.Press("confirm", 1f);
+				m_Host.Press("confirm", 1f);
+				m_Host.ToMap();
+				m_Host.MapButton("LocationChangeButton");
+			}
+			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			Assert.Contains("[MAPNAME_UNDERWORLD]", global::Start.Device.ScreenText());
+			Assert.Equal(WorldMapManager.MapType.Main, WorldMapManager.Inst.ActiveMap);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
+			m_Host.ToMap();
+		}
 	}
 }
