@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -55,12 +56,39 @@ namespace Tests.Jobs
 		public void AKingdomIsBoughtWithGold_AndOneTheRecordCannotPayForIsRefused()
 		{
 			UnlockSecond();
-			// Owning it reveals its neighbour, whose price (for a third kingdom) is more than the hero has.
+			// Owning it reveals its neighbour, whose price (for a third kingdom) is more than the hero has
+			// (the debug menu's Add Gold, the general tab's sixth entry with y held for hundreds, takes the
+			// gold of the other jobs' rewards below it).
 			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
+			int price = GWGameState.Inst.EconomyModel.UnlockKingdom_Gold[1];
+			int hundreds = Math.Max(0, ((int)m_Host.Record().Hero["Gold"] - price) / 100 + 1);
+			if (hundreds > 0)
+			{
+				m_Host.ToMap();
+				GoWApplication.CHEATS = true;
+				try
+				{
+					DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+					for (int i = 0; i < 5; i++)
+						m_Host.Press("down", 0.5f);
+					for (int i = 0; i < hundreds; i++)
+					{
+						m_Host.Press("hold y", 0f);
+						m_Host.Press("left", 0.5f);
+					}
+					m_Host.Press("confirm", 0.5f);
+					m_Host.Until(() => (int)m_Host.Record().Hero["Gold"] < price);
+					m_Host.Press("back", 2f);
+				}
+				finally
+				{
+					GoWApplication.CHEATS = false;
+				}
+			}
 			SelectOnMap(Third, "down 0.3", "left 0.3", "right 0.2", "up 0.2");
 			Assert.IsType<ConquestMenu>(m_Host.Primary.GetTopMenu());
 			int gold = (int)m_Host.Record().Hero["Gold"];
-			Assert.True(gold < GWGameState.Inst.EconomyModel.UnlockKingdom_Gold[1]);
+			Assert.True(gold < price);
 			m_Host.Press("confirm", 2f);
 			Assert.Contains("[NOT_ENOUGH_GOLD_UNLOCK]", global::Start.Device.ScreenText());
 			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
@@ -159,6 +187,9 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.ToMap();
+			// The map keeps the button last selected: back to the row's first.
+			for (int i = 0; i < 20 && m_Host.Primary.GetTopMenu().SelectedElement.LinkLeft != null; i++)
+				m_Host.Press("left", 0.5f);
 		}
 	}
 }
