@@ -754,6 +754,18 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The seals tab: a row of the seal chest's tiers, and its button to use an orb of clans, selected first,
+			// with the claim button to its right.
+			GuildMenuTabSeals sealsTab = guildMenu.GetComponentInChildren<GuildMenuTabSeals>(true);
+			sealsTab.SealChestIcons = (UISprite[])assets.Entries(typeof(UISprite), "SealChestIcon", sealsTab.gameObject, 3, 2);
+			sealsTab.SealChestUpgradeText = (UILabel[])assets.Entries(typeof(UILabel), "SealChestUpgradeText", sealsTab.gameObject, 3, 2);
+			GWButton useOrb = Child(sealsTab.gameObject, "UseOrbButton").AddComponent<GWButton>();
+			assets.FillLinks(useOrb, 2);
+			EventDelegate.Set(useOrb.OnClick, sealsTab.OpenUseOrbMenu);
+			EventDelegate.Set(sealsTab.BtnClaimAll.OnClick, sealsTab.ClaimSeals);
+			sealsTab.InitialSelection = useOrb;
+			useOrb.LinkRight = sealsTab.BtnClaimAll;
+			sealsTab.BtnClaimAll.LinkLeft = useOrb;
 			// The roster lists its members top down; a member's entry opens the member's options: promote,
 			// selected first, then demote and kick to its right.
 			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
@@ -786,6 +798,7 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("ChatButton", worldMap.OnChatSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
 				("LocationChangeButton", worldMap.OnLocationChangeSelected),
 			};
@@ -881,6 +894,14 @@ namespace Start
 			mailMenu.MailItemPrefab = mailItem.gameObject;
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
+
+			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
+			ChatMenu chatMenu = assets.Asset<ChatMenu>();
+			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
+			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
+			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
+			// Its log scrolls in a clipping panel of its own.
+			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
