@@ -829,7 +829,9 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("ChatButton", worldMap.OnChatSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
+				("LocationChangeButton", worldMap.OnLocationChangeSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -923,6 +925,14 @@ namespace Start
 			mailMenu.MailItemPrefab = mailItem.gameObject;
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
+
+			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
+			ChatMenu chatMenu = assets.Asset<ChatMenu>();
+			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
+			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
+			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
+			// Its log scrolls in a clipping panel of its own.
+			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
