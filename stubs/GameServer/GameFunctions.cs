@@ -232,6 +232,7 @@ namespace GameServer
 				{ "unblock_user", UnblockUser },
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
+				{ "claim_rate_reward", ClaimRateReward },
 			};
 		}
 

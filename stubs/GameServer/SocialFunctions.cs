@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the chat's side of the game functions (the chat server's address handed out at sign-in, block lists, reports, the players' names).
+// Stand-in for the game's server: the chat's side of the game functions (the chat server's address handed out at sign-in, block lists, reports, the players' names) and the rating reward.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,6 +113,21 @@ namespace GameServer
 				.Skip(Math.Max(call.GetInt("StartAt"), 0))
 				.Take(Math.Max(call.GetInt("Limit"), 0))
 				.Select(r => new JObject(new JProperty("Name", (string)r.Hero["Name"]), new JProperty("Id", r.Username))))));
+		}
+	
+
+		/// <summary>
+		/// The reward for rating the game (RateMenu, CalloutActionMenu): the economy's Rating_Gems, paid once.
+		/// </summary>
+		private JToken ClaimRateReward(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			if (call.Record.RateRewardClaimed)
+				throw FunctionError.Recoverable("The rating reward was claimed already.");
+			call.Record.RateRewardClaimed = true;
+			call.Changes.Add("Gems", Data.Economy.Rating_Gems);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
 	}
 }

@@ -93,6 +93,11 @@ namespace GameServer
 		/// </summary>
 		public JArray Reports = new JArray();
 
+		/// <summary>
+		/// Whether the reward for rating the game was paid.
+		/// </summary>
+		public bool RateRewardClaimed;
+
 		public JObject Hero;
 
 		/// <summary>

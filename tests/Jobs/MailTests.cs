@@ -45,5 +45,19 @@ namespace Tests.Jobs
 			Assert.Equal((int)after.Hero["Gems"], (int)m_Host.Record().Hero["Gems"]);
 			m_Host.ToMap();
 		}
+	
+
+		[Fact]
+		public void TheRatingRewardIsPaidOnce()
+		{
+			m_Host.ToMap();
+			int gems = (int)m_Host.Record().Hero["Gems"];
+			// The rate menu's and the rate callout's claim.
+			GWClaimRateRewardLoader.DoRequest(0);
+			m_Host.Until(() => (int)m_Host.Record().Hero["Gems"] == gems + 25);
+			GWClaimRateRewardLoader.DoRequest(0);
+			Assert.Contains("claimed already", m_Host.ErrorShown());
+			Assert.Equal(gems + 25, (int)m_Host.Record().Hero["Gems"]);
+		}
 	}
 }
