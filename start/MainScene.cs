@@ -726,6 +726,29 @@ namespace Start
 				guildMenu.TabButtons.Add(tab);
 			}
 
+			// PvP: the menu loads its data (get_pvp_data) each time it opens; a tab for each of its tabs in the
+			// order of its tab types, the ranked and casual opponents' with their cards made from the card prefab.
+			PvPv2Menu pvp = assets.Asset<PvPv2Menu>();
+			pvp.RequiredEveryLoaders = new List<string> { nameof(GWGetPvPDataLoader) };
+			pvp.HandleLoadersManually = true;
+			Type[] pvpPanels = { typeof(GWPvPOpponentTabPanel), typeof(GWPvPOpponentTabPanel), typeof(GWPvPStatsTabPanel), typeof(GWPvPBattleLogTabPanel), typeof(GWPvPDefenderTabPanel), typeof(GWPvPRankingTabPanel) };
+			for (int i = 0; i < pvpPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(pvp.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				GWPvPTabPanel panel = (GWPvPTabPanel)Child(pvp.gameObject, "TabPanel" + i).AddComponent(pvpPanels[i]);
+				panel.TabType = (PvPv2Menu.PvPTabs)i;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				if (panel is GWPvPOpponentTabPanel opponents)
+				{
+					opponents.IsRanked = panel.TabType == PvPv2Menu.PvPTabs.Ranked;
+					opponents.OpponentButtonPrefab = assets.Asset<GWPvPCardButton>().gameObject;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				pvp.TabButtons.Add(tab);
+			}
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -740,6 +763,7 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("PvPButton", worldMap.OnPvPSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

@@ -210,6 +210,7 @@ namespace GameServer
 				{ "open_key", OpenKey },
 				{ "start_loot", StartLoot },
 				{ "submit_loot", SubmitLoot },
+				{ "get_pvp_data", GetPvPData },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
