@@ -768,6 +768,9 @@ namespace Start
 			PvPv2Menu pvp = assets.Asset<PvPv2Menu>();
 			pvp.RequiredEveryLoaders = new List<string> { nameof(GWGetPvPDataLoader) };
 			pvp.HandleLoadersManually = true;
+			// A card's battle opens the team screen, and rewards for defences show in the rewards menu.
+			pvp.PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
+			pvp.RewardCollectionMenuPrefab = assets.Asset<CollectRewardsMenu>();
 			Type[] pvpPanels = { typeof(GWPvPOpponentTabPanel), typeof(GWPvPOpponentTabPanel), typeof(GWPvPStatsTabPanel), typeof(GWPvPBattleLogTabPanel), typeof(GWPvPDefenderTabPanel), typeof(GWPvPRankingTabPanel) };
 			for (int i = 0; i < pvpPanels.Length; i++)
 			{
@@ -785,6 +788,14 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				pvp.TabButtons.Add(tab);
 			}
+			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
+			// closes it, and its honour button beside it honours the opponent.
+			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();
+			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = Child(pvpRank.gameObject, "Animator").AddComponent<Animator>() };
+			pvpRank.InitialSelectedElement = pvpRank.CloseBtn;
+			pvpRank.CloseBtn.LinkRight = pvpRank.HonorBtn;
+			pvpRank.HonorBtn.LinkLeft = pvpRank.CloseBtn;
+			EventDelegate.Set(pvpRank.CloseBtn.OnClick, pvpRank.CloseButtonPressed);
 
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.

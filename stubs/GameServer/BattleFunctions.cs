@@ -32,6 +32,8 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetBool("IsPvP") && !call.GetBool("IsArena"))
+				return StartPvPBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
 				return StartDungeonBattle(call);
 
@@ -94,6 +96,8 @@ namespace GameServer
 				throw FunctionError.Recoverable("This battle was not started on this server, or its result is in already.");
 			if (call.GetInt("KingdomId") != ticket.KingdomId)
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
+			if (ticket.OpponentId != null)
+				return SubmitPvPResult(call, ticket);
 
 			bool victory = call.GetInt("Result") > 0;
 			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);

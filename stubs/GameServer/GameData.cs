@@ -71,6 +71,11 @@ namespace GameServer
 		public readonly JObject LootJson;
 
 		/// <summary>
+		/// PvP: the points, gold and glory an invasion won gives.
+		/// </summary>
+		public readonly JObject PvPJson;
+
+		/// <summary>
 		/// The dungeon's three battles of the day (DungeonBattle's format) and its gem and paid offers.
 		/// </summary>
 		public readonly JObject DungeonJson;
@@ -102,6 +107,7 @@ namespace GameServer
 			EventsJson = ReadObject(folder, "Events.json");
 			SoulforgeJson = ReadObject(folder, "Soulforge.json");
 			LootJson = ReadObject(folder, "Loot.json");
+			PvPJson = ReadObject(folder, "PvP.json");
 			DungeonJson = ReadObject(folder, "Dungeon.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();

@@ -14,7 +14,7 @@ namespace GameServer
 		/// <summary>
 		/// The hero's PvP standing: its opponents (ranked and casual alike: the other named players
 		/// whose defence team is full, the nearest in PvP score first), the leaderboard of all named
-		/// players by PvP score, its own entry and stats. A refresh of a list costs the economy's
+		/// players by PvP score (each behind those with as many points), its own entry and stats. A refresh of a list costs the economy's
 		/// PvPRankedRefresh_Cost gems or PvPCasualRefresh_Cost gold.
 		/// </summary>
 		private JToken GetPvPData(FunctionCall call)
@@ -29,13 +29,13 @@ namespace GameServer
 
 			List<UserRecord> players = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["Name"] != "unknown");
 			players.Add(call.Record);
-			players = players.OrderByDescending(r => ((int?)r.Hero["PvPScore"] ?? 0)).ToList();
+			players = players.OrderByDescending(r => ((int?)r.Hero["PvPScore"] ?? 0)).ThenBy(r => r == call.Record).ToList();
 			int score = changes.GetInt("PvPScore");
 			JArray opponents = new JArray(players
 				.Where(r => r != call.Record && DefenseTroops(r.Hero).Count(t => t != null) == 4)
 				.OrderBy(r => Math.Abs(((int?)r.Hero["PvPScore"] ?? 0) - score))
 				.Take(PvPOpponentsShown)
-				.Select(r => r.Hero.DeepClone()));
+				.Select(r => Opponent(r.Hero)));
 			JArray leaderboard = new JArray(players.Take(PvPLeaderboardShown).Select(r => LeaderboardEntry(r, players.IndexOf(r) + 1)));
 			call.Log("  PvP: " + opponents.Count + " opponents, rank " + (players.IndexOf(call.Record) + 1) + " of " + players.Count);
 
@@ -54,6 +54,18 @@ namespace GameServer
 				new JProperty("RankingRewards", new JArray()),
 				new JProperty("WeeklyRewards", new JArray()),
 				new JProperty("DefensePreference", call.Record.Hero["DefenseTeamPreferences"]?.DeepClone()));
+		}
+
+		/// <summary>An opponent's hero with what an invasion of it wins or loses (PvP.json).</summary>
+		private JObject Opponent(JObject hero)
+		{
+			JObject opponent = (JObject)hero.DeepClone();
+			opponent["GoldToWin"] = Data.PvPJson["InvadeWinGold"].DeepClone();
+			opponent["GloryToWin"] = Data.PvPJson["InvadeWinGlory"].DeepClone();
+			opponent["TrophiesToWin"] = 0;
+			opponent["PointsToWin"] = Data.PvPJson["InvadeWinScore"].DeepClone();
+			opponent["PointsToLose"] = 0;
+			return opponent;
 		}
 
 		private static void Pay(HeroChanges changes, string currency, int cost)
@@ -85,6 +97,90 @@ namespace GameServer
 				new JProperty("Score", (int?)record.Hero["PvPScore"] ?? 0),
 				new JProperty("Stats", record.Hero["PvPStats"]?.DeepClone() ?? new JObject()),
 				new JProperty("GuildName", record.Hero["GuildName"]));
+		}
+
+		/// <summary>
+		/// Hands out a token for an invasion of another player (OpponentId) whose defence team is full,
+		/// fought in the opponent's home kingdom; it costs the economy's BattleCostInvade_Gold.
+		/// </summary>
+		private JToken StartPvPBattle(FunctionCall call)
+		{
+			UserRecord opponent = Users.Find(call.GetString("OpponentId") ?? string.Empty);
+			if (opponent == null || opponent.Username == call.Record.Username || DefenseTroops(opponent.Hero).Count(t => t != null) != 4)
+				throw FunctionError.Recoverable("There is no such opponent.");
+			if (call.GetInt("KingdomId") != ((int?)opponent.Hero["HomeKingdomId"] ?? 0))
+				throw FunctionError.Recoverable("The battle is fought in the opponent's home kingdom.");
+			Pay(call.Changes, "Gold", Data.Economy.BattleCostInvade_Gold);
+
+			call.Record.Battle = new BattleTicket
+			{
+				Token = NewToken(),
+				KingdomId = call.GetInt("KingdomId"),
+				OpponentId = opponent.Username,
+			};
+			call.Log("  PvP battle against " + opponent.Username);
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("BattleToken", call.Record.Battle.Token),
+				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+		}
+
+		/// <summary>
+		/// The result of an invasion: a victory gives the invader the PvP data's InvadeWinScore points,
+		/// InvadeWinGold gold and InvadeWinGlory glory, and counts in both players' PvP stats (the invader's invasions, the defender's defences).
+		/// The new rank is the invader's place among all named players by PvP score.
+		/// </summary>
+		private JToken SubmitPvPResult(FunctionCall call, BattleTicket ticket)
+		{
+			bool victory = call.GetInt("Result") > 0;
+			UserRecord record = call.Record;
+			UserRecord opponent = Users.Find(ticket.OpponentId);
+			int scoreOld = call.Changes.GetInt("PvPScore");
+			int rankOld = PvPRank(record);
+			call.Changes.Set("PvPScore", scoreOld + (victory ? (int)Data.PvPJson["InvadeWinScore"] : 0));
+			int gold = victory ? (int)Data.PvPJson["InvadeWinGold"] : 0, glory = victory ? (int)Data.PvPJson["InvadeWinGlory"] : 0;
+			call.Changes.Add("Gold", gold);
+			AddGlory(call.Changes, glory);
+			call.Changes.Set("PvPStats", CountPvP(record.Hero, victory ? "InvadesWon" : "InvadesLost"));
+			int rankNew = PvPRank(record);
+			call.Changes.Set("Rank", rankNew);
+			if (opponent != null)
+			{
+				opponent.Hero["PvPStats"] = CountPvP(opponent.Hero, victory ? "DefendsLost" : "DefendsWon");
+				Users.Save(opponent);
+			}
+			record.Results.Add(new BattleResult { Result = victory ? 1 : 0, Time = call.Now });
+			record.Battle = null;
+			call.Log("  PvP " + (victory ? "victory" : "defeat") + " against " + ticket.OpponentId + ": rank " + rankOld + " to " + rankNew);
+
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("NewRankData", new JObject(
+					new JProperty("RankOld", rankOld),
+					new JProperty("RankNew", rankNew),
+					new JProperty("PvPScoreOld", scoreOld),
+					new JProperty("PvPScoreNew", call.Changes.GetInt("PvPScore")),
+					new JProperty("Result", victory ? "win" : "loss"))),
+				new JProperty("RewardData", new JObject(new JProperty("Gold", gold), new JProperty("Glory", glory))),
+				new JProperty("UnlockData", new JArray()),
+				new JProperty("SimpleRewardArray", new JArray()),
+				new JProperty("BasicLiveEventArray", new JArray()));
+		}
+
+		/// <summary>The hero's PvP stats with one more of the count and of its weekly count.</summary>
+		private static JObject CountPvP(JObject hero, string count)
+		{
+			JObject stats = (hero["PvPStats"] as JObject)?.DeepClone() as JObject ?? new JObject();
+			stats[count] = ((int?)stats[count] ?? 0) + 1;
+			stats[count + "Weekly"] = ((int?)stats[count + "Weekly"] ?? 0) + 1;
+			return stats;
+		}
+
+		/// <summary>The hero's place among all named players by PvP score, behind those with as many points.</summary>
+		private int PvPRank(UserRecord record)
+		{
+			int score = (int?)record.Hero["PvPScore"] ?? 0;
+			return 1 + Users.Heroes(r => r.Username != record.Username && (string)r.Hero["Name"] != "unknown").Count(r => ((int?)r.Hero["PvPScore"] ?? 0) >= score);
 		}
 	}
 }

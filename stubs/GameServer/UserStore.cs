@@ -104,6 +104,11 @@ namespace GameServer
 		public bool IsQuest;
 		public int LiveEventId;
 		public int DungeonBattleId;
+
+		/// <summary>
+		/// The player a PvP battle invades.
+		/// </summary>
+		public string OpponentId;
 	}
 
 	public class BattleResult

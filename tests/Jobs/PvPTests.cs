@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using GameServer;
@@ -27,16 +29,103 @@ namespace Tests.Jobs
 				.Select(r => r.Username).OrderBy(u => u).ToArray();
 		}
 
+		/// <summary>
+		/// A second real player: the start program with a player folder of its own, against the same server,
+		/// past the engagement menu to a hero named by the pad, who keeps the new hero's full first team.
+		/// </summary>
+		private void SecondPlayer(string name)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			foreach (string arg in new[] { typeof(global::Start.Program).Assembly.Location, "--server", m_Host.Server.Url, "--data", Path.Combine(m_Host.Dir, "pvp-" + name), "--seconds", "1" })
+				info.ArgumentList.Add(arg);
+			using (Process second = Process.Start(info))
+			{
+				bool named = false;
+				second.OutputDataReceived += (sender, e) =>
+				{
+					if (e.Data != null && e.Data.StartsWith("[screen] Primary: 0_EngagementMenu", StringComparison.Ordinal) && !e.Data.Contains("|"))
+						second.StandardInput.WriteLine("wait 1\nconfirm");
+					else if (e.Data != null && e.Data.EndsWith("1_InitialCharacterCreationMenu", StringComparison.Ordinal) && !named)
+					{
+						named = true;
+						second.StandardInput.WriteLine("wait 1\nx\nwait 2\nconfirm\nwait 2\nconfirm\nwait 1\ntype " + name + "\nwait 1\nconfirm\nwait 1\ndown\nwait 1\nconfirm");
+					}
+				};
+				second.BeginOutputReadLine();
+				try
+				{
+					// The other start runs in real time: a few minutes of this game's time.
+					m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && Defenders().Length > 0, 3000);
+					second.StandardInput.WriteLine("quit");
+				}
+				finally
+				{
+					if (!second.WaitForExit(30000))
+						second.Kill();
+				}
+			}
+		}
+
+		/// <summary>From the map's buttons, the PvP menu (it opens at level 10: the debug menu's cheat gets there),
+		/// with its data asked for anew.</summary>
+		private PvPv2Menu OpenPvP()
+		{
+			m_Host.ToMap();
+			if (GWGameState.Inst.UserData.Level < 10)
+			{
+				GWSubmitCheatLoader.DoRequest("setlevel", 10, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			}
+			GWGameState.Inst.ForcePvPUpdate = true;
+			m_Host.MapButton("PvPButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPv2Menu && GWGameState.Inst.RankedOpponents != null && !m_Host.Primary.Transitioning);
+			return (PvPv2Menu)m_Host.Primary.GetTopMenu();
+		}
+
+		[Fact]
+		public void APvPVictoryOverASecondPlayersDefenceTeamMovesTheRank()
+		{
+			if (Defenders().Length == 0)
+				SecondPlayer("Osric");
+			OpenPvP();
+			string opponent = GWGameState.Inst.RankedOpponents[0].Id;
+			UserRecord before = m_Host.Record();
+			UserRecord defender = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", opponent + ".json")));
+
+			// The first card, selected first, opens the team screen; its battle button starts the battle,
+			// which the board's debug cheat wins.
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+			Assert.Equal(GWGameState.BattleModes.PvP, GWGameState.Inst.BattleMode);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && !board.IsBusy);
+			GoWApplication.CHEATS = true;
+			((PuzzleUI)m_Host.Primary.GetTopMenu()).CheatWinGame();
+			GoWApplication.CHEATS = false;
+
+			// The results, then the rank menu with the new rank.
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu && !RoundResultsMenu.IntroAnimationRunning);
+			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is PvPRankMenu); i++)
+				m_Host.Press("confirm", 2f);
+			PvPRankMenu rank = Assert.IsType<PvPRankMenu>(m_Host.Primary.GetTopMenu());
+			UserRecord after = m_Host.Record();
+			Assert.Equal(((int?)before.Hero["PvPScore"] ?? 0) + 20, (int)after.Hero["PvPScore"]);
+			Assert.True(GWGameState.Inst.RankData.RankNew < GWGameState.Inst.RankData.RankOld);
+			Assert.Equal(GWGameState.Inst.RankData.RankNew, (int)after.Hero["Rank"]);
+			Assert.Equal(((int?)before.Hero["PvPStats"]?["InvadesWon"] ?? 0) + 1, (int)after.Hero["PvPStats"]["InvadesWon"]);
+			Assert.Equal((int)before.Hero["Gold"] + 50, (int)after.Hero["Gold"]);
+			UserRecord defended = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", opponent + ".json")));
+			Assert.Equal(((int?)defender.Hero["PvPStats"]?["DefendsLost"] ?? 0) + 1, (int)defended.Hero["PvPStats"]["DefendsLost"]);
+
+			m_Host.Until(() => !rank.InputBlocked);
+			m_Host.Press("confirm", 2f);
+			m_Host.ToMap();
+		}
+
 		[Fact]
 		public void ThePvPMenuFromTheMapListsTheOtherPlayersDefenceTeams()
 		{
-			m_Host.ToMap();
-			// PvP opens at level 10: the debug menu's cheat gets there.
-			GWSubmitCheatLoader.DoRequest("setlevel", 10, 0);
-			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
-			m_Host.MapButton("PvPButton");
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPv2Menu && GWGameState.Inst.RankedOpponents != null && !m_Host.Primary.Transitioning);
-			PvPv2Menu menu = (PvPv2Menu)m_Host.Primary.GetTopMenu();
+			PvPv2Menu menu = OpenPvP();
 			Assert.Equal(PvPv2Menu.PvPTabs.Ranked, menu.ActiveTab);
 
 			// Without other players the list is empty and no opponent's card shows.
