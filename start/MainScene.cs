@@ -206,6 +206,19 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The classes tab's buttons go into its list's own entries.
+			GWScrollingList classList = ((TroopCollectionTabPanelClasses)troops.TabButtons[(int)TroopCollectionMenu.UIModes.Class].ActivatedPanel).ScrollingList;
+			classList.EntryParent = Child(classList.gameObject, "Entries");
+
+			// The collection's filter menu: the pair of toggles for whether a troop must use all the chosen
+			// colours, a toggle for each kind of card shown (owned, unowned, all) and a button for each
+			// mana colour; it opens on its apply button.
+			TroopCollectionFilterMenu filter = assets.Asset<TroopCollectionFilterMenu>();
+			filter.ToggleOnMustUseManaColours = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnMustUseManaColours", filter.gameObject, 2, 1);
+			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
+			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
+			filter.InitialSelectedElement = filter.ApplyFilterButton;
+
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
 			troops.TroopLayoutData.YOffset = -250f;
@@ -241,6 +254,33 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The orbs tab has a button for each orb an upgrade uses, in a row, the first selected; a click asks
+			// to use the button's orb.
+			UpgradeMenuTabPanelOrbs orbsTab = (UpgradeMenuTabPanelOrbs)upgrade.TabButtons[(int)UpgradeMenu.TabTypes.Orbs].ActivatedPanel;
+			OrbType[] upgradeOrbs = { OrbType.Growth, OrbType.GrowthMajor, OrbType.Wisdom, OrbType.WisdomMajor, OrbType.Ascension, OrbType.AscensionMajor, OrbType.Power };
+			orbsTab.OrbButtons = new UpgradeMenuOrbButton[upgradeOrbs.Length];
+			MethodInfo useButtonsOrb = typeof(MainScene).GetMethod(nameof(UseButtonsOrb), BindingFlags.NonPublic | BindingFlags.Static);
+			for (int i = 0; i < upgradeOrbs.Length; i++)
+			{
+				UpgradeMenuOrbButton orb = Child(orbsTab.gameObject, "Orb" + upgradeOrbs[i]).AddComponent<UpgradeMenuOrbButton>();
+				assets.FillLinks(orb, 2);
+				orb.OrbType = upgradeOrbs[i];
+				EventDelegate.Set(orb.OnClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), orb, useButtonsOrb));
+				if (i > 0)
+				{
+					orb.LinkLeft = orbsTab.OrbButtons[i - 1];
+					orbsTab.OrbButtons[i - 1].LinkRight = orb;
+				}
+				orbsTab.OrbButtons[i] = orb;
+			}
+			orbsTab.InitialSelection = orbsTab.OrbButtons[0];
+			// A class's dialog: customise (which the game selects first), below it the change of the team's class.
+			ClassDialog classDialog = assets.Asset<ClassDialog>();
+			classDialog.CustomizeBtn.LinkDown = classDialog.ChangeBtn;
+			classDialog.ChangeBtn.LinkUp = classDialog.CustomizeBtn;
+			EventDelegate.Set(classDialog.CustomizeBtn.OnClick, classDialog.CustomizeClass);
+			EventDelegate.Set(classDialog.ChangeBtn.OnClick, classDialog.SelectClass);
+			EventDelegate.Set(classDialog.ScreenshotBtn.OnClick, classDialog.ScreenshotClass);
 			// The disenchant tab's buttons, the chosen count's first (left and right set the count), sell the
 			// troop's copies: the count's, those past what its last rarity needs, and every troop's extras.
 			UpgradeMenuTabPanelDisenchant disenchantTab = (UpgradeMenuTabPanelDisenchant)upgrade.TabButtons[2].ActivatedPanel;
@@ -745,6 +785,18 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The seals tab: a row of the seal chest's tiers, and its button to use an orb of clans, selected first,
+			// with the claim button to its right.
+			GuildMenuTabSeals sealsTab = guildMenu.GetComponentInChildren<GuildMenuTabSeals>(true);
+			sealsTab.SealChestIcons = (UISprite[])assets.Entries(typeof(UISprite), "SealChestIcon", sealsTab.gameObject, 3, 2);
+			sealsTab.SealChestUpgradeText = (UILabel[])assets.Entries(typeof(UILabel), "SealChestUpgradeText", sealsTab.gameObject, 3, 2);
+			GWButton useOrb = Child(sealsTab.gameObject, "UseOrbButton").AddComponent<GWButton>();
+			assets.FillLinks(useOrb, 2);
+			EventDelegate.Set(useOrb.OnClick, sealsTab.OpenUseOrbMenu);
+			EventDelegate.Set(sealsTab.BtnClaimAll.OnClick, sealsTab.ClaimSeals);
+			sealsTab.InitialSelection = useOrb;
+			useOrb.LinkRight = sealsTab.BtnClaimAll;
+			sealsTab.BtnClaimAll.LinkLeft = useOrb;
 			// The roster lists its members top down; a member's entry opens the member's options: promote,
 			// selected first, then demote and kick to its right.
 			GuildMenuTabRoster roster = guildMenu.GetComponentInChildren<GuildMenuTabRoster>(true);
@@ -811,7 +863,9 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("ChatButton", worldMap.OnChatSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
+				("LocationChangeButton", worldMap.OnLocationChangeSelected),
 				("PvPButton", worldMap.OnPvPSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
@@ -907,6 +961,14 @@ namespace Start
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
 
+			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
+			ChatMenu chatMenu = assets.Asset<ChatMenu>();
+			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
+			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
+			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
+			// Its log scrolls in a clipping panel of its own.
+			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
@@ -981,6 +1043,12 @@ namespace Start
 		private static void ChooseSelectedCard(MasteryChoiceMenu menu)
 		{
 			menu.ChooseCard((MasteryCard)menu.SelectedElement);
+		}
+
+		/// <summary>An orb button's click, made on the button: its tab asks to use its orb.</summary>
+		private static void UseButtonsOrb(UpgradeMenuOrbButton button)
+		{
+			button.GetComponentInParent<UpgradeMenuTabPanelOrbs>().UseOrb(button.OrbType);
 		}
 	}
 }

@@ -36,6 +36,8 @@ namespace GameServer
 				return StartPvPBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
 				return StartDungeonBattle(call);
+			if (call.GetInt("VaultBattleIndex", -1) >= 0)
+				return StartVaultBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
@@ -100,7 +102,7 @@ namespace GameServer
 				return SubmitPvPResult(call, ticket);
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			KingdomBattle battle = MinigameBattle(ticket) ?? Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;
@@ -255,7 +257,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Completes a quest whose battles are all won: Quest_Gold and Quest_XP, and when it was the
-		/// kingdom's last quest, the kingdom is owned and the kingdoms it links to are unlocked.
+		/// kingdom's last quest, the kingdom is owned, the kingdoms it links to are unlocked and its classes
+		/// join the hero's.
 		/// </summary>
 		private JToken CompleteQuest(FunctionCall call)
 		{
@@ -298,6 +301,7 @@ namespace GameServer
 			{
 				OwnKingdom(call, quest.KingdomId);
 				OpenChallenges(call, quest.KingdomId);
+				GainKingdomClasses(call, quest.KingdomId);
 			}
 
 			return new JObject(
