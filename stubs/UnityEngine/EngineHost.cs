@@ -17,6 +17,12 @@ namespace UnityEngine
             EngineLoop.Step(deltaTime);
         }
 
+        /// <summary>Waits, up to the given real time, for the HTTP exchanges with this machine's own servers: a host that runs frames faster than real time gets their replies in the next frame, whatever the machine's speed.</summary>
+        public static void WaitForLocalTransfers(int milliseconds)
+        {
+            HttpTransfer.WaitForLocal(milliseconds);
+        }
+
         /// <summary>Registers the set-up that builds the scene called name when it is loaded.</summary>
         public static void RegisterScene(string name, Action setUp)
         {

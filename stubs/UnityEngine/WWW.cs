@@ -34,9 +34,23 @@ namespace UnityEngine
         internal byte[] Body = new byte[0];
         internal readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
 
+        // Exchanges with this machine's own servers still running.
+        private static int s_LocalRunning;
+
         internal HttpTransfer(string url, string method, byte[] body, IDictionary<string, string> headers)
         {
-            m_Task = Task.Run(() => Run(url, method, body, headers));
+            if (new Uri(url).IsLoopback)
+            {
+                Interlocked.Increment(ref s_LocalRunning);
+                m_Task = Task.Run(() => Run(url, method, body, headers)).ContinueWith(t => Interlocked.Decrement(ref s_LocalRunning));
+            }
+            else
+                m_Task = Task.Run(() => Run(url, method, body, headers));
+        }
+
+        internal static void WaitForLocal(int milliseconds)
+        {
+            SpinWait.SpinUntil(() => Volatile.Read(ref s_LocalRunning) == 0, milliseconds);
         }
 
         internal bool IsDone
