@@ -43,13 +43,32 @@ namespace Tests.Jobs
 			ToMap();
 		}
 
+		/// <summary>
+		/// Plays the battle now opening to its results: the game's own debug cheat (CheatWinGame) wins it on the
+		/// player's turn, with cheats on as in a development build.
+		/// </summary>
+		public void WinBattle()
+		{
+			GoWApplication.CHEATS = true;
+			int results = Record().Results.Count;
+			Until(() =>
+			{
+				PuzzleUI board = Primary.GetTopMenu() as PuzzleUI;
+				if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
+					board.CheatWinGame();
+				return Record().Results.Count > results && Primary.GetTopMenu() is RoundResultsMenu;
+			}, 120);
+			GoWApplication.CHEATS = false;
+		}
+
 		/// <summary>Back to the bare world map, in its buttons mode.</summary>
 		public void ToMap()
 		{
 			for (int presses = 0; Primary.MenuStack.Count > 1 || !(Primary.GetTopMenu() is WorldMap); presses++)
 			{
 				Assert.True(presses < 20, "Still on " + Primary.GetTopMenu() + " with on the screen:\n" + global::Start.Device.ScreenText());
-				Press("back", 1f);
+				// A level gained in a battle is taken with the mastery choice, which back doesn't leave.
+				Press(Primary.GetTopMenu() is MasteryChoiceMenu ? "confirm" : "back", 1f);
 			}
 			WorldMap map = (WorldMap)Primary.GetTopMenu();
 			if (map.MapMode != WorldMap.MapBehavior.UI)

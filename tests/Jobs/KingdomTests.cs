@@ -125,17 +125,16 @@ namespace Tests.Jobs
 				Assert.Equal(GWGameState.BattleModes.Explore, GWGameState.Inst.BattleMode);
 				Assert.Equal(Second, m_Host.Record().Battle.KingdomId);
 
-				// The game's AI plays it out; its result goes to the server and shows.
-				GWGameState.PlayerAIOverride = true;
+				// Its result goes to the server and shows.
 				int results = m_Host.Record().Results.Count;
-				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu, 600);
+				m_Host.WinBattle();
 				Assert.Equal(results + 1, m_Host.Record().Results.Count);
 				Assert.Null(m_Host.Record().Battle);
 				m_Host.ToMap();
 			}
 			finally
 			{
-				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = GWGameState.PlayerAIOverride = false;
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
 	}

@@ -22,24 +22,15 @@ namespace Tests.Jobs
 		{
 			if (GWMenuSuperSystem.Inst.WorldMap.MapMode != WorldMap.MapBehavior.UI)
 				host.Press("y", 1f);
-			// The map keeps the button last selected: left to the first of its row, then right to the button.
-			for (int i = 0; i < 8; i++)
-				host.Press("left", 0.2f);
-			for (int i = 0; i < 5; i++)
-				host.Press("right", 0.2f);
-			host.Press("confirm", 2f);
+			host.MapButton("MinigameButton");
 			Assert.IsType<MinigameChoiceMenu>(host.Primary.GetTopMenu());
 			host.Press("confirm", 3f);
 			Assert.Equal(LiveEventsData.EventType.Bounty, Assert.IsType<LiveEventsMenu>(host.Primary.GetTopMenu()).EventData.Type);
 			host.Press("rb", 1f);
 			host.Press("confirm", 3f);
 			Assert.IsType<PuzzleIntroMenu>(host.Primary.GetTopMenu());
-			int battles = host.Record().Results.Count;
-			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = true;
-			UnityEngine.Random.InitState(1234);
 			host.Press("confirm", 3f);
-			host.Until(() => host.Record().Results.Count > battles, 600);
-			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
+			host.WinBattle();
 			Assert.Equal(1, host.Record().Results.Last().Result);
 			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the bounty.
 			host.Until(() =>
