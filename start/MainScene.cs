@@ -206,6 +206,10 @@ namespace Start
 				assets.FillLinks(troops.TabButtons[i], 2);
 			}
 
+			// The classes tab's buttons go into its list's own entries.
+			GWScrollingList classList = ((TroopCollectionTabPanelClasses)troops.TabButtons[(int)TroopCollectionMenu.UIModes.Class].ActivatedPanel).ScrollingList;
+			classList.EntryParent = Child(classList.gameObject, "Entries");
+
 			// The collection's filter menu: the pair of toggles for whether a troop must use all the chosen
 			// colours, a toggle for each kind of card shown (owned, unowned, all) and a button for each
 			// mana colour; it opens on its apply button.
@@ -250,6 +254,33 @@ namespace Start
 			EventDelegate.Set(upgradeTab.TraitsButton.OnClick, upgradeTab.OpenTraits);
 			EventDelegate.Set(upgradeTab.AscensionButton.OnClick, upgradeTab.OpenAscension);
 			EventDelegate.Set(upgradeTab.ClassButton.OnClick, upgradeTab.OpenChampionTraitsMenu);
+			// The orbs tab has a button for each orb an upgrade uses, in a row, the first selected; a click asks
+			// to use the button's orb.
+			UpgradeMenuTabPanelOrbs orbsTab = (UpgradeMenuTabPanelOrbs)upgrade.TabButtons[(int)UpgradeMenu.TabTypes.Orbs].ActivatedPanel;
+			OrbType[] upgradeOrbs = { OrbType.Growth, OrbType.GrowthMajor, OrbType.Wisdom, OrbType.WisdomMajor, OrbType.Ascension, OrbType.AscensionMajor, OrbType.Power };
+			orbsTab.OrbButtons = new UpgradeMenuOrbButton[upgradeOrbs.Length];
+			MethodInfo useButtonsOrb = typeof(MainScene).GetMethod(nameof(UseButtonsOrb), BindingFlags.NonPublic | BindingFlags.Static);
+			for (int i = 0; i < upgradeOrbs.Length; i++)
+			{
+				UpgradeMenuOrbButton orb = Child(orbsTab.gameObject, "Orb" + upgradeOrbs[i]).AddComponent<UpgradeMenuOrbButton>();
+				assets.FillLinks(orb, 2);
+				orb.OrbType = upgradeOrbs[i];
+				EventDelegate.Set(orb.OnClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), orb, useButtonsOrb));
+				if (i > 0)
+				{
+					orb.LinkLeft = orbsTab.OrbButtons[i - 1];
+					orbsTab.OrbButtons[i - 1].LinkRight = orb;
+				}
+				orbsTab.OrbButtons[i] = orb;
+			}
+			orbsTab.InitialSelection = orbsTab.OrbButtons[0];
+			// A class's dialog: customise (which the game selects first), below it the change of the team's class.
+			ClassDialog classDialog = assets.Asset<ClassDialog>();
+			classDialog.CustomizeBtn.LinkDown = classDialog.ChangeBtn;
+			classDialog.ChangeBtn.LinkUp = classDialog.CustomizeBtn;
+			EventDelegate.Set(classDialog.CustomizeBtn.OnClick, classDialog.CustomizeClass);
+			EventDelegate.Set(classDialog.ChangeBtn.OnClick, classDialog.SelectClass);
+			EventDelegate.Set(classDialog.ScreenshotBtn.OnClick, classDialog.ScreenshotClass);
 			// The disenchant tab's buttons, the chosen count's first (left and right set the count), sell the
 			// troop's copies: the count's, those past what its last rarity needs, and every troop's extras.
 			UpgradeMenuTabPanelDisenchant disenchantTab = (UpgradeMenuTabPanelDisenchant)upgrade.TabButtons[2].ActivatedPanel;
@@ -798,7 +829,9 @@ namespace Start
 				("HeroButton", worldMap.OnHeroSelected),
 				("GuildButton", worldMap.OnGuildChoiceSelected),
 				("MailButton", worldMap.OnMailSelected),
+				("ChatButton", worldMap.OnChatSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
+				("LocationChangeButton", worldMap.OnLocationChangeSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{
@@ -893,6 +926,14 @@ namespace Start
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
 
+			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
+			ChatMenu chatMenu = assets.Asset<ChatMenu>();
+			chatMenu.LiteChat.transform.SetParent(chatMenu.transform, false);
+			ChatScrollingList chatLog = chatMenu.LiteChat.ChatWindow.ChatLogWindow;
+			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
+			// Its log scrolls in a clipping panel of its own.
+			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
@@ -967,6 +1008,12 @@ namespace Start
 		private static void ChooseSelectedCard(MasteryChoiceMenu menu)
 		{
 			menu.ChooseCard((MasteryCard)menu.SelectedElement);
+		}
+
+		/// <summary>An orb button's click, made on the button: its tab asks to use its orb.</summary>
+		private static void UseButtonsOrb(UpgradeMenuOrbButton button)
+		{
+			button.GetComponentInParent<UpgradeMenuTabPanelOrbs>().UseOrb(button.OrbType);
 		}
 	}
 }

@@ -228,6 +228,10 @@ namespace GameServer
 				{ "claim_seals", ClaimSeals },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
+				{ "block_user", BlockUser },
+				{ "unblock_user", UnblockUser },
+				{ "report_user", ReportUser },
+				{ "download_user_names", DownloadUserNames },
 			};
 		}
 
@@ -369,7 +373,7 @@ namespace GameServer
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
-			result["pBlockedByList"] = new JArray();
+			result["pBlockedByList"] = BlockedBy(record);
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
@@ -455,6 +459,7 @@ namespace GameServer
 			UserRecord record = call.Record;
 			record.SessionToken = NewToken();
 			record.ServerToken = NewToken();
+			record.Hero["ChatToken"] = NewToken();
 			record.Hero["LastLoginTime"] = record.LastLoginTime;
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
@@ -475,7 +480,7 @@ namespace GameServer
 					new JProperty("password", record.Password))),
 				new JProperty("pUser", record.Hero.DeepClone()),
 				new JProperty("pEconomyModel", Data.EconomyModelJson.DeepClone()),
-				new JProperty("pFeatures", Data.FeaturesJson.DeepClone()),
+				new JProperty("pFeatures", Features()),
 				new JProperty("pGuildRanks", new JArray()),
 				new JProperty("pCommunityNews", new JArray()),
 				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),
