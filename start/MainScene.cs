@@ -815,6 +815,40 @@ namespace Start
 			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
 			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
 
+			// PvP: the menu loads its data (get_pvp_data) each time it opens; a tab for each of its tabs in the
+			// order of its tab types, the ranked and casual opponents' with their cards made from the card prefab.
+			PvPv2Menu pvp = assets.Asset<PvPv2Menu>();
+			pvp.RequiredEveryLoaders = new List<string> { nameof(GWGetPvPDataLoader) };
+			pvp.HandleLoadersManually = true;
+			// A card's battle opens the team screen, and rewards for defences show in the rewards menu.
+			pvp.PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
+			pvp.RewardCollectionMenuPrefab = assets.Asset<CollectRewardsMenu>();
+			Type[] pvpPanels = { typeof(GWPvPOpponentTabPanel), typeof(GWPvPOpponentTabPanel), typeof(GWPvPStatsTabPanel), typeof(GWPvPBattleLogTabPanel), typeof(GWPvPDefenderTabPanel), typeof(GWPvPRankingTabPanel) };
+			for (int i = 0; i < pvpPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(pvp.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				GWPvPTabPanel panel = (GWPvPTabPanel)Child(pvp.gameObject, "TabPanel" + i).AddComponent(pvpPanels[i]);
+				panel.TabType = (PvPv2Menu.PvPTabs)i;
+				assets.FillLinks(panel, 1);
+				assets.FillLinks(tab, 2);
+				if (panel is GWPvPOpponentTabPanel opponents)
+				{
+					opponents.IsRanked = panel.TabType == PvPv2Menu.PvPTabs.Ranked;
+					opponents.OpponentButtonPrefab = assets.Asset<GWPvPCardButton>().gameObject;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				pvp.TabButtons.Add(tab);
+			}
+			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
+			// closes it, and its honour button beside it honours the opponent.
+			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();
+			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = Child(pvpRank.gameObject, "Animator").AddComponent<Animator>() };
+			pvpRank.InitialSelectedElement = pvpRank.CloseBtn;
+			pvpRank.CloseBtn.LinkRight = pvpRank.HonorBtn;
+			pvpRank.HonorBtn.LinkLeft = pvpRank.CloseBtn;
+			EventDelegate.Set(pvpRank.CloseBtn.OnClick, pvpRank.CloseButtonPressed);
+
 			// The map's row of buttons, which the pad walks left and right in the map's buttons mode;
 			// each calls the map's handler, and the first is selected first.
 			var mapButtons = new List<(string Name, EventDelegate.Callback OnClick)>
@@ -832,6 +866,7 @@ namespace Start
 				("ChatButton", worldMap.OnChatSelected),
 				("BonusesButton", worldMap.OnBonusesSelected),
 				("LocationChangeButton", worldMap.OnLocationChangeSelected),
+				("PvPButton", worldMap.OnPvPSelected),
 			};
 			worldMap.ActionButtons = mapButtons.Select(b =>
 			{

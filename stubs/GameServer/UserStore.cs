@@ -115,6 +115,11 @@ namespace GameServer
 		public int LiveEventId;
 		public int DungeonBattleId;
 		public bool IsVault;
+
+		/// <summary>
+		/// The player a PvP battle invades.
+		/// </summary>
+		public string OpponentId;
 	}
 
 	public class BattleResult

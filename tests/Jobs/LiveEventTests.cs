@@ -29,12 +29,8 @@ namespace Tests.Jobs
 			host.Press("rb", 1f);
 			host.Press("confirm", 3f);
 			Assert.IsType<PuzzleIntroMenu>(host.Primary.GetTopMenu());
-			int battles = host.Record().Results.Count;
-			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = true;
-			UnityEngine.Random.InitState(1234);
 			host.Press("confirm", 3f);
-			host.Until(() => host.Record().Results.Count > battles, 600);
-			GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
+			host.WinBattle();
 			Assert.Equal(1, host.Record().Results.Last().Result);
 			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the bounty.
 			host.Until(() =>
