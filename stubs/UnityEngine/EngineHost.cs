@@ -17,7 +17,7 @@ namespace UnityEngine
             EngineLoop.Step(deltaTime);
         }
 
-        /// <summary>Waits, up to the given real time, for the HTTP exchanges with this machine's own servers: a host that runs frames faster than real time gets their replies in the next frame, whatever the machine's speed.</summary>
+        /// <summary>Waits for the HTTP exchanges with this machine's own servers, each up to the given real time from its start: a host that runs frames faster than real time gets their replies in the next frame, whatever the machine's speed.</summary>
         public static void WaitForLocalTransfers(int milliseconds)
         {
             HttpTransfer.WaitForLocal(milliseconds);

@@ -34,23 +34,35 @@ namespace UnityEngine
         internal byte[] Body = new byte[0];
         internal readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
 
-        // Exchanges with this machine's own servers still running.
-        private static int s_LocalRunning;
+        // When each exchange with this machine's own servers that is still running began (real time).
+        private static readonly Dictionary<HttpTransfer, DateTime> s_Local = new Dictionary<HttpTransfer, DateTime>();
 
         internal HttpTransfer(string url, string method, byte[] body, IDictionary<string, string> headers)
         {
             if (new Uri(url).IsLoopback)
             {
-                Interlocked.Increment(ref s_LocalRunning);
-                m_Task = Task.Run(() => Run(url, method, body, headers)).ContinueWith(t => Interlocked.Decrement(ref s_LocalRunning));
+                lock (s_Local)
+                    s_Local[this] = DateTime.UtcNow;
+                m_Task = Task.Run(() => Run(url, method, body, headers)).ContinueWith(t => { lock (s_Local) s_Local.Remove(this); });
             }
             else
                 m_Task = Task.Run(() => Run(url, method, body, headers));
         }
 
+        // Waits until each running exchange with this machine's own servers has ended or has run for the given time.
         internal static void WaitForLocal(int milliseconds)
         {
-            SpinWait.SpinUntil(() => Volatile.Read(ref s_LocalRunning) == 0, milliseconds);
+            SpinWait.SpinUntil(() =>
+            {
+                lock (s_Local)
+                {
+                    DateTime now = DateTime.UtcNow;
+                    foreach (DateTime begun in s_Local.Values)
+                        if ((now - begun).TotalMilliseconds < milliseconds)
+                            return false;
+                    return true;
+                }
+            });
         }
 
         internal bool IsDone

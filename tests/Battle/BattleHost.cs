@@ -59,7 +59,7 @@ namespace Tests.Battle
 			{
 				Assert.True(frame * Frame < seconds, "Timed out after " + seconds + " s of game time, with on the screen:\n" + Device.ScreenText());
 				EngineHost.Step(Frame);
-				EngineHost.WaitForLocalTransfers(5000);
+				EngineHost.WaitForLocalTransfers(2000);
 				m_Device.AfterFrame();
 				// The server answers in real time.
 				Thread.Sleep(frame % 10 == 0 ? 1 : 0);
