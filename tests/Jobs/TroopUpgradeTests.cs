@@ -55,6 +55,30 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void ATroopIsAscendedWithItsCopies()
+		{
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("addtroop_" + Archer, 10, 0);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			OpenArcherUpgrades();
+			JObject before = m_Host.Record().Hero;
+			// The upgrade tab's ascension button, its next rarity's button, and the dialog's second button (yes).
+			foreach (string line in new[] { "down", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			Assert.IsType<UpgradeMenuAscension>(m_Host.Primary.GetTopMenu());
+			foreach (string line in new[] { "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][Archer]["CurrentRarity"] != (int?)before["Troops"][Archer]["CurrentRarity"], 20f);
+
+			// A common troop's first ascension costs the economy's cards for it, in copies.
+			JObject after = m_Host.Record().Hero;
+			Assert.Equal(1, (int)after["Troops"][Archer]["CurrentRarity"]);
+			Assert.Equal((int)before["Troops"][Archer]["Amount"] - GWGameState.Inst.EconomyModel.TroopFusionCost_Cards[1], (int)after["Troops"][Archer]["Amount"]);
+			Assert.Equal(1, GWGameState.Inst.UserData.GetTroopProgress(int.Parse(Archer)).CurrentRarity);
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void TheCollectionOpensItsFilterAndItsBreakdown()
 		{
 			m_Host.ToMap();
