@@ -679,10 +679,10 @@ using System;
 			return null;
 		}
 
-		TroopCard FindFirstVisibleCard()
+		GWMenuElement FindFirstVisibleCard()
 		{
 			TroopCardPosition startPos = FilteredTroopCards.Find(e => e.Y == TopTroopCardYIndex && e.X == 0);
-			return startPos != null ? startPos.TroopCard : null;
+			return startPos != null ? startPos.GetCardSelectionElement() : null;
 		}
 
 		#endregion

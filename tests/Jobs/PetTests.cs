@@ -18,9 +18,9 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>Presses the line until the state is reached: a menu that is busy lets a press pass by.</summary>
-		private void PressUntil(string line, Func<bool> done)
+		private void PressUntil(string line, Func<bool> done, int presses = 3)
 		{
-			for (int i = 0; i < 3 && !done(); i++)
+			for (int i = 0; i < presses && !done(); i++)
 			{
 				m_Host.Press(line, 0.5f);
 				float end = UnityEngine.Time.realtimeSinceStartup + 3f;
@@ -35,11 +35,12 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 			m_Host.MapButton("TroopsButton");
 			TroopCollectionMenu collection = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
-			// The bumpers walk the collection's tabs round, so the pets, the last, are one to the left;
-			// right hands the pad from the team list (when it has it) to the pets' cards.
+			// The team list takes the pad (left from the cards' first column, when they have it); the
+			// bumpers walk the tabs round, so the pets, the last, are one to the left; right hands the
+			// pad from the team list to the pets' first card.
+			PressUntil("left", () => collection.TeamListActive, 5);
 			PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
-			m_Host.Until(() => collection.SelectedElement is PetCard, 10f);
-			PressUntil("right", () => !collection.TeamListActive);
+			PressUntil("right", () => !collection.TeamListActive && collection.SelectedElement is PetCard);
 			PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu);
 			PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
 

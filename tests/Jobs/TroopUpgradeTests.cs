@@ -84,11 +84,11 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 			m_Host.MapButton("TroopsButton");
 			TroopCollectionMenu collection = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
-			// From the cards: y the filter, which y applies and closes; x the breakdown, which back closes.
+			// From the cards: y the filter, x the breakdown; back closes each (and leaves the filter as it was).
 			m_Host.Press("right", 1f);
 			m_Host.Press("y", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionFilterMenu, 10f);
-			m_Host.Press("y", 1f);
+			m_Host.Press("back", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == collection, 10f);
 			m_Host.Press("x", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionBreakdownMenu, 10f);
