@@ -38,20 +38,27 @@ namespace Tests.Jobs
 			// The team list takes the pad (left from the cards' first column, when they have it); the
 			// bumpers walk the tabs round, so the pets, the last, are one to the left; right hands the
 			// pad from the team list to the pets' first card.
-			PressUntil("left", () => collection.TeamListActive, 5);
-			PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
-			PressUntil("right", () => !collection.TeamListActive && collection.SelectedElement is PetCard);
-			PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu);
-			PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
+			try
+			{
+				PressUntil("left", () => collection.TeamListActive, 5);
+				PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
+				PressUntil("right", () => !collection.TeamListActive && collection.SelectedElement is PetCard);
+				PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu);
+				PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
 
-			JObject before = m_Host.Record().Hero;
-			foreach (string line in new[] { "confirm", "confirm", "right", "confirm" })
-				m_Host.Press(line, 1f);
-			m_Host.Until(() => (int)m_Host.Record().Hero["Pets"][EmberPup]["Level"] > (int)before["Pets"][EmberPup]["Level"], 20f);
-			JObject after = m_Host.Record().Hero;
-			Assert.True((int)after["Pets"][EmberPup]["XP"] > (int)before["Pets"][EmberPup]["XP"]);
-			Assert.True(((JArray)after["PetFood"]).ToObject<int[]>().Sum() < ((JArray)before["PetFood"]).ToObject<int[]>().Sum());
-			m_Host.ToMap();
+				JObject before = m_Host.Record().Hero;
+				foreach (string line in new[] { "confirm", "confirm", "right", "confirm" })
+					m_Host.Press(line, 1f);
+				m_Host.Until(() => (int)m_Host.Record().Hero["Pets"][EmberPup]["Level"] > (int)before["Pets"][EmberPup]["Level"], 20f);
+				JObject after = m_Host.Record().Hero;
+				Assert.True((int)after["Pets"][EmberPup]["XP"] > (int)before["Pets"][EmberPup]["XP"]);
+				Assert.True(((JArray)after["PetFood"]).ToObject<int[]>().Sum() < ((JArray)before["PetFood"]).ToObject<int[]>().Sum());
+			}
+			finally
+			{
+				// Nothing is left open for the next test, even when a step fails.
+				m_Host.ToMap();
+			}
 		}
 	}
 }
