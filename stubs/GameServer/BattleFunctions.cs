@@ -32,8 +32,12 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetBool("IsPvP") && !call.GetBool("IsArena"))
+				return StartPvPBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
 				return StartDungeonBattle(call);
+			if (call.GetInt("VaultBattleIndex", -1) >= 0)
+				return StartVaultBattle(call);
 
 			int kingdomId = call.GetInt("KingdomId");
 			int battleId = call.GetInt("CurrentBattleId");
@@ -94,9 +98,11 @@ namespace GameServer
 				throw FunctionError.Recoverable("This battle was not started on this server, or its result is in already.");
 			if (call.GetInt("KingdomId") != ticket.KingdomId)
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
+			if (ticket.OpponentId != null)
+				return SubmitPvPResult(call, ticket);
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = ticket.DungeonBattleId > 0 ? DungeonKingdomBattle(ticket) : Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			KingdomBattle battle = MinigameBattle(ticket) ?? Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;
@@ -251,7 +257,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Completes a quest whose battles are all won: Quest_Gold and Quest_XP, and when it was the
-		/// kingdom's last quest, the kingdom is owned and the kingdoms it links to are unlocked.
+		/// kingdom's last quest, the kingdom is owned, the kingdoms it links to are unlocked and its classes
+		/// join the hero's.
 		/// </summary>
 		private JToken CompleteQuest(FunctionCall call)
 		{
@@ -294,6 +301,7 @@ namespace GameServer
 			{
 				OwnKingdom(call, quest.KingdomId);
 				OpenChallenges(call, quest.KingdomId);
+				GainKingdomClasses(call, quest.KingdomId);
 			}
 
 			return new JObject(

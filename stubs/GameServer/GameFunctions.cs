@@ -210,6 +210,7 @@ namespace GameServer
 				{ "open_key", OpenKey },
 				{ "start_loot", StartLoot },
 				{ "submit_loot", SubmitLoot },
+				{ "get_pvp_data", GetPvPData },
 				{ "do_daily_bonus", DoDailyBonus },
 				{ "submit_cheat", SubmitCheat },
 				{ "saltybet_get_teams", SaltyBetGetTeams },
@@ -225,8 +226,14 @@ namespace GameServer
 				{ "guild_promote_user", GuildPromoteUser },
 				{ "guild_demote_user", GuildDemoteUser },
 				{ "guild_kick_user", GuildKickUser },
+				{ "claim_seals", ClaimSeals },
 				{ "get_mail", GetMail },
 				{ "accept_mail", AcceptMail },
+				{ "block_user", BlockUser },
+				{ "unblock_user", UnblockUser },
+				{ "report_user", ReportUser },
+				{ "download_user_names", DownloadUserNames },
+				{ "claim_rate_reward", ClaimRateReward },
 			};
 		}
 
@@ -368,7 +375,7 @@ namespace GameServer
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
-			result["pBlockedByList"] = new JArray();
+			result["pBlockedByList"] = BlockedBy(record);
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = new JArray();
 			result["pFestiveGems"] = new JArray();
@@ -454,6 +461,7 @@ namespace GameServer
 			UserRecord record = call.Record;
 			record.SessionToken = NewToken();
 			record.ServerToken = NewToken();
+			record.Hero["ChatToken"] = NewToken();
 			record.Hero["LastLoginTime"] = record.LastLoginTime;
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
@@ -474,7 +482,7 @@ namespace GameServer
 					new JProperty("password", record.Password))),
 				new JProperty("pUser", record.Hero.DeepClone()),
 				new JProperty("pEconomyModel", Data.EconomyModelJson.DeepClone()),
-				new JProperty("pFeatures", Data.FeaturesJson.DeepClone()),
+				new JProperty("pFeatures", Features()),
 				new JProperty("pGuildRanks", new JArray()),
 				new JProperty("pCommunityNews", new JArray()),
 				new JProperty("pMessageData", new JObject(new JProperty("Localization", new JArray()))),

@@ -88,6 +88,16 @@ namespace GameServer
 		public JArray Mail = new JArray();
 		public JArray MailCollected = new JArray();
 
+		/// <summary>
+		/// The reports other players filed on this one (report_user): By, Category, Time.
+		/// </summary>
+		public JArray Reports = new JArray();
+
+		/// <summary>
+		/// Whether the reward for rating the game was paid.
+		/// </summary>
+		public bool RateRewardClaimed;
+
 		public JObject Hero;
 
 		/// <summary>
@@ -104,6 +114,12 @@ namespace GameServer
 		public bool IsQuest;
 		public int LiveEventId;
 		public int DungeonBattleId;
+		public bool IsVault;
+
+		/// <summary>
+		/// The player a PvP battle invades.
+		/// </summary>
+		public string OpponentId;
 	}
 
 	public class BattleResult
