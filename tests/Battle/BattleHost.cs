@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -6,12 +7,26 @@ using GameServer;
 using Start;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 // The engine stand-in is one per process: tests that run it must not run side by side.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Tests.Battle.JobsFirst", "Tests")]
 
 namespace Tests.Battle
 {
+	/// <summary>
+	/// The job tests' one game is the first the process boots; the collections with games of their own come
+	/// after it, in name order.
+	/// </summary>
+	public sealed class JobsFirst : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => c.DisplayName == "Jobs" ? 0 : 1).ThenBy(c => c.DisplayName, StringComparer.Ordinal);
+		}
+	}
+
 	[CollectionDefinition(Name)]
 	public sealed class BattleCollection : ICollectionFixture<BattleHost>
 	{
