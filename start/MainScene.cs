@@ -814,6 +814,36 @@ namespace Start
 			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
 			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
 			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
+			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
+			// tabs in the order of its tab types, in one group, each showing its panel.
+			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;
+			guildHub.GuildWarsBtn.ButtonComponent.LinkUp = guildHub.AdminBtn.ButtonComponent;
+			GuildWarsMenu guildWars = assets.Asset<GuildWarsMenu>();
+			Type[] guildWarsPanels = { typeof(GuildWarsMenuTabSchedule), typeof(GuildWarsMenuTabDefense), typeof(GuildWarsMenuTabSentinels), typeof(GuildWarsMenuTabAttack), typeof(GuildWarsMenuTabResults), typeof(GuildWarsMenuTabRanking) };
+			GWToggleGroup guildWarsTabGroup = Child(guildWars.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < guildWarsPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(guildWars.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = guildWarsTabGroup;
+				GuildWarsMenuTab panel = (GuildWarsMenuTab)Child(guildWars.gameObject, ((GuildWarsMenu.TabTypes)i) + "Panel").AddComponent(guildWarsPanels[i]);
+				panel.TabType = (GuildWarsMenu.TabTypes)i;
+				panel.GuildWarsMenu = guildWars;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				guildWars.TabButtons.Add(tab);
+			}
+			// The attack tab's battle opens the team screen.
+			guildWars.GetComponentInChildren<GuildWarsMenuTabAttack>(true).PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
+			// The register menu: its two how-to-play steps and their arrows, and its register button, selected first.
+			GuildWarsRegisterMenu guildWarsRegister = assets.Asset<GuildWarsRegisterMenu>();
+			guildWarsRegister.HowToPlayStepArrows = (UISprite[])assets.Entries(typeof(UISprite), "HowToPlayStepArrow", guildWarsRegister.gameObject, 2, 1);
+			guildWarsRegister.HowToPlayStepObjects = (GuildWarsRegisterMenu.HowToPlaySteps[])assets.Entries(typeof(GuildWarsRegisterMenu.HowToPlaySteps), "HowToPlayStep", guildWarsRegister.gameObject, 2, 1);
+			GWButton guildWarsRegisterButton = guildWarsRegister.RegisterButton.AddComponent<GWButton>();
+			assets.FillLinks(guildWarsRegisterButton, 2);
+			EventDelegate.Set(guildWarsRegisterButton.OnClick, guildWarsRegister.RegisterForGuildWars);
+			guildWarsRegister.InitialSelectedElement = guildWarsRegisterButton;
 
 			// PvP: the menu loads its data (get_pvp_data) each time it opens; a tab for each of its tabs in the
 			// order of its tab types, the ranked and casual opponents' with their cards made from the card prefab.

@@ -188,12 +188,14 @@ namespace GameServer
 				new JProperty("GloryData", new JArray()));
 		}
 
-		/// <summary>The caller's guild, with the hero as the server has it.</summary>
+		/// <summary>The caller's guild and its guild war, with the hero as the server has it.</summary>
 		private JToken GetGuildData(FunctionCall call)
 		{
 			Authenticate(call);
+			JObject guild = CallersGuild(call);
 			return new JObject(
-				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
+				new JProperty("GuildData", GuildWarsGuildAnswer(call, guild)),
+				new JProperty("GuildWarsData", GuildWarsAnswer(call, guild)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
 

@@ -120,6 +120,11 @@ namespace GameServer
 		/// The player a PvP battle invades.
 		/// </summary>
 		public string OpponentId;
+
+		/// <summary>
+		/// Whether the battle is a guild war's, against the OpponentId of the hero's next guild war battle.
+		/// </summary>
+		public bool GuildWar;
 	}
 
 	public class BattleResult

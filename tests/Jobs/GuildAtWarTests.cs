@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>Guild wars, for the hero's guild (GuildTests, which runs before, founds it with the hero as its leader).</summary>
+	[Collection(JobsCollection.Name)]
+	public class GuildAtWarTests
+	{
+		private readonly JobsHost m_Host;
+
+		public GuildAtWarTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		private JObject CallAs(UserRecord player, JObject request)
+		{
+			request["username"] = player.Username;
+			request["password"] = player.Password;
+			using (HttpClient client = new HttpClient())
+				return JObject.Parse(client.PostAsync(m_Host.Server.Url + "call_function", new StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		private JObject Guild(string id)
+		{
+			return JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "guilds", id + ".json")));
+		}
+
+		/// <summary>From the map, the guild's hub and its guild wars button (below the admin button).</summary>
+		private GuildWarsMenu OpenGuildWars()
+		{
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.MenuStack.Exists(m => m is GuildWarsMenu) && !m_Host.Primary.Transitioning);
+			return (GuildWarsMenu)m_Host.Primary.MenuStack.Find(m => m is GuildWarsMenu);
+		}
+
+		[Fact]
+		public void AGuildRegistersForTheWarAndFightsTheGuildItIsPairedWith()
+		{
+			m_Host.ToMap();
+			UserRecord leader = m_Host.Record();
+			Assert.True(InGuildAtRank(leader, 3), "The hero leads the guild GuildTests founds.");
+			string guildId = (string)leader.Hero["GuildId"];
+
+			// Another real player founds a guild of its own and registers it.
+			UserRecord rival = HeroTests.SecondPlayer(m_Host, "Rowena", "guildrival");
+			Assert.Null(CallAs(rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Rival Keep", ["HeroData"] = new JObject() })["error"]);
+			Assert.Null(CallAs(rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+
+			// Not yet registered, the leader's guild wars menu opens on the register menu, whose button registers it.
+			OpenGuildWars();
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsRegisterMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (bool?)Guild(guildId)["GuildWarsRegistered"] == true && GWGameState.Inst.GuildWarsData.GuildWarsRegistered);
+			m_Host.ToMap();
+
+			// The war's next step (the debug menu's guild wars cheat) begins it: the registered guilds are paired.
+			GWSimpleLoader.LoadAction("guild_wars_progress", new Dictionary<string, object> { ["Name"] = "guildwars_nextstep" });
+			m_Host.Until(() => Guild(guildId)["GuildWarsSchedule"] is JArray schedule && schedule.Count == 5);
+			Assert.Equal((string)Hero(rival)["GuildId"], (string)Guild(guildId)["GuildWarsSchedule"][0]);
+
+			// The attack tab (rb three times) has the day's first battle selected, against the rival guild's member.
+			GuildWarsMenu menu = OpenGuildWars();
+			Assert.True(GWGameState.Inst.GuildWarsData.IsPlayingGuildWars);
+			foreach (string line in new[] { "rb", "rb", "rb" })
+				m_Host.Press(line, 1f);
+			Assert.Equal(GuildWarsMenu.TabTypes.Attack, menu.ActiveTab);
+			Assert.Equal(rival.Username, GWGameState.Inst.GuildWarsData.GuildWarsOpponent.Id);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.WinBattle();
+
+			// The victory counts for the hero and the guild, with the first battle's points.
+			JObject results = (JObject)Guild(guildId)["GuildWarsResults"][0];
+			Assert.Equal(1, (int)results["W"]);
+			Assert.Equal(50, (int)results["S"]);
+			Assert.Equal(1, (int)m_Host.Record().Hero["GuildWarsProgress"]["Fought"][0]);
+			m_Host.ToMap();
+		}
+
+		private static bool InGuildAtRank(UserRecord record, int rank)
+		{
+			string id = (string)record.Hero["GuildId"];
+			return id != null && id != "none" && (int?)record.Hero["GuildRank"] <= rank;
+		}
+
+		private JObject Hero(UserRecord record)
+		{
+			return JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", record.Username + ".json")))["Hero"] as JObject;
+		}
+	}
+}
