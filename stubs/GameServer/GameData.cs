@@ -91,6 +91,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject MailJson;
 
+		/// <summary>
+		/// The guilds' statues: StatueData (GuildStatueData's format, a statue a mana colour) in each guild's data.
+		/// </summary>
+		public readonly JObject GuildsJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -112,6 +117,7 @@ namespace GameServer
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");
+			GuildsJson = ReadObject(folder, "Guilds.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}
