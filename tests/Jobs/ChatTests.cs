@@ -1,0 +1,66 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class ChatTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ChatTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheChatOpensFromTheMapWithTheRoomsMessagesFromTheChatServer()
+		{
+			m_Host.ToMap();
+			// The game signed in to the chat server with the chat token of its sign-in and joined the global room.
+			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			ChatMenu chat = ChatMenu.Inst;
+			Assert.Equal("[GLOBAL_CHAT]", chat.LiteChat.ChatTitleLabel.text);
+
+			// A message to the room comes back from the chat server with the hero's name (as the record holds it
+			// now: an earlier job may have renamed the hero), shows in the log, and is kept in the room's history
+			// in the server's data folder.
+			string name = (string)m_Host.Record().Hero["Name"];
+			Chat.SendMessage("Well met, travellers", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
+			m_Host.Until(() => chat.GetComponentsInChildren<UILabel>().Any(l => l.text.EndsWith(name + "[-][/b]: Well met, travellers")));
+			JArray history = JArray.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "chat", Chat.NewChatInst.GetGlobalRoom().RoomId + ".json")));
+			JToken sent = history.Last(m => (string)m["Body"] == "Well met, travellers");
+			Assert.Equal(GWGameState.Inst.UserData.Id, (string)sent["UserId"]);
+			Assert.Equal(name, (string)sent["Name"]);
+
+			// Back hides the chat over the map.
+			m_Host.Press("back", 1f);
+			Assert.False(ChatMenu.IsChatActive);
+		}
+	
+
+		[Fact]
+		public void AnotherPlayerIsBlockedAndUnblocked_AndAnUnknownOneIsRefused()
+		{
+			m_Host.ToMap();
+			GameServer.UserRecord other = HeroTests.SecondPlayer(m_Host, "Cedric", "chat-second");
+			// The hero's block list, as the profile's block button and the chat settings' unblock change it.
+			GWGameState.Inst.UserData.BlockUser(other.Username);
+			m_Host.Until(() => GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Equal("Cedric", (string)Assert.Single((JArray)m_Host.Record().Hero["ChatBlockList"])["Name"]);
+			GWGameState.Inst.UserData.UnblockUser(other.Username);
+			m_Host.Until(() => !GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+
+			// A player the server keeps no record of is refused.
+			GWGameState.Inst.UserData.BlockUser("nobody");
+			Assert.NotNull(m_Host.ErrorShown());
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+			m_Host.ToMap();
+		}
+	}
+}
