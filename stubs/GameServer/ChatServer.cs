@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Sfs2X;
 
 namespace GameServer
 {
@@ -86,7 +87,7 @@ namespace GameServer
 			try
 			{
 				byte[] frame;
-				while ((frame = ReadFrame(client.Stream)) != null)
+				while ((frame = Wire.ReadFrame(client.Stream)) != null)
 					Handle(client, JObject.Parse(Encoding.UTF8.GetString(frame)));
 			}
 			catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is JsonException)
@@ -226,35 +227,14 @@ namespace GameServer
 
 		private static void Send(Client client, JObject evt)
 		{
-			byte[] json = Encoding.UTF8.GetBytes(evt.ToString(Formatting.None));
-			byte[] frame = new byte[4 + json.Length];
-			frame[0] = (byte)(json.Length >> 24);
-			frame[1] = (byte)(json.Length >> 16);
-			frame[2] = (byte)(json.Length >> 8);
-			frame[3] = (byte)json.Length;
-			Buffer.BlockCopy(json, 0, frame, 4, json.Length);
 			try
 			{
 				lock (client)
-					client.Stream.Write(frame, 0, frame.Length);
+					Wire.WriteFrame(client.Stream, Encoding.UTF8.GetBytes(evt.ToString(Formatting.None)));
 			}
 			catch (Exception e) when (e is IOException || e is ObjectDisposedException)
 			{
 			}
-		}
-
-		/// <summary>Null when the connection ends between frames.</summary>
-		private static byte[] ReadFrame(Stream stream)
-		{
-			byte[] header = new byte[4];
-			if (stream.ReadAtLeast(header, 4, false) < 4)
-				return null;
-			int length = (header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3];
-			if (length < 0 || length > 1024 * 1024)
-				throw new IOException("Bad frame length " + length);
-			byte[] body = new byte[length];
-			stream.ReadExactly(body, 0, length);
-			return body;
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Sfs2X
     /// A data object is a JSON object: strings, numbers, booleans, arrays of strings, arrays of
     /// objects and nested objects.
     /// </summary>
-    internal static class Wire
+    public static class Wire
     {
         private const int MaxFrameLength = 16 * 1024 * 1024;
 
