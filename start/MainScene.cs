@@ -512,6 +512,14 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+			// In the arena, the retire button (right of the battle button) ends the run; a mark for each win and
+			// loss, a line for each reward tier; the draft shows three cards a pick.
+			EventDelegate.Set(teamScreen.RetireBtn.OnClick, teamScreen.ConfirmRetireFromArena);
+			teamScreen.ArenaWins = (UISprite[])assets.Entries(typeof(UISprite), "ArenaWin", teamScreen.gameObject, 8, 1);
+			teamScreen.ArenaLosses = (UISprite[])assets.Entries(typeof(UISprite), "ArenaLoss", teamScreen.gameObject, 3, 1);
+			teamScreen.ArenaRewards = (GameObject[])assets.Entries(typeof(GameObject), "ArenaReward", teamScreen.gameObject, 4, 1);
+			ArenaTroopSelect draft = assets.Asset<ArenaTroopSelect>();
+			draft.TroopCardLocs = (GameObject[])assets.Entries(typeof(GameObject), "TroopCardLoc", draft.gameObject, 3, 1);
 
 			// An avatar draws each of its parts on a texture of its own.
 			foreach (Avatar avatar in Parts<Avatar>())

@@ -1464,9 +1464,9 @@ public class GWMenuSuperSystem : MonoBehaviour
 
         GWGameState.Inst.SetAttackingTeam(arenaTeam);
 
-        // Existing troop selection data means the arena draft has already started, so the intro
-        // opens in arena mode. Without it, the intro opens in recruit mode.
-        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData != null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.ArenaSetup;
+        // Troop selection data still there means the arena draft is not done, so the intro opens
+        // in recruit mode. Without it, the intro opens in arena mode.
+        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData == null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.ArenaSetup;
 
         yield return Inst.PrimaryMenuSystem.PushMenu(PuzzleIntroMenuPrefab, null, false, false, new PuzzleIntroMenu.InitData(puzzleMode));
     }

@@ -32,6 +32,8 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetBool("IsArena"))
+				return StartArenaBattle(call);
 			if (call.GetBool("IsPvP") && !call.GetBool("IsArena"))
 				return StartPvPBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
@@ -98,6 +100,8 @@ namespace GameServer
 				throw FunctionError.Recoverable("This battle was not started on this server, or its result is in already.");
 			if (call.GetInt("KingdomId") != ticket.KingdomId)
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
+			if (ticket.IsArena)
+				return SubmitArenaResult(call, ticket);
 			if (ticket.OpponentId != null)
 				return SubmitPvPResult(call, ticket);
 

@@ -234,6 +234,11 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "start_arena", StartArena },
+				{ "save_arena_troops", SaveArenaTroops },
+				{ "get_invade_player_v2", GetInvadePlayer },
+				{ "complete_arena", CompleteArena },
+				{ "buy_arena_troops", BuyArenaTroops },
 			};
 		}
 

@@ -57,6 +57,11 @@ namespace GameServer
 		/// </summary>
 		public BattleTicket Battle;
 
+		/// <summary>
+		/// The troops the last completed arena run offered for gems (buy_arena_troops), or null.
+		/// </summary>
+		public JObject ArenaOffer;
+
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		/// <summary>
@@ -120,6 +125,11 @@ namespace GameServer
 		/// The player a PvP battle invades.
 		/// </summary>
 		public string OpponentId;
+
+		/// <summary>
+		/// An arena battle, against OpponentId's drafted team.
+		/// </summary>
+		public bool IsArena;
 	}
 
 	public class BattleResult

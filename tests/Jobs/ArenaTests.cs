@@ -1,0 +1,80 @@
+using System.IO;
+using System.Linq;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class ArenaTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ArenaTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void AnArenaRunFromTheMapIsDraftedFoughtAndPaidByItsWins()
+		{
+			m_Host.ToMap();
+			// The arena's opponents are the other players in the server's data folder.
+			if (Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json").Count(f => (string)JObject.Parse(File.ReadAllText(f))["Hero"]["Name"] != "unknown") < 2)
+				HeroTests.SecondPlayer(m_Host, "Cuthbert", "arena");
+			UserRecord before = m_Host.Record();
+
+			// The arena opens after the first kingdom's quests, or with the debug menu's unlock of all modes.
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				m_Host.MapButton("MinigameButton");
+				// The treasure hunt's card stands right of the big button, the arena's below it.
+				m_Host.Press("right", 1f);
+				m_Host.Press("down", 1f);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is ArenaTroopSelect && !m_Host.Primary.Transitioning);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+			JObject hero = m_Host.Record().Hero;
+			Assert.Equal((int)before.Hero["Gold"] - 100, (int)hero["Gold"]);
+			JArray draft = (JArray)hero["ProgressArena"]["TroopSelectionData"];
+
+			// The draft: the weapon is the hero's own; of each pick's three troops the middle one, recruited
+			// from its card; then the team is saved.
+			for (int pick = 0; pick < 3; pick++)
+			{
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu && !m_Host.Primary.Transitioning);
+				m_Host.Press("x", 1f);
+			}
+			m_Host.Until(() => m_Host.Record().Hero["ProgressArena"]["TroopSelectionData"].Type == JTokenType.Null && m_Host.Primary.GetTopMenu() is PuzzleIntroMenu intro && !intro.ActionStarted);
+			hero = m_Host.Record().Hero;
+			Assert.Equal(draft.Select(row => (int)row[1]), hero["ArenaTroops"].Skip(1).Select(t => (int)t));
+
+			// A battle against another player's team, won.
+			m_Host.Press("confirm", 2f);
+			m_Host.WinBattle();
+			Assert.Equal(GWGameState.BattleModes.Arena, GWGameState.Inst.BattleMode);
+			Assert.Equal(1, (int)m_Host.Record().Hero["ProgressArena"]["Wins"]);
+			m_Host.Until(() => !RoundResultsMenu.IntroAnimationRunning);
+			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is PuzzleIntroMenu); i++)
+				m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+
+			// Retired: the run is paid for its one win.
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap);
+			hero = m_Host.Record().Hero;
+			Assert.Equal(0, (int)hero["ProgressArena"]["Status"]);
+			Assert.Equal(gold + 50, (int)hero["Gold"]);
+			m_Host.ToMap();
+		}
+	}
+}
