@@ -940,6 +940,21 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The offers menu has a tab for each of its tab types, in their order: the bundles, the growth
+			// packs, the paths to glory and to power, and the monthly deal.
+			OffersMenu offers = assets.Asset<OffersMenu>();
+			Type[] offerPanels = { typeof(OffersMenuBundleTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuMonthlyTab) };
+			for (int i = 0; i < offerPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(offers.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				OffersMenuBaseTab panel = (OffersMenuBaseTab)Child(offers.gameObject, "TabPanel" + i).AddComponent(offerPanels[i]);
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (OffersMenu.TabTypes)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				offers.TabButtons.Add(tab);
+			}
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();

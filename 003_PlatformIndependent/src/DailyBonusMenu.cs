@@ -288,6 +288,8 @@ public class DailyBonusMenu : GWMenu
 
         // Show the Glory reward
         yield return StartCoroutine(ShowGlory());
+
+        yield return StartCoroutine(ShowVIPRewards());
     }
 
     // Event Info

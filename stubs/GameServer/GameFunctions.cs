@@ -170,6 +170,8 @@ namespace GameServer
 				{ "init_android_purchase", InitAndroidPurchase },
 				{ "init_steam_purchase", Unpaid },
 				{ "get_unconsumed_purchases", UnconsumedPurchases },
+				{ "flash_offer_seen", FlashOfferSeen },
+				{ "collect_vip", CollectVIP },
 				{ "start_battle", StartBattle },
 				{ "unlock_kingdom", UnlockKingdom },
 				{ "set_home_kingdom", SetHomeKingdom },
@@ -466,6 +468,7 @@ namespace GameServer
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
 			AssignTasks(call);
+			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
 		}
 
 		/// <summary>

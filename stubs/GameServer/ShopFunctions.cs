@@ -1,5 +1,6 @@
-// Stand-in for the game's server: the shop (get_store_data, complete_purchase). Items for gems are paid from the record and delivered; items for real money are never paid.
+// Stand-in for the game's server: the shop (get_store_data, complete_purchase), the flash offers seen (flash_offer_seen) and the VIP level's daily reward (collect_vip). Items for gems are paid from the record and delivered; items for real money are never paid.
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -65,6 +66,72 @@ namespace GameServer
 		{
 			Authenticate(call);
 			return new JObject(new JProperty("Payload", NewToken()));
+		}
+
+		/// <summary>
+		/// A flash offer shown (ReferenceName): the record's running offer of that name has one display
+		/// fewer, and shows again after the economy's offer interval. An offer the record does not
+		/// run is refused.
+		/// </summary>
+		private JToken FlashOfferSeen(FunctionCall call)
+		{
+			Authenticate(call);
+			string name = call.GetString("ReferenceName") ?? string.Empty;
+			JObject offer = (call.Record.Hero["RunningOffers"] as JObject)?[name] as JObject;
+			if (offer == null)
+				throw FunctionError.Recoverable("There is no offer " + name + " running.");
+			offer = (JObject)offer.DeepClone();
+			offer["DisplaysRemaining"] = Math.Max(0, ((int?)offer["DisplaysRemaining"] ?? 0) - 1);
+			offer["NextDisplayTime"] = call.Now / 1000 + Data.Economy.Offer_TimeInterval;
+			call.Changes.SetEntry("RunningOffers", name, offer);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// Whether the hero's VIP level has a daily reward not yet collected this UTC day.
+		/// </summary>
+		private bool CanCollectVIP(UserRecord record, long now)
+		{
+			return VIPLevelData((int?)record.Hero["VIPLevel"] ?? 0) != null && record.LastVIPCollectTime < now - now % DayMilliseconds;
+		}
+
+		private JObject VIPLevelData(int level)
+		{
+			return Data.ShopJson["VIPData"].Children<JObject>().FirstOrDefault(v => (int)v["Level"] == level);
+		}
+
+		/// <summary>
+		/// The VIP level's daily reward (its DailyGloryKeys, DailyGemKeys and DailyGlory), once a UTC day.
+		/// A hero with no VIP level, or a second call the same day, is refused.
+		/// </summary>
+		private JToken CollectVIP(FunctionCall call)
+		{
+			Authenticate(call);
+			UserRecord record = call.Record;
+			JObject vip = VIPLevelData(call.Changes.GetInt("VIPLevel"));
+			if (vip == null)
+				throw FunctionError.Recoverable("The hero has no VIP level to collect for.");
+			if (!CanCollectVIP(record, call.Now))
+				throw FunctionError.Recoverable("Today's VIP reward has been collected already.");
+			record.LastVIPCollectTime = call.Now;
+
+			JArray unlocks = new JArray();
+			foreach ((string field, GWShopData.RewardTypes type) in new[] { ("DailyGloryKeys", GWShopData.RewardTypes.GloryKeys), ("DailyGemKeys", GWShopData.RewardTypes.GemKeys), ("DailyGlory", GWShopData.RewardTypes.Glory) })
+			{
+				int amount = (int?)vip[field] ?? 0;
+				if (amount <= 0)
+					continue;
+				if (type == GWShopData.RewardTypes.Glory)
+					AddGlory(call.Changes, amount);
+				else
+					GiveReward(call.Changes, ShopReward(type, amount));
+				unlocks.Add(new JObject(new JProperty("RewardType", (int)type), new JProperty("Amount", amount)));
+			}
+			call.Changes.Set("CanCollectVIP", false);
+			call.Log("  VIP level " + vip["Level"] + " daily reward collected");
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("UnlockData", unlocks));
 		}
 
 		/// <summary>

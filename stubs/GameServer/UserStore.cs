@@ -38,6 +38,11 @@ namespace GameServer
 		public long DailyTaskDay;
 
 		/// <summary>
+		/// When the VIP level's daily reward was last collected.
+		/// </summary>
+		public long LastVIPCollectTime;
+
+		/// <summary>
 		/// The start of the progress event the hero's EventPoints were earned in.
 		/// </summary>
 		public long EventStartTime;

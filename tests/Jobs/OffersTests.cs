@@ -1,0 +1,51 @@
+using GameServer;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class OffersTests
+	{
+		private readonly JobsHost m_Host;
+
+		public OffersTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheOffersListTheStoresBundleAndTheVIPRewardIsPaidOnceADay()
+		{
+			m_Host.ToMap();
+			m_Host.Until(() => GWShopDataMgr.IsAllShopDataReady, 30);
+			m_Host.MapButton("OffersButton");
+			OffersMenu offers = null;
+			m_Host.Until(() => (offers = m_Host.Primary.GetTopMenu() as OffersMenu) != null && !offers.InputBlocked);
+			// The bundles' tab shows the week's bundle of get_store_data.
+			Assert.Equal(OffersMenu.TabTypes.BundlePacks, offers.ActiveTab);
+			OfferBundleDisplay bundle = offers.ActivePanel.GetComponentInChildren<OfferBundleDisplay>();
+			Assert.Equal("weekly_bundle", bundle.Data.ShopData.Code);
+			m_Host.ToMap();
+
+			// A VIP level (the debug menu's cheat), which the shop's VIP menu shows.
+			UserRecord before = m_Host.Record();
+			GWSubmitCheatLoader.DoRequest("viplevel_1");
+			m_Host.Until(() => GWGameState.Inst.UserData.VIPLevel == 1);
+			m_Host.MapButton("ShopButton");
+			m_Host.Press("x", 1f);
+			VIPInfoMenu vip = Assert.IsType<VIPInfoMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal("1", vip.Progress.Current.text);
+			m_Host.ToMap();
+
+			// Its daily reward, a glory key, is paid once; a second the same day is refused.
+			GWSimpleLoader.LoadAction("collect_vip");
+			m_Host.Until(() => m_Host.Record().LastVIPCollectTime > 0);
+			UserRecord after = m_Host.Record();
+			Assert.Equal((int)before.Hero["KeyTypes"][1] + 1, (int)after.Hero["KeyTypes"][1]);
+			m_Host.Until(() => !GWLoader.LoaderIsBusy);
+			GWSimpleLoader.LoadAction("collect_vip");
+			Assert.Contains("collected already", m_Host.ErrorShown());
+			Assert.Equal((int)after.Hero["KeyTypes"][1], (int)m_Host.Record().Hero["KeyTypes"][1]);
+		}
+	}
+}
