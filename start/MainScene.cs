@@ -512,6 +512,14 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+			// In the arena, the retire button (right of the battle button) ends the run; a mark for each win and
+			// loss, a line for each reward tier; the draft shows three cards a pick.
+			EventDelegate.Set(teamScreen.RetireBtn.OnClick, teamScreen.ConfirmRetireFromArena);
+			teamScreen.ArenaWins = (UISprite[])assets.Entries(typeof(UISprite), "ArenaWin", teamScreen.gameObject, 8, 1);
+			teamScreen.ArenaLosses = (UISprite[])assets.Entries(typeof(UISprite), "ArenaLoss", teamScreen.gameObject, 3, 1);
+			teamScreen.ArenaRewards = (GameObject[])assets.Entries(typeof(GameObject), "ArenaReward", teamScreen.gameObject, 4, 1);
+			ArenaTroopSelect draft = assets.Asset<ArenaTroopSelect>();
+			draft.TroopCardLocs = (GameObject[])assets.Entries(typeof(GameObject), "TroopCardLoc", draft.gameObject, 3, 1);
 
 			// An avatar draws each of its parts on a texture of its own.
 			foreach (Avatar avatar in Parts<Avatar>())
@@ -940,6 +948,21 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The offers menu has a tab for each of its tab types, in their order: the bundles, the growth
+			// packs, the paths to glory and to power, and the monthly deal.
+			OffersMenu offers = assets.Asset<OffersMenu>();
+			Type[] offerPanels = { typeof(OffersMenuBundleTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuMonthlyTab) };
+			for (int i = 0; i < offerPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(offers.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				OffersMenuBaseTab panel = (OffersMenuBaseTab)Child(offers.gameObject, "TabPanel" + i).AddComponent(offerPanels[i]);
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (OffersMenu.TabTypes)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				offers.TabButtons.Add(tab);
+			}
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();

@@ -170,6 +170,8 @@ namespace GameServer
 				{ "init_android_purchase", InitAndroidPurchase },
 				{ "init_steam_purchase", Unpaid },
 				{ "get_unconsumed_purchases", UnconsumedPurchases },
+				{ "flash_offer_seen", FlashOfferSeen },
+				{ "collect_vip", CollectVIP },
 				{ "start_battle", StartBattle },
 				{ "unlock_kingdom", UnlockKingdom },
 				{ "set_home_kingdom", SetHomeKingdom },
@@ -234,6 +236,11 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "start_arena", StartArena },
+				{ "save_arena_troops", SaveArenaTroops },
+				{ "get_invade_player_v2", GetInvadePlayer },
+				{ "complete_arena", CompleteArena },
+				{ "buy_arena_troops", BuyArenaTroops },
 			};
 		}
 
@@ -466,6 +473,7 @@ namespace GameServer
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
 			AssignTasks(call);
+			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
 		}
 
 		/// <summary>
