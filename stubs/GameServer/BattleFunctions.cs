@@ -34,6 +34,8 @@ namespace GameServer
 				return StartLiveEventBattle(call);
 			if (call.GetBool("GuildWar"))
 				return StartGuildWarBattle(call);
+			if (call.GetBool("IsArena"))
+				return StartArenaBattle(call);
 			if (call.GetBool("IsPvP") && !call.GetBool("IsArena"))
 				return StartPvPBattle(call);
 			if (call.GetInt("DungeonBattleId") > 0)
@@ -102,6 +104,8 @@ namespace GameServer
 				throw FunctionError.Recoverable("The result is for another kingdom than the battle.");
 			if (ticket.GuildWar)
 				return SubmitGuildWarResult(call, ticket);
+			if (ticket.IsArena)
+				return SubmitArenaResult(call, ticket);
 			if (ticket.OpponentId != null)
 				return SubmitPvPResult(call, ticket);
 
