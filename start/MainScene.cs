@@ -852,6 +852,12 @@ namespace Start
 			assets.FillLinks(guildWarsRegisterButton, 2);
 			EventDelegate.Set(guildWarsRegisterButton.OnClick, guildWarsRegister.RegisterForGuildWars);
 			guildWarsRegister.InitialSelectedElement = guildWarsRegisterButton;
+			// A sentinel's button opens its upgrade menu, whose upgrade button, selected first, buys the levels picked.
+			GuildWarsSentinelDisplay sentinel = assets.Asset<GuildWarsSentinelDisplay>();
+			EventDelegate.Set(sentinel.Button.OnClick, sentinel.OpenUpgradeSentinelMenu);
+			GuildWarsUpgradeSentinelsMenu sentinelUpgrade = assets.Asset<GuildWarsUpgradeSentinelsMenu>();
+			sentinelUpgrade.InitialSelectedElement = sentinelUpgrade.UpgradeButton;
+			EventDelegate.Set(sentinelUpgrade.UpgradeButton.OnClick, sentinelUpgrade.TryUpgradeSentinel);
 
 			// PvP: the menu loads its data (get_pvp_data) each time it opens; a tab for each of its tabs in the
 			// order of its tab types, the ranked and casual opponents' with their cards made from the card prefab.

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals, leave_guild, disband_guild, guild_invite, guild_management, guild_announcement, gift_user), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,7 +92,7 @@ namespace GameServer
 			changes.Set("GuildId", guild == null ? "none" : (string)guild["Id"]);
 			changes.Set("GuildName", guild == null ? "none" : (string)guild["Name"]);
 			changes.Set("GuildRank", rank);
-			changes.Set("GuildJoinTime", guild == null ? null : (JToken)now);
+			changes.Set("GuildJoinTime", guild == null ? JValue.CreateNull() : (JToken)now);
 		}
 
 		/// <summary>
@@ -170,7 +170,8 @@ namespace GameServer
 			JObject data = GuildAnswer(guild, call.Record);
 			if ((int)data["TotalMembers"] >= (int)data["MembersMax"])
 				throw FunctionError.Recoverable("[GUILD_FULL]");
-			if ((int)guild["InviteOnly"] != 0 || (int)guild["PlayerLevelRequirement"] > call.Changes.GetInt("Level"))
+			bool invited = call.Record.Mail.Any(m => (string)m["GuildInviteGuildId"] == (string)guild["Id"]);
+			if (((int)guild["InviteOnly"] != 0 && !invited) || (int)guild["PlayerLevelRequirement"] > call.Changes.GetInt("Level"))
 				throw FunctionError.Recoverable("[GUILD_JOIN_REFUSED]");
 
 			SetHeroGuild(call.Changes, guild, GuildLowestRank, call.Now);
@@ -302,6 +303,121 @@ namespace GameServer
 			guild["ChestLevel"] = Data.Economy.GuildSealsChestUpgrades.Count(needed => (int)guild["SealsWeekly"] >= needed);
 			SaveGuild(guild);
 			call.Log("  " + seals + " seals for " + call.Record.Username + " and guild " + guild["Name"]);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>The lowest rank that may invite players, and the lowest that may manage the guild and announce.</summary>
+		private const int GuildRankToInvite = 4;
+		private const int GuildRankToManage = 2;
+
+		/// <summary>A member leaves its guild; its leader can't while others are in it.</summary>
+		private JToken LeaveGuild(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			if (call.Changes.GetInt("GuildRank") == GuildLeaderRank && (int)GuildAnswer(guild, call.Record)["TotalMembers"] > 1)
+				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
+			SetHeroGuild(call.Changes, null, 0, call.Now);
+			call.Log("  " + call.Record.Username + " leaves guild " + guild["Name"]);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>The leader disbands its guild, once no other member is in it: the guild's record goes.</summary>
+		private JToken DisbandGuild(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request);
+			JObject guild = CallersGuild(call);
+			if (call.Changes.GetInt("GuildRank") != GuildLeaderRank)
+				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
+			if ((int)GuildAnswer(guild, call.Record)["TotalMembers"] > 1)
+				throw FunctionError.Recoverable("[ERROR_GUILD_DISBAND_MEMBERS]");
+			File.Delete(GuildFile((string)guild["Id"]));
+			SetHeroGuild(call.Changes, null, 0, call.Now);
+			call.Log("  guild " + guild["Name"] + " disbanded by " + call.Record.Username);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>A member of a rank that recruits invites a player in no guild (by name code, as Name): the invite is mailed to the player, who may then join though the guild is invite-only.</summary>
+		private JToken GuildInvite(FunctionCall call)
+		{
+			Authenticate(call);
+			JObject guild = CallersGuild(call);
+			if (call.Changes.GetInt("GuildRank") > GuildRankToInvite)
+				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
+			string nameCode = call.GetString("Name");
+			UserRecord invitee = Users.Heroes(r => r.Username != call.Record.Username && string.Equals((string)r.Hero["NameCode"], nameCode, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+			if (invitee == null)
+				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
+			if (FindGuild((string)invitee.Hero["GuildId"]) != null)
+				throw FunctionError.Recoverable("[ERROR_GUILD_INVITE_IN_GUILD]");
+			FileMail(invitee, new JObject(new JProperty("Title", "[GUILD_INVITE_MAIL_TITLE]"), new JProperty("Message", guild["Name"]),
+				new JProperty("GuildInviteGuildId", guild["Id"]), new JProperty("DaysToExpire", 7)), call.Now);
+			Users.Save(invitee);
+			call.Log("  " + invitee.Username + " invited to guild " + guild["Name"] + " by " + call.Record.Username);
+			return "[GUILD_INVITE_SENT]";
+		}
+
+		/// <summary>A member of an admin rank sets the guild's settings (its shield, rank titles, recruiting and goals) as the request holds them.</summary>
+		private JToken GuildManagement(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			if (call.Changes.GetInt("GuildRank") > GuildRankToManage)
+				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
+			foreach (string field in new[] { "Shield", "ShieldColor", "ShieldMask", "ShieldMaskColor", "ShieldFrame", "ShieldFrameColor", "ShieldEmblem", "ShieldEmblemColor",
+				"RankTitlesMale", "RankTitlesFemale", "PlayerLevelRequirement", "InviteOnly", "RecruitmentMessage", "GuildStyle", "Announcement",
+				"WeeklyGoldRequirement", "WeeklySealRequirement", "WeeklyTrophyRequirement", "Backdrop", "TaskPriorities" })
+			{
+				if (call.Request[field] != null && call.Request[field].Type != JTokenType.Null)
+					guild[field] = call.Request[field].Type == JTokenType.Boolean ? (JToken)((bool)call.Request[field] ? 1 : 0) : call.Request[field].DeepClone();
+			}
+			SaveGuild(guild);
+			call.Log("  guild " + guild["Name"] + " managed by " + call.Record.Username);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>A member of an admin rank sets the guild's announcement.</summary>
+		private JToken GuildAnnouncement(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			if (call.Changes.GetInt("GuildRank") > GuildRankToManage)
+				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
+			guild["Announcement"] = call.GetString("Announcement") ?? string.Empty;
+			SaveGuild(guild);
+			return new JObject(
+				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>A member gives another member of its guild (by name code) one of its guild gifts (GiftType), which the other gets to unpack.</summary>
+		private JToken GiftUser(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject guild = CallersGuild(call);
+			string type = call.GetInt("GiftType").ToString();
+			int gifts = (int?)(call.Record.Hero["Gifts"] as JObject)?[type] ?? 0;
+			UserRecord member = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["NameCode"] == call.GetString("NameCode") && (string)r.Hero["GuildId"] == (string)guild["Id"]).FirstOrDefault();
+			if (member == null)
+				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
+			if (gifts < 1)
+				throw FunctionError.Recoverable("[NO_GIFTS_LEFT]");
+			call.Changes.SetEntry("Gifts", type, gifts - 1);
+			string unpacked = ((int)GiftType.NormalUnpacked).ToString();
+			JObject received = member.Hero["Gifts"] as JObject ?? new JObject();
+			received[unpacked] = ((int?)received[unpacked] ?? 0) + 1;
+			member.Hero["Gifts"] = received;
+			Users.Save(member);
+			call.Log("  a gift from " + call.Record.Username + " to " + member.Username);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));

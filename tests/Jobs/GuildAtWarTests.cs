@@ -85,7 +85,63 @@ namespace Tests.Jobs
 			Assert.Equal(1, (int)results["W"]);
 			Assert.Equal(50, (int)results["S"]);
 			Assert.Equal(1, (int)m_Host.Record().Hero["GuildWarsProgress"]["Fought"][0]);
+
+			// On the sentinels tab (rb twice) the first sentinel's upgrade menu buys its first level for its gold.
 			m_Host.ToMap();
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			menu = OpenGuildWars();
+			m_Host.Press("rb", 1f);
+			m_Host.Press("rb", 1f);
+			Assert.Equal(GuildWarsMenu.TabTypes.Sentinels, menu.ActiveTab);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsUpgradeSentinelsMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildWarsSentinelLevels"]?[0] == 1 && GWGameState.Inst.GuildWarsData.UserGuildWarsSentinelLevels[0] == 1);
+			Assert.Equal(gold - 100, (int)m_Host.Record().Hero["Gold"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void AMemberLeavesAndJoinsAgainOnlyByInviteOnceTheGuildIsInviteOnlyAndBelowTheAdminRanksIsRefused()
+		{
+			m_Host.ToMap();
+			UserRecord leader = m_Host.Record();
+			Assert.True(InGuildAtRank(leader, 1), "The hero leads the guild GuildTests founds.");
+			string guildId = (string)leader.Hero["GuildId"];
+			UserRecord member = Player(r => (string)r.Hero["GuildId"] == guildId && (int)r.Hero["GuildRank"] > 2);
+			JObject Call(UserRecord player, string function, JObject fields)
+			{
+				fields["functionName"] = function;
+				fields["HeroData"] = new JObject();
+				return CallAs(player, fields);
+			}
+
+			// A member below the admin ranks may not announce; the leader may, and makes the guild invite-only.
+			Assert.Equal("<recoverable_error>[ERROR_GUILD_PERMISSION]", (string)Call(member, "guild_announcement", new JObject { ["Announcement"] = "Hello" })["error"]);
+			Assert.Null(Call(leader, "guild_management", new JObject { ["InviteOnly"] = true, ["Announcement"] = "Invited only" })["error"]);
+			Assert.Equal(1, (int)Guild(guildId)["InviteOnly"]);
+
+			// The member leaves, and may not join again uninvited; an invite is mailed, and then the member joins.
+			Assert.Null(Call(member, "leave_guild", new JObject())["error"]);
+			Assert.Equal("none", (string)Hero(member)["GuildId"]);
+			Assert.Equal("<recoverable_error>[GUILD_JOIN_REFUSED]", (string)Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
+			Assert.Null(Call(leader, "guild_invite", new JObject { ["Name"] = Hero(member)["NameCode"] })["error"]);
+			Assert.Null(Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
+			Assert.Equal(guildId, (string)Hero(member)["GuildId"]);
+
+			// The leader can't disband the guild while others are in it.
+			Assert.Equal("<recoverable_error>[ERROR_GUILD_DISBAND_MEMBERS]", (string)Call(leader, "disband_guild", new JObject())["error"]);
+		}
+
+		private UserRecord Player(System.Func<UserRecord, bool> match)
+		{
+			foreach (string file in Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json"))
+			{
+				UserRecord record = Newtonsoft.Json.JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(file));
+				if (record.Username != m_Host.Record().Username && record.Hero?["GuildId"] != null && match(record))
+					return record;
+			}
+			return null;
 		}
 
 		private static bool InGuildAtRank(UserRecord record, int rank)
