@@ -682,6 +682,24 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
+			// the button right of it the linked account's own.
+			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();
+			OverwriteAccountMenu.HeroBreakdown Breakdown(string name)
+			{
+				GameObject side = Child(overwrite.gameObject, name);
+				UILabel Label(string label) => Child(side, label).AddComponent<UILabel>();
+				return new OverwriteAccountMenu.HeroBreakdown { Name = Label("Name"), Level = Label("Level"), KingdomsOwned = Label("KingdomsOwned"), TroopsOwned = Label("TroopsOwned"), CurrentProgress = Label("CurrentProgress") };
+			}
+			overwrite.ThisHeroBreakdown = Breakdown("ThisHero");
+			overwrite.OtherHeroBreakdown = Breakdown("OtherHero");
+			GWButton keepOther = Child(overwrite.gameObject, "OtherAccountButton").AddComponent<GWButton>();
+			assets.FillLinks(keepOther, 3);
+			EventDelegate.Set(overwrite.SubmitButton.OnClick, overwrite.OnSubmitThisAccount);
+			EventDelegate.Set(keepOther.OnClick, overwrite.OnSubmitOtherAccount);
+			overwrite.InitialSelectedElement = overwrite.SubmitButton;
+			overwrite.SubmitButton.LinkRight = keepOther;
+			keepOther.LinkLeft = overwrite.SubmitButton;
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();

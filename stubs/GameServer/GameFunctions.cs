@@ -188,6 +188,7 @@ namespace GameServer
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
+				{ "override_user", OverrideUser },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },

@@ -114,6 +114,34 @@ namespace GameServer
 				new JProperty("OtherOwnedPercentage", OwnedPercentage(other.Hero, all)));
 		}
 
+		/// <summary>
+		/// The device takes over the account that get_other_account found (its username and password): with
+		/// HeroChosen 1 the device's own hero is kept in that account, with 0 the account's own; the device
+		/// is signed in to it.
+		/// </summary>
+		private JToken OverrideUser(FunctionCall call)
+		{
+			Authenticate(call);
+			UserRecord other = Users.Find(call.GetString("UsernameOriginal"));
+			if (other == null || other.Username == call.Record.Username || other.Password != (call.GetString("PasswordOriginal") ?? string.Empty))
+				throw FunctionError.Recoverable("[INVALID_EML_PWD_ERROR]");
+			if ((int?)call.Request["HeroChosen"] == 1)
+			{
+				JObject hero = (JObject)call.Record.Hero.DeepClone();
+				hero["Id"] = other.Username;
+				hero["Email"] = other.Hero["Email"];
+				hero["EmailLinked"] = other.Hero["EmailLinked"];
+				other.Hero = hero;
+			}
+			call.Record = other;
+			SignIn(call);
+			call.Log("  " + other.Username + " taken over, hero " + ((int?)call.Request["HeroChosen"] == 1 ? "of the device" : "kept"));
+			return new JObject(
+				new JProperty("NewHeroData", WholeHero(other.Hero)),
+				new JProperty("objectId", other.Username),
+				new JProperty("sSessionToken", other.SessionToken));
+		}
+
 		private static int OwnedPercentage(JObject hero, int all)
 		{
 			JObject troops = hero["Troops"] as JObject;

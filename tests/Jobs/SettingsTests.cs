@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using Tests.Battle;
 using Xunit;
 
 namespace Tests.Jobs
@@ -32,18 +33,18 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The message or error dialog, once it shows.</summary>
-		private MessageDialog Dialog()
+		internal static MessageDialog Dialog(BattleHost host)
 		{
 			GWMenuSystem[] systems = { GWMenuSuperSystem.Inst.PopupMenuSystem, GWMenuSuperSystem.Inst.ErrorMenuSystem };
-			m_Host.Until(() => systems.Any(s => s.GetTopMenu() is MessageDialog && !s.Transitioning));
+			host.Until(() => systems.Any(s => s.GetTopMenu() is MessageDialog && !s.Transitioning));
 			return systems.Select(s => s.GetTopMenu()).OfType<MessageDialog>().First();
 		}
 
-		private void Type(string text)
+		internal static void Type(BattleHost host, string text)
 		{
-			m_Host.Press("confirm", 0.5f);
-			m_Host.Press("type " + text, 0.5f);
-			m_Host.Press("confirm", 0.5f);
+			host.Press("confirm", 0.5f);
+			host.Press("type " + text, 0.5f);
+			host.Press("confirm", 0.5f);
 		}
 
 		[Fact]
@@ -70,15 +71,15 @@ namespace Tests.Jobs
 			// Register the device: the e-mail twice, submit, and yes.
 			m_Host.Press("confirm", 1f);
 			Assert.IsType<RegisterDeviceMenu>(m_Host.Primary.GetTopMenu());
-			Type("hero@example.com");
+			Type(m_Host, "hero@example.com");
 			m_Host.Press("down", 0.5f);
-			Type("hero@example.com");
+			Type(m_Host, "hero@example.com");
 			m_Host.Press("down", 0.5f);
 			m_Host.Press("confirm", 0.5f);
-			Dialog();
+			Dialog(m_Host);
 			m_Host.Press("right", 0.5f);
 			m_Host.Press("confirm", 1f);
-			Assert.Contains("Your e-mail address is linked to your account.", Dialog().Message.text);
+			Assert.Contains("Your e-mail address is linked to your account.", Dialog(m_Host).Message.text);
 			Assert.Equal("hero@example.com", (string)m_Host.Record().Hero["Email"]);
 			Assert.True((bool)m_Host.Record().Hero["EmailLinked"]);
 			m_Host.Press("confirm", 1f);
@@ -90,10 +91,10 @@ namespace Tests.Jobs
 			foreach (string line in new[] { "down", "down", "right", "confirm" })
 				m_Host.Press(line, 0.5f);
 			Assert.IsType<RecoverAccountMenu>(m_Host.Primary.GetTopMenu());
-			Type("nobody@example.com");
+			Type(m_Host, "nobody@example.com");
 			m_Host.Press("down", 0.5f);
 			m_Host.Press("confirm", 1f);
-			Assert.Contains("No account is linked to nobody@example.com.", Dialog().Message.text);
+			Assert.Contains("No account is linked to nobody@example.com.", Dialog(m_Host).Message.text);
 			m_Host.Press("confirm", 1f);
 			Assert.IsType<RecoverAccountMenu>(m_Host.Primary.GetTopMenu());
 		}
@@ -108,7 +109,7 @@ namespace Tests.Jobs
 				OpenSettings(SettingsMenu.TabType.Language);
 				m_Host.Press(move, 0.5f);
 				m_Host.Press("confirm", 1f);
-				Dialog();
+				Dialog(m_Host);
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("confirm", 1f);
 				m_Host.Until(() => LocalizationMgr.Inst.Language == language && m_Host.Primary.GetTopMenu() is WorldMap, 120);
