@@ -347,8 +347,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A known username with its password signs in; an unknown pair creates a user with that pair,
-		/// and a call without a username creates a user with new credentials.
+		/// A known username with its password signs in; an unknown pair creates a user with that pair (and a
+		/// new password if it has none), and a call without a username creates a user with new credentials.
 		/// </summary>
 		private JToken LoginUser(FunctionCall call)
 		{
@@ -418,8 +418,10 @@ namespace GameServer
 					username = "player" + RandomNumberGenerator.GetHexString(12, true);
 				}
 				while (Users.Find(username) != null);
-				password = NewToken();
 			}
+			// A user without a password gets one (the game takes its credentials from the answer).
+			if (string.IsNullOrEmpty(password))
+				password = NewToken();
 
 			JObject hero = (JObject)Data.NewHeroJson.DeepClone();
 			hero["Id"] = username;
