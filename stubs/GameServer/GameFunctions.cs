@@ -241,6 +241,9 @@ namespace GameServer
 				{ "get_invade_player_v2", GetInvadePlayer },
 				{ "complete_arena", CompleteArena },
 				{ "buy_arena_troops", BuyArenaTroops },
+				{ "set_defenders", SetDefenders },
+				{ "scout_opponent", ScoutOpponent },
+				{ "collect_pvp_rewards", CollectPvPRewards },
 			};
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: PvP (get_pvp_data, get_invade_player_v2), its opponents the other players in the data folder with their defence teams.
+// Stand-in for the game's server: PvP (get_pvp_data, its battles, set_defenders, scout_opponent, collect_pvp_rewards), its opponents the other players in the data folder with their defence teams.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +26,8 @@ namespace GameServer
 				Pay(changes, "Gems", Data.Economy.PvPRankedRefresh_Cost);
 			if (call.GetBool("RefreshCasual"))
 				Pay(changes, "Gold", Data.Economy.PvPCasualRefresh_Cost);
+			changes.Set("ScoutCost", Data.PvPJson["ScoutCost"]);
+			changes.Set("HasPvPRewards", call.Record.PvPDefenseRewards != null);
 
 			List<UserRecord> players = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["Name"] != "unknown");
 			players.Add(call.Record);
@@ -147,6 +149,7 @@ namespace GameServer
 			if (opponent != null)
 			{
 				opponent.Hero["PvPStats"] = CountPvP(opponent.Hero, victory ? "DefendsLost" : "DefendsWon");
+				AddDefenseReward(opponent, !victory);
 				Users.Save(opponent);
 			}
 			record.Results.Add(new BattleResult { Result = victory ? 1 : 0, Time = call.Now });
@@ -181,6 +184,65 @@ namespace GameServer
 		{
 			int score = (int?)record.Hero["PvPScore"] ?? 0;
 			return 1 + Users.Heroes(r => r.Username != record.Username && (string)r.Hero["Name"] != "unknown").Count(r => ((int?)r.Hero["PvPScore"] ?? 0) >= score);
+		}
+
+		/// <summary>Makes the hero's Team'th team, a full one, its PvP defence team.</summary>
+		private JToken SetDefenders(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JArray teams = call.Record.Hero["Teams"] as JArray;
+			int team = call.GetInt("Team", -1);
+			if (teams == null || team < 0 || team >= teams.Count || (teams[team]["Troops"] as JArray ?? new JArray()).Count(t => t.Type == JTokenType.Integer) != 4)
+				throw FunctionError.Recoverable("Only a full team defends.");
+			call.Changes.Set("DefenseTeam", team);
+			call.Log("  defence team " + team);
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>Shows an opponent's team for the hero's ScoutCost gold.</summary>
+		private JToken ScoutOpponent(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			Pay(call.Changes, "Gold", call.Changes.GetInt("ScoutCost"));
+			call.Log("  scouted for " + call.Changes.GetInt("ScoutCost") + " gold");
+			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// Pays the defence rewards other players' invasions earned the hero's defence team since the last
+		/// collection (DefenseData: its victories, defeats and the PvP data's DefendWinGold and DefendWinGlory
+		/// for each victory).
+		/// </summary>
+		private JToken CollectPvPRewards(FunctionCall call)
+		{
+			Authenticate(call);
+			JObject rewards = call.Record.PvPDefenseRewards;
+			if (rewards != null)
+			{
+				call.Changes.Add("Gold", (int)rewards["Gold"]);
+				AddGlory(call.Changes, (int)rewards["Glory"]);
+			}
+			call.Record.PvPDefenseRewards = null;
+			call.Changes.Set("HasPvPRewards", false);
+			call.Log("  PvP defence rewards " + (rewards?.ToString(Newtonsoft.Json.Formatting.None) ?? "none"));
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("DefenseData", rewards),
+				new JProperty("TierData", null),
+				new JProperty("PvPTierRewardCollected", 0));
+		}
+
+		/// <summary>Counts a defence in the defender's rewards to collect.</summary>
+		private void AddDefenseReward(UserRecord defender, bool won)
+		{
+			JObject rewards = defender.PvPDefenseRewards ?? new JObject(new JProperty("Victories", 0), new JProperty("Defeats", 0), new JProperty("Gold", 0), new JProperty("Glory", 0));
+			rewards[won ? "Victories" : "Defeats"] = (int)rewards[won ? "Victories" : "Defeats"] + 1;
+			rewards["Gold"] = (int)rewards["Gold"] + (won ? (int)Data.PvPJson["DefendWinGold"] : 0);
+			rewards["Glory"] = (int)rewards["Glory"] + (won ? (int)Data.PvPJson["DefendWinGlory"] : 0);
+			defender.PvPDefenseRewards = rewards;
+			defender.Hero["HasPvPRewards"] = true;
 		}
 	}
 }

@@ -67,6 +67,11 @@ namespace GameServer
 		/// </summary>
 		public JObject ArenaOffer;
 
+		/// <summary>
+		/// The defence rewards other players' invasions earned since the last collect_pvp_rewards, or null.
+		/// </summary>
+		public JObject PvPDefenseRewards;
+
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		/// <summary>

@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using GameServer;
@@ -29,45 +27,15 @@ namespace Tests.Jobs
 				.Select(r => r.Username).OrderBy(u => u).ToArray();
 		}
 
-		/// <summary>
-		/// A second real player: the start program with a player folder of its own, against the same server,
-		/// past the engagement menu to a hero named by the pad, who keeps the new hero's full first team.
-		/// </summary>
+		/// <summary>A second real player (HeroTests.SecondPlayer) in a player folder of its own, once its defence team is full.</summary>
 		private void SecondPlayer(string name)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			foreach (string arg in new[] { typeof(global::Start.Program).Assembly.Location, "--server", m_Host.Server.Url, "--data", Path.Combine(m_Host.Dir, "pvp-" + name), "--seconds", "1" })
-				info.ArgumentList.Add(arg);
-			using (Process second = Process.Start(info))
-			{
-				bool named = false;
-				second.OutputDataReceived += (sender, e) =>
-				{
-					if (e.Data != null && e.Data.StartsWith("[screen] Primary: 0_EngagementMenu", StringComparison.Ordinal) && !e.Data.Contains("|"))
-						second.StandardInput.WriteLine("wait 1\nconfirm");
-					else if (e.Data != null && e.Data.EndsWith("1_InitialCharacterCreationMenu", StringComparison.Ordinal) && !named)
-					{
-						named = true;
-						second.StandardInput.WriteLine("wait 1\nx\nwait 2\nconfirm\nwait 2\nconfirm\nwait 1\ntype " + name + "\nwait 1\nconfirm\nwait 1\ndown\nwait 1\nconfirm");
-					}
-				};
-				second.BeginOutputReadLine();
-				try
-				{
-					// The other start runs in real time: a few minutes of this game's time.
-					m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && Defenders().Length > 0, 3000);
-					second.StandardInput.WriteLine("quit");
-				}
-				finally
-				{
-					if (!second.WaitForExit(30000))
-						second.Kill();
-				}
-			}
+			HeroTests.SecondPlayer(m_Host, name, "pvp-" + name);
+			m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && Defenders().Length > 0, 600);
 		}
 
 		/// <summary>From the map's buttons, the PvP menu (it opens at level 10: the debug menu's cheat gets there),
-		/// with its data asked for anew.</summary>
+		/// with its data asked for anew (or, over it, the defence rewards it collects).</summary>
 		private PvPv2Menu OpenPvP()
 		{
 			m_Host.ToMap();
@@ -78,8 +46,8 @@ namespace Tests.Jobs
 			}
 			GWGameState.Inst.ForcePvPUpdate = true;
 			m_Host.MapButton("PvPButton");
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPv2Menu && GWGameState.Inst.RankedOpponents != null && !m_Host.Primary.Transitioning);
-			return (PvPv2Menu)m_Host.Primary.GetTopMenu();
+			m_Host.Until(() => (m_Host.Primary.GetTopMenu() is PvPv2Menu || m_Host.Primary.GetTopMenu() is CollectRewardsMenu) && GWGameState.Inst.RankedOpponents != null && !m_Host.Primary.Transitioning);
+			return m_Host.Primary.GetTopMenu() as PvPv2Menu;
 		}
 
 		[Fact]
@@ -119,6 +87,38 @@ namespace Tests.Jobs
 
 			m_Host.Until(() => !rank.InputBlocked);
 			m_Host.Press("confirm", 2f);
+			m_Host.ToMap();
+		}
+
+		/// <summary>A call to the server as another player, as the game's loaders post it.</summary>
+		private JObject Call(UserRecord player, JObject request)
+		{
+			request["username"] = player.Username;
+			request["password"] = player.Password;
+			using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+				return JObject.Parse(client.PostAsync(m_Host.Server.Url + "call_function", new System.Net.Http.StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		[Fact]
+		public void ADefenceWonAgainstAnotherPlayersInvasionIsCollectedInThePvPMenu()
+		{
+			if (Defenders().Length == 0)
+				SecondPlayer("Osric");
+			UserRecord invader = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", Defenders()[0] + ".json")));
+			UserRecord before = m_Host.Record();
+
+			// The other player invades the hero's defence team and loses.
+			int kingdom = (int)before.Hero["HomeKingdomId"];
+			JObject battle = Call(invader, new JObject { ["functionName"] = "start_battle", ["IsPvP"] = true, ["OpponentId"] = before.Username, ["KingdomId"] = kingdom });
+			Call(invader, new JObject { ["functionName"] = "submit_result", ["BattleToken"] = battle["result"]["BattleToken"], ["KingdomId"] = kingdom, ["Result"] = 0 });
+
+			// The PvP menu collects the defence's rewards and shows them.
+			OpenPvP();
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is CollectRewardsMenu && !m_Host.Primary.Transitioning);
+			UserRecord after = m_Host.Record();
+			Assert.Equal((int)before.Hero["Gold"] + 30, (int)after.Hero["Gold"]);
+			Assert.False((bool)after.Hero["HasPvPRewards"]);
+			Assert.Equal(((int?)before.Hero["PvPStats"]?["DefendsWon"] ?? 0) + 1, (int)after.Hero["PvPStats"]["DefendsWon"]);
 			m_Host.ToMap();
 		}
 
