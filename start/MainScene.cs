@@ -663,6 +663,15 @@ namespace Start
 			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
 			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
 
+			// The graphics tab's options, one a row, then its aspect ratio button (the safe frame) and Apply.
+			SettingsMenuGraphicsTab graphics = (SettingsMenuGraphicsTab)settings.TabButtons[(int)SettingsMenu.TabType.Graphics].ActivatedPanel;
+			GWButton aspectRatio = Child(graphics.gameObject, "AspectRatioButton").AddComponent<GWButton>();
+			assets.FillLinks(aspectRatio, 3);
+			EventDelegate.Set(aspectRatio.OnClick, graphics.OnAspectRatioButton);
+			EventDelegate.Set(graphics.ApplyButton.OnClick, graphics.ApplyChanges);
+			graphics.AllButtons = new GWMenuElement[] { graphics.ScreenResolutionOptions, graphics.QualitySettingsOptions, graphics.AnimationSpeedOptions, graphics.BlurQualityOptions, graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption, aspectRatio, graphics.ApplyButton }
+				.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new[] { b } }).ToArray();
+
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.
 			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)

@@ -65,6 +65,32 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheGraphicsTabsAnimationSpeedIsKeptOnTheDeviceAndItsSafeFrameOpens()
+		{
+			// The animation speed, the tab's third row: the next speed, applied with y, and back again.
+			OpenSettings(SettingsMenu.TabType.Graphics);
+			float speed = GWLocalSave.AnimationSpeed;
+			foreach (string line in new[] { "down", "down", "right", "y" })
+				m_Host.Press(line, 0.5f);
+			Assert.NotEqual(speed, GWLocalSave.AnimationSpeed);
+			m_Host.Press("left", 0.5f);
+			m_Host.Press("y", 0.5f);
+			Assert.Equal(speed, GWLocalSave.AnimationSpeed);
+
+			// The aspect ratio button, below the toggles, opens the safe frame; confirm keeps it and goes back.
+			for (int presses = 0; m_Host.Primary.GetTopMenu().SelectedElement.name != "AspectRatioButton"; presses++)
+			{
+				Assert.True(presses < 10);
+				m_Host.Press("down", 0.5f);
+			}
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<SafeframeMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void AnEmailIsLinkedToTheAccountAndARecoveryForAnUnknownOneIsRefused()
 		{
 			OpenSettings(SettingsMenu.TabType.Account);
