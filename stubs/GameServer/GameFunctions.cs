@@ -266,6 +266,8 @@ namespace GameServer
 			try
 			{
 				JToken result = handler(call);
+				if (call.Changes != null && result is JObject answer && answer["NewHeroData"] != null && UpdateKingdomPower(call.Changes))
+					answer["NewHeroData"] = call.Changes.NewHeroData(call.Now);
 				if (call.Record != null)
 				{
 					Users.Save(call.Record);

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the kingdom functions (unlock_kingdom, set_home_kingdom, levelup_kingdom, kingdom_power_rankup_viewed), the tribute (collect_gold) and the retreat from a battle (submit_retreat), ruled by the record and the economy data.
+// Stand-in for the game's server: the kingdom functions (unlock_kingdom, set_home_kingdom, levelup_kingdom, kingdom_power_rankup_viewed) and the kingdoms' power ranks, the tribute (collect_gold) and the retreat from a battle (submit_retreat), ruled by the record and the economy data.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -92,6 +92,44 @@ namespace GameServer
 			entry["PowerRankViewed"] = (int?)entry["PowerRank"] ?? 0;
 			call.Changes.SetEntry("Progress", kingdomId.ToString(), entry);
 			return SimpleResult(call);
+		}
+
+		/// <summary>
+		/// The owned kingdoms' power ranks, after each call: a kingdom's points are its troops owned,
+		/// their levels and their traits, at the economy's KingdomPower_PointsPer... each, and its rank
+		/// is the count of KingdomPower_Ranks whose points they reach. A rank gained is kept beside the
+		/// rank last seen (PowerRankViewed, from the first reckoning on), so the map shows the rank-up
+		/// until kingdom_power_rankup_viewed. Returns whether a kingdom changed.
+		/// </summary>
+		private bool UpdateKingdomPower(HeroChanges changes)
+		{
+			GWEconomyModel economy = Data.Economy;
+			JObject troops = changes.Hero["Troops"] as JObject;
+			bool changed = false;
+			if (economy.KingdomPower_Ranks == null || troops == null)
+				return false;
+			foreach (int kingdomId in OwnedKingdoms(changes.Hero))
+			{
+				int points = 0;
+				foreach (int troopId in Data.GetKingdom(kingdomId).TroopIds ?? new int[0])
+				{
+					JObject troop = troops[troopId.ToString()] as JObject;
+					if (troop != null && ((int?)troop["Amount"] ?? 0) > 0)
+						points += economy.KingdomPower_PointsPerTroop + ((int?)troop["Level"] ?? 0) * economy.KingdomPower_PointsPerLevel
+							+ ((int?)troop["TraitsOwned"] ?? 0) * economy.KingdomPower_PointsPerTrait;
+				}
+				int rank = Array.FindAll(economy.KingdomPower_Ranks, r => r.Points <= points).Length;
+				JObject entry = ProgressEntry(changes.Hero, kingdomId);
+				int was = (int?)entry["PowerRank"] ?? 0;
+				if (rank <= was && entry["PowerRankViewed"] != null)
+					continue;
+				entry = (JObject)entry.DeepClone();
+				entry["PowerRank"] = Math.Max(rank, was);
+				entry["PowerRankViewed"] = entry["PowerRankViewed"] ?? entry["PowerRank"];
+				changes.SetEntry("Progress", kingdomId.ToString(), entry);
+				changed = true;
+			}
+			return changed;
 		}
 
 		private static JObject ProgressEntry(JObject hero, int kingdomId)

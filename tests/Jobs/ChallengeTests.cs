@@ -33,6 +33,24 @@ namespace Tests.Jobs
 			}
 			Assert.Equal(kingdomId, kingdoms.SelectedKingdom.Kingdom.Id);
 		}
+
+		/// <summary>
+		/// The kingdom chosen on the map, past the tribute collected and a power rank-up shown on the
+		/// way (each shows first, once), to what it opens then.
+		/// </summary>
+		public static void OpenKingdom(this JobsHost host, int kingdomId)
+		{
+			host.ToMap();
+			host.SelectKingdom(kingdomId);
+			host.Press("confirm", 3f);
+			for (int i = 0; i < 3 && (host.Primary.GetTopMenu() is TributeMenu || host.Primary.GetTopMenu() is KingdomPowerRankupMenu); i++)
+			{
+				// The tribute's first back skips its count-up.
+				for (int j = 0; j < 4 && !(host.Primary.GetTopMenu() is WorldMap); j++)
+					host.Press("back", 1f);
+				host.Press("confirm", 3f);
+			}
+		}
 	}
 
 	/// <summary>
@@ -63,15 +81,7 @@ namespace Tests.Jobs
 		/// </summary>
 		private void OpenChallenge()
 		{
-			m_Host.ToMap();
-			m_Host.SelectKingdom(Home);
-			m_Host.Press("confirm", 3f);
-			if (m_Host.Primary.GetTopMenu() is TributeMenu)
-			{
-				m_Host.Press("confirm", 1f);
-				m_Host.Press("confirm", 1f);
-				m_Host.Press("confirm", 3f);
-			}
+			m_Host.OpenKingdom(Home);
 			Assert.IsType<KingdomPopupMenu>(m_Host.Primary.GetTopMenu());
 			m_Host.Press("down", 1f);
 			m_Host.Press("down", 1f);
