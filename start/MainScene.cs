@@ -166,8 +166,9 @@ namespace Start
 
 			// The few prefab settings the boot needs.
 			WorldMap worldMap = assets.Asset<WorldMap>();
-			// The world map loads the world data while its loading screen shows, and runs its own start-up steps around it.
-			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader), nameof(GWTroopCardLoader) };
+			// The world map loads the world data and the trophy table while its loading screen shows, and runs its own
+			// start-up steps around it.
+			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader), nameof(GWTroopCardLoader), nameof(GWRequestTrophyInfoLoader) };
 			worldMap.HandleLoadersManually = true;
 			// Its loading screen is the initial one, which the first asset download waits for.
 			worldMap.LoadingMenu = assets.Asset<LoadingInitialMenu>();
