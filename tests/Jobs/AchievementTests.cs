@@ -3,11 +3,11 @@ using Xunit;
 namespace Tests.Jobs
 {
 	[Collection(JobsCollection.Name)]
-	public class TrophyTests
+	public class AchievementTests
 	{
 		private readonly JobsHost m_Host;
 
-		public TrophyTests(JobsHost host)
+		public AchievementTests(JobsHost host)
 		{
 			m_Host = host;
 		}
