@@ -36,6 +36,8 @@ namespace Start
 			// until the game instantiates a copy.
 			m_Holder = new GameObject("Assets");
 			m_Holder.SetActive(false);
+			// Nor do they go with the scene: what outlives a load (DontDestroyOnLoad) keeps its prefabs.
+			Object.DontDestroyOnLoad(m_Holder);
 		}
 
 		/// <summary>The inactive object the prefabs hang under.</summary>
