@@ -300,6 +300,25 @@ namespace Start
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+			// The traits popup has a row of three traits, the first selected; a trait's button buys it (with
+			// those before it). A trait's traitstones each show on a button that carries their count.
+			UpgradeMenuTraits traits = assets.Asset<UpgradeMenuTraits>();
+			traits.Traits = (UpgradeMenuTraits.TraitUI[])assets.Entries(typeof(UpgradeMenuTraits.TraitUI), "Trait", traits.gameObject, 3, 1);
+			EventDelegate.Callback[] buyTrait = { traits.UpgradeEpicTrait, traits.UpgradeLegendaryTrait, traits.UpgradeMythicTrait };
+			for (int i = 0; i < traits.Traits.Length; i++)
+			{
+				EventDelegate.Set(traits.Traits[i].Button.OnClick, buyTrait[i]);
+				if (i > 0)
+				{
+					traits.Traits[i].Button.LinkLeft = traits.Traits[i - 1].Button;
+					traits.Traits[i - 1].Button.LinkRight = traits.Traits[i].Button;
+				}
+			}
+			traits.InitialSelectedElement = traits.Traits[0].Button;
+			GameObject traitstoneGo = Child(assets.Holder, "TraitstoneDisplay");
+			traits.TraitsDisplayPrefab = traitstoneGo.AddComponent<GWButton>();
+			assets.FillLinks(traits.TraitsDisplayPrefab, 1);
+			assets.FillLinks(traitstoneGo.AddComponent<GWButtonCurrencyDisplay>(), 1);
 
 			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
 			// the recipe lists, each with its crafting panel.

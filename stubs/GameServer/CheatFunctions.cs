@@ -1,5 +1,6 @@
 // Stand-in for the game's server: submit_cheat, the debug menu's cheats (a development build's only), applied to the record.
 using System;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 
@@ -12,8 +13,8 @@ namespace GameServer
 		/// "field_N" sets one of the hero's counts (gold_N, gems_N, souls_N, glory_N, TreasureMaps_N ...)
 		/// to N; setglory_N the week's glory; addtrophies_N adds guild trophies; addtroop_ID adds
 		/// IntValue0 of a troop of the world's (5999: of every troop); setlevel, awardkeys, awardorb,
-		/// awardingots, awardjewels, awardforgescrolls, awardpetfood and setunixdateoffset as their
-		/// names say. A cheat this server does not know, or a value out of range, is refused.
+		/// awardingots, awardjewels, awardforgescrolls, awardpetfood, awardtraitstones (of the trait recipes)
+		/// and setunixdateoffset as their names say. A cheat this server does not know, or a value out of range, is refused.
 		/// </summary>
 		private JToken SubmitCheat(FunctionCall call)
 		{
@@ -50,6 +51,9 @@ namespace GameServer
 			else if (name == "awardpetfood")
 				for (int i = 0; i < 6; i++)
 					AddToList(changes, "PetFood", i, CheatAward);
+			else if (name == "awardtraitstones")
+				foreach (int rune in Data.TraitRecipes.SelectMany(r => r.Runes.SelectMany(tier => tier)).Select(r => r.Id).Distinct())
+					changes.SetEntry("Runes", rune.ToString(), ((int?)(changes.Hero["Runes"] as JObject)?[rune.ToString()] ?? 0) + CheatAward);
 			else if (name == "awardorb" && value0 >= 0 && value0 < Enum.GetValues(typeof(OrbType)).Length && value1 > 0)
 				changes.SetEntry("Orbs", value0.ToString(), ((int?)(changes.Hero["Orbs"] as JObject)?[value0.ToString()] ?? 0) + value1);
 			else if (name == "setunixdateoffset")

@@ -37,8 +37,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// upgrade_trait: the troop's (or with ClassCode the class's) next trait, for the traitstones of
-		/// its recipe's tier, or a wisdom orb's traits.
+		/// upgrade_trait: the troop's (or with ClassCode the class's) traits up to TraitToUpgrade, for the
+		/// traitstones of their recipe's tiers, or a wisdom orb's traits.
 		/// </summary>
 		private JToken UpgradeTrait(FunctionCall call)
 		{
@@ -77,18 +77,21 @@ namespace GameServer
 			}
 			else
 			{
-				TraitRecipe.Rune[] runes = recipe?.GetRunes(owned);
-				if (runes == null || call.GetInt("TraitToUpgrade", -1) != owned)
+				// The trait's number (from 1) brings the unowned traits before it, for their tiers' traitstones too.
+				int target = call.GetInt("TraitToUpgrade", -1);
+				if (recipe == null || target <= owned || target > total)
 					throw FunctionError.Recoverable("That trait cannot be upgraded.");
-				foreach (TraitRecipe.Rune rune in runes)
+				var runes = Enumerable.Range(owned, target - owned).SelectMany(tier => recipe.GetRunes(tier) ?? new TraitRecipe.Rune[0])
+					.GroupBy(rune => rune.Id.ToString()).Select(g => new { Id = g.Key, Required = g.Sum(rune => rune.Required) }).ToList();
+				foreach (var rune in runes)
 				{
-					int have = (int?)call.Record.Hero["Runes"]?[rune.Id.ToString()] ?? 0;
+					int have = (int?)call.Record.Hero["Runes"]?[rune.Id] ?? 0;
 					if (have < rune.Required)
 						throw FunctionError.Recoverable("Not enough traitstones.");
 				}
-				foreach (TraitRecipe.Rune rune in runes)
-					call.Changes.SetEntry("Runes", rune.Id.ToString(), (int)call.Record.Hero["Runes"][rune.Id.ToString()] - rune.Required);
-				owned++;
+				foreach (var rune in runes)
+					call.Changes.SetEntry("Runes", rune.Id, (int)call.Record.Hero["Runes"][rune.Id] - rune.Required);
+				owned = target;
 			}
 			progress["TraitsOwned"] = owned;
 			call.Changes.SetEntry(field, key, progress);

@@ -21,9 +21,16 @@ namespace Tests.Jobs
 		/// <summary>The troops button, the first card (A to Z: the Archer), its upgrade menu.</summary>
 		private UpgradeMenu OpenArcherUpgrades()
 		{
+			return OpenUpgrades(1);
+		}
+
+		/// <summary>The troops button, the card-th card (right from the team list), its upgrade menu.</summary>
+		private UpgradeMenu OpenUpgrades(int card)
+		{
 			m_Host.ToMap();
 			m_Host.MapButton("TroopsButton");
-			m_Host.Press("right", 1f);
+			for (int i = 0; i < card; i++)
+				m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
 			m_Host.Press("y", 1f);
@@ -79,6 +86,58 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void APowerOrbRaisesATroopToItsLastRarityLevelAndTraits()
+		{
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("awardorb", (int)OrbType.Power, 1);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			// The second card (not the Archer, which the ascension test wants at its first rarity).
+			UpgradeMenu upgrade = OpenUpgrades(2);
+			string troop = upgrade.Troop.GetTroopId().ToString();
+			m_Host.Press("rb", 1f);
+			Assert.IsType<UpgradeMenuTabPanelOrbs>(upgrade.ActivePanel);
+			JObject before = m_Host.Record().Hero;
+			// The power orb's button is the row's last; the dialog's second button (yes).
+			foreach (string line in new[] { "right", "right", "right", "right", "right", "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 0.5f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["Orbs"]?[((int)OrbType.Power).ToString()] != (int?)before["Orbs"][((int)OrbType.Power).ToString()], 20f);
+
+			JObject after = m_Host.Record().Hero;
+			GWEconomyModel economy = GWGameState.Inst.EconomyModel;
+			Assert.Equal((int)before["Orbs"][((int)OrbType.Power).ToString()] - 1, (int)after["Orbs"][((int)OrbType.Power).ToString()]);
+			Assert.Equal(economy.TroopFusion_MaxRarity, (int)after["Troops"][troop]["CurrentRarity"]);
+			Assert.Equal(economy.GetTroopMaxLevel(economy.TroopFusion_MaxRarity), (int)after["Troops"][troop]["Level"]);
+			Assert.Equal(upgrade.Troop.GetTotalTraits(), (int)after["Troops"][troop]["TraitsOwned"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void TheAscensionMenuAscendsEveryTroopItsCopiesPayFor()
+		{
+			// The Stoneguard's copies, enough for its next ascension.
+			const string Stoneguard = "6000";
+			m_Host.ToMap();
+			GWTroopDataProgress stoneguard = GWGameState.Inst.UserData.GetTroopProgress(int.Parse(Stoneguard));
+			GWSubmitCheatLoader.DoRequest("addtroop_" + Stoneguard, GWGameState.Inst.EconomyModel.TroopFusionCost_Cards[stoneguard.CurrentRarity + 1] + 1, 0);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			OpenArcherUpgrades();
+			JObject before = m_Host.Record().Hero;
+			// The upgrade tab's ascension button; x (ascend all), and the dialog's second button (yes).
+			foreach (string line in new[] { "down", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			Assert.IsType<UpgradeMenuAscension>(m_Host.Primary.GetTopMenu());
+			foreach (string line in new[] { "x", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][Stoneguard]["CurrentRarity"] != (int?)before["Troops"][Stoneguard]["CurrentRarity"], 20f);
+
+			JObject after = m_Host.Record().Hero;
+			int rarity = (int?)before["Troops"][Stoneguard]["CurrentRarity"] ?? 0;
+			Assert.Equal(rarity + 1, (int)after["Troops"][Stoneguard]["CurrentRarity"]);
+			Assert.Equal((int)before["Troops"][Stoneguard]["Amount"] - GWGameState.Inst.EconomyModel.TroopFusionCost_Cards[rarity + 1], (int)after["Troops"][Stoneguard]["Amount"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void TheCollectionOpensItsFilterAndItsBreakdown()
 		{
 			m_Host.ToMap();
@@ -104,10 +163,13 @@ namespace Tests.Jobs
 			JObject before = m_Host.Record().Hero;
 			GWTroopDataProgress troop = GWGameState.Inst.UserData.GetTroopProgress(6002);
 			// The next trait wants its recipe's traitstones; an ascension wants its card cost in spare copies.
-			troop.UnlockTrait(troop.TraitsOwned);
+			troop.UnlockTrait(troop.TraitsOwned + 1);
 			Assert.Contains("traitstones", m_Host.ErrorShown());
 			troop.Ascend(troop.Amount);
 			Assert.Contains("copies", m_Host.ErrorShown());
+			// A refund is only for a troop on the hero's refund list.
+			GWSimpleLoader.LoadAction("refund_troop", new System.Collections.Generic.Dictionary<string, object> { { "TroopId", 6002 } });
+			Assert.Contains("refunded", m_Host.ErrorShown());
 
 			JObject after = m_Host.Record().Hero;
 			Assert.Equal(before["Troops"]["6002"].ToString(), after["Troops"]["6002"].ToString());

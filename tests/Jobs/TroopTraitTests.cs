@@ -1,0 +1,56 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// A troop's next trait bought with traitstones in the upgrade menu's traits popup (upgrade_trait).
+	/// It runs after TroopUpgradeTests (the job run's order), whose refusal wants a hero without traitstones.
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class TroopTraitTests
+	{
+		private readonly JobsHost m_Host;
+
+		public TroopTraitTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void ATraitIsBoughtWithItsTraitstones()
+		{
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("awardtraitstones");
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			// The troops button, the first card, its upgrade menu; the upgrade tab's traits button.
+			m_Host.MapButton("TroopsButton");
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
+			m_Host.Press("y", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			GWTroopDataProgress troop = ((UpgradeMenu)m_Host.Primary.GetTopMenu()).Troop;
+			string id = troop.GetTroopId().ToString();
+			int owned = troop.TraitsOwned;
+			TraitRecipe.Rune[] cost = troop.Traits.GetRunes(owned);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenuTraits, 10f);
+			JObject before = m_Host.Record().Hero;
+			// The row's next trait (the first is selected), its button, and the dialog's second button (yes).
+			for (int i = 0; i < owned; i++)
+				m_Host.Press("right", 0.5f);
+			foreach (string line in new[] { "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][id]["TraitsOwned"] != (int?)before["Troops"][id]["TraitsOwned"], 20f);
+
+			JObject after = m_Host.Record().Hero;
+			Assert.Equal(owned + 1, (int)after["Troops"][id]["TraitsOwned"]);
+			foreach (TraitRecipe.Rune rune in cost)
+				Assert.Equal((int)before["Runes"][rune.Id.ToString()] - rune.Required, (int)after["Runes"][rune.Id.ToString()]);
+			Assert.Equal(owned + 1, GWGameState.Inst.UserData.GetTroopProgress(int.Parse(id)).TraitsOwned);
+			m_Host.ToMap();
+		}
+	}
+}
