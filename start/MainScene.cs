@@ -531,6 +531,14 @@ namespace Start
 			UnityEngine.Object.DestroyImmediate(teamScreen.TeamListDefender.gameObject);
 			teamScreen.TeamListAttacker = teamScreen.TeamListDefender = null;
 			EventDelegate.Set(teamScreen.BattleButton.OnClick, teamScreen.StartBattle);
+			// In the arena, the retire button (right of the battle button) ends the run; a mark for each win and
+			// loss, a line for each reward tier; the draft shows three cards a pick.
+			EventDelegate.Set(teamScreen.RetireBtn.OnClick, teamScreen.ConfirmRetireFromArena);
+			teamScreen.ArenaWins = (UISprite[])assets.Entries(typeof(UISprite), "ArenaWin", teamScreen.gameObject, 8, 1);
+			teamScreen.ArenaLosses = (UISprite[])assets.Entries(typeof(UISprite), "ArenaLoss", teamScreen.gameObject, 3, 1);
+			teamScreen.ArenaRewards = (GameObject[])assets.Entries(typeof(GameObject), "ArenaReward", teamScreen.gameObject, 4, 1);
+			ArenaTroopSelect draft = assets.Asset<ArenaTroopSelect>();
+			draft.TroopCardLocs = (GameObject[])assets.Entries(typeof(GameObject), "TroopCardLoc", draft.gameObject, 3, 1);
 
 			// An avatar draws each of its parts on a texture of its own.
 			foreach (Avatar avatar in Parts<Avatar>())
@@ -701,6 +709,24 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
+			// the button right of it the linked account's own.
+			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();
+			OverwriteAccountMenu.HeroBreakdown Breakdown(string name)
+			{
+				GameObject side = Child(overwrite.gameObject, name);
+				UILabel Label(string label) => Child(side, label).AddComponent<UILabel>();
+				return new OverwriteAccountMenu.HeroBreakdown { Name = Label("Name"), Level = Label("Level"), KingdomsOwned = Label("KingdomsOwned"), TroopsOwned = Label("TroopsOwned"), CurrentProgress = Label("CurrentProgress") };
+			}
+			overwrite.ThisHeroBreakdown = Breakdown("ThisHero");
+			overwrite.OtherHeroBreakdown = Breakdown("OtherHero");
+			GWButton keepOther = Child(overwrite.gameObject, "OtherAccountButton").AddComponent<GWButton>();
+			assets.FillLinks(keepOther, 3);
+			EventDelegate.Set(overwrite.SubmitButton.OnClick, overwrite.OnSubmitThisAccount);
+			EventDelegate.Set(keepOther.OnClick, overwrite.OnSubmitOtherAccount);
+			overwrite.InitialSelectedElement = overwrite.SubmitButton;
+			overwrite.SubmitButton.LinkRight = keepOther;
+			keepOther.LinkLeft = overwrite.SubmitButton;
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();
@@ -959,6 +985,21 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
+			// The offers menu has a tab for each of its tab types, in their order: the bundles, the growth
+			// packs, the paths to glory and to power, and the monthly deal.
+			OffersMenu offers = assets.Asset<OffersMenu>();
+			Type[] offerPanels = { typeof(OffersMenuBundleTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuMonthlyTab) };
+			for (int i = 0; i < offerPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(offers.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				OffersMenuBaseTab panel = (OffersMenuBaseTab)Child(offers.gameObject, "TabPanel" + i).AddComponent(offerPanels[i]);
+				assets.FillLinks(tab, 1);
+				assets.FillLinks(panel, 1);
+				panel.TabType = (OffersMenu.TabTypes)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				offers.TabButtons.Add(tab);
+			}
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();

@@ -170,6 +170,8 @@ namespace GameServer
 				{ "init_android_purchase", InitAndroidPurchase },
 				{ "init_steam_purchase", Unpaid },
 				{ "get_unconsumed_purchases", UnconsumedPurchases },
+				{ "flash_offer_seen", FlashOfferSeen },
+				{ "collect_vip", CollectVIP },
 				{ "start_battle", StartBattle },
 				{ "unlock_kingdom", UnlockKingdom },
 				{ "set_home_kingdom", SetHomeKingdom },
@@ -188,6 +190,7 @@ namespace GameServer
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
+				{ "override_user", OverrideUser },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
@@ -234,6 +237,14 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "start_arena", StartArena },
+				{ "save_arena_troops", SaveArenaTroops },
+				{ "get_invade_player_v2", GetInvadePlayer },
+				{ "complete_arena", CompleteArena },
+				{ "buy_arena_troops", BuyArenaTroops },
+				{ "set_defenders", SetDefenders },
+				{ "scout_opponent", ScoutOpponent },
+				{ "collect_pvp_rewards", CollectPvPRewards },
 			};
 		}
 
@@ -339,8 +350,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A known username with its password signs in; an unknown pair creates a user with that pair,
-		/// and a call without a username creates a user with new credentials.
+		/// A known username with its password signs in; an unknown pair creates a user with that pair (and a
+		/// new password if it has none), and a call without a username creates a user with new credentials.
 		/// </summary>
 		private JToken LoginUser(FunctionCall call)
 		{
@@ -410,8 +421,10 @@ namespace GameServer
 					username = "player" + RandomNumberGenerator.GetHexString(12, true);
 				}
 				while (Users.Find(username) != null);
-				password = NewToken();
 			}
+			// A user without a password gets one (the game takes its credentials from the answer).
+			if (string.IsNullOrEmpty(password))
+				password = NewToken();
 
 			JObject hero = (JObject)Data.NewHeroJson.DeepClone();
 			hero["Id"] = username;
@@ -466,6 +479,7 @@ namespace GameServer
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
 			AssignTasks(call);
+			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
 		}
 
 		/// <summary>

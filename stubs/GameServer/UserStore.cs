@@ -38,6 +38,11 @@ namespace GameServer
 		public long DailyTaskDay;
 
 		/// <summary>
+		/// When the VIP level's daily reward was last collected.
+		/// </summary>
+		public long LastVIPCollectTime;
+
+		/// <summary>
 		/// The start of the progress event the hero's EventPoints were earned in.
 		/// </summary>
 		public long EventStartTime;
@@ -56,6 +61,16 @@ namespace GameServer
 		/// The battle handed out by start_battle and not yet submitted.
 		/// </summary>
 		public BattleTicket Battle;
+
+		/// <summary>
+		/// The troops the last completed arena run offered for gems (buy_arena_troops), or null.
+		/// </summary>
+		public JObject ArenaOffer;
+
+		/// <summary>
+		/// The defence rewards other players' invasions earned since the last collect_pvp_rewards, or null.
+		/// </summary>
+		public JObject PvPDefenseRewards;
 
 		public List<BattleResult> Results = new List<BattleResult>();
 
@@ -120,6 +135,11 @@ namespace GameServer
 		/// The player a PvP battle invades.
 		/// </summary>
 		public string OpponentId;
+
+		/// <summary>
+		/// An arena battle, against OpponentId's drafted team.
+		/// </summary>
+		public bool IsArena;
 	}
 
 	public class BattleResult
