@@ -236,6 +236,7 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "chat_purchase_social_item", ChatPurchaseSocialItem },
 				{ "start_arena", StartArena },
 				{ "save_arena_troops", SaveArenaTroops },
 				{ "get_invade_player_v2", GetInvadePlayer },

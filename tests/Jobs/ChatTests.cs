@@ -62,5 +62,40 @@ namespace Tests.Jobs
 			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
 			m_Host.ToMap();
 		}
+
+		[Fact]
+		public void AChatPortraitIsBoughtWithGemsOnce_AndATitleTheGemsNoLongerPayForIsRefused()
+		{
+			m_Host.ToMap();
+			int gems = (int)m_Host.Record().Hero["Gems"];
+			int cost = GWGameState.Inst.EconomyModel.GetSocialItemCost(RewardType.ChatPortrait);
+			int portrait = SocialMgr.Inst.GetPurchasablePortraitIds().First(id => !GWGameState.Inst.UserData.IsChatPortraitUnlocked(id));
+			int title = SocialMgr.Inst.GetPurchasableTitleIds().First(id => !GWGameState.Inst.UserData.IsChatTitleUnlocked(id));
+			// The debug menu's gems cheat leaves the hero the portrait's price.
+			GWSubmitCheatLoader.DoRequest("gems_" + cost);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == cost);
+
+			// The detailed chat's portrait tile buys the portrait (as its purchase button does): paid in gems.
+			GWChatPurchaseLoader purchase = GWChatPurchaseLoader.Inst;
+			purchase.SocialType = RewardType.ChatPortrait.ToString();
+			purchase.SocialId = portrait;
+			purchase.DoRequest();
+			m_Host.Until(() => !purchase.Loading && GWGameState.Inst.UserData.IsChatPortraitUnlocked(portrait));
+			Assert.Equal(0, (int)m_Host.Record().Hero["Gems"]);
+			Assert.True((bool)m_Host.Record().Hero["ChatPortraits"][portrait.ToString()]);
+
+			// Owned, it is not sold again; a title the gems left don't pay for is refused.
+			purchase.DoRequest();
+			Assert.Contains("owned already", m_Host.ErrorShown());
+			purchase.SocialType = RewardType.ChatTitle.ToString();
+			purchase.SocialId = title;
+			purchase.DoRequest();
+			Assert.Contains("Not enough gems", m_Host.ErrorShown());
+			Assert.Null(m_Host.Record().Hero["ChatTitles"]?[title.ToString()]);
+
+			GWSubmitCheatLoader.DoRequest("gems_" + gems);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == gems);
+			m_Host.ToMap();
+		}
 	}
 }
