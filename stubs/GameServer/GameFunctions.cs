@@ -190,6 +190,7 @@ namespace GameServer
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
+				{ "override_user", OverrideUser },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
@@ -242,6 +243,9 @@ namespace GameServer
 				{ "get_invade_player_v2", GetInvadePlayer },
 				{ "complete_arena", CompleteArena },
 				{ "buy_arena_troops", BuyArenaTroops },
+				{ "set_defenders", SetDefenders },
+				{ "scout_opponent", ScoutOpponent },
+				{ "collect_pvp_rewards", CollectPvPRewards },
 			};
 		}
 
@@ -347,8 +351,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A known username with its password signs in; an unknown pair creates a user with that pair,
-		/// and a call without a username creates a user with new credentials.
+		/// A known username with its password signs in; an unknown pair creates a user with that pair (and a
+		/// new password if it has none), and a call without a username creates a user with new credentials.
 		/// </summary>
 		private JToken LoginUser(FunctionCall call)
 		{
@@ -418,8 +422,10 @@ namespace GameServer
 					username = "player" + RandomNumberGenerator.GetHexString(12, true);
 				}
 				while (Users.Find(username) != null);
-				password = NewToken();
 			}
+			// A user without a password gets one (the game takes its credentials from the answer).
+			if (string.IsNullOrEmpty(password))
+				password = NewToken();
 
 			JObject hero = (JObject)Data.NewHeroJson.DeepClone();
 			hero["Id"] = username;
