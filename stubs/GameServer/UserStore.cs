@@ -62,6 +62,16 @@ namespace GameServer
 		/// </summary>
 		public BattleTicket Battle;
 
+		/// <summary>
+		/// The troops the last completed arena run offered for gems (buy_arena_troops), or null.
+		/// </summary>
+		public JObject ArenaOffer;
+
+		/// <summary>
+		/// The defence rewards other players' invasions earned since the last collect_pvp_rewards, or null.
+		/// </summary>
+		public JObject PvPDefenseRewards;
+
 		public List<BattleResult> Results = new List<BattleResult>();
 
 		/// <summary>
@@ -125,6 +135,11 @@ namespace GameServer
 		/// The player a PvP battle invades.
 		/// </summary>
 		public string OpponentId;
+
+		/// <summary>
+		/// An arena battle, against OpponentId's drafted team.
+		/// </summary>
+		public bool IsArena;
 	}
 
 	public class BattleResult
