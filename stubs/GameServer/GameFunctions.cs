@@ -190,6 +190,7 @@ namespace GameServer
 				{ "link_email", LinkEmail },
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
+				{ "override_user", OverrideUser },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
@@ -236,11 +237,15 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "chat_purchase_social_item", ChatPurchaseSocialItem },
 				{ "start_arena", StartArena },
 				{ "save_arena_troops", SaveArenaTroops },
 				{ "get_invade_player_v2", GetInvadePlayer },
 				{ "complete_arena", CompleteArena },
 				{ "buy_arena_troops", BuyArenaTroops },
+				{ "set_defenders", SetDefenders },
+				{ "scout_opponent", ScoutOpponent },
+				{ "collect_pvp_rewards", CollectPvPRewards },
 			};
 		}
 
@@ -348,8 +353,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A known username with its password signs in; an unknown pair creates a user with that pair,
-		/// and a call without a username creates a user with new credentials.
+		/// A known username with its password signs in; an unknown pair creates a user with that pair (and a
+		/// new password if it has none), and a call without a username creates a user with new credentials.
 		/// </summary>
 		private JToken LoginUser(FunctionCall call)
 		{
@@ -419,8 +424,10 @@ namespace GameServer
 					username = "player" + RandomNumberGenerator.GetHexString(12, true);
 				}
 				while (Users.Find(username) != null);
-				password = NewToken();
 			}
+			// A user without a password gets one (the game takes its credentials from the answer).
+			if (string.IsNullOrEmpty(password))
+				password = NewToken();
 
 			JObject hero = (JObject)Data.NewHeroJson.DeepClone();
 			hero["Id"] = username;
