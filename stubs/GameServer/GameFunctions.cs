@@ -237,6 +237,7 @@ namespace GameServer
 				{ "report_user", ReportUser },
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
+				{ "chat_purchase_social_item", ChatPurchaseSocialItem },
 				{ "start_arena", StartArena },
 				{ "save_arena_troops", SaveArenaTroops },
 				{ "get_invade_player_v2", GetInvadePlayer },
@@ -270,6 +271,8 @@ namespace GameServer
 			try
 			{
 				JToken result = handler(call);
+				if (call.Changes != null && result is JObject answer && answer["NewHeroData"] != null && UpdateKingdomPower(call.Changes))
+					answer["NewHeroData"] = call.Changes.NewHeroData(call.Now);
 				if (call.Record != null)
 				{
 					Users.Save(call.Record);
