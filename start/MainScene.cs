@@ -166,8 +166,9 @@ namespace Start
 
 			// The few prefab settings the boot needs.
 			WorldMap worldMap = assets.Asset<WorldMap>();
-			// The world map loads the world data while its loading screen shows, and runs its own start-up steps around it.
-			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader), nameof(GWTroopCardLoader) };
+			// The world map loads the world data and the trophy table while its loading screen shows, and runs its own
+			// start-up steps around it.
+			worldMap.RequiredOnceLoaders = new List<string> { nameof(GWWorldLoader), nameof(GWTroopCardLoader), nameof(GWRequestTrophyInfoLoader) };
 			worldMap.HandleLoadersManually = true;
 			// Its loading screen is the initial one, which the first asset download waits for.
 			worldMap.LoadingMenu = assets.Asset<LoadingInitialMenu>();
@@ -300,6 +301,25 @@ namespace Start
 			UpgradeMenuLevelUp levelUp = assets.Asset<UpgradeMenuLevelUp>();
 			levelUp.InitialSelectedElement = levelUp.SubmitButton;
 			EventDelegate.Set(levelUp.SubmitButton.OnClick, levelUp.SubmitLevelUp);
+			// The traits popup has a row of three traits, the first selected; a trait's button buys it (with
+			// those before it). A trait's traitstones each show on a button that carries their count.
+			UpgradeMenuTraits traits = assets.Asset<UpgradeMenuTraits>();
+			traits.Traits = (UpgradeMenuTraits.TraitUI[])assets.Entries(typeof(UpgradeMenuTraits.TraitUI), "Trait", traits.gameObject, 3, 1);
+			EventDelegate.Callback[] buyTrait = { traits.UpgradeEpicTrait, traits.UpgradeLegendaryTrait, traits.UpgradeMythicTrait };
+			for (int i = 0; i < traits.Traits.Length; i++)
+			{
+				EventDelegate.Set(traits.Traits[i].Button.OnClick, buyTrait[i]);
+				if (i > 0)
+				{
+					traits.Traits[i].Button.LinkLeft = traits.Traits[i - 1].Button;
+					traits.Traits[i - 1].Button.LinkRight = traits.Traits[i].Button;
+				}
+			}
+			traits.InitialSelectedElement = traits.Traits[0].Button;
+			GameObject traitstoneGo = Child(assets.Holder, "TraitstoneDisplay");
+			traits.TraitsDisplayPrefab = traitstoneGo.AddComponent<GWButton>();
+			assets.FillLinks(traits.TraitsDisplayPrefab, 1);
+			assets.FillLinks(traitstoneGo.AddComponent<GWButtonCurrencyDisplay>(), 1);
 
 			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
 			// the recipe lists, each with its crafting panel.
@@ -663,6 +683,15 @@ namespace Start
 			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
 			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
 
+			// The graphics tab's options, one a row, then its aspect ratio button (the safe frame) and Apply.
+			SettingsMenuGraphicsTab graphics = (SettingsMenuGraphicsTab)settings.TabButtons[(int)SettingsMenu.TabType.Graphics].ActivatedPanel;
+			GWButton aspectRatio = Child(graphics.gameObject, "AspectRatioButton").AddComponent<GWButton>();
+			assets.FillLinks(aspectRatio, 3);
+			EventDelegate.Set(aspectRatio.OnClick, graphics.OnAspectRatioButton);
+			EventDelegate.Set(graphics.ApplyButton.OnClick, graphics.ApplyChanges);
+			graphics.AllButtons = new GWMenuElement[] { graphics.ScreenResolutionOptions, graphics.QualitySettingsOptions, graphics.AnimationSpeedOptions, graphics.BlurQualityOptions, graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption, aspectRatio, graphics.ApplyButton }
+				.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new[] { b } }).ToArray();
+
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.
 			void Form(GWMenu menu, GWButton submit, EventDelegate.Callback onSubmit, params GWInputField[] fields)
@@ -690,6 +719,24 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
+			// the button right of it the linked account's own.
+			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();
+			OverwriteAccountMenu.HeroBreakdown Breakdown(string name)
+			{
+				GameObject side = Child(overwrite.gameObject, name);
+				UILabel Label(string label) => Child(side, label).AddComponent<UILabel>();
+				return new OverwriteAccountMenu.HeroBreakdown { Name = Label("Name"), Level = Label("Level"), KingdomsOwned = Label("KingdomsOwned"), TroopsOwned = Label("TroopsOwned"), CurrentProgress = Label("CurrentProgress") };
+			}
+			overwrite.ThisHeroBreakdown = Breakdown("ThisHero");
+			overwrite.OtherHeroBreakdown = Breakdown("OtherHero");
+			GWButton keepOther = Child(overwrite.gameObject, "OtherAccountButton").AddComponent<GWButton>();
+			assets.FillLinks(keepOther, 3);
+			EventDelegate.Set(overwrite.SubmitButton.OnClick, overwrite.OnSubmitThisAccount);
+			EventDelegate.Set(keepOther.OnClick, overwrite.OnSubmitOtherAccount);
+			overwrite.InitialSelectedElement = overwrite.SubmitButton;
+			overwrite.SubmitButton.LinkRight = keepOther;
+			keepOther.LinkLeft = overwrite.SubmitButton;
 			// The events menu has a tab for the news and one for the events, each showing its panel, and a
 			// content item prefab for each, in the order of BaseCommunityData.MenuType.
 			EventsMenu events = assets.Asset<EventsMenu>();
