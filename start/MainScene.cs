@@ -191,11 +191,13 @@ namespace Start
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
 
-			// The troop collection has a tab button for each of its modes.
+			// The troop collection has a tab button for each of its modes, in one group.
 			TroopCollectionMenu troops = assets.Asset<TroopCollectionMenu>();
+			GWToggleGroup troopTabGroup = Child(troops.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < (int)TroopCollectionMenu.UIModes.Count; i++)
 			{
 				troops.TabButtons.Add(Child(troops.gameObject, "Tab" + i).AddComponent<GWTabToggle>());
+				troops.TabButtons[i].ToggleGroup = troopTabGroup;
 				// Each tab shows its mode's panel: the weapons, banners, classes and bonuses have panels of their own.
 				Type[] panelTypes = { typeof(TroopCollectionTabPanel), typeof(TroopCollectionTabPanelEquipment), typeof(TroopCollectionTabPanelBanners), typeof(TroopCollectionTabPanelClasses), typeof(TroopCollectionTabPanelBonuses), typeof(TroopCollectionTabPanel) };
 				TroopCollectionTabPanel panel = (TroopCollectionTabPanel)Child(troops.gameObject, "TabPanel" + i).AddComponent(panelTypes[i]);

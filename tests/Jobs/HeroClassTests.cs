@@ -37,9 +37,15 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
 			TroopCollectionMenu troops = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
 
-			// The first team taken, the classes tab, and right to its first class: its dialog.
-			foreach (string line in new[] { "confirm", "rb", "rb", "rb", "right", "confirm" })
-				m_Host.Press(line, 1f);
+			// The first team taken, the classes tab (three along), and right to its first class: its dialog.
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => troops.TeamList.TeamIsSelected && !troops.TeamList.ChangingUIMode, 10f);
+			// A press while the tab's list is built is not taken, so the bumper goes on until the tab shows.
+			for (int i = 0; i < 12 && troops.UIMode != TroopCollectionMenu.UIModes.Class; i++)
+				m_Host.Press("rb", 1f);
+			for (int i = 0; i < 3 && (troops.TeamList.HasFocus || !(troops.SelectedElement is HeroClassButton)); i++)
+				m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ClassDialog, 10f);
 			Assert.IsType<ClassDialog>(m_Host.Primary.GetTopMenu());
 			// Down to the change button: the team takes the class.

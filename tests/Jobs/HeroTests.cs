@@ -99,6 +99,50 @@ namespace Tests.Jobs
 			Assert.Equal(name + "Ren", ((WorldMap)m_Host.Primary.GetTopMenu()).HeroDataReferenceHolder.HeroNameLabel.text);
 		}
 
+		[Fact]
+		public void ARenameToATooShortOrATakenNameIsRefusedWithTheGamesMessage()
+		{
+			m_Host.ToMap();
+			string users = Path.Combine(m_Host.Dir, "server", "users");
+			GameServer.UserRecord own = m_Host.Record();
+			string taken = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f)))
+				.Where(r => r.Username != own.Username && ((string)r.Hero["Name"] ?? "").Length >= 4).Select(r => (string)r.Hero["Name"]).FirstOrDefault()
+				?? (string)SecondPlayer(m_Host, "Cuthbert", "third").Hero["Name"];
+			// A rename after the first costs gems, which the dialog only opens for.
+			if (GWGameState.Inst.UserData.Gems < GWGameState.Inst.EconomyModel.UserRenameGemCost)
+				Cheat("gems_" + GWGameState.Inst.EconomyModel.UserRenameGemCost, 0);
+			HeroMenu hero = OpenHeroMenu();
+			foreach (string line in new[] { "rb", "rb", "rb" })
+				m_Host.Press(line, 0.5f);
+			Assert.Equal(HeroMenu.HeroTabs.Appearance, hero.ActiveTab);
+
+			// The name dialog's text cleared for a name under four letters (the game's own check), then for another
+			// player's name (the server's).
+			string name = (string)own.Hero["Name"];
+			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+			foreach (string typed in new[] { "Ann", taken })
+			{
+				if (hero.SelectedElement is HeroMenuArmourDisplayItem)
+					m_Host.Press("down", 1f);
+				foreach (string line in new[] { "confirm", "confirm", "type " + new string('\b', name.Length) + typed, "confirm", "down", "confirm" })
+					m_Host.Press(line, 1f);
+				string message = typed == taken ? m_Host.ErrorShown() : ShownIn(popups);
+				Assert.Contains(LocalizationMgr.GetText(typed == taken ? "[CHOSEN_NAME_IS_INVALID]" : "[MUST_BE_4_CHARACTERS_LONG]"), message);
+			}
+			Assert.Equal(name, (string)m_Host.Record().Hero["Name"]);
+			m_Host.ToMap();
+		}
+
+		/// <summary>Waits for a message dialog in the menu system and closes it with its button; returns its message.</summary>
+		private string ShownIn(GWMenuSystem menus)
+		{
+			m_Host.Until(() => menus.GetTopMenu() is MessageDialog && !menus.Transitioning);
+			string message = ((MessageDialog)menus.GetTopMenu()).Message.text;
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => menus.GetTopMenu() == null);
+			return message;
+		}
+
 		/// <summary>
 		/// A second real player: the start program with a player folder of its own, against the same server,
 		/// past the engagement menu to a hero named by the pad. Returns the player's record once the name is kept.
@@ -163,7 +207,19 @@ namespace Tests.Jobs
 			Cheat("awardingots", 0, 25);
 			int ingots = (int)m_Host.Record().Hero["Ingots"][0];
 			Assert.InRange(ingots, 25, 29);
-			GWMenuSuperSystem.Inst.LaunchWeaponUpgradeMenu(1000);
+			// The troops menu's weapons tab, right from the team list to the weapon's card, its card and (rb) its
+			// upgrade menu.
+			m_Host.MapButton("TroopsButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
+			TroopCollectionMenu troops = (TroopCollectionMenu)m_Host.Primary.GetTopMenu();
+			for (int i = 0; i < 12 && troops.UIMode != TroopCollectionMenu.UIModes.Weapons; i++)
+				m_Host.Press("rb", 1f);
+			for (int i = 0; i < 3 && (troops.TeamList.HasFocus || !(troops.SelectedElement is TroopCard)); i++)
+				m_Host.Press("right", 1f);
+			Assert.Equal(1000, ((TroopCard)troops.SelectedElement).WeaponIdOverride);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("rb", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WeaponUpgradeMenu && !m_Host.Primary.Transitioning);
 
 			// The first level (10 common ingots), confirmed in its dialog.
