@@ -1,0 +1,101 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	[Collection(JobsCollection.Name)]
+	public class ChatTests
+	{
+		private readonly JobsHost m_Host;
+
+		public ChatTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheChatOpensFromTheMapWithTheRoomsMessagesFromTheChatServer()
+		{
+			m_Host.ToMap();
+			// The game signed in to the chat server with the chat token of its sign-in and joined the global room.
+			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			ChatMenu chat = ChatMenu.Inst;
+			Assert.Equal("[GLOBAL_CHAT]", chat.LiteChat.ChatTitleLabel.text);
+
+			// A message to the room comes back from the chat server with the hero's name (as the record holds it
+			// now: an earlier job may have renamed the hero), shows in the log, and is kept in the room's history
+			// in the server's data folder.
+			string name = (string)m_Host.Record().Hero["Name"];
+			Chat.SendMessage("Well met, travellers", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
+			m_Host.Until(() => chat.GetComponentsInChildren<UILabel>().Any(l => l.text.EndsWith(name + "[-][/b]: Well met, travellers")));
+			JArray history = JArray.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "chat", Chat.NewChatInst.GetGlobalRoom().RoomId + ".json")));
+			JToken sent = history.Last(m => (string)m["Body"] == "Well met, travellers");
+			Assert.Equal(GWGameState.Inst.UserData.Id, (string)sent["UserId"]);
+			Assert.Equal(name, (string)sent["Name"]);
+
+			// Back hides the chat over the map.
+			m_Host.Press("back", 1f);
+			Assert.False(ChatMenu.IsChatActive);
+		}
+	
+
+		[Fact]
+		public void AnotherPlayerIsBlockedAndUnblocked_AndAnUnknownOneIsRefused()
+		{
+			m_Host.ToMap();
+			GameServer.UserRecord other = HeroTests.SecondPlayer(m_Host, "Cedric", "chat-second");
+			// The hero's block list, as the profile's block button and the chat settings' unblock change it.
+			GWGameState.Inst.UserData.BlockUser(other.Username);
+			m_Host.Until(() => GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Equal("Cedric", (string)Assert.Single((JArray)m_Host.Record().Hero["ChatBlockList"])["Name"]);
+			GWGameState.Inst.UserData.UnblockUser(other.Username);
+			m_Host.Until(() => !GWGameState.Inst.UserData.IsUserBlocked(other.Username));
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+
+			// A player the server keeps no record of is refused.
+			GWGameState.Inst.UserData.BlockUser("nobody");
+			Assert.NotNull(m_Host.ErrorShown());
+			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void AChatPortraitIsBoughtWithGemsOnce_AndATitleTheGemsNoLongerPayForIsRefused()
+		{
+			m_Host.ToMap();
+			int gems = (int)m_Host.Record().Hero["Gems"];
+			int cost = GWGameState.Inst.EconomyModel.GetSocialItemCost(RewardType.ChatPortrait);
+			int portrait = SocialMgr.Inst.GetPurchasablePortraitIds().First(id => !GWGameState.Inst.UserData.IsChatPortraitUnlocked(id));
+			int title = SocialMgr.Inst.GetPurchasableTitleIds().First(id => !GWGameState.Inst.UserData.IsChatTitleUnlocked(id));
+			// The debug menu's gems cheat leaves the hero the portrait's price.
+			GWSubmitCheatLoader.DoRequest("gems_" + cost);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == cost);
+
+			// The detailed chat's portrait tile buys the portrait (as its purchase button does): paid in gems.
+			GWChatPurchaseLoader purchase = GWChatPurchaseLoader.Inst;
+			purchase.SocialType = RewardType.ChatPortrait.ToString();
+			purchase.SocialId = portrait;
+			purchase.DoRequest();
+			m_Host.Until(() => !purchase.Loading && GWGameState.Inst.UserData.IsChatPortraitUnlocked(portrait));
+			Assert.Equal(0, (int)m_Host.Record().Hero["Gems"]);
+			Assert.True((bool)m_Host.Record().Hero["ChatPortraits"][portrait.ToString()]);
+
+			// Owned, it is not sold again; a title the gems left don't pay for is refused.
+			purchase.DoRequest();
+			Assert.Contains("owned already", m_Host.ErrorShown());
+			purchase.SocialType = RewardType.ChatTitle.ToString();
+			purchase.SocialId = title;
+			purchase.DoRequest();
+			Assert.Contains("Not enough gems", m_Host.ErrorShown());
+			Assert.Null(m_Host.Record().Hero["ChatTitles"]?[title.ToString()]);
+
+			GWSubmitCheatLoader.DoRequest("gems_" + gems);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == gems);
+			m_Host.ToMap();
+		}
+	}
+}
