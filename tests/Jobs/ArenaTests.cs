@@ -23,6 +23,12 @@ namespace Tests.Jobs
 			// The arena's opponents are the other players in the server's data folder.
 			if (Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json").Count(f => (string)JObject.Parse(File.ReadAllText(f))["Hero"]["Name"] != "unknown") < 2)
 				HeroTests.SecondPlayer(m_Host, "Cuthbert", "arena");
+			// The arena's entry costs 100 gold: the debug menu's cheat makes sure the hero has it.
+			if ((int)m_Host.Record().Hero["Gold"] < 100)
+			{
+				GWSubmitCheatLoader.DoRequest("gold_1000", 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			}
 			UserRecord before = m_Host.Record();
 
 			// The arena opens after the first kingdom's quests, or with the debug menu's unlock of all modes.
