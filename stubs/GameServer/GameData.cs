@@ -81,6 +81,11 @@ namespace GameServer
 		public readonly JObject DungeonJson;
 
 		/// <summary>
+		/// Guilds: each guardian statue's bonus by its level (GuildStatueData's format, by mana colour).
+		/// </summary>
+		public readonly JObject GuildsJson;
+
+		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -109,6 +114,7 @@ namespace GameServer
 			LootJson = ReadObject(folder, "Loot.json");
 			PvPJson = ReadObject(folder, "PvP.json");
 			DungeonJson = ReadObject(folder, "Dungeon.json");
+			GuildsJson = ReadObject(folder, "Guilds.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");

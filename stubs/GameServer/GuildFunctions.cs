@@ -75,6 +75,7 @@ namespace GameServer
 				return user;
 			}));
 			int membersMax = global::GuildData.GetMaxMembers((int)guild["Level"]);
+			data["StatueData"] = Data.GuildsJson["StatueData"].DeepClone();
 			data["TotalMembers"] = members.Count;
 			data["MembersMax"] = membersMax;
 			for (int rank = 1; rank <= global::GuildData.MAX_RANKS; rank++)
