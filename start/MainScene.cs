@@ -742,6 +742,26 @@ namespace Start
 			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
 			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
 			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
+			// The dungeon's offer has a tab for its paid offer and one for its gem offer (in its tab types' order),
+			// each showing its panel with a slot for each reward; a panel's buy button, selected first, buys it.
+			DungeonOffer dungeonOffer = assets.Asset<DungeonOffer>();
+			dungeonOffer.TabButtons = new List<GWTabToggle> { dungeonOffer.PaidTabButton, dungeonOffer.GemTabButton };
+			foreach (DungeonOffer.TabType type in new[] { DungeonOffer.TabType.Paid, DungeonOffer.TabType.Gems })
+			{
+				DungeonOfferTab panel = Child(dungeonOffer.gameObject, type + "Tab").AddComponent<DungeonOfferTab>();
+				panel.TabType = type;
+				panel.OfferType = type == DungeonOffer.TabType.Paid ? DungeonOffer.OFFER_PAID : DungeonOffer.OFFER_GEMS;
+				panel.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", panel.gameObject, 3, 2);
+				panel.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", panel.gameObject, 3, 2);
+				panel.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", panel.gameObject, 3, 2);
+				assets.FillLinks(panel, 2);
+				panel.InitialSelection = panel.BuyButton;
+				EventDelegate.Set(panel.BuyButton.OnClick, type == DungeonOffer.TabType.Paid ? (EventDelegate.Callback)dungeonOffer.PurchasePaidOffer : dungeonOffer.AcceptOffer);
+				panel.gameObject.SetActive(false);
+				dungeonOffer.TabButtons[(int)type].ActivatedPanel = panel;
+			}
+			dungeonOffer.PaidGroup = dungeonOffer.TabButtons[0].ActivatedPanel;
+			dungeonOffer.GemGroup = dungeonOffer.TabButtons[1].ActivatedPanel;
 
 			// The plain choice menu (the guild's) makes its cards from the plain choice card.
 			assets.Asset<BaseChoiceMenu>().ButtonTypePrefabs[(int)ChoiceButtonInfo.ChoiceButtonType.Base] = assets.Asset<BaseChoiceButton>();

@@ -82,6 +82,65 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheDungeonsGemOfferIsTakenOnceForItsGems()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// The offer costs ten gems: the debug menu's general tab adds them (Add Gems, its seventh entry, x held for tens).
+				if ((int)m_Host.Record().Hero["Gems"] < 10)
+				{
+					int gems = (int)m_Host.Record().Hero["Gems"];
+					DebugTests.OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+					for (int i = 0; i < 6; i++)
+						m_Host.Press("down", 0.3f);
+					m_Host.Press("hold x", 0f);
+					m_Host.Press("right", 0.5f);
+					m_Host.Press("confirm", 0.5f);
+					m_Host.Until(() => (int)m_Host.Record().Hero["Gems"] == gems + 10);
+					m_Host.Press("back", 2f);
+				}
+				GWGameState.UnlockAllGameModes = true;
+				OpenDungeon();
+				JObject before = m_Host.Record().Hero;
+
+				// y opens the day's offer; the gem offer's tab shows its price and its bundle.
+				m_Host.Press("y", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DungeonOffer && !m_Host.Primary.Transitioning);
+				DungeonOffer offer = (DungeonOffer)m_Host.Primary.GetTopMenu();
+				if (offer.ActiveTab != DungeonOffer.TabType.Gems)
+					m_Host.Press("rb", 1f);
+				DungeonOfferTab gemTab = Assert.IsType<DungeonOfferTab>(offer.ActivePanel);
+				Assert.Equal(DungeonOffer.TabType.Gems, offer.ActiveTab);
+				Assert.Equal("10", gemTab.PurchaseCost.text);
+				Assert.Contains("x20", gemTab.RewardValue[0].text);
+				Assert.Same(gemTab.BuyButton, offer.SelectedElement);
+
+				// Bought: the gems paid, the shards kept, the rewards listed.
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
+				JObject after = m_Host.Record().Hero;
+				Assert.Equal((int)before["Gems"] - 10, (int)after["Gems"]);
+				Assert.Equal(((int?)before["JewelShards"] ?? 0) + 20, (int)after["JewelShards"]);
+				m_Host.Press("back", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DungeonMenu && !m_Host.Primary.Transitioning);
+
+				// The day's offer is bought: no buy button the second time.
+				m_Host.Press("y", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DungeonOffer && !m_Host.Primary.Transitioning);
+				gemTab = (DungeonOfferTab)((DungeonOffer)m_Host.Primary.GetTopMenu()).GemGroup;
+				Assert.False(gemTab.BuyButton.gameObject.activeSelf);
+				Assert.True(gemTab.PurchasedText.gameObject.activeSelf);
+				m_Host.ToMap();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+
+		[Fact]
 		public void AVaultBattleCostsAVaultKey()
 		{
 			m_Host.ToMap();
