@@ -105,12 +105,14 @@ namespace Tests.Jobs
 				OpenDungeon();
 				JObject before = m_Host.Record().Hero;
 
-				// y opens the day's offer; the gem offer's tab shows its price and its bundle.
+				// y opens the day's offer on its paid tab, which is not on offer; rb to the gem offer's tab, which
+				// shows its price and its bundle.
 				m_Host.Press("y", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DungeonOffer && !m_Host.Primary.Transitioning);
 				DungeonOffer offer = (DungeonOffer)m_Host.Primary.GetTopMenu();
-				if (offer.ActiveTab != DungeonOffer.TabType.Gems)
-					m_Host.Press("rb", 1f);
+				Assert.Equal(DungeonOffer.TabType.Paid, offer.ActiveTab);
+				Assert.False(((DungeonOfferTab)offer.PaidGroup).BuyButton.gameObject.activeSelf);
+				m_Host.Press("rb", 1f);
 				DungeonOfferTab gemTab = Assert.IsType<DungeonOfferTab>(offer.ActivePanel);
 				Assert.Equal(DungeonOffer.TabType.Gems, offer.ActiveTab);
 				Assert.Equal("10", gemTab.PurchaseCost.text);
