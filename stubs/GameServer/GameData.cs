@@ -81,11 +81,6 @@ namespace GameServer
 		public readonly JObject DungeonJson;
 
 		/// <summary>
-		/// Guilds: each guardian statue's bonus by its level (GuildStatueData's format, by mana colour).
-		/// </summary>
-		public readonly JObject GuildsJson;
-
-		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -95,6 +90,11 @@ namespace GameServer
 		/// The mail the server files: NewUser, a new hero's welcome (MailData's format, with DaysToExpire).
 		/// </summary>
 		public readonly JObject MailJson;
+
+		/// <summary>
+		/// The guilds' statues: StatueData (GuildStatueData's format, a statue a mana colour) in each guild's data.
+		/// </summary>
+		public readonly JObject GuildsJson;
 
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
@@ -114,10 +114,10 @@ namespace GameServer
 			LootJson = ReadObject(folder, "Loot.json");
 			PvPJson = ReadObject(folder, "PvP.json");
 			DungeonJson = ReadObject(folder, "Dungeon.json");
-			GuildsJson = ReadObject(folder, "Guilds.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");
+			GuildsJson = ReadObject(folder, "Guilds.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}
