@@ -14,6 +14,8 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<string, AsyncOperation>> s_PendingScenes = new List<KeyValuePair<string, AsyncOperation>>();
 
         private static readonly List<Action> s_Posted = new List<Action>();
+        // Destroyed objects and behaviours leave the registries at the next frame's start (every pass skips them until then).
+        private static bool s_HasDestroyed;
 
         internal static bool InEndOfFramePhase;
         internal static int ActiveSceneIndex;
@@ -27,7 +29,16 @@ namespace UnityEngine
 
         internal static void UnregisterGameObject(GameObject go)
         {
-            s_GameObjects.Remove(go);
+            s_HasDestroyed = true;
+        }
+
+        private static void RemoveDestroyed()
+        {
+            if (!s_HasDestroyed)
+                return;
+            s_HasDestroyed = false;
+            s_GameObjects.RemoveAll(go => go.m_Destroyed);
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
         }
 
         internal static void RegisterBehaviour(MonoBehaviour b)
@@ -185,7 +196,7 @@ namespace UnityEngine
                     if (mb.m_Awoken)
                         Messages.Invoke(mb, "OnDestroy");
                     mb.StopAllCoroutines();
-                    s_Behaviours.Remove(mb);
+                    s_HasDestroyed = true;
                 }
             }
             if (!ReferenceEquals(c.gameObject, null))
@@ -240,7 +251,7 @@ namespace UnityEngine
                     if (!ReferenceEquals(mb, null))
                     {
                         mb.StopAllCoroutines();
-                        s_Behaviours.Remove(mb);
+                        s_HasDestroyed = true;
                     }
                     c.OnDestroyNow();
                 }
@@ -345,6 +356,7 @@ namespace UnityEngine
         internal static void Step(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
+            RemoveDestroyed();
             LoadPendingScenes();
             RunPosted();
             RunStarts();
@@ -380,9 +392,11 @@ namespace UnityEngine
             for (int pass = 0; pass < 16; pass++)
             {
                 bool any = false;
-                foreach (MonoBehaviour b in s_Behaviours.ToArray())
+                // Behaviours added meanwhile go to the end of the list and wait for the next pass.
+                for (int i = 0, count = s_Behaviours.Count; i < count; i++)
                 {
-                    if (b.m_Started || b.m_Destroyed || !b.isActiveAndEnabled || !b.m_Awoken)
+                    MonoBehaviour b = s_Behaviours[i];
+                    if (b.m_Started || b.m_Destroyed || !b.m_Awoken || !b.isActiveAndEnabled)
                         continue;
                     b.m_Started = true;
                     any = true;
@@ -395,8 +409,9 @@ namespace UnityEngine
 
         private static void CallOnAll(string message)
         {
-            foreach (MonoBehaviour b in s_Behaviours.ToArray())
+            for (int i = 0, count = s_Behaviours.Count; i < count; i++)
             {
+                MonoBehaviour b = s_Behaviours[i];
                 if (!b.m_Destroyed && b.m_Started && b.isActiveAndEnabled)
                     Messages.Invoke(b, message);
             }
