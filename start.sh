@@ -9,7 +9,7 @@ dotnet build start/Start.csproj -nologo -v q -clp:ErrorsOnly
 dotnet build stubs/GameServer/GameServer.csproj -nologo -v q -clp:ErrorsOnly
 
 mkdir -p .run
-dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --port 0 --data .run/server > .run/server.log 2>&1 &
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll --port 0 --data .run/server ${MASTER_PASSWORD:+--master-password "$MASTER_PASSWORD"} > .run/server.log 2>&1 &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
 

@@ -721,6 +721,14 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The copy menu's fields: the other account's name code and password, the server's master password and
+			// the version, then Submit; the environment stays Production, the one the menu sets on entering.
+			CopyAccountMenu copy = assets.Asset<CopyAccountMenu>();
+			Form(copy, copy.SubmitButton, copy.OnSubmit, copy.NameCodeInput, copy.PasswordInput, copy.MasterPasswordInput, copy.VersionInput);
+			// The show-password menu's two fields only show their text, in their labels.
+			ShowPasswordMenu showPassword = assets.Asset<ShowPasswordMenu>();
+			foreach (GWInputField field in new[] { showPassword.EmailDisplay, showPassword.PasswordDisplay })
+				field.InputField.label = Child(field.InputField.gameObject, "Label").AddComponent<UILabel>();
 			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
 			// the button right of it the linked account's own.
 			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();

@@ -191,6 +191,7 @@ namespace GameServer
 				{ "recover_account", RecoverAccount },
 				{ "get_other_account", GetOtherAccount },
 				{ "override_user", OverrideUser },
+				{ "copy_account", CopyAccount },
 				{ "train_troop_v2", TrainTroop },
 				{ "soulforge_get_info", SoulforgeGetInfo },
 				{ "soulforge_forge", SoulforgeForge },
@@ -406,7 +407,7 @@ namespace GameServer
 			result["pFestiveGems"] = new JArray();
 			result["pNotificationData"] = NotificationData(record);
 			result["pLoginCalendarData"] = LoginCalendar(record);
-			result["AllowAccountCopying"] = false;
+			result["AllowAccountCopying"] = !string.IsNullOrEmpty(MasterPassword);
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
 			return result;

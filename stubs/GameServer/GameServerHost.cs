@@ -74,6 +74,13 @@ namespace GameServer
 			return Port;
 		}
 
+		/// <summary>The master password that copy_account asks for (none: accounts can't be copied); set after Start.</summary>
+		public string MasterPassword
+		{
+			get { return Functions.MasterPassword; }
+			set { Functions.MasterPassword = value; }
+		}
+
 		public void Stop()
 		{
 			if (Listener == null)

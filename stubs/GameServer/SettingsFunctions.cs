@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the settings and account functions (alerts kept in the record, an e-mail linked to the account, recovery by e-mail).
+// Stand-in for the game's server: the settings and account functions (alerts kept in the record, an e-mail linked to the account, recovery by e-mail, an account taken over or copied).
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -140,6 +140,44 @@ namespace GameServer
 				new JProperty("NewHeroData", WholeHero(other.Hero)),
 				new JProperty("objectId", other.Username),
 				new JProperty("sSessionToken", other.SessionToken));
+		}
+
+		/// <summary>
+		/// The master password that copy_account asks for, a setting of the run (the server's
+		/// --master-password); with none, the login answers that accounts can't be copied.
+		/// </summary>
+		public string MasterPassword { get; set; }
+
+		/// <summary>The one server environment whose records this server holds, as the copy menu names it.</summary>
+		public string EnvironmentName { get; set; } = "Production";
+
+		/// <summary>
+		/// Copies another account (its name code and password, in this server's environment) into this one,
+		/// with the run's master password: this account's hero becomes a copy of that hero, keeping its own id,
+		/// name, name code, e-mail and guild.
+		/// </summary>
+		private JToken CopyAccount(FunctionCall call)
+		{
+			Authenticate(call);
+			if (string.IsNullOrEmpty(MasterPassword) || call.GetString("MasterPassword") != MasterPassword)
+				throw FunctionError.Recoverable("[INVALID_PASSWORD_ERROR]");
+			if (call.GetString("Environment") != EnvironmentName)
+				throw FunctionError.Recoverable("This server holds the accounts of " + EnvironmentName + " only.");
+			string nameCode = (call.GetString("NameCode") ?? string.Empty).Trim();
+			UserRecord other = Users.Heroes(r => r.Username != call.Record.Username && string.Equals((string)r.Hero["NameCode"], nameCode, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+			if (other == null || other.Password != (call.GetString("OtherPassword") ?? string.Empty))
+				throw FunctionError.Recoverable("[ERROR_COULD_NOT_FIND_PLAYER]");
+			JObject hero = (JObject)other.Hero.DeepClone();
+			foreach (string own in new[] { "Id", "Name", "NameCode", "Email", "EmailLinked", "GuildId", "GuildRank" })
+			{
+				if (call.Record.Hero[own] == null)
+					hero.Remove(own);
+				else
+					hero[own] = call.Record.Hero[own].DeepClone();
+			}
+			call.Record.Hero = hero;
+			call.Log("  " + other.Username + " copied into " + call.Record.Username);
+			return new JObject(new JProperty("NewHeroData", WholeHero(hero)));
 		}
 
 		private static int OwnedPercentage(JObject hero, int all)

@@ -110,7 +110,29 @@ namespace Tests.Jobs
 			Assert.True((bool)m_Host.Record().Hero["EmailLinked"]);
 			m_Host.Press("confirm", 1f);
 
-			// Link an account, then its recovery button, right of Submit, with an e-mail no account has.
+			// Show the password, two rows down: the e-mail and the password the record holds.
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 1f);
+			ShowPasswordMenu shown = Assert.IsType<ShowPasswordMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal("hero@example.com", shown.EmailDisplay.InputField.value);
+			Assert.Equal(m_Host.Record().Password, shown.PasswordDisplay.InputField.value);
+			m_Host.Press("back", 1f);
+
+			// The Google Play sign-in, below: the stand-in never signs in, so the game tells of the timeout.
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 1f);
+			Assert.Contains("Google Play", Dialog(m_Host).Title.text);
+			// OK closes it once the loading screen the sign-in showed is gone.
+			for (int presses = 0; GWMenuSuperSystem.Inst.ErrorMenuSystem.GetTopMenu() != null; presses++)
+			{
+				Assert.True(presses < 5);
+				m_Host.Press("confirm", 1f);
+			}
+
+			// The tab, shown again, selects its first row. Link an account, the second, then its recovery button,
+			// right of Submit, with an e-mail no account has.
+			Assert.Equal("RegisterButton", m_Host.Primary.GetTopMenu().SelectedElement.name);
 			m_Host.Press("down", 0.5f);
 			m_Host.Press("confirm", 1f);
 			Assert.IsType<LinkAccountMenu>(m_Host.Primary.GetTopMenu());
