@@ -443,6 +443,9 @@ namespace Start
 			// The battle's results go on with their Continue button.
 			RoundResultsMenu results = assets.Asset<RoundResultsMenu>();
 			EventDelegate.Set(results.ContinueButton.OnClick, results.OnContinuePressed);
+			// A reward's card (a forged troop) goes on with its Continue button too.
+			UnlockCardMenu unlockCard = assets.Asset<UnlockCardMenu>();
+			EventDelegate.Set(unlockCard.ContinueButton.OnClick, unlockCard.OnContinuePressed);
 
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.

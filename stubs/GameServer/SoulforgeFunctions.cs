@@ -76,8 +76,21 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// How many times the hero can forge a recipe now: what its sources pay for, up to the recipe's
+		/// ForgeLimit where the data gives one.
+		/// </summary>
+		private static int ForgeLimit(JObject hero, JToken recipe)
+		{
+			int limit = (int?)recipe["ForgeLimit"] ?? int.MaxValue;
+			foreach (JObject source in recipe["Source"])
+				limit = Math.Min(limit, OwnedOf(hero, source) / Math.Max(1, (int)source["Amount"]));
+			return limit;
+		}
+
+		/// <summary>
 		/// The soulforge as the hero sees it at its level: a new token, the cost of the next level (none
-		/// at the last), every level's cost and recipes, and the recipes up to the next level.
+		/// at the last), every level's cost and recipes (each with how many times the hero can forge it),
+		/// and the recipes up to the next level.
 		/// </summary>
 		private JObject SoulforgeInfo(FunctionCall call)
 		{
@@ -94,7 +107,11 @@ namespace GameServer
 			foreach (JToken recipe in Data.SoulforgeJson["Recipes"])
 			{
 				if ((int)recipe["Level"] <= level + 1)
-					recipes.Add(recipe.DeepClone());
+				{
+					JObject offered = (JObject)recipe.DeepClone();
+					offered["ForgeLimit"] = ForgeLimit(call.Changes.Hero, recipe);
+					recipes.Add(offered);
+				}
 			}
 			call.Record.SoulforgeToken = NewToken();
 			return new JObject(
@@ -119,8 +136,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Forges a recipe of the hero's soulforge level nQuantity times, up to its forge limit: its sources
-		/// are taken from the hero and its target given.
+		/// Forges a recipe of the hero's soulforge level nQuantity times, as many as its sources pay for (up
+		/// to its limit in the data): its sources are taken from the hero and its target given.
 		/// </summary>
 		private JToken SoulforgeForge(FunctionCall call)
 		{
@@ -134,13 +151,10 @@ namespace GameServer
 				if ((int)entry["RecipeId"] == recipeId && (int)entry["Level"] <= call.Changes.GetInt("SoulforgeLevel") + 1)
 					recipe = (JObject)entry;
 			}
-			if (recipe == null || quantity <= 0 || quantity > (int)recipe["ForgeLimit"])
+			if (recipe == null || quantity <= 0 || quantity > ((int?)recipe["ForgeLimit"] ?? int.MaxValue))
 				throw FunctionError.Recoverable("The soulforge has no such recipe.");
-			foreach (JObject source in recipe["Source"])
-			{
-				if (OwnedOf(call.Record.Hero, source) < (int)source["Amount"] * quantity)
-					throw FunctionError.Recoverable("[SOULFORGE_NOT_ENOUGH_RESOURCES]");
-			}
+			if (quantity > ForgeLimit(call.Record.Hero, recipe))
+				throw FunctionError.Recoverable("[SOULFORGE_NOT_ENOUGH_RESOURCES]");
 			foreach (JObject source in recipe["Source"])
 				AddReward(call.Changes, source, -(int)source["Amount"] * quantity);
 			JObject target = (JObject)recipe["Target"].DeepClone();
