@@ -24,13 +24,7 @@ namespace Tests.Jobs
 			GWSubmitCheatLoader.DoRequest("awardtraitstones");
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			// The troops button, the first card, its upgrade menu; the upgrade tab's traits button.
-			m_Host.MapButton("TroopsButton");
-			m_Host.Press("right", 1f);
-			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
-			m_Host.Press("y", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
-			GWTroopDataProgress troop = ((UpgradeMenu)m_Host.Primary.GetTopMenu()).Troop;
+			GWTroopDataProgress troop = TroopUpgradeTests.OpenUpgrades(m_Host, 1).Troop;
 			string id = troop.GetTroopId().ToString();
 			int owned = troop.TraitsOwned;
 			TraitRecipe.Rune[] cost = troop.Traits.GetRunes(owned);

@@ -21,21 +21,30 @@ namespace Tests.Jobs
 		/// <summary>The troops button, the first card (A to Z: the Archer), its upgrade menu.</summary>
 		private UpgradeMenu OpenArcherUpgrades()
 		{
-			return OpenUpgrades(1);
+			return OpenUpgrades(m_Host, 1);
+		}
+
+		/// <summary>The Archer's upgrade menu, and its upgrade tab's ascension button (its third).</summary>
+		private void OpenArcherAscension()
+		{
+			OpenArcherUpgrades();
+			foreach (string line in new[] { "down", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			Assert.IsType<UpgradeMenuAscension>(m_Host.Primary.GetTopMenu());
 		}
 
 		/// <summary>The troops button, the card-th card (right from the team list), its upgrade menu.</summary>
-		private UpgradeMenu OpenUpgrades(int card)
+		internal static UpgradeMenu OpenUpgrades(JobsHost host, int card)
 		{
-			m_Host.ToMap();
-			m_Host.MapButton("TroopsButton");
+			host.ToMap();
+			host.MapButton("TroopsButton");
 			for (int i = 0; i < card; i++)
-				m_Host.Press("right", 1f);
-			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
-			m_Host.Press("y", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
-			return (UpgradeMenu)m_Host.Primary.GetTopMenu();
+				host.Press("right", 1f);
+			host.Press("confirm", 1f);
+			host.Until(() => host.Primary.GetTopMenu() is TroopInfoMenu, 10f);
+			host.Press("y", 1f);
+			host.Until(() => host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			return (UpgradeMenu)host.Primary.GetTopMenu();
 		}
 
 		[Fact]
@@ -67,12 +76,9 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 			GWSubmitCheatLoader.DoRequest("addtroop_" + Archer, 10, 0);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
-			OpenArcherUpgrades();
+			OpenArcherAscension();
 			JObject before = m_Host.Record().Hero;
-			// The upgrade tab's ascension button, its next rarity's button, and the dialog's second button (yes).
-			foreach (string line in new[] { "down", "down", "confirm" })
-				m_Host.Press(line, 1f);
-			Assert.IsType<UpgradeMenuAscension>(m_Host.Primary.GetTopMenu());
+			// The next rarity's button, and the dialog's second button (yes).
 			foreach (string line in new[] { "confirm", "right", "confirm" })
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][Archer]["CurrentRarity"] != (int?)before["Troops"][Archer]["CurrentRarity"], 20f);
@@ -92,7 +98,7 @@ namespace Tests.Jobs
 			GWSubmitCheatLoader.DoRequest("awardorb", (int)OrbType.Power, 1);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			// The second card (not the Archer, which the ascension test wants at its first rarity).
-			UpgradeMenu upgrade = OpenUpgrades(2);
+			UpgradeMenu upgrade = OpenUpgrades(m_Host, 2);
 			string troop = upgrade.Troop.GetTroopId().ToString();
 			m_Host.Press("rb", 1f);
 			Assert.IsType<UpgradeMenuTabPanelOrbs>(upgrade.ActivePanel);
@@ -120,12 +126,9 @@ namespace Tests.Jobs
 			GWTroopDataProgress stoneguard = GWGameState.Inst.UserData.GetTroopProgress(int.Parse(Stoneguard));
 			GWSubmitCheatLoader.DoRequest("addtroop_" + Stoneguard, GWGameState.Inst.EconomyModel.TroopFusionCost_Cards[stoneguard.CurrentRarity + 1] + 1, 0);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
-			OpenArcherUpgrades();
+			OpenArcherAscension();
 			JObject before = m_Host.Record().Hero;
-			// The upgrade tab's ascension button; x (ascend all), and the dialog's second button (yes).
-			foreach (string line in new[] { "down", "down", "confirm" })
-				m_Host.Press(line, 1f);
-			Assert.IsType<UpgradeMenuAscension>(m_Host.Primary.GetTopMenu());
+			// x (ascend all), and the dialog's second button (yes).
 			foreach (string line in new[] { "x", "right", "confirm" })
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][Stoneguard]["CurrentRarity"] != (int?)before["Troops"][Stoneguard]["CurrentRarity"], 20f);
