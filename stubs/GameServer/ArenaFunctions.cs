@@ -134,10 +134,7 @@ namespace GameServer
 				IsArena = true,
 			};
 			call.Log("  arena battle against " + call.Record.Battle.OpponentId);
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>

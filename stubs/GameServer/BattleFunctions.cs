@@ -65,6 +65,12 @@ namespace GameServer
 			};
 			call.Log("  battle " + battleId + " in kingdom " + kingdomId + (call.Record.Battle.IsQuest ? " (quest)" : string.Empty));
 
+			return BattleStarted(call);
+		}
+
+		/// <summary>The reply to a battle's start: the hero's changes, the battle's token and the board's gem weights.</summary>
+		private JObject BattleStarted(FunctionCall call)
+		{
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
 				new JProperty("BattleToken", call.Record.Battle.Token),

@@ -121,10 +121,7 @@ namespace GameServer
 				OpponentId = opponent.Username,
 			};
 			call.Log("  PvP battle against " + opponent.Username);
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>
