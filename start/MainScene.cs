@@ -1100,6 +1100,14 @@ namespace Start
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;
+			// The PvP menu's defenders tab: below its revenge rewards button, a button to the menu that sends the
+			// defence team chosen in its team list (its defend button, right of the list).
+			GWPvPDefenderTabPanel pvpDefenders = (GWPvPDefenderTabPanel)pvp.TabButtons[(int)PvPv2Menu.PvPTabs.Defenders].ActivatedPanel;
+			GWButton setDefenders = Child(pvpDefenders.gameObject, "SetDefendersButton").AddComponent<GWButton>();
+			assets.FillLinks(setDefenders, 2);
+			setDefenders.NavMenu = assets.Asset<SetDefendersMenu>();
+			setDefenders.LinkUp = pvpDefenders.RevengeRewardsButton;
+			pvpDefenders.RevengeRewardsButton.LinkDown = setDefenders;
 
 			// A button highlight is drawn on its button's sprite, with runes made from a sprite prefab.
 			foreach (ButtonHighlight highlight in Parts<ButtonHighlight>())

@@ -94,7 +94,6 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 		BannerColour	= 1 << 13,
 		KingdomRenown	= 1 << 14,
 		Power			= 1 << 15,
-		Scoutable		= 1 << 16,
 		ChangeTeamName	= 1 << 17,
 		ChangeTeamType	= 1 << 18,
 		DisplayAttackPoints	= 1 << 19,

@@ -34,14 +34,14 @@ namespace Tests.Jobs
 			m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && Defenders().Length > 0, 600);
 		}
 
-		/// <summary>From the map's buttons, the PvP menu (it opens at level 10: the debug menu's cheat gets there),
+		/// <summary>From the map's buttons, the PvP menu (it opens at level 10, scouting above it: the debug menu's cheat gets there),
 		/// with its data asked for anew (or, over it, the defence rewards it collects).</summary>
 		private PvPv2Menu OpenPvP()
 		{
 			m_Host.ToMap();
-			if (GWGameState.Inst.UserData.Level < 10)
+			if (GWGameState.Inst.UserData.Level < 11)
 			{
-				GWSubmitCheatLoader.DoRequest("setlevel", 10, 0);
+				GWSubmitCheatLoader.DoRequest("setlevel", 11, 0);
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			}
 			GWGameState.Inst.ForcePvPUpdate = true;
@@ -87,6 +87,61 @@ namespace Tests.Jobs
 
 			m_Host.Until(() => !rank.InputBlocked);
 			m_Host.Press("confirm", 2f);
+			m_Host.ToMap();
+		}
+
+		/// <summary>The PvP menu, over the defence rewards if they showed (closed with back).</summary>
+		private void OpenPvPMenu()
+		{
+			OpenPvP();
+			for (int i = 0; i < 6 && !(m_Host.Primary.GetTopMenu() is PvPv2Menu && !m_Host.Primary.Transitioning); i++)
+				m_Host.Press("back", 1f);
+			Assert.IsType<PvPv2Menu>(m_Host.Primary.GetTopMenu());
+		}
+
+		[Fact]
+		public void AnOpponentIsScoutedFromTheTeamScreenForItsGold()
+		{
+			if (Defenders().Length == 0)
+				SecondPlayer("Osric");
+			OpenPvPMenu();
+			int cost = GWGameState.Inst.UserData.ScoutCost;
+			UserRecord before = m_Host.Record();
+
+			// The first card's team screen shows the defence team hidden behind the scout button, which the
+			// pad reaches to the right; it pays the scout's gold and shows the troops.
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+			PuzzleIntroMenu screen = (PuzzleIntroMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal(TeamList.UIModes.ScoutMode, screen.TeamListDefender.UIMode);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => !screen.ActionStarted && (int)m_Host.Record().Hero["Gold"] != (int)before.Hero["Gold"]);
+			Assert.Equal(TeamList.UIModes.TroopSelect, screen.TeamListDefender.UIMode);
+			Assert.Equal((int)before.Hero["Gold"] - cost, (int)m_Host.Record().Hero["Gold"]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void TheDefendersTabSendsTheDefenceTeamChosenInItsMenu()
+		{
+			OpenPvPMenu();
+			// A second full team, as a team slot filled in the troops menu gives (kept with the hero's data).
+			GWUserData user = GWGameState.Inst.UserData;
+			if (user.Teams.Length < 2)
+				user.Teams = user.Teams.Append(new Team(user.Teams[0])).ToArray();
+			int chosen = user.DefenseTeam == 0 ? 1 : 0;
+
+			// The defenders tab, its button below the revenge rewards, the menu's team list (the defence team
+			// selected), the other team, the defend button to its right.
+			foreach (string line in new[] { "rb", "rb", "rb", "rb", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is SetDefendersMenu && !m_Host.Primary.Transitioning);
+			foreach (string line in new[] { chosen == 1 ? "down" : "up", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPv2Menu && !m_Host.Primary.Transitioning);
+			Assert.Equal(chosen, (int)m_Host.Record().Hero["DefenseTeam"]);
+			Assert.Equal(chosen, GWGameState.Inst.UserData.DefenseTeam);
 			m_Host.ToMap();
 		}
 
