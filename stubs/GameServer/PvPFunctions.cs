@@ -27,7 +27,7 @@ namespace GameServer
 			if (call.GetBool("RefreshCasual"))
 				Pay(changes, "Gold", Data.Economy.PvPCasualRefresh_Cost);
 			changes.Set("ScoutCost", Data.PvPJson["ScoutCost"]);
-			changes.Set("HasPvPRewards", call.Record.PvPDefenseRewards != null);
+			changes.Set("HasPvPRewards", call.Record.PvPDefenseRewards != null || RankRewardDue(call.Record.Hero, call.Now) != null);
 
 			List<UserRecord> players = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["Name"] != "unknown");
 			players.Add(call.Record);
@@ -53,7 +53,7 @@ namespace GameServer
 				new JProperty("PvPTier", changes.GetInt("PvPTier")),
 				new JProperty("EventName", string.Empty),
 				new JProperty("EventEndTime", (call.Now / DayMilliseconds + 7 - (call.Now / DayMilliseconds + 3) % 7) * DayMilliseconds / 1000),
-				new JProperty("RankingRewards", new JArray()),
+				new JProperty("RankingRewards", Data.PvPJson["RankRewards"].DeepClone()),
 				new JProperty("WeeklyRewards", new JArray()),
 				new JProperty("DefensePreference", call.Record.Hero["DefenseTeamPreferences"]?.DeepClone()));
 		}
@@ -143,6 +143,7 @@ namespace GameServer
 			call.Changes.Set("PvPStats", CountPvP(record.Hero, victory ? "InvadesWon" : "InvadesLost"));
 			int rankNew = PvPRank(record);
 			call.Changes.Set("Rank", rankNew);
+			call.Changes.Set("HasPvPRewards", record.PvPDefenseRewards != null || RankRewardDue(record.Hero, call.Now) != null);
 			if (opponent != null)
 			{
 				opponent.Hero["PvPStats"] = CountPvP(opponent.Hero, victory ? "DefendsLost" : "DefendsWon");
@@ -210,7 +211,8 @@ namespace GameServer
 		/// <summary>
 		/// Pays the defence rewards other players' invasions earned the hero's defence team since the last
 		/// collection (DefenseData: its victories, defeats and the PvP data's DefendWinGold and DefendWinGlory
-		/// for each victory).
+		/// for each victory), and the reward of the rank tier its last PvP battle reached (TierData), once a
+		/// week for each better tier.
 		/// </summary>
 		private JToken CollectPvPRewards(FunctionCall call)
 		{
@@ -221,14 +223,42 @@ namespace GameServer
 				call.Changes.Add("Gold", (int)rewards["Gold"]);
 				AddGlory(call.Changes, (int)rewards["Glory"]);
 			}
+			JObject tier = RankRewardDue(call.Record.Hero, call.Now);
+			if (tier != null)
+			{
+				call.Changes.Add("Gold", (int?)tier["Gold"] ?? 0);
+				call.Changes.Add("Gems", (int?)tier["Gems"] ?? 0);
+				AddGlory(call.Changes, (int?)tier["Glory"] ?? 0);
+				call.Record.Hero["PvPTierRewardCollected"] = (int)tier["Rank"];
+				call.Record.Hero["PvPTierRewardWeek"] = PvPWeek(call.Now);
+			}
 			call.Record.PvPDefenseRewards = null;
 			call.Changes.Set("HasPvPRewards", false);
-			call.Log("  PvP defence rewards " + (rewards?.ToString(Newtonsoft.Json.Formatting.None) ?? "none"));
+			call.Log("  PvP defence rewards " + (rewards?.ToString(Newtonsoft.Json.Formatting.None) ?? "none") + ", rank reward " + (tier?.ToString(Newtonsoft.Json.Formatting.None) ?? "none"));
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
 				new JProperty("DefenseData", rewards),
-				new JProperty("TierData", null),
-				new JProperty("PvPTierRewardCollected", 0));
+				new JProperty("TierData", tier),
+				new JProperty("PvPTierRewardCollected", (int?)tier?["Rank"] ?? 0));
+		}
+
+		/// <summary>The PvP week (its end is get_pvp_data's EventEndTime).</summary>
+		private static long PvPWeek(long now)
+		{
+			return (now / DayMilliseconds + 3) / 7;
+		}
+
+		/// <summary>
+		/// The PvP data's rank tier (RankRewards, the best first: a tier holds the ranks down to its Rank) of the
+		/// rank the hero's last PvP battle gave it, if its reward is not yet collected this week: neither it nor
+		/// a better tier's.
+		/// </summary>
+		private JObject RankRewardDue(JObject hero, long now)
+		{
+			int rank = (int?)hero["Rank"] ?? 0;
+			JObject tier = rank > 0 ? Data.PvPJson["RankRewards"].Cast<JObject>().FirstOrDefault(t => rank <= (int)t["Rank"]) : null;
+			int collected = (long?)hero["PvPTierRewardWeek"] == PvPWeek(now) ? (int?)hero["PvPTierRewardCollected"] ?? 0 : 0;
+			return tier != null && (collected == 0 || (int)tier["Rank"] < collected) ? (JObject)tier.DeepClone() : null;
 		}
 
 		/// <summary>Counts a defence in the defender's rewards to collect.</summary>

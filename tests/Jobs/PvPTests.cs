@@ -87,6 +87,17 @@ namespace Tests.Jobs
 
 			m_Host.Until(() => !rank.InputBlocked);
 			m_Host.Press("confirm", 2f);
+
+			// The reward of the new rank's tier (PvP.json's RankRewards) waits, and is paid as the PvP menu opens.
+			Assert.True((bool)after.Hero["HasPvPRewards"]);
+			OpenPvP();
+			GWCollectRewardsLoader collect = GWCollectRewardsLoader.Inst;
+			m_Host.Until(() => !collect.Loading && collect.LoadResult?.result?.TierData != null);
+			UserRecord paid = m_Host.Record();
+			Assert.True(collect.RewardTierCollected >= (int)after.Hero["Rank"]);
+			Assert.Equal((int)after.Hero["Gold"] + collect.TierRewards.Gold + (collect.DefenseRewards?.Gold ?? 0), (int)paid.Hero["Gold"]);
+			Assert.True(collect.TierRewards.Gold > 0);
+			Assert.False((bool)paid.Hero["HasPvPRewards"]);
 			m_Host.ToMap();
 		}
 
