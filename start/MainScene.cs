@@ -494,6 +494,21 @@ namespace Start
 			worldMap.KingdomMenu = kingdomPopup;
 			kingdomPopup.InitialSelectedElement = kingdomPopup.QuestsBtn.ButtonComponent;
 			EventDelegate.Set(kingdomPopup.QuestsBtn.ButtonComponent.OnClick, kingdomPopup.ShowQuestMenuIfPossible);
+			// The underworld's faction popup: its buttons down a column (quests, delve, portals, hoard, faction), the delve first.
+			FactionPopupMenu factionPopup = assets.Asset<FactionPopupMenu>();
+			worldMap.FactionMenu = factionPopup;
+			LocationPopupButton[] factionButtons = { factionPopup.QuestsBtn, factionPopup.DelveBtn, factionPopup.PortalsBtn, factionPopup.HoardBtn, factionPopup.FactionBtn };
+			EventDelegate.Callback[] factionClicks = { factionPopup.ShowQuestMenuIfPossible, factionPopup.OnDelveButtonSelected, factionPopup.OnPortalButtonSelected, factionPopup.OnHoardButtonSelected, factionPopup.OnFactionButtonPressed };
+			for (int i = 0; i < factionButtons.Length; i++)
+			{
+				EventDelegate.Set(factionButtons[i].ButtonComponent.OnClick, factionClicks[i]);
+				if (i > 0)
+				{
+					factionButtons[i].ButtonComponent.LinkUp = factionButtons[i - 1].ButtonComponent;
+					factionButtons[i - 1].ButtonComponent.LinkDown = factionButtons[i].ButtonComponent;
+				}
+			}
+			factionPopup.InitialSelectedElement = factionPopup.DelveBtn.ButtonComponent;
 			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
 			QuestMenu quest = assets.Asset<QuestMenu>();
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);
@@ -996,6 +1011,8 @@ namespace Start
 			worldMap.InitialSelectedElement = worldMap.ActionButtons[0];
 			UnityEngine.Object.DestroyImmediate(worldMap.CalendarsButton.gameObject);
 			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
+			// The underworld's tutorial points at the location button's background.
+			worldMap.TutorialRefs.MapChangeButtonBackground = Child(worldMap.ActionButtons.First(b => b.name == "LocationChangeButton").gameObject, "Background").AddComponent<UISprite>();
 
 			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
 			KeysMenu keys = assets.Asset<KeysMenu>();

@@ -249,7 +249,8 @@ public class WorldMapManager : MonoBehaviour
             Vector3 exitPosition = ToCameraSpace(fromMap.GetZoomPositionWithinBounds(exitPortal, MapCamera.aspect));
             MoveCameraToPosition(exitPosition, true, true, true, halfDuration, 1f);
         }
-        yield return WaitForAll(RaiseMapChanged(MapType.Count, halfDuration));
+        RaiseMapChanged(MapType.Count, halfDuration);
+        yield return new WaitForSeconds(halfDuration);
         yield return WaitForCameraWithTimeout(halfDuration);
 
         ActiveMap = mapType;
@@ -283,7 +284,8 @@ public class WorldMapManager : MonoBehaviour
             MoveCameraToPosition(ToCameraSpace(toMap.GetZoomPositionWithinBounds(entryPortal, MapCamera.aspect)), true, true, true, 0f, 1f);
         }
         MoveCameraToPosition(destination, true, true, true, halfDuration, 1f);
-        yield return WaitForAll(RaiseMapChanged(mapType, halfDuration));
+        RaiseMapChanged(mapType, halfDuration);
+        yield return new WaitForSeconds(halfDuration);
         yield return WaitForCameraWithTimeout(halfDuration);
 
         if (blocker != null)
@@ -311,8 +313,8 @@ public class WorldMapManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Every listener is told; the coroutines they return are collected so the change can wait for
-    /// all of them.
+    /// Every listener is told; each fades over the duration on its own (the map's name waits for the
+    /// change to end, so the change waits the duration, not for them).
     /// </summary>
     private List<Coroutine> RaiseMapChanged(MapType mapType, float duration)
     {
@@ -334,13 +336,6 @@ public class WorldMapManager : MonoBehaviour
         return running;
     }
 
-    private static IEnumerator WaitForAll(List<Coroutine> running)
-    {
-        for (int i = 0; i < running.Count; i++)
-        {
-            yield return running[i];
-        }
-    }
     #endregion
 
     #region Camera
