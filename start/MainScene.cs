@@ -509,6 +509,29 @@ namespace Start
 				}
 			}
 			factionPopup.InitialSelectedElement = factionPopup.DelveBtn.ButtonComponent;
+			// The faction's treasure hoard: its upgrade, hoard and quality tabs; the upgrade tab's treasure cards (a card
+			// adds one of its treasure on confirm) and its upgrade button.
+			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();
+			Type[] hoardTabs = { typeof(FactionTreasureHoardUpgradeTab), typeof(FactionTreasureHoardHoardTab), typeof(FactionTreasureHoardQualityTab) };
+			for (int i = 0; i < hoardTabs.Length; i++)
+			{
+				GWTabToggle tab = Child(hoardMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				assets.FillLinks(tab, 2);
+				FactionTreasureHoardMenuTab panel = (FactionTreasureHoardMenuTab)Child(hoardMenu.gameObject, "TabPanel" + i).AddComponent(hoardTabs[i]);
+				assets.FillLinks(panel, 2);
+				panel.TabType = (FactionTreasureHoardMenu.FactionTreasureTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				hoardMenu.TabButtons.Add(tab);
+			}
+			FactionTreasureHoardUpgradeTab hoardUpgrade = (FactionTreasureHoardUpgradeTab)hoardMenu.TabButtons[0].ActivatedPanel;
+			hoardUpgrade.TreasureCardHolders = Enumerable.Range(0, 4).Select(i => Child(hoardUpgrade.gameObject, "TreasureCardHolder" + i)).ToArray();
+			EventDelegate.Set(hoardUpgrade.TreasureButtonPrefab.OnClick, hoardUpgrade.TreasureButtonPrefab.OnIncreaseButtonPressed);
+			// Its help icon's button (x) takes one back.
+			hoardUpgrade.TreasureButtonPrefab.HelpButtonIcon.IconType = ControllerIconMapper.Icons.West;
+			// No reveal effect plays over the upgrade: its end comes from its animation clip's event, and no clip runs here.
+			hoardUpgrade.ActionEffect = null;
+			EventDelegate.Set(hoardUpgrade.UpgradeButton.OnClick, hoardUpgrade.OnUpgradeButtonPressed);
 			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
 			QuestMenu quest = assets.Asset<QuestMenu>();
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);

@@ -177,6 +177,7 @@ namespace GameServer
 				{ "set_home_kingdom", SetHomeKingdom },
 				{ "levelup_kingdom", LevelupKingdom },
 				{ "kingdom_power_rankup_viewed", KingdomPowerRankupViewed },
+				{ "levelup_treasure_hoard", LevelupTreasureHoard },
 				{ "collect_gold", CollectGold },
 				{ "submit_retreat", SubmitRetreat },
 				{ "submit_result", SubmitResult },

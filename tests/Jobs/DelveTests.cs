@@ -1,0 +1,116 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// The underworld's faction popup (the map's location button, then a faction), and its treasure hoard levelled
+	/// up with treasures (levelup_treasure_hoard).
+	/// </summary>
+	[Collection(JobsCollection.Name)]
+	public class DelveTests
+	{
+		private const int Faction = 3100, Treasure = 6007;
+
+		private readonly JobsHost m_Host;
+
+		public DelveTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		/// <summary>The map's location button: to the other map (with the home kingdom's tribute due, it collects that first).</summary>
+		private void ChangeMap(WorldMapManager.MapType to)
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("LocationChangeButton");
+			if (m_Host.Primary.GetTopMenu() is TributeMenu)
+			{
+				m_Host.Press("confirm", 1f);
+				m_Host.Press("confirm", 1f);
+				m_Host.ToMap();
+				m_Host.MapButton("LocationChangeButton");
+			}
+			m_Host.Until(() => WorldMapManager.Inst.ActiveMap == to && !WorldMapManager.Inst.IsTransitioning);
+		}
+
+		/// <summary>
+		/// The underworld (open after its quest, or with the debug menu's unlock of all modes), and confirm on its
+		/// faction in the map's kingdom mode: the first time it is bought (unlock_kingdom) and revealed, then its popup.
+		/// </summary>
+		private FactionPopupMenu OpenFaction()
+		{
+			ChangeMap(WorldMapManager.MapType.Underworld);
+			m_Host.Press("y", 1f);
+			m_Host.Until(() =>
+			{
+				GWMenu top = m_Host.Primary.GetTopMenu();
+				if (!m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && UnityEngine.Time.frameCount % 30 == 0 && !(top is FactionPopupMenu))
+					m_Host.Press(top is KingdomRevealMenu ? "back" : top is WorldMap map && map.MapMode == WorldMap.MapBehavior.UI ? "y" : "confirm", 0f);
+				return top is FactionPopupMenu && !m_Host.Primary.Transitioning;
+			});
+			Assert.Equal((int)KingdomStatus.Owned, (int)m_Host.Record().Hero["Progress"][Faction.ToString()]["Status"]);
+			return (FactionPopupMenu)m_Host.Primary.GetTopMenu();
+		}
+
+		private static JObject Hoard(JObject hero) => (JObject)hero["Progress"][Faction.ToString()];
+
+		private static int Treasures(JObject hero) => (int?)hero["Troops"]?[Treasure.ToString()]?["Amount"] ?? 0;
+
+		[Fact]
+		public void TheFactionsHoardLevelsUpWithTreasures_AndGoldShortIsRefused()
+		{
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				// Treasures from the debug menu's troops tab (addtroop).
+				int had = Treasures(m_Host.Record().Hero);
+				GWSubmitCheatLoader.DoRequest("addtroop_" + Treasure, 3, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && Treasures(m_Host.Record().Hero) == had + 3);
+				FactionPopupMenu popup = OpenFaction();
+				Assert.Contains("Ashen Court", global::Start.Device.ScreenText());
+				// Down from the delve past the portals to the hoard, on its upgrade tab with the treasure selected.
+				m_Host.Press("down", 0.5f);
+				m_Host.Press("down", 0.5f);
+				Assert.Same(popup.HoardBtn.ButtonComponent, popup.SelectedElement);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is FactionTreasureHoardMenu menu && menu.SelectedElement is FactionTreasureHoardTreasure && !m_Host.Primary.Transitioning);
+				JObject before = m_Host.Record().Hero;
+				// Two treasures (confirm adds one each), right to the upgrade button, and confirm: the gold for two at
+				// the hoard's level, their XP to the hoard, its level the one that XP reaches.
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Press("right", 0.5f);
+				FactionTreasureHoardUpgradeTab tab = (FactionTreasureHoardUpgradeTab)((FactionTreasureHoardMenu)m_Host.Primary.GetTopMenu()).ActivePanel;
+				Assert.Same(tab.UpgradeButton, m_Host.Primary.GetTopMenu().SelectedElement);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => Treasures(m_Host.Record().Hero) == had + 1 && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+				JObject after = m_Host.Record().Hero;
+				GWEconomyModel economy = GWGameState.Inst.EconomyModel;
+				int level = (int?)Hoard(before)["TreasureHoardLevel"] ?? 1, xp = ((int?)Hoard(before)["TreasureHoardXP"] ?? 0) + 2 * economy.TreasureHoardTreasureData[Treasure].XP;
+				Assert.Equal((int)before["Gold"] - economy.GetTreasureHoardUpgradeCost(level, 2), (int)after["Gold"]);
+				Assert.Equal(xp, (int)Hoard(after)["TreasureHoardXP"]);
+				Assert.Equal(FactionTreasureHoardMenuTab.GetLevelForXP(xp), (int)Hoard(after)["TreasureHoardLevel"]);
+				Assert.True((int)Hoard(after)["TreasureHoardLevel"] > level);
+				Assert.Equal((int)Hoard(after)["TreasureHoardLevel"], GWGameState.Inst.UserData.GetKingdomProgressData(Faction).TreasureHoardLevel);
+
+				// With too little gold (the debug menu's gold field), the server refuses the last treasure; the record keeps it.
+				GWSubmitCheatLoader.DoRequest("gold_10", 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 10);
+				GWLevelupTreasureHoardLoader.Inst.SetupHoardLevelUpRequestData(Faction, new System.Collections.Generic.Dictionary<int, int> { { Treasure, 1 } }, 0, 0);
+				GWLevelupTreasureHoardLoader.Inst.Load();
+				Assert.Contains("NOT_ENOUGH_GOLD", m_Host.ErrorShown());
+				Assert.Equal(had + 1, Treasures(m_Host.Record().Hero));
+				Assert.Equal(xp, (int)Hoard(m_Host.Record().Hero)["TreasureHoardXP"]);
+				GWSubmitCheatLoader.DoRequest("gold_" + after["Gold"], 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == (int)after["Gold"]);
+				ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+	}
+}
