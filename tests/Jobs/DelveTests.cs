@@ -63,6 +63,12 @@ namespace Tests.Jobs
 			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
 			try
 			{
+				// Gold for the faction and the hoard, if earlier jobs spent it (the debug menu's gold field).
+				if ((int)m_Host.Record().Hero["Gold"] < 1000)
+				{
+					GWSubmitCheatLoader.DoRequest("gold_1000", 0, 0);
+					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 1000);
+				}
 				// Treasures from the debug menu's troops tab (addtroop).
 				int had = Treasures(m_Host.Record().Hero);
 				GWSubmitCheatLoader.DoRequest("addtroop_" + Treasure, 3, 0);
