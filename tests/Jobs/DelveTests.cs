@@ -63,11 +63,11 @@ namespace Tests.Jobs
 			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
 			try
 			{
-				// Gold for the faction and the hoard, if earlier jobs spent it (the debug menu's gold field).
-				if ((int)m_Host.Record().Hero["Gold"] < 1000)
+				// Gold for the faction (its price grows with the kingdoms owned) and the hoard (the debug menu's gold field).
+				if ((int)m_Host.Record().Hero["Gold"] < 15000)
 				{
-					GWSubmitCheatLoader.DoRequest("gold_1000", 0, 0);
-					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 1000);
+					GWSubmitCheatLoader.DoRequest("gold_15000", 0, 0);
+					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 15000);
 				}
 				// Treasures from the debug menu's troops tab (addtroop).
 				int had = Treasures(m_Host.Record().Hero);
