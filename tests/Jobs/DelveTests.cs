@@ -110,11 +110,13 @@ namespace Tests.Jobs
 				Assert.Equal(xp, (int)Hoard(m_Host.Record().Hero)["TreasureHoardXP"]);
 				GWSubmitCheatLoader.DoRequest("gold_" + after["Gold"], 0, 0);
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == (int)after["Gold"]);
-				ChangeMap(WorldMapManager.MapType.Main);
-				m_Host.ToMap();
 			}
 			finally
 			{
+				// Back to the main map, which the later jobs use.
+				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
+					ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
