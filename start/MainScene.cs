@@ -784,6 +784,27 @@ namespace Start
 			rewards.InitialSelection = rewards.CollectButton;
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
+			// The Tower of Doom's menu (the guild hub's button opens it) is a live events menu too: a tab for its
+			// overview (the floor), its fights (the floor's map of rooms, the tower's help on the first visit) and
+			// its rewards.
+			GameObject towerGo = Child(assets.Holder, "TowerOfDoomMenu");
+			towerGo.AddComponent<UIPanel>();
+			LiveEventsMenu tower = towerGo.AddComponent<LiveEventsMenu>();
+			tower.MenuType = LiveEventsData.EventType.TowerOfDoom;
+			tower.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+			tower.HandleLoadersManually = true;
+			tower.TabButtons = new List<GWTabToggle>();
+			LiveEventsMenuTab[] towerTabs = { Child(towerGo, "OverviewTab").AddComponent<TowerOfDoomOverviewTab>(), Child(towerGo, "FightTab").AddComponent<TowerOfDoomFightTab>(), Child(towerGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>() };
+			for (int i = 0; i < towerTabs.Length; i++)
+			{
+				towerTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+				GWTabToggle tab = Child(towerGo, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ActivatedPanel = towerTabs[i];
+				tower.TabButtons.Add(tab);
+			}
+			foreach (Component c in towerGo.GetComponentsInChildren<Component>(true))
+				assets.FillLinks(c, c.gameObject == towerGo ? 1 : 2);
+			menus.TowerOfDoomPrefab = tower;
 
 			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
 			// button (the pad's confirm clicks it).
@@ -838,6 +859,7 @@ namespace Start
 			EventDelegate.Set(guildHub.GuildBtn.ButtonComponent.OnClick, guildHub.OpenGuildMenu);
 			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
 			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
+			EventDelegate.Set(guildHub.TowerOfDoomBtn.ButtonComponent.OnClick, guildHub.OpenTowerOfDoomMenu);
 			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
 			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
 			// The guild menu loads the player's guild (get_user_guild) each time it opens.

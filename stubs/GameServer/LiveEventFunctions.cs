@@ -103,6 +103,17 @@ namespace GameServer
 				before += total;
 			}
 			data["CurrentBattleIndex"] = Math.Min(current < 0 ? stages.Count - 1 : current, ((JArray)data["BattleArray"]).Count - 1);
+			// A tower's floor is a delve of the event's id at the current battle's level (DelveDataProgress'
+			// format), with the hero's event scrolls.
+			if (data["Floor"] is JObject floor)
+			{
+				floor["Id"] = data["Id"];
+				floor["UniqueId"] = data["Id"] + "_" + data["CurrentBattleIndex"];
+				floor["Level"] = data["BattleArray"][(int)data["CurrentBattleIndex"]]["Level"];
+				floor["CurrentRoomIndex"] = floor["StartRoomIndex"];
+				data["DelveDataProgress"] = floor;
+				data["UserEventScrolls"] = progress["Scrolls"]?.DeepClone() ?? new JObject();
+			}
 
 			bool active = false;
 			JArray rewards = (JArray)data["RewardStageArray"];

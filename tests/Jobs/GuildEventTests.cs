@@ -1,0 +1,52 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>The guild's live event, the Tower of Doom, from the guild's hub (GuildTests, which runs before, founds the hero's guild).</summary>
+	[Collection(JobsCollection.Name)]
+	public class GuildEventTests
+	{
+		private readonly JobsHost m_Host;
+
+		public GuildEventTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void TheTowerOfDoomOpensFromTheGuildHubOnItsFloorWithItsMapAndItsHelp()
+		{
+			m_Host.ToMap();
+			// Alone, the hero founds a guild first, as the create guild menu does.
+			if (!GWGameState.Inst.UserData.IsInGuild)
+			{
+				GWCreateGuildLoader.DoRequest("Tower Watch");
+				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+			}
+
+			// The hub's guild button, selected first, leads sideways to the running Tower of Doom's button.
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !m_Host.Primary.Transitioning);
+			LiveEventsMenu tower = (LiveEventsMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal(LiveEventsData.EventType.TowerOfDoom, tower.EventData.Type);
+			// Its overview shows the floor (live_event_get_info) with its rooms, none cleared.
+			TowerOfDoomOverviewTab overview = tower.GetComponentInChildren<TowerOfDoomOverviewTab>(true);
+			Assert.Contains("0/3", overview.StageName.text);
+
+			// Its fights tab shows the floor's map; the left stick opens the tower's help, which back leaves.
+			m_Host.Press("rb", 1f);
+			Assert.Equal(LiveEventsMenu.LiveEventTabs.Fight, tower.ActiveTab);
+			Assert.Equal("Floor 1", tower.GetComponentInChildren<TowerOfDoomFightTab>(true).Map.DelveLevelLabel.text);
+			Assert.Equal(5, (int)m_Host.Record().LiveEvents["4001"]["Energy"]);
+			m_Host.Press("l3", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TowerOfDoomHelpMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == tower && !m_Host.Primary.Transitioning);
+			m_Host.ToMap();
+		}
+	}
+}
