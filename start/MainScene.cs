@@ -1097,6 +1097,26 @@ namespace Start
 			// Its log scrolls in a clipping panel of its own.
 			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
 
+			// The survey's five answer buttons, one below the other, the first selected, each showing its
+			// answer; then its skip button. A pip lights for each question answered.
+			SurveyMenu survey = assets.Asset<SurveyMenu>();
+			survey.Answers = (UILabel[])assets.Entries(typeof(UILabel), "Answer", survey.gameObject, 5, 1);
+			survey.Pips = (UISprite[])assets.Entries(typeof(UISprite), "Pip", survey.gameObject, 2, 1);
+			EventDelegate.Callback[] answer = { survey.Answer1, survey.Answer2, survey.Answer3, survey.Answer4, survey.Answer5, survey.OnSkipPressed };
+			GWButton[] surveyButtons = answer.Select((onClick, i) =>
+			{
+				GWButton button = Child(i < survey.Answers.Length ? survey.Answers[i].gameObject : survey.gameObject, i < survey.Answers.Length ? "Button" : "SkipButton").AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < surveyButtons.Length; i++)
+			{
+				surveyButtons[i].LinkUp = surveyButtons[i - 1];
+				surveyButtons[i - 1].LinkDown = surveyButtons[i];
+			}
+			survey.InitialSelectedElement = surveyButtons[0];
+
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
 				button.NavMenu = null;

@@ -92,6 +92,11 @@ namespace GameServer
 		public readonly JObject MailJson;
 
 		/// <summary>
+		/// The surveys the server puts to a hero (SurveyMenu.SurveyData's format), under Surveys.
+		/// </summary>
+		public readonly JObject SurveysJson;
+
+		/// <summary>
 		/// The guilds' statues: StatueData (GuildStatueData's format, a statue a mana colour) in each guild's data.
 		/// </summary>
 		public readonly JObject GuildsJson;
@@ -117,6 +122,7 @@ namespace GameServer
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");
+			SurveysJson = ReadObject(folder, "Surveys.json");
 			GuildsJson = ReadObject(folder, "Guilds.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();

@@ -249,6 +249,7 @@ namespace GameServer
 				{ "download_user_names", DownloadUserNames },
 				{ "claim_rate_reward", ClaimRateReward },
 				{ "chat_purchase_social_item", ChatPurchaseSocialItem },
+				{ "submit_survey", SubmitSurvey },
 				{ "start_arena", StartArena },
 				{ "save_arena_troops", SaveArenaTroops },
 				{ "get_invade_player_v2", GetInvadePlayer },

@@ -113,6 +113,11 @@ namespace GameServer
 		/// </summary>
 		public bool RateRewardClaimed;
 
+		/// <summary>
+		/// The surveys the hero answered or skipped (submit_survey): Id, Answers, Skipped, Fast, Time.
+		/// </summary>
+		public JArray SurveysAnswered = new JArray();
+
 		public JObject Hero;
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -58,6 +59,53 @@ namespace Tests.Jobs
 			GWClaimRateRewardLoader.DoRequest(0);
 			Assert.Contains("claimed already", m_Host.ErrorShown());
 			Assert.Equal(gems + 25, (int)m_Host.Record().Hero["Gems"]);
+		}
+
+		/// <summary>Confirms the general debug tab's button of the given name, walked to with the pad.</summary>
+		internal static void DebugButton(JobsHost host, string name)
+		{
+			DebugTabMenu debug = DebugTests.OpenDebugMenu(host, DebugTabMenu.TabType.General);
+			GWScrollingList list = ((DebugTabMenuTab)debug.TabButtons[(int)DebugTabMenu.TabType.General].ActivatedPanel).ScrollInfo.ButtonScrollingList;
+			GWMenuChild entry = list.ListEntries.First(e => e is CheatEntryButton b && b.NameLabel.text == name);
+			for (int i = 0; i < list.ListEntries.Count && debug.SelectedElement != entry; i++)
+				host.Press("down", 0.2f);
+			Assert.Same(entry, debug.SelectedElement);
+			host.Press("confirm", 0.5f);
+		}
+
+		[Fact]
+		public void ASurveyIsAnsweredWithThePadAndPaysItsRewardOnce()
+		{
+			m_Host.ToMap();
+			int gems = (int)m_Host.Record().Hero["Gems"];
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// The debug menu's survey test has the server put its survey to the hero, and shows it.
+				DebugButton(m_Host, "Test Survey Popup");
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SurveyMenu && !m_Host.Primary.Transitioning);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			SurveyMenu survey = (SurveyMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal("How much do you enjoy the battles?", survey.Question.text);
+
+			// The first answer button to each question (stored as 5); the last sends the answers.
+			m_Host.Press("confirm", 0.5f);
+			Assert.Equal("How much do you enjoy the quests?", survey.Question.text);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap && (int)m_Host.Record().Hero["Gems"] == gems + 10);
+			UserRecord after = m_Host.Record();
+			Assert.Empty((JArray)after.Hero["Surveys"]);
+			Assert.Equal(new[] { 5, 5 }, after.SurveysAnswered.Last["Answers"].ToObject<int[]>());
+
+			// Sent again, it is refused and pays nothing.
+			GWSimpleLoader.LoadAction("submit_survey", new Dictionary<string, object> { { "id", 1 }, { "answers", new[] { 5, 5 } }, { "skipped", false } });
+			Assert.Contains("answered already", m_Host.ErrorShown());
+			Assert.Equal(gems + 10, (int)m_Host.Record().Hero["Gems"]);
+			m_Host.ToMap();
 		}
 	}
 }
