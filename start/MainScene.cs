@@ -721,6 +721,25 @@ namespace Start
 			recover.LinkLeft = link.SubmitButton;
 			RecoverAccountMenu recovery = assets.Asset<RecoverAccountMenu>();
 			Form(recovery, recovery.SubmitButton, recovery.OnSubmit, recovery.EmailInput);
+			// The debug alerts menu's message and delay, then Submit, right of which its users' and tags' choices
+			// open, then its close button; the web alerts menu's opt-in (Submit) and e-mail (Send) buttons.
+			DebugAlertsMenu debugAlerts = assets.Asset<DebugAlertsMenu>();
+			Form(debugAlerts, debugAlerts.SubmitButton, debugAlerts.OnSubmit, debugAlerts.MessageInput, debugAlerts.DelayInput);
+			EventDelegate.Set(debugAlerts.UsersButton.OnClick, debugAlerts.OpenUsersDropDownOptions);
+			EventDelegate.Set(debugAlerts.TagsButton.OnClick, debugAlerts.OpenTagsDropDownOptions);
+			debugAlerts.SubmitButton.LinkRight = debugAlerts.UsersButton;
+			debugAlerts.UsersButton.LinkLeft = debugAlerts.SubmitButton;
+			debugAlerts.UsersButton.LinkRight = debugAlerts.TagsButton;
+			debugAlerts.TagsButton.LinkLeft = debugAlerts.UsersButton;
+			GWButton closeAlerts = Child(debugAlerts.gameObject, "CloseButton").AddComponent<GWButton>();
+			assets.FillLinks(closeAlerts, 2);
+			EventDelegate.Set(closeAlerts.OnClick, debugAlerts.CloseMenu);
+			debugAlerts.TagsButton.LinkRight = closeAlerts;
+			closeAlerts.LinkLeft = debugAlerts.TagsButton;
+			AlertsWebMenu webAlerts = assets.Asset<AlertsWebMenu>();
+			EventDelegate.Set(webAlerts.SubmitButton.OnClick, webAlerts.OnSubmit);
+			EventDelegate.Set(webAlerts.SendButton.OnClick, webAlerts.OnSendEmail);
+			webAlerts.InitialSelectedElement = webAlerts.SubmitButton;
 			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
 			// the button right of it the linked account's own.
 			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();

@@ -1,4 +1,5 @@
-// Stand-in for the game's server: surveys (submit_survey) and web alerts, kept in the record.
+// Stand-in for the game's server: surveys (submit_survey) and alerts (open_web_alert and its web page, send_web_alert_email, test_alert), kept in the records.
+using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -56,6 +57,98 @@ namespace GameServer
 				new JProperty("Time", call.Now)));
 			call.Log("  survey " + id + (skipped ? " skipped" : " answered") + ": " + answers.ToString(Newtonsoft.Json.Formatting.None));
 			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// The server's own address, where its web pages are (the web alerts' opt-in).
+		/// </summary>
+		public string WebUrl;
+
+		/// <summary>
+		/// A new link to the web alerts page, for the hero's browser to opt in to its alerts with
+		/// (OptInBrowser); the link's token is kept in the record until it is used.
+		/// </summary>
+		private string WebAlertLink(UserRecord record)
+		{
+			string token = NewToken();
+			record.WebAlertTokens.Add(token);
+			return WebUrl + "web_alerts/" + Uri.EscapeDataString(record.Username) + "/" + token;
+		}
+
+		/// <summary>
+		/// open_web_alert: the link the game opens in the player's browser (Link).
+		/// </summary>
+		private JToken OpenWebAlert(FunctionCall call)
+		{
+			Authenticate(call);
+			return new JObject(new JProperty("Link", WebAlertLink(call.Record)));
+		}
+
+		/// <summary>
+		/// send_web_alert_email: the link is mailed to the address (email) instead; the address is kept
+		/// in the record with the link. An address that is not well formed is refused.
+		/// </summary>
+		private JToken SendWebAlertEmail(FunctionCall call)
+		{
+			Authenticate(call);
+			string email = (call.GetString("email") ?? string.Empty).Trim();
+			if (!EmailAddress.IsMatch(email))
+				throw FunctionError.Recoverable("[INVALID_EMAIL_ERROR]");
+			call.Record.WebAlertMails.Add(new JObject(new JProperty("Email", email), new JProperty("Link", WebAlertLink(call.Record)), new JProperty("Time", call.Now)));
+			call.Log("  web alerts link mailed to " + email);
+			return new JObject();
+		}
+
+		/// <summary>
+		/// The web alerts page, opened at a link handed out: the browser becomes one of the hero's web alert
+		/// channels (WebAlertChannelIds, which the game counts at its next refresh). A link used already, or
+		/// never handed out, opts nothing in.
+		/// </summary>
+		public bool OptInBrowser(string username, string token)
+		{
+			UserRecord record = Users.Find(username);
+			JToken link = record?.WebAlertTokens.FirstOrDefault(t => (string)t == token);
+			if (link == null)
+				return false;
+			link.Remove();
+			JArray channels = record.Hero["WebAlertChannelIds"] as JArray ?? new JArray();
+			channels.Add(token);
+			record.Hero["WebAlertChannelIds"] = channels;
+			Users.Save(record);
+			return true;
+		}
+
+		/// <summary>
+		/// test_alert (the debug menu's): an alert with the Message, due after Delay seconds, sent to the
+		/// hero (Users "current") or to every player ("all"), tagged with Tags ("any", or the tag of one of
+		/// the features' alert types); kept in each one's record. An empty message, a delay that is not a
+		/// whole number of seconds, or other users or tags are refused.
+		/// </summary>
+		private JToken TestAlert(FunctionCall call)
+		{
+			Authenticate(call);
+			string message = call.GetString("Message") ?? string.Empty;
+			string users = call.GetString("Users");
+			string tag = call.GetString("Tags");
+			JArray types = Data.FeaturesJson["Notification_Types"] as JArray ?? new JArray();
+			bool known = tag == "any" || types.Concat(types.SelectMany(t => t["SubTypes"] as JArray ?? new JArray())).Any(t => (string)t["Tag"] == tag);
+			if (message.Trim().Length == 0 || !int.TryParse(call.GetString("Delay"), out int delay) || delay < 0 || !known || (users != "current" && users != "all"))
+				throw FunctionError.Recoverable("A test alert needs a message, a delay in seconds, current or all users and a known tag.");
+
+			JObject alert = new JObject(new JProperty("Message", message), new JProperty("Tag", tag), new JProperty("Time", call.Now + delay * 1000L));
+			call.Record.Alerts.Add(alert);
+			int sent = 1;
+			if (users == "all")
+			{
+				foreach (UserRecord other in Users.Heroes(r => r.Username != call.Record.Username))
+				{
+					other.Alerts.Add(alert.DeepClone());
+					Users.Save(other);
+					sent++;
+				}
+			}
+			call.Log("  test alert to " + sent + " players: " + message);
+			return new JObject();
 		}
 	}
 }

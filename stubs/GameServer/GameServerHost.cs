@@ -64,6 +64,7 @@ namespace GameServer
 			int listenPort = (port == 0) ? FindFreePort() : port;
 			Listener = new HttpListener();
 			Port = listenPort;
+			Functions.WebUrl = Url;
 			Listener.Prefixes.Add(Url);
 			Listener.Start();
 
@@ -162,6 +163,14 @@ namespace GameServer
 					? new JObject(new JProperty("error", "<recoverable_error>The request is not a JSON object."))
 					: Functions.Call(call, Log);
 				Respond(context.Response, 200, "application/json", reply.ToString(Formatting.None));
+			}
+			else if (path.StartsWith("/web_alerts/", StringComparison.Ordinal) && path.Split('/').Length == 4)
+			{
+				// The web alerts page a browser opens at a link of open_web_alert: /web_alerts/USER/TOKEN.
+				string[] parts = path.Split('/');
+				bool optedIn = Functions.OptInBrowser(Uri.UnescapeDataString(parts[2]), parts[3]);
+				Log(line + (optedIn ? " -> opted in" : " -> 404"));
+				Respond(context.Response, optedIn ? 200 : 404, "text/plain", optedIn ? "This browser now receives the hero's alerts." : "Not found");
 			}
 			else if (path.StartsWith("/analytics/", StringComparison.Ordinal) && request.HttpMethod == "POST")
 			{

@@ -118,6 +118,14 @@ namespace GameServer
 		/// </summary>
 		public JArray SurveysAnswered = new JArray();
 
+		/// <summary>
+		/// The web alerts links handed out and not yet used (their tokens), the links mailed (Email, Link,
+		/// Time), and the alerts sent to the player (Message, Tag, Time due).
+		/// </summary>
+		public JArray WebAlertTokens = new JArray();
+		public JArray WebAlertMails = new JArray();
+		public JArray Alerts = new JArray();
+
 		public JObject Hero;
 
 		/// <summary>

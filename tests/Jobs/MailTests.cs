@@ -107,5 +107,45 @@ namespace Tests.Jobs
 			Assert.Equal(gems + 10, (int)m_Host.Record().Hero["Gems"]);
 			m_Host.ToMap();
 		}
+
+		[Fact]
+		public void ATestAlertFromTheDebugMenuIsKeptInTheHerosRecord_AndOneWithoutADelayIsRefused()
+		{
+			m_Host.ToMap();
+			int alerts = m_Host.Record().Alerts.Count;
+			long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugButton(m_Host, "Test Sending Alerts");
+				m_Host.Until(() => popups.GetTopMenu() is DebugAlertsMenu && !popups.Transitioning);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			// The message, its delay in seconds, Submit: to the hero (current), of any tag.
+			SettingsTests.Type(m_Host, "Your energy is full");
+			m_Host.Press("down", 0.5f);
+			SettingsTests.Type(m_Host, "30");
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => m_Host.Record().Alerts.Count == alerts + 1);
+			JToken alert = m_Host.Record().Alerts.Last;
+			Assert.Equal("Your energy is full", (string)alert["Message"]);
+			Assert.Equal("any", (string)alert["Tag"]);
+			Assert.True((long)alert["Time"] >= now + 30000);
+			// Right of Submit, past the users' and tags' choices, its close button.
+			for (int i = 0; i < 3; i++)
+				m_Host.Press("right", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
+
+			GWSimpleLoader.LoadAction("test_alert", new Dictionary<string, object> { { "Message", "Soon" }, { "Delay", "" }, { "Users", "current" }, { "Tags", "any" } });
+			Assert.Contains("needs a message", m_Host.ErrorShown());
+			Assert.Equal(alerts + 1, m_Host.Record().Alerts.Count);
+			m_Host.ToMap();
+		}
 	}
 }
