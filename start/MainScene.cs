@@ -1115,6 +1115,31 @@ namespace Start
 			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
 			// Its log scrolls in a clipping panel of its own.
 			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
+			// The lite chat's menu (y) holds the button to the detailed chat, selected first; that has a tab for
+			// each of its kinds (settings, emoji packs, portraits, titles), each with its panel and its list's entries and area.
+			GWButton detailsButton = Child(chatMenu.LiteChat.HamburgerMenuGroup, "DetailedChatButton").AddComponent<GWButton>();
+			assets.FillLinks(detailsButton, 3);
+			detailsButton.OnClick.Add(new EventDelegate(chatMenu, nameof(chatMenu.LaunchDetailedChatMenu)));
+			chatMenu.LiteChat.InitialHamburgerSelectedElement = detailsButton;
+			DetailedChatMenu detailedChat = chatMenu.DetailedChatMenuPrefab;
+			Type[] detailedChatPanels = { typeof(DetailedChatMenuTabPanelSettings), typeof(DetailedChatMenuTabPanelEmojiPacks), typeof(DetailedChatMenuTabPanelPortrait), typeof(DetailedChatMenuTabPanelTitles) };
+			for (int i = 0; i < detailedChatPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(detailedChat.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				DetailedChatMenuTabPanel panel = (DetailedChatMenuTabPanel)Child(detailedChat.gameObject, detailedChatPanels[i].Name).AddComponent(detailedChatPanels[i]);
+				panel.TabType = (DetailedChatMenu.TabType)i;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				foreach (GWScrollingList list in panel.GetComponentsInChildren<GWScrollingList>(true))
+				{
+					list.EntryParent = Child(list.gameObject, "Entries");
+					// The list's area, which the tiles are laid out a row at a time in.
+					list.gameObject.AddComponent<UIWidget>().width = 600;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				detailedChat.TabButtons.Add(tab);
+			}
 
 			// The survey's five answer buttons, one below the other, the first selected, each showing its
 			// answer; then its skip button. A pip lights for each question answered.

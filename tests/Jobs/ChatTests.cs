@@ -97,5 +97,34 @@ namespace Tests.Jobs
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == gems);
 			m_Host.ToMap();
 		}
+
+		[Fact]
+		public void TheDetailedChatOpensFromTheChatsMenuAndWalksItsTabs()
+		{
+			m_Host.ToMap();
+			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			GWMenuSystem chats = GWMenuSuperSystem.Inst.ChatMenuSystem;
+			// y opens the lite chat's menu, whose first button opens the detailed chat on its settings.
+			m_Host.Press("y", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => chats.GetTopMenu() is DetailedChatMenu && !chats.Transitioning);
+			DetailedChatMenu detailed = (DetailedChatMenu)chats.GetTopMenu();
+			Assert.Equal(Chat.NewChatInst.GetGlobalRoom().RoomId, detailed.GlobalChatRoomName.text);
+			foreach (DetailedChatMenu.TabType tab in new[] { DetailedChatMenu.TabType.EmojiPacks, DetailedChatMenu.TabType.Portraits, DetailedChatMenu.TabType.Titles })
+			{
+				m_Host.Press("rb", 0.5f);
+				Assert.Equal(tab, detailed.ActiveTab);
+				Assert.True(detailed.TabButtons[(int)tab].ActivatedPanel.gameObject.activeSelf);
+			}
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => !(chats.GetTopMenu() is DetailedChatMenu) && !chats.Transitioning);
+			// Back closes the lite chat's menu, then hides the chat.
+			m_Host.Press("back", 0.5f);
+			Assert.False(ChatMenu.Inst.LiteChat.HamburgerMenuActive);
+			m_Host.Press("back", 1f);
+			Assert.False(ChatMenu.IsChatActive);
+		}
 	}
 }
