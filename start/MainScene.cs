@@ -770,6 +770,25 @@ namespace Start
 			ShowPasswordMenu showPassword = assets.Asset<ShowPasswordMenu>();
 			foreach (GWInputField field in new[] { showPassword.EmailDisplay, showPassword.PasswordDisplay })
 				field.InputField.label = Child(field.InputField.gameObject, "Label").AddComponent<UILabel>();
+			// The debug alerts menu's message and delay, then Submit, right of which its users' and tags' choices
+			// open, then its close button; the web alerts menu's opt-in (Submit) and e-mail (Send) buttons.
+			DebugAlertsMenu debugAlerts = assets.Asset<DebugAlertsMenu>();
+			Form(debugAlerts, debugAlerts.SubmitButton, debugAlerts.OnSubmit, debugAlerts.MessageInput, debugAlerts.DelayInput);
+			EventDelegate.Set(debugAlerts.UsersButton.OnClick, debugAlerts.OpenUsersDropDownOptions);
+			EventDelegate.Set(debugAlerts.TagsButton.OnClick, debugAlerts.OpenTagsDropDownOptions);
+			debugAlerts.SubmitButton.LinkRight = debugAlerts.UsersButton;
+			debugAlerts.UsersButton.LinkLeft = debugAlerts.SubmitButton;
+			debugAlerts.UsersButton.LinkRight = debugAlerts.TagsButton;
+			debugAlerts.TagsButton.LinkLeft = debugAlerts.UsersButton;
+			GWButton closeAlerts = Child(debugAlerts.gameObject, "CloseButton").AddComponent<GWButton>();
+			assets.FillLinks(closeAlerts, 2);
+			EventDelegate.Set(closeAlerts.OnClick, debugAlerts.CloseMenu);
+			debugAlerts.TagsButton.LinkRight = closeAlerts;
+			closeAlerts.LinkLeft = debugAlerts.TagsButton;
+			AlertsWebMenu webAlerts = assets.Asset<AlertsWebMenu>();
+			EventDelegate.Set(webAlerts.SubmitButton.OnClick, webAlerts.OnSubmit);
+			EventDelegate.Set(webAlerts.SendButton.OnClick, webAlerts.OnSendEmail);
+			webAlerts.InitialSelectedElement = webAlerts.SubmitButton;
 			// The overwrite menu shows the two saves, each in its labels; Submit keeps the device's save, and
 			// the button right of it the linked account's own.
 			OverwriteAccountMenu overwrite = assets.Asset<OverwriteAccountMenu>();
@@ -1169,6 +1188,51 @@ namespace Start
 			chatLog.EntryParent = Child(chatLog.gameObject, "Entries");
 			// Its log scrolls in a clipping panel of its own.
 			chatLog.ScrollView.gameObject.AddComponent<UIPanel>();
+			// The lite chat's menu (y) holds the button to the detailed chat, selected first; that has a tab for
+			// each of its kinds (settings, emoji packs, portraits, titles), each with its panel and its list's entries and area.
+			GWButton detailsButton = Child(chatMenu.LiteChat.HamburgerMenuGroup, "DetailedChatButton").AddComponent<GWButton>();
+			assets.FillLinks(detailsButton, 3);
+			detailsButton.OnClick.Add(new EventDelegate(chatMenu, nameof(chatMenu.LaunchDetailedChatMenu)));
+			chatMenu.LiteChat.InitialHamburgerSelectedElement = detailsButton;
+			DetailedChatMenu detailedChat = chatMenu.DetailedChatMenuPrefab;
+			Type[] detailedChatPanels = { typeof(DetailedChatMenuTabPanelSettings), typeof(DetailedChatMenuTabPanelEmojiPacks), typeof(DetailedChatMenuTabPanelPortrait), typeof(DetailedChatMenuTabPanelTitles) };
+			for (int i = 0; i < detailedChatPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(detailedChat.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				DetailedChatMenuTabPanel panel = (DetailedChatMenuTabPanel)Child(detailedChat.gameObject, detailedChatPanels[i].Name).AddComponent(detailedChatPanels[i]);
+				panel.TabType = (DetailedChatMenu.TabType)i;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 2);
+				foreach (GWScrollingList list in panel.GetComponentsInChildren<GWScrollingList>(true))
+				{
+					list.EntryParent = Child(list.gameObject, "Entries");
+					// The list's area, which the tiles are laid out a row at a time in.
+					list.gameObject.AddComponent<UIWidget>().width = 600;
+				}
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				detailedChat.TabButtons.Add(tab);
+			}
+
+			// The survey's five answer buttons, one below the other, the first selected, each showing its
+			// answer; then its skip button. A pip lights for each question answered.
+			SurveyMenu survey = assets.Asset<SurveyMenu>();
+			survey.Answers = (UILabel[])assets.Entries(typeof(UILabel), "Answer", survey.gameObject, 5, 1);
+			survey.Pips = (UISprite[])assets.Entries(typeof(UISprite), "Pip", survey.gameObject, 2, 1);
+			EventDelegate.Callback[] answer = { survey.Answer1, survey.Answer2, survey.Answer3, survey.Answer4, survey.Answer5, survey.OnSkipPressed };
+			GWButton[] surveyButtons = answer.Select((onClick, i) =>
+			{
+				GWButton button = Child(i < survey.Answers.Length ? survey.Answers[i].gameObject : survey.gameObject, i < survey.Answers.Length ? "Button" : "SkipButton").AddComponent<GWButton>();
+				assets.FillLinks(button, 2);
+				EventDelegate.Set(button.OnClick, onClick);
+				return button;
+			}).ToArray();
+			for (int i = 1; i < surveyButtons.Length; i++)
+			{
+				surveyButtons[i].LinkUp = surveyButtons[i - 1];
+				surveyButtons[i - 1].LinkDown = surveyButtons[i];
+			}
+			survey.InitialSelectedElement = surveyButtons[0];
 
 			// A button leads to another menu only where its prefab names one.
 			foreach (GWButton button in Parts<GWButton>())
