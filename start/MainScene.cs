@@ -1163,6 +1163,14 @@ namespace Start
 			tribute.InitialSelectedElement = tribute.ContinueButton;
 			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
 
+			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
+			// menu's tabs and one for a player in no guild, the others three.
+			foreach (HelpMenu help in new HelpMenu[] { menus.PvPHelpMenu, menus.GuildHelpMenu, menus.DelveHelpMenu, menus.TowerOfDoomHelpMenu })
+			{
+				for (int i = 0; i < (help is GuildHelpMenu ? 6 : 3); i++)
+					help.Panels.Add(Child(help.gameObject, "Panel" + i).AddComponent<HelpPanel>());
+			}
+
 			foreach (GameObject root in roots)
 				root.SetActive(true);
 		}
