@@ -16,6 +16,7 @@ namespace GameServer
 	///                      game functions and the assets;
 	/// /assets/...          the asset files the game downloads (AssetFiles);
 	/// /call_function       POST, the game functions (GameFunctions);
+	/// /help/&lt;id&gt;        the help pages the game's web view opens;
 	/// /analytics/...       POST, the analytics collector the game's events are sent to.
 	/// Requests are answered one at a time, in the order they arrive.
 	/// </summary>
@@ -163,6 +164,11 @@ namespace GameServer
 					: Functions.Call(call, Log);
 				Respond(context.Response, 200, "application/json", reply.ToString(Formatting.None));
 			}
+			else if (path.StartsWith("/help/", StringComparison.Ordinal) && Array.IndexOf(HelpPages, path.Substring("/help/".Length)) >= 0)
+			{
+				Log(line);
+				Respond(context.Response, 200, "text/html", "<html><head><title>" + path.Substring("/help/".Length) + "</title></head><body></body></html>");
+			}
 			else if (path.StartsWith("/analytics/", StringComparison.Ordinal) && request.HttpMethod == "POST")
 			{
 				JObject events = ParseObject(ReadBody(request));
@@ -176,17 +182,30 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The help pages the game's help buttons open by id (GoWApplication.GetExternalLink), each a blank page.</summary>
+		private static readonly string[] HelpPages =
+		{
+			"alerts", "arena", "bounty", "chests", "class_event", "dailytasks", "delve", "dungeon", "faction_event", "faction_overview",
+			"guild_wars", "hero", "hero_level", "hero_masteries", "invasion", "kingdom", "kingdom_overview", "pets", "photo_mode",
+			"raidboss", "soulforge", "total_renown_rewards", "tower_of_doom", "treasure_hoard", "troop_menu", "troop_traits",
+			"troop_upgrade", "vault",
+		};
+
 		/// <summary>
-		/// The status file names this server, as the request reached it, for the game functions and
-		/// the assets, and reports no notices.
+		/// The status file names this server, as the request reached it, for the game functions, the
+		/// assets and the help pages, and reports no notices.
 		/// </summary>
 		private static string StatusFile(Uri requestUrl)
 		{
 			string baseUrl = requestUrl.GetLeftPart(UriPartial.Authority) + "/";
+			JObject links = new JObject();
+			foreach (string page in HelpPages)
+				links[page] = baseUrl + "help/" + page;
 			JObject status = new JObject(
 				new JProperty("ServerConfig", new JObject(
 					new JProperty("ParseURL", baseUrl),
-					new JProperty("AssetsURLs", new JArray(baseUrl + "assets/")))),
+					new JProperty("AssetsURLs", new JArray(baseUrl + "assets/")),
+					new JProperty("ExternalLinks", links))),
 				new JProperty("ServerStatus", new JArray()));
 			return status.ToString(Formatting.None);
 		}

@@ -37,6 +37,22 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheKeysMenusHelpOpensItsPageInTheWebViewUntilBack()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("ChestButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is KeysMenu && !m_Host.Primary.Transitioning);
+			// l3 asks for the help page the status file names (the server's /help/chests); the view opens once it has loaded.
+			GWMenuSystem webView = GWMenuSuperSystem.Inst.WebViewMenuSystem;
+			m_Host.Press("l3", 1f);
+			m_Host.Until(() => webView.GetTopMenu() is WebViewMenu && !webView.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+			Assert.IsType<KeysMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("back", 2f);
+			m_Host.Until(() => webView.GetTopMenu() == null && !webView.Transitioning);
+			Assert.IsType<KeysMenu>(m_Host.Primary.GetTopMenu());
+		}
+
+		[Fact]
 		public void TheSettingsLinksTabsCreditsScrollUntilBack()
 		{
 			m_Host.ToMap();
