@@ -386,6 +386,21 @@ namespace Start
 				debugMenu.TabButtons.Add(tab);
 			}
 
+			// The alerts test (from the general tab): its message, delay, users and tags from the top down, then its
+			// submit button, which sends the test and closes the menu; the users and tags buttons open their lists.
+			DebugAlertsMenu alertsTest = menus.DebugAlertsMenu;
+			GWMenuChild[] alertControls = { alertsTest.MessageInput, alertsTest.DelayInput, alertsTest.UsersButton, alertsTest.TagsButton, alertsTest.SubmitButton };
+			for (int i = 1; i < alertControls.Length; i++)
+			{
+				alertControls[i - 1].LinkDown = alertControls[i];
+				alertControls[i].LinkUp = alertControls[i - 1];
+			}
+			alertsTest.InitialSelectedElement = alertsTest.MessageInput;
+			EventDelegate.Set(alertsTest.UsersButton.OnClick, alertsTest.OpenUsersDropDownOptions);
+			EventDelegate.Set(alertsTest.TagsButton.OnClick, alertsTest.OpenTagsDropDownOptions);
+			EventDelegate.Set(alertsTest.SubmitButton.OnClick, alertsTest.OnSubmit);
+			EventDelegate.Add(alertsTest.SubmitButton.OnClick, alertsTest.CloseMenu);
+
 			// The exhibition's intro and outro show each of the two sides in its own parts.
 			SaltyBetIntroOutroMenu saltyBet = assets.Asset<SaltyBetIntroOutroMenu>();
 			foreach (System.Reflection.FieldInfo field in typeof(SaltyBetIntroOutroMenu).GetFields())

@@ -81,6 +81,44 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
 			}
 		}
+
+		[Fact]
+		public void EachTabShowsItsPanelAndTheGeneralTabsAlertsTestIsSentFromItsMenu()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTabMenu menu = OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				for (int i = 1; i <= (int)DebugTabMenu.TabType.Count; i++)
+				{
+					m_Host.Press("rb", 0.5f);
+					DebugTabMenu.TabType tab = (DebugTabMenu.TabType)(i % (int)DebugTabMenu.TabType.Count);
+					// The bumper goes round the tabs; only the tab's own panel shows.
+					Assert.Equal(tab, menu.ActiveTab);
+					Assert.Equal(tab, ((DebugTabMenuTab)menu.TabButtons.Single(t => t.ActivatedPanel.gameObject.activeInHierarchy).ActivatedPanel).TabType);
+				}
+				// Down the general tab's list to its alerts test, which opens the alerts menu in place of the debug menu.
+				for (int i = 0; i < 60 && !(menu.SelectedElement is CheatEntryButton b && b.NameLabel.text == "Test Sending Alerts"); i++)
+					m_Host.Press("down", 0.2f);
+				m_Host.Press("confirm", 1f);
+				GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+				m_Host.Until(() => popups.GetTopMenu() is DebugAlertsMenu && !popups.Transitioning);
+				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+				// Its submit button, below its fields, sends the test (test_alert) and closes it.
+				for (int i = 0; i < 4; i++)
+					m_Host.Press("down", 0.5f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => !(popups.GetTopMenu() is DebugAlertsMenu) && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+				// (A server without the test answers with an error, which is closed.)
+				if (GWMenuSuperSystem.Inst.ErrorMenuSystem.GetTopMenu() != null)
+					m_Host.ErrorShown();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
 	}
 
 	/// <summary>The exhibition goes on round after round once started, so it is played in a game of its own.</summary>
