@@ -81,6 +81,31 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.PlayerAIOverride = false;
 			}
 		}
+
+		[Fact]
+		public void TheBumperGoesRoundTheTabsAndEachShowsItsOwnPanel()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTabMenu menu = OpenDebugMenu(m_Host, DebugTabMenu.TabType.General);
+				for (int i = 1; i <= (int)DebugTabMenu.TabType.Count; i++)
+				{
+					m_Host.Press("rb", 0.5f);
+					DebugTabMenu.TabType tab = (DebugTabMenu.TabType)(i % (int)DebugTabMenu.TabType.Count);
+					// The bumper goes round the tabs; only the tab's own panel shows.
+					Assert.Equal(tab, menu.ActiveTab);
+					Assert.Equal(tab, ((DebugTabMenuTab)menu.TabButtons.Single(t => t.ActivatedPanel.gameObject.activeInHierarchy).ActivatedPanel).TabType);
+				}
+				m_Host.Press("back", 2f);
+				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
 	}
 
 	/// <summary>The exhibition goes on round after round once started, so it is played in a game of its own.</summary>
