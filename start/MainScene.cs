@@ -891,6 +891,45 @@ namespace Start
 			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
 			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
 			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
+			// The statues tab: a statue of each colour side by side, the first selected, each showing its overview.
+			// The tasks tab: a task card of each colour side by side (with its two rewards), each opening the
+			// contribute menu, whose gold steps, the first selected, lead down to its contribute button.
+			GuildMenuTabStatues statuesTab = guildMenu.GetComponentInChildren<GuildMenuTabStatues>(true);
+			statuesTab.GuildStatues = (GuildStatue[])assets.Entries(typeof(GuildStatue), "GuildStatue", statuesTab.gameObject, GuildData.STATUE_COUNT, 2);
+			GuildMenuTabTasks tasksTab = guildMenu.GetComponentInChildren<GuildMenuTabTasks>(true);
+			tasksTab.TaskDisplays = (GuildTaskDisplayStatue[])assets.Entries(typeof(GuildTaskDisplayStatue), "TaskDisplay", tasksTab.TaskDisplayParent, GuildData.STATUE_COUNT, 2);
+			for (int i = 0; i < GuildData.STATUE_COUNT; i++)
+			{
+				statuesTab.GuildStatues[i].GuardianColor = (GemColor)i;
+				EventDelegate.Set(statuesTab.GuildStatues[i].OnClick, statuesTab.ShowStatueInfo);
+				tasksTab.TaskDisplays[i].StatueColor = (GemColor)i;
+				tasksTab.TaskDisplays[i].TaskRewards = (GuildRewardItem[])assets.Entries(typeof(GuildRewardItem), "TaskReward", tasksTab.TaskDisplays[i].gameObject, GuildTaskDisplayStatue.NUM_REWARDS, 2);
+				if (i == 0)
+					continue;
+				statuesTab.GuildStatues[i].LinkLeft = statuesTab.GuildStatues[i - 1];
+				statuesTab.GuildStatues[i - 1].LinkRight = statuesTab.GuildStatues[i];
+				tasksTab.TaskDisplays[i].LinkLeft = tasksTab.TaskDisplays[i - 1];
+				tasksTab.TaskDisplays[i - 1].LinkRight = tasksTab.TaskDisplays[i];
+			}
+			statuesTab.InitialSelection = statuesTab.GuildStatues[0];
+			GuildTasksContribute contribute = guildMenu.ContributeMenuPrefab;
+			// (Its task rows' reward icon sits too deep in the prefab for its icon type to be filled.)
+			contribute.taskPrefab.TaskReward.RewardIcon.IconTypeEnum = new RewardTypeEnumClass();
+			EventDelegate.Callback[] goldSteps = { contribute.AddFirstOption, contribute.AddSecondOption, contribute.AddThirdOption, contribute.AddFourthOption, contribute.AddFifthOption, contribute.AddFull };
+			GWButton[] goldStepButtons = (GWButton[])assets.Entries(typeof(GWButton), "GoldStepButton", contribute.gameObject, goldSteps.Length, 2);
+			for (int i = 0; i < goldSteps.Length; i++)
+			{
+				EventDelegate.Set(goldStepButtons[i].OnClick, goldSteps[i]);
+				goldStepButtons[i].LinkDown = contribute.ContributeButton;
+				if (i > 0)
+				{
+					goldStepButtons[i].LinkLeft = goldStepButtons[i - 1];
+					goldStepButtons[i - 1].LinkRight = goldStepButtons[i];
+				}
+			}
+			contribute.ContributeButton.LinkUp = goldStepButtons[0];
+			EventDelegate.Set(contribute.ContributeButton.OnClick, contribute.Contribute);
+			contribute.InitialSelectedElement = goldStepButtons[0];
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;

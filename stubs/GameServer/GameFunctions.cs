@@ -234,6 +234,7 @@ namespace GameServer
 				{ "guild_invite", GuildInvite },
 				{ "guild_management", GuildManagement },
 				{ "guild_announcement", GuildAnnouncement },
+				{ "contribute_guild_task", ContributeGuildTask },
 				{ "gift_user", GiftUser },
 				{ "guild_wars_register", GuildWarsRegister },
 				{ "guild_wars_team_change", GuildWarsTeamChange },

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals, leave_guild, disband_guild, guild_invite, guild_management, guild_announcement, gift_user), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals, leave_guild, disband_guild, guild_invite, guild_management, guild_announcement, gift_user; the tasks in GuildBonusFunctions), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,6 +76,7 @@ namespace GameServer
 			}));
 			int membersMax = global::GuildData.GetMaxMembers((int)guild["Level"]);
 			data["StatueData"] = Data.GuildsJson["StatueData"].DeepClone();
+			AddGuildTaskFields(data);
 			data["TotalMembers"] = members.Count;
 			data["MembersMax"] = membersMax;
 			for (int rank = 1; rank <= global::GuildData.MAX_RANKS; rank++)
@@ -207,13 +208,19 @@ namespace GameServer
 		/// </summary>
 		private UserRecord GuildMemberActedOn(FunctionCall call, JObject guild, int rankRequired, string noAuthority)
 		{
-			string nameCode = call.GetString("Name");
-			UserRecord member = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["NameCode"] == nameCode && (string)r.Hero["GuildId"] == (string)guild["Id"]).FirstOrDefault();
-			if (member == null)
-				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
+			UserRecord member = GuildMember(call, guild, call.GetString("Name"));
 			int rank = call.Changes.GetInt("GuildRank");
 			if (rank > rankRequired || rank >= (int)member.Hero["GuildRank"])
 				throw FunctionError.Recoverable(noAuthority);
+			return member;
+		}
+
+		/// <summary>The member of the caller's guild with the name code, other than the caller; else the call is refused.</summary>
+		private UserRecord GuildMember(FunctionCall call, JObject guild, string nameCode)
+		{
+			UserRecord member = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["NameCode"] == nameCode && (string)r.Hero["GuildId"] == (string)guild["Id"]).FirstOrDefault();
+			if (member == null)
+				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
 			return member;
 		}
 
@@ -406,9 +413,7 @@ namespace GameServer
 			JObject guild = CallersGuild(call);
 			string type = call.GetInt("GiftType").ToString();
 			int gifts = (int?)(call.Record.Hero["Gifts"] as JObject)?[type] ?? 0;
-			UserRecord member = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["NameCode"] == call.GetString("NameCode") && (string)r.Hero["GuildId"] == (string)guild["Id"]).FirstOrDefault();
-			if (member == null)
-				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
+			UserRecord member = GuildMember(call, guild, call.GetString("NameCode"));
 			if (gifts < 1)
 				throw FunctionError.Recoverable("[NO_GIFTS_LEFT]");
 			call.Changes.SetEntry("Gifts", type, gifts - 1);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,14 +15,6 @@ namespace Tests.Jobs
 		public GuildAtWarTests(JobsHost host)
 		{
 			m_Host = host;
-		}
-
-		private JObject CallAs(UserRecord player, JObject request)
-		{
-			request["username"] = player.Username;
-			request["password"] = player.Password;
-			using (HttpClient client = new HttpClient())
-				return JObject.Parse(client.PostAsync(m_Host.Server.Url + "call_function", new StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
 		}
 
 		private JObject Guild(string id)
@@ -53,8 +44,8 @@ namespace Tests.Jobs
 
 			// Another real player founds a guild of its own and registers it.
 			UserRecord rival = HeroTests.SecondPlayer(m_Host, "Rowena", "guildrival");
-			Assert.Null(CallAs(rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Rival Keep", ["HeroData"] = new JObject() })["error"]);
-			Assert.Null(CallAs(rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Rival Keep", ["HeroData"] = new JObject() })["error"]);
+			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
 
 			// Not yet registered, the leader's guild wars menu opens on the register menu, whose button registers it.
 			OpenGuildWars();
@@ -113,7 +104,7 @@ namespace Tests.Jobs
 			{
 				fields["functionName"] = function;
 				fields["HeroData"] = new JObject();
-				return CallAs(player, fields);
+				return GuildTests.CallAs(m_Host, player, fields);
 			}
 
 			// A member below the admin ranks may not announce; the leader may, and makes the guild invite-only.

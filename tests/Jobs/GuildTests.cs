@@ -19,12 +19,12 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>A call to the server as another player's game posts it, with that player's credentials.</summary>
-		private JObject CallAs(UserRecord player, JObject request)
+		internal static JObject CallAs(JobsHost host, UserRecord player, JObject request)
 		{
 			request["username"] = player.Username;
 			request["password"] = player.Password;
 			using (HttpClient client = new HttpClient())
-				return JObject.Parse(client.PostAsync(m_Host.Server.Url + "call_function", new StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
+				return JObject.Parse(client.PostAsync(host.Server.Url + "call_function", new StringContent(request.ToString())).Result.Content.ReadAsStringAsync().Result);
 		}
 
 		private UserRecord Player(string username)
@@ -66,7 +66,7 @@ namespace Tests.Jobs
 
 			// Another real player joins it (join_guild, as that player's game sends it), at the lowest rank.
 			UserRecord member = HeroTests.SecondPlayer(m_Host, "Godfrey", "guildmember");
-			Assert.Null(CallAs(member, new JObject { ["functionName"] = "join_guild", ["GuildId"] = leader.Hero["GuildId"], ["HeroData"] = new JObject() })["error"]);
+			Assert.Null(CallAs(m_Host, member, new JObject { ["functionName"] = "join_guild", ["GuildId"] = leader.Hero["GuildId"], ["HeroData"] = new JObject() })["error"]);
 			Assert.Equal(5, (int)Player(member.Username).Hero["GuildRank"]);
 
 			// The hub's guild button, selected first, opens the guild menu with the guild from the server
@@ -117,10 +117,41 @@ namespace Tests.Jobs
 			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == 1);
 			Assert.Equal(orbs - 1, (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Clans).ToString()]);
 			m_Host.Until(() => GWGameState.Inst.GuildData.SealsWeekly == 1 && popups.GetTopMenu() == null);
+
+			// On the tasks tab the blue task's card, selected first, opens its contribute menu, whose first gold
+			// step (1,000 gold, which the debug menu's cheat makes sure of) pays the first task in full
+			// (contribute_guild_task): the gold is paid, the task's reward given, and the blue statue gains its
+			// experience, which its overview on the statues tab shows.
+			int goldBefore = (int)m_Host.Record().Hero["Gold"] + 1000;
+			GWSubmitCheatLoader.DoRequest("gold_" + goldBefore);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gold == goldBefore);
+			int glory = (int)m_Host.Record().Hero["Glory"];
+			m_Host.Press("lb", 1f);
+			Assert.Equal(GuildMenu.GuildTabs.Tasks, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
+			m_Host.Press("confirm", 2f);
+			GuildTasksContribute contribute = Assert.IsType<GuildTasksContribute>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("confirm", 1f);
+			Assert.Equal(1000, contribute.Amount);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			// The guild menu tells the task is done (once its message has come in, confirm closes it).
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenuEventMessage);
+			for (int i = 0; i < 5 && m_Host.Primary.GetTopMenu() != guild; i++)
+				m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild);
+			JObject guildRecord = JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "guilds", leader.Hero["GuildId"] + ".json")));
+			Assert.Equal(1, (int)guildRecord["TasksCompleted"][0]);
+			Assert.Equal(1, (int)guildRecord["StatueXp"][0]);
+			Assert.Equal(goldBefore - 1000, (int)m_Host.Record().Hero["Gold"]);
+			Assert.Equal(glory + 10, (int)m_Host.Record().Hero["Glory"]);
+			m_Host.Press("lb", 1f);
+			m_Host.Press("confirm", 2f);
+			GuildPopupMenuStatueOverview statue = Assert.IsType<GuildPopupMenuStatueOverview>(m_Host.Primary.GetTopMenu());
+			Assert.Equal("XP: 1/2", statue.XpSliderValue.text);
 			m_Host.ToMap();
 
 			// A member below the rank that kicks may not put the leader out: refused, and nothing changes.
-			Assert.Equal("<recoverable_error>[GUILD_KICK_NO_AUTHORITY]", (string)CallAs(member, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = leader.Hero["NameCode"], ["HeroData"] = new JObject() })["error"]);
+			Assert.Equal("<recoverable_error>[GUILD_KICK_NO_AUTHORITY]", (string)CallAs(m_Host, member, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = leader.Hero["NameCode"], ["HeroData"] = new JObject() })["error"]);
 			Assert.Equal(leader.Hero["GuildId"], m_Host.Record().Hero["GuildId"]);
 		}
 	}
