@@ -123,7 +123,9 @@ namespace Start
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
 			// The pool that guild shields are taken from.
-			Add<GuildShieldMgr>(Root("GuildShieldMgr"));
+			// Its shields' colours (the admin menu's shield tab picks from them).
+			GuildShieldMgr shields = Add<GuildShieldMgr>(Root("GuildShieldMgr"));
+			shields.ShieldColors = shields.ShieldForegroundColors = new[] { Color.white, Color.black, Color.red, new Color(0f, 0f, 1f) };
 			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
 			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
@@ -930,6 +932,35 @@ namespace Start
 			contribute.ContributeButton.LinkUp = goldStepButtons[0];
 			EventDelegate.Set(contribute.ContributeButton.OnClick, contribute.Contribute);
 			contribute.InitialSelectedElement = goldStepButtons[0];
+			// The admin menu has a tab for each of its tabs, in the order of its tab types, in one group, each showing
+			// its panel. On the manage tab the announcement's button, selected first, edits the announcement.
+			GuildAdminMenu guildAdmin = guildHub.GuildAdminMenu;
+			Type[] guildAdminPanels = { typeof(GuildAdminManageTab), typeof(GuildAdminRecruitTab), typeof(GuildAdminRankTab), typeof(GuildAdminShieldTab), typeof(GuildAdminBackdropTab), typeof(GuildAdminGoalsTab) };
+			GWToggleGroup guildAdminTabGroup = Child(guildAdmin.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < guildAdminPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(guildAdmin.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = guildAdminTabGroup;
+				GuildAdminMenuTab panel = (GuildAdminMenuTab)Child(guildAdmin.gameObject, ((GuildAdminMenu.GuildAdminTabs)i) + "Panel").AddComponent(guildAdminPanels[i]);
+				panel.TabType = (GuildAdminMenu.GuildAdminTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				guildAdmin.TabButtons.Add(tab);
+			}
+			// The goals tab's display of a colour's task goal has a toggle for each priority.
+			GuildTaskGoalDisplay goalDisplay = guildAdmin.GetComponentInChildren<GuildAdminGoalsTab>(true).GuildTaskGoalDisplayPrefab;
+			for (int i = 0; i < 3; i++)
+			{
+				GWToggle priority = Child(goalDisplay.gameObject, "PriorityToggle" + i).AddComponent<GWToggle>();
+				priority.ToggleGroup = goalDisplay;
+				assets.FillLinks(priority, 2);
+				goalDisplay.Toggles.Add(priority);
+			}
+			GuildAdminManageTab manageTab = guildAdmin.GetComponentInChildren<GuildAdminManageTab>(true);
+			manageTab.InitialSelection = manageTab.AnnouncementButton;
+			EventDelegate.Set(manageTab.AnnouncementButton.OnClick, manageTab.OnAnnouncementButtonPressed);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;

@@ -196,8 +196,12 @@ namespace GameServer
 		{
 			Authenticate(call);
 			JObject guild = CallersGuild(call);
+			JObject data = GuildWarsGuildAnswer(call, guild);
+			// The admin menu asks for what the guild has unlocked of shields and backdrops: none beyond the first.
+			if (call.GetBool("GetUnlockData"))
+				data["UnlockData"] = new JObject(new[] { "ShieldFrameProgress", "ShieldMaskProgress", "ShieldEmblemProgress", "BackdropProgress" }.Select(f => new JProperty(f, new JArray())));
 			return new JObject(
-				new JProperty("GuildData", GuildWarsGuildAnswer(call, guild)),
+				new JProperty("GuildData", data),
 				new JProperty("GuildWarsData", GuildWarsAnswer(call, guild)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}

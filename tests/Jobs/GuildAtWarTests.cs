@@ -107,9 +107,23 @@ namespace Tests.Jobs
 				return GuildTests.CallAs(m_Host, player, fields);
 			}
 
-			// A member below the admin ranks may not announce; the leader may, and makes the guild invite-only.
+			// A member below the admin ranks may not announce; the leader may: from the hub's admin button (below its
+			// guild button), the admin menu's announcement, typed in its dialog, is saved as the menu closes
+			// (guild_management). The leader makes the guild invite-only too.
 			Assert.Equal("<recoverable_error>[ERROR_GUILD_PERMISSION]", (string)Call(member, "guild_announcement", new JObject { ["Announcement"] = "Hello" })["error"]);
-			Assert.Null(Call(leader, "guild_management", new JObject { ["InviteOnly"] = true, ["Announcement"] = "Invited only" })["error"]);
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildAdminMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => GWMenuSuperSystem.Inst.PopupMenuSystem.GetTopMenu() is MessageDialog);
+			foreach (string line in new[] { "confirm", "type Invited only", "confirm", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => (string)Guild(guildId)["Announcement"] == "Invited only");
+			m_Host.ToMap();
+			Assert.Null(Call(leader, "guild_management", new JObject { ["InviteOnly"] = true })["error"]);
 			Assert.Equal(1, (int)Guild(guildId)["InviteOnly"]);
 
 			// The member leaves, and may not join again uninvited; an invite is mailed, and then the member joins.
