@@ -123,7 +123,9 @@ namespace Start
 			Add<PetCardMgr>(Root("PetCardMgr"));
 			Add<RoomCardMgr>(Root("RoomCardMgr"));
 			// The pool that guild shields are taken from.
-			Add<GuildShieldMgr>(Root("GuildShieldMgr"));
+			// Its shields' colours (the admin menu's shield tab picks from them).
+			GuildShieldMgr shields = Add<GuildShieldMgr>(Root("GuildShieldMgr"));
+			shields.ShieldColors = shields.ShieldForegroundColors = new[] { Color.white, Color.black, Color.red, new Color(0f, 0f, 1f) };
 			// The kingdoms' backdrop effects (the profile's backdrop asks it for its home kingdom's).
 			Add<KingdomParticleEffectMgr>(Root("KingdomParticleEffectMgr"));
 
@@ -981,6 +983,74 @@ namespace Start
 			EventDelegate.Set(memberOptions.Promote.OnClick, memberOptions.PromoteUser);
 			EventDelegate.Set(memberOptions.Demote.OnClick, memberOptions.DemoteUser);
 			EventDelegate.Set(memberOptions.Kick.OnClick, memberOptions.KickUser);
+			// The statues tab: a statue of each colour side by side, the first selected, each showing its overview.
+			// The tasks tab: a task card of each colour side by side (with its two rewards), each opening the
+			// contribute menu, whose gold steps, the first selected, lead down to its contribute button.
+			GuildMenuTabStatues statuesTab = guildMenu.GetComponentInChildren<GuildMenuTabStatues>(true);
+			statuesTab.GuildStatues = (GuildStatue[])assets.Entries(typeof(GuildStatue), "GuildStatue", statuesTab.gameObject, GuildData.STATUE_COUNT, 2);
+			GuildMenuTabTasks tasksTab = guildMenu.GetComponentInChildren<GuildMenuTabTasks>(true);
+			tasksTab.TaskDisplays = (GuildTaskDisplayStatue[])assets.Entries(typeof(GuildTaskDisplayStatue), "TaskDisplay", tasksTab.TaskDisplayParent, GuildData.STATUE_COUNT, 2);
+			for (int i = 0; i < GuildData.STATUE_COUNT; i++)
+			{
+				statuesTab.GuildStatues[i].GuardianColor = (GemColor)i;
+				EventDelegate.Set(statuesTab.GuildStatues[i].OnClick, statuesTab.ShowStatueInfo);
+				tasksTab.TaskDisplays[i].StatueColor = (GemColor)i;
+				tasksTab.TaskDisplays[i].TaskRewards = (GuildRewardItem[])assets.Entries(typeof(GuildRewardItem), "TaskReward", tasksTab.TaskDisplays[i].gameObject, GuildTaskDisplayStatue.NUM_REWARDS, 2);
+				if (i == 0)
+					continue;
+				statuesTab.GuildStatues[i].LinkLeft = statuesTab.GuildStatues[i - 1];
+				statuesTab.GuildStatues[i - 1].LinkRight = statuesTab.GuildStatues[i];
+				tasksTab.TaskDisplays[i].LinkLeft = tasksTab.TaskDisplays[i - 1];
+				tasksTab.TaskDisplays[i - 1].LinkRight = tasksTab.TaskDisplays[i];
+			}
+			statuesTab.InitialSelection = statuesTab.GuildStatues[0];
+			GuildTasksContribute contribute = guildMenu.ContributeMenuPrefab;
+			// (Its task rows' reward icon sits too deep in the prefab for its icon type to be filled.)
+			contribute.taskPrefab.TaskReward.RewardIcon.IconTypeEnum = new RewardTypeEnumClass();
+			EventDelegate.Callback[] goldSteps = { contribute.AddFirstOption, contribute.AddSecondOption, contribute.AddThirdOption, contribute.AddFourthOption, contribute.AddFifthOption, contribute.AddFull };
+			GWButton[] goldStepButtons = (GWButton[])assets.Entries(typeof(GWButton), "GoldStepButton", contribute.gameObject, goldSteps.Length, 2);
+			for (int i = 0; i < goldSteps.Length; i++)
+			{
+				EventDelegate.Set(goldStepButtons[i].OnClick, goldSteps[i]);
+				goldStepButtons[i].LinkDown = contribute.ContributeButton;
+				if (i > 0)
+				{
+					goldStepButtons[i].LinkLeft = goldStepButtons[i - 1];
+					goldStepButtons[i - 1].LinkRight = goldStepButtons[i];
+				}
+			}
+			contribute.ContributeButton.LinkUp = goldStepButtons[0];
+			EventDelegate.Set(contribute.ContributeButton.OnClick, contribute.Contribute);
+			contribute.InitialSelectedElement = goldStepButtons[0];
+			// The admin menu has a tab for each of its tabs, in the order of its tab types, in one group, each showing
+			// its panel. On the manage tab the announcement's button, selected first, edits the announcement.
+			GuildAdminMenu guildAdmin = guildHub.GuildAdminMenu;
+			Type[] guildAdminPanels = { typeof(GuildAdminManageTab), typeof(GuildAdminRecruitTab), typeof(GuildAdminRankTab), typeof(GuildAdminShieldTab), typeof(GuildAdminBackdropTab), typeof(GuildAdminGoalsTab) };
+			GWToggleGroup guildAdminTabGroup = Child(guildAdmin.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
+			for (int i = 0; i < guildAdminPanels.Length; i++)
+			{
+				GWTabToggle tab = Child(guildAdmin.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = guildAdminTabGroup;
+				GuildAdminMenuTab panel = (GuildAdminMenuTab)Child(guildAdmin.gameObject, ((GuildAdminMenu.GuildAdminTabs)i) + "Panel").AddComponent(guildAdminPanels[i]);
+				panel.TabType = (GuildAdminMenu.GuildAdminTabs)i;
+				panel.gameObject.SetActive(false);
+				tab.ActivatedPanel = panel;
+				assets.FillLinks(tab, 2);
+				assets.FillLinks(panel, 1);
+				guildAdmin.TabButtons.Add(tab);
+			}
+			// The goals tab's display of a colour's task goal has a toggle for each priority.
+			GuildTaskGoalDisplay goalDisplay = guildAdmin.GetComponentInChildren<GuildAdminGoalsTab>(true).GuildTaskGoalDisplayPrefab;
+			for (int i = 0; i < 3; i++)
+			{
+				GWToggle priority = Child(goalDisplay.gameObject, "PriorityToggle" + i).AddComponent<GWToggle>();
+				priority.ToggleGroup = goalDisplay;
+				assets.FillLinks(priority, 2);
+				goalDisplay.Toggles.Add(priority);
+			}
+			GuildAdminManageTab manageTab = guildAdmin.GetComponentInChildren<GuildAdminManageTab>(true);
+			manageTab.InitialSelection = manageTab.AnnouncementButton;
+			EventDelegate.Set(manageTab.AnnouncementButton.OnClick, manageTab.OnAnnouncementButtonPressed);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;
