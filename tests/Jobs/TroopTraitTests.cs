@@ -35,6 +35,13 @@ namespace Tests.Jobs
 			// The row's next trait (the first is selected), its button, and the dialog's second button (yes).
 			for (int i = 0; i < owned; i++)
 				m_Host.Press("right", 0.5f);
+			// Below the trait's button, its traitstones: one opens the region the traitstone is found in.
+			m_Host.Press("down", 0.5f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TraitstoneRegionMenu, 10f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenuTraits && !m_Host.Primary.Transitioning, 10f);
+			m_Host.Press("up", 0.5f);
 			foreach (string line in new[] { "confirm", "right", "confirm" })
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["Troops"][id]["TraitsOwned"] != (int?)before["Troops"][id]["TraitsOwned"], 20f);
