@@ -199,6 +199,11 @@ namespace Tests.Jobs
 			Assert.Equal(defenders.Take(3), GWGameState.Inst.RankedOpponents.Select(o => o.Id).OrderBy(u => u));
 			GWPvPOpponentTabPanel ranked = (GWPvPOpponentTabPanel)menu.TabButtons[0].ActivatedPanel;
 			Assert.Equal(System.Math.Min(3, defenders.Length), ranked.OpponentButtons.Count(b => b.gameObject.activeSelf));
+			// Its help opens over it with the left stick's click, and back returns to it.
+			m_Host.Press("l3", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPHelpMenu && !m_Host.Primary.Transitioning, 10f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == menu && !m_Host.Primary.Transitioning, 10f);
 			m_Host.ToMap();
 		}
 	}
