@@ -19,18 +19,10 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The map's location button: to the other map (with the home kingdom's tribute due, it collects that first).</summary>
+		/// <summary>The map's location button: to the other map.</summary>
 		private void ChangeMap(WorldMapManager.MapType to)
 		{
-			m_Host.ToMap();
-			m_Host.MapButton("LocationChangeButton");
-			if (m_Host.Primary.GetTopMenu() is TributeMenu)
-			{
-				m_Host.Press("confirm", 1f);
-				m_Host.Press("confirm", 1f);
-				m_Host.ToMap();
-				m_Host.MapButton("LocationChangeButton");
-			}
+			KingdomTests.LocationButton(m_Host);
 			m_Host.Until(() => WorldMapManager.Inst.ActiveMap == to && !WorldMapManager.Inst.IsTransitioning);
 		}
 

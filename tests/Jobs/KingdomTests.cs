@@ -166,19 +166,24 @@ namespace Tests.Jobs
 			}
 		}
 
+		/// <summary>The map's location button (with the home kingdom's tribute due, it collects that first).</summary>
+		internal static void LocationButton(JobsHost host)
+		{
+			host.ToMap();
+			host.MapButton("LocationChangeButton");
+			if (host.Primary.GetTopMenu() is TributeMenu)
+			{
+				host.Press("confirm", 1f);
+				host.Press("confirm", 1f);
+				host.ToMap();
+				host.MapButton("LocationChangeButton");
+			}
+		}
+
 		[Fact]
 		public void TheMapsLocationButtonOffersTheUnderworld_LockedUntilItsQuest()
 		{
-			m_Host.ToMap();
-			m_Host.MapButton("LocationChangeButton");
-			// With the home kingdom's tribute due, the button collects it first.
-			if (m_Host.Primary.GetTopMenu() is TributeMenu)
-			{
-				m_Host.Press("confirm", 1f);
-				m_Host.Press("confirm", 1f);
-				m_Host.ToMap();
-				m_Host.MapButton("LocationChangeButton");
-			}
+			LocationButton(m_Host);
 			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
 			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
 			Assert.Contains("[MAPNAME_UNDERWORLD]", global::Start.Device.ScreenText());
