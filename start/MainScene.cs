@@ -1004,6 +1004,14 @@ namespace Start
 				tasksTab.TaskDisplays[i - 1].LinkRight = tasksTab.TaskDisplays[i];
 			}
 			statuesTab.InitialSelection = statuesTab.GuildStatues[0];
+			// Below the statues, the activity button opens the guild's activity log, loaded each time it opens
+			// (get_guild_activity); a guild's row on the league tab opens that guild's profile (get_guild_profile).
+			EventDelegate.Set(statuesTab.GuildActivityButton.OnClick, statuesTab.LaunchGuildActivityLogMenu);
+			foreach (GuildStatue guildStatue in statuesTab.GuildStatues)
+				guildStatue.LinkDown = statuesTab.GuildActivityButton;
+			assets.Asset<GuildActivityLog>().RequiredEveryLoaders = new List<string> { nameof(GWGetGuildActivityLoader) };
+			GuildMenuTabLeague leagueTab = guildMenu.GetComponentInChildren<GuildMenuTabLeague>(true);
+			EventDelegate.Set(leagueTab.EntryPrefab.OnClick, leagueTab.EntryPrefab.LaunchGuildProfileMenu);
 			GuildTasksContribute contribute = guildMenu.ContributeMenuPrefab;
 			// (Its task rows' reward icon sits too deep in the prefab for its icon type to be filled.)
 			contribute.taskPrefab.TaskReward.RewardIcon.IconTypeEnum = new RewardTypeEnumClass();

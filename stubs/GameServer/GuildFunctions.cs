@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, guild_promote_user, guild_demote_user, guild_kick_user, claim_seals, leave_guild, disband_guild, guild_invite, guild_management, guild_announcement, gift_user; the tasks in GuildBonusFunctions), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
+// Stand-in for the game's server: the guilds (create_guild, download_guild_names, search_guilds, join_guild, get_user_guild, get_guild_data, get_guild_scores, get_guild_profile, get_guild_activity (its log kept in the guild's record), guild_promote_user, guild_demote_user, guild_kick_user, claim_seals, leave_guild, disband_guild, guild_invite, guild_management, guild_announcement, gift_user; the tasks in GuildBonusFunctions), kept one JSON file per guild in the data folder's "guilds"; a guild's members are the users whose hero carries its GuildId.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,6 +68,7 @@ namespace GameServer
 				members.Add(caller);
 			string[] userFields = typeof(UserGuildResponseUsers).GetFields().Select(f => f.Name).ToArray();
 			JObject data = (JObject)guild.DeepClone();
+			data.Remove("ActivityLog");
 			data["Users"] = new JArray(members.Select(m =>
 			{
 				JObject user = new JObject(userFields.Where(f => m.Hero[f] != null).Select(f => new JProperty(f, m.Hero[f].DeepClone())));
@@ -176,6 +177,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("[GUILD_JOIN_REFUSED]");
 
 			SetHeroGuild(call.Changes, guild, GuildLowestRank, call.Now);
+			AddGuildActivity(guild, GuildActivityLog.GuildActivity.Join, call.Record, call.Now);
 			call.Log("  " + call.Record.Username + " joins guild " + guild["Name"]);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
@@ -186,8 +188,11 @@ namespace GameServer
 		private JToken GetUserGuild(FunctionCall call)
 		{
 			Authenticate(call);
+			JObject guild = CallersGuild(call);
+			JObject data = GuildAnswer(guild, call.Record);
+			data["LeagueData"] = GuildLeague(call, guild);
 			return new JObject(
-				new JProperty("GuildData", GuildAnswer(CallersGuild(call), call.Record)),
+				new JProperty("GuildData", data),
 				new JProperty("GloryData", new JArray()));
 		}
 
@@ -243,6 +248,7 @@ namespace GameServer
 				throw FunctionError.Recoverable(step < 0 ? "[GUILD_PROMOTE_ERROR_FULL]" : "[GUILD_DEMOTE_ERROR_FULL]");
 			member.Hero["GuildRank"] = next;
 			Users.Save(member);
+			AddGuildActivity(guild, step < 0 ? GuildActivityLog.GuildActivity.Promoted : GuildActivityLog.GuildActivity.Demoted, member, call.Now);
 			call.Log("  " + member.Username + " to guild rank " + next + " by " + call.Record.Username);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
@@ -268,6 +274,7 @@ namespace GameServer
 			UserRecord member = GuildMemberActedOn(call, guild, Data.Economy.GuildRankRequiredToKick, "[GUILD_KICK_NO_AUTHORITY]");
 			SetHeroGuild(new HeroChanges(member.Hero), null, 0, call.Now);
 			Users.Save(member);
+			AddGuildActivity(guild, GuildActivityLog.GuildActivity.Kick, member, call.Now);
 			call.Log("  " + member.Username + " put out of guild " + guild["Name"] + " by " + call.Record.Username);
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
@@ -332,6 +339,7 @@ namespace GameServer
 			if (call.Changes.GetInt("GuildRank") == GuildLeaderRank && (int)GuildAnswer(guild, call.Record)["TotalMembers"] > 1)
 				throw FunctionError.Recoverable("[ERROR_GUILD_PERMISSION]");
 			SetHeroGuild(call.Changes, null, 0, call.Now);
+			AddGuildActivity(guild, GuildActivityLog.GuildActivity.Leave, call.Record, call.Now);
 			call.Log("  " + call.Record.Username + " leaves guild " + guild["Name"]);
 			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
@@ -451,6 +459,60 @@ namespace GameServer
 			return new JObject(
 				new JProperty("TopGuildData", new JArray(ranked.Take(GuildLeagueTop).Select(Entry))),
 				new JProperty("YourGuildData", new JArray(Entry(own))));
+		}
+
+		/// <summary>An entry at the head of the guild's activity log (kept in its record): what a member did, when (in seconds).</summary>
+		private void AddGuildActivity(JObject guild, GuildActivityLog.GuildActivity activity, UserRecord member, long now)
+		{
+			JArray log = guild["ActivityLog"] as JArray ?? new JArray();
+			log.Insert(0, new JObject(new JProperty("ActivityId", (int)activity), new JProperty("Data", new JArray((string)member.Hero["Name"])),
+				new JProperty("Date", now / 1000), new JProperty("UserId", member.Username), new JProperty("NameCode", member.Hero["NameCode"])));
+			guild["ActivityLog"] = log;
+			SaveGuild(guild);
+		}
+
+		/// <summary>The guild's place in the league (by trophies, as get_guild_scores ranks them), with the top guilds' rows and its own.</summary>
+		private JObject GuildLeague(FunctionCall call, JObject guild)
+		{
+			List<JObject> ranked = AllGuilds().OrderByDescending(g => (int?)g["Trophies"] ?? 0).ThenBy(g => (string)g["Name"], StringComparer.Ordinal).ToList();
+			JObject Entry(JObject other, int rank)
+			{
+				JObject entry = GuildAnswer(other, call.Record);
+				entry.Remove("Users");
+				entry["Rank"] = rank;
+				return entry;
+			}
+			int own = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
+			return new JObject(new JProperty("Rank", own), new JProperty("Trophies", (int?)guild["Trophies"] ?? 0),
+				new JProperty("RankingsTop", new JArray(ranked.Take(GuildLeagueTop).Select((g, i) => Entry(g, i + 1)))),
+				new JProperty("RankingsGuild", new JArray(Entry(guild, own))));
+		}
+
+		/// <summary>Any guild's profile (by its Id): its record with its members' count and its place in the league.</summary>
+		private JToken GetGuildProfile(FunctionCall call)
+		{
+			Authenticate(call);
+			JObject guild = FindGuild(call.GetString("Id"));
+			if (guild == null)
+				throw FunctionError.Recoverable("[GUILD_NOT_FOUND]");
+			JObject data = GuildAnswer(guild, call.Record);
+			data["LeagueData"] = GuildLeague(call, guild);
+			return new JObject(new JProperty("guildData", data));
+		}
+
+		/// <summary>
+		/// The caller's guild's activity log, the latest first: up to LogCount entries, older than Predate
+		/// (in seconds) when it is sent.
+		/// </summary>
+		private JToken GetGuildActivity(FunctionCall call)
+		{
+			Authenticate(call);
+			JObject guild = CallersGuild(call);
+			if (call.GetString("GuildId") != (string)guild["Id"])
+				throw FunctionError.Recoverable("[ERROR_USER_NOT_IN_GUILD]");
+			long predate = call.Request["Predate"] != null ? (long)call.Request["Predate"] : 0;
+			IEnumerable<JToken> log = (guild["ActivityLog"] as JArray ?? new JArray()).Where(e => predate <= 0 || (long)e["Date"] < predate);
+			return new JObject(new JProperty("GuildActivityLog", new JArray(log.Take(Math.Max(1, call.GetInt("LogCount", 100))))));
 		}
 
 		#endregion

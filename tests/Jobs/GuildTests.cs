@@ -148,6 +148,33 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			GuildPopupMenuStatueOverview statue = Assert.IsType<GuildPopupMenuStatueOverview>(m_Host.Primary.GetTopMenu());
 			Assert.Equal("XP: 1/2", statue.XpSliderValue.text);
+
+			// Below the statues, the activity log (get_guild_activity) lists the guild's record's activity: the
+			// member's join and promotion, the latest first.
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildActivityLog && !m_Host.Primary.Transitioning);
+			JArray activity = (JArray)JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "guilds", leader.Hero["GuildId"] + ".json")))["ActivityLog"];
+			Assert.Equal(activity.Select(a => (int)a["ActivityId"]), GWGetGuildActivityLoader.Inst.AllActivityLogs.Select(a => a.ActivityId));
+			Assert.Equal(new[] { GuildActivityLog.GuildActivity.Promoted, GuildActivityLog.GuildActivity.Join }, GWGetGuildActivityLoader.Inst.AllActivityLogs.Take(2).Select(a => (GuildActivityLog.GuildActivity)a.ActivityId));
+			Assert.Equal(member.Username, GWGetGuildActivityLoader.Inst.AllActivityLogs[0].UserId);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
+
+			// On the league tab, the guild's row (first: the guilds are ranked by trophies) opens the guild's
+			// profile (get_guild_profile), with its name and members from its record.
+			m_Host.Press("lb", 1f);
+			Assert.Equal(GuildMenu.GuildTabs.League, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
+			m_Host.Until(() => guild.SelectedElement is GuildLeagueEntry);
+			GuildLeagueEntry row = (GuildLeagueEntry)guild.SelectedElement;
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
+			GuildProfileMenu profile = (GuildProfileMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal(row.Data.Name, profile.GuildName.text);
+			if (row.Data.Id == (string)leader.Hero["GuildId"])
+				Assert.StartsWith("2/", profile.MemberCount.text);
 			m_Host.ToMap();
 
 			// A member below the rank that kicks may not put the leader out: refused, and nothing changes.
