@@ -448,7 +448,7 @@ namespace GameServer
 		{
 			Authenticate(call);
 			JObject own = CallersGuild(call);
-			List<JObject> ranked = AllGuilds().OrderByDescending(g => (int?)g["Trophies"] ?? 0).ThenBy(g => (string)g["Name"], StringComparer.Ordinal).ToList();
+			List<JObject> ranked = GuildsByTrophies();
 			JObject Entry(JObject guild)
 			{
 				JObject entry = GuildAnswer(guild, call.Record);
@@ -472,9 +472,15 @@ namespace GameServer
 		}
 
 		/// <summary>The guild's place in the league (by trophies, as get_guild_scores ranks them), with the top guilds' rows and its own.</summary>
+		/// <summary>The guilds by trophies, most first (then by name): the league's and the scores' order.</summary>
+		private List<JObject> GuildsByTrophies()
+		{
+			return AllGuilds().OrderByDescending(g => (int?)g["Trophies"] ?? 0).ThenBy(g => (string)g["Name"], StringComparer.Ordinal).ToList();
+		}
+
 		private JObject GuildLeague(FunctionCall call, JObject guild)
 		{
-			List<JObject> ranked = AllGuilds().OrderByDescending(g => (int?)g["Trophies"] ?? 0).ThenBy(g => (string)g["Name"], StringComparer.Ordinal).ToList();
+			List<JObject> ranked = GuildsByTrophies();
 			JObject Entry(JObject other, int rank)
 			{
 				JObject entry = GuildAnswer(other, call.Record);
