@@ -316,24 +316,12 @@ public class WorldMapManager : MonoBehaviour
     /// Every listener is told; each fades over the duration on its own (the map's name waits for the
     /// change to end, so the change waits the duration, not for them).
     /// </summary>
-    private List<Coroutine> RaiseMapChanged(MapType mapType, float duration)
+    private void RaiseMapChanged(MapType mapType, float duration)
     {
-        List<Coroutine> running = new List<Coroutine>();
-        if (OnMapChanged == null)
+        if (OnMapChanged != null)
         {
-            return running;
+            OnMapChanged(mapType, duration);
         }
-
-        Delegate[] listeners = OnMapChanged.GetInvocationList();
-        for (int i = 0; i < listeners.Length; i++)
-        {
-            Coroutine coroutine = ((MapChangedDelegate)listeners[i])(mapType, duration);
-            if (coroutine != null)
-            {
-                running.Add(coroutine);
-            }
-        }
-        return running;
     }
 
     #endregion

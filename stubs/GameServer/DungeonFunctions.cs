@@ -135,10 +135,7 @@ namespace GameServer
 				DungeonBattleId = call.GetInt("DungeonBattleId"),
 			};
 			call.Log("  dungeon battle " + battleIndex + " in kingdom " + kingdomId);
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>
@@ -175,10 +172,7 @@ namespace GameServer
 				IsVault = true,
 			};
 			call.Log("  vault battle " + index + " for " + cost + " vault keys");
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>

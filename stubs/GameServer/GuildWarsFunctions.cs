@@ -362,10 +362,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("[NOT_ENOUGH_GUILDWAR_TOKENS]");
 			call.Record.Battle = new BattleTicket { Token = NewToken(), KingdomId = call.GetInt("KingdomId"), OpponentId = defender.Username, GuildWar = true };
 			call.Log("  guild war battle against " + defender.Username);
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>

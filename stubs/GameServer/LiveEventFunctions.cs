@@ -225,10 +225,7 @@ namespace GameServer
 				LiveEventId = (int)ev["Id"],
 			};
 			call.Log("  live event " + ev["Id"] + " battle " + call.Record.Battle.BattleId);
-			return new JObject(
-				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("BattleToken", call.Record.Battle.Token),
-				new JProperty("GemWeightings", Data.GemWeightingsJson.DeepClone()));
+			return BattleStarted(call);
 		}
 
 		/// <summary>
