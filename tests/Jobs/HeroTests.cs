@@ -155,21 +155,40 @@ namespace Tests.Jobs
 				info.ArgumentList.Add(arg);
 			using (Process second = Process.Start(info))
 			{
-				bool named = false;
+				// Each screen gets its pad lines; a screen that stays put for a while gets them again, as a key
+				// pressed while a menu still moved in is lost on a busy machine.
+				string screen = string.Empty;
+				Stopwatch still = Stopwatch.StartNew();
+				bool typed = false;
+				Action<bool> send = stalled =>
+				{
+					still.Restart();
+					if (screen == "[screen] Primary: 0_EngagementMenu")
+						second.StandardInput.WriteLine("wait 1\nconfirm");
+					else if (screen.EndsWith("1_InitialCharacterCreationMenu", StringComparison.Ordinal) && (stalled || !typed))
+						second.StandardInput.WriteLine("back\nwait 1\nx\nwait 2\nconfirm");
+					else if (screen.EndsWith("Popup: 0_MessageDialogInput", StringComparison.Ordinal) && (typed = true))
+						second.StandardInput.WriteLine("wait 1\nconfirm\nwait 1\ntype " + new string('\b', 20) + name + "\nwait 1\nconfirm\nwait 1\ndown\nwait 1\nconfirm");
+				};
 				second.OutputDataReceived += (sender, e) =>
 				{
-					if (e.Data != null && e.Data.StartsWith("[screen] Primary: 0_EngagementMenu", StringComparison.Ordinal) && !e.Data.Contains("|"))
-						second.StandardInput.WriteLine("wait 1\nconfirm");
-					else if (e.Data != null && e.Data.EndsWith("1_InitialCharacterCreationMenu", StringComparison.Ordinal) && !named)
-					{
-						named = true;
-						second.StandardInput.WriteLine("wait 1\nx\nwait 2\nconfirm\nwait 2\nconfirm\nwait 1\ntype " + name + "\nwait 1\nconfirm\nwait 1\ndown\nwait 1\nconfirm");
-					}
+					if (e.Data != null && e.Data.StartsWith("[screen] ", StringComparison.Ordinal))
+						lock (still)
+						{
+							screen = e.Data;
+							send(false);
+						}
 				};
 				second.BeginOutputReadLine();
 				GameServer.UserRecord record = null;
 				// The other start runs in real time: a few minutes of this game's time.
-				host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && (record = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name)) != null, 3000);
+				host.Until(() =>
+				{
+					lock (still)
+						if (still.Elapsed.TotalSeconds > 20)
+							send(true);
+					return UnityEngine.Time.frameCount % 20 == 0 && (record = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name)) != null;
+				}, 3000);
 				second.StandardInput.WriteLine("quit");
 				second.WaitForExit(30000);
 				return record;
