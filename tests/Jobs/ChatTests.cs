@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -42,6 +44,39 @@ namespace Tests.Jobs
 			Assert.False(ChatMenu.IsChatActive);
 		}
 	
+
+		[Fact]
+		public void ASecondPlayersMessagePopsUpOverTheMap_AndTheHerosReachesThatPlayer()
+		{
+			m_Host.ToMap();
+			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
+			// A second real player (an earlier job's, or a new one) signs in to chat with the game's own chat client
+			// as its game does at login: its user id and the chat token its sign-in handed it, at the chat server the
+			// sign-in's features name, into the hero's global room. The game has no field to type a message in: both
+			// players' messages are sent as the game sends its announcements.
+			string users = Path.Combine(m_Host.Dir, "server", "users");
+			GameServer.UserRecord other = Directory.GetFiles(users, "*.json").Select(f => JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f)))
+				.FirstOrDefault(r => r.Username != GWGameState.Inst.UserData.Id && r.Hero["ChatToken"] != null && !string.IsNullOrEmpty((string)r.Hero["Name"]))
+				?? HeroTests.SecondPlayer(m_Host, "Cedric", "chat-second");
+			Features features = GWGameState.Inst.Features;
+			NewChat second = new NewChat();
+			List<NewChat.Message> seen = new List<NewChat.Message>();
+			second.AddMessageReceivedListener((message, room) => seen.Add(message));
+			second.UpdateSettings(true, features.Global_Chat_IP, features.Global_Chat_Port, string.Empty, other.Username, (string)other.Hero["ChatToken"],
+				string.Empty, int.Parse(Chat.NewChatInst.GetGlobalRoom().RoomId), false, true, false);
+			m_Host.Until(() => { second.Update(); return second.GetGlobalRoom() != null; }, 300);
+
+			// Its message pops up over the hero's world map after its name.
+			WorldMap map = (WorldMap)m_Host.Primary.GetTopMenu();
+			second.SendMessage("Hail from the north", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
+			m_Host.Until(() => { second.Update(); return map.ChatMessagePopup.MessageText.text.EndsWith((string)other.Hero["Name"] + "[-][/b]: Hail from the north"); }, 300);
+
+			// The hero's message reaches the second player with the hero's name.
+			string name = (string)m_Host.Record().Hero["Name"];
+			Chat.SendMessage("Well met, neighbour", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
+			m_Host.Until(() => { second.Update(); return seen.Any(m => !m.Old && m.Body == "Well met, neighbour" && m.Name == name && m.UserId == GWGameState.Inst.UserData.Id); }, 300);
+			second.Cleanup();
+		}
 
 		[Fact]
 		public void AnotherPlayerIsBlockedAndUnblocked_AndAnUnknownOneIsRefused()
