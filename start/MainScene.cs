@@ -448,6 +448,15 @@ namespace Start
 			// A reward's card (a forged troop) goes on with its Continue button too.
 			UnlockCardMenu unlockCard = assets.Asset<UnlockCardMenu>();
 			EventDelegate.Set(unlockCard.ContinueButton.OnClick, unlockCard.OnContinuePressed);
+			// A chaos orb's contents are revealed four orbs a page; each orb's animator, on its object, plays its
+			// reveal on the spawn trigger, whose clip's events show the orb inside and end the reveal.
+			RevealChaosOrbContentsMenu orbReveal = assets.Asset<RevealChaosOrbContentsMenu>();
+			orbReveal.RevealOrbEffects = (RevealChaosOrbEffect[])assets.Entries(typeof(RevealChaosOrbEffect), "RevealOrb", orbReveal.gameObject, 4, 2);
+			foreach (RevealChaosOrbEffect orb in orbReveal.RevealOrbEffects)
+			{
+				orb.AnimatorController = orb.gameObject.AddComponent<Animator>();
+				orb.AnimatorController.TriggerEvents["Spawn"] = new[] { "RevealOrb", "AnimationComplete" };
+			}
 
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.
@@ -1174,22 +1183,25 @@ namespace Start
 			OpenChestButton openChest = assets.Asset<ChestsMenu>().OpenChestButtonPrefab;
 			EventDelegate.Set(openChest.OnClick, openChest.TryOpenChests);
 			// The chest's panel holds six troop cards (the chests' display tables name holders 0 to 5),
-			// two subtitles, and three reward descriptions, icons and pictures.
-			ChestTypePanel chestPanel = assets.Asset<ChestsMenu>().ChestPanel;
-			T[] Row<T>(string name, int count) where T : Component
+			// two subtitles, and three reward descriptions, icons and pictures; the chaos portal's is the same.
+			foreach (ChestsMenu chestsMenu in new[] { assets.Asset<ChestsMenu>(), assets.Asset<ChaosPortalMenu>() })
 			{
-				return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+				ChestTypePanel chestPanel = chestsMenu.ChestPanel;
+				T[] Row<T>(string name, int count) where T : Component
+				{
+					return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
+				}
+				chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
+				chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
+				chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
+				chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
+				chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
+				// Its chest opens with an animator, whose clip's last event ends each reveal.
+				ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
+				chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
+				chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
+				chestPanel.ChestAnimationVariables = chestAnimation;
 			}
-			chestPanel.RewardCardHolders = Enumerable.Range(0, 6).Select(i => Child(chestPanel.gameObject, "RewardCardHolder" + i)).ToArray();
-			chestPanel.SubtitleLabels = Row<UILabel>("Subtitle", 2);
-			chestPanel.RewardDescriptions = Row<UILabel>("RewardDescription", 3);
-			chestPanel.RewardIcons = Row<UISprite>("RewardIcon", 3);
-			chestPanel.RewardTextures = Row<UITexture>("RewardTexture", 3);
-			// Its chest opens with an animator, whose clip's last event ends each reveal.
-			ChestTypePanel.OpenChestAnimationVariables chestAnimation = chestPanel.ChestAnimationVariables;
-			chestAnimation.ChestOpeningAnimator = Child(chestPanel.gameObject, "ChestOpening").AddComponent<Animator>();
-			chestAnimation.ParticleEffectParent = chestAnimation.ChestOpeningAnimator.transform;
-			chestPanel.ChestAnimationVariables = chestAnimation;
 			// The daily login reward's first button opens the login calendar.
 			LoginCalendarDailyRewardMenu loginReward = assets.Asset<LoginCalendarDailyRewardMenu>();
 			GWButton calendarButton = Child(loginReward.gameObject, "CalendarButton").AddComponent<GWButton>();

@@ -21,8 +21,6 @@ public enum OrbType
     ChaosMajor = 9,
     Power = 10,
 
-    Unholy = 11,
-    Wild = 12,
     ShadowGold = 13,
     FireSoul = 14,
 
@@ -39,6 +37,13 @@ public enum OrbType
     /// </summary>
     Minor = 0,
     Major = 1,
+
+    /// <summary>
+    /// The chaos orbs as the unlock check names them: their unlock opens the reveal of their contents
+    /// (TryLaunchChaosOrbContentsMenu), which reveals the chaos orbs (CHAOSCHARM, CHAOSMAJORCHARM).
+    /// </summary>
+    Unholy = 8,
+    Wild = 9,
 
     ChaosMinor = 8,
     CHAOSMAJORCHARM = 9,

@@ -12,6 +12,7 @@ namespace GameServer
 		/// them; otherwise the chest's currency pays for all of them (gems with the economy's
 		/// discount for 10 and 50), as ChestsMenu prices them. Each chest gives one troop of the
 		/// chest's troops: a rarity drawn by the chest's weights, then one of its troops of that rarity.
+		/// A faction's chaos portal (FactionId) is its own chest, paid with chaos shards.
 		/// </summary>
 		private JToken OpenKey(FunctionCall call)
 		{
@@ -20,7 +21,8 @@ namespace GameServer
 
 			int keyType = call.GetInt("Type", -1);
 			int amount = call.GetInt("Amount");
-			JObject chest = Data.ChestsJson["ChestInfo"][keyType.ToString()] as JObject;
+			int factionId = call.GetInt("FactionId", -1);
+			JObject chest = Data.ChestsJson["ChestInfo"][(factionId >= 0 ? factionId : keyType).ToString()] as JObject;
 			if (chest == null || amount < 1)
 				throw FunctionError.Recoverable("There is no such chest to open.");
 
@@ -42,17 +44,17 @@ namespace GameServer
 					int discount = amount >= 50 ? Data.Economy.Chest50_Discount : amount >= 10 ? Data.Economy.Chest10_Discount : 0;
 					cost = (int)Math.Round(cost * (100 - discount) / 100f + 0.01f);
 				}
-				string field = currency == "Gold" || currency == "Gems" ? currency : null;
+				string field = currency == "Gold" || currency == "Gems" || currency == "ChaosShards" ? currency : null;
 				if (field == null || call.Changes.GetInt(field) < cost)
 					throw FunctionError.Recoverable("Not enough keys or " + currency + " to open the chests.");
 				call.Changes.Add(field, -cost);
 				if (field == "Gold")
 					goldSpent = cost;
-				else
+				else if (field == "Gems")
 					gemsSpent = cost;
 			}
 
-			JArray rewards = new JArray();
+			JArray rewards = new JArray(), unlocks = new JArray();
 			for (int i = 0; i < amount; i++)
 			{
 				int troopId = DrawTroop(chest, (JArray)Data.ChestsJson["TroopWeights"][keyType.ToString()]);
@@ -68,12 +70,14 @@ namespace GameServer
 					new JProperty("Amount", 1),
 					new JProperty("New", owned == null)));
 			}
+			if (chest["ChaosOrbs"] is JArray orbs)
+				GiveChaosOrbs(call, orbs, amount, rewards, unlocks);
 			call.Log("  opened " + amount + " chests of key type " + keyType + ": " + rewards.ToString(Newtonsoft.Json.Formatting.None));
 
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
 				new JProperty("SimpleRewardArray", rewards),
-				new JProperty("UnlockData", new JArray()),
+				new JProperty("UnlockData", unlocks),
 				new JProperty("EventData", new JObject(
 					new JProperty("KeysSpent", keysSpent),
 					new JProperty("GoldSpent", goldSpent),

@@ -225,16 +225,26 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps its parameters; there is no controller, so no state runs and no behaviour is attached.</summary>
+    /// <summary>
+    /// Keeps its parameters; there is no controller, so no state runs and no behaviour is attached, except
+    /// the clip events a scene gives by trigger (TriggerEvents): the state the trigger starts runs to its end
+    /// at once, and its events' methods are sent to the object.
+    /// </summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
         private readonly HashSet<string> m_Triggers = new HashSet<string>();
         private readonly List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
 
+        /// <summary>Stand-in only: the methods a trigger's clip calls, in order (the controller's data).</summary>
+        public readonly Dictionary<string, string[]> TriggerEvents = new Dictionary<string, string[]>();
+
         public void SetTrigger(string name)
         {
             m_Triggers.Add(name);
+            if (TriggerEvents.TryGetValue(name, out string[] events))
+                foreach (string method in events)
+                    gameObject.SendMessage(method, SendMessageOptions.DontRequireReceiver);
         }
 
         public void ResetTrigger(string name)

@@ -85,5 +85,60 @@ namespace Tests.Jobs
 			Assert.Equal((int)before.Hero["Gems"], (int)after.Hero["Gems"]);
 			Assert.Equal(TroopCount(before), TroopCount(after));
 		}
+		[Fact]
+		public void AFactionsChaosPortalOpenedWithShardsGivesATroopAndAChaosOrbRevealed()
+		{
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			DelveTests delves = new DelveTests(m_Host);
+			try
+			{
+				// Shards for one portal (the debug menu's field), then the faction's portal button, below its delve.
+				int shards = (int?)m_Host.Record().Hero["ChaosShards"] ?? 0;
+				GWSubmitCheatLoader.DoRequest("chaosshards_" + (shards + 10), 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int?)m_Host.Record().Hero["ChaosShards"] == shards + 10);
+				FactionPopupMenu popup = delves.OpenFaction();
+				m_Host.Press("down", 0.5f);
+				Assert.Same(popup.PortalsBtn.ButtonComponent, popup.SelectedElement);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is ChaosPortalMenu && !m_Host.Primary.Transitioning);
+				ChaosPortalMenu portal = (ChaosPortalMenu)m_Host.Primary.GetTopMenu();
+				Assert.Equal(RewardKeyType.ChaosKeys, portal.KeyType);
+				UserRecord before = m_Host.Record();
+
+				// One portal opened, its reveal skipped, its cards closed: the chaos orb's contents are revealed.
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() =>
+				{
+					GWMenu top = m_Host.Primary.GetTopMenu();
+					// The portal's chest reveal is skipped (back), the cards are closed (confirm).
+					if (!m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 30 == 0 && (top is UnlockCardMenu || portal.OpeningChests && top == portal))
+						m_Host.Press(top is UnlockCardMenu ? "confirm" : "back", 0f);
+					return top is RevealChaosOrbContentsMenu;
+				}, 30);
+				// The orb inside shown (confirm plays the reveal, confirm again closes it), back on the portal.
+				RevealChaosOrbContentsMenu reveal = (RevealChaosOrbContentsMenu)m_Host.Primary.GetTopMenu();
+				UserRecord after = m_Host.Record();
+				int orb = ((JObject)after.Hero["Orbs"]).Properties().Select(p => int.Parse(p.Name)).Single(o => (int)after.Hero["Orbs"][o.ToString()] > ((int?)before.Hero["Orbs"]?[o.ToString()] ?? 0));
+				m_Host.Until(() =>
+				{
+					if (!m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 30 == 0 && m_Host.Primary.GetTopMenu() == reveal)
+						m_Host.Press("confirm", 0f);
+					return reveal.RevealOrbEffects[0].RevealedOrbName.text.Length > 0 && m_Host.Primary.GetTopMenu() is ChaosPortalMenu && !m_Host.Primary.Transitioning;
+				}, 30);
+				Assert.Equal(((OrbType)orb).GetLocalizedName(), reveal.RevealOrbEffects[0].RevealedOrbName.text);
+				// The record: the shards of one portal spent, one troop of the portal's and the orb inside gained.
+				Assert.Equal(shards, (int)after.Hero["ChaosShards"]);
+				Assert.Equal(TroopCount(before) + 1, TroopCount(after));
+				Assert.Equal(((int?)before.Hero["Orbs"]?[orb.ToString()] ?? 0) + 1, (int)after.Hero["Orbs"][orb.ToString()]);
+				Assert.Contains(orb, new[] { 0, 2, 4, 6 });
+			}
+			finally
+			{
+				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
+					delves.ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
 	}
 }

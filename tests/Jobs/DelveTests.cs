@@ -20,7 +20,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The map's location button: to the other map.</summary>
-		private void ChangeMap(WorldMapManager.MapType to)
+		internal void ChangeMap(WorldMapManager.MapType to)
 		{
 			KingdomTests.LocationButton(m_Host);
 			m_Host.Until(() => WorldMapManager.Inst.ActiveMap == to && !WorldMapManager.Inst.IsTransitioning);
@@ -30,7 +30,7 @@ namespace Tests.Jobs
 		/// The underworld (open after its quest, or with the debug menu's unlock of all modes), and confirm on its
 		/// faction in the map's kingdom mode: the first time it is bought (unlock_kingdom) and revealed, then its popup.
 		/// </summary>
-		private FactionPopupMenu OpenFaction()
+		internal FactionPopupMenu OpenFaction()
 		{
 			ChangeMap(WorldMapManager.MapType.Underworld);
 			m_Host.Press("y", 1f);
