@@ -1166,6 +1166,17 @@ namespace Start
 			worldMap.CalendarsButton = worldMap.ActionButtons.First(b => b.name == "CalendarsButton");
 			// The underworld's tutorial points at the location button's background.
 			worldMap.TutorialRefs.MapChangeButtonBackground = Child(worldMap.ActionButtons.First(b => b.name == "LocationChangeButton").gameObject, "Background").AddComponent<UISprite>();
+			// The map's other tutorial steps point at its buttons (their backgrounds), the task panel's button and the
+			// UI mode's callout.
+			GWButton MapButton(string name) => worldMap.ActionButtons.First(b => b.name == name);
+			UISprite Background(string button) => Child(MapButton(button).gameObject, "Background").AddComponent<UISprite>();
+			WorldMap.TutorialReferences refs = worldMap.TutorialRefs;
+			(refs.ShopButtonBackground, refs.ChestButtonBackground, refs.PvPButtonBackground) = (Background("ShopButton"), Background("ChestButton"), Background("PvPButton"));
+			(refs.GuildButtonBackground, refs.TroopsButtonBackground, refs.HeroClassButtonBackground) = (Background("GuildButton"), Background("TroopsButton"), Background("HeroButton"));
+			(refs.AllMinigamesButton, refs.EventButtonBackground, refs.MailButtonBackground) = (Background("MinigameButton"), Background("EventsButton"), Background("MailButton"));
+			(refs.ChestButton, refs.TroopsButton, refs.MailButton) = (MapButton("ChestButton"), MapButton("TroopsButton"), MapButton("MailButton"));
+			refs.DailyTasksButtonBackground = Child(worldMap.TaskMenu.gameObject, "Background").AddComponent<UISprite>();
+			refs.UIModeCallout = Child(worldMap.gameObject, "UIModeCallout");
 
 			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
 			KeysMenu keys = assets.Asset<KeysMenu>();

@@ -457,12 +457,8 @@ namespace GameServer
 			hero["Souls"] = Data.Economy.Initial_Souls;
 			hero["GloryTargetNext"] = GloryForLevel(((int?)hero["Level"] ?? 1) + 1);
 
-			// The hero starts past every tutorial step,
-			JObject tutorials = new JObject();
-			foreach (int step in Enum.GetValues(typeof(TutorialMenu.TutorialStep)))
-				tutorials[step.ToString()] = true;
-			hero["ProgressTutorial"] = tutorials;
-			// and past the tutorial's quest, which opens the settings and chat.
+			// The hero starts past the tutorial's quest (its battles), which opens the settings and chat; the
+			// tutorial's steps after it are all to come (its ProgressTutorial is empty).
 			hero["ProgressQuest"][QuestData.TUTORIAL_QUEST_ID.ToString()] = new JObject(new JProperty("Status", QuestComplete), new JProperty("Progress", new JArray()));
 
 			UserRecord record = new UserRecord

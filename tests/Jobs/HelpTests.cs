@@ -42,5 +42,28 @@ namespace Tests.Jobs
 			m_Host.Press("back", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
 		}
+
+		[Fact]
+		public void TheMapShowsTheDailyTasksStepAfterTheFirstQuestsAndTheRecordKeepsIt()
+		{
+			m_Host.ToMap();
+			// The step as the debug tab's Reset Tutorials leaves it (the shared hero has finished them all).
+			GWUserData user = GWGameState.Inst.UserData;
+			user.SetTutorialIncomplete(TutorialMenu.TutorialStep.DailyTasks);
+
+			// The map shows it when it is entered again (here from the guild button's menu), its earlier steps done.
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => !m_Host.Primary.Transitioning && !(m_Host.Primary.GetTopMenu() is WorldMap));
+			m_Host.Press("back", 1f);
+			GWMenuSystem overlay = GWMenuSuperSystem.Inst.OverlayMenuSystem;
+			m_Host.Until(() => overlay.GetTopMenu() is TutorialMenu && !overlay.Transitioning);
+			Assert.Equal("Daily tasks", ((TutorialMenu)overlay.GetTopMenu()).Heading.text);
+			Assert.True(user.HasCompletedTutorial(TutorialMenu.TutorialStep.DailyTasks));
+
+			// The map's task data load (update_tasks_v2) takes the hero's tutorial progress into the record.
+			m_Host.Until(() => (bool?)m_Host.Record().Hero["ProgressTutorial"]?["2900"] == true);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => !TutorialMenu.TutorialActive);
+		}
 	}
 }
