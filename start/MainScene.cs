@@ -537,6 +537,23 @@ namespace Start
 			// No reveal effect plays over the upgrade: its end comes from its animation clip's event, and no clip runs here.
 			hoardUpgrade.ActionEffect = null;
 			EventDelegate.Set(hoardUpgrade.UpgradeButton.OnClick, hoardUpgrade.OnUpgradeButtonPressed);
+			// The delve's level choice: three choices in a row, the middle (the current level) selected first; a choice
+			// starts the delve at its level.
+			DelveChoiceMenu delveChoice = assets.Asset<DelveChoiceMenu>();
+			delveChoice.DelveChoiceButtons = (DelveChoiceButton[])assets.Entries(typeof(DelveChoiceButton), "DelveChoiceButton", delveChoice.gameObject, 3, 1);
+			for (int i = 0; i < delveChoice.DelveChoiceButtons.Length; i++)
+			{
+				DelveChoiceButton choiceButton = delveChoice.DelveChoiceButtons[i];
+				EventDelegate start = new EventDelegate(delveChoice, nameof(delveChoice.StartDelve));
+				start.parameters[0] = new EventDelegate.Parameter(choiceButton, nameof(choiceButton.DelveLevel));
+				choiceButton.OnClick.Add(start);
+				if (i > 0)
+				{
+					choiceButton.LinkLeft = delveChoice.DelveChoiceButtons[i - 1];
+					delveChoice.DelveChoiceButtons[i - 1].LinkRight = choiceButton;
+				}
+			}
+			delveChoice.InitialSelectedElement = delveChoice.DelveChoiceButtons[1];
 			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
 			QuestMenu quest = assets.Asset<QuestMenu>();
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);

@@ -32,6 +32,8 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			if (call.GetInt("LiveEventId") > 0)
 				return StartLiveEventBattle(call);
+			if (call.GetInt("DelveId", -1) > 0)
+				return StartDelveBattle(call);
 			if (call.GetBool("GuildWar"))
 				return StartGuildWarBattle(call);
 			if (call.GetBool("IsArena"))
@@ -140,6 +142,7 @@ namespace GameServer
 			AddEventPoints(call, victory, ticket.IsQuest);
 			AddLiveEventWin(call, ticket, victory);
 			JArray simpleRewards = AddDungeonWin(call, ticket, victory);
+			AddDelveWin(call, ticket, victory);
 
 			record.Results.Add(new BattleResult
 			{

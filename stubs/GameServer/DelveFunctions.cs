@@ -1,5 +1,6 @@
-// Stand-in for the game's server: the underworld factions' treasure hoard, answered from the record and the economy data.
+// Stand-in for the game's server: the underworld factions' delves (delve_get_info, start_delve, their room battles, submit_delve) and treasure hoard, answered from the record, the data's Delve.json and the economy data.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -60,6 +61,195 @@ namespace GameServer
 			call.Changes.SetEntry("Progress", kingdomId.ToString(), entry);
 			call.Log("  hoard of " + kingdomId + ": " + count + " treasures for " + cost + " gold, level " + entry["TreasureHoardLevel"] + ", quality " + quality);
 			return SimpleResult(call);
+		}
+
+		/// <summary>
+		/// The delve attempts (Delve.json's AttemptsPerDay), given anew on the first sign-in of each day.
+		/// </summary>
+		private void GiveDelveAttempts(UserRecord record, long now)
+		{
+			long startDay = now - now % DayMilliseconds;
+			if (record.DelveDay == startDay)
+				return;
+			record.DelveDay = startDay;
+			record.Hero["DelveAttempts"] = (int)Data.DelveJson["AttemptsPerDay"];
+		}
+
+		private static JArray ActiveDelveIds(UserRecord record)
+		{
+			return new JArray(record.Delves.Properties().Select(p => int.Parse(p.Name)));
+		}
+
+		private static JObject StartedDelve(FunctionCall call, int delveId)
+		{
+			return call.Record.Delves[delveId.ToString()] as JObject
+				?? throw FunctionError.Recoverable("The delve " + delveId + " is not started.");
+		}
+
+		/// <summary>
+		/// delve_get_info (GWGetDelveDataProgressLoader): DelveId; the started delve's progress, or none.
+		/// </summary>
+		private JToken DelveGetInfo(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("DelveDataProgress", call.Record.Delves[call.GetInt("DelveId").ToString()]?.DeepClone()));
+		}
+
+		/// <summary>
+		/// start_delve (GWStartDelveLoader): DelveId (the faction), DelveLevel. The faction's layout (Delve.json), its
+		/// start room open, in preparation with the hero's selected team, for a delve attempt. The level is one that
+		/// DelveChoiceMenu offers: from DelveStartLevel to DelveMaxLevel in steps of DelveLevelIncrement, at most one
+		/// step past the highest level completed (the start level until one is); the treasure multiplier is the
+		/// economy's for a level below, at or past that one. A faction not unlocked, a delve started already, no
+		/// attempt left or another level is refused.
+		/// </summary>
+		private JToken StartDelve(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			Features features = Data.FeaturesJson.ToObject<Features>();
+			int delveId = call.GetInt("DelveId"), level = call.GetInt("DelveLevel");
+			JObject layout = Data.DelveJson["Layouts"][delveId.ToString()] as JObject;
+			if (layout == null || KingdomStatusOf(call.Record.Hero, delveId) < (int)global::KingdomStatus.Unlocked)
+				throw FunctionError.Recoverable("There is no delve in " + delveId + " for this hero.");
+			if (call.Record.Delves[delveId.ToString()] != null)
+				throw FunctionError.Recoverable("The delve " + delveId + " is started already.");
+			if (call.Changes.GetInt("DelveAttempts") <= 0)
+				throw FunctionError.Recoverable("[NO_DELVE_ATTEMPTS_REMAINING]");
+			int current = CurrentDelveLevel(call.Changes.Hero, delveId);
+			int highest = Math.Max(features.DelveStartLevel, current + (current < features.DelveStartLevel ? 0 : features.DelveLevelIncrement));
+			if (level < features.DelveStartLevel || level > Math.Min(highest, features.DelveMaxLevel) || (level - features.DelveStartLevel) % Math.Max(1, features.DelveLevelIncrement) != 0)
+				throw FunctionError.Recoverable("The delve's level " + level + " is not on offer.");
+			call.Changes.Add("DelveAttempts", -1);
+
+			JObject hero = call.Changes.Hero;
+			JObject team = (JObject)hero["Teams"][(int?)hero["LastSelectedTeam"] ?? 0].DeepClone();
+			team["Name"] = string.Empty;
+			GWEconomyModel economy = Data.Economy;
+			JObject delve = (JObject)layout.DeepClone();
+			JArray rooms = (JArray)delve["Rooms"];
+			for (int i = 0; i < rooms.Count; i++)
+				rooms[i]["Status"] = (int)(i == (int)delve["StartRoomIndex"] ? DelveRoomData.RoomStatus.Unlocked : DelveRoomData.RoomStatus.Locked);
+			delve["Id"] = delveId;
+			delve["UniqueId"] = delveId + "_" + call.Now;
+			delve["KingdomId"] = delveId;
+			delve["Level"] = level;
+			delve["Status"] = (int)DelveDataProgress.ProgressStatus.Preparation;
+			delve["DelveTeam"] = team;
+			delve["TreasureMultiplier"] = level < current ? economy.PreviousDelveStartTreasureMultiplier : level > current ? economy.ProgressionDelveStartTreasureMultiplier : economy.CurrentDelveStartTreasureMultiplier;
+			delve["ChestLevel"] = 0;
+			delve["ChestChance"] = 0f;
+			delve["CurrentRoomIndex"] = delve["StartRoomIndex"];
+			call.Record.Delves[delveId.ToString()] = delve;
+			call.Log("  delve " + delveId + " at level " + level + " started");
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("DelveDataProgress", delve.DeepClone()),
+				new JProperty("ActiveDelveIdArray", ActiveDelveIds(call.Record)));
+		}
+
+		private static int CurrentDelveLevel(JObject hero, int kingdomId)
+		{
+			return (int?)ProgressEntry(hero, kingdomId)?["RenownTaskLevels"]?[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] ?? 0;
+		}
+
+		/// <summary>
+		/// start_battle in Delve mode: DelveId, CurrentBattleId (the room's index), an open room of the started
+		/// delve, in its faction. The first battle takes the team the game sends (ArenaTroops) as the delve's
+		/// and sets the delve in progress.
+		/// </summary>
+		private JToken StartDelveBattle(FunctionCall call)
+		{
+			int delveId = call.GetInt("DelveId"), room = call.GetInt("CurrentBattleId");
+			JObject delve = StartedDelve(call, delveId);
+			JArray rooms = (JArray)delve["Rooms"];
+			if (call.GetInt("KingdomId") != (int)delve["KingdomId"] || room < 0 || room >= rooms.Count || (int)rooms[room]["Status"] != (int)DelveRoomData.RoomStatus.Unlocked)
+				throw FunctionError.Recoverable("The delve's room " + room + " is not open.");
+			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Preparation)
+			{
+				if (call.Request["ArenaTroops"] is JArray troops && troops.Count > 0)
+					delve["DelveTeam"]["Troops"] = troops.DeepClone();
+				delve["Status"] = (int)DelveDataProgress.ProgressStatus.InProgress;
+			}
+			call.Record.Battle = new BattleTicket
+			{
+				Token = NewToken(),
+				KingdomId = call.GetInt("KingdomId"),
+				BattleId = room,
+				DelveId = delveId,
+			};
+			call.Log("  delve " + delveId + " room " + room);
+			return BattleStarted(call);
+		}
+
+		/// <summary>
+		/// A delve room won: it is complete and the rooms it leads to open; the room's treasure multiplier increase
+		/// adds to the delve's, its chest upgrade chance to the chest's, whose level rises by one for each whole
+		/// chance (up to DelveMaxChestLevel). The end room won completes the delve.
+		/// </summary>
+		private void AddDelveWin(FunctionCall call, BattleTicket ticket, bool victory)
+		{
+			JObject delve = call.Record.Delves[ticket.DelveId.ToString()] as JObject;
+			if (!victory || ticket.DelveId <= 0 || delve == null)
+				return;
+			JArray rooms = (JArray)delve["Rooms"];
+			JToken room = rooms[ticket.BattleId];
+			room["Status"] = (int)DelveRoomData.RoomStatus.Complete;
+			foreach (int next in room["Next"] ?? new JArray())
+				if ((int)rooms[next]["Status"] == (int)DelveRoomData.RoomStatus.Locked)
+					rooms[next]["Status"] = (int)DelveRoomData.RoomStatus.Unlocked;
+			RoomData data = Data.World.Rooms.First(r => r.Id == (int)room["Id"]);
+			delve["TreasureMultiplier"] = (float)delve["TreasureMultiplier"] + data.TreasureMultiplierIncrease;
+			float chance = (float)delve["ChestChance"] + data.ChestUpgradeChance;
+			int chestLevel = (int)delve["ChestLevel"];
+			for (; chance >= 1f && chestLevel < (int)Data.FeaturesJson["DelveMaxChestLevel"]; chance -= 1f)
+				chestLevel++;
+			delve["ChestLevel"] = chestLevel;
+			delve["ChestChance"] = chance;
+			delve["CurrentRoomIndex"] = ticket.BattleId;
+			if (ticket.BattleId == (int)delve["EndRoomIndex"])
+				delve["Status"] = (int)DelveDataProgress.ProgressStatus.Complete;
+			call.Log("  delve " + ticket.DelveId + " room " + ticket.BattleId + " cleared, chest level " + chestLevel);
+		}
+
+		/// <summary>
+		/// submit_delve (GWSubmitDelveLoader): DelveId, a started delve left, complete or not. Its chest pays
+		/// Delve.json's ChestReward a chest level, times the treasure multiplier. A completed delve past the
+		/// faction's highest delve level (its progress' RenownTaskLevels) raises that level.
+		/// </summary>
+		private JToken SubmitDelve(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			int delveId = call.GetInt("DelveId");
+			JObject delve = StartedDelve(call, delveId);
+			int level = (int)delve["Level"], chestLevel = (int)delve["ChestLevel"];
+			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Complete && level > CurrentDelveLevel(call.Changes.Hero, delveId))
+			{
+				JObject entry = (JObject)ProgressEntry(call.Changes.Hero, delveId).DeepClone();
+				JArray levels = entry["RenownTaskLevels"] as JArray ?? new JArray(0, 0, 0, 0);
+				levels[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = level;
+				entry["RenownTaskLevels"] = levels;
+				call.Changes.SetEntry("Progress", delveId.ToString(), entry);
+			}
+			JArray rewards = new JArray();
+			if (chestLevel > 0)
+			{
+				JObject reward = (JObject)Data.DelveJson["ChestReward"].DeepClone();
+				reward["Amount"] = (int)Math.Round((int)reward["Amount"] * chestLevel * (float)delve["TreasureMultiplier"]);
+				GiveReward(call.Changes, reward);
+				rewards.Add(reward);
+			}
+			call.Record.Delves.Remove(delveId.ToString());
+			call.Log("  delve " + delveId + " left at status " + delve["Status"] + ", chest level " + chestLevel);
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("ChestRewards", new JArray()),
+				new JProperty("ChestSimpleRewards", rewards),
+				new JProperty("ActiveDelveIdArray", ActiveDelveIds(call.Record)));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the dungeon (dungeon_get_info, dungeon_accept_offer, its battles), from the data's Dungeon.json and the record's dungeon day; the vault's battles, from the features' vault battles.
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -139,7 +140,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A dungeon or vault battle's line-up, which its kills are counted from; null for other battles.
+		/// A dungeon, vault or delve room's battle's line-up, which its kills are counted from; null for other battles.
 		/// </summary>
 		private KingdomBattle MinigameBattle(BattleTicket ticket)
 		{
@@ -147,6 +148,8 @@ namespace GameServer
 				return new KingdomBattle { TroopIds = Data.DungeonJson["Battles"][ticket.BattleId]["TroopIdArray"].ToObject<int[]>() };
 			if (ticket.IsVault)
 				return new KingdomBattle { TroopIds = Data.FeaturesJson["VaultBattleTroops"][ticket.BattleId].ToObject<int[]>() };
+			if (ticket.DelveId > 0)
+				return new KingdomBattle { TroopIds = Data.World.Rooms.First(r => r.Id == (int)Data.DelveJson["Layouts"][ticket.DelveId.ToString()]["Rooms"][ticket.BattleId]["Id"]).TroopIds };
 			return null;
 		}
 

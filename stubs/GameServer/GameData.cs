@@ -81,6 +81,12 @@ namespace GameServer
 		public readonly JObject DungeonJson;
 
 		/// <summary>
+		/// The factions' delves: the attempts a day, the chest's reward a chest level, and each faction's layout
+		/// of rooms (DelveDataProgress' format; a room's Next are the rooms its win unlocks).
+		/// </summary>
+		public readonly JObject DelveJson;
+
+		/// <summary>
 		/// pTraitsTable at login: the traitstones each troop's (or class's) traits cost, a tier a trait.
 		/// </summary>
 		public readonly JArray TraitRecipesJson;
@@ -119,6 +125,7 @@ namespace GameServer
 			LootJson = ReadObject(folder, "Loot.json");
 			PvPJson = ReadObject(folder, "PvP.json");
 			DungeonJson = ReadObject(folder, "Dungeon.json");
+			DelveJson = ReadObject(folder, "Delve.json");
 			TraitRecipesJson = JArray.Parse(File.ReadAllText(Path.Combine(folder, "TraitRecipes.json")));
 			TraitRecipes = TraitRecipesJson.ToObject<TraitRecipe[]>();
 			MailJson = ReadObject(folder, "Mail.json");

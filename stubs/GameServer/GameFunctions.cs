@@ -178,6 +178,9 @@ namespace GameServer
 				{ "levelup_kingdom", LevelupKingdom },
 				{ "kingdom_power_rankup_viewed", KingdomPowerRankupViewed },
 				{ "levelup_treasure_hoard", LevelupTreasureHoard },
+				{ "delve_get_info", DelveGetInfo },
+				{ "start_delve", StartDelve },
+				{ "submit_delve", SubmitDelve },
 				{ "collect_gold", CollectGold },
 				{ "submit_retreat", SubmitRetreat },
 				{ "submit_result", SubmitResult },
@@ -411,7 +414,7 @@ namespace GameServer
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			result["pBlockedByList"] = BlockedBy(record);
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
-			result["ActiveDelveIdArray"] = new JArray();
+			result["ActiveDelveIdArray"] = ActiveDelveIds(record);
 			result["pFestiveGems"] = new JArray();
 			result["pNotificationData"] = NotificationData(record);
 			result["pLoginCalendarData"] = LoginCalendar(record);
@@ -502,6 +505,7 @@ namespace GameServer
 			record.LastLoginTime = call.Now;
 			SetServerTimes(record.Hero, call.Now);
 			AssignTasks(call);
+			GiveDelveAttempts(record, call.Now);
 			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
 		}
 

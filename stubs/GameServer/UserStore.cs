@@ -90,6 +90,13 @@ namespace GameServer
 		public JObject Dungeon = new JObject();
 
 		/// <summary>
+		/// The hero's started delves (DelveDataProgress' format), by the delve's id, and the day its delve
+		/// attempts were last given.
+		/// </summary>
+		public JObject Delves = new JObject();
+		public long DelveDay;
+
+		/// <summary>
 		/// When the daily bonus was last taken, the days in a row it was taken, and the login
 		/// calendar's days taken.
 		/// </summary>
@@ -143,6 +150,7 @@ namespace GameServer
 		public int LiveEventId;
 		public int DungeonBattleId;
 		public bool IsVault;
+		public int DelveId;
 
 		/// <summary>
 		/// The player a PvP battle invades.

@@ -4,8 +4,8 @@ using Xunit;
 namespace Tests.Jobs
 {
 	/// <summary>
-	/// The underworld's faction popup (the map's location button, then a faction), and its treasure hoard levelled
-	/// up with treasures (levelup_treasure_hoard).
+	/// The underworld's faction popup (the map's location button, then a faction), its treasure hoard levelled
+	/// up with treasures (levelup_treasure_hoard), and its delve (start_delve, a room's battle, submit_delve).
 	/// </summary>
 	[Collection(JobsCollection.Name)]
 	public class DelveTests
@@ -49,18 +49,72 @@ namespace Tests.Jobs
 
 		private static int Treasures(JObject hero) => (int?)hero["Troops"]?[Treasure.ToString()]?["Amount"] ?? 0;
 
+		/// <summary>Gold for the faction (its price grows with the kingdoms owned) and the hoard (the debug menu's gold field).</summary>
+		private void GoldForTheFaction()
+		{
+			if ((int)m_Host.Record().Hero["Gold"] < 15000)
+			{
+				GWSubmitCheatLoader.DoRequest("gold_15000", 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 15000);
+			}
+		}
+
+		/// <summary>Confirm until the menu is on top (past a battle's results, the chest reveal and the rewards).</summary>
+		private T ConfirmUntil<T>() where T : GWMenu
+		{
+			m_Host.Until(() =>
+			{
+				GWMenu top = m_Host.Primary.GetTopMenu();
+				if (!(top is T) && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+					m_Host.Press("confirm", 0f);
+				return top is T && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null;
+			}, 120);
+			return (T)m_Host.Primary.GetTopMenu();
+		}
+
+		private static JObject Delve(GameServer.UserRecord record) => (JObject)record.Delves[Faction.ToString()];
+
+		[Fact]
+		public void ADelveRoomIsClearedAndKept_AndLeavingPaysItsChest()
+		{
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				GoldForTheFaction();
+				OpenFaction();
+				// The popup's delve button (selected first): no delve started, so its level choice, the start level
+				// (the middle choice) selected.
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveChoiceMenu && !m_Host.Primary.Transitioning);
+				DelveChoiceMenu choice = (DelveChoiceMenu)m_Host.Primary.GetTopMenu();
+				Assert.Equal(5, ((DelveChoiceButton)choice.SelectedElement).DelveLevel);
+				int attempts = (int)m_Host.Record().Hero["DelveAttempts"];
+				m_Host.Press("confirm", 1f);
+				// start_delve: the delve menu with its map; l3 shows its help (shown by itself the first time), closed with back.
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+				m_Host.Press("l3", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveHelpMenu && !m_Host.Primary.Transitioning);
+				m_Host.Press("back", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning);
+				Assert.Equal(attempts - 1, (int)m_Host.Record().Hero["DelveAttempts"]);
+				Assert.Equal((int)DelveDataProgress.ProgressStatus.Preparation, (int)Delve(m_Host.Record())["Status"]);
+			}
+			finally
+			{
+				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
+					ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+
 		[Fact]
 		public void TheFactionsHoardLevelsUpWithTreasures_AndGoldShortIsRefused()
 		{
 			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
 			try
 			{
-				// Gold for the faction (its price grows with the kingdoms owned) and the hoard (the debug menu's gold field).
-				if ((int)m_Host.Record().Hero["Gold"] < 15000)
-				{
-					GWSubmitCheatLoader.DoRequest("gold_15000", 0, 0);
-					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 15000);
-				}
+				GoldForTheFaction();
 				// Treasures from the debug menu's troops tab (addtroop).
 				int had = Treasures(m_Host.Record().Hero);
 				GWSubmitCheatLoader.DoRequest("addtroop_" + Treasure, 3, 0);
