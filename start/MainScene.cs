@@ -554,6 +554,13 @@ namespace Start
 				}
 			}
 			delveChoice.InitialSelectedElement = delveChoice.DelveChoiceButtons[1];
+			// A delve room's card: its fight button, selected first, above its use-scroll button.
+			RoomInfoMenu roomInfo = assets.Asset<RoomInfoMenu>();
+			roomInfo.InitialSelectedElement = roomInfo.FightCallout;
+			roomInfo.FightCallout.LinkDown = roomInfo.UseScrollCallout;
+			roomInfo.UseScrollCallout.LinkUp = roomInfo.FightCallout;
+			EventDelegate.Set(roomInfo.FightCallout.OnClick, roomInfo.OnClickFightDelve);
+			EventDelegate.Set(roomInfo.UseScrollCallout.OnClick, roomInfo.OnClickUseScroll);
 			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
 			QuestMenu quest = assets.Asset<QuestMenu>();
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);

@@ -100,7 +100,8 @@ namespace GameServer
 
 		/// <summary>
 		/// start_delve (GWStartDelveLoader): DelveId (the faction), DelveLevel. The faction's layout (Delve.json), its
-		/// start room open, in preparation with the hero's selected team, for a delve attempt. The level is one that
+		/// start room open, in progress with the hero's selected team (the delve's team from then on), for a delve
+		/// attempt. The level is one that
 		/// DelveChoiceMenu offers: from DelveStartLevel to DelveMaxLevel in steps of DelveLevelIncrement, at most one
 		/// step past the highest level completed (the start level until one is); the treasure multiplier is the
 		/// economy's for a level below, at or past that one. A faction not unlocked, a delve started already, no
@@ -137,7 +138,7 @@ namespace GameServer
 			delve["UniqueId"] = delveId + "_" + call.Now;
 			delve["KingdomId"] = delveId;
 			delve["Level"] = level;
-			delve["Status"] = (int)DelveDataProgress.ProgressStatus.Preparation;
+			delve["Status"] = (int)DelveDataProgress.ProgressStatus.InProgress;
 			delve["DelveTeam"] = team;
 			delve["TreasureMultiplier"] = level < current ? economy.PreviousDelveStartTreasureMultiplier : level > current ? economy.ProgressionDelveStartTreasureMultiplier : economy.CurrentDelveStartTreasureMultiplier;
 			delve["ChestLevel"] = 0;
@@ -158,8 +159,7 @@ namespace GameServer
 
 		/// <summary>
 		/// start_battle in Delve mode: DelveId, CurrentBattleId (the room's index), an open room of the started
-		/// delve, in its faction. The first battle takes the team the game sends (ArenaTroops) as the delve's
-		/// and sets the delve in progress.
+		/// delve, in its faction.
 		/// </summary>
 		private JToken StartDelveBattle(FunctionCall call)
 		{
@@ -168,12 +168,6 @@ namespace GameServer
 			JArray rooms = (JArray)delve["Rooms"];
 			if (call.GetInt("KingdomId") != (int)delve["KingdomId"] || room < 0 || room >= rooms.Count || (int)rooms[room]["Status"] != (int)DelveRoomData.RoomStatus.Unlocked)
 				throw FunctionError.Recoverable("The delve's room " + room + " is not open.");
-			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Preparation)
-			{
-				if (call.Request["ArenaTroops"] is JArray troops && troops.Count > 0)
-					delve["DelveTeam"]["Troops"] = troops.DeepClone();
-				delve["Status"] = (int)DelveDataProgress.ProgressStatus.InProgress;
-			}
 			call.Record.Battle = new BattleTicket
 			{
 				Token = NewToken(),

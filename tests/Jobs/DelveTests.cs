@@ -96,8 +96,33 @@ namespace Tests.Jobs
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveHelpMenu && !m_Host.Primary.Transitioning);
 				m_Host.Press("back", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning);
+				DelveMenu delveMenu = (DelveMenu)m_Host.Primary.GetTopMenu();
 				Assert.Equal(attempts - 1, (int)m_Host.Record().Hero["DelveAttempts"]);
-				Assert.Equal((int)DelveDataProgress.ProgressStatus.Preparation, (int)Delve(m_Host.Record())["Status"]);
+				Assert.Equal((int)DelveDataProgress.ProgressStatus.InProgress, (int)Delve(m_Host.Record())["Status"]);
+
+				// Confirm on the map's selected room (the start room): its room card, its fight button selected; the
+				// fight goes to the team screen, and its battle is won.
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoomInfoMenu menu && menu.IsInitialized && !m_Host.Primary.Transitioning);
+				RoomInfoMenu room = (RoomInfoMenu)m_Host.Primary.GetTopMenu();
+				Assert.Equal(16000, room.RoomId);
+				Assert.Same(room.FightCallout, room.SelectedElement);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() =>
+				{
+					PuzzleUI board = m_Host.Primary.GetTopMenu() as PuzzleUI;
+					if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
+						board.CheatWinGame();
+					return m_Host.Record().Battle == null && (int)Delve(m_Host.Record())["Rooms"][0]["Status"] == (int)DelveRoomData.RoomStatus.Complete;
+				}, 300);
+				// Back on the delve's map (delve_get_info): the room cleared, the next one open, the chest's first level.
+				delveMenu = ConfirmUntil<DelveMenu>();
+				JObject delve = Delve(m_Host.Record());
+				Assert.Equal((int)DelveRoomData.RoomStatus.Unlocked, (int)delve["Rooms"][1]["Status"]);
+				Assert.Equal(1, (int)delve["ChestLevel"]);
+				Assert.Contains("ChestLevel: Level 1", global::Start.Device.ScreenText());
 			}
 			finally
 			{
