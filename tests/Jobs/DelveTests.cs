@@ -59,15 +59,27 @@ namespace Tests.Jobs
 			}
 		}
 
-		/// <summary>Confirm until the menu is on top (past a battle's results, the chest reveal and the rewards).</summary>
+		/// <summary>
+		/// Confirm until the menu is on top (past a battle's results, a level-up, the chest reveal; back past the rewards'
+		/// list): a press once the menu on top has stood still a while and no loading screen is asked for, so that a menu
+		/// on its way out (the results under a level-up's mastery choice) is not pressed again.
+		/// </summary>
 		private T ConfirmUntil<T>() where T : GWMenu
 		{
+			GWMenu last = null;
+			int since = 0;
 			m_Host.Until(() =>
 			{
 				GWMenu top = m_Host.Primary.GetTopMenu();
-				if (!(top is T) && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && UnityEngine.Time.frameCount % 20 == 0 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
-					m_Host.Press("confirm", 0f);
-				return top is T && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null;
+				bool idle = !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && !GWMenuSuperSystem.Inst.IsShowingLoadingScreen();
+				since = top == last && idle ? since + 1 : 0;
+				last = top;
+				if (!(top is T) && since == 20 && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+				{
+					m_Host.Press(top is UnlocksListMenu ? "back" : "confirm", 0f);
+					since = 0;
+				}
+				return top is T && idle;
 			}, 120);
 			return (T)m_Host.Primary.GetTopMenu();
 		}
@@ -90,13 +102,12 @@ namespace Tests.Jobs
 				Assert.Equal(5, ((DelveChoiceButton)choice.SelectedElement).DelveLevel);
 				int attempts = (int)m_Host.Record().Hero["DelveAttempts"];
 				m_Host.Press("confirm", 1f);
-				// start_delve: the delve menu with its map; l3 shows its help (shown by itself the first time), closed with back.
+				// start_delve: the delve menu with its map; l3 shows its help, closed with back.
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
 				m_Host.Press("l3", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveHelpMenu && !m_Host.Primary.Transitioning);
 				m_Host.Press("back", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning);
-				DelveMenu delveMenu = (DelveMenu)m_Host.Primary.GetTopMenu();
 				Assert.Equal(attempts - 1, (int)m_Host.Record().Hero["DelveAttempts"]);
 				Assert.Equal((int)DelveDataProgress.ProgressStatus.InProgress, (int)Delve(m_Host.Record())["Status"]);
 
@@ -118,11 +129,30 @@ namespace Tests.Jobs
 					return m_Host.Record().Battle == null && (int)Delve(m_Host.Record())["Rooms"][0]["Status"] == (int)DelveRoomData.RoomStatus.Complete;
 				}, 300);
 				// Back on the delve's map (delve_get_info): the room cleared, the next one open, the chest's first level.
-				delveMenu = ConfirmUntil<DelveMenu>();
+				ConfirmUntil<DelveMenu>();
 				JObject delve = Delve(m_Host.Record());
 				Assert.Equal((int)DelveRoomData.RoomStatus.Unlocked, (int)delve["Rooms"][1]["Status"]);
 				Assert.Equal(1, (int)delve["ChestLevel"]);
 				Assert.Contains("ChestLevel: Level 1", global::Start.Device.ScreenText());
+
+				// y runs away (the dialog's second button): submit_delve pays the chest (its reward a chest level, times
+				// the treasure multiplier), which is revealed, and the delve is over; its level choice again.
+				int gold = (int)m_Host.Record().Hero["Gold"];
+				m_Host.Press("y", 1f);
+				m_Host.Until(() => MessageDialog.ShowingDialog);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RevealDelveChestContentsMenu, 30);
+				m_Host.Until(() => m_Host.Record().Delves.Count == 0);
+				Assert.Equal(gold + (int)System.Math.Round(50 * (float)delve["TreasureMultiplier"]), (int)m_Host.Record().Hero["Gold"]);
+				ConfirmUntil<DelveChoiceMenu>();
+				Assert.Equal(attempts - 1, (int)m_Host.Record().Hero["DelveAttempts"]);
+				// A level past the one after the highest completed is not on offer: refused, no attempt taken.
+				GWStartDelveLoader.Inst.SetupDelveRequestData(Faction, 15);
+				GWStartDelveLoader.Inst.Load();
+				Assert.Contains("not on offer", m_Host.ErrorShown());
+				Assert.Equal(0, m_Host.Record().Delves.Count);
+				Assert.Equal(attempts - 1, (int)m_Host.Record().Hero["DelveAttempts"]);
 			}
 			finally
 			{
