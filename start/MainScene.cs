@@ -1059,6 +1059,32 @@ namespace Start
 			GuildAdminManageTab manageTab = guildAdmin.GetComponentInChildren<GuildAdminManageTab>(true);
 			manageTab.InitialSelection = manageTab.AnnouncementButton;
 			EventDelegate.Set(manageTab.AnnouncementButton.OnClick, manageTab.OnAnnouncementButtonPressed);
+			// On the recruit tab the invite-only toggle, selected first, has the invite button below it, which opens the
+			// invite menu: its name field (whose label the menu reads the name from), selected first, leads down to its
+			// invite button, which opens the named player's profile. The profile's recruit button, selected first, invites
+			// the player (the guild invite that its prefab carries asks, then sends guild_invite).
+			GuildAdminRecruitTab recruitTab = guildAdmin.GetComponentInChildren<GuildAdminRecruitTab>(true);
+			recruitTab.InitialSelection = recruitTab.InviteOnlyToggle;
+			recruitTab.InviteOnlyToggle.LinkDown = recruitTab.InviteButton;
+			recruitTab.InviteButton.LinkUp = recruitTab.InviteOnlyToggle;
+			EventDelegate.Set(recruitTab.InviteButton.OnClick, recruitTab.OnInviteButtonPressed);
+			GuildInviteMenu guildInvite = assets.Asset<GuildInviteMenu>();
+			recruitTab.InviteMenuPrefab = guildInvite;
+			GWInputField inviteField = Child(guildInvite.gameObject, "InviteCodeField").AddComponent<GWInputField>();
+			inviteField.InputField = guildInvite.InviteCodeInput;
+			inviteField.InputField.label = guildInvite.InviteCodeLabel;
+			assets.FillLinks(inviteField, 2);
+			GWButton inviteButton = Child(guildInvite.gameObject, "InviteButton").AddComponent<GWButton>();
+			assets.FillLinks(inviteButton, 2);
+			EventDelegate.Set(inviteButton.OnClick, guildInvite.OnClickInvite);
+			guildInvite.InitialSelectedElement = inviteField;
+			inviteField.LinkDown = inviteButton;
+			inviteButton.LinkUp = inviteField;
+			profile.GuildInvitePrefab = assets.Asset<GWGuildInvite>().gameObject;
+			profile.InitialSelectedElement = profile.RecruitButton;
+			EventDelegate.Set(profile.RecruitButton.OnClick, profile.OnRecruitButtonPressed);
+			// The roster's north button shows the guild's ranks (a label each, the player's own highlighted).
+			roster.GuildPermissionsMenuPrefab.GuildRankLabels = (UILabel[])assets.Entries(typeof(UILabel), "GuildRankLabel", roster.GuildPermissionsMenuPrefab.gameObject, 5, 2);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -108,34 +109,84 @@ namespace Tests.Jobs
 			}
 
 			// A member below the admin ranks may not announce; the leader may: from the hub's admin button (below its
-			// guild button), the admin menu's announcement, typed in its dialog, is saved as the menu closes
-			// (guild_management). The leader makes the guild invite-only too.
+			// guild button), the admin menu's announcement, typed in its dialog, and the recruit tab's invite-only
+			// toggle (rb) are saved as the menu closes (guild_management).
 			Assert.Equal("<recoverable_error>[ERROR_GUILD_PERMISSION]", (string)Call(member, "guild_announcement", new JObject { ["Announcement"] = "Hello" })["error"]);
-			m_Host.MapButton("GuildButton");
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
-			m_Host.Press("down", 1f);
-			m_Host.Press("confirm", 2f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildAdminMenu && !m_Host.Primary.Transitioning);
+			OpenAdminMenu();
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => GWMenuSuperSystem.Inst.PopupMenuSystem.GetTopMenu() is MessageDialog);
-			foreach (string line in new[] { "confirm", "type Invited only", "confirm", "down", "confirm" })
+			foreach (string line in new[] { "confirm", "type Invited only", "confirm", "down", "confirm", "rb", "confirm", "back" })
 				m_Host.Press(line, 1f);
-			m_Host.Press("back", 1f);
-			m_Host.Until(() => (string)Guild(guildId)["Announcement"] == "Invited only");
-			m_Host.ToMap();
-			Assert.Null(Call(leader, "guild_management", new JObject { ["InviteOnly"] = true })["error"]);
+			m_Host.Until(() => (string)Guild(guildId)["Announcement"] == "Invited only" && !m_Host.Primary.Transitioning);
 			Assert.Equal(1, (int)Guild(guildId)["InviteOnly"]);
+			m_Host.ToMap();
 
-			// The member leaves, and may not join again uninvited; an invite is mailed, and then the member joins.
+			// The member leaves, and may not join again uninvited. The recruit tab's invite button (below the toggle)
+			// opens the invite menu: the member's name, typed in, opens the member's profile, whose recruit button mails
+			// an invite (guild_invite), confirmed in its dialog; then the member joins.
 			Assert.Null(Call(member, "leave_guild", new JObject())["error"]);
 			Assert.Equal("none", (string)Hero(member)["GuildId"]);
 			Assert.Equal("<recoverable_error>[GUILD_JOIN_REFUSED]", (string)Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
-			Assert.Null(Call(leader, "guild_invite", new JObject { ["Name"] = Hero(member)["NameCode"] })["error"]);
+			int Invites() => Player(r => r.Username == member.Username).Mail.Count(m => (string)m["GuildInviteGuildId"] == guildId);
+			int invites = Invites();
+			OpenAdminMenu();
+			foreach (string line in new[] { "rb", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildInviteMenu && !m_Host.Primary.Transitioning);
+			GuildInviteMenu invite = (GuildInviteMenu)m_Host.Primary.GetTopMenu();
+			foreach (string line in new[] { "confirm", "type " + Hero(member)["Name"] })
+				m_Host.Press(line, 1f);
+			// (Once the name is found (download_user_names): until then the menu takes no input.)
+			m_Host.Until(() => invite.NameIsGood && !invite.ProcessingName);
+			foreach (string line in new[] { "confirm", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			// (Once the profile (get_hero_profile) has faded in.)
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ProfileMenu profile && profile.HeroProfileData?.Id == member.Username && profile.BackgroundGroup.alpha == 1f && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 1f);
+			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => Invites() == invites + 1 && popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
+			m_Host.ToMap();
 			Assert.Null(Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
 			Assert.Equal(guildId, (string)Hero(member)["GuildId"]);
 
 			// The leader can't disband the guild while others are in it.
 			Assert.Equal("<recoverable_error>[ERROR_GUILD_DISBAND_MEMBERS]", (string)Call(leader, "disband_guild", new JObject())["error"]);
+
+			// On the guild menu's roster (rb three times) the member's options' kick button (right of promote and
+			// demote) puts the member out (guild_kick_user), confirmed in its dialog.
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenu && !m_Host.Primary.Transitioning);
+			GuildMenu guild = (GuildMenu)m_Host.Primary.GetTopMenu();
+			foreach (string line in new[] { "rb", "rb", "rb" })
+				m_Host.Press(line, 1f);
+			for (int i = 0; i < 5 && (guild.SelectedElement as GuildRosterEntry)?.GuildUserData.Id != member.Username; i++)
+				m_Host.Press("down", 1f);
+			foreach (string line in new[] { "confirm", "right", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => (string)Hero(member)["GuildId"] == "none" && popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
+			m_Host.ToMap();
+		}
+
+		/// <summary>From the map, the guild's hub and its admin button (below its guild button).</summary>
+		private void OpenAdminMenu()
+		{
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildAdminMenu && !m_Host.Primary.Transitioning);
 		}
 
 		private UserRecord Player(System.Func<UserRecord, bool> match)

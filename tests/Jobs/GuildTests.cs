@@ -91,11 +91,24 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => (int)Player(member.Username).Hero["GuildRank"] == 4);
 			Assert.Equal(4, GWGameState.Inst.GuildData.FindUserByUserId(member.Username).GuildRank);
-			// The dialog that tells it is closed.
+			// The dialog that tells it is closed. The demote button (right of promote) demotes the member again
+			// (guild_demote_user).
 			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
 			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
+			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (int)Player(member.Username).Hero["GuildRank"] == 5 && popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => popups.GetTopMenu() == null);
+			m_Host.Press("back", 1f);
+			Assert.IsType<GuildMenu>(m_Host.Primary.GetTopMenu());
+
+			// The roster's north button (y) shows the guild's ranks by their titles.
+			m_Host.Press("y", 1f);
+			GuildPermissionsMenu ranks = Assert.IsType<GuildPermissionsMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal(GWGameState.Inst.GuildData.GetGuildRankTitleName(4, GWGameState.Inst.UserData.Gender), ranks.GuildRankLabels[4].text);
 			m_Host.Press("back", 1f);
 			Assert.IsType<GuildMenu>(m_Host.Primary.GetTopMenu());
 
@@ -150,7 +163,7 @@ namespace Tests.Jobs
 			Assert.Equal("XP: 1/2", statue.XpSliderValue.text);
 
 			// Below the statues, the activity log (get_guild_activity) lists the guild's record's activity: the
-			// member's join and promotion, the latest first.
+			// member's join, promotion and demotion, the latest first.
 			m_Host.Press("back", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
 			m_Host.Press("down", 1f);
@@ -158,7 +171,7 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildActivityLog && !m_Host.Primary.Transitioning);
 			JArray activity = (JArray)JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "guilds", leader.Hero["GuildId"] + ".json")))["ActivityLog"];
 			Assert.Equal(activity.Select(a => (int)a["ActivityId"]), GWGetGuildActivityLoader.Inst.AllActivityLogs.Select(a => a.ActivityId));
-			Assert.Equal(new[] { GuildActivityLog.GuildActivity.Promoted, GuildActivityLog.GuildActivity.Join }, GWGetGuildActivityLoader.Inst.AllActivityLogs.Take(2).Select(a => (GuildActivityLog.GuildActivity)a.ActivityId));
+			Assert.Equal(new[] { GuildActivityLog.GuildActivity.Demoted, GuildActivityLog.GuildActivity.Promoted, GuildActivityLog.GuildActivity.Join }, GWGetGuildActivityLoader.Inst.AllActivityLogs.Take(3).Select(a => (GuildActivityLog.GuildActivity)a.ActivityId));
 			Assert.Equal(member.Username, GWGetGuildActivityLoader.Inst.AllActivityLogs[0].UserId);
 			m_Host.Press("back", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
