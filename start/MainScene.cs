@@ -1107,6 +1107,9 @@ namespace Start
 			}
 			// The attack tab's battle opens the team screen.
 			guildWars.GetComponentInChildren<GuildWarsMenuTabAttack>(true).PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
+			// A day's entry on the schedule tab opens the profile of the guild it is against that day.
+			GuildWarsScheduleEntry scheduleEntry = guildWars.GetComponentInChildren<GuildWarsMenuTabSchedule>(true).ScheduleEntryPrefab;
+			EventDelegate.Set(scheduleEntry.OnClick, scheduleEntry.LaunchGuildProfile);
 			// The register menu: its two how-to-play steps and their arrows, and its register button, selected first.
 			GuildWarsRegisterMenu guildWarsRegister = assets.Asset<GuildWarsRegisterMenu>();
 			guildWarsRegister.HowToPlayStepArrows = (UISprite[])assets.Entries(typeof(UISprite), "HowToPlayStepArrow", guildWarsRegister.gameObject, 2, 1);

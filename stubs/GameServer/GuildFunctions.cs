@@ -503,7 +503,10 @@ namespace GameServer
 				throw FunctionError.Recoverable("[GUILD_NOT_FOUND]");
 			JObject data = GuildAnswer(guild, call.Record);
 			data["LeagueData"] = GuildLeague(call, guild);
-			return new JObject(new JProperty("guildData", data));
+			// Its place in the week's guild wars ranking, while it is at war.
+			int warRank = GuildWarsRanked(AllGuilds()).FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
+			return new JObject(new JProperty("guildData", data), new JProperty("guildWarsData", warRank == 0 ? null : new JObject(
+				new JProperty("GuildWarsData", new JObject(new JProperty("Rank", warRank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)))))));
 		}
 
 		/// <summary>

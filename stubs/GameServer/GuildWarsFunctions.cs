@@ -62,7 +62,7 @@ namespace GameServer
 			}
 			else if (day == GuildWarsDays)
 			{
-				List<JObject> ranked = guilds.Where(g => g["GuildWarsSchedule"] is JArray s && s.Count > 0).OrderByDescending(GuildWarsScore).ToList();
+				List<JObject> ranked = GuildWarsRanked(guilds);
 				foreach (JObject guild in guilds)
 				{
 					int rank = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
@@ -84,6 +84,12 @@ namespace GameServer
 		private static int GuildWarsScore(JObject guild)
 		{
 			return (guild["GuildWarsResults"] as JArray)?.Sum(r => (int)r["S"]) ?? 0;
+		}
+
+		/// <summary>The guilds at war this week, the highest score first.</summary>
+		private static List<JObject> GuildWarsRanked(IEnumerable<JObject> guilds)
+		{
+			return guilds.Where(g => g["GuildWarsSchedule"] is JArray s && s.Count > 0).OrderByDescending(GuildWarsScore).ToList();
 		}
 
 		/// <summary>The hero's part of the week (battles fought, won and points for each day's guild), new for a new week.</summary>
@@ -182,7 +188,7 @@ namespace GameServer
 			JObject Ranking(JObject g, int rank) => new JObject(new JProperty("Name", g["Name"]), new JProperty("Id", g["Id"]), new JProperty("Rank", rank),
 				new JProperty("Trophies", (int?)g["Trophies"] ?? 0), new JProperty("GuildWarsScoreTotal", GuildWarsScore(g)), new JProperty("UserGuild", (string)g["Id"] == (string)guild["Id"]));
 
-			List<JObject> ranked = AllGuilds().Where(g => g["GuildWarsSchedule"] is JArray s && s.Count > 0).OrderByDescending(GuildWarsScore).ToList();
+			List<JObject> ranked = GuildWarsRanked(AllGuilds());
 			int ownRank = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
 			JObject defender = null;
 			UserRecord defenderRecord = playing && GuildWarsTokens(mine, week) > 0 ? GuildWarsDefender(guild, mine, week) : null;

@@ -63,6 +63,15 @@ namespace Tests.Jobs
 			// The attack tab (rb three times) has the day's first battle selected, against the rival guild's member.
 			GuildWarsMenu menu = OpenGuildWars();
 			Assert.True(GWGameState.Inst.GuildWarsData.IsPlayingGuildWars);
+			// The schedule tab's first day, selected first, opens the profile of the guild it is against
+			// (get_guild_profile), with the guild's place in the week's ranking.
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
+			GuildProfileMenu rivalProfile = (GuildProfileMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal("Rival Keep", rivalProfile.GuildName.text);
+			Assert.Contains(rivalProfile.GuildWarsRank.text, new[] { "1", "2" });
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == menu && !m_Host.Primary.Transitioning);
 			foreach (string line in new[] { "rb", "rb", "rb" })
 				m_Host.Press(line, 1f);
 			Assert.Equal(GuildWarsMenu.TabTypes.Attack, menu.ActiveTab);
