@@ -1059,6 +1059,15 @@ namespace Start
 			GuildAdminManageTab manageTab = guildAdmin.GetComponentInChildren<GuildAdminManageTab>(true);
 			manageTab.InitialSelection = manageTab.AnnouncementButton;
 			EventDelegate.Set(manageTab.AnnouncementButton.OnClick, manageTab.OnAnnouncementButtonPressed);
+			// Below it the weekly requirements' buttons, then leave and disband, top down.
+			GWButton[] manageButtons = { manageTab.AnnouncementButton, manageTab.GoldRequirementButton, manageTab.SealRequirementButton, manageTab.TrophyRequirementButton, manageTab.LeaveButton, manageTab.DisbandButton };
+			EventDelegate.Callback[] manageActions = { manageTab.OnAnnouncementButtonPressed, manageTab.OnGoldRequirementPressed, manageTab.OnSealRequirementPressed, manageTab.OnTrophyRequirementPressed, manageTab.OnLeaveButtonPressed, manageTab.OnDisbandButtonPressed };
+			for (int i = 1; i < manageButtons.Length; i++)
+			{
+				EventDelegate.Set(manageButtons[i].OnClick, manageActions[i]);
+				manageButtons[i].LinkUp = manageButtons[i - 1];
+				manageButtons[i - 1].LinkDown = manageButtons[i];
+			}
 			// On the recruit tab the invite-only toggle, selected first, has the invite button below it, which opens the
 			// invite menu: its name field (whose label the menu reads the name from), selected first, leads down to its
 			// invite button, which opens the named player's profile. The profile's recruit button, selected first, invites

@@ -163,8 +163,17 @@ namespace Tests.Jobs
 			Assert.Null(Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
 			Assert.Equal(guildId, (string)Hero(member)["GuildId"]);
 
-			// The leader can't disband the guild while others are in it.
-			Assert.Equal("<recoverable_error>[ERROR_GUILD_DISBAND_MEMBERS]", (string)Call(leader, "disband_guild", new JObject())["error"]);
+			// The leader can't disband the guild while others are in it: the manage tab's disband button (the last
+			// below the announcement's), confirmed in its dialog, is refused (disband_guild).
+			OpenAdminMenu();
+			foreach (string line in new[] { "down", "down", "down", "down", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 1f);
+			Assert.Equal("[ERROR_GUILD_DISBAND_MEMBERS]", m_Host.ErrorShown());
+			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", guildId + ".json")));
+			m_Host.ToMap();
 
 			// On the guild menu's roster (rb three times) the member's options' kick button (right of promote and
 			// demote) puts the member out (guild_kick_user), confirmed in its dialog.
