@@ -49,10 +49,13 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			CreateGuildMenu create = Assert.IsType<CreateGuildMenu>(m_Host.Primary.GetTopMenu());
 
-			// The name typed is checked against the guilds' names (download_guild_names) before it is sent.
-			foreach (string line in new[] { "confirm", "type Dragons Den", "confirm", "down" })
+			// The name typed is checked against the guilds' names (download_guild_names) before it is sent (until
+			// then the menu takes no input).
+			foreach (string line in new[] { "confirm", "type Dragons Den" })
 				m_Host.Press(line, 1f);
-			m_Host.Until(() => create.NameIsGood);
+			m_Host.Until(() => create.NameIsGood && !create.ProcessingName);
+			foreach (string line in new[] { "confirm", "down" })
+				m_Host.Press(line, 1f);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
 			Assert.Equal("Dragons Den", ((GuildPopup)m_Host.Primary.GetTopMenu()).Title.text);
