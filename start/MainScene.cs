@@ -1092,6 +1092,41 @@ namespace Start
 			GuildAdminManageTab manageTab = guildAdmin.GetComponentInChildren<GuildAdminManageTab>(true);
 			manageTab.InitialSelection = manageTab.AnnouncementButton;
 			EventDelegate.Set(manageTab.AnnouncementButton.OnClick, manageTab.OnAnnouncementButtonPressed);
+			// Below it the weekly requirements' buttons, then leave and disband, top down.
+			GWButton[] manageButtons = { manageTab.AnnouncementButton, manageTab.GoldRequirementButton, manageTab.SealRequirementButton, manageTab.TrophyRequirementButton, manageTab.LeaveButton, manageTab.DisbandButton };
+			EventDelegate.Callback[] manageActions = { manageTab.OnAnnouncementButtonPressed, manageTab.OnGoldRequirementPressed, manageTab.OnSealRequirementPressed, manageTab.OnTrophyRequirementPressed, manageTab.OnLeaveButtonPressed, manageTab.OnDisbandButtonPressed };
+			for (int i = 1; i < manageButtons.Length; i++)
+			{
+				EventDelegate.Set(manageButtons[i].OnClick, manageActions[i]);
+				manageButtons[i].LinkUp = manageButtons[i - 1];
+				manageButtons[i - 1].LinkDown = manageButtons[i];
+			}
+			// On the recruit tab the invite-only toggle, selected first, has the invite button below it, which opens the
+			// invite menu: its name field (whose label the menu reads the name from), selected first, leads down to its
+			// invite button, which opens the named player's profile. The profile's recruit button, selected first, invites
+			// the player (the guild invite that its prefab carries asks, then sends guild_invite).
+			GuildAdminRecruitTab recruitTab = guildAdmin.GetComponentInChildren<GuildAdminRecruitTab>(true);
+			recruitTab.InitialSelection = recruitTab.InviteOnlyToggle;
+			recruitTab.InviteOnlyToggle.LinkDown = recruitTab.InviteButton;
+			recruitTab.InviteButton.LinkUp = recruitTab.InviteOnlyToggle;
+			EventDelegate.Set(recruitTab.InviteButton.OnClick, recruitTab.OnInviteButtonPressed);
+			GuildInviteMenu guildInvite = assets.Asset<GuildInviteMenu>();
+			recruitTab.InviteMenuPrefab = guildInvite;
+			GWInputField inviteField = Child(guildInvite.gameObject, "InviteCodeField").AddComponent<GWInputField>();
+			inviteField.InputField = guildInvite.InviteCodeInput;
+			inviteField.InputField.label = guildInvite.InviteCodeLabel;
+			assets.FillLinks(inviteField, 2);
+			GWButton inviteButton = Child(guildInvite.gameObject, "InviteButton").AddComponent<GWButton>();
+			assets.FillLinks(inviteButton, 2);
+			EventDelegate.Set(inviteButton.OnClick, guildInvite.OnClickInvite);
+			guildInvite.InitialSelectedElement = inviteField;
+			inviteField.LinkDown = inviteButton;
+			inviteButton.LinkUp = inviteField;
+			profile.GuildInvitePrefab = assets.Asset<GWGuildInvite>().gameObject;
+			profile.InitialSelectedElement = profile.RecruitButton;
+			EventDelegate.Set(profile.RecruitButton.OnClick, profile.OnRecruitButtonPressed);
+			// The roster's north button shows the guild's ranks (a label each, the player's own highlighted).
+			roster.GuildPermissionsMenuPrefab.GuildRankLabels = (UILabel[])assets.Entries(typeof(UILabel), "GuildRankLabel", roster.GuildPermissionsMenuPrefab.gameObject, 5, 2);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;
@@ -1114,6 +1149,9 @@ namespace Start
 			}
 			// The attack tab's battle opens the team screen.
 			guildWars.GetComponentInChildren<GuildWarsMenuTabAttack>(true).PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
+			// A day's entry on the schedule tab opens the profile of the guild it is against that day.
+			GuildWarsScheduleEntry scheduleEntry = guildWars.GetComponentInChildren<GuildWarsMenuTabSchedule>(true).ScheduleEntryPrefab;
+			EventDelegate.Set(scheduleEntry.OnClick, scheduleEntry.LaunchGuildProfile);
 			// The register menu: its two how-to-play steps and their arrows, and its register button, selected first.
 			GuildWarsRegisterMenu guildWarsRegister = assets.Asset<GuildWarsRegisterMenu>();
 			guildWarsRegister.HowToPlayStepArrows = (UISprite[])assets.Entries(typeof(UISprite), "HowToPlayStepArrow", guildWarsRegister.gameObject, 2, 1);
