@@ -624,35 +624,35 @@ public static partial class HelperFunctions
   }
 
   /// <summary>
-  /// Links a row by column grid; empty cells are skipped, so each element links to the nearest
-  /// element in each direction.
+  /// Links a grid indexed [column, row] (across, then down); empty cells are skipped, so each
+  /// element links to the nearest element in each direction.
   /// </summary>
   public static void LinkGamepadNavigationForButtonGrid<T>( T[,] grid ) where T : GWMenuElement
   {
     if ( grid == null )
       return;
-    int rows = grid.GetLength( 0 );
-    int columns = grid.GetLength( 1 );
-    for ( int r = 0; r < rows; r++ )
+    int columns = grid.GetLength( 0 );
+    int rows = grid.GetLength( 1 );
+    for ( int x = 0; x < columns; x++ )
     {
-      for ( int c = 0; c < columns; c++ )
+      for ( int y = 0; y < rows; y++ )
       {
-        T element = grid[r, c];
+        T element = grid[x, y];
         if ( element == null )
           continue;
-        for ( int next = c + 1; next < columns; next++ )
+        for ( int next = y + 1; next < rows; next++ )
         {
-          if ( grid[r, next] != null )
+          if ( grid[x, next] != null )
           {
-            LinkControllerButtons( element, grid[r, next], GameController.Buttons.DPadRight );
+            LinkControllerButtons( element, grid[x, next], GameController.Buttons.DPadDown );
             break;
           }
         }
-        for ( int next = r + 1; next < rows; next++ )
+        for ( int next = x + 1; next < columns; next++ )
         {
-          if ( grid[next, c] != null )
+          if ( grid[next, y] != null )
           {
-            LinkControllerButtons( element, grid[next, c], GameController.Buttons.DPadDown );
+            LinkControllerButtons( element, grid[next, y], GameController.Buttons.DPadRight );
             break;
           }
         }

@@ -14,7 +14,7 @@ namespace GameServer
 		/// to N; setglory_N the week's glory; addtrophies_N adds guild trophies; addtroop_ID adds
 		/// IntValue0 of a troop of the world's (5999: of every troop); setlevel, awardkeys, awardorb,
 		/// awardingots, awardjewels, awardforgescrolls, awardpetfood, awardtraitstones (of the trait recipes)
-		/// and setunixdateoffset as their names say; triggerdummysurvey puts the server's surveys to the hero. A cheat this server does not know, or a value out of range, is refused.
+		/// and setunixdateoffset as their names say; setheroclassdata the classes of the debug menu's classes tab; triggerdummysurvey puts the server's surveys to the hero. A cheat this server does not know, or a value out of range, is refused.
 		/// </summary>
 		private JToken SubmitCheat(FunctionCall call)
 		{
@@ -58,6 +58,8 @@ namespace GameServer
 				changes.SetEntry("Orbs", value0.ToString(), ((int?)(changes.Hero["Orbs"] as JObject)?[value0.ToString()] ?? 0) + value1);
 			else if (name == "triggerdummysurvey")
 				FileSurveys(changes);
+			else if (name == "setheroclassdata")
+				SetHeroClassData(changes, call.GetString("StringValue0"));
 			else if (name == "setunixdateoffset")
 				changes.Set("UnixDateOffset", value0);
 			else

@@ -135,6 +135,41 @@ namespace GameServer
 			return SimpleResult(call);
 		}
 
+		/// <summary>
+		/// The champion XP at which a champion level starts: 100 a level (level 0 at none).
+		/// </summary>
+		private static int ChampionXPForLevel(int level)
+		{
+			return 100 * level;
+		}
+
+		/// <summary>
+		/// The debug menu's classes tab (the setheroclassdata cheat): each class it sends, by its code,
+		/// takes the sent progress, at the champion level its champion XP reaches, up to the last of
+		/// the economy's champion milestones.
+		/// </summary>
+		private void SetHeroClassData(HeroChanges changes, string classesJson)
+		{
+			JObject classes;
+			try { classes = JObject.Parse(classesJson ?? string.Empty); }
+			catch (Newtonsoft.Json.JsonException) { throw FunctionError.Recoverable("Those classes cannot be read."); }
+			int[] milestones = Data.Economy.ChampionMilestoneLevels;
+			int maxLevel = milestones != null && milestones.Length > 0 ? milestones[milestones.Length - 1] : 0;
+			foreach (JProperty sent in classes.Properties())
+			{
+				if (!(Data.World.HeroClasses ?? new HeroClassData[0]).Any(c => c.Code == sent.Name) || !(sent.Value is JObject))
+					throw FunctionError.Recoverable("There is no class " + sent.Name + ".");
+				HeroClassProgress progress = sent.Value.ToObject<HeroClassProgress>();
+				progress.ChampionTraits = progress.ChampionTraits ?? new int[ChampionTraitRows];
+				progress.ChampionLevel = 0;
+				while (progress.ChampionLevel < maxLevel && progress.ChampionXP >= ChampionXPForLevel(progress.ChampionLevel + 1))
+					progress.ChampionLevel++;
+				progress.ChampionXPTargetPrev = ChampionXPForLevel(progress.ChampionLevel);
+				progress.ChampionXPTargetNext = ChampionXPForLevel(progress.ChampionLevel + 1);
+				changes.SetEntry("ClassData", sent.Name, JObject.FromObject(progress));
+			}
+		}
+
 		/// <summary>Sells copies of a troop for the economy's souls for its base rarity.</summary>
 		private JToken SellCopies(FunctionCall call, int troopId, Func<JObject, GWTroopData, int> count)
 		{

@@ -11,7 +11,7 @@ namespace Tests.Jobs
 	public class HeroClassTests
 	{
 		/// <summary>The first kingdom's class, which its quests give.</summary>
-		private const string Class = "Warden";
+		private const string Class = "warden";
 		private readonly JobsHost m_Host;
 
 		public HeroClassTests(JobsHost host)
@@ -26,18 +26,16 @@ namespace Tests.Jobs
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 		}
 
-		[Fact]
-		public void AClassChosenForTheTeamIsKeptAndAnAscensionOrbCountsItsWins()
+		/// <summary>
+		/// The troops button, the first team taken, the classes tab (three along), and right to its
+		/// first class, confirmed: its dialog (or, when the team has that class, its upgrade menu).
+		/// </summary>
+		private TroopCollectionMenu OpenClass()
 		{
-			int wins = (int)m_Host.Record().Hero["ClassData"][Class]["Wins"];
-			Cheat("awardorb", (int)OrbType.Ascension, 1);
-			int orbs = GWGameState.Inst.UserData.GetNumOrbs(OrbType.Ascension);
 			m_Host.ToMap();
 			m_Host.MapButton("TroopsButton");
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
 			TroopCollectionMenu troops = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
-
-			// The first team taken, the classes tab (three along), and right to its first class: its dialog.
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => troops.TeamList.TeamIsSelected && !troops.TeamList.ChangingUIMode, 10f);
 			// A press while the tab's list is built is not taken, so the bumper goes on until the tab shows.
@@ -46,7 +44,45 @@ namespace Tests.Jobs
 			for (int i = 0; i < 3 && (troops.TeamList.HasFocus || !(troops.SelectedElement is HeroClassButton)); i++)
 				m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ClassDialog, 10f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ClassDialog || m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			return troops;
+		}
+
+		[Fact]
+		public void AChampionTraitIsChosenInTheRowsItsLevelReached()
+		{
+			// Champion XP for the first milestone's level only, from the debug menu's classes tab.
+			JObject classes = (JObject)m_Host.Record().Hero["ClassData"].DeepClone();
+			classes[Class]["ChampionXP"] = 100 * GWGameState.Inst.EconomyModel.ChampionMilestoneLevels[0];
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("setheroclassdata", classes.ToString());
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			Assert.Equal(1, HeroClassProgress.GetNumTraitsForChampionLevel((int)m_Host.Record().Hero["ClassData"][Class]["ChampionLevel"]));
+
+			// The class's dialog customises it: its upgrade menu, down to its class button, the champion menu.
+			OpenClass();
+			if (m_Host.Primary.GetTopMenu() is ClassDialog)
+				m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenuChampionLevel, 10f);
+
+			// The first row's second tree, and the second row's, which is locked; back saves.
+			foreach (string line in new[] { "right", "confirm", "down", "confirm", "back" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			Assert.Equal(new[] { 2, 0, 0, 0, 0, 0, 0 }, m_Host.Record().Hero["ClassData"][Class]["ChampionTraits"].ToObject<int[]>());
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void AClassChosenForTheTeamIsKeptAndAnAscensionOrbCountsItsWins()
+		{
+			int wins = (int)m_Host.Record().Hero["ClassData"][Class]["Wins"];
+			Cheat("awardorb", (int)OrbType.Ascension, 1);
+			int orbs = GWGameState.Inst.UserData.GetNumOrbs(OrbType.Ascension);
+			TroopCollectionMenu troops = OpenClass();
 			Assert.IsType<ClassDialog>(m_Host.Primary.GetTopMenu());
 			// Down to the change button: the team takes the class.
 			m_Host.Press("down", 0.5f);
