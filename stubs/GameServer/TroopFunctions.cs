@@ -41,17 +41,19 @@ namespace GameServer
 		/// <summary>
 		/// train_troop_v2 for a troop: souls buy the levels from the troop's level to TargetLevel, at the
 		/// economy's cost for the troop's base rarity, up to the level its rarity allows; a growth orb
-		/// gives its levels instead.
+		/// gives its levels instead. With ClassCode, the class's level, at the hero's cost, up to the
+		/// economy's MaxHeroClassLevel.
 		/// </summary>
 		private JToken TrainTroop(FunctionCall call)
 		{
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			int troopId = call.GetInt("TroopId");
-			GWTroopData troop;
-			JObject progress = OwnedTroop(call, troopId, out troop);
+			string classCode = call.GetString("ClassCode");
+			GWTroopData troop = null;
+			JObject progress = string.IsNullOrEmpty(classCode) ? OwnedTroop(call, troopId, out troop) : OwnedClass(call, classCode);
 			int level = (int?)progress["Level"] ?? 1;
-			int maxLevel = Data.Economy.GetTroopMaxLevel(CurrentRarity(progress, troop));
+			int maxLevel = troop == null ? Data.Economy.MaxHeroClassLevel : Data.Economy.GetTroopMaxLevel(CurrentRarity(progress, troop));
 			OrbType orb = (OrbType)call.GetInt("OrbUsed", -1);
 			int targetLevel;
 			if (orb == OrbType.Growth || orb == OrbType.GrowthMajor)
@@ -66,7 +68,8 @@ namespace GameServer
 					throw FunctionError.Recoverable("The troop cannot go past level " + maxLevel + ".");
 				int[][] costs = { Data.Economy.TroopLevelCost_Souls, Data.Economy.TroopLevelCost_Souls_R1, Data.Economy.TroopLevelCost_Souls_R2,
 					Data.Economy.TroopLevelCost_Souls_R3, Data.Economy.TroopLevelCost_Souls_R4, Data.Economy.TroopLevelCost_Souls_R5 };
-				int cost = Hero.GetSoulsToLevelUp(costs[Math.Min(Hero.GetRarityIndex(troop.TroopRarity), costs.Length - 1)], level, targetLevel);
+				int[] levelCosts = troop == null ? Data.Economy.TroopLevelCost_Souls_Hero : costs[Math.Min(Hero.GetRarityIndex(troop.TroopRarity), costs.Length - 1)];
+				int cost = Hero.GetSoulsToLevelUp(levelCosts, level, targetLevel);
 				if (call.Changes.GetInt("Souls") < cost)
 					throw FunctionError.Recoverable("Not enough souls to train the troop.");
 				call.Changes.Add("Souls", -cost);
@@ -74,7 +77,10 @@ namespace GameServer
 			if (targetLevel <= level)
 				throw FunctionError.Recoverable("The troop is at level " + level + " already.");
 			progress["Level"] = targetLevel;
-			call.Changes.SetEntry("Troops", troopId.ToString(), progress);
+			if (troop == null)
+				call.Changes.SetEntry("ClassData", classCode, progress);
+			else
+				call.Changes.SetEntry("Troops", troopId.ToString(), progress);
 			return new JObject(new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
 	}

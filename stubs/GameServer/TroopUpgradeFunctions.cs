@@ -98,16 +98,27 @@ namespace GameServer
 			return SimpleResult(call);
 		}
 
-		/// <summary>use_power_orb: a power orb raises a troop to its last rarity, that rarity's last level and all its traits.</summary>
+		/// <summary>
+		/// use_power_orb: a power orb raises a troop to its last rarity, that rarity's last level and all
+		/// its traits; a class (its code as ProgressId) to the economy's MaxHeroClassLevel and all its traits.
+		/// </summary>
 		private JToken UsePowerOrb(FunctionCall call)
 		{
 			BeginTroopCall(call);
-			GWTroopData troop;
-			int troopId = call.GetInt("ProgressId");
-			JObject progress = OwnedTroop(call, troopId, out troop);
+			GWTroopData troop = null;
+			int troopId = call.GetInt("ProgressId", -1);
+			string classCode = troopId < 0 ? call.GetString("ProgressId") : null;
+			JObject progress = classCode != null ? OwnedClass(call, classCode) : OwnedTroop(call, troopId, out troop);
 			if ((OrbType)call.GetInt("OrbUsed", -1) != OrbType.Power)
 				throw FunctionError.Recoverable("That is not a power orb.");
 			SpendOrb(call, OrbType.Power);
+			if (classCode != null)
+			{
+				progress["Level"] = Math.Max((int?)progress["Level"] ?? 1, Data.Economy.MaxHeroClassLevel);
+				progress["TraitsOwned"] = Array.Find(Data.World.HeroClasses ?? new HeroClassData[0], c => c.Code == classCode)?.Traits?.Length ?? 0;
+				call.Changes.SetEntry("ClassData", classCode, progress);
+				return SimpleResult(call);
+			}
 			int rarity = Math.Max(CurrentRarity(progress, troop), Data.Economy.TroopFusion_MaxRarity);
 			progress["CurrentRarity"] = rarity;
 			progress["Level"] = Math.Max((int?)progress["Level"] ?? 1, Data.Economy.GetTroopMaxLevel(rarity));

@@ -77,6 +77,26 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void APowerOrbTakesTheClassToItsLastLevelAndAllItsTraits()
+		{
+			Cheat("awardorb", (int)OrbType.Power, 1);
+			int orbs = GWGameState.Inst.UserData.GetNumOrbs(OrbType.Power);
+			OpenClass();
+			if (m_Host.Primary.GetTopMenu() is ClassDialog)
+				m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
+			// The orbs tab, right to its last orb (the power orb), confirmed in its dialog: the level-up shows.
+			foreach (string line in new[] { "rb", "right", "right", "right", "right", "right", "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LevelUpMenu, 10f);
+			JToken progress = m_Host.Record().Hero["ClassData"][Class];
+			Assert.Equal(GWGameState.Inst.EconomyModel.MaxHeroClassLevel, (int)progress["Level"]);
+			Assert.Equal(GWGameState.Inst.WorldData.GetHeroClass(Class).Traits.Length, (int)progress["TraitsOwned"]);
+			Assert.Equal(orbs - 1, (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Power).ToString()]);
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void AClassChosenForTheTeamIsKeptAndAnAscensionOrbCountsItsWins()
 		{
 			int wins = (int)m_Host.Record().Hero["ClassData"][Class]["Wins"];
