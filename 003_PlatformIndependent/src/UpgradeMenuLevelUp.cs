@@ -19,7 +19,7 @@ public class UpgradeMenuLevelUp : UpgradeMenuPopup
 
     protected int CurrentLevel
     {
-        get { return Troop.GetLevel(); }
+        get { return Troop.GetHeroClassLevel(); }
     }
 
     protected int SoulCost
