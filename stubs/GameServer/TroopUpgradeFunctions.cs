@@ -98,16 +98,27 @@ namespace GameServer
 			return SimpleResult(call);
 		}
 
-		/// <summary>use_power_orb: a power orb raises a troop to its last rarity, that rarity's last level and all its traits.</summary>
+		/// <summary>
+		/// use_power_orb: a power orb raises a troop to its last rarity, that rarity's last level and all
+		/// its traits; a class (its code as ProgressId) to the economy's MaxHeroClassLevel and all its traits.
+		/// </summary>
 		private JToken UsePowerOrb(FunctionCall call)
 		{
 			BeginTroopCall(call);
-			GWTroopData troop;
-			int troopId = call.GetInt("ProgressId");
-			JObject progress = OwnedTroop(call, troopId, out troop);
+			GWTroopData troop = null;
+			int troopId = call.GetInt("ProgressId", -1);
+			string classCode = troopId < 0 ? call.GetString("ProgressId") : null;
+			JObject progress = classCode != null ? OwnedClass(call, classCode) : OwnedTroop(call, troopId, out troop);
 			if ((OrbType)call.GetInt("OrbUsed", -1) != OrbType.Power)
 				throw FunctionError.Recoverable("That is not a power orb.");
 			SpendOrb(call, OrbType.Power);
+			if (classCode != null)
+			{
+				progress["Level"] = Math.Max((int?)progress["Level"] ?? 1, Data.Economy.MaxHeroClassLevel);
+				progress["TraitsOwned"] = Array.Find(Data.World.HeroClasses ?? new HeroClassData[0], c => c.Code == classCode)?.Traits?.Length ?? 0;
+				call.Changes.SetEntry("ClassData", classCode, progress);
+				return SimpleResult(call);
+			}
 			int rarity = Math.Max(CurrentRarity(progress, troop), Data.Economy.TroopFusion_MaxRarity);
 			progress["CurrentRarity"] = rarity;
 			progress["Level"] = Math.Max((int?)progress["Level"] ?? 1, Data.Economy.GetTroopMaxLevel(rarity));
@@ -133,6 +144,41 @@ namespace GameServer
 			progress["ChampionTraits"] = new JArray(selections);
 			call.Changes.SetEntry("ClassData", classCode, progress);
 			return SimpleResult(call);
+		}
+
+		/// <summary>
+		/// The champion XP at which a champion level starts: 100 a level (level 0 at none).
+		/// </summary>
+		private static int ChampionXPForLevel(int level)
+		{
+			return 100 * level;
+		}
+
+		/// <summary>
+		/// The debug menu's classes tab (the setheroclassdata cheat): each class it sends, by its code,
+		/// takes the sent progress, at the champion level its champion XP reaches, up to the last of
+		/// the economy's champion milestones.
+		/// </summary>
+		private void SetHeroClassData(HeroChanges changes, string classesJson)
+		{
+			JObject classes;
+			try { classes = JObject.Parse(classesJson ?? string.Empty); }
+			catch (Newtonsoft.Json.JsonException) { throw FunctionError.Recoverable("Those classes cannot be read."); }
+			int[] milestones = Data.Economy.ChampionMilestoneLevels;
+			int maxLevel = milestones != null && milestones.Length > 0 ? milestones[milestones.Length - 1] : 0;
+			foreach (JProperty sent in classes.Properties())
+			{
+				if (!(Data.World.HeroClasses ?? new HeroClassData[0]).Any(c => c.Code == sent.Name) || !(sent.Value is JObject))
+					throw FunctionError.Recoverable("There is no class " + sent.Name + ".");
+				HeroClassProgress progress = sent.Value.ToObject<HeroClassProgress>();
+				progress.ChampionTraits = progress.ChampionTraits ?? new int[ChampionTraitRows];
+				progress.ChampionLevel = 0;
+				while (progress.ChampionLevel < maxLevel && progress.ChampionXP >= ChampionXPForLevel(progress.ChampionLevel + 1))
+					progress.ChampionLevel++;
+				progress.ChampionXPTargetPrev = ChampionXPForLevel(progress.ChampionLevel);
+				progress.ChampionXPTargetNext = ChampionXPForLevel(progress.ChampionLevel + 1);
+				changes.SetEntry("ClassData", sent.Name, JObject.FromObject(progress));
+			}
 		}
 
 		/// <summary>Sells copies of a troop for the economy's souls for its base rarity.</summary>
