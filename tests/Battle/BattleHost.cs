@@ -65,6 +65,9 @@ namespace Tests.Battle
 					m_Device.Handle("confirm");
 				return GWGameState.Inst.HasGameLoaded;
 			}, 300);
+			// The board's first-time steps (a gnome's spawn, a status effect, ...) are seen, as the debug tab's Finish
+			// Tutorials marks them, so none stands over the battles' presses; the map's first step shows as ever.
+			GWGameState.Inst.UserData.MarkAllTutorialsComplete();
 		}
 
 		/// <summary>Runs frames until done is true; fails after the given seconds of game time.</summary>
