@@ -121,13 +121,9 @@ namespace Tests.Jobs
 				m_Host.Press("confirm", 2f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
 				m_Host.Press("confirm", 2f);
-				m_Host.Until(() =>
-				{
-					PuzzleUI board = m_Host.Primary.GetTopMenu() as PuzzleUI;
-					if (board != null && !board.IsGameOver && !board.IsBusy && !board.CurrentPlayer.IsAI)
-						board.CheatWinGame();
-					return m_Host.Record().Battle == null && (int)Delve(m_Host.Record())["Rooms"][0]["Status"] == (int)DelveRoomData.RoomStatus.Complete;
-				}, 300);
+				m_Host.WinBattle();
+				GoWApplication.CHEATS = true;
+				m_Host.Until(() => m_Host.Record().Battle == null && (int)Delve(m_Host.Record())["Rooms"][0]["Status"] == (int)DelveRoomData.RoomStatus.Complete);
 				// Back on the delve's map (delve_get_info): the room cleared, the next one open, the chest's first level.
 				ConfirmUntil<DelveMenu>();
 				JObject delve = Delve(m_Host.Record());
