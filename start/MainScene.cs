@@ -858,56 +858,49 @@ namespace Start
 			}
 			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
 
-			// The bounty's menu is a live events menu of its own: live_event_get_info fetches its event before it
-			// opens. It has a tab for the event's overview, its fights (a stage button for each of the event's
-			// stages, which starts the stage's battle) and its rewards (whose collect button, selected first,
-			// collects them), each showing its panel.
-			GameObject bountyGo = Child(assets.Holder, "BountyMenu");
-			bountyGo.AddComponent<UIPanel>();
-			LiveEventsMenu bounty = bountyGo.AddComponent<LiveEventsMenu>();
-			bounty.MenuType = LiveEventsData.EventType.Bounty;
-			bounty.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
-			bounty.HandleLoadersManually = true;
-			bounty.TabButtons = new List<GWTabToggle>();
-			LiveEventsFightTab fights = Child(bountyGo, "FightTab").AddComponent<LiveEventsFightTab>();
-			fights.FightStageDisplays = new LiveEventsFightStage[3];
-			for (int i = 0; i < fights.FightStageDisplays.Length; i++)
-				fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
-			LiveEventsRewardsTab rewards = Child(bountyGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>();
-			LiveEventsMenuTab[] bountyTabs = { Child(bountyGo, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, rewards };
-			for (int i = 0; i < bountyTabs.Length; i++)
+			// A live events menu of its type: live_event_get_info fetches its event before it opens. Its tabs (made on
+			// its object) are its overview, its fights and its rewards, each shown by its tab button.
+			LiveEventsMenu LiveEventMenu(string name, LiveEventsData.EventType type, Func<GameObject, LiveEventsMenuTab[]> makeTabs)
 			{
-				bountyTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
-				GWTabToggle tab = Child(bountyGo, "Tab" + i).AddComponent<GWTabToggle>();
-				tab.ActivatedPanel = bountyTabs[i];
-				bounty.TabButtons.Add(tab);
+				GameObject go = Child(assets.Holder, name);
+				go.AddComponent<UIPanel>();
+				LiveEventsMenu menu = go.AddComponent<LiveEventsMenu>();
+				menu.MenuType = type;
+				menu.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
+				menu.HandleLoadersManually = true;
+				menu.TabButtons = new List<GWTabToggle>();
+				LiveEventsMenuTab[] tabs = makeTabs(go);
+				for (int i = 0; i < tabs.Length; i++)
+				{
+					tabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+					GWTabToggle tab = Child(go, "Tab" + i).AddComponent<GWTabToggle>();
+					tab.ActivatedPanel = tabs[i];
+					menu.TabButtons.Add(tab);
+				}
+				foreach (Component c in go.GetComponentsInChildren<Component>(true))
+					assets.FillLinks(c, c.gameObject == go ? 1 : 2);
+				return menu;
 			}
-			foreach (Component c in bountyGo.GetComponentsInChildren<Component>(true))
-				assets.FillLinks(c, c.gameObject == bountyGo ? 1 : 2);
+			// The bounty's menu: its fights tab has a stage button for each of the event's stages, which starts the
+			// stage's battle, and its rewards tab's collect button, selected first, collects them.
+			LiveEventsMenu bounty = LiveEventMenu("BountyMenu", LiveEventsData.EventType.Bounty, go =>
+			{
+				LiveEventsFightTab fights = Child(go, "FightTab").AddComponent<LiveEventsFightTab>();
+				fights.FightStageDisplays = new LiveEventsFightStage[3];
+				for (int i = 0; i < fights.FightStageDisplays.Length; i++)
+					fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
+				return new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() };
+			});
+			LiveEventsRewardsTab rewards = bounty.GetComponentInChildren<LiveEventsRewardsTab>(true);
 			rewards.InitialSelection = rewards.CollectButton;
 			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 			menus.BountyMenuPrefab = bounty;
-			// The Tower of Doom's menu (the guild hub's button opens it) is a live events menu too: a tab for its
-			// overview (the floor), its fights (the floor's map of rooms, the tower's help on the first visit) and
-			// its rewards.
-			GameObject towerGo = Child(assets.Holder, "TowerOfDoomMenu");
-			towerGo.AddComponent<UIPanel>();
-			LiveEventsMenu tower = towerGo.AddComponent<LiveEventsMenu>();
-			tower.MenuType = LiveEventsData.EventType.TowerOfDoom;
-			tower.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
-			tower.HandleLoadersManually = true;
-			tower.TabButtons = new List<GWTabToggle>();
-			LiveEventsMenuTab[] towerTabs = { Child(towerGo, "OverviewTab").AddComponent<TowerOfDoomOverviewTab>(), Child(towerGo, "FightTab").AddComponent<TowerOfDoomFightTab>(), Child(towerGo, "RewardsTab").AddComponent<LiveEventsRewardsTab>() };
-			for (int i = 0; i < towerTabs.Length; i++)
-			{
-				towerTabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
-				GWTabToggle tab = Child(towerGo, "Tab" + i).AddComponent<GWTabToggle>();
-				tab.ActivatedPanel = towerTabs[i];
-				tower.TabButtons.Add(tab);
-			}
-			foreach (Component c in towerGo.GetComponentsInChildren<Component>(true))
-				assets.FillLinks(c, c.gameObject == towerGo ? 1 : 2);
-			menus.TowerOfDoomPrefab = tower;
+			// The Tower of Doom's menu (the guild hub's button opens it): its overview shows the floor, its fights the
+			// floor's map of rooms (the tower's help on the first visit).
+			menus.TowerOfDoomPrefab = LiveEventMenu("TowerOfDoomMenu", LiveEventsData.EventType.TowerOfDoom, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<TowerOfDoomOverviewTab>(), Child(go, "FightTab").AddComponent<TowerOfDoomFightTab>(), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			// The delve event's menu (the minigames' delve event card opens it): its fights tab holds the event's delve
+			// map, whose rooms open their room card.
+			menus.DelveEventPrefab = LiveEventMenu("DelveEventMenu", LiveEventsData.EventType.Delve, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<DelveEventOverviewTab>(), Child(go, "FightTab").AddComponent<DelveFightTab>(), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
 
 			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
 			// button (the pad's confirm clicks it).

@@ -189,12 +189,7 @@ namespace GameServer
 			JObject delve = call.Record.Delves[ticket.DelveId.ToString()] as JObject;
 			if (!victory || ticket.DelveId <= 0 || delve == null)
 				return;
-			JArray rooms = (JArray)delve["Rooms"];
-			JToken room = rooms[ticket.BattleId];
-			room["Status"] = (int)DelveRoomData.RoomStatus.Complete;
-			foreach (int next in room["Next"] ?? new JArray())
-				if ((int)rooms[next]["Status"] == (int)DelveRoomData.RoomStatus.Locked)
-					rooms[next]["Status"] = (int)DelveRoomData.RoomStatus.Unlocked;
+			JToken room = ClearDelveRoom((JArray)delve["Rooms"], ticket.BattleId);
 			RoomData data = Data.World.Rooms.First(r => r.Id == (int)room["Id"]);
 			delve["TreasureMultiplier"] = (float)delve["TreasureMultiplier"] + data.TreasureMultiplierIncrease;
 			float chance = (float)delve["ChestChance"] + data.ChestUpgradeChance;
@@ -207,6 +202,20 @@ namespace GameServer
 			if (ticket.BattleId == (int)delve["EndRoomIndex"])
 				delve["Status"] = (int)DelveDataProgress.ProgressStatus.Complete;
 			call.Log("  delve " + ticket.DelveId + " room " + ticket.BattleId + " cleared, chest level " + chestLevel);
+		}
+
+		/// <summary>
+		/// A delve room cleared (its battle won, or a scroll used on it): it is complete and the locked rooms it leads
+		/// to open.
+		/// </summary>
+		private static JToken ClearDelveRoom(JArray rooms, int index)
+		{
+			JToken room = rooms[index];
+			room["Status"] = (int)DelveRoomData.RoomStatus.Complete;
+			foreach (int next in room["Next"] ?? new JArray())
+				if ((int)rooms[next]["Status"] == (int)DelveRoomData.RoomStatus.Locked)
+					rooms[next]["Status"] = (int)DelveRoomData.RoomStatus.Unlocked;
+			return room;
 		}
 
 		/// <summary>

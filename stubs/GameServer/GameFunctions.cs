@@ -164,6 +164,7 @@ namespace GameServer
 				{ "live_event_get_info", LiveEventGetInfo },
 				{ "live_event_save_team", LiveEventSaveTeam },
 				{ "live_event_collect_rewards", LiveEventCollectRewards },
+				{ "live_event_use_scroll", LiveEventUseScroll },
 				{ "process_action", ProcessAction },
 				{ "report_error", ReportError },
 				{ "complete_purchase", CompletePurchase },

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the live events (live_event_get_info, live_event_save_team, live_event_collect_rewards, their battles), from the data's Events.json and the record's progress.
+// Stand-in for the game's server: the live events (live_event_get_info, live_event_save_team, live_event_collect_rewards, live_event_use_scroll, their battles), from the data's Events.json and the record's progress.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -54,7 +54,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The hero's progress in the event: its battles won, energy (EnergyPerDay again each day),
-		/// team and the reward stages collected.
+		/// team, the reward stages collected, and its floor's rooms and the event scrolls it starts
+		/// with (the event's Floor and Scrolls).
 		/// </summary>
 		private JObject LiveEventProgress(FunctionCall call, JObject ev)
 		{
@@ -62,7 +63,8 @@ namespace GameServer
 			JObject progress = call.Record.LiveEvents[id] as JObject;
 			if (progress == null)
 			{
-				progress = new JObject(new JProperty("Wins", 0), new JProperty("Team", null), new JProperty("Collected", new JArray()));
+				progress = new JObject(new JProperty("Wins", 0), new JProperty("Team", null), new JProperty("Collected", new JArray()),
+					new JProperty("Floor", ev["Floor"]?.DeepClone()), new JProperty("Scrolls", ev["Scrolls"]?.DeepClone() ?? new JObject()));
 				call.Record.LiveEvents[id] = progress;
 			}
 			long startDay = call.Now - call.Now % DayMilliseconds;
@@ -103,16 +105,16 @@ namespace GameServer
 				before += total;
 			}
 			data["CurrentBattleIndex"] = Math.Min(current < 0 ? stages.Count - 1 : current, ((JArray)data["BattleArray"]).Count - 1);
-			// A tower's floor is a delve of the event's id at the current battle's level (DelveDataProgress'
-			// format), with the hero's event scrolls.
-			if (data["Floor"] is JObject floor)
+			// A tower's or a delve event's floor is a delve of the event's id at the current battle's level
+			// (DelveDataProgress' format), with the hero's event scrolls.
+			if (progress["Floor"]?.DeepClone() is JObject floor)
 			{
 				floor["Id"] = data["Id"];
 				floor["UniqueId"] = data["Id"] + "_" + data["CurrentBattleIndex"];
 				floor["Level"] = data["BattleArray"][(int)data["CurrentBattleIndex"]]["Level"];
 				floor["CurrentRoomIndex"] = floor["StartRoomIndex"];
 				data["DelveDataProgress"] = floor;
-				data["UserEventScrolls"] = progress["Scrolls"]?.DeepClone() ?? new JObject();
+				data["UserEventScrolls"] = progress["Scrolls"].DeepClone();
 			}
 
 			bool active = false;
@@ -204,6 +206,33 @@ namespace GameServer
 				new JProperty("LiveEventData", LiveEventData(call, ev)),
 				new JProperty("UnlockData", new JArray()),
 				new JProperty("SimpleRewardArray", paid));
+		}
+
+		/// <summary>
+		/// live_event_use_scroll (GWLiveEventUseScrollLoader): DelveId (the event), ScrollId, RoomIndex. One of the
+		/// hero's event scrolls clears an open room of the event's floor in place of its battle: the end room takes
+		/// the scroll 8, the others the scroll 9, as the room card offers them. A room not open, another scroll or
+		/// none left is refused.
+		/// </summary>
+		private JToken LiveEventUseScroll(FunctionCall call)
+		{
+			Authenticate(call);
+			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
+			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("DelveId", -1));
+			JObject progress = LiveEventProgress(call, ev);
+			JArray rooms = progress["Floor"]?["Rooms"] as JArray;
+			int room = call.GetInt("RoomIndex", -1), scroll = call.GetInt("ScrollId", -1);
+			if (rooms == null || room < 0 || room >= rooms.Count || (int)rooms[room]["Status"] != (int)DelveRoomData.RoomStatus.Unlocked)
+				throw FunctionError.Recoverable("The event's room " + room + " is not open.");
+			int held = (int?)progress["Scrolls"][scroll.ToString()] ?? 0;
+			if (scroll != (room == (int)progress["Floor"]["EndRoomIndex"] ? 8 : 9) || held <= 0)
+				throw FunctionError.Recoverable("The hero has no scroll " + scroll + " for this room.");
+			progress["Scrolls"][scroll.ToString()] = held - 1;
+			ClearDelveRoom(rooms, room);
+			call.Log("  live event " + ev["Id"] + " room " + room + " cleared with the scroll " + scroll);
+			return new JObject(
+				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
+				new JProperty("DelveDataProgress", LiveEventData(call, ev)["DelveDataProgress"]));
 		}
 
 		/// <summary>

@@ -53,6 +53,54 @@ namespace Tests.Jobs
 			}
 		}
 
+		/// <summary>
+		/// With the game's modes unlocked (the debug menu's unlock), the minigames' delve event card opens the delve event
+		/// (live_event_get_info); its fights tab holds the event's delve map, and its open room's card uses one of the
+		/// hero's event scrolls (live_event_use_scroll): the room is cleared and the next one opens.
+		/// </summary>
+		[Fact]
+		public void ADelveEventsOpenRoomIsClearedWithAnEventScroll()
+		{
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				Host.ToMap();
+				Host.MapButton("MinigameButton");
+				GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(Host.Primary.GetTopMenu());
+				// The grid's second row, to its last card.
+				foreach (string line in new[] { "right", "down", "right", "right", "right" })
+					Host.Press(line, 0.5f);
+				Assert.Equal("Delve event", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
+				Host.Press("confirm", 1f);
+				Host.Until(() => Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !Host.Primary.Transitioning);
+				LiveEventsMenu delve = (LiveEventsMenu)Host.Primary.GetTopMenu();
+				Assert.Equal(LiveEventsData.EventType.Delve, delve.EventData.Type);
+				// Its fights tab's map, on its start room: the room's card, whose fight button leads down to the scroll.
+				Host.Press("rb", 1f);
+				Assert.NotNull(delve.GetComponentInChildren<DelveFightTab>(true).Map);
+				Host.Press("confirm", 1f);
+				Host.Until(() => Host.Primary.GetTopMenu() is RoomInfoMenu room && room.IsInitialized && !Host.Primary.Transitioning);
+				RoomInfoMenu card = (RoomInfoMenu)Host.Primary.GetTopMenu();
+				Host.Press("down", 0.5f);
+				Assert.Same(card.UseScrollCallout, card.SelectedElement);
+				Host.Press("confirm", 1f);
+				Host.Until(() => MessageDialog.ShowingDialog);
+				// Yes, the dialog's second button: the room is cleared, the next one open, the scroll spent.
+				Host.Press("right", 0.5f);
+				Host.Press("confirm", 1f);
+				Host.Until(() => (int)Host.Record().LiveEvents["4002"]["Floor"]["Rooms"][0]["Status"] == (int)DelveRoomData.RoomStatus.Complete);
+				JObject progress = (JObject)Host.Record().LiveEvents["4002"];
+				Assert.Equal((int)DelveRoomData.RoomStatus.Unlocked, (int)progress["Floor"]["Rooms"][1]["Status"]);
+				Assert.Equal(0, (int)progress["Scrolls"]["9"]);
+				Host.Until(() => Host.Primary.GetTopMenu() == delve && !Host.Primary.Transitioning);
+			}
+			finally
+			{
+				Host.ToMap();
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+
 		[Fact]
 		public void ABountyBattleWonFromTheMapReachesARewardStageThatIsCollectedOnce()
 		{
