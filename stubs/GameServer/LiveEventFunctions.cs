@@ -220,7 +220,7 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("DelveId", -1));
 			JObject progress = LiveEventProgress(call, ev);
-			JArray rooms = progress["Floor"]?["Rooms"] as JArray;
+			JArray rooms = (progress["Floor"] as JObject)?["Rooms"] as JArray;
 			int room = call.GetInt("RoomIndex", -1), scroll = call.GetInt("ScrollId", -1);
 			if (rooms == null || room < 0 || room >= rooms.Count || (int)rooms[room]["Status"] != (int)DelveRoomData.RoomStatus.Unlocked)
 				throw FunctionError.Recoverable("The event's room " + room + " is not open.");
