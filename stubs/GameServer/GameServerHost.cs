@@ -18,7 +18,8 @@ namespace GameServer
 	/// /call_function       POST, the game functions (GameFunctions);
 	/// /help/&lt;id&gt;        the help pages the game's web view opens;
 	/// /analytics/...       POST, the analytics collector the game's events are sent to.
-	/// Requests are answered one at a time, in the order they arrive.
+	/// Requests are answered one at a time, in the order they arrive, each connection closed after its answer:
+	/// the listener resets a kept-alive connection after 15 s idle, racing the client's reuse of it.
 	/// </summary>
 	public class GameServerHost
 	{
@@ -278,6 +279,7 @@ namespace GameServer
 			try
 			{
 				response.StatusCode = status;
+				response.KeepAlive = false;
 				response.ContentType = contentType + "; charset=utf-8";
 				response.ContentLength64 = body.Length;
 				response.OutputStream.Write(body, 0, body.Length);
