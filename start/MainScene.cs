@@ -980,6 +980,8 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildMenu.TabButtons.Add(tab);
 			}
+			// The shop tab's list scrolls in a clipping panel of its own.
+			guildMenu.GetComponentInChildren<GuildMenuTabShop>(true).ScrollingList.ScrollView.gameObject.AddComponent<UIPanel>();
 			// The seals tab: a row of the seal chest's tiers, and its button to use an orb of clans, selected first,
 			// with the claim button to its right.
 			GuildMenuTabSeals sealsTab = guildMenu.GetComponentInChildren<GuildMenuTabSeals>(true);
