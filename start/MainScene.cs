@@ -948,6 +948,14 @@ namespace Start
 			createGuild.InputField.LinkDown = createGuild.CreateButton;
 			createGuild.CreateButton.LinkUp = createGuild.InputField;
 			EventDelegate.Set(createGuild.CreateButton.OnClick, createGuild.OnClickCreate);
+			// Joining a guild: the join menu lists the guilds found (search_guilds) with entries made from its entry
+			// prefab; an entry opens the guild's profile, whose join button, selected first, joins it (join_guild).
+			GuildJoinMenu guildJoin = assets.Asset<GuildJoinMenu>();
+			guildJoin.GuildJoinEntryScrollList.EntryPrefab = guildJoin.GuildJoinEntryPrefab;
+			EventDelegate.Set(guildJoin.GuildJoinEntryPrefab.OnClick, guildJoin.GuildJoinEntryPrefab.JoinGuild);
+			GuildProfileMenu guildProfile = assets.Asset<GuildProfileMenu>();
+			guildProfile.InitialSelectedElement = guildProfile.JoinButton;
+			EventDelegate.Set(guildProfile.JoinButton.OnClick, guildProfile.JoinGuild);
 			// The guild's hub: its guild button, selected first, opens the guild menu; the admin button (or the
 			// leave button, by rank) is beside it, and guild wars beside that.
 			GuildPopup guildHub = assets.Asset<GuildPopup>();
@@ -1325,7 +1333,9 @@ namespace Start
 			assets.Asset<ChallengesChoiceMenu>().ButtonTypePrefabs = new[] { assets.Asset<BaseChoiceButton>(), challengeButton };
 
 			// The mail menu has a tab for the inbox and one for the collected mail (a press shows its list); a
-			// mail's row opens the mail, whose claim button, selected first, accepts it.
+			// mail's row opens the mail, whose claim button, selected first, accepts it. A guild invite's mail has its
+			// Yes and No buttons instead (No, on the right, selected first): Yes accepts the mail and joins the guild,
+			// No accepts the mail alone.
 			MailMenu mailMenu = assets.Asset<MailMenu>();
 			for (int i = 0; i < 2; i++)
 			{
@@ -1338,6 +1348,11 @@ namespace Start
 			mailMenu.MailItemPrefab = mailItem.gameObject;
 			EventDelegate.Set(mailItem.OnClick, mailItem.OpenMailItem);
 			EventDelegate.Set(mailMenu.MailOpenPrefab.ClaimButton.OnClick, mailMenu.MailOpenPrefab.AcceptMail);
+			MailOpenMenu mailOpen = mailMenu.MailOpenPrefab;
+			EventDelegate.Set(mailOpen.YesButton.OnClick, mailOpen.AcceptGuildInvite);
+			EventDelegate.Set(mailOpen.NoButton.OnClick, mailOpen.AcceptMail);
+			mailOpen.YesButton.LinkRight = mailOpen.NoButton;
+			mailOpen.NoButton.LinkLeft = mailOpen.YesButton;
 
 			// The chat overlay holds its lite chat, which shows the chat log of the channel picked.
 			ChatMenu chatMenu = assets.Asset<ChatMenu>();

@@ -172,7 +172,8 @@ namespace GameServer
 			JObject data = GuildAnswer(guild, call.Record);
 			if ((int)data["TotalMembers"] >= (int)data["MembersMax"])
 				throw FunctionError.Recoverable("[GUILD_FULL]");
-			bool invited = call.Record.Mail.Any(m => (string)m["GuildInviteGuildId"] == (string)guild["Id"]);
+			// The invite's mail, which the game accepts (collects) before it joins.
+			bool invited = call.Record.Mail.Concat(call.Record.MailCollected).Any(m => (string)m["GuildInviteGuildId"] == (string)guild["Id"]);
 			if (((int)guild["InviteOnly"] != 0 && !invited) || (int)guild["PlayerLevelRequirement"] > call.Changes.GetInt("Level"))
 				throw FunctionError.Recoverable("[GUILD_JOIN_REFUSED]");
 

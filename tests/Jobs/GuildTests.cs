@@ -36,13 +36,65 @@ namespace Tests.Jobs
 		public void AGuildIsCreatedForItsGoldJoinedByAnotherPlayerWhoIsPromotedByRankAndSealsAreClaimed()
 		{
 			m_Host.ToMap();
-			int gold = (int)m_Host.Record().Hero["Gold"];
 
-			// A player in no guild is offered to join one or, on the right, to create one for its gold.
+			// Another real player founds a guild (create_guild, as that player's game sends it).
+			UserRecord member = HeroTests.SecondPlayer(m_Host, "Godfrey", "guildmember");
+			Assert.Null(CallAs(m_Host, member, new JObject { ["functionName"] = "create_guild", ["Name"] = "Godfreys Hall", ["HeroData"] = new JObject() })["error"]);
+			string hall = (string)Player(member.Username).Hero["GuildId"];
+
+			// A player in no guild is offered to join one (its first card, selected first) or, on the right, to create
+			// one for its gold. The join menu lists the guilds found (search_guilds): the first entry, selected first,
+			// opens its profile, whose join button, selected first, joins it at the lowest rank (join_guild).
 			m_Host.MapButton("GuildButton");
 			BaseChoiceMenu choice = Assert.IsType<BaseChoiceMenu>(m_Host.Primary.GetTopMenu());
 			Assert.Equal(BaseChoiceMenu.MenuType.GuildNone, choice.Type);
 			// (Once its cards have come in: until then the menu keeps its focus on the first.)
+			m_Host.Until(() => choice.Buttons != null && choice.Buttons.All(b => b.HasLoaded));
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildJoinMenu join && join.GuildJoinEntries.Count > 0 && !m_Host.Primary.Transitioning);
+			GuildJoinMenu joinMenu = (GuildJoinMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal(hall, Assert.IsType<GuildJoinEntry>(joinMenu.SelectedElement).Data.Id);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (string)m_Host.Record().Hero["GuildId"] == hall && GWGameState.Inst.UserData.IsInGuild);
+			Assert.Equal(5, (int)m_Host.Record().Hero["GuildRank"]);
+			m_Host.ToMap();
+
+			// The other player's guild, made invite-only, puts the member who joined out (guild_kick_user) and invites it
+			// (guild_invite, as that player's game sends them). The invite's mail, from the map's mail button, has its Yes
+			// and No buttons: Yes (left of No, which is selected first) accepts the mail and joins the guild.
+			string code = (string)m_Host.Record().Hero["NameCode"];
+			foreach (JObject call in new[] { new JObject { ["functionName"] = "guild_management", ["InviteOnly"] = 1 }, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = code }, new JObject { ["functionName"] = "guild_invite", ["Name"] = code } })
+			{
+				call["HeroData"] = new JObject();
+				Assert.Null(CallAs(m_Host, member, call)["error"]);
+			}
+			Assert.Equal("none", (string)m_Host.Record().Hero["GuildId"]);
+			m_Host.MapButton("MailButton");
+			MailMenu mail = Assert.IsType<MailMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Until(() => mail.SelectedElement is MailItemElement);
+			for (int i = 0; i < 10 && !((MailItemElement)mail.SelectedElement).MailData.IsGuildInvite; i++)
+				m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<MailOpenMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("left", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (string)m_Host.Record().Hero["GuildId"] == hall && GWGameState.Inst.UserData.GuildId == hall);
+
+			// The hub's button below its guild button leaves the guild for a member, confirmed in its dialog (leave_guild).
+			m_Host.ToMap();
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			foreach (string line in new[] { "down", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => (string)m_Host.Record().Hero["GuildId"] == "none" && !GWGameState.Inst.UserData.IsInGuild);
+			m_Host.ToMap();
+			int gold = (int)m_Host.Record().Hero["Gold"];
+
+			// The guild button now offers the choice again: on the right, to create a guild.
+			m_Host.MapButton("GuildButton");
+			choice = Assert.IsType<BaseChoiceMenu>(m_Host.Primary.GetTopMenu());
 			m_Host.Until(() => choice.Buttons != null && choice.Buttons.All(b => b.HasLoaded));
 			for (int i = 0; i < 5 && choice.SelectedElement != choice.Buttons[1]; i++)
 				m_Host.Press("right", 1f);
@@ -67,8 +119,9 @@ namespace Tests.Jobs
 			Assert.Equal("Dragons Den", (string)leader.Hero["GuildName"]);
 			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", leader.Hero["GuildId"] + ".json")));
 
-			// Another real player joins it (join_guild, as that player's game sends it), at the lowest rank.
-			UserRecord member = HeroTests.SecondPlayer(m_Host, "Godfrey", "guildmember");
+			// The other player disbands its guild and joins this one (disband_guild, join_guild, as that player's game
+			// sends them), at the lowest rank.
+			Assert.Null(CallAs(m_Host, member, new JObject { ["functionName"] = "disband_guild", ["HeroData"] = new JObject() })["error"]);
 			Assert.Null(CallAs(m_Host, member, new JObject { ["functionName"] = "join_guild", ["GuildId"] = leader.Hero["GuildId"], ["HeroData"] = new JObject() })["error"]);
 			Assert.Equal(5, (int)Player(member.Username).Hero["GuildRank"]);
 
