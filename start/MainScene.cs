@@ -1128,6 +1128,9 @@ namespace Start
 			profile.GuildInvitePrefab = assets.Asset<GWGuildInvite>().gameObject;
 			profile.InitialSelectedElement = profile.RecruitButton;
 			EventDelegate.Set(profile.RecruitButton.OnClick, profile.OnRecruitButtonPressed);
+			// Above it, the block button blocks the player (block_user), asked in its dialog.
+			EventDelegate.Set(profile.BlockButton.OnClick, profile.OnBlockButtonPressed);
+			profile.RecruitButton.LinkUp = profile.BlockButton;
 			// The roster's north button shows the guild's ranks (a label each, the player's own highlighted).
 			roster.GuildPermissionsMenuPrefab.GuildRankLabels = (UILabel[])assets.Entries(typeof(UILabel), "GuildRankLabel", roster.GuildPermissionsMenuPrefab.gameObject, 5, 2);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
@@ -1386,6 +1389,9 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				detailedChat.TabButtons.Add(tab);
 			}
+			// The settings' change channel button, selected first, has the blocked players below it (each unblocks its player).
+			DetailedChatMenuTabPanelSettings chatSettings = detailedChat.GetComponentInChildren<DetailedChatMenuTabPanelSettings>(true);
+			chatSettings.InitialSelection = chatSettings.ChangeChannelBtn;
 
 			// The survey's five answer buttons, one below the other, the first selected, each showing its
 			// answer; then its skip button. A pip lights for each question answered.

@@ -83,13 +83,35 @@ namespace Tests.Jobs
 		{
 			m_Host.ToMap();
 			GameServer.UserRecord other = HeroTests.SecondPlayer(m_Host, "Cedric", "chat-second");
-			// The hero's block list, as the profile's block button and the chat settings' unblock change it.
-			GWGameState.Inst.UserData.BlockUser(other.Username);
+			// The player's profile (as the guild's invite opens it): its block button, above the recruit button selected
+			// first, blocks the player, confirmed in its dialog (block_user); the dialog that tells it closes the profile.
+			GWMenuSuperSystem.Inst.LaunchHeroProfileMenu(other.Username);
+			// (Once it has shown the player: until then it takes no input.)
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ProfileMenu profile && profile.MenuTitle.text == "Cedric" && profile.BackgroundGroup.alpha >= 1f);
+			m_Host.Press("wait 0", 0.5f);
+			foreach (string line in new[] { "up", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
 			m_Host.Until(() => GWGameState.Inst.UserData.IsUserBlocked(other.Username));
 			Assert.Equal("Cedric", (string)Assert.Single((JArray)m_Host.Record().Hero["ChatBlockList"])["Name"]);
-			GWGameState.Inst.UserData.UnblockUser(other.Username);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap && !m_Host.Primary.Transitioning);
+
+			// The detailed chat's settings (the chat's y, confirm) list the blocked players below the change channel
+			// button selected first: the player's row unblocks it, confirmed in its dialog (unblock_user).
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			GWMenuSystem chats = GWMenuSuperSystem.Inst.ChatMenuSystem;
+			m_Host.Press("y", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => chats.GetTopMenu() is DetailedChatMenu && !chats.Transitioning);
+			foreach (string line in new[] { "down", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
 			m_Host.Until(() => !GWGameState.Inst.UserData.IsUserBlocked(other.Username));
 			Assert.Empty((JArray)m_Host.Record().Hero["ChatBlockList"]);
+			m_Host.Press("confirm", 1f);
+			foreach (string line in new[] { "back", "back", "back" })
+				m_Host.Press(line, 1f);
+			Assert.False(ChatMenu.IsChatActive);
 
 			// A player the server keeps no record of is refused.
 			GWGameState.Inst.UserData.BlockUser("nobody");
