@@ -815,6 +815,11 @@ public class PuzzleGem : MonoBehaviour {
 			}
 
 			numPulses++;
+
+			// A pulse skipped in the frame the gem was placed (SkipAnimations) ends at once, so the next one waits
+			// for the frame after: a pulse that keeps going does not run round within one frame.
+			if (SkipAnimations)
+				yield return null;
 		}
 
 		if (doCallback)
