@@ -28,6 +28,8 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 			Cheat("TreasureMaps_3");
 			UserRecord before = m_Host.Record();
+			// As for a new player, the board's tutorials of a match of four and of five are still to come.
+			GWGameState.Inst.UserData.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.TreasureMapGameMatch4, TutorialMenu.TutorialStep.TreasureMapGameMatch5 });
 			m_Host.MapButton("MinigameButton");
 			Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
 			// The big button is selected first; the treasure hunt's card stands right of it.
@@ -38,23 +40,25 @@ namespace Tests.Jobs
 			Assert.Equal(GWGameState.BattleModes.Treasure, GWGameState.Inst.BattleMode);
 			Assert.Equal(2, (int)m_Host.Record().Hero["TreasureMaps"]);
 
-			// One move with the pad: the cursor to a gem of a possible match, confirm picks it up, and
-			// the direction swaps it. Then the board's debug cheat ends the hunt.
-			PuzzleUI.MatchData move = board.GetPossibleMatches()[0];
-			Point at = board.GetSelectedGem().Grid;
-			for (; at.X != move.GridLoc.X; at.X += move.GridLoc.X > at.X ? 1 : -1)
-				m_Host.Press(move.GridLoc.X > at.X ? "right" : "left", 0.2f);
-			for (; at.Y != move.GridLoc.Y; at.Y += move.GridLoc.Y > at.Y ? 1 : -1)
-				m_Host.Press(move.GridLoc.Y > at.Y ? "up" : "down", 0.2f);
-			m_Host.Press("confirm", 0.2f);
-			m_Host.Press(move.ToMatchGridLoc.X != at.X ? (move.ToMatchGridLoc.X > at.X ? "right" : "left") : (move.ToMatchGridLoc.Y > at.Y ? "up" : "down"), 1f);
-			m_Host.Until(() => !board.IsBusy);
-			board.CheatEndLoot();
+			// The pad plays the board as a player does, until its turns run out: the player waits for the board's hint
+			// (a match tutorial over the board holds the player to it), the cursor goes to a gem of the hinted match,
+			// confirm picks it up, and the direction swaps it. Then submit_loot pays the final board.
+			while (!board.IsGameOver)
+			{
+				m_Host.Press("wait 6", 6f);
+				PuzzleUI.MatchData move = board.GetPossibleMatches().First(m => board.IsSuggestedMatch(m.GridLoc, m.ToMatchGridLoc));
+				for (Point at = board.GetSelectedGem().Grid; at.X != move.GridLoc.X || at.Y != move.GridLoc.Y; at = board.GetSelectedGem().Grid)
+					m_Host.Press(at.X != move.GridLoc.X ? (move.GridLoc.X > at.X ? "right" : "left") : (move.GridLoc.Y > at.Y ? "up" : "down"), 0.2f);
+				m_Host.Press("confirm", 0.2f);
+				m_Host.Press(move.ToMatchGridLoc.X != move.GridLoc.X ? (move.ToMatchGridLoc.X > move.GridLoc.X ? "right" : "left") : (move.ToMatchGridLoc.Y > move.GridLoc.Y ? "up" : "down"), 1f);
+				m_Host.Until(() => board.IsGameOver || !board.IsBusy);
+			}
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu && !RoundResultsMenu.IntroAnimationRunning);
+			// The board's hint showed the tutorial of a match of four on the way.
+			Assert.True(GWGameState.Inst.UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.TreasureMapGameMatch4));
 
 			// Each gem of the final board pays its tier's loot into the record.
 			GWSubmitLootLoader loot = (GWSubmitLootLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWSubmitLootLoader));
-			Assert.Equal(1, loot.Moves);
 			JObject table = JObject.Parse(File.ReadAllText(Path.Combine(GameServerHost.ContentFolder, "Loot.json")));
 			UserRecord after = m_Host.Record();
 			for (int type = 0; type < table["LootTypes"].Count(); type++)
@@ -63,7 +67,6 @@ namespace Tests.Jobs
 				int expected = loot.FinalGems.SelectMany(row => row).Select(tier => table["LootPerTier"][tier]).Where(l => (int)l["Type"] == type).Sum(l => (int)l["Amount"]);
 				Assert.Equal((int)before.Hero[field] + expected, (int)after.Hero[field]);
 			}
-			Assert.Contains(7, loot.FinalGems.SelectMany(row => row));
 			Assert.Equal(2, (int)after.Hero["TreasureMaps"]);
 			Assert.Null(after.Battle);
 
