@@ -152,6 +152,8 @@ namespace Start
 			menus.ChatMenuSystem = MenuSystem("ChatMenuSystem", GWMenuSystem.MenuSystemTypes.Chat);
 			menus.ErrorMenuSystem = MenuSystem("ErrorMenuSystem", GWMenuSystem.MenuSystemTypes.Error);
 			menus.DebugMenuSystem = MenuSystem("DebugMenuSystem", GWMenuSystem.MenuSystemTypes.Debug);
+			// The debug menu opens over any menu, and leaves a tutorial step under it as it is.
+			menus.DebugMenuSystem.CloseTutorialMenuOnNewMenuPush = false;
 			menus.WebViewMenuSystem = MenuSystem("WebViewMenuSystem", GWMenuSystem.MenuSystemTypes.WebView);
 
 			// The default loading screen is the spinning one: the menu super system takes it as a LoadingSpinMenu.
