@@ -373,11 +373,17 @@ public class GWMenuSuperSystem : MonoBehaviour
         }
 
         // The overlay layer only sees press events, and only while the settings menu is not on top
-        // of the primary stack. Its return value is ignored, so the primary menu always gets the
-        // same event as well. This lets a tutorial overlay watch presses without taking them.
+        // of the primary stack. A tutorial overlay watches presses without taking them, so the
+        // primary menu gets them as well, except a confirm or back that closes the tutorial (a
+        // dismiss button the tutorial names, such as the map's Y, still acts beneath it too).
         if (controllerEvent.IsPressedEvent && OverlayMenuSystem.MenuStack.Count > 0 && !(PrimaryMenuSystem.GetTopMenu() is SettingsMenu))
         {
+            GWMenu overlayMenu = OverlayMenuSystem.GetTopMenu();
             OverlayMenuSystem.OnControllerEvent(controllerEvent);
+            if ((controllerEvent.IsConfirmButton || controllerEvent.IsBackButton) && OverlayMenuSystem.GetTopMenu() != overlayMenu)
+            {
+                return true;
+            }
         }
 
         if (PrimaryMenuSystem.OnControllerEvent(controllerEvent))

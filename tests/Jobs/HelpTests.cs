@@ -62,8 +62,14 @@ namespace Tests.Jobs
 
 			// The map's task data load (update_tasks_v2) takes the hero's tutorial progress into the record.
 			m_Host.Until(() => (bool?)m_Host.Record().Hero["ProgressTutorial"]?["2900"] == true);
+			// The confirm that closes it is the step's alone: the map's selected guild button stays unpressed.
+			WorldMap map = (WorldMap)m_Host.Primary.GetTopMenu();
+			Assert.Equal("GuildButton", map.SelectedElement.name);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => !TutorialMenu.TutorialActive);
+			m_Host.Press("wait 1", 1f);
+			Assert.Equal(new GWMenu[] { map }, m_Host.Primary.MenuStack);
+			Assert.Null(overlay.GetTopMenu());
 		}
 	}
 }
