@@ -355,8 +355,12 @@ public class SettingsMenuAlertTab : SettingsMenuTab
     public void UpdateWebAlerts(bool toggled)
     {
         HelperFunctions.DoActionAtEndOfFrame(() => {
-            GWReflectorToggle component = this.EnableAllAlertsSelector.NotificationButtons[1].GetComponent<GWReflectorToggle>();
-            component.Toggled = toggled;
+            // The selector makes no web button (its slot stays null), as the other readers of the array allow for.
+            GWButton webButton = this.EnableAllAlertsSelector.NotificationButtons[1];
+            if (webButton != null)
+            {
+                webButton.GetComponent<GWReflectorToggle>().Toggled = toggled;
+            }
         });
     }
 }
