@@ -1463,6 +1463,8 @@ namespace Start
 			TributeMenu tribute = assets.Asset<TributeMenu>();
 			tribute.InitialSelectedElement = tribute.ContinueButton;
 			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
+			// Its honours step highlights the three honours received, each its icon.
+			tribute.HonorReceivedGroupObjects = new[] { tribute.HelpfulHonorsIcon.gameObject, tribute.FunHonorsIcon.gameObject, tribute.HighFiveHonorsIcon.gameObject };
 
 			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
 			// menu's tabs and one for a player in no guild, the others three.
