@@ -1466,6 +1466,22 @@ namespace Start
 			// Its honours step highlights the three honours received, each its icon.
 			tribute.HonorReceivedGroupObjects = new[] { tribute.HelpfulHonorsIcon.gameObject, tribute.FunHonorsIcon.gameObject, tribute.HighFiveHonorsIcon.gameObject };
 
+			// Photo mode's displays are structs, which the engine stores by value and the placeholders leave blank: each part
+			// of a display is a child of its own. Its stats panel, and three each of its trait, hero talent and affix rows.
+			PhotoModeMenu photoMode = assets.Asset<PhotoModeMenu>();
+			T PhotoDisplay<T>(string name) where T : struct
+			{
+				object display = new T();
+				GameObject go = Child(photoMode.gameObject, name);
+				foreach (FieldInfo field in typeof(T).GetFields())
+					field.SetValue(display, field.FieldType == typeof(GameObject) ? Child(go, field.Name) : Child(go, field.Name).AddComponent(field.FieldType));
+				return (T)display;
+			}
+			photoMode.StatsDisplay = PhotoDisplay<PhotoModeMenu.StatHolderDisplay>("StatsDisplay");
+			photoMode.MiniTraitDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.TraitHolderDisplay>("MiniTrait" + i)).ToArray();
+			photoMode.HeroTalentDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.HeroTalentHolderDisplay>("HeroTalent" + i)).ToArray();
+			photoMode.AffixHolders = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.AffixHolderDisplay>("Affix" + i)).ToArray();
+
 			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
 			// menu's tabs and one for a player in no guild, the others three.
 			foreach (HelpMenu help in new HelpMenu[] { menus.PvPHelpMenu, menus.GuildHelpMenu, menus.DelveHelpMenu, menus.TowerOfDoomHelpMenu })

@@ -26,6 +26,11 @@ namespace Tests.Jobs
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("confirm", 2f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PhotoModeMenu && !m_Host.Primary.Transitioning);
+				// It shows its troop: the name and the stats.
+				PhotoModeMenu photo = (PhotoModeMenu)m_Host.Primary.GetTopMenu();
+				GWTroopData troop = GWGameState.Inst.TroopDataMgr.GetTroopData(photo.CurrentItemId);
+				Assert.Equal(troop.LocalizedName, photo.Name.text);
+				Assert.True(photo.StatsDisplay.HolderObject.gameObject.activeSelf);
 				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
 				m_Host.Press("back", 2f);
 				Assert.Null(m_Host.Primary.FindMenuByType(typeof(PhotoModeMenu)));
