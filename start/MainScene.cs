@@ -1316,6 +1316,12 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				offers.TabButtons.Add(tab);
 			}
+			// An offer's bundle shows its featured reward's backdrop from the prefab of its reward type; a troop's is the one
+			// that an offer of another kind falls back to, with a default troop.
+			ShopListIcon troopBackdrop = Child(assets.Holder, "TroopBundleOfferDisplay").AddComponent<ShopListIcon>();
+			assets.FillLinks(troopBackdrop, 1);
+			troopBackdrop.Type = GWShopData.RewardTypes.Troop;
+			assets.Asset<OfferBundleDisplay>().BundleOfferDisplayPrefabs = new[] { troopBackdrop };
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();

@@ -66,6 +66,9 @@ public class MinigameChoiceMenu : BaseChoiceMenu
                 assetFilenames.Add(helpData.Icon.FileName);
             }
         }
+
+        // A sub icon is optional (only explore's shield has one): a button without one adds no file name.
+        assetFilenames.Remove(null);
     }
 
     public override void InitialiseMenuData(GWMenuData menuData)
