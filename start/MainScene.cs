@@ -1465,6 +1465,9 @@ namespace Start
 			// An unlocked kingdom's conquest screen buys it with its purchase button.
 			ConquestMenu conquest = assets.Asset<ConquestMenu>();
 			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The kingdom's reveal goes on with its continue button (the first press skips its animations).
+			KingdomRevealMenu kingdomReveal = assets.Asset<KingdomRevealMenu>();
+			EventDelegate.Set(kingdomReveal.continueButton.OnClick, kingdomReveal.OnContinuePressed);
 			// The tribute screen goes on with its continue button (the first press skips its count-up).
 			TributeMenu tribute = assets.Asset<TributeMenu>();
 			tribute.InitialSelectedElement = tribute.ContinueButton;

@@ -38,7 +38,7 @@ namespace Tests.Jobs
 			{
 				GWMenu top = m_Host.Primary.GetTopMenu();
 				if (!m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && UnityEngine.Time.frameCount % 30 == 0 && !(top is FactionPopupMenu))
-					m_Host.Press(top is KingdomRevealMenu ? "back" : top is WorldMap map && map.MapMode == WorldMap.MapBehavior.UI ? "y" : "confirm", 0f);
+					m_Host.Press(top is WorldMap map && map.MapMode == WorldMap.MapBehavior.UI ? "y" : "confirm", 0f);
 				return top is FactionPopupMenu && !m_Host.Primary.Transitioning;
 			});
 			Assert.Equal((int)KingdomStatus.Owned, (int)m_Host.Record().Hero["Progress"][Faction.ToString()]["Status"]);
