@@ -523,6 +523,12 @@ namespace Start
 				}
 			}
 			factionPopup.InitialSelectedElement = factionPopup.DelveBtn.ButtonComponent;
+			// Its faction button opens the faction's info menu: a row for each of the faction's three renown tasks, and a
+			// label for each renown troop bonus (attack, health, armour, magic).
+			FactionInfoMenu factionInfo = assets.Asset<FactionInfoMenu>();
+			factionPopup.FactionInfoMenuPrefab = factionInfo;
+			factionInfo.FactionRenownTaskDisplays = (FactionRenownTaskDisplay[])assets.Entries(typeof(FactionRenownTaskDisplay), "FactionRenownTask", factionInfo.gameObject, 3, 1);
+			factionInfo.StatLabels = (UILabel[])assets.Entries(typeof(UILabel), "StatLabel", factionInfo.gameObject, 4, 1);
 			// The faction's treasure hoard: its upgrade, hoard and quality tabs; the upgrade tab's treasure cards (a card
 			// adds one of its treasure on confirm) and its upgrade button.
 			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();
