@@ -766,6 +766,10 @@ namespace Start
 			SettingsMenuLinksTab linksTab = (SettingsMenuLinksTab)assets.Asset<SettingsMenu>().TabButtons[(int)SettingsMenu.TabType.Links].ActivatedPanel;
 			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
 			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
+			// The credits copy their title and body labels, which they hide once the entries are made, into their entry group.
+			CreditsMenu credits = assets.Asset<CreditsMenu>();
+			credits.EntryTitlePrefab = Child(credits.EntryGroup.gameObject, "EntryTitle").AddComponent<UILabel>();
+			credits.EntryBodyPrefab = Child(credits.EntryGroup.gameObject, "EntryBody").AddComponent<UILabel>();
 
 			// The graphics tab's options, one a row, then its aspect ratio button (the safe frame) and Apply.
 			SettingsMenuGraphicsTab graphics = (SettingsMenuGraphicsTab)settings.TabButtons[(int)SettingsMenu.TabType.Graphics].ActivatedPanel;

@@ -67,6 +67,7 @@ namespace Tests.Jobs
 				m_Host.Press("rb", 0.5f);
 			m_Host.Press("confirm", 2f);
 			CreditsMenu credits = Assert.IsType<CreditsMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Contains(credits.EntryGroup.GetComponentsInChildren<UILabel>(false), label => label.text == "The game's client code");
 			float y = credits.EntryGroup.transform.localPosition.y;
 			m_Host.Press("wait", 2f);
 			Assert.True(credits.EntryGroup.transform.localPosition.y > y);
