@@ -339,6 +339,8 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				soulforge.TabButtons.Add(tab);
 			}
+			// Its jewel counter loads its icons through the menu.
+			soulforge.JewelCounterDialog.ParentMenu = soulforge;
 			// A recipe picked in a list shows in its tab's crafting panel.
 			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
@@ -1263,6 +1265,8 @@ namespace Start
 			foreach (ChestsMenu chestsMenu in new[] { assets.Asset<ChestsMenu>(), assets.Asset<ChaosPortalMenu>() })
 			{
 				ChestTypePanel chestPanel = chestsMenu.ChestPanel;
+				// Its reward cards load their pictures through the menu.
+				chestPanel.ParentMenu = chestsMenu;
 				T[] Row<T>(string name, int count) where T : Component
 				{
 					return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
