@@ -1200,7 +1200,11 @@ namespace Start
 			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
 			// closes it, and its honour button beside it honours the opponent.
 			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();
-			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = Child(pvpRank.gameObject, "Animator").AddComponent<Animator>() };
+			// Its animator, on its object, plays the opening on the open trigger, whose clip's events count the PvP score up
+			// to the new one (over a second) and show the new rank's heading.
+			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = pvpRank.gameObject.AddComponent<Animator>() };
+			pvpRank.AnimationVariables.MenuAnimator.TriggerEvents["Open"] = new[] { "AnimatePvPScore", "SetNewRankHeading" };
+			pvpRank.AnimationVariables.MenuAnimator.EventParameters["AnimatePvPScore"] = 1f;
 			pvpRank.InitialSelectedElement = pvpRank.CloseBtn;
 			pvpRank.CloseBtn.LinkRight = pvpRank.HonorBtn;
 			pvpRank.HonorBtn.LinkLeft = pvpRank.CloseBtn;

@@ -239,12 +239,15 @@ namespace UnityEngine
         /// <summary>Stand-in only: the methods a trigger's clip calls, in order (the controller's data).</summary>
         public readonly Dictionary<string, string[]> TriggerEvents = new Dictionary<string, string[]>();
 
+        /// <summary>Stand-in only: the parameter a clip's event passes to its method, by the method's name (none if not given).</summary>
+        public readonly Dictionary<string, object> EventParameters = new Dictionary<string, object>();
+
         public void SetTrigger(string name)
         {
             m_Triggers.Add(name);
             if (TriggerEvents.TryGetValue(name, out string[] events))
                 foreach (string method in events)
-                    gameObject.SendMessage(method, SendMessageOptions.DontRequireReceiver);
+                    gameObject.SendMessage(method, EventParameters.TryGetValue(method, out object parameter) ? parameter : null, SendMessageOptions.DontRequireReceiver);
         }
 
         public void ResetTrigger(string name)

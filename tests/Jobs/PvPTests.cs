@@ -85,6 +85,9 @@ namespace Tests.Jobs
 			UserRecord defended = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", opponent + ".json")));
 			Assert.Equal(((int?)defender.Hero["PvPStats"]?["DefendsLost"] ?? 0) + 1, (int)defended.Hero["PvPStats"]["DefendsLost"]);
 
+			// Its opening counts the score up to the new one (with the points won) and heads it with the new rank.
+			m_Host.Until(() => rank.PvPScoreTotal.text == HelperFunctions.LocalizeInt((int)after.Hero["PvPScore"]) + " (+20)");
+			Assert.Equal(LocalizationMgr.GetText("[PVP_RANK_" + GWGameState.Inst.RankData.RankNew + "]"), rank.RankTitle.text);
 			m_Host.Until(() => !rank.InputBlocked);
 			m_Host.Press("confirm", 2f);
 
