@@ -1459,6 +1459,9 @@ public class RoundResultsMenu : GWMenu
 			yield break;
 		}
 		Closing = true;
+		// The next screen is chosen by this battle's mode now: a level-up's mastery choice below returns to the
+		// map, which resets the mode to Quest.
+		var nextFunc = GetNextScreenFunction(repeatBattleMode);
 		
 		// Treasure hunts take their unlocks and rewards from the loot loader. Everything else uses
 		// the cached unlocks and the battle result.
@@ -1514,7 +1517,6 @@ public class RoundResultsMenu : GWMenu
 			}
 		}
 		
-		var nextFunc = GetNextScreenFunction(repeatBattleMode);
 		if (null != nextFunc)
 		{
 			bool showingAnotherMenu = false;
