@@ -341,6 +341,8 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				soulforge.TabButtons.Add(tab);
 			}
+			// Its jewel counter loads its icons through the menu.
+			soulforge.JewelCounterDialog.ParentMenu = soulforge;
 			// A recipe picked in a list shows in its tab's crafting panel.
 			SoulforgeRecipeEntry recipeEntry = assets.Asset<SoulforgeRecipeEntry>();
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
@@ -525,6 +527,12 @@ namespace Start
 				}
 			}
 			factionPopup.InitialSelectedElement = factionPopup.DelveBtn.ButtonComponent;
+			// Its faction button opens the faction's info menu: a row for each of the faction's three renown tasks, and a
+			// label for each renown troop bonus (attack, health, armour, magic).
+			FactionInfoMenu factionInfo = assets.Asset<FactionInfoMenu>();
+			factionPopup.FactionInfoMenuPrefab = factionInfo;
+			factionInfo.FactionRenownTaskDisplays = (FactionRenownTaskDisplay[])assets.Entries(typeof(FactionRenownTaskDisplay), "FactionRenownTask", factionInfo.gameObject, 3, 1);
+			factionInfo.StatLabels = (UILabel[])assets.Entries(typeof(UILabel), "StatLabel", factionInfo.gameObject, 4, 1);
 			// The faction's treasure hoard: its upgrade, hoard and quality tabs; the upgrade tab's treasure cards (a card
 			// adds one of its treasure on confirm) and its upgrade button.
 			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();
@@ -762,6 +770,10 @@ namespace Start
 			SettingsMenuLinksTab linksTab = (SettingsMenuLinksTab)assets.Asset<SettingsMenu>().TabButtons[(int)SettingsMenu.TabType.Links].ActivatedPanel;
 			EventDelegate.Set(linksTab.CreditsButton.OnClick, linksTab.ShowCredits);
 			linksTab.AllButtons = new[] { new SettingsMenuTab.MenuElementArray { ElementArray = new GWMenuElement[] { linksTab.CreditsButton } } };
+			// The credits copy their title and body labels, which they hide once the entries are made, into their entry group.
+			CreditsMenu credits = assets.Asset<CreditsMenu>();
+			credits.EntryTitlePrefab = Child(credits.EntryGroup.gameObject, "EntryTitle").AddComponent<UILabel>();
+			credits.EntryBodyPrefab = Child(credits.EntryGroup.gameObject, "EntryBody").AddComponent<UILabel>();
 
 			// The graphics tab's options, one a row, then its aspect ratio button (the safe frame) and Apply.
 			SettingsMenuGraphicsTab graphics = (SettingsMenuGraphicsTab)settings.TabButtons[(int)SettingsMenu.TabType.Graphics].ActivatedPanel;
@@ -1203,7 +1215,11 @@ namespace Start
 			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
 			// closes it, and its honour button beside it honours the opponent.
 			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();
-			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = Child(pvpRank.gameObject, "Animator").AddComponent<Animator>() };
+			// Its animator, on its object, plays the opening on the open trigger, whose clip's events count the PvP score up
+			// to the new one (over a second) and show the new rank's heading.
+			pvpRank.AnimationVariables = new PvPRankMenu.PvPAnimationVariables { MenuAnimator = pvpRank.gameObject.AddComponent<Animator>() };
+			pvpRank.AnimationVariables.MenuAnimator.TriggerEvents["Open"] = new[] { "AnimatePvPScore", "SetNewRankHeading" };
+			pvpRank.AnimationVariables.MenuAnimator.EventParameters["AnimatePvPScore"] = 1f;
 			pvpRank.InitialSelectedElement = pvpRank.CloseBtn;
 			pvpRank.CloseBtn.LinkRight = pvpRank.HonorBtn;
 			pvpRank.HonorBtn.LinkLeft = pvpRank.CloseBtn;
@@ -1268,6 +1284,8 @@ namespace Start
 			foreach (ChestsMenu chestsMenu in new[] { assets.Asset<ChestsMenu>(), assets.Asset<ChaosPortalMenu>() })
 			{
 				ChestTypePanel chestPanel = chestsMenu.ChestPanel;
+				// Its reward cards load their pictures through the menu.
+				chestPanel.ParentMenu = chestsMenu;
 				T[] Row<T>(string name, int count) where T : Component
 				{
 					return Enumerable.Range(0, count).Select(i => Child(chestPanel.gameObject, name + i).AddComponent<T>()).ToArray();
@@ -1331,6 +1349,12 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				offers.TabButtons.Add(tab);
 			}
+			// An offer's bundle shows its featured reward's backdrop from the prefab of its reward type; a troop's is the one
+			// that an offer of another kind falls back to, with a default troop.
+			ShopListIcon troopBackdrop = Child(assets.Holder, "TroopBundleOfferDisplay").AddComponent<ShopListIcon>();
+			assets.FillLinks(troopBackdrop, 1);
+			troopBackdrop.Type = GWShopData.RewardTypes.Troop;
+			assets.Asset<OfferBundleDisplay>().BundleOfferDisplayPrefabs = new[] { troopBackdrop };
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();
@@ -1484,10 +1508,31 @@ namespace Start
 			// An unlocked kingdom's conquest screen buys it with its purchase button.
 			ConquestMenu conquest = assets.Asset<ConquestMenu>();
 			EventDelegate.Set(conquest.PurchaseButton.OnClick, conquest.StartUnlock);
+			// The kingdom's reveal goes on with its continue button (the first press skips its animations).
+			KingdomRevealMenu kingdomReveal = assets.Asset<KingdomRevealMenu>();
+			EventDelegate.Set(kingdomReveal.continueButton.OnClick, kingdomReveal.OnContinuePressed);
 			// The tribute screen goes on with its continue button (the first press skips its count-up).
 			TributeMenu tribute = assets.Asset<TributeMenu>();
 			tribute.InitialSelectedElement = tribute.ContinueButton;
 			EventDelegate.Set(tribute.ContinueButton.OnClick, tribute.CloseMenu);
+			// Its honours step highlights the three honours received, each its icon.
+			tribute.HonorReceivedGroupObjects = new[] { tribute.HelpfulHonorsIcon.gameObject, tribute.FunHonorsIcon.gameObject, tribute.HighFiveHonorsIcon.gameObject };
+
+			// Photo mode's displays are structs, which the engine stores by value and the placeholders leave blank: each part
+			// of a display is a child of its own. Its stats panel, and three each of its trait, hero talent and affix rows.
+			PhotoModeMenu photoMode = assets.Asset<PhotoModeMenu>();
+			T PhotoDisplay<T>(string name) where T : struct
+			{
+				object display = new T();
+				GameObject go = Child(photoMode.gameObject, name);
+				foreach (FieldInfo field in typeof(T).GetFields())
+					field.SetValue(display, field.FieldType == typeof(GameObject) ? Child(go, field.Name) : Child(go, field.Name).AddComponent(field.FieldType));
+				return (T)display;
+			}
+			photoMode.StatsDisplay = PhotoDisplay<PhotoModeMenu.StatHolderDisplay>("StatsDisplay");
+			photoMode.MiniTraitDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.TraitHolderDisplay>("MiniTrait" + i)).ToArray();
+			photoMode.HeroTalentDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.HeroTalentHolderDisplay>("HeroTalent" + i)).ToArray();
+			photoMode.AffixHolders = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.AffixHolderDisplay>("Affix" + i)).ToArray();
 
 			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
 			// menu's tabs and one for a player in no guild, the others three.

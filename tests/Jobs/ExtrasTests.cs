@@ -26,6 +26,11 @@ namespace Tests.Jobs
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("confirm", 2f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PhotoModeMenu && !m_Host.Primary.Transitioning);
+				// It shows its troop: the name and the stats.
+				PhotoModeMenu photo = (PhotoModeMenu)m_Host.Primary.GetTopMenu();
+				GWTroopData troop = GWGameState.Inst.TroopDataMgr.GetTroopData(photo.CurrentItemId);
+				Assert.Equal(troop.LocalizedName, photo.Name.text);
+				Assert.True(photo.StatsDisplay.HolderObject.gameObject.activeSelf);
 				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
 				m_Host.Press("back", 2f);
 				Assert.Null(m_Host.Primary.FindMenuByType(typeof(PhotoModeMenu)));
@@ -62,6 +67,7 @@ namespace Tests.Jobs
 				m_Host.Press("rb", 0.5f);
 			m_Host.Press("confirm", 2f);
 			CreditsMenu credits = Assert.IsType<CreditsMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Contains(credits.EntryGroup.GetComponentsInChildren<UILabel>(false), label => label.text == "The game's client code");
 			float y = credits.EntryGroup.transform.localPosition.y;
 			m_Host.Press("wait", 2f);
 			Assert.True(credits.EntryGroup.transform.localPosition.y > y);
