@@ -60,7 +60,7 @@ namespace Tests.Jobs
 			}
 			m_Host.Press("down", 0.5f);
 			m_Host.Press("confirm", 1f);
-			Assert.Contains("[LINK_ACCOUNT_SUCCESS]", SettingsTests.Dialog(m_Host).Message.text);
+			Assert.Contains(LocalizationMgr.GetText("[LINK_ACCOUNT_SUCCESS]"), SettingsTests.Dialog(m_Host).Message.text);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(OnStartScreen);
 			Assert.Equal(device, GWGameState.Inst.UserData.Id);
@@ -91,7 +91,7 @@ namespace Tests.Jobs
 			SettingsTests.Dialog(m_Host);
 			m_Host.Press("right", 0.5f);
 			m_Host.Press("confirm", 1f);
-			Assert.Contains("[LINK_ACCOUNT_SUCCESS]", SettingsTests.Dialog(m_Host).Message.text);
+			Assert.Contains(LocalizationMgr.GetText("[LINK_ACCOUNT_SUCCESS]"), SettingsTests.Dialog(m_Host).Message.text);
 			m_Host.Press("confirm", 1f);
 
 			// The game reloads signed in to the first account, whose hero the server kept.

@@ -71,7 +71,7 @@ namespace Tests.Jobs
 				forge.SoulforgeToken = soulforge.CurrentSoulforgeData.sSoulforgeToken;
 				forge.Quantity = goblin.ForgeLimit + 1;
 				forge.Load();
-				Assert.Contains("SOULFORGE_NOT_ENOUGH_RESOURCES", m_Host.ErrorShown());
+				Assert.Contains(LocalizationMgr.GetText("[SOULFORGE_NOT_ENOUGH_RESOURCES]"), m_Host.ErrorShown());
 				Assert.Equal(after.ToString(), m_Host.Record().Hero.ToString());
 				m_Host.ToMap();
 			}
