@@ -8,14 +8,14 @@ namespace GameServer
 	public partial class GameFunctions
 	{
 		/// <summary>
-		/// Puts the server's surveys (Surveys.json) that the hero has not before it into the hero's Surveys.
+		/// Puts the server's surveys (Surveys.json) that the hero has neither before it nor answered into the hero's Surveys.
 		/// </summary>
-		private void FileSurveys(HeroChanges changes)
+		private void FileSurveys(HeroChanges changes, JArray answered)
 		{
 			JArray pending = (changes.Hero["Surveys"] as JArray ?? new JArray()).DeepClone() as JArray;
 			foreach (JObject survey in (JArray)Data.SurveysJson["Surveys"])
 			{
-				if (!pending.Any(s => (int)s["Id"] == (int)survey["Id"]))
+				if (!pending.Concat(answered).Any(s => (int)s["Id"] == (int)survey["Id"]))
 					pending.Add(survey.DeepClone());
 			}
 			changes.Set("Surveys", pending);

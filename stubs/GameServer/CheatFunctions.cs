@@ -57,7 +57,7 @@ namespace GameServer
 			else if (name == "awardorb" && value0 >= 0 && value0 < Enum.GetValues(typeof(OrbType)).Length && value1 > 0)
 				changes.SetEntry("Orbs", value0.ToString(), ((int?)(changes.Hero["Orbs"] as JObject)?[value0.ToString()] ?? 0) + value1);
 			else if (name == "triggerdummysurvey")
-				FileSurveys(changes);
+				FileSurveys(changes, call.Record.SurveysAnswered);
 			else if (name == "setheroclassdata")
 				SetHeroClassData(changes, call.GetString("StringValue0"));
 			else if (name == "setunixdateoffset")

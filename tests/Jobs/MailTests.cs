@@ -101,7 +101,19 @@ namespace Tests.Jobs
 			Assert.Empty((JArray)after.Hero["Surveys"]);
 			Assert.Equal(new[] { 5, 5 }, after.SurveysAnswered.Last["Answers"].ToObject<int[]>());
 
-			// Sent again, it is refused and pays nothing.
+			// Put to the hero again, the answered survey stays answered; sent again, it is refused and pays nothing.
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugButton(m_Host, "Test Survey Popup");
+				m_Host.Until(() => GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu() == null);
+				m_Host.Press("wait", 1f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			Assert.Empty((JArray)m_Host.Record().Hero["Surveys"]);
 			GWSimpleLoader.LoadAction("submit_survey", new Dictionary<string, object> { { "id", 1 }, { "answers", new[] { 5, 5 } }, { "skipped", false } });
 			Assert.Contains("answered already", m_Host.ErrorShown());
 			Assert.Equal(gems + 10, (int)m_Host.Record().Hero["Gems"]);
