@@ -87,8 +87,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// An opponent to invade: in the arena (Arena) the other named player nearest in level whom the run
-		/// has not met yet, with the arena team they last drafted; else the other player with a full
+		/// An opponent to invade: in the arena (Arena) the other named player with a drafted arena team nearest
+		/// in level whom the run has not met yet, with the arena team they last drafted; else the other player with a full
 		/// defence team nearest in PvP score, not PreviousOpponent.
 		/// </summary>
 		private JToken GetInvadePlayer(FunctionCall call)
@@ -103,7 +103,7 @@ namespace GameServer
 			string previous = call.GetString("PreviousOpponent") ?? string.Empty;
 			IEnumerable<UserRecord> players = Users.Heroes(r => r.Username != call.Record.Username && (string)r.Hero["Name"] != "unknown");
 			UserRecord opponent = arena
-				? players.Where(r => !run["Opponents"].Any(o => (string)o == r.Username)).OrderBy(r => Math.Abs(((int?)r.Hero["Level"] ?? 1) - ((int?)hero["Level"] ?? 1))).ThenBy(r => r.Username).FirstOrDefault()
+				? players.Where(r => !run["Opponents"].Any(o => (string)o == r.Username) && (r.Hero["ArenaTroops"] as JArray ?? new JArray()).Skip(1).Any(t => (int)t > 0)).OrderBy(r => Math.Abs(((int?)r.Hero["Level"] ?? 1) - ((int?)hero["Level"] ?? 1))).ThenBy(r => r.Username).FirstOrDefault()
 				: players.Where(r => r.Username != previous && DefenseTroops(r.Hero).Count(t => t != null) == 4).OrderBy(r => Math.Abs(((int?)r.Hero["PvPScore"] ?? 0) - ((int?)hero["PvPScore"] ?? 0))).ThenBy(r => r.Username).FirstOrDefault();
 			if (opponent == null)
 				throw FunctionError.Recoverable("[NO_OPPONENTS_FOUND]");

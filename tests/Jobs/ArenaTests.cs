@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using GameServer;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,9 +21,10 @@ namespace Tests.Jobs
 		public void AnArenaRunFromTheMapIsDraftedFoughtAndPaidByItsWins()
 		{
 			m_Host.ToMap();
-			// The arena's opponents are the other players in the server's data folder.
-			if (Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json").Count(f => (string)JObject.Parse(File.ReadAllText(f))["Hero"]["Name"] != "unknown") < 2)
-				HeroTests.SecondPlayer(m_Host, "Cuthbert", "arena");
+			// The arena's opponents are the other players in the server's data folder who drafted an arena team.
+			string self = m_Host.Record().Username;
+			UserRecord other = Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json").Select(f => JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(f)))
+				.FirstOrDefault(r => r.Username != self && (string)r.Hero["Name"] != "unknown") ?? HeroTests.SecondPlayer(m_Host, "Cuthbert", "arena");
 			// The arena's entry costs 100 gold: the debug menu's cheat makes sure the hero has it.
 			if ((int)m_Host.Record().Hero["Gold"] < 100)
 			{
@@ -62,7 +64,18 @@ namespace Tests.Jobs
 			hero = m_Host.Record().Hero;
 			Assert.Equal(draft.Select(row => (int)row[1]), hero["ArenaTroops"].Skip(1).Select(t => (int)t));
 
-			// A battle against another player's team, won.
+			// No other player has drafted an arena team: none is found to fight.
+			m_Host.Press("confirm", 2f);
+			m_Host.ErrorShown();
+			Assert.Empty(m_Host.Record().Hero["ProgressArena"]["Opponents"]);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu intro && !intro.ActionStarted && !m_Host.Primary.Transitioning);
+
+			// The other player drafts one, as that player's game sends it (its gold from its debug menu).
+			GuildTests.CallAs(m_Host, other, new JObject { ["functionName"] = "submit_cheat", ["Name"] = "gold_100", ["HeroData"] = new JObject() });
+			JToken offered = GuildTests.CallAs(m_Host, other, new JObject { ["functionName"] = "start_arena", ["HeroData"] = new JObject() })["result"]["TroopData"];
+			GuildTests.CallAs(m_Host, other, new JObject { ["functionName"] = "save_arena_troops", ["ArenaTroops"] = new JArray(other.Hero["WeaponsOwned"][0], offered[0][0], offered[1][0], offered[2][0]), ["HeroData"] = new JObject() });
+
+			// A battle against its team, won.
 			m_Host.Press("confirm", 2f);
 			m_Host.WinBattle();
 			Assert.Equal(GWGameState.BattleModes.Arena, GWGameState.Inst.BattleMode);
