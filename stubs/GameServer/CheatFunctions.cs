@@ -12,7 +12,7 @@ namespace GameServer
 		/// One cheat of the debug menu (GWSubmitCheatLoader): Name, IntValue0, IntValue1, StringValue0.
 		/// "field_N" sets one of the hero's counts (gold_N, gems_N, souls_N, glory_N, TreasureMaps_N ...)
 		/// to N; setglory_N the week's glory; addtrophies_N adds guild trophies; addtroop_ID adds
-		/// IntValue0 of a troop of the world's (5999: of every troop); setlevel, awardkeys, awardorb,
+		/// IntValue0 of a troop of the world's (5999: of every troop); addpet_ID of a pet (12999: of every pet); setlevel, awardkeys, awardorb,
 		/// awardingots, awardjewels, awardforgescrolls, awardpetfood, awardtraitstones (of the trait recipes)
 		/// and setunixdateoffset as their names say; setheroclassdata the classes of the debug menu's classes tab; triggerdummysurvey puts the server's surveys to the hero. A cheat this server does not know, or a value out of range, is refused.
 		/// </summary>
@@ -36,6 +36,8 @@ namespace GameServer
 				changes.Add("GuildTrophiesTotal", number);
 			else if (numbered && head == "addtroop")
 				AddTroops(changes, number, value0);
+			else if (numbered && head == "addpet")
+				AddPets(changes, number, value0);
 			else if (numbered && HeroCount(head) != null)
 				changes.Set(HeroCount(head), number);
 			else if (name == "setlevel")
@@ -116,6 +118,22 @@ namespace GameServer
 			changes.Set("Glory", GloryForLevel(level));
 			changes.Set("GloryTargetPrev", GloryForLevel(level));
 			changes.Set("GloryTargetNext", GloryForLevel(level + 1));
+		}
+
+		/// <summary>Adds copies of a world pet to the hero's pets; 12999 stands for every pet.</summary>
+		private void AddPets(HeroChanges changes, int petId, int amount)
+		{
+			const int AllPets = 12999;
+			PetData[] pets = Array.FindAll(Data.World.Pets ?? new PetData[0], p => p.Id == petId || petId == AllPets);
+			if (pets.Length == 0 || amount <= 0)
+				throw FunctionError.Recoverable("There is no pet " + petId + " to give " + amount + " of.");
+			foreach (PetData pet in pets)
+			{
+				JObject owned = (JObject)(((changes.Hero["Pets"] as JObject)?[pet.Id.ToString()] as JObject) ?? new JObject(
+					new JProperty("PetId", pet.Id), new JProperty("Amount", 0), new JProperty("Level", 1), new JProperty("XP", 0), new JProperty("AscensionLevel", 0))).DeepClone();
+				owned["Amount"] = (int)owned["Amount"] + amount;
+				changes.SetEntry("Pets", pet.Id.ToString(), owned);
+			}
 		}
 
 		/// <summary>Adds copies of a world troop to the collection; 5999 stands for every troop.</summary>

@@ -83,6 +83,31 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheTroopsTabsUnlockPetGivesTheHeroThePet()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTabMenu debug = OpenDebugMenu(m_Host, DebugTabMenu.TabType.Troops);
+				GWScrollingList list = ((DebugTabMenuTab)debug.TabButtons[(int)DebugTabMenu.TabType.Troops].ActivatedPanel).ScrollInfo.ButtonScrollingList;
+				GWMenuChild entry = list.ListEntries.First(e => e is CheatEntryList l && l.NameLabel.text == "Unlock Pet");
+				for (int i = 0; i < list.ListEntries.Count && debug.SelectedElement != entry; i++)
+					m_Host.Press("down", 0.2f);
+				// Its pets: all of them, then the world's by id; the second is the Frost Kit (addpet_13001).
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["Pets"]["13001"]?["Amount"] == 1);
+				m_Host.Press("back", 2f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+
+		[Fact]
 		public void TheBumperGoesRoundTheTabsAndEachShowsItsOwnPanel()
 		{
 			m_Host.ToMap();
