@@ -295,7 +295,7 @@ namespace GameServer
 			try
 			{
 				JToken result = handler(call);
-				if (call.Changes != null && result is JObject answer && answer["NewHeroData"] != null && UpdateKingdomPower(call.Changes))
+				if (call.Changes != null && result is JObject answer && answer["NewHeroData"] != null && (UpdateKingdomPower(call.Changes) | CountSealTasks(call.Record, call.Changes)))
 					answer["NewHeroData"] = call.Changes.NewHeroData(call.Now);
 				if (call.Record != null)
 				{

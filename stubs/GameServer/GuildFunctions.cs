@@ -309,7 +309,7 @@ namespace GameServer
 					seals += done[i] * Data.Economy.GuildSealsRewards[i].Amount;
 				if (seals == 0)
 					throw FunctionError.Recoverable("[NO_SEALS_TO_CLAIM]");
-				call.Changes.Set("SealsTasksCompleteWeekly", new JArray(new int[Data.Economy.GuildSealsRewards.Length]));
+				call.Record.SealsClaimedTime = call.Now;
 			}
 			else
 				throw FunctionError.Recoverable("An orb of " + (OrbType)orb + " gives no seals.");
@@ -324,6 +324,21 @@ namespace GameServer
 			return new JObject(
 				new JProperty("GuildData", GuildAnswer(guild, call.Record)),
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
+		}
+
+		/// <summary>
+		/// The hero's seal tasks done since its last claim (SealsTasksCompleteWeekly), after each call: of each of
+		/// the economy's GuildSealsRewards, a Battle task for each battle the record has won since; and the hero's
+		/// weekly cap of seals (GuildSealsWeeklyMaxUser). Returns whether either changed.
+		/// </summary>
+		private bool CountSealTasks(UserRecord record, HeroChanges changes)
+		{
+			JArray done = new JArray(Data.Economy.GuildSealsRewards.Select(r => r.Type == "Battle" ? record.Results.Count(b => b.Result > 0 && b.Time > record.SealsClaimedTime) : 0));
+			if (JToken.DeepEquals(done, changes.Hero["SealsTasksCompleteWeekly"]) && changes.GetInt("GuildSealsWeeklyMaxUser") == Data.Economy.GuildSealsWeeklyMaxUser)
+				return false;
+			changes.Set("SealsTasksCompleteWeekly", done);
+			changes.Set("GuildSealsWeeklyMaxUser", Data.Economy.GuildSealsWeeklyMaxUser);
+			return true;
 		}
 
 		/// <summary>The lowest rank that may invite players, and the lowest that may manage the guild and announce.</summary>

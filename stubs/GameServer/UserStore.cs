@@ -121,6 +121,11 @@ namespace GameServer
 		public bool RateRewardClaimed;
 
 		/// <summary>
+		/// When the hero last claimed its seal tasks (claim_seals): the battles won since are its tasks to claim.
+		/// </summary>
+		public long SealsClaimedTime;
+
+		/// <summary>
 		/// The surveys the hero answered or skipped (submit_survey): Id, Answers, Skipped, Fast, Time.
 		/// </summary>
 		public JArray SurveysAnswered = new JArray();

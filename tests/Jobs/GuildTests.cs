@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -133,6 +134,18 @@ namespace Tests.Jobs
 			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == 1);
 			Assert.Equal(orbs - 1, (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Clans).ToString()]);
 			m_Host.Until(() => GWGameState.Inst.GuildData.SealsWeekly == 1 && popups.GetTopMenu() == null);
+
+			// The battles the hero has won are its seal tasks: Claim all (right of the orbs) pays their seals, up to
+			// the hero's weekly cap; claimed, they pay nothing again.
+			Assert.Equal(100, GWGameState.Inst.UserData.GuildSealsWeeklyMaxUser);
+			int tasks = GWGameState.Inst.UserData.SealsTasksCompleteWeekly[0];
+			Assert.True(tasks > 0);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == Math.Min(100, 1 + 5 * tasks));
+			GWClaimSealsLoader.DoRequest(OrbType.None);
+			m_Host.ErrorShown();
+			Assert.Equal(Math.Min(100, 1 + 5 * tasks), (int)m_Host.Record().Hero["GuildSealsWeekly"]);
 
 			// On the tasks tab the blue task's card, selected first, opens its contribute menu, whose first gold
 			// step (1,000 gold, which the debug menu's cheat makes sure of) pays the first task in full
