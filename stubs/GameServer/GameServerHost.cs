@@ -16,6 +16,7 @@ namespace GameServer
 	///                      game functions and the assets;
 	/// /assets/...          the asset files the game downloads (AssetFiles);
 	/// /call_function       POST, the game functions (GameFunctions);
+	/// /console/call_function  the same, as the consoles' server (their status files name it), which has none of the players;
 	/// /help/&lt;id&gt;        the help pages the game's web view opens;
 	/// /analytics/...       POST, the analytics collector the game's events are sent to.
 	/// Requests are answered one at a time, in the order they arrive, each connection closed after its answer:
@@ -161,10 +162,12 @@ namespace GameServer
 				else
 					Respond(context.Response, 200, "application/json", text);
 			}
-			else if (path == "/call_function" && request.HttpMethod == "POST")
+			else if ((path == "/call_function" || path == "/console/call_function") && request.HttpMethod == "POST")
 			{
 				string body = ReadBody(request);
 				JObject call = ParseObject(body);
+				if (call != null)
+					call["ConsoleServer"] = path != "/call_function";
 				string functionName = (call == null) ? null : (string)call["functionName"];
 				string username = (call == null) ? null : (string)call["username"];
 				Log(line + " " + functionName + (string.IsNullOrEmpty(username) ? string.Empty : " (" + username + ")"));
@@ -220,7 +223,7 @@ namespace GameServer
 				links[page] = baseUrl + "help/" + page;
 			JObject status = new JObject(
 				new JProperty("ServerConfig", new JObject(
-					new JProperty("ParseURL", baseUrl),
+					new JProperty("ParseURL", baseUrl + (requestUrl.AbsolutePath.Contains("_ps4_") || requestUrl.AbsolutePath.Contains("_xb1_") ? "console/" : string.Empty)),
 					new JProperty("AssetsURLs", new JArray(baseUrl + "assets/")),
 					new JProperty("ExternalLinks", links))),
 				new JProperty("ServerStatus", new JArray()));

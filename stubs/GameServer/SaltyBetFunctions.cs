@@ -9,7 +9,8 @@ namespace GameServer
 		/// <summary>
 		/// Takes the last round's results (Results: UserId and Result) into the fighters' exhibition
 		/// records, then hands out up to TeamsNeeded fighters: the named heroes with a team, each with
-		/// its first team, looks and record, leaving out those already queued (UpcomingFighters).
+		/// its first team, looks and record, leaving out those already queued (UpcomingFighters). Its players are of
+		/// this server's platform: asked as the consoles' server, it has none to hand out.
 		/// The server hands out no codes.
 		/// </summary>
 		private JToken SaltyBetGetTeams(FunctionCall call)
@@ -35,7 +36,7 @@ namespace GameServer
 			JObject queued = call.Request["UpcomingFighters"] as JObject;
 			int needed = call.GetInt("TeamsNeeded");
 			JArray fighters = new JArray();
-			foreach (UserRecord record in Users.Heroes(r => (string)r.Hero["Name"] != "unknown" && queued?[r.Username] == null))
+			foreach (UserRecord record in Users.Heroes(r => !call.GetBool("ConsoleServer") && (string)r.Hero["Name"] != "unknown" && queued?[r.Username] == null))
 			{
 				JObject team = (record.Hero["Teams"] as JArray)?[0] as JObject;
 				if (fighters.Count >= needed || team == null || !(team["Troops"] is JArray troops) || troops.Count == 0)

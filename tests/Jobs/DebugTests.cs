@@ -168,6 +168,9 @@ namespace Tests.Jobs
 
 				// The next round sends the results: the fighters who are players keep them in their records.
 				SaltyBetMgr.SaltyBetData[] fought = (SaltyBetMgr.SaltyBetData[])SaltyBetMgr.Inst.SelectedTeams.Clone();
+				// Each fighter of the round is a different player (or one of the game's random teams).
+				string[] players = fought.Select(f => f.UserId).Where(id => id != null).ToArray();
+				Assert.Equal(players.Distinct().Count(), players.Length);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SaltyBetIntroOutroMenu intro && intro.DisplayResults == SaltyBetMgr.Results.NotStarted, 60);
 				foreach (string userId in fought.Select(f => f.UserId).Where(id => id != null).Distinct())
 				{
