@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the chests (open_key), paid with the hero's keys or the chest's currency, giving troops drawn by the chests' rarity weights.
+// Stand-in for the game's server: the chests (open_key), paid with the hero's keys or the chest's currency (the week's glory for Glory), giving troops drawn by the chests' rarity weights.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -44,10 +44,14 @@ namespace GameServer
 					int discount = amount >= 50 ? Data.Economy.Chest50_Discount : amount >= 10 ? Data.Economy.Chest10_Discount : 0;
 					cost = (int)Math.Round(cost * (100 - discount) / 100f + 0.01f);
 				}
-				string field = currency == "Gold" || currency == "Gems" || currency == "ChaosShards" ? currency : null;
-				if (field == null || call.Changes.GetInt(field) < cost)
+				string field = currency == "Gold" || currency == "Gems" || currency == "ChaosShards" || currency == "Seals" ? currency : null;
+				int owned = currency == "Glory" ? (int?)call.Changes.Hero["WeeklyTokens"]?["Amount"] ?? 0 : field != null ? call.Changes.GetInt(field) : -1;
+				if (owned < cost)
 					throw FunctionError.Recoverable("Not enough keys or " + currency + " to open the chests.");
-				call.Changes.Add(field, -cost);
+				if (currency == "Glory")
+					call.Changes.SetEntry("WeeklyTokens", "Amount", owned - cost);
+				else
+					call.Changes.Add(field, -cost);
 				if (field == "Gold")
 					goldSpent = cost;
 				else if (field == "Gems")

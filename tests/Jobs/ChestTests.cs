@@ -85,6 +85,46 @@ namespace Tests.Jobs
 			Assert.Equal((int)before.Hero["Gems"], (int)after.Hero["Gems"]);
 			Assert.Equal(TroopCount(before), TroopCount(after));
 		}
+
+		[Fact]
+		public void GloryChestsArePaidWithTheWeeksGlory_AndGuildChestsWithSeals()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// The week's glory for ten glory chests (20 each), and the seals for one guild chest (100).
+				GWSubmitCheatLoader.DoRequest("setglory_200", 0, 0);
+				GWSubmitCheatLoader.DoRequest("seals_100", 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int?)m_Host.Record().Hero["Seals"] == 100);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			UserRecord before = m_Host.Record();
+
+			// Ten glory chests from the keys menu's glory chest, confirmed in the dialog (its right button), their
+			// reveal skipped.
+			m_Host.MapButton("ChestButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is KeysMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ChestsMenu && !m_Host.Primary.Transitioning);
+			Assert.Equal(RewardKeyType.GloryKeys, ((ChestsMenu)m_Host.Primary.GetTopMenu()).KeyType);
+			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
+			Assert.Equal(0, (int)m_Host.Record().Hero["WeeklyTokens"]["Amount"]);
+
+			// A guild chest, for its seals.
+			GWOpenKeysLoader.DoRequest((int)RewardKeyType.GuildKeys, 1);
+			m_Host.Until(() => !GWOpenKeysLoader.Inst.Loading && (int)m_Host.Record().Hero["Seals"] == 0);
+			Assert.Equal(TroopCount(before) + 11, TroopCount(m_Host.Record()));
+			m_Host.ToMap();
+		}
+
 		[Fact]
 		public void AFactionsChaosPortalOpenedWithShardsGivesATroopAndAChaosOrbRevealed()
 		{
