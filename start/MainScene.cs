@@ -1241,6 +1241,9 @@ namespace Start
 			(refs.ChestButton, refs.TroopsButton, refs.MailButton) = (MapButton("ChestButton"), MapButton("TroopsButton"), MapButton("MailButton"));
 			refs.DailyTasksButtonBackground = Child(worldMap.TaskMenu.gameObject, "Background").AddComponent<UISprite>();
 			refs.UIModeCallout = Child(worldMap.gameObject, "UIModeCallout");
+			// A running flash offer's button stands above the offers button, and opens its offer.
+			worldMap.FlashOfferModifier.NewButtonMapping = new[] { new ButtonControllerModifier.ControllerButtonMapper(MapButton("OffersButton"), GameController.Buttons.DPadDown) };
+			EventDelegate.Set(worldMap.FlashOfferButtonPrefab.OnClick, worldMap.FlashOfferButtonPrefab.OnButtonOpenOffer);
 
 			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
 			KeysMenu keys = assets.Asset<KeysMenu>();
@@ -1316,6 +1319,11 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				offers.TabButtons.Add(tab);
 			}
+			// An offer's display backs its featured reward with the icon prefab of the reward's type; a troop's
+			// stands in for a reward with none of its own.
+			ShopListIcon troopIcon = assets.Asset<ShopListIcon>();
+			troopIcon.Type = GWShopData.RewardTypes.Troop;
+			assets.Asset<OfferBundleDisplay>().BundleOfferDisplayPrefabs = new[] { troopIcon };
 			// The challenges' list makes a button from the prefab of its info's type (a plain choice, a
 			// challenge with its five difficulty stars).
 			ChallengesChoiceButton challengeButton = assets.Asset<ChallengesChoiceButton>();

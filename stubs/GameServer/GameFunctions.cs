@@ -504,6 +504,11 @@ namespace GameServer
 			AssignTasks(call);
 			GiveDelveAttempts(record, call.Now);
 			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
+			// The shop's running offers (its flash offers), each handed out once and then kept as the hero sees it.
+			JObject offers = record.Hero["RunningOffers"] as JObject ?? new JObject();
+			foreach (JProperty offer in ((JObject)Data.ShopJson["RunningOffers"]).Properties())
+				offers[offer.Name] = offers[offer.Name] ?? offer.Value.DeepClone();
+			record.Hero["RunningOffers"] = offers;
 		}
 
 		/// <summary>

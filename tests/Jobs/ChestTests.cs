@@ -7,8 +7,8 @@ namespace Tests.Jobs
 {
 	internal static class MapButtons
 	{
-		/// <summary>On the map in its buttons mode: the pad walks to the start of the buttons' row, then right to the named button, and presses it.</summary>
-		public static void MapButton(this JobsHost host, string name)
+		/// <summary>On the map in its buttons mode: the pad walks to the start of the buttons' row, then right to the named button, and presses it (or the given button there).</summary>
+		public static void MapButton(this JobsHost host, string name, string press = "confirm")
 		{
 			WorldMap map = (WorldMap)host.Primary.GetTopMenu();
 			for (int i = 0; i < 20 && map.SelectedElement.LinkLeft != null; i++)
@@ -16,7 +16,7 @@ namespace Tests.Jobs
 			for (int i = 0; i < 20 && map.SelectedElement.name != name; i++)
 				host.Press("right", 1f);
 			Assert.Equal(name, map.SelectedElement.name);
-			host.Press("confirm", 2f);
+			host.Press(press, 2f);
 		}
 
 		/// <summary>Waits for the game's error dialog and closes it with its button; returns its message.</summary>

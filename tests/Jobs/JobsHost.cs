@@ -44,6 +44,14 @@ namespace Tests.Jobs
 			GWGameState.Inst.UserData.MarkAllTutorialsComplete();
 			for (int presses = 0; TutorialMenu.TutorialActive && presses < 10; presses++)
 				Press("confirm", 1f);
+			// Once the screens over it are closed (back), the first map shows the shop's running flash offer, once;
+			// back closes it too.
+			Until(() =>
+			{
+				if (!(Primary.GetTopMenu() is PopupOfferMenu) && Primary.MenuStack.Count > 1 && !Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0)
+					Press("back", 0f);
+				return Primary.GetTopMenu() is PopupOfferMenu offer && !offer.InputBlocked;
+			});
 			GoWApplication.CHEATS = false;
 			ToMap();
 		}

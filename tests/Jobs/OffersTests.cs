@@ -47,5 +47,27 @@ namespace Tests.Jobs
 			Assert.Contains("collected already", m_Host.ErrorShown());
 			Assert.Equal((int)after.Hero["KeyTypes"][1], (int)m_Host.Record().Hero["KeyTypes"][1]);
 		}
+
+		[Fact]
+		public void TheShopsFlashOfferShowsOnce_AndItsButtonOpensIt_ForRealMoneyNotPaid()
+		{
+			m_Host.ToMap();
+			// The boot's first map showed the shop's running offer (flash_offer_seen): no display of it is left.
+			UserRecord before = m_Host.Record();
+			Assert.Equal(0, (int)before.Hero["RunningOffers"]["Gem Pouch"]["DisplaysRemaining"]);
+
+			// Up from the map's offers button, its button opens it; its purchase, for real money, is declined.
+			m_Host.MapButton("OffersButton", "up");
+			Assert.IsType<FlashOfferButton>(((WorldMap)m_Host.Primary.GetTopMenu()).SelectedElement);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PopupOfferMenu popup && !popup.InputBlocked);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => !PlatformIndependent.IAPManager.Inst.IsPurchasing && m_Host.Primary.GetTopMenu() is WorldMap);
+			UserRecord after = m_Host.Record();
+			Assert.Equal((int)before.Hero["Gems"], (int)after.Hero["Gems"]);
+			Assert.Equal(1, (int)after.Hero["RunningOffers"]["Gem Pouch"]["RemainingPurchases"]);
+			// Down, back in the map's row of buttons.
+			m_Host.Press("down", 1f);
+		}
 	}
 }
