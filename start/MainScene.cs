@@ -1272,6 +1272,9 @@ namespace Start
 			(refs.ChestButton, refs.TroopsButton, refs.MailButton) = (MapButton("ChestButton"), MapButton("TroopsButton"), MapButton("MailButton"));
 			refs.DailyTasksButtonBackground = Child(worldMap.TaskMenu.gameObject, "Background").AddComponent<UISprite>();
 			refs.UIModeCallout = Child(worldMap.gameObject, "UIModeCallout");
+			// A running flash offer's button stands above the offers button, and opens its offer.
+			worldMap.FlashOfferModifier.NewButtonMapping = new[] { new ButtonControllerModifier.ControllerButtonMapper(MapButton("OffersButton"), GameController.Buttons.DPadDown) };
+			EventDelegate.Set(worldMap.FlashOfferButtonPrefab.OnClick, worldMap.FlashOfferButtonPrefab.OnButtonOpenOffer);
 
 			// Chests: a chest button opens its chest's menu, whose open buttons open chests.
 			KeysMenu keys = assets.Asset<KeysMenu>();

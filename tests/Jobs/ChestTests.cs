@@ -7,8 +7,8 @@ namespace Tests.Jobs
 {
 	internal static class MapButtons
 	{
-		/// <summary>On the map in its buttons mode: the pad walks to the start of the buttons' row, then right to the named button, and presses it.</summary>
-		public static void MapButton(this JobsHost host, string name)
+		/// <summary>On the map in its buttons mode: the pad walks to the start of the buttons' row, then right to the named button, and presses it (or the given button there).</summary>
+		public static void MapButton(this JobsHost host, string name, string press = "confirm")
 		{
 			WorldMap map = (WorldMap)host.Primary.GetTopMenu();
 			for (int i = 0; i < 20 && map.SelectedElement.LinkLeft != null; i++)
@@ -16,7 +16,7 @@ namespace Tests.Jobs
 			for (int i = 0; i < 20 && map.SelectedElement.name != name; i++)
 				host.Press("right", 1f);
 			Assert.Equal(name, map.SelectedElement.name);
-			host.Press("confirm", 2f);
+			host.Press(press, 2f);
 		}
 
 		/// <summary>Waits for the game's error dialog and closes it with its button; returns its message.</summary>
@@ -85,6 +85,46 @@ namespace Tests.Jobs
 			Assert.Equal((int)before.Hero["Gems"], (int)after.Hero["Gems"]);
 			Assert.Equal(TroopCount(before), TroopCount(after));
 		}
+
+		[Fact]
+		public void GloryChestsArePaidWithTheWeeksGlory_AndGuildChestsWithSeals()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// The week's glory for ten glory chests (20 each), and the seals for one guild chest (100).
+				GWSubmitCheatLoader.DoRequest("setglory_200", 0, 0);
+				GWSubmitCheatLoader.DoRequest("seals_100", 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int?)m_Host.Record().Hero["Seals"] == 100);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+			UserRecord before = m_Host.Record();
+
+			// Ten glory chests from the keys menu's glory chest, confirmed in the dialog (its right button), their
+			// reveal skipped.
+			m_Host.MapButton("ChestButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is KeysMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("down", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ChestsMenu && !m_Host.Primary.Transitioning);
+			Assert.Equal(RewardKeyType.GloryKeys, ((ChestsMenu)m_Host.Primary.GetTopMenu()).KeyType);
+			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
+			Assert.Equal(0, (int)m_Host.Record().Hero["WeeklyTokens"]["Amount"]);
+
+			// A guild chest, for its seals.
+			GWOpenKeysLoader.DoRequest((int)RewardKeyType.GuildKeys, 1);
+			m_Host.Until(() => !GWOpenKeysLoader.Inst.Loading && (int)m_Host.Record().Hero["Seals"] == 0);
+			Assert.Equal(TroopCount(before) + 11, TroopCount(m_Host.Record()));
+			m_Host.ToMap();
+		}
+
 		[Fact]
 		public void AFactionsChaosPortalOpenedWithShardsGivesATroopAndAChaosOrbRevealed()
 		{

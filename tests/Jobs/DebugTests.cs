@@ -83,6 +83,31 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheTroopsTabsUnlockPetGivesTheHeroThePet()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				DebugTabMenu debug = OpenDebugMenu(m_Host, DebugTabMenu.TabType.Troops);
+				GWScrollingList list = ((DebugTabMenuTab)debug.TabButtons[(int)DebugTabMenu.TabType.Troops].ActivatedPanel).ScrollInfo.ButtonScrollingList;
+				GWMenuChild entry = list.ListEntries.First(e => e is CheatEntryList l && l.NameLabel.text == "Unlock Pet");
+				for (int i = 0; i < list.ListEntries.Count && debug.SelectedElement != entry; i++)
+					m_Host.Press("down", 0.2f);
+				// Its pets: all of them, then the world's by id; the second is the Frost Kit (addpet_13001).
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["Pets"]["13001"]?["Amount"] == 1);
+				m_Host.Press("back", 2f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+
+		[Fact]
 		public void TheBumperGoesRoundTheTabsAndEachShowsItsOwnPanel()
 		{
 			m_Host.ToMap();
@@ -143,6 +168,9 @@ namespace Tests.Jobs
 
 				// The next round sends the results: the fighters who are players keep them in their records.
 				SaltyBetMgr.SaltyBetData[] fought = (SaltyBetMgr.SaltyBetData[])SaltyBetMgr.Inst.SelectedTeams.Clone();
+				// Each fighter of the round is a different player (or one of the game's random teams).
+				string[] players = fought.Select(f => f.UserId).Where(id => id != null).ToArray();
+				Assert.Equal(players.Distinct().Count(), players.Length);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SaltyBetIntroOutroMenu intro && intro.DisplayResults == SaltyBetMgr.Results.NotStarted, 60);
 				foreach (string userId in fought.Select(f => f.UserId).Where(id => id != null).Distinct())
 				{
