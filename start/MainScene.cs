@@ -235,13 +235,15 @@ namespace Start
 			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
 			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
 
-			// The upgrade menu has a tab for each of its kinds, each with its panel. The upgrade tab's
+			// The upgrade menu has a tab for each of its kinds, in one group, each with its panel. The upgrade tab's
 			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
 			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
 			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
+			GWToggleGroup upgradeTabGroup = Child(upgrade.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < upgradePanelTypes.Length; i++)
 			{
 				GWTabToggle tab = Child(upgrade.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = upgradeTabGroup;
 				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
 				panel.TabType = (UpgradeMenu.TabTypes)i;
 				tab.ActivatedPanel = panel;

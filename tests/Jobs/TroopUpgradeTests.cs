@@ -118,6 +118,38 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void AClosedUpgradeMenuLeavesAnOpenOneToShowARecordChange()
+		{
+			System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback onLog = (condition, stackTrace, type) =>
+			{
+				if (type == UnityEngine.LogType.Exception)
+					exceptions.Add(condition + "\n" + stackTrace);
+			};
+			UnityEngine.Application.logMessageReceived += onLog;
+			try
+			{
+				// A menu closed on its orbs tab, then another open on it; a power orb comes to the record.
+				OpenArcherUpgrades();
+				m_Host.Press("rb", 1f);
+				UpgradeMenu upgrade = OpenArcherUpgrades();
+				m_Host.Press("rb", 1f);
+				UpgradeMenuOrbButton power = System.Array.Find(((UpgradeMenuTabPanelOrbs)upgrade.ActivePanel).OrbButtons, orb => orb.OrbType == OrbType.Power);
+				GWSubmitCheatLoader.DoRequest("awardorb", (int)OrbType.Power, 1);
+				// The game state tells the listeners of the change on its next frame.
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && !GWGameState.Inst.UserData.Dirty);
+
+				Assert.Equal(HelperFunctions.LocalizeInt((int)m_Host.Record().Hero["Orbs"][((int)OrbType.Power).ToString()]), power.CountLabel.text);
+				Assert.Empty(exceptions);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= onLog;
+			}
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void TheAscensionMenuAscendsEveryTroopItsCopiesPayFor()
 		{
 			// The Stoneguard's copies, enough for its next ascension.
