@@ -98,12 +98,7 @@ namespace Tests.Jobs
 
 			// The detailed chat's settings (the chat's y, confirm) list the blocked players below the change channel
 			// button selected first: the player's row unblocks it, confirmed in its dialog (unblock_user).
-			m_Host.MapButton("ChatButton");
-			m_Host.Until(() => ChatMenu.IsChatActive);
-			GWMenuSystem chats = GWMenuSuperSystem.Inst.ChatMenuSystem;
-			m_Host.Press("y", 0.5f);
-			m_Host.Press("confirm", 0.5f);
-			m_Host.Until(() => chats.GetTopMenu() is DetailedChatMenu && !chats.Transitioning);
+			OpenDetailedChat();
 			foreach (string line in new[] { "down", "confirm", "right", "confirm" })
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => !GWGameState.Inst.UserData.IsUserBlocked(other.Username));
@@ -160,14 +155,7 @@ namespace Tests.Jobs
 		{
 			m_Host.ToMap();
 			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
-			m_Host.MapButton("ChatButton");
-			m_Host.Until(() => ChatMenu.IsChatActive);
-			GWMenuSystem chats = GWMenuSuperSystem.Inst.ChatMenuSystem;
-			// y opens the lite chat's menu, whose first button opens the detailed chat on its settings.
-			m_Host.Press("y", 0.5f);
-			m_Host.Press("confirm", 0.5f);
-			m_Host.Until(() => chats.GetTopMenu() is DetailedChatMenu && !chats.Transitioning);
-			DetailedChatMenu detailed = (DetailedChatMenu)chats.GetTopMenu();
+			DetailedChatMenu detailed = OpenDetailedChat();
 			Assert.Equal(Chat.NewChatInst.GetGlobalRoom().RoomId, detailed.GlobalChatRoomName.text);
 			foreach (DetailedChatMenu.TabType tab in new[] { DetailedChatMenu.TabType.EmojiPacks, DetailedChatMenu.TabType.Portraits, DetailedChatMenu.TabType.Titles })
 			{
@@ -176,12 +164,24 @@ namespace Tests.Jobs
 				Assert.True(detailed.TabButtons[(int)tab].ActivatedPanel.gameObject.activeSelf);
 			}
 			m_Host.Press("back", 1f);
-			m_Host.Until(() => !(chats.GetTopMenu() is DetailedChatMenu) && !chats.Transitioning);
+			m_Host.Until(() => !(GWMenuSuperSystem.Inst.ChatMenuSystem.GetTopMenu() is DetailedChatMenu) && !GWMenuSuperSystem.Inst.ChatMenuSystem.Transitioning);
 			// Back closes the lite chat's menu, then hides the chat.
 			m_Host.Press("back", 0.5f);
 			Assert.False(ChatMenu.Inst.LiteChat.HamburgerMenuActive);
 			m_Host.Press("back", 1f);
 			Assert.False(ChatMenu.IsChatActive);
+		}
+
+		/// <summary>From the map, the chat button, then y opens the lite chat's menu, whose first button opens the detailed chat on its settings.</summary>
+		private DetailedChatMenu OpenDetailedChat()
+		{
+			m_Host.MapButton("ChatButton");
+			m_Host.Until(() => ChatMenu.IsChatActive);
+			GWMenuSystem chats = GWMenuSuperSystem.Inst.ChatMenuSystem;
+			m_Host.Press("y", 0.5f);
+			m_Host.Press("confirm", 0.5f);
+			m_Host.Until(() => chats.GetTopMenu() is DetailedChatMenu && !chats.Transitioning);
+			return (DetailedChatMenu)chats.GetTopMenu();
 		}
 	}
 }
