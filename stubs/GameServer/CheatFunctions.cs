@@ -1,5 +1,6 @@
 // Stand-in for the game's server: submit_cheat, the debug menu's cheats (a development build's only), applied to the record.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
@@ -14,7 +15,13 @@ namespace GameServer
 		/// to N; setglory_N the week's glory; addtrophies_N adds guild trophies; addtroop_ID adds
 		/// IntValue0 of a troop of the world's (5999: of every troop); addpet_ID of a pet (12999: of every pet); setlevel, awardkeys, awardorb,
 		/// awardingots, awardjewels, awardforgescrolls, awardpetfood, awardtraitstones (of the trait recipes)
-		/// and setunixdateoffset as their names say; setheroclassdata the classes of the debug menu's classes tab; triggerdummysurvey puts the server's surveys to the hero. A cheat this server does not know, or a value out of range, is refused.
+		/// and setunixdateoffset as their names say; setheroclassdata the classes of the debug menu's classes tab; triggerdummysurvey puts the server's surveys to the hero.
+		/// addguildseals_N, addweapon_ID (999: every weapon), setgnomeprobability_N (a fraction), awardgifts, setguildlevel,
+		/// giverandomhonors (honours of each kind in turn, as the record counts them), sethonorrank, dishonorself (a rank
+		/// down), setkingdompower, sethighestdelvelevel, sethoardlevel, sethoardquality (kingdom, value), modifyArena
+		/// (wins, losses), makedummyreports (report kind, count), resetquests (each quest started over), liveeventenergy
+		/// (a day's energy in each running event) and liveeventscrollstowerofdoom as the debug menu's labels say.
+		/// A cheat this server does not know, or a value out of range, is refused.
 		/// </summary>
 		private JToken SubmitCheat(FunctionCall call)
 		{
@@ -38,6 +45,12 @@ namespace GameServer
 				AddTroops(changes, number, value0);
 			else if (numbered && head == "addpet")
 				AddPets(changes, number, value0);
+			else if (numbered && head == "addguildseals")
+				AddGuildSeals(call, number);
+			else if (numbered && head == "addweapon")
+				AddWeapons(changes, number);
+			else if (head == "setgnomeprobability" && float.TryParse(name.Substring(cut + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float chance) && chance >= 0f && chance <= 1f)
+				changes.Set("TreasureGnomeSpawnChance", chance);
 			else if (numbered && HeroCount(head) != null)
 				changes.Set(HeroCount(head), number);
 			else if (name == "setlevel")
@@ -64,6 +77,59 @@ namespace GameServer
 				SetHeroClassData(changes, call.GetString("StringValue0"));
 			else if (name == "setunixdateoffset")
 				changes.Set("UnixDateOffset", value0);
+			else if (name == "awardgifts")
+				changes.SetEntry("Gifts", ((int)GiftType.GuildBase).ToString(), ((int?)(changes.Hero["Gifts"] as JObject)?[((int)GiftType.GuildBase).ToString()] ?? 0) + CheatAward);
+			else if (name == "setguildlevel" && value0 >= 1)
+			{
+				JObject guild = CallersGuild(call);
+				guild["Level"] = value0;
+				SaveGuild(guild);
+			}
+			else if (name == "giverandomhonors" && value0 > 0)
+				for (int i = 0; i < value0; i++)
+					call.Record.HonorsReceived[call.Record.HonorsReceived.Sum() % (int)HonorType.NonParticipant]++;
+			else if (name == "sethonorrank" && value0 >= 0 && value0 <= HighestHonorRank)
+				changes.Set("HonorRank", value0);
+			else if (name == "dishonorself")
+				changes.Set("HonorRank", Math.Max(0, changes.GetInt("HonorRank") - 1));
+			else if (name == "setkingdompower" && value1 >= 0 && value1 <= Data.FeaturesJson.ToObject<Features>().NumKingdomPowerLevels)
+				SetProgress(changes, value0, "PowerRank", value1);
+			else if (name == "sethighestdelvelevel" && value1 >= 0 && value1 <= Data.FeaturesJson.ToObject<Features>().DelveMaxLevel)
+				SetProgress(changes, value0, "RenownTaskLevels", value1);
+			else if (name == "sethoardlevel" && value1 >= 1 && value1 <= Data.Economy.TreasureHoardMaxLevel)
+				SetProgress(changes, value0, "TreasureHoardLevel", value1);
+			else if (name == "sethoardquality" && value1 >= 1 && value1 <= Data.Economy.TreasureHoardMaxQuality)
+				SetProgress(changes, value0, "TreasureHoardQuality", value1);
+			else if (name == "modifyArena" && ArenaOf(changes.Hero) != null && value0 >= 0 && value0 < Data.Economy.ArenaRewards.Length && value1 >= 0 && value1 <= ArenaMaxLosses)
+			{
+				JObject run = (JObject)ArenaOf(changes.Hero).DeepClone();
+				run["Wins"] = value0;
+				run["Losses"] = value1;
+				run["Reward"] = value0 >= Data.Economy.ArenaRewards.Length - 1 || value1 >= ArenaMaxLosses ? 1 : 0;
+				changes.Set("ProgressArena", run);
+			}
+			else if (name == "makedummyreports" && value0 >= 0 && value0 < Data.FeaturesJson.ToObject<Features>().ReportOptions.Length && value1 > 0)
+			{
+				// The reports' reporter is the hero itself: no other player is made up for them.
+				int category = Data.FeaturesJson.ToObject<Features>().ReportOptions[value0].Type;
+				for (int i = 0; i < value1; i++)
+					call.Record.Reports.Add(new JObject(new JProperty("By", call.Record.Username), new JProperty("Category", category), new JProperty("Time", call.Now)));
+			}
+			else if (name == "resetquests")
+				foreach (QuestData quest in ((changes.Hero["ProgressQuest"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()).Select(q => Data.GetQuest(int.Parse(q.Name))).Where(q => q != null).ToList())
+					changes.SetEntry("ProgressQuest", quest.Id.ToString(), QuestProgressEntry(new JObject(), quest));
+			else if (name == "liveeventenergy" && RunningLiveEvents(call.Now).Count > 0)
+				foreach (JObject ev in RunningLiveEvents(call.Now).Children<JObject>())
+				{
+					JObject progress = LiveEventProgress(call, ev);
+					progress["Energy"] = (int)progress["Energy"] + (int)ev["EnergyPerDay"];
+				}
+			else if (name == "liveeventscrollstowerofdoom")
+			{
+				JObject scrolls = (JObject)LiveEventProgress(call, RunningLiveEvent(call, "Type", (int)LiveEventsData.EventType.TowerOfDoom))["Scrolls"];
+				foreach (string scroll in new[] { "8", "9" })
+					scrolls[scroll] = ((int?)scrolls[scroll] ?? 0) + CheatAward;
+			}
 			else
 				throw FunctionError.Recoverable("This server does not offer the cheat " + name + " with " + value0 + ", " + value1 + ".");
 
@@ -71,8 +137,66 @@ namespace GameServer
 			return new JObject(new JProperty("NewHeroData", changes.NewHeroData(call.Now)));
 		}
 
-		/// <summary>What awardpetfood gives of each food.</summary>
+		/// <summary>What awardpetfood gives of each food, awardgifts of gifts to give and liveeventscrollstowerofdoom of each scroll.</summary>
 		private const int CheatAward = 100;
+
+		/// <summary>The highest honour rank, as the debug menu's help line gives it.</summary>
+		private const int HighestHonorRank = 14;
+
+		/// <summary>
+		/// addguildseals_N: N seals where claim_seals puts them, the hero's (Seals, the chest's currency, and
+		/// GuildSealsWeekly, GuildSealsTotal) and its guild's week (SealsWeekly, ChestLevel), without the week's caps.
+		/// </summary>
+		private void AddGuildSeals(FunctionCall call, int seals)
+		{
+			call.Changes.Add("Seals", seals);
+			call.Changes.Add("GuildSealsWeekly", seals);
+			call.Changes.Add("GuildSealsTotal", seals);
+			JObject guild = FindGuild((string)call.Record.Hero["GuildId"]);
+			if (guild == null)
+				return;
+			guild["SealsWeekly"] = ((int?)guild["SealsWeekly"] ?? 0) + seals;
+			guild["ChestLevel"] = Data.Economy.GuildSealsChestUpgrades.Count(needed => (int)guild["SealsWeekly"] >= needed);
+			SaveGuild(guild);
+		}
+
+		/// <summary>Adds a world weapon to the hero's weapons; 999 (the troops tab's "All Weapons") stands for every weapon.</summary>
+		private void AddWeapons(HeroChanges changes, int weaponId)
+		{
+			const int AllWeapons = 999;
+			Weapon[] weapons = Array.FindAll(Data.World.Weapons ?? new Weapon[0], w => w.Id == weaponId || weaponId == AllWeapons);
+			if (weapons.Length == 0)
+				throw FunctionError.Recoverable("There is no weapon " + weaponId + ".");
+			JArray owned = (JArray)((changes.Hero["WeaponsOwned"] as JArray) ?? new JArray()).DeepClone();
+			foreach (Weapon weapon in weapons)
+				if (!owned.Values<int>().Contains(weapon.Id))
+					owned.Add(weapon.Id);
+			changes.Set("WeaponsOwned", owned);
+		}
+
+		/// <summary>
+		/// One field of a kingdom's progress the hero has (RenownTaskLevels: its delve level); the debug menu's
+		/// kingdom entries.
+		/// </summary>
+		private static void SetProgress(HeroChanges changes, int kingdomId, string field, int value)
+		{
+			JObject entry = (JObject)ProgressEntry(changes.Hero, kingdomId)?.DeepClone();
+			if (entry == null)
+				throw FunctionError.Recoverable("The hero has no progress in the kingdom " + kingdomId + ".");
+			if (field == "RenownTaskLevels")
+			{
+				JArray levels = entry[field] as JArray ?? new JArray();
+				while (levels.Count <= GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL)
+					levels.Add(0);
+				levels[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = value;
+				entry[field] = levels;
+			}
+			else
+				entry[field] = value;
+			if (field == "TreasureHoardLevel")
+				entry["TreasureHoardXP"] = FactionTreasureHoardMenuTab.GetXPForLevel(value);
+			changes.SetEntry("Progress", kingdomId.ToString(), entry);
+		}
 
 		/// <summary>
 		/// The hero's count field (an int field of GWUserData) a "field_N" cheat names, in any case.

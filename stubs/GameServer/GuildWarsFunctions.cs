@@ -72,13 +72,21 @@ namespace GameServer
 					SaveGuild(guild);
 				}
 				week["Week"] = (int)week["Week"] + 1;
-				week["StartTime"] = now + DayMilliseconds;
+				week["StartTime"] = now + GuildWarsStepTime(week);
 				day = -1;
 			}
 			week["Day"] = day;
-			week["NextDayTime"] = now + DayMilliseconds;
+			week["NextDayTime"] = now + GuildWarsStepTime(week);
 			File.WriteAllText(GuildWarsFile, week.ToString());
 			return week;
+		}
+
+		private const long HourMilliseconds = 60L * 60 * 1000;
+
+		/// <summary>How long each step of the week lasts: a day, or an hour in the debug menu's timed test.</summary>
+		private static long GuildWarsStepTime(JObject week)
+		{
+			return (long?)week["StepTime"] ?? DayMilliseconds;
 		}
 
 		private static int GuildWarsScore(JObject guild)
@@ -333,7 +341,7 @@ namespace GameServer
 		/// <summary>
 		/// The debug menu's guild war steps (a development build's, as its cheats): guildwars_nextstep takes the
 		/// week's next step now, guildwars_endweek its steps to the week's end, guildwars_reset starts the
-		/// registration over.
+		/// registration over, guildwars_timedtest_start makes each step an hour long and guildwars_timedtest_end a day again.
 		/// </summary>
 		private JToken GuildWarsProgress(FunctionCall call)
 		{
@@ -350,6 +358,15 @@ namespace GameServer
 			{
 				File.Delete(GuildWarsFile);
 				GuildWarsWeek(call.Now);
+			}
+			else if (name == "guildwars_timedtest_start" || name == "guildwars_timedtest_end")
+			{
+				// The steps last an hour while the timed test runs, a day again after it; the current step from now.
+				week["StepTime"] = name == "guildwars_timedtest_start" ? HourMilliseconds : DayMilliseconds;
+				week["NextDayTime"] = call.Now + GuildWarsStepTime(week);
+				if ((int)week["Day"] < 0)
+					week["StartTime"] = week["NextDayTime"];
+				File.WriteAllText(GuildWarsFile, week.ToString());
 			}
 			else
 				throw FunctionError.Recoverable("This server does not offer " + name + ".");

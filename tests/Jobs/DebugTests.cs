@@ -107,6 +107,55 @@ namespace Tests.Jobs
 			}
 		}
 
+		/// <summary>Opens the debug menu's tab and moves down its list to the entry with the label.</summary>
+		private void SelectCheat(DebugTabMenu.TabType tab, string label)
+		{
+			DebugTabMenu debug = OpenDebugMenu(m_Host, tab);
+			GWScrollingList list = ((DebugTabMenuTab)debug.TabButtons[(int)tab].ActivatedPanel).ScrollInfo.ButtonScrollingList;
+			GWMenuChild entry = list.ListEntries.First(e => (e as CheatEntryNumber)?.NameLabel.text == label || (e as CheatEntryButton)?.NameLabel.text == label);
+			for (int i = 0; i < list.ListEntries.Count && debug.SelectedElement != entry; i++)
+				m_Host.Press("down", 0.2f);
+			Assert.Same(entry, debug.SelectedElement);
+		}
+
+		[Fact]
+		public void TheTabsCheatsChangeTheRecordAsTheirLabelsSay()
+		{
+			m_Host.ToMap();
+			GoWApplication.CHEATS = true;
+			try
+			{
+				// Add Guild Seals: three seals go where claimed seals go, the chest's currency among them.
+				int seals = (int?)m_Host.Record().Hero["Seals"] ?? 0, total = (int?)m_Host.Record().Hero["GuildSealsTotal"] ?? 0;
+				SelectCheat(DebugTabMenu.TabType.General, "Add Guild Seals");
+				for (int i = 0; i < 3; i++)
+					m_Host.Press("right", 0.2f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["Seals"] == seals + 3 && GWGameState.Inst.UserData.Seals == seals + 3);
+				Assert.Equal(total + 3, (int)m_Host.Record().Hero["GuildSealsTotal"]);
+				m_Host.Press("back", 2f);
+
+				// Set Honor Rank at 1 raised to 5.
+				SelectCheat(DebugTabMenu.TabType.General, "Set Honor Rank");
+				for (int i = 0; i < 4; i++)
+					m_Host.Press("right", 0.2f);
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["HonorRank"] == 5 && GWGameState.Inst.UserData.HonorRank == 5);
+				m_Host.Press("back", 2f);
+
+				// Get Tower of Doom scrolls: the running tower's scrolls the fight tab counts.
+				int fireballs = (int?)m_Host.Record().LiveEvents["4001"]?["Scrolls"]?["9"] ?? 0;
+				SelectCheat(DebugTabMenu.TabType.LiveEvents, "Get Tower of Doom scrolls");
+				m_Host.Press("confirm", 0.5f);
+				m_Host.Until(() => (int?)m_Host.Record().LiveEvents["4001"]?["Scrolls"]?["9"] > fireballs);
+				m_Host.Press("back", 2f);
+			}
+			finally
+			{
+				GoWApplication.CHEATS = false;
+			}
+		}
+
 		[Fact]
 		public void TheBumperGoesRoundTheTabsAndEachShowsItsOwnPanel()
 		{
