@@ -1538,6 +1538,9 @@ namespace Start
 			photoMode.MiniTraitDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.TraitHolderDisplay>("MiniTrait" + i)).ToArray();
 			photoMode.HeroTalentDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.HeroTalentHolderDisplay>("HeroTalent" + i)).ToArray();
 			photoMode.AffixHolders = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.AffixHolderDisplay>("Affix" + i)).ToArray();
+			// Its pickers are in its debug area, hidden with it when the menu opens on an item.
+			foreach (GWMenuElement picker in new GWMenuElement[] { photoMode.AvailableModesOption, photoMode.AvailableTroopsOption, photoMode.AvailableWeaponsOption, photoMode.AvailablePetsOption, photoMode.AvailableClassesOption, photoMode.AvailableBackgroundsOption, photoMode.MatchBackground })
+				picker.transform.SetParent(photoMode.DebugArea.transform, false);
 
 			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
 			// menu's tabs and one for a player in no guild, the others three.

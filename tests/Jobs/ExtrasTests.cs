@@ -32,6 +32,13 @@ namespace Tests.Jobs
 				Assert.Equal(troop.LocalizedName, photo.Name.text);
 				Assert.True(photo.StatsDisplay.HolderObject.gameObject.activeSelf);
 				Assert.Null(GWMenuSuperSystem.Inst.DebugMenuSystem.GetTopMenu());
+				// Its debug pickers are hidden with their area, so right moves none of them.
+				System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.LogCallback onLog = (condition, stackTrace, type) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(condition); };
+				UnityEngine.Application.logMessageReceived += onLog;
+				m_Host.Press("right", 0.5f);
+				UnityEngine.Application.logMessageReceived -= onLog;
+				Assert.Empty(exceptions);
 				m_Host.Press("back", 2f);
 				Assert.Null(m_Host.Primary.FindMenuByType(typeof(PhotoModeMenu)));
 			}
