@@ -785,6 +785,10 @@ namespace Start
 			EventDelegate.Set(graphics.ApplyButton.OnClick, graphics.ApplyChanges);
 			graphics.AllButtons = new GWMenuElement[] { graphics.ScreenResolutionOptions, graphics.QualitySettingsOptions, graphics.AnimationSpeedOptions, graphics.BlurQualityOptions, graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption, aspectRatio, graphics.ApplyButton }
 				.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new[] { b } }).ToArray();
+			// Its toggles are each on or off of their own, in no group (the placeholder group was shared with every
+			// menu's copy, so turning one on turned off the toggles of settings menus already closed).
+			foreach (GWToggle toggle in new[] { graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption })
+				toggle.ToggleGroup = null;
 
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.

@@ -87,6 +87,14 @@ namespace Tests.Jobs
 			Assert.IsType<SafeframeMenu>(m_Host.Primary.GetTopMenu());
 			m_Host.Press("confirm", 1f);
 			Assert.IsType<SettingsMenu>(m_Host.Primary.GetTopMenu());
+
+			// The settings opened again set up their own toggles only: the closed menu's stay as they were.
+			System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback onLog = (condition, stackTrace, type) => { if (type == UnityEngine.LogType.Error) errors.Add(condition); };
+			UnityEngine.Application.logMessageReceived += onLog;
+			OpenSettings(SettingsMenu.TabType.General);
+			UnityEngine.Application.logMessageReceived -= onLog;
+			Assert.Empty(errors);
 			m_Host.ToMap();
 		}
 
