@@ -155,9 +155,16 @@ namespace Start
 					sb.Append(" | ");
 				sb.Append(system.Key).Append(':');
 				foreach (GWMenu menu in system.Value.MenuStack)
-					sb.Append(' ').Append(menu == null ? "(destroyed)" : menu.name + (menu.gameObject.activeInHierarchy ? string.Empty : " (hidden)"));
+					sb.Append(' ').Append(menu == null ? "(destroyed)" : menu.name + (Shown(menu) ? string.Empty : " (hidden)"));
 			}
 			return sb.Length == 0 ? "(no menus)" : sb.ToString();
+		}
+
+		// An active menu is shown, but for the chat: it stays on its stack once opened, and closing it fades it out
+		// (ChatMenu.OnDeactivated) until it is opened again.
+		private static bool Shown(GWMenu menu)
+		{
+			return menu.gameObject.activeInHierarchy && !(menu is ChatMenu && !ChatMenu.IsChatActive);
 		}
 
 		/// <summary>The text of the active labels of the shown menus on the stacks, menu by menu.</summary>
@@ -170,7 +177,7 @@ namespace Start
 					continue;
 				foreach (GWMenu menu in system.Value.MenuStack)
 				{
-					if (menu == null || !menu.gameObject.activeInHierarchy)
+					if (menu == null || !Shown(menu))
 						continue;
 					sb.Append(system.Key).Append(" / ").Append(menu.name).AppendLine();
 					foreach (UILabel label in menu.GetComponentsInChildren<UILabel>(false))

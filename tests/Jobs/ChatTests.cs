@@ -39,9 +39,10 @@ namespace Tests.Jobs
 			Assert.Equal(GWGameState.Inst.UserData.Id, (string)sent["UserId"]);
 			Assert.Equal(name, (string)sent["Name"]);
 
-			// Back hides the chat over the map.
+			// Back hides the chat over the map, and the screen no longer shows it.
 			m_Host.Press("back", 1f);
 			Assert.False(ChatMenu.IsChatActive);
+			Assert.DoesNotContain("Chat / ", global::Start.Device.ScreenText());
 		}
 	
 
