@@ -785,6 +785,10 @@ namespace Start
 			EventDelegate.Set(graphics.ApplyButton.OnClick, graphics.ApplyChanges);
 			graphics.AllButtons = new GWMenuElement[] { graphics.ScreenResolutionOptions, graphics.QualitySettingsOptions, graphics.AnimationSpeedOptions, graphics.BlurQualityOptions, graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption, aspectRatio, graphics.ApplyButton }
 				.Select(b => new SettingsMenuTab.MenuElementArray { ElementArray = new[] { b } }).ToArray();
+			// Its toggles are each on or off of their own, in no group (the placeholder group was shared with every
+			// menu's copy, so turning one on turned off the toggles of settings menus already closed).
+			foreach (GWToggle toggle in new[] { graphics.FullscreenOption, graphics.PowerSavingOption, graphics.WaterQualityOption, graphics.FestiveGemOption })
+				toggle.ToggleGroup = null;
 
 			// The account menus' e-mail and password fields are text inputs whose labels show the text;
 			// the first field is selected first and each leads down to the next, the last to Submit.
@@ -1538,6 +1542,9 @@ namespace Start
 			photoMode.MiniTraitDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.TraitHolderDisplay>("MiniTrait" + i)).ToArray();
 			photoMode.HeroTalentDescriptions = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.HeroTalentHolderDisplay>("HeroTalent" + i)).ToArray();
 			photoMode.AffixHolders = Enumerable.Range(0, 3).Select(i => PhotoDisplay<PhotoModeMenu.AffixHolderDisplay>("Affix" + i)).ToArray();
+			// Its pickers are in its debug area, hidden with it when the menu opens on an item.
+			foreach (GWMenuElement picker in new GWMenuElement[] { photoMode.AvailableModesOption, photoMode.AvailableTroopsOption, photoMode.AvailableWeaponsOption, photoMode.AvailablePetsOption, photoMode.AvailableClassesOption, photoMode.AvailableBackgroundsOption, photoMode.MatchBackground })
+				picker.transform.SetParent(photoMode.DebugArea.transform, false);
 
 			// The help menus page through their panels, one shown at a time: the guild's has one for each of its
 			// menu's tabs and one for a player in no guild, the others three.
