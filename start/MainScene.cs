@@ -237,8 +237,8 @@ namespace Start
 			cardPools.TroopCardLargeSpellPrefab.CardStyle = TroopCard.CardStyles.LargeSpell;
 			cardPools.TroopCardLargeTraitPrefab.CardStyle = TroopCard.CardStyles.LargeTrait;
 
-			// The upgrade menu has a tab for each of its kinds, in one group, each with its panel. The upgrade tab's
-			// buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
+			// The upgrade menu has a tab for each of its kinds, in one group, each with its panel, shown while its tab is on.
+			// The upgrade tab's buttons, the level-up first, open their popups; the level-up popup's submit button levels up.
 			UpgradeMenu upgrade = assets.Asset<UpgradeMenu>();
 			Type[] upgradePanelTypes = { typeof(UpgradeMenuTabPanelUpgrade), typeof(UpgradeMenuTabPanelOrbs), typeof(UpgradeMenuTabPanelDisenchant), typeof(UpgradeMenuTabPanelSkills), typeof(UpgradeMenuTabPanel) };
 			GWToggleGroup upgradeTabGroup = Child(upgrade.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
@@ -248,6 +248,7 @@ namespace Start
 				tab.ToggleGroup = upgradeTabGroup;
 				UpgradeMenuTabPanel panel = (UpgradeMenuTabPanel)Child(upgrade.gameObject, "TabPanel" + i).AddComponent(upgradePanelTypes[i]);
 				panel.TabType = (UpgradeMenu.TabTypes)i;
+				panel.gameObject.SetActive(false);
 				tab.ActivatedPanel = panel;
 				upgrade.TabButtons.Add(tab);
 				assets.FillLinks(panel, 1);
@@ -329,12 +330,14 @@ namespace Start
 			assets.FillLinks(traits.TraitsDisplayPrefab, 1);
 			assets.FillLinks(traitstoneGo.AddComponent<GWButtonCurrencyDisplay>(), 1);
 
-			// The soulforge has a tab for each of its kinds, in the order of its tab types: its level, then
-			// the recipe lists, each with its crafting panel.
+			// The soulforge has a tab for each of its kinds, in one group, in the order of its tab types: its level,
+			// then the recipe lists, each with its crafting panel.
 			SoulforgeMenu soulforge = assets.Asset<SoulforgeMenu>();
+			GWToggleGroup soulforgeTabGroup = Child(soulforge.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			foreach (Type panelType in new[] { typeof(SoulforgeLevelTab), typeof(SoulforgeJewelsTab), typeof(SoulforgeTraitstonesTab), typeof(SoulforgeTroopsTab), typeof(SoulforgeWeaponsTab), typeof(SoulforgeOtherTab) })
 			{
 				GWTabToggle tab = Child(soulforge.gameObject, "Tab" + soulforge.TabButtons.Count).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = soulforgeTabGroup;
 				SoulforgeTab panel = (SoulforgeTab)Child(soulforge.gameObject, panelType.Name).AddComponent(panelType);
 				panel.TabType = (SoulforgeMenu.TabType)soulforge.TabButtons.Count;
 				assets.FillLinks(panel, 1);
@@ -350,7 +353,8 @@ namespace Start
 			EventDelegate.Add(recipeEntry.OnSelected, recipeEntry.onSelected);
 
 			// The pet upgrade menu's buttons, its level-up first, open their popups; the level-up popup's
-			// max-level button, selected first, feeds the pet the food it shows.
+			// max-level button, selected first, and the next-bonus button on its right feed the pet the food they
+			// show; the hand-feed button on the right of those shows the food to pick, whose submit button feeds it.
 			PetUpgradeMenu petUpgrade = assets.Asset<PetUpgradeMenu>();
 			GWButton petLevelButton = Child(petUpgrade.gameObject, "LevelButton").AddComponent<GWButton>();
 			assets.FillLinks(petLevelButton, 2);
@@ -365,6 +369,21 @@ namespace Start
 			PetUpgradeMenuLevelUp petLevelUp = assets.Asset<PetUpgradeMenuLevelUp>();
 			petLevelUp.InitialSelectedElement = petLevelUp.MaxLevelButton;
 			EventDelegate.Set(petLevelUp.MaxLevelButton.OnClick, petLevelUp.OnMaxButtonClicked);
+			petLevelUp.MaxLevelButton.LinkRight = petLevelUp.NextBonusLevelButton;
+			petLevelUp.NextBonusLevelButton.LinkLeft = petLevelUp.MaxLevelButton;
+			petLevelUp.NextBonusLevelButton.LinkRight = petLevelUp.CustomizeButton;
+			petLevelUp.CustomizeButton.LinkLeft = petLevelUp.NextBonusLevelButton;
+			EventDelegate.Set(petLevelUp.NextBonusLevelButton.OnClick, petLevelUp.OnNextBonusClicked);
+			EventDelegate.Set(petLevelUp.CustomizeButton.OnClick, petLevelUp.OnCustomizeButtonClicked);
+			EventDelegate.Set(petLevelUp.SubmitButton.OnClick, petLevelUp.OnFeedPetClicked);
+			// The food picked by hand goes into a row of slots, each holding a button that gives it back.
+			petLevelUp.PetFoodUseButtonHolders = (GWMenuElement[])assets.Entries(typeof(GWMenuChild), "PetFoodUseButtonHolder", petLevelUp.gameObject, PetUpgradeMenuLevelUp.NUM_SUBMIT_PET_BUTTONS, 1);
+			for (int i = 1; i < petLevelUp.PetFoodUseButtonHolders.Length; i++)
+				petLevelUp.PetFoodUseButtonHolders[i].LinkLeft = petLevelUp.PetFoodUseButtonHolders[i - 1];
+			// The pet card pools' prefabs each carry their card's style, which the pools sort returned cards by.
+			PetCardMgr petCardPools = Parts<PetCardMgr>().First();
+			petCardPools.PetCardBonusPrefab.CardStyle = PetCard.CardStyles.Bonus;
+			petCardPools.PetCardUnlockPrefab.CardStyle = PetCard.CardStyles.Unlock;
 
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
@@ -535,13 +554,15 @@ namespace Start
 			factionPopup.FactionInfoMenuPrefab = factionInfo;
 			factionInfo.FactionRenownTaskDisplays = (FactionRenownTaskDisplay[])assets.Entries(typeof(FactionRenownTaskDisplay), "FactionRenownTask", factionInfo.gameObject, 3, 1);
 			factionInfo.StatLabels = (UILabel[])assets.Entries(typeof(UILabel), "StatLabel", factionInfo.gameObject, 4, 1);
-			// The faction's treasure hoard: its upgrade, hoard and quality tabs; the upgrade tab's treasure cards (a card
-			// adds one of its treasure on confirm) and its upgrade button.
+			// The faction's treasure hoard: its upgrade, hoard and quality tabs, in one group; the upgrade tab's treasure
+			// cards (a card adds one of its treasure on confirm) and its upgrade button.
 			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();
 			Type[] hoardTabs = { typeof(FactionTreasureHoardUpgradeTab), typeof(FactionTreasureHoardHoardTab), typeof(FactionTreasureHoardQualityTab) };
+			GWToggleGroup hoardTabGroup = Child(hoardMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < hoardTabs.Length; i++)
 			{
 				GWTabToggle tab = Child(hoardMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = hoardTabGroup;
 				assets.FillLinks(tab, 2);
 				FactionTreasureHoardMenuTab panel = (FactionTreasureHoardMenuTab)Child(hoardMenu.gameObject, "TabPanel" + i).AddComponent(hoardTabs[i]);
 				assets.FillLinks(panel, 2);
@@ -875,7 +896,7 @@ namespace Start
 			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
 
 			// A live events menu of its type: live_event_get_info fetches its event before it opens. Its tabs (made on
-			// its object) are its overview, its fights and its rewards, each shown by its tab button.
+			// its object) are its overview, its fights and its rewards, each shown by its tab button, in one group.
 			LiveEventsMenu LiveEventMenu(string name, LiveEventsData.EventType type, Func<GameObject, LiveEventsMenuTab[]> makeTabs)
 			{
 				GameObject go = Child(assets.Holder, name);
@@ -886,10 +907,12 @@ namespace Start
 				menu.HandleLoadersManually = true;
 				menu.TabButtons = new List<GWTabToggle>();
 				LiveEventsMenuTab[] tabs = makeTabs(go);
+				GWToggleGroup tabGroup = Child(go, "TabGroup").AddComponent<GWToggleGroup>();
 				for (int i = 0; i < tabs.Length; i++)
 				{
 					tabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
 					GWTabToggle tab = Child(go, "Tab" + i).AddComponent<GWTabToggle>();
+					tab.ToggleGroup = tabGroup;
 					tab.ActivatedPanel = tabs[i];
 					menu.TabButtons.Add(tab);
 				}
@@ -932,10 +955,11 @@ namespace Start
 			dungeonCard.RewardGroup = (GameObject[])assets.Entries(typeof(GameObject), "RewardGroup", dungeonCard.gameObject, 3, 1);
 			dungeonCard.RewardImage = (UITexture[])assets.Entries(typeof(UITexture), "RewardImage", dungeonCard.gameObject, 3, 1);
 			dungeonCard.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", dungeonCard.gameObject, 3, 1);
-			// The dungeon's offer has a tab for its paid offer and one for its gem offer (in its tab types' order),
-			// each showing its panel with a slot for each reward; a panel's buy button, selected first, buys it.
+			// The dungeon's offer has a tab for its paid offer and one for its gem offer (in its tab types' order), in one
+			// group, each showing its panel with a slot for each reward; a panel's buy button, selected first, buys it.
 			DungeonOffer dungeonOffer = assets.Asset<DungeonOffer>();
 			dungeonOffer.TabButtons = new List<GWTabToggle> { dungeonOffer.PaidTabButton, dungeonOffer.GemTabButton };
+			dungeonOffer.PaidTabButton.ToggleGroup = dungeonOffer.GemTabButton.ToggleGroup = Child(dungeonOffer.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			foreach (DungeonOffer.TabType type in new[] { DungeonOffer.TabType.Paid, DungeonOffer.TabType.Gems })
 			{
 				DungeonOfferTab panel = Child(dungeonOffer.gameObject, type + "Tab").AddComponent<DungeonOfferTab>();
@@ -1198,9 +1222,11 @@ namespace Start
 			pvp.PuzzleIntroPrefab = assets.Asset<PuzzleIntroMenu>();
 			pvp.RewardCollectionMenuPrefab = assets.Asset<CollectRewardsMenu>();
 			Type[] pvpPanels = { typeof(GWPvPOpponentTabPanel), typeof(GWPvPOpponentTabPanel), typeof(GWPvPStatsTabPanel), typeof(GWPvPBattleLogTabPanel), typeof(GWPvPDefenderTabPanel), typeof(GWPvPRankingTabPanel) };
+			GWToggleGroup pvpTabGroup = Child(pvp.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < pvpPanels.Length; i++)
 			{
 				GWTabToggle tab = Child(pvp.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = pvpTabGroup;
 				GWPvPTabPanel panel = (GWPvPTabPanel)Child(pvp.gameObject, "TabPanel" + i).AddComponent(pvpPanels[i]);
 				panel.TabType = (PvPv2Menu.PvPTabs)i;
 				assets.FillLinks(panel, 1);
@@ -1320,15 +1346,17 @@ namespace Start
 			calendar.TabButtonController.ToggleNames.Add(string.Empty);
 			calendar.TabButtons.Add(calendarTab);
 
-			// The shop has a tab for each of the shop's tabs, each showing its items; an item opens
+			// The shop has a tab for each of the shop's tabs, in one group, each showing its items; an item opens
 			// its purchase popup.
 			ShopMenu shop = assets.Asset<ShopMenu>();
 			// The engine keeps no array of a class it does not serialise: the shop's items stay unloaded
 			// until get_store_data (the map asks for them while there are none).
 			gameState.ShopDataMgr.ShopDatas = null;
+			GWToggleGroup shopTabGroup = Child(shop.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < (int)GWShopData.Tabs.Count; i++)
 			{
 				GWTabToggle tab = Child(shop.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = shopTabGroup;
 				ShopBaseTabMenu panel = Child(shop.gameObject, "TabPanel" + i).AddComponent<ShopBaseTabMenu>();
 				assets.FillLinks(tab, 1);
 				assets.FillLinks(panel, 1);
@@ -1339,13 +1367,15 @@ namespace Start
 			ShopListEntry shopItem = assets.Asset<ShopListEntry>();
 			EventDelegate.Set(shopItem.OnClick, shopItem.LaunchPurchaseDialog);
 			shop.ShopListEntryPrefabs = new[] { shopItem };
-			// The offers menu has a tab for each of its tab types, in their order: the bundles, the growth
-			// packs, the paths to glory and to power, and the monthly deal.
+			// The offers menu has a tab for each of its tab types, in one group, in their order: the bundles, the
+			// growth packs, the paths to glory and to power, and the monthly deal.
 			OffersMenu offers = assets.Asset<OffersMenu>();
 			Type[] offerPanels = { typeof(OffersMenuBundleTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuSubscriptionTab), typeof(OffersMenuMonthlyTab) };
+			GWToggleGroup offersTabGroup = Child(offers.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < offerPanels.Length; i++)
 			{
 				GWTabToggle tab = Child(offers.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = offersTabGroup;
 				OffersMenuBaseTab panel = (OffersMenuBaseTab)Child(offers.gameObject, "TabPanel" + i).AddComponent(offerPanels[i]);
 				assets.FillLinks(tab, 1);
 				assets.FillLinks(panel, 1);
@@ -1403,9 +1433,11 @@ namespace Start
 			chatMenu.LiteChat.InitialHamburgerSelectedElement = detailsButton;
 			DetailedChatMenu detailedChat = chatMenu.DetailedChatMenuPrefab;
 			Type[] detailedChatPanels = { typeof(DetailedChatMenuTabPanelSettings), typeof(DetailedChatMenuTabPanelEmojiPacks), typeof(DetailedChatMenuTabPanelPortrait), typeof(DetailedChatMenuTabPanelTitles) };
+			GWToggleGroup detailedChatTabGroup = Child(detailedChat.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < detailedChatPanels.Length; i++)
 			{
 				GWTabToggle tab = Child(detailedChat.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = detailedChatTabGroup;
 				DetailedChatMenuTabPanel panel = (DetailedChatMenuTabPanel)Child(detailedChat.gameObject, detailedChatPanels[i].Name).AddComponent(detailedChatPanels[i]);
 				panel.TabType = (DetailedChatMenu.TabType)i;
 				assets.FillLinks(tab, 2);
@@ -1483,11 +1515,13 @@ namespace Start
 			kingdomPopup.ChallengesBtn.ButtonComponent.LinkUp = kingdomPopup.ExploreBtn.ButtonComponent;
 			kingdomPopup.ChallengesBtn.ButtonComponent.LinkDown = kingdomPopup.KingdomBtn.ButtonComponent;
 			kingdomPopup.KingdomBtn.ButtonComponent.LinkUp = kingdomPopup.ChallengesBtn.ButtonComponent;
-			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), the
+			// The kingdom menu: a tab for each of its tabs (level, income, tribute, power, lore), in one group, the
 			// power tab's panel among them; three breakdown labels and mana icons; its buttons.
+			GWToggleGroup kingdomTabGroup = Child(kingdomMenu.gameObject, "TabGroup").AddComponent<GWToggleGroup>();
 			for (int i = 0; i < (int)KingdomMenu.KingdomTabs.Count; i++)
 			{
 				GWTabToggle tab = Child(kingdomMenu.gameObject, "Tab" + i).AddComponent<GWTabToggle>();
+				tab.ToggleGroup = kingdomTabGroup;
 				assets.FillLinks(tab, 2);
 				KingdomMenuTabPanel panel = i == (int)KingdomMenu.KingdomTabs.Power ? kingdomMenu.PowerTabPanel : Child(kingdomMenu.gameObject, "TabPanel" + i).AddComponent<KingdomMenuTabPanel>();
 				panel.TabType = (KingdomMenu.KingdomTabs)i;

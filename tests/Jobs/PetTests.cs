@@ -29,21 +29,28 @@ namespace Tests.Jobs
 			Assert.True(done(), line + " did not get there:\n" + global::Start.Device.ScreenText());
 		}
 
-		[Fact]
-		public void APetIsFedFromItsUpgradeMenu()
+		/// <summary>
+		/// The troops button, the pets tab, the pet's card, its info screen. The team list takes the pad (left from
+		/// the cards' first column, when they have it); the bumpers walk the tabs round, so the pets, the last, are
+		/// one to the left; right hands the pad from the team list to the pets' first card, and on along them.
+		/// </summary>
+		private void OpenPetInfo(string pet)
 		{
 			m_Host.ToMap();
 			m_Host.MapButton("TroopsButton");
 			TroopCollectionMenu collection = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
-			// The team list takes the pad (left from the cards' first column, when they have it); the
-			// bumpers walk the tabs round, so the pets, the last, are one to the left; right hands the
-			// pad from the team list to the pets' first card.
+			PressUntil("left", () => collection.TeamListActive, 5);
+			PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
+			PressUntil("right", () => !collection.TeamListActive && collection.SelectedElement is PetCard card && card.CurrentPetData.Id.ToString() == pet, 5);
+			PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu info && info.IsInitialized);
+		}
+
+		[Fact]
+		public void APetIsFedFromItsUpgradeMenu()
+		{
 			try
 			{
-				PressUntil("left", () => collection.TeamListActive, 5);
-				PressUntil("lb", () => collection.UIMode == TroopCollectionMenu.UIModes.Pets);
-				PressUntil("right", () => !collection.TeamListActive && collection.SelectedElement is PetCard);
-				PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu);
+				OpenPetInfo(EmberPup);
 				PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
 
 				JObject before = m_Host.Record().Hero;
@@ -57,6 +64,51 @@ namespace Tests.Jobs
 			finally
 			{
 				// Nothing is left open for the next test, even when a step fails.
+				m_Host.ToMap();
+			}
+		}
+
+		[Fact]
+		public void APetIsHandFedTheFoodPicked()
+		{
+			// A second pet (the debug menu's Unlock Pet), below its level cap whatever the other tests fed.
+			const string FrostKit = "13001";
+			m_Host.ToMap();
+			GWSubmitCheatLoader.DoRequest("addpet_" + FrostKit, 1);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			try
+			{
+				OpenPetInfo(FrostKit);
+				PressUntil("y", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenu);
+				PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetUpgradeMenuLevelUp);
+
+				// The hand-feed button (right of the max-level and next-bonus ones); down to the food, confirm picks
+				// one; up to the submit button, confirm, and the dialog's second button (yes).
+				JObject before = m_Host.Record().Hero;
+				foreach (string line in new[] { "right", "right", "confirm", "down", "confirm", "up", "confirm", "right", "confirm" })
+					m_Host.Press(line, 1.5f);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["Pets"][FrostKit]["XP"] != (int?)before["Pets"][FrostKit]["XP"], 20f);
+				Assert.Equal(((JArray)before["PetFood"]).ToObject<int[]>().Sum() - 1, ((JArray)m_Host.Record().Hero["PetFood"]).ToObject<int[]>().Sum());
+			}
+			finally
+			{
+				m_Host.ToMap();
+			}
+		}
+
+		[Fact]
+		public void APetsInfoOpenedAgainShowsItsCard()
+		{
+			try
+			{
+				OpenPetInfo(EmberPup);
+				PressUntil("back", () => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
+				PressUntil("confirm", () => m_Host.Primary.GetTopMenu() is PetInfoMenu info && info.IsInitialized);
+				PetCardPet card = Assert.Single(m_Host.Primary.GetTopMenu().GetComponentsInChildren<PetCardPet>());
+				Assert.Equal(LocalizationMgr.GetText("[PET_EMBERPUP]"), card.PetName.text);
+			}
+			finally
+			{
 				m_Host.ToMap();
 			}
 		}

@@ -19,6 +19,20 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
+		/// <summary>The minigames button, the soulforge's button (under the big button), once its recipes came.</summary>
+		private SoulforgeMenu OpenSoulforge()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("MinigameButton");
+			GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("down", 0.5f);
+			Assert.Equal("[MINIGAME_SOULFORGE]", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is SoulforgeMenu menu && menu.CurrentSoulforgeData != null && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+			GWGameState.UnlockAllGameModes = false;
+			return (SoulforgeMenu)m_Host.Primary.GetTopMenu();
+		}
+
 		[Fact]
 		public void ARecipeIsForgedForItsSourcesAndMoreIsRefused()
 		{
@@ -26,16 +40,7 @@ namespace Tests.Jobs
 			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
 			try
 			{
-				m_Host.ToMap();
-				m_Host.MapButton("MinigameButton");
-				GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
-				// The soulforge's button is under the big button.
-				m_Host.Press("down", 0.5f);
-				Assert.Equal("[MINIGAME_SOULFORGE]", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
-				m_Host.Press("confirm", 1f);
-				m_Host.Until(() => m_Host.Primary.GetTopMenu() is SoulforgeMenu menu && menu.CurrentSoulforgeData != null && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
-				GWGameState.UnlockAllGameModes = false;
-				SoulforgeMenu soulforge = (SoulforgeMenu)m_Host.Primary.GetTopMenu();
+				SoulforgeMenu soulforge = OpenSoulforge();
 				for (int i = 0; i < 3; i++)
 					m_Host.Press("rb", 0.5f);
 				Assert.Equal(SoulforgeMenu.TabType.Troops, soulforge.ActiveTab);
@@ -73,6 +78,29 @@ namespace Tests.Jobs
 				forge.Load();
 				Assert.Contains(LocalizationMgr.GetText("[SOULFORGE_NOT_ENOUGH_RESOURCES]"), m_Host.ErrorShown());
 				Assert.Equal(after.ToString(), m_Host.Record().Hero.ToString());
+				m_Host.ToMap();
+			}
+			finally
+			{
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+
+		[Fact]
+		public void ItsTabsGoRoundToTheLastAndBackToItsLevel()
+		{
+			// The soulforge opens after its quest line, or with the debug menu's unlock of all modes.
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				SoulforgeMenu soulforge = OpenSoulforge();
+				for (int i = 0; i < 5; i++)
+					m_Host.Press("rb", 0.5f);
+				Assert.Equal(SoulforgeMenu.TabType.Other, soulforge.ActiveTab);
+				for (int i = 0; i < 5; i++)
+					m_Host.Press("lb", 0.5f);
+				Assert.Equal(SoulforgeMenu.TabType.Level, soulforge.ActiveTab);
+				Assert.Single(soulforge.TabButtons, tab => tab.ActivatedPanel.gameObject.activeSelf);
 				m_Host.ToMap();
 			}
 			finally

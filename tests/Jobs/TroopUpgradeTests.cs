@@ -100,6 +100,8 @@ namespace Tests.Jobs
 			// The second card (not the Archer, which the ascension test wants at its first rarity).
 			UpgradeMenu upgrade = OpenUpgrades(m_Host, 2);
 			string troop = upgrade.Troop.GetTroopId().ToString();
+			UpgradeMenuTabPanelSkills skills = (UpgradeMenuTabPanelSkills)upgrade.TabButtons[(int)UpgradeMenu.TabTypes.Skills].ActivatedPanel;
+			string openedLife = skills.Health.Title.text;
 			m_Host.Press("rb", 1f);
 			Assert.IsType<UpgradeMenuTabPanelOrbs>(upgrade.ActivePanel);
 			JObject before = m_Host.Record().Hero;
@@ -107,6 +109,16 @@ namespace Tests.Jobs
 			foreach (string line in new[] { "right", "right", "right", "right", "right", "right", "confirm", "right", "confirm" })
 				m_Host.Press(line, 0.5f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["Orbs"]?[((int)OrbType.Power).ToString()] != (int?)before["Orbs"][((int)OrbType.Power).ToString()], 20f);
+			// Once the troop's level-up is closed (confirm), the skills tab, not visited yet, shows no Life from when
+			// the menu opened; visited, the new one.
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LevelUpMenu);
+			for (int presses = 0; presses < 5 && m_Host.Primary.GetTopMenu() != upgrade; presses++)
+				m_Host.Press("confirm", 1f);
+			Assert.DoesNotContain(": " + openedLife + System.Environment.NewLine, global::Start.Device.ScreenText());
+			m_Host.Press("rb", 1f);
+			m_Host.Press("rb", 1f);
+			Assert.Same(skills, upgrade.ActivePanel);
+			Assert.StartsWith(HelperFunctions.LocalizeInt(upgrade.Troop.Health()) + " ", skills.Health.Title.text);
 
 			JObject after = m_Host.Record().Hero;
 			GWEconomyModel economy = GWGameState.Inst.EconomyModel;
