@@ -78,9 +78,11 @@ public class GWMenuSystem : GWMenuElement
     while (this.Transitioning)
       yield return (object) null;
     
-    if (CloseTutorialMenuOnNewMenuPush) GWMenuSuperSystem.Inst.CloseTutorial(false);
-    
     this.Transitioning = true;
+    
+    // A tutorial step on top of this stack is taken from under the new menu once it is pushed, so the
+    // menu beneath the step is not entered again (and its state reset) just before it is covered.
+    if (CloseTutorialMenuOnNewMenuPush) GWMenuSuperSystem.Inst.CloseTutorial(false);
 
     // the send protonum selector need set the background and have the asset preloaded on the selector screen.
     if (newMenu != null && newMenu.GetComponent<SetKingdomBackdrop>() != null)

@@ -22,6 +22,26 @@ namespace Tests.Jobs
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 		}
 
+		/// <summary>
+		/// The pad plays the board as a player does, until its turns run out and the results show: the player waits for
+		/// the board's hint (a match tutorial over the board holds the player to it), the cursor goes to a gem of the
+		/// hinted match, confirm picks it up, and the direction swaps it.
+		/// </summary>
+		private void PlayToTheResults(PuzzleUI board)
+		{
+			while (!board.IsGameOver)
+			{
+				m_Host.Press("wait 6", 6f);
+				PuzzleUI.MatchData move = board.GetPossibleMatches().First(m => board.IsSuggestedMatch(m.GridLoc, m.ToMatchGridLoc));
+				for (Point at = board.GetSelectedGem().Grid; at.X != move.GridLoc.X || at.Y != move.GridLoc.Y; at = board.GetSelectedGem().Grid)
+					m_Host.Press(at.X != move.GridLoc.X ? (move.GridLoc.X > at.X ? "right" : "left") : (move.GridLoc.Y > at.Y ? "up" : "down"), 0.2f);
+				m_Host.Press("confirm", 0.2f);
+				m_Host.Press(move.ToMatchGridLoc.X != move.GridLoc.X ? (move.ToMatchGridLoc.X > move.GridLoc.X ? "right" : "left") : (move.ToMatchGridLoc.Y > move.GridLoc.Y ? "up" : "down"), 1f);
+				m_Host.Until(() => board.IsGameOver || !board.IsBusy);
+			}
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu && !RoundResultsMenu.IntroAnimationRunning);
+		}
+
 		[Fact]
 		public void ATreasureHuntFromTheMapIsPaidByTheBoardItReached()
 		{
@@ -40,20 +60,8 @@ namespace Tests.Jobs
 			Assert.Equal(GWGameState.BattleModes.Treasure, GWGameState.Inst.BattleMode);
 			Assert.Equal(2, (int)m_Host.Record().Hero["TreasureMaps"]);
 
-			// The pad plays the board as a player does, until its turns run out: the player waits for the board's hint
-			// (a match tutorial over the board holds the player to it), the cursor goes to a gem of the hinted match,
-			// confirm picks it up, and the direction swaps it. Then submit_loot pays the final board.
-			while (!board.IsGameOver)
-			{
-				m_Host.Press("wait 6", 6f);
-				PuzzleUI.MatchData move = board.GetPossibleMatches().First(m => board.IsSuggestedMatch(m.GridLoc, m.ToMatchGridLoc));
-				for (Point at = board.GetSelectedGem().Grid; at.X != move.GridLoc.X || at.Y != move.GridLoc.Y; at = board.GetSelectedGem().Grid)
-					m_Host.Press(at.X != move.GridLoc.X ? (move.GridLoc.X > at.X ? "right" : "left") : (move.GridLoc.Y > at.Y ? "up" : "down"), 0.2f);
-				m_Host.Press("confirm", 0.2f);
-				m_Host.Press(move.ToMatchGridLoc.X != move.GridLoc.X ? (move.ToMatchGridLoc.X > move.GridLoc.X ? "right" : "left") : (move.ToMatchGridLoc.Y > move.GridLoc.Y ? "up" : "down"), 1f);
-				m_Host.Until(() => board.IsGameOver || !board.IsBusy);
-			}
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoundResultsMenu && !RoundResultsMenu.IntroAnimationRunning);
+			// Then submit_loot pays the final board.
+			PlayToTheResults(board);
 			// The board's hint showed the tutorial of a match of four on the way.
 			Assert.True(GWGameState.Inst.UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.TreasureMapGameMatch4));
 
@@ -70,6 +78,39 @@ namespace Tests.Jobs
 			Assert.Equal(2, (int)after.Hero["TreasureMaps"]);
 			Assert.Null(after.Battle);
 
+			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is WorldMap); i++)
+				m_Host.Press("confirm", 2f);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void ATreasureHuntStartedAsTheMapsStepClosesStaysAHunt()
+		{
+			m_Host.ToMap();
+			Cheat("TreasureMaps_3");
+			// The map's steps still to come after its first quests: the daily tasks, then the hero classes.
+			GWUserData user = GWGameState.Inst.UserData;
+			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.DailyTasks, TutorialMenu.TutorialStep.WorldMapGoToTroopsClass });
+			try
+			{
+				// Back from the minigames shows the daily tasks' step on the map; confirm closes it.
+				m_Host.MapButton("MinigameButton");
+				m_Host.Press("back", 2f);
+				Assert.IsType<TutorialMenu>(GWMenuSuperSystem.Inst.OverlayMenuSystem.GetTopMenu());
+				m_Host.Press("confirm", 2f);
+				// The minigames again: the map shows its next step as they close for the hunt, and the board closes it.
+				m_Host.Press("confirm", 2f);
+				m_Host.Press("right", 1f);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && !board.IsBusy);
+				Assert.Equal(GWGameState.BattleModes.Treasure, GWGameState.Inst.BattleMode);
+				PlayToTheResults((PuzzleUI)m_Host.Primary.GetTopMenu());
+				Assert.Null(m_Host.Record().Battle);
+			}
+			finally
+			{
+				user.MarkAllTutorialsComplete();
+			}
 			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is WorldMap); i++)
 				m_Host.Press("confirm", 2f);
 			m_Host.ToMap();
