@@ -416,6 +416,9 @@ public partial class TutorialMenu : GWMenu
 
     private void OnDestroy()
     {
+        // A step that goes with its menu (the next menu to open closed it) was not seen through,
+        // so it is not flagged as completed and shows again when it is reached.
+        CurrentID = TutorialStep.Unset;
         CloseMenu();
 
         GWMenuSystem.DisableSettingsMenu = false;
@@ -426,7 +429,7 @@ public partial class TutorialMenu : GWMenu
     /// </summary>
     public bool ShowTutorial(TutorialStep id, float posX = 0f, float posY = 0f, HorizontalAlignments horizontalAlignment = HorizontalAlignments.Automatic, VerticalAlignments verticalAlignment = VerticalAlignments.Automatic, bool showArrow = false, GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false)
     {
-        // Both early-outs skip setup and the completion flag, so a refused call leaves the menu
+        // Both early-outs skip setup, so a refused call leaves the menu
         // untouched. CurrentID starts at Unset (99999), so the first step always passes this
         // check, and later calls are accepted only with a strictly smaller id than the one already
         // shown.
@@ -449,9 +452,6 @@ public partial class TutorialMenu : GWMenu
 		OnTutorialClose = onTutorialClose;
 
 		SetupTutorial(headingID, descriptionID, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, fadeEnabled);
-
-        // Flag as completed.
-        GWGameState.Inst.UserData.SetTutorialComplete(id);
 
         return true;
     }
@@ -665,6 +665,13 @@ public partial class TutorialMenu : GWMenu
         if (CloseMenuCalled || !Parent.gameObject.activeInHierarchy)
             return;
         CloseMenuCalled = true;
+
+        // Flag as completed: the step was shown until the player closed it. One replaced by
+        // another before that was never closed, and shows again when it is reached.
+        if (CurrentID != TutorialStep.Unset)
+        {
+            GWGameState.Inst.UserData.SetTutorialComplete(CurrentID);
+        }
 
         // Objects are reparented back before base.CloseMenu, while the FadeBlocker they were moved
         // under still exists.
@@ -991,7 +998,9 @@ public partial class TutorialMenu : GWMenu
             }
         }
 
-        // Otherwise, just return the processed input.
+        // Otherwise, just return the processed input. The player has pressed the step's button, so the
+        // step is flagged as completed even when the menu that opens closes it.
+        GWGameState.Inst.UserData.SetTutorialComplete(CurrentID);
         return InteractingMenu.OnControllerEvent(controllerEvent);
     }
 
@@ -1018,9 +1027,6 @@ public partial class TutorialMenu : GWMenu
 
         // Set after setup, so a custom handler replaces the forced-interaction check entirely.
         onControllerEventDelegate = controllerEventHandler != null ? controllerEventHandler : MustInteractTutorialOnControllerEvent;
-
-        // Flag as completed.
-        GWGameState.Inst.UserData.SetTutorialComplete(id);
 
         return true;
     }

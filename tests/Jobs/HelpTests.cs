@@ -58,7 +58,8 @@ namespace Tests.Jobs
 			GWMenuSystem overlay = GWMenuSuperSystem.Inst.OverlayMenuSystem;
 			m_Host.Until(() => overlay.GetTopMenu() is TutorialMenu && !overlay.Transitioning);
 			Assert.Equal("Daily tasks", ((TutorialMenu)overlay.GetTopMenu()).Heading.text);
-			Assert.True(user.HasCompletedTutorial(TutorialMenu.TutorialStep.DailyTasks));
+			// It is kept as seen once the player closes it (one that the next menu to open closes shows again).
+			Assert.False(user.HasCompletedTutorial(TutorialMenu.TutorialStep.DailyTasks));
 
 			// The map's task data load (update_tasks_v2) takes the hero's tutorial progress into the record.
 			m_Host.Until(() => (bool?)m_Host.Record().Hero["ProgressTutorial"]?["2900"] == true);
@@ -67,6 +68,7 @@ namespace Tests.Jobs
 			Assert.Equal("GuildButton", map.SelectedElement.name);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => !TutorialMenu.TutorialActive);
+			Assert.True(user.HasCompletedTutorial(TutorialMenu.TutorialStep.DailyTasks));
 			m_Host.Press("wait 1", 1f);
 			Assert.Equal(new GWMenu[] { map }, m_Host.Primary.MenuStack);
 			Assert.Null(overlay.GetTopMenu());

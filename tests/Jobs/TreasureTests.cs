@@ -88,31 +88,42 @@ namespace Tests.Jobs
 		{
 			m_Host.ToMap();
 			Cheat("TreasureMaps_3");
-			// The map's steps still to come after its first quests: the daily tasks, then the hero classes.
+			// The map's steps still to come after its first quests: the daily tasks, then the hero classes (whose steps
+			// go on in the troops menu).
 			GWUserData user = GWGameState.Inst.UserData;
-			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.DailyTasks, TutorialMenu.TutorialStep.WorldMapGoToTroopsClass });
-			try
+			TutorialMenu.TutorialStep[] classes = { TutorialMenu.TutorialStep.WorldMapGoToTroopsClass, TutorialMenu.TutorialStep.TroopsMenuClassGoToTab, TutorialMenu.TutorialStep.TroopsMenuClassSelectClass, TutorialMenu.TutorialStep.TroopsMenuClassEquip, TutorialMenu.TutorialStep.TroopsMenuClassComplete };
+			user.SetTutorialIncomplete(classes.Append(TutorialMenu.TutorialStep.DailyTasks).ToArray());
+
+			// Back from the minigames shows the daily tasks' step on the map; confirm closes it.
+			m_Host.MapButton("MinigameButton");
+			m_Host.Press("back", 2f);
+			Assert.IsType<TutorialMenu>(GWMenuSuperSystem.Inst.OverlayMenuSystem.GetTopMenu());
+			m_Host.Press("confirm", 2f);
+			// The minigames again: the map shows its next step as they close for the hunt, and the board closes it.
+			m_Host.Press("confirm", 2f);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && !board.IsBusy);
+			Assert.Equal(GWGameState.BattleModes.Treasure, GWGameState.Inst.BattleMode);
+			// The step the board closed before the player could close it is not kept.
+			Assert.False(user.HasCompletedTutorial(TutorialMenu.TutorialStep.WorldMapGoToTroopsClass));
+			PlayToTheResults((PuzzleUI)m_Host.Primary.GetTopMenu());
+			Assert.Null(m_Host.Record().Battle);
+
+			// Back on the map, it shows; its troops button opens the class steps, which the pad goes through.
+			m_Host.Until(() =>
 			{
-				// Back from the minigames shows the daily tasks' step on the map; confirm closes it.
-				m_Host.MapButton("MinigameButton");
-				m_Host.Press("back", 2f);
-				Assert.IsType<TutorialMenu>(GWMenuSuperSystem.Inst.OverlayMenuSystem.GetTopMenu());
+				if (!(m_Host.Primary.GetTopMenu() is TutorialMenu) && !m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 20 == 0)
+					m_Host.Press("confirm", 0f);
+				return m_Host.Primary.GetTopMenu() is TutorialMenu;
+			});
+			Assert.Equal("Hero classes", ((TutorialMenu)m_Host.Primary.GetTopMenu()).Heading.text);
+			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is TroopCollectionMenu troops && !troops.IsShowingTutorial); i++)
 				m_Host.Press("confirm", 2f);
-				// The minigames again: the map shows its next step as they close for the hunt, and the board closes it.
-				m_Host.Press("confirm", 2f);
-				m_Host.Press("right", 1f);
-				m_Host.Press("confirm", 2f);
-				m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleUI board && !board.IsBusy);
-				Assert.Equal(GWGameState.BattleModes.Treasure, GWGameState.Inst.BattleMode);
-				PlayToTheResults((PuzzleUI)m_Host.Primary.GetTopMenu());
-				Assert.Null(m_Host.Record().Battle);
-			}
-			finally
-			{
-				user.MarkAllTutorialsComplete();
-			}
-			for (int i = 0; i < 10 && !(m_Host.Primary.GetTopMenu() is WorldMap); i++)
-				m_Host.Press("confirm", 2f);
+			Assert.True(classes.All(user.HasCompletedTutorial), global::Start.Device.ScreenText());
+			// The class the steps equipped goes off the team again, as the other tests find it.
+			((TroopCollectionMenu)m_Host.Primary.GetTopMenu()).TeamList.ChangeTeamClass("none");
+			user.MarkAllTutorialsComplete();
 			m_Host.ToMap();
 		}
 
