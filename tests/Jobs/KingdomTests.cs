@@ -186,7 +186,7 @@ namespace Tests.Jobs
 			LocationButton(m_Host);
 			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
 			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
-			Assert.Contains("[MAPNAME_UNDERWORLD]", global::Start.Device.ScreenText());
+			Assert.Contains(LocalizationMgr.GetText("[MAPNAME_UNDERWORLD]"), global::Start.Device.ScreenText());
 			Assert.Equal(WorldMapManager.MapType.Main, WorldMapManager.Inst.ActiveMap);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
