@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -299,6 +300,8 @@ namespace GameServer
 					answer["NewHeroData"] = call.Changes.NewHeroData(call.Now);
 				if (call.Record != null)
 				{
+					if (functionName != "accept_mail")
+						call.Record.GuildInviteAccepted = null;
 					Users.Save(call.Record);
 				}
 				return new JObject(new JProperty("result", result));
@@ -504,10 +507,19 @@ namespace GameServer
 			AssignTasks(call);
 			GiveDelveAttempts(record, call.Now);
 			record.Hero["CanCollectVIP"] = CanCollectVIP(record, call.Now);
-			// The shop's running offers (its flash offers), each handed out once and then kept as the hero sees it.
+			// The shop's running offers (its flash offers), each handed out once, to run for its Duration (seconds) from
+			// then, and then kept as the hero sees it.
 			JObject offers = record.Hero["RunningOffers"] as JObject ?? new JObject();
 			foreach (JProperty offer in ((JObject)Data.ShopJson["RunningOffers"]).Properties())
-				offers[offer.Name] = offers[offer.Name] ?? offer.Value.DeepClone();
+			{
+				if (offers[offer.Name] != null)
+					continue;
+				JObject running = (JObject)offer.Value.DeepClone();
+				running.Remove("Duration");
+				running["StartTime"] = call.Now / 1000;
+				running["EndTime"] = call.Now / 1000 + (long)offer.Value["Duration"];
+				offers[offer.Name] = running;
+			}
 			record.Hero["RunningOffers"] = offers;
 		}
 
@@ -666,7 +678,7 @@ namespace GameServer
 			string code = call.GetString("ErrorCode") ?? RandomNumberGenerator.GetHexString(8);
 			call.Log("  error report " + code + " from " + (call.GetString("username") ?? "?")
 				+ (call.GetString("FunctionName") == null ? string.Empty : " in " + call.GetString("FunctionName"))
-				+ ": " + call.GetString("ErrorMessage"));
+				+ ": " + Regex.Replace(call.GetString("ErrorMessage") ?? string.Empty, "(\"\\w*(?:password|token)\\w*\"\\s*:\\s*)\"[^\"]*\"", "$1\"-\"", RegexOptions.IgnoreCase));
 			string stackTrace = call.GetString("StackTrace");
 			if (!string.IsNullOrEmpty(stackTrace))
 				call.Log("    " + stackTrace.Replace("\n", "\n    "));

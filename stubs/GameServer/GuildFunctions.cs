@@ -172,8 +172,8 @@ namespace GameServer
 			JObject data = GuildAnswer(guild, call.Record);
 			if ((int)data["TotalMembers"] >= (int)data["MembersMax"])
 				throw FunctionError.Recoverable("[GUILD_FULL]");
-			// The invite's mail, which the game accepts (collects) before it joins.
-			bool invited = call.Record.Mail.Concat(call.Record.MailCollected).Any(m => (string)m["GuildInviteGuildId"] == (string)guild["Id"]);
+			// The invite's mail, which the game accepts (collects) with its Yes just before it joins.
+			bool invited = call.Record.GuildInviteAccepted == (string)guild["Id"];
 			if (((int)guild["InviteOnly"] != 0 && !invited) || (int)guild["PlayerLevelRequirement"] > call.Changes.GetInt("Level"))
 				throw FunctionError.Recoverable("[GUILD_JOIN_REFUSED]");
 
@@ -318,6 +318,7 @@ namespace GameServer
 			seals = Math.Min(seals, Math.Max(0, Data.Economy.GuildSealsWeeklyMaxUser - call.Changes.GetInt("GuildSealsWeekly")));
 			call.Changes.Add("GuildSealsWeekly", seals);
 			call.Changes.Add("GuildSealsTotal", seals);
+			call.Changes.Add("Seals", seals);
 			guild["SealsWeekly"] = Math.Min(Data.Economy.GuildSealsWeeklyMaxGuild, ((int?)guild["SealsWeekly"] ?? 0) + seals);
 			guild["ChestLevel"] = Data.Economy.GuildSealsChestUpgrades.Count(needed => (int)guild["SealsWeekly"] >= needed);
 			SaveGuild(guild);

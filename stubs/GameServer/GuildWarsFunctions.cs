@@ -401,7 +401,7 @@ namespace GameServer
 			call.Log("  guild war " + (victory ? "victory" : "defeat") + " against " + ticket.OpponentId + ": " + won + " points");
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
-				new JProperty("RewardData", new JObject(new JProperty("GuildWarsPoints", won))),
+				new JProperty("RewardData", new JObject(new JProperty("GuildWarsScore", won))),
 				new JProperty("UnlockData", new JArray()),
 				new JProperty("SimpleRewardArray", new JArray()),
 				new JProperty("BasicLiveEventArray", new JArray()));

@@ -1,6 +1,7 @@
 // Stand-in for the game's server: the kingdom functions (unlock_kingdom, set_home_kingdom, levelup_kingdom, kingdom_power_rankup_viewed) and the kingdoms' power ranks, the tribute (collect_gold) and the retreat from a battle (submit_retreat), ruled by the record and the economy data.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -178,7 +179,7 @@ namespace GameServer
 		/// power rank's gold a kingdom), for at most a day, once GoldCollectionWait minutes have
 		/// passed. Each owned kingdom's tribute chance (its level's KingdomLevelEffect.Tribute, raised
 		/// by its power rank) adds up over the collections; a kingdom whose chances reach a hundred
-		/// pays its KingdomTributeData, doubled at home.
+		/// pays its KingdomTributeData, doubled at home. The honours received since the last collection come with it.
 		/// </summary>
 		private JToken CollectGold(FunctionCall call)
 		{
@@ -238,6 +239,8 @@ namespace GameServer
 			changes.Add("Souls", tributeSouls);
 			AddGlory(changes, tributeGlory);
 			changes.Set("LastCollectTime", call.Now);
+			int[] honors = call.Record.HonorsReceived.Select((count, type) => count - call.Record.HonorsCollected[type]).ToArray();
+			call.Record.HonorsCollected = (int[])call.Record.HonorsReceived.Clone();
 			call.Log("  collected " + (homeGold + otherGold) + " gold" + (tributeKingdoms.Count > 0 ? ", tribute from " + tributeKingdoms.ToString(Newtonsoft.Json.Formatting.None) : string.Empty));
 
 			return new JObject(
@@ -252,9 +255,9 @@ namespace GameServer
 				new JProperty("TributeKeysToCollect", 0),
 				new JProperty("TributeKingdoms", tributeKingdoms),
 				new JProperty("DetailedTributeData", detailed),
-				new JProperty("HelpfulHonorCount", 0),
-				new JProperty("FunHonorCount", 0),
-				new JProperty("HighFiveHonorCount", 0),
+				new JProperty("HelpfulHonorCount", honors[(int)HonorType.Helpful]),
+				new JProperty("FunHonorCount", honors[(int)HonorType.Fun]),
+				new JProperty("HighFiveHonorCount", honors[(int)HonorType.HighFive]),
 				new JProperty("HonorRankUpRewarded", false),
 				new JProperty("NewHeroData", changes.NewHeroData(call.Now)));
 		}

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the hero's mail (get_mail, accept_mail), kept in the record; the server files it (a new hero's welcome from Mail.json).
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -90,6 +91,7 @@ namespace GameServer
 				mail["CollectedTime"] = call.Now;
 				call.Record.MailCollected.Insert(0, mail);
 			}
+			call.Record.GuildInviteAccepted = accepted.Select(m => (string)m["GuildInviteGuildId"]).FirstOrDefault(id => id != null);
 			int limit = (int?)Data.FeaturesJson["CollectedMailLimit"] ?? 0;
 			while (call.Record.MailCollected.Count > limit)
 				call.Record.MailCollected.RemoveAt(call.Record.MailCollected.Count - 1);

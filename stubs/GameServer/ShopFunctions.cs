@@ -135,7 +135,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A shop item's reward as a SimpleReward: gems, gold, souls or keys.
+		/// A shop item's reward as a SimpleReward: gems, gold, souls or keys (the guild shop's guild keys among them).
 		/// </summary>
 		private static JObject ShopReward(GWShopData.RewardTypes type, int amount)
 		{
@@ -149,6 +149,7 @@ namespace GameServer
 				case GWShopData.RewardTypes.GoldKeys: simpleType = "key"; data = (int)RewardKeyType.GoldKeys; break;
 				case GWShopData.RewardTypes.GloryKeys: simpleType = "key"; data = (int)RewardKeyType.GloryKeys; break;
 				case GWShopData.RewardTypes.GemKeys: simpleType = "key"; data = (int)RewardKeyType.GemKeys; break;
+				case GWShopData.RewardTypes.GuildKeys: simpleType = "key"; data = (int)RewardKeyType.GuildKeys; break;
 				default: throw FunctionError.Recoverable("The shop cannot deliver this item.");
 			}
 			return new JObject(new JProperty("Type", simpleType), new JProperty("Data", data), new JProperty("Amount", amount));

@@ -53,6 +53,11 @@ namespace GameServer
 		public int[] HonorsReceived = new int[Enum.GetValues(typeof(HonorType)).Length];
 
 		/// <summary>
+		/// The HonorsReceived counts at the last tribute collection, which answers the honours received since.
+		/// </summary>
+		public int[] HonorsCollected = new int[Enum.GetValues(typeof(HonorType)).Length];
+
+		/// <summary>
 		/// The token of the soulforge's last answer, which its next forge or upgrade must bring.
 		/// </summary>
 		public string SoulforgeToken;
@@ -109,6 +114,12 @@ namespace GameServer
 		/// </summary>
 		public JArray Mail = new JArray();
 		public JArray MailCollected = new JArray();
+
+		/// <summary>
+		/// The guild whose invite the last call accepted (accept_mail): the next call may join it (join_guild, as the
+		/// invite's Yes sends them); any other call drops it.
+		/// </summary>
+		public string GuildInviteAccepted;
 
 		/// <summary>
 		/// The reports other players filed on this one (report_user): By, Category, Time.

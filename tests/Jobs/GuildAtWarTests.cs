@@ -81,7 +81,8 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			m_Host.WinBattle();
 
-			// The victory counts for the hero and the guild, with the first battle's points.
+			// The victory counts for the hero and the guild, with the first battle's points, which the game's result reads.
+			Assert.Equal(50, ((GWSubmitResultLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWSubmitResultLoader))).RewardData.GuildWarsScore);
 			JObject results = (JObject)Guild(guildId)["GuildWarsResults"][0];
 			Assert.Equal(1, (int)results["W"]);
 			Assert.Equal(50, (int)results["S"]);
@@ -132,7 +133,8 @@ namespace Tests.Jobs
 
 			// The member leaves, and may not join again uninvited. The recruit tab's invite button (below the toggle)
 			// opens the invite menu: the member's name, typed in, opens the member's profile, whose recruit button mails
-			// an invite (guild_invite), confirmed in its dialog; then the member joins.
+			// an invite (guild_invite), confirmed in its dialog; then the member joins with the invite's Yes (accept_mail,
+			// join_guild).
 			Assert.Null(Call(member, "leave_guild", new JObject())["error"]);
 			Assert.Equal("none", (string)Hero(member)["GuildId"]);
 			Assert.Equal("<recoverable_error>[GUILD_JOIN_REFUSED]", (string)Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
@@ -160,6 +162,8 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.ToMap();
+			JToken mail = Player(r => r.Username == member.Username).Mail.Last(m => (string)m["GuildInviteGuildId"] == guildId);
+			Assert.Null(Call(member, "accept_mail", new JObject { ["Mail"] = new JArray(new JObject { ["Id"] = mail["Id"] }) })["error"]);
 			Assert.Null(Call(member, "join_guild", new JObject { ["GuildId"] = guildId })["error"]);
 			Assert.Equal(guildId, (string)Hero(member)["GuildId"]);
 

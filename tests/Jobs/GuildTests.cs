@@ -63,10 +63,12 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 
 			// The other player's guild, made invite-only, puts the member who joined out (guild_kick_user) and invites it
-			// (guild_invite, as that player's game sends them). The invite's mail, from the map's mail button, has its Yes
-			// and No buttons: Yes (left of No, which is selected first) accepts the mail and joins the guild.
+			// twice (guild_invite, as that player's game sends them). An invite's mail, from the map's mail button, has its
+			// Yes and No buttons: No (selected first) only collects it, and lets the player join no more than before (the
+			// guild's profile, as a player's profile opens it, and its join: join_guild); Yes (left of No) accepts
+			// the next and joins the guild.
 			string code = (string)m_Host.Record().Hero["NameCode"];
-			foreach (JObject call in new[] { new JObject { ["functionName"] = "guild_management", ["InviteOnly"] = 1 }, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = code }, new JObject { ["functionName"] = "guild_invite", ["Name"] = code } })
+			foreach (JObject call in new[] { new JObject { ["functionName"] = "guild_management", ["InviteOnly"] = 1 }, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = code }, new JObject { ["functionName"] = "guild_invite", ["Name"] = code }, new JObject { ["functionName"] = "guild_invite", ["Name"] = code } })
 			{
 				call["HeroData"] = new JObject();
 				Assert.Null(CallAs(m_Host, member, call)["error"]);
@@ -74,12 +76,23 @@ namespace Tests.Jobs
 			Assert.Equal("none", (string)m_Host.Record().Hero["GuildId"]);
 			m_Host.MapButton("MailButton");
 			MailMenu mail = Assert.IsType<MailMenu>(m_Host.Primary.GetTopMenu());
-			m_Host.Until(() => mail.SelectedElement is MailItemElement);
-			for (int i = 0; i < 10 && !((MailItemElement)mail.SelectedElement).MailData.IsGuildInvite; i++)
-				m_Host.Press("down", 1f);
-			m_Host.Press("confirm", 1f);
-			Assert.IsType<MailOpenMenu>(m_Host.Primary.GetTopMenu());
-			m_Host.Press("left", 1f);
+			foreach (string answer in new[] { "confirm", "left" })
+			{
+				m_Host.Until(() => mail.SelectedElement is MailItemElement && m_Host.Primary.GetTopMenu() == mail && !m_Host.Primary.Transitioning);
+				for (int i = 0; i < 10 && !((MailItemElement)mail.SelectedElement).MailData.IsGuildInvite; i++)
+					m_Host.Press("down", 1f);
+				m_Host.Press("confirm", 1f);
+				Assert.IsType<MailOpenMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.Press(answer, 1f);
+				if (answer == "left")
+					break;
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() == mail && !m_Host.Primary.Transitioning);
+				GWMenuSuperSystem.Inst.LaunchGuildProfileMenu(hall);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
+				((GuildProfileMenu)m_Host.Primary.GetTopMenu()).JoinGuild();
+				Assert.Equal("[GUILD_JOIN_REFUSED]", m_Host.ErrorShown());
+				m_Host.Press("back", 1f);
+			}
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => (string)m_Host.Record().Hero["GuildId"] == hall && GWGameState.Inst.UserData.GuildId == hall);
 
@@ -169,11 +182,30 @@ namespace Tests.Jobs
 			m_Host.Press("back", 1f);
 			Assert.IsType<GuildMenu>(m_Host.Primary.GetTopMenu());
 
+			// The shop tab (rb) lists the shop's guild items: its first, a guild key for 50 gems (which the debug menu's
+			// cheat makes sure of), is bought as the shop's are, confirmed in its popup (complete_purchase).
+			int gems = (int)m_Host.Record().Hero["Gems"] + 50, guildKeys = (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GuildKeys];
+			GWSubmitCheatLoader.DoRequest("gems_" + gems);
+			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == gems);
+			m_Host.Press("rb", 1f);
+			Assert.Equal(GuildMenu.GuildTabs.Shop, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
+			m_Host.Until(() => guild.SelectedElement is ShopListEntry);
+			m_Host.Press("confirm", 1f);
+			Assert.IsType<PurchasePopupMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
+			Assert.Equal(gems - 50, (int)m_Host.Record().Hero["Gems"]);
+			Assert.Equal(guildKeys + 1, (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GuildKeys]);
+			m_Host.Press("back", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
+			m_Host.Press("lb", 1f);
+
 			// On the seals tab, an orb of clans (the debug menu's cheat gives one) is used for the guild's seals
 			// (claim_seals), confirmed in its dialog: the hero's and the guild's seals of the week grow by its seals.
 			GWSubmitCheatLoader.DoRequest("awardorb", (int)OrbType.Clans, 1);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && m_Host.Record().Hero["Orbs"]?[((int)OrbType.Clans).ToString()] != null);
 			int orbs = (int)m_Host.Record().Hero["Orbs"][((int)OrbType.Clans).ToString()];
+			int seals = GWGameState.Inst.UserData.Seals;
 			m_Host.Press("lb", 1f);
 			Assert.Equal(GuildMenu.GuildTabs.Seals, (GuildMenu.GuildTabs)guild.ActiveTabIndex);
 			m_Host.Press("confirm", 2f);
@@ -196,6 +228,8 @@ namespace Tests.Jobs
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == Math.Min(100, 1 + 5 * tasks));
+			// The seals claimed are the hero's own too, which pay for the guild chest (ChestsMenu shows them).
+			m_Host.Until(() => GWGameState.Inst.UserData.Seals == seals + Math.Min(100, 1 + 5 * tasks));
 			GWClaimSealsLoader.DoRequest(OrbType.None);
 			m_Host.ErrorShown();
 			Assert.Equal(Math.Min(100, 1 + 5 * tasks), (int)m_Host.Record().Hero["GuildSealsWeekly"]);

@@ -103,11 +103,15 @@ namespace Tests.Jobs
 			GWUserData user = GWGameState.Inst.UserData;
 			// The tribute builds up from the start, and is collected at most once in the economy's wait.
 			Assert.True(user.CanCollectGoldFromKingdom(Home));
+			// Another player honours the hero (honor_player, as that player's game sends it): the tribute tells it.
+			GameServer.UserRecord own = m_Host.Record(), other = HeroTests.SecondPlayer(m_Host, "Hilda", "tribute");
+			Assert.Null(GuildTests.CallAs(m_Host, other, new JObject { ["functionName"] = "honor_player", ["UserId"] = own.Username, ["NameCode"] = own.Hero["NameCode"], ["HonorType"] = (int)HonorType.Fun, ["HeroData"] = new JObject() })["error"]);
 			int gold = (int)m_Host.Record().Hero["Gold"];
 			SelectOnMap(Home, "down 0.3", "left 0.3");
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TributeMenu);
 			GWCollectGoldLoader.Result collected = ((GWCollectGoldLoader)GWLoaderMgr.Inst.GetLoader(typeof(GWCollectGoldLoader))).Results;
 			Assert.True(collected.HomeGoldToCollect > 0);
+			Assert.Equal(1, collected.FunHonorCount);
 			Assert.Equal(gold + collected.GoldToCollect + collected.TributeGoldToCollect, (int)m_Host.Record().Hero["Gold"]);
 			Assert.False(GWGameState.Inst.UserData.CanCollectGoldFromKingdom(Home));
 			m_Host.Press("confirm", 1f);

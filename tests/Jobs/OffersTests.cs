@@ -58,7 +58,10 @@ namespace Tests.Jobs
 
 			// Up from the map's offers button, its button opens it; its purchase, for real money, is declined.
 			m_Host.MapButton("OffersButton", "up");
-			Assert.IsType<FlashOfferButton>(((WorldMap)m_Host.Primary.GetTopMenu()).SelectedElement);
+			FlashOfferButton button = Assert.IsType<FlashOfferButton>(((WorldMap)m_Host.Primary.GetTopMenu()).SelectedElement);
+			// Its timer counts down the offer's own 48 hours from the sign-in that handed it out.
+			m_Host.Until(() => button.TimeRemaining.text != string.Empty);
+			Assert.InRange(int.Parse(button.TimeRemaining.text.Split(':')[0]), 0, 47);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PopupOfferMenu popup && !popup.InputBlocked);
 			m_Host.Press("confirm", 2f);
