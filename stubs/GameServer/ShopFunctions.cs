@@ -44,6 +44,8 @@ namespace GameServer
 			if ((int)item["CostType"] != (int)GWShopData.CostTypes.Gems)
 				return Unpaid(call);
 
+			// The guild shop's guild keys for all go to each member of the buyer's guild.
+			string guildId = (int)item["RewardType"] == (int)GWShopData.RewardTypes.GuildKeysForAll ? (string)CallersGuild(call)["Id"] : null;
 			int cost = (int)item["Cost"] * count;
 			if (call.Changes.GetInt("Gems") < cost)
 				throw FunctionError.Recoverable("Not enough gems to buy " + item["Name"] + ".");
@@ -51,6 +53,11 @@ namespace GameServer
 
 			JObject reward = ShopReward((GWShopData.RewardTypes)(int)item["RewardType"], (int)item["Reward"] * count);
 			GiveReward(call.Changes, reward);
+			foreach (UserRecord member in Users.Heroes(r => guildId != null && r.Username != call.Record.Username && (string)r.Hero["GuildId"] == guildId))
+			{
+				GiveReward(new HeroChanges(member.Hero), reward);
+				Users.Save(member);
+			}
 			call.Log("  bought " + count + " " + item["ReferenceName"] + " for " + cost + " gems");
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
@@ -135,7 +142,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A shop item's reward as a SimpleReward: gems, gold, souls or keys (the guild shop's guild keys among them).
+		/// A shop item's reward as a SimpleReward: gems, gold, souls or keys (the guild shop's guild keys for all among them).
 		/// </summary>
 		private static JObject ShopReward(GWShopData.RewardTypes type, int amount)
 		{
@@ -149,7 +156,8 @@ namespace GameServer
 				case GWShopData.RewardTypes.GoldKeys: simpleType = "key"; data = (int)RewardKeyType.GoldKeys; break;
 				case GWShopData.RewardTypes.GloryKeys: simpleType = "key"; data = (int)RewardKeyType.GloryKeys; break;
 				case GWShopData.RewardTypes.GemKeys: simpleType = "key"; data = (int)RewardKeyType.GemKeys; break;
-				case GWShopData.RewardTypes.GuildKeys: simpleType = "key"; data = (int)RewardKeyType.GuildKeys; break;
+				case GWShopData.RewardTypes.GuildKeys:
+				case GWShopData.RewardTypes.GuildKeysForAll: simpleType = "key"; data = (int)RewardKeyType.GuildKeys; break;
 				default: throw FunctionError.Recoverable("The shop cannot deliver this item.");
 			}
 			return new JObject(new JProperty("Type", simpleType), new JProperty("Data", data), new JProperty("Amount", amount));

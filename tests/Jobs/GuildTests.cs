@@ -182,9 +182,10 @@ namespace Tests.Jobs
 			m_Host.Press("back", 1f);
 			Assert.IsType<GuildMenu>(m_Host.Primary.GetTopMenu());
 
-			// The shop tab (rb) lists the shop's guild items: its first, a guild key for 50 gems (which the debug menu's
-			// cheat makes sure of), is bought as the shop's are, confirmed in its popup (complete_purchase).
-			int gems = (int)m_Host.Record().Hero["Gems"] + 50, guildKeys = (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GuildKeys];
+			// The shop tab (rb) lists the shop's guild items: its first, a guild key for each member for 50 gems (which the
+			// debug menu's cheat makes sure of), is bought as the shop's are, confirmed in its popup (complete_purchase).
+			int GuildKeys(UserRecord player) => (int)Player(player.Username).Hero["KeyTypes"][(int)RewardKeyType.GuildKeys];
+			int gems = (int)m_Host.Record().Hero["Gems"] + 50, guildKeys = GuildKeys(leader), memberKeys = GuildKeys(member);
 			GWSubmitCheatLoader.DoRequest("gems_" + gems);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gems == gems);
 			m_Host.Press("rb", 1f);
@@ -195,7 +196,8 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
 			Assert.Equal(gems - 50, (int)m_Host.Record().Hero["Gems"]);
-			Assert.Equal(guildKeys + 1, (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GuildKeys]);
+			Assert.Equal(guildKeys + 1, GuildKeys(leader));
+			Assert.Equal(memberKeys + 1, GuildKeys(member));
 			m_Host.Press("back", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == guild && !m_Host.Primary.Transitioning);
 			m_Host.Press("lb", 1f);
