@@ -89,6 +89,7 @@ namespace Tests.Jobs
 			GoWApplication.CHEATS = true;
 			try
 			{
+				int kits = (int?)m_Host.Record().Hero["Pets"]?["13001"]?["Amount"] ?? 0;
 				DebugTabMenu debug = OpenDebugMenu(m_Host, DebugTabMenu.TabType.Troops);
 				GWScrollingList list = ((DebugTabMenuTab)debug.TabButtons[(int)DebugTabMenu.TabType.Troops].ActivatedPanel).ScrollInfo.ButtonScrollingList;
 				GWMenuChild entry = list.ListEntries.First(e => e is CheatEntryList l && l.NameLabel.text == "Unlock Pet");
@@ -98,7 +99,7 @@ namespace Tests.Jobs
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("confirm", 0.5f);
-				m_Host.Until(() => (int?)m_Host.Record().Hero["Pets"]["13001"]?["Amount"] == 1);
+				m_Host.Until(() => (int?)m_Host.Record().Hero["Pets"]["13001"]?["Amount"] == kits + 1);
 				m_Host.Press("back", 2f);
 			}
 			finally

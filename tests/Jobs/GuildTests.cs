@@ -90,7 +90,7 @@ namespace Tests.Jobs
 				GWMenuSuperSystem.Inst.LaunchGuildProfileMenu(hall);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
 				((GuildProfileMenu)m_Host.Primary.GetTopMenu()).JoinGuild();
-				Assert.Equal("[GUILD_JOIN_REFUSED]", m_Host.ErrorShown());
+				Assert.Contains(LocalizationMgr.GetText("[GUILD_JOIN_REFUSED]"), m_Host.ErrorShown());
 				m_Host.Press("back", 1f);
 			}
 			m_Host.Press("confirm", 2f);
