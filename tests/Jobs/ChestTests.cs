@@ -118,10 +118,16 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu);
 			Assert.Equal(0, (int)m_Host.Record().Hero["WeeklyTokens"]["Amount"]);
 
-			// A guild chest, for its seals.
+			// A guild chest, for its seals, once the guild keys the guild shop gave are spent.
+			int guildKeys = (int)before.Hero["KeyTypes"][(int)RewardKeyType.GuildKeys];
+			if (guildKeys > 0)
+			{
+				GWOpenKeysLoader.DoRequest((int)RewardKeyType.GuildKeys, guildKeys);
+				m_Host.Until(() => !GWOpenKeysLoader.Inst.Loading && (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GuildKeys] == 0);
+			}
 			GWOpenKeysLoader.DoRequest((int)RewardKeyType.GuildKeys, 1);
 			m_Host.Until(() => !GWOpenKeysLoader.Inst.Loading && (int)m_Host.Record().Hero["Seals"] == 0);
-			Assert.Equal(TroopCount(before) + 11, TroopCount(m_Host.Record()));
+			Assert.Equal(TroopCount(before) + 11 + guildKeys, TroopCount(m_Host.Record()));
 			m_Host.ToMap();
 		}
 
