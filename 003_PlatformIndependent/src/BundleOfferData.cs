@@ -98,7 +98,7 @@ public class BundleOfferData : BaseOfferData
         // Checks run in order and the first match decides the answer.
         bool allowMultiplePurchases = true;
 
-        if (ShopData.GetCostType() == GWShopData.CostTypes.Cash)
+        if (ShopData.GetCostType() == GWShopData.CostTypes.Bux)
         {
             allowMultiplePurchases = false;
         }

@@ -44,7 +44,7 @@ public class ButtonHighlight : MonoBehaviour
             _Active = value;
             // Stays hidden under other input types unless activeOnTouchInput is set, whatever
             // Active is.
-            gameObject.SetActive(_Active && (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller || activeOnTouchInput));
+            gameObject.SetActive(_Active && (GameController.PrimaryController.CurrentInputType == GameController.InputType.MouseAndKeyboard || activeOnTouchInput));
         }
     }
 

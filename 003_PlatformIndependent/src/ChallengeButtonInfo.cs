@@ -10,12 +10,14 @@ public class ChallengeButtonInfo : ChoiceButtonInfo
 	public enum ChallengeUnlockLevel
 	{
 		Locked,
+		LastChallenge = Locked,
 		Normal,
 		Elite,
 		Heroic,
 		Legendary,
 		Epic,
-		Mastered
+		Mastered,
+		Starred3 = Mastered
 	}
 
 	public ChallengeButtonInfo.ChallengeUnlockLevel UnlockLevel;

@@ -147,7 +147,7 @@ public class ChestTypePanel : MonoBehaviour
     /// <param name="troopId"></param>
     public void InitRewardCard(int rewardCardIndex, int troopId)
     {
-        var newCardStyle = HelperFunctions.IsWeaponId(troopId) ? TroopCard.CardStyles.LargeSpell : TroopCard.CardStyles.LargeTroop;
+        var newCardStyle = HelperFunctions.IsWeaponId(troopId) ? TroopCard.CardStyles.Weapon : TroopCard.CardStyles.LargeTroop;
 
         // An existing card is reused when its style already matches, so only a change between
         // weapon and troop style creates a new card.

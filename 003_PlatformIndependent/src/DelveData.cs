@@ -24,6 +24,7 @@ public class DelveDataProgress
     {
         Start = 0,
         Preparation = 1,
+        Cleared = 1,
         InProgress = 2,
         Complete = 3
     }

@@ -214,9 +214,9 @@ public class DelveMap : MonoBehaviour
                     break;
             }
 
-            // This relies on the order of ProgressStatus: every status up to and including Preparation
+            // This relies on the order of ProgressStatus: every status up to and including Cleared
             // leaves the button disabled.
-            CompleteDelveButton.Disabled = DelveProgress.Status <= DelveDataProgress.ProgressStatus.Preparation;
+            CompleteDelveButton.Disabled = DelveProgress.Status <= DelveDataProgress.ProgressStatus.Cleared;
         }
 
         OnControllerInputMethodChanged(GameController.PrimaryController.CurrentInputType);
@@ -446,9 +446,9 @@ public class DelveMap : MonoBehaviour
 
     public void FinishCurrentDelve()
     {
-        // The same status order as the button: nothing up to Preparation can be finished, and
+        // The same status order as the button: nothing up to Cleared can be finished, and
         // IgnoreDelveMode turns off finishing altogether.
-        if (DelveProgress.IgnoreDelveMode || DelveProgress.Status <= DelveDataProgress.ProgressStatus.Preparation)
+        if (DelveProgress.IgnoreDelveMode || DelveProgress.Status <= DelveDataProgress.ProgressStatus.Cleared)
         {
             return;
         }
@@ -529,7 +529,7 @@ public class DelveMap : MonoBehaviour
 
             if (delveKingdomProgress != null)
             {
-                PlatformIndependent.AchievementManager.UpdateAchievementStatic(50, delveKingdomProgress.CurrentDelveLevelNoDeaths);
+                PlatformIndependent.AchievementManager.UpdateAchievementStatic(GWAchievements.AchievementID.DelvesCompleted, delveKingdomProgress.CurrentDelveLevelNoDeaths);
 
                 GWTrophyMgr.Inst.AwardTrophyChecked("Die Another Day", delveKingdomProgress.CurrentDelveLevelNoDeaths >= GWGameState.Inst.Features.DelveStartLevel);
 

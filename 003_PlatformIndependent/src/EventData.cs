@@ -72,6 +72,7 @@ public class EventData : BaseCommunityData
    public enum Type
    {
       TroopTypeBonusEvent,
+      TroopBonusEvent = TroopTypeBonusEvent,
       TroopKingdomBonusEvent,
       TeamBonusEvent,
       ProgressEvent,

@@ -10,13 +10,23 @@ public static class GWAchievements
 	public enum AchievementID
 	{
 		Troops_ProgressTotal = 8,
+		PvPRankReached4 = 15,
+		TreasureFindSafe = 18,
 		Troops_MaxRarity = 19,
 		Class_Equipped = 21,
 		Class_Wins = 22,
+		PvPRankReached3 = 23,
 		Troops_Mongo = 30,
+		SENTINEL_PRIME = 32,
+		kGW_Ids_OPPONENTS_DEFEATED = 33,
+		PvPRankReached = 34,
+		PvPRankReached2 = 35,
 		Troops_Xathenos = 38,
+		BossSlayer = 42,
 		Class_Champion = 48,
+		DelvesCompleted = 50,
 		Social_ProgressTotal = 60,
+		AWD_ACH_RANK_MENU = 61,
 
 		// Reported for the platform's statistics; no trophy goes with them.
 		Troops_RarityCommon = 62,

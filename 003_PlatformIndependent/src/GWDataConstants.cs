@@ -47,6 +47,14 @@ public static class GWDataConstants
 	public const int TUTORIAL_THIRD_BATTLE_ID = INVALID_ID;
 	public const int TUTORIAL_FOURTH_BATTLE_ID = INVALID_ID;
 
+	public static class BattleModes
+	{
+		/// <summary>
+		/// The mode the tutorial battles are fought in.
+		/// </summary>
+		public const GWGameState.BattleModes BATTLE = GWGameState.BattleModes.Quest;
+	}
+
 	public static class TroopData
 	{
 		/// <summary>

@@ -1487,7 +1487,9 @@ public class GWGameState : MonoBehaviour
         LiveEvents,
         Vault,
         SaltyBet,
-        Delve
+        Delve,
+        Adventure,
+        Normal
     }
 
 	public enum ChallengeUnlockLevels

@@ -17,6 +17,14 @@ public class GWProgress
         Mastered = 6,
     }
 
+    /// <summary>
+    /// Values of Status: a kingdom not yet conquered is unlocked, not owned.
+    /// </summary>
+    public static class KStatus
+    {
+        public const int NotConquered = (int)global::KingdomStatus.Unlocked;
+    }
+
     #region Serialized Data
     /// <summary>
     /// The raw value is read through KingdomStatus, which can override it.

@@ -216,6 +216,8 @@ public class GWShopData
 	public enum CostTypes
 	{
 		Cash = 0,
+		Bux = Cash,
+		Normal = Cash,
 		Gems,
 		Glory,
 		
@@ -249,7 +251,7 @@ public class GWShopData
 	public string Name;
 	public int Cost;
 	public int SteamCost;
-	public int CostType;
+	public CostTypes CostType;
 	public int RewardType;
 	public int Reward;
 	public int RewardNormal;

@@ -65,7 +65,7 @@ public class GWToggle : GWButton
 
         if (ToggleLabel != null)
             if (ToggleLabelLocalization)
-                if (GameController.PrimaryController == null || GameController.PrimaryController.CurrentInputType == GameController.InputType.Touch)
+                if (GameController.PrimaryController == null || GameController.PrimaryController.CurrentInputType == GameController.InputType.Mouse)
                     ToggleLabel.TextId(_toggled ? ToggledLabelLocalizationCode : UntoggledLabelLocalizationCode);
 
         if (ToggleLabelChangesTextColor && ToggleLabel != null)
@@ -154,7 +154,7 @@ public class GWToggle : GWButton
         if (!ToggleLabelLocalization)
             return;
 
-        if (newInputType == GameController.InputType.Touch)
+        if (newInputType == GameController.InputType.Mouse)
             ToggleLabel.text = LocalizationMgr.GetText(_toggled ? ToggledLabelLocalizationCode : UntoggledLabelLocalizationCode);
         else
             ToggleLabel.text = LocalizationMgr.GetText(UntoggledLabelLocalizationCode);

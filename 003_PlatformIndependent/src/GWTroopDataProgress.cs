@@ -290,7 +290,7 @@ public class GWTroopDataProgress : ManaColorOwner
             var eventData = eventList[idx];
             // A unit matching both a type event and a kingdom event gets both bonuses added
             // together.
-            if (eventData.GetEventType == EventData.Type.TroopTypeBonusEvent && IsTroopType(eventData.BonusType))
+            if (eventData.GetEventType == EventData.Type.TroopBonusEvent && IsTroopType(eventData.BonusType))
             {
                 EventBonusPercentage += eventData.Bonus;
                 EventBonuses.Add(eventData);

@@ -3577,7 +3577,7 @@ public partial class GWUserData
     if (IsBattleTutorial())
     {
       // Tutorial battles use a fixed voice.
-      if (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Quest) // we should now know a battle is tutorial
+      if (GWGameState.Inst.BattleMode == GWDataConstants.BattleModes.BATTLE) // we should now know a battle is tutorial
       {
         overrideGender = 0;
         overrideRace = 3;

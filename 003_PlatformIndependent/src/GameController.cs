@@ -297,6 +297,9 @@ public class GameController : MonoBehaviour
     {
         Controller,
         Touch,
+        Keyboard,
+        MouseAndKeyboard,
+        Mouse,
     }
 
     /// <summary>

@@ -129,6 +129,11 @@ public class GuildWarsSentinelData
 }
 
 public class GuildWarsDataClass {
+	/// <summary>
+	/// The slots of a guild war, as the sentinel bonus breakdown's rows.
+	/// </summary>
+	public const int MAX_GUILD_WAR_SLOTS = 5;
+
 	public GWUserData GuildWarsOpponent;
 	
 	public bool GuildWarsRegistered;

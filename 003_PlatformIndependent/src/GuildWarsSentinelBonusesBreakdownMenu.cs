@@ -51,7 +51,7 @@ public class GuildWarsSentinelBonusesBreakdownMenu : GWMenu
 		int[][] guildmateSentinalLevels = data.GuildmateSentinelLevels;
 		if(guildmateSentinalLevels == null)
 		{
-			guildmateSentinalLevels = new int[GuildWarsAttackBattle.NUM_RANKS][];
+			guildmateSentinalLevels = new int[GuildWarsDataClass.MAX_GUILD_WAR_SLOTS][];
 			for(int slotIndex = 0; slotIndex < guildmateSentinalLevels.Length; ++slotIndex) // 5 rows, 1 for each war slot
 			{
 				guildmateSentinalLevels[slotIndex] = new int[(int)GuildWarsSentinelDisplay.SentinelType.Count]; //4 columns per row, 1 for each type of sentinel
@@ -80,7 +80,7 @@ public class GuildWarsSentinelBonusesBreakdownMenu : GWMenu
 		// stops at the count of economy sentinels.
 		for(int sentinelRowIndex = 0; sentinelRowIndex < higherRankedSentinels.Length; ++sentinelRowIndex) //For each sentinel
 		{
-			higherRankedSentinels[sentinelRowIndex] = new float[GuildWarsAttackBattle.NUM_RANKS]; // 5 entries, 1 for each war slot
+			higherRankedSentinels[sentinelRowIndex] = new float[GuildWarsDataClass.MAX_GUILD_WAR_SLOTS]; // 5 entries, 1 for each war slot
 			for(int sentinelRankCellIndex = 0; sentinelRankCellIndex < higherRankedSentinels[sentinelRowIndex].Length && sentinelRankCellIndex < em.GuildWarsSentinels.Length; 
 				++sentinelRankCellIndex) //And each Rank row
 			{

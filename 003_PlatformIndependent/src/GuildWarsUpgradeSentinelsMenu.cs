@@ -295,7 +295,7 @@ public class GuildWarsUpgradeSentinelsMenu : GWMenu
 
             if ( AreAllSentinelsUpgraded )
             {
-                AchievementManager.UpdateAchievementStatic( 32, 1 );
+                AchievementManager.UpdateAchievementStatic( GWAchievements.AchievementID.SENTINEL_PRIME, 1 );
                 GWTrophyMgr.Inst.AwardTrophyChecked( "Sentinel Prime", true );
             }
         }

@@ -727,8 +727,10 @@ public class LiveEventsReward
     public enum RewardState
     {
         Locked,
+        Inactive = Locked,
         Active,
         Ready,
+        Unclaimed = Ready,
         Complete,
         Count
     }

@@ -101,7 +101,7 @@ public class LiveEventsRewardsDisplay : GWButtonDraggable
 		{// custom for minions raid
 			helpText = string.Format("[{0}_MINIONS_REWARD_HELP]", EventType.SafeToString().ToUpperInvariant());
 		}
-		else if (EventType == LiveEventsData.EventType.RaidBoss && reward.Type == LiveEventsData.ScoreType.GuildTotalScore && reward.State == LiveEventsReward.RewardState.Locked && reward.PreviousRewardData == null)
+		else if (EventType == LiveEventsData.EventType.RaidBoss && reward.Type == LiveEventsData.ScoreType.GuildTotalScore && reward.State == LiveEventsReward.RewardState.Inactive && reward.PreviousRewardData == null)
         {// custom for Raid boss_X
             helpText = string.Format("[{0}_LOCKED_REWARD_HELP_FIRST]", EventType.SafeToString().ToUpperInvariant());
         }

@@ -45,7 +45,7 @@ public class PetCardBonus : PetCard
     Title.TextId("[BONUS]");
     BonusName.TextId( CurrentPetDataProgress.GetBonusString());
     string bonusDescriptionString = string.Empty;
-    // Exclusive pets override the type text, and Event pets get the event text. Other pets read
+    // Exclusive pets override the type text, and ONE_TIME pets get the event text. Other pets read
     // COMPLETE at max level, for example "[PET_BONUS_DESCRIPTION_COMPLETE]", and IN_PROGRESS
     // otherwise.
     if (CurrentPetData.Exclusive)
@@ -55,7 +55,7 @@ public class PetCardBonus : PetCard
     else{
       switch (CurrentPetData.PetType)
       {
-        case PetData.Type.Event:{
+        case PetData.Type.ONE_TIME:{
               bonusDescriptionString = "[PET_BONUS_DESCRIPTION_EVENT]";
               break;
             }                     

@@ -10,6 +10,7 @@ public class PetData
 	public enum Type
 	{
 		Event = 0,
+		ONE_TIME = Event,
 		Buff,
 		Loot,
 		Count
@@ -26,7 +27,8 @@ public class PetData
 		LootGold,
 		LootXP,
 		NoEffect,
-		Count
+		Count,
+		CardLootMaxPowerCount = Count
 	}
 
 	public enum FoodType

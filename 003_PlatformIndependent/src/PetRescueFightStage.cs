@@ -38,7 +38,7 @@ public class PetRescueFightStage : LiveEventsFightStage
 			Subtitle.TextId("[PET_STAGE_FINISHED]");
 			StageIcon.gameObject.SetActive(false);
 		}
-		else if (eventReward.State == LiveEventsReward.RewardState.Ready || eventReward.State == LiveEventsReward.RewardState.Active)
+		else if (eventReward.State == LiveEventsReward.RewardState.Unclaimed || eventReward.State == LiveEventsReward.RewardState.Active)
 		{
 			Subtitle.TextId("[PET_STAGE]");
 		}

@@ -361,9 +361,9 @@ public class PetUpgradeMenu : GWMenu
     public Coroutine BonusForPet()
     {
         PetData.EffectType effect = CurrentPetDataProgress.PetData.Effect;
-        // Pets with no effect, or with an effect value at or past Count, get no
+        // Pets with no effect, or with an effect value at or past CardLootMaxPowerCount, get no
         // bonus popup.
-        if (effect == PetData.EffectType.NoEffect || effect >= PetData.EffectType.Count)
+        if (effect == PetData.EffectType.NoEffect || effect >= PetData.EffectType.CardLootMaxPowerCount)
         {
             return null;
         }

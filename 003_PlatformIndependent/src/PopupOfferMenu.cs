@@ -149,7 +149,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 			}
 
 			offerData.ShowHelpForFeatureBundle = showHelpCards;
-			offerData.OverrideHelpCardState = showHelpCards ? TroopInfoMenu.CardStates.Traits : offerData.OverrideHelpCardState;
+			offerData.OverrideHelpCardState = showHelpCards ? TroopInfoMenu.CardStates.Upgrade : offerData.OverrideHelpCardState;
 			offerData.OverrideFeatureBundle = new GWShopBundle(0, runningOffer.TroopId, 5);
 		}
 
@@ -343,7 +343,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 		AnimateIn();
 
 		// Coin offers keep the store open while the popup is shown and close it on pop.
-		if (ShopData != null && ShopData.GetCostType() == GWShopData.CostTypes.Cash)
+		if (ShopData != null && ShopData.GetCostType() == GWPrice.CurrencyTypes.Coins)
 		{
 			GWShopDataMgr.OpenStore();
 		}
@@ -358,7 +358,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 			SendDeltaDNAEvent("Dismiss");
 		}
 
-		if (ShopData != null && ShopData.GetCostType() == GWShopData.CostTypes.Cash)
+		if (ShopData != null && ShopData.GetCostType() == GWPrice.CurrencyTypes.Coins)
 		{
 			GWShopDataMgr.CloseStore(false);
 		}

@@ -2501,6 +2501,14 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 		}
 	}
 
+	/// <summary>
+	/// The intro's tutorials run in Battle mode only (ShowTutorials).
+	/// </summary>
+	public static class IntroModes
+	{
+		public const Modes Tutorial = Modes.Battle;
+	}
+
 	public enum Modes
 	{
 		Battle,

@@ -121,13 +121,13 @@ public class PuzzlePlayer : MonoBehaviour
     }
     int SelectedIndex;
     /// <summary>
-    /// Returns the selected troop when direction is Current and the troop is still selectable;
+    /// Returns the selected troop when direction is None and the troop is still selectable;
     /// otherwise it searches forward or back with wraparound. If nothing is selectable, the
     /// selection stays where it was.
     /// </summary>
     public PuzzleTroop ChangeTroopSelection(PuzzleUI.UIDirection direction, bool ignoreStealth)
     {
-        if (direction == PuzzleUI.UIDirection.Current)
+        if (direction == PuzzleUI.UIDirection.None)
         {
             if (Troops[SelectedIndex].Health > 0 && Troops[SelectedIndex].GetTroopIndex() != CannotSelectTroopOfIndex)
             {

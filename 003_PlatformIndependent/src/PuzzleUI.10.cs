@@ -110,7 +110,7 @@ public partial class PuzzleUI : GWMenu
                     GWProgress pKingdomProgress = GWGameState.Inst.UserData.GetKingdomProgressData(GWGameState.Inst.UserData.CurrentKingdomId);
 
                     sMissionName = pKingdomBattle.Name;
-                    sMissionType = pKingdomProgress.Status == (int)KingdomStatus.Locked ? "CONQUER" : "CHALLENGE";
+                    sMissionType = pKingdomProgress.Status == GWProgress.KStatus.NotConquered ? "CONQUER" : "CHALLENGE";
                     // The id modulo 100 keeps only the last two digits as the battle number within
                     // the kingdom, e.g. 1207 becomes 7.
                     nBattleId = pKingdomBattle.Id % 100;

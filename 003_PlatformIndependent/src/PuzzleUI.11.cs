@@ -84,8 +84,8 @@ public partial class PuzzleUI : GWMenu
             if (stageKingdomData != null)
                 glowState = HelperFunctions.GetKingdomMusicState(stageKingdomData.FileBase);
 
-            // if quest battle, look for epic or legendary troops and use that music state instead
-            if (battleMode == GWGameState.BattleModes.Quest)
+            // if adventure battle, look for epic or legendary troops and use that music state instead
+            if (battleMode == GWGameState.BattleModes.Adventure)
             {
                 // enemy team
                 Nullable<int>[] defenders = GWGameState.Inst.DefendingTeam.Troops;
@@ -198,7 +198,7 @@ public partial class PuzzleUI : GWMenu
         if (castingPuzzleTroop == null)
         {
             PuzzlePlayer player;
-            if (UIBehavior == UIBehaviors.Normal)
+            if (UIBehavior == UIBehaviors.SelectCast)
             {
                 player = GetPlayer(UIMode == UIModes.LeftPlayer ? 0 : 1);
             }
@@ -226,7 +226,7 @@ public partial class PuzzleUI : GWMenu
             // there.
             if (!IsTreasureMode)
             {
-                if (UIBehavior == UIBehaviors.Normal)
+                if (UIBehavior == UIBehaviors.SelectCast)
                 {
                     UIMode = controllerEvent.Button == GameController.Buttons.LeftBumper ? UIModes.LeftPlayer : UIModes.RightPlayer;
                     if (SelectedGem != null)
@@ -897,7 +897,7 @@ public partial class PuzzleUI : GWMenu
         }
 
         TroopInfoMenu.ButtonFlags flags =
-            (bIncludeCastButton ? TroopInfoMenu.ButtonFlags.Casting : TroopInfoMenu.ButtonFlags.Inspecting) |
+            (bIncludeCastButton ? TroopInfoMenu.ButtonFlags.CastButton : TroopInfoMenu.ButtonFlags.None) |
             TroopInfoMenu.ButtonFlags.HumanOnlyActions;
 
         GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(

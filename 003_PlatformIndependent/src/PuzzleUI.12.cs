@@ -257,7 +257,7 @@ public partial class PuzzleUI : GWMenu
 					step = TutorialMenu.TutorialStep.JewelGnomeSpawn;
 					break;
 				default:
-					step = GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents ? TutorialMenu.TutorialStep.EnergyGnomeSpawn : TutorialMenu.TutorialStep.TreasureGnomeSpawn;
+					step = GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents ? TutorialMenu.TutorialStep.DuelGnomeSpawn : TutorialMenu.TutorialStep.GnomeSpawn;
 					break;
 				}
 				

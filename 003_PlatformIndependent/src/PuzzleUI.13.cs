@@ -8,6 +8,7 @@ public partial class PuzzleUI : GWMenu {
     public enum UIBehaviors
     {
         Normal,
+        SelectCast = Normal,
         QuickCast
     }
     public static UIBehaviors UIBehavior = UIBehaviors.QuickCast;
@@ -285,6 +286,7 @@ public partial class PuzzleUI : GWMenu {
     {
         Previous = -1,
         Current = 0,
+        None = Current,
         Next = 1
     }
 

@@ -171,7 +171,7 @@ public partial class PuzzleUI : GWMenu
 		else
 		{
 			KingdomData kingdomData = UserData.GetKingdomData(-3);
-			if (kingdomData.BoardSetup != null && (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Delve || GWGameState.Inst.BattleMode == GWGameState.BattleModes.Quest || GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents))
+			if (kingdomData.BoardSetup != null && (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Delve || GWGameState.Inst.BattleMode == GWGameState.BattleModes.Normal || GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents))
 			{
 				// Kingdom board setups are flattened row by row into 64 entries. More than 64
 				// cells in total would overrun this array.

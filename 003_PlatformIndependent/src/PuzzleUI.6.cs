@@ -469,7 +469,7 @@ public partial class PuzzleUI : GWMenu
         }
 
         // This reports the number of safes collected in this round.
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic(18, safeCount);
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic(GWAchievements.AchievementID.TreasureFindSafe, safeCount);
 
         if (lootData.Count > 0)
         {

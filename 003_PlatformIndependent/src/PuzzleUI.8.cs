@@ -414,7 +414,7 @@ public partial class PuzzleUI : GWMenu {
 			missionResultParams.Set("opponentGuildWarRank", OpponentGuildWarRank);
 			if (isVictory)
 			{
-				AchievementManager.UpdateAchievementStatic(33, OpponentGuildWarRank);
+				AchievementManager.UpdateAchievementStatic((int)GWAchievements.AchievementID.kGW_Ids_OPPONENTS_DEFEATED, OpponentGuildWarRank);
 				// Beating an opponent with guild war rank 4 or higher awards this trophy.
 				if (OpponentGuildWarRank >= 4)
 				{

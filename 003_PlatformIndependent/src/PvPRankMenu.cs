@@ -339,10 +339,10 @@ public class PvPRankMenu : GWMenu
     void CheckAchievementsAndAnnouncements()
     {
         // Check new rank for increasing achievement progress.
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 34, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 35, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 23, RankData.RankNew );
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic( 15, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievements.AchievementID.PvPRankReached, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievements.AchievementID.PvPRankReached2, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievements.AchievementID.PvPRankReached3, RankData.RankNew );
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic( (int)GWAchievements.AchievementID.PvPRankReached4, RankData.RankNew );
 
         // Check new rank for unlocking location trophy.
         bool unlockTenRankTrophy = RankData.RankNew <= 10;

@@ -9,7 +9,7 @@ public class RaidBossFightTab : LiveEventsFightTab
         base.RefreshData();
 
         int damage = liveEventsData.GetProgress(LiveEventsData.ScoreType.IndividualScore);
-        PlatformIndependent.AchievementManager.UpdateAchievementStatic(42, damage);
+        PlatformIndependent.AchievementManager.UpdateAchievementStatic(GWAchievements.AchievementID.BossSlayer, damage);
         // The fixed damage threshold for the "Godslayer" trophy. The achievement itself receives
         // the raw damage value every refresh.
         if (damage >= 505)

@@ -30,6 +30,7 @@ public class RoomCard : GWButtonDraggable
         Room = 0, //Normal room type with :|: border.
         Team, //Team where |:|: border.
         Effect, //Looks more like a triptych, with |:| fill, split twice per row.
+        Hunt = Effect,
         Scroll, //Full size card, with |:| fill, no splits.
         Count
     }

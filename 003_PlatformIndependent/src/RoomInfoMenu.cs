@@ -178,7 +178,7 @@ public class RoomInfoMenu : GWMenu
         TeamSide = RoomCardMgr.GetRoomCard (CardTeamPanel.gameObject, RoomCard.CardStyles.Team, "CardTeam");     
 
         //Get and setup room card
-        var effectCardStyle = LiveEventType == LiveEventsData.EventType.TowerOfDoom ? RoomCard.CardStyles.Effect : RoomCard.CardStyles.Scroll;
+        var effectCardStyle = LiveEventType == LiveEventsData.EventType.TowerOfDoom ? RoomCard.CardStyles.Hunt : RoomCard.CardStyles.Scroll;
 
         EffectSide = RoomCardMgr.GetRoomCard(CardEffectPanel.gameObject, effectCardStyle, "Card" + effectCardStyle.ToString());
         HasScrollCard = effectCardStyle == RoomCard.CardStyles.Scroll;

@@ -1124,9 +1124,9 @@ public class RoundResultsMenu : GWMenu
 		{
 			KingdomBattle challenge = GWGameState.Inst.CurrentBattle;
 			ChallengeButtonInfo.ChallengeUnlockLevel unlockLevel = ChallengeButtonInfo.GetUnlockLevelFromKingdomBattle(challenge.KingdomId, challenge.ChallengeId);
-			// A challenge can be repeated when its unlock level lies between Locked and
-			// Mastered (exclusive), or when the battle status before this fight was 6.
-			canRepeatChallenge = unlockLevel < ChallengeButtonInfo.ChallengeUnlockLevel.Mastered && unlockLevel > ChallengeButtonInfo.ChallengeUnlockLevel.Locked || GameResultsLoader.BattleStatusBefore == 6;
+			// A challenge can be repeated when its unlock level lies between LastChallenge and
+			// Starred3 (exclusive), or when the battle status before this fight was 6.
+			canRepeatChallenge = unlockLevel < ChallengeButtonInfo.ChallengeUnlockLevel.Starred3 && unlockLevel > ChallengeButtonInfo.ChallengeUnlockLevel.LastChallenge || GameResultsLoader.BattleStatusBefore == 6;
 		}
 		// Repeat is only offered for these modes and only from the configured player level.
 		if ((IsTreasureHunt || IsExplore || canRepeatChallenge || IsVault) && GWGameState.Inst.UserData.Level >= GWGameState.Inst.Features.EnableRepeatBattleModesAfterLevel)

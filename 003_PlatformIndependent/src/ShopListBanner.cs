@@ -62,7 +62,7 @@ public class ShopListBanner : MonoBehaviour
                 // purchase limit is not reached.
                 int numRemaining = shopData.Limit - shopData.GetPurchasedQuantity ();
                 Label.TextId (string.Format ("{0}: {1}",
-                        LocalizationMgr.Inst.GetEntry ((shopData.Tab == GWShopData.Tabs.Guild || shopData.CostType != (int)GWShopData.CostTypes.Cash) ? "[LIMIT_PER_WEEK]" : "[LIMIT]"),
+                        LocalizationMgr.Inst.GetEntry ((shopData.Tab == GWShopData.Tabs.Guild || shopData.CostType != GWShopData.CostTypes.Normal) ? "[LIMIT_PER_WEEK]" : "[LIMIT]"),
                         numRemaining));
                 break;
             case BannerTypes.Sale:

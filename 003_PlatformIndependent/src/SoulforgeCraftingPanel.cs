@@ -404,7 +404,7 @@ public class SoulforgeCraftingPanel : MonoBehaviour
             {
                 if (SelectedRecipe.Target.Type == "troop" || SelectedRecipe.Target.Type == "weapon")
                 {
-                    GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(SelectedRecipe.Target.Data, TroopInfoMenu.ButtonFlags.Inspecting, 0, false, (SelectedRecipe.Target.Type == "troop" ? TroopInfoMenu.CardStates.Troop : TroopInfoMenu.CardStates.Spell));
+                    GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(SelectedRecipe.Target.Data, TroopInfoMenu.ButtonFlags.Inspecting, 0, false, (SelectedRecipe.Target.Type == "troop" ? TroopInfoMenu.CardStates.Troop : TroopInfoMenu.CardStates.Weapon));
                 }
                 else if (SelectedRecipe.Target.Type == "summons")
                 {

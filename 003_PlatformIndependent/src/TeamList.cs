@@ -1666,7 +1666,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 		}
 		else
 		{
-            TroopInfoMenu.ButtonFlags buttonFlags = (TroopInfoMenu.ButtonFlags)(IsAnyFlagSet(ConfigFlags.TroopsFrozen) ? 0 : TroopInfoMenu.ButtonFlags.Removing);
+            TroopInfoMenu.ButtonFlags buttonFlags = (TroopInfoMenu.ButtonFlags)(IsAnyFlagSet(ConfigFlags.TroopsFrozen) ? 0 : TroopInfoMenu.ButtonFlags.Swapping);
             List<TeamBonus> bonuses = this.Team.GetBonuses(UserData, false, AreAllFlagsSet(ConfigFlags.DefendingTeam) ? 1 : 0);
 			if (Configuration == ConfigFlags.DefendingTeam)
 			{
@@ -2295,7 +2295,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 
 		PuzzleIntroMenu puzzleIntroParent = Parent as PuzzleIntroMenu;
 		int tutorialTroopId = -1;
-		if (puzzleIntroParent != null && puzzleIntroParent.Mode == PuzzleIntroMenu.Modes.Battle)
+		if (puzzleIntroParent != null && puzzleIntroParent.Mode == PuzzleIntroMenu.IntroModes.Tutorial)
 		{
 			tutorialTroopId = puzzleIntroParent.GetTutorialRecruitmentTroopId();
 		}

@@ -248,9 +248,9 @@ public class TeamListTroop : TeamListItem
 			TroopCard = null;
 		}
 
-		// Ids under 6000 are weapons and get the spell card with weapon data; others get the large troop
+		// Ids under 6000 get the small arena card with weapon data; others get the large troop
 		// card.
-		TroopCard = TroopCardMgr.InitTroopCard(CardHolder, troopId < 6000 ?	 global::TroopCard.CardStyles.LargeSpell : global::TroopCard.CardStyles.LargeTroop, null, false);
+		TroopCard = TroopCardMgr.InitTroopCard(CardHolder, troopId < 6000 ?	 global::TroopCard.CardStyles.ArenaCardSmall : global::TroopCard.CardStyles.ArenaCardLarge, null, false);
 		TroopCard.transform.localPosition = Vector3.zero;
 		TroopCard.transform.localScale = new Vector3(0.55f, 0.55f, 0.55f);
 		if (troopId < 6000)

@@ -115,7 +115,10 @@ public class TroopCard : GWButton
 		Small,
 		LargeTroop,
 		LargeSpell,
-		LargeTrait
+		LargeTrait,
+		Weapon = LargeSpell,
+		ArenaCardSmall = LargeSpell,
+		ArenaCardLarge = LargeTroop
 	}
 	public CardStyles CardStyle;
 		

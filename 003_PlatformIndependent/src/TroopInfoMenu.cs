@@ -19,11 +19,14 @@ public class TroopInfoMenu : GWMenu
 	public enum ButtonFlags
 	{
 		Inspecting = 0,
+		None = 0,
 		Recruiting = 1,
 		Removing = 2,
+		Swapping = 2,
 		Crafting = 4,
 		Class = 4,
 		Casting = 8,
+		CastButton = 8,
 		Recruited = 0x10,
 		Bonuses = 0x20,
 		RecruitAndCraft = 5,
@@ -42,8 +45,10 @@ public class TroopInfoMenu : GWMenu
 	public enum CardStates
 	{
 		Spell,
+		Weapon = Spell,
 		Troop,
 		Traits,
+		Upgrade = Traits,
 		NumStates
 	}
 

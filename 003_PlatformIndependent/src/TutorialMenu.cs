@@ -170,7 +170,9 @@ public partial class TutorialMenu : GWMenu
         SoulforgeUnlockedDungeonNotUnlocked = 2620,
 
         TreasureGnomeSpawn = 2630,
+        GnomeSpawn = TreasureGnomeSpawn,
         EnergyGnomeSpawn = 2635,
+        DuelGnomeSpawn = EnergyGnomeSpawn,
         PetGnomeSpawn = 2640,
 
         PvPHelp = 2700,

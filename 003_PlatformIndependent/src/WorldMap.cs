@@ -2072,7 +2072,7 @@ public class WorldMap : GWMenu
 
     bool TryToShowTutorial_WorldUIMode()
     {
-        if (!GWGameState.Inst.UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.WorldUIMode) && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (!GWGameState.Inst.UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.WorldUIMode) && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             Vector3 missionButtonPos = GetPositionOfChildRelativeToMenu(TutorialRefs.UIModeCallout.gameObject);
             missionButtonPos.x += 200;
@@ -2578,7 +2578,7 @@ public class WorldMap : GWMenu
     public void OnGlorySelected()
     {
         // With a keyboard in Map mode these buttons are off-screen, so presses are ignored.
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2589,7 +2589,7 @@ public class WorldMap : GWMenu
 
     public void OnGoldSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2600,7 +2600,7 @@ public class WorldMap : GWMenu
 
     public void OnGemsSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2611,7 +2611,7 @@ public class WorldMap : GWMenu
 
     public void OnChatSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2622,7 +2622,7 @@ public class WorldMap : GWMenu
 
     public void OnMailSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2633,7 +2633,7 @@ public class WorldMap : GWMenu
 
     public void OnShopSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2652,7 +2652,7 @@ public class WorldMap : GWMenu
 
     public void OnTroopsSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2669,7 +2669,7 @@ public class WorldMap : GWMenu
 
     public void OnChestsSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2696,7 +2696,7 @@ public class WorldMap : GWMenu
 
     public void OnPvPSelected()
     {
-        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        if (MapMode != MapBehavior.UI && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             return;
         }
@@ -2969,7 +2969,7 @@ public class WorldMap : GWMenu
             iTween.MoveTo(RightButtonsHolder.gameObject, iTween.Hash("islocal", true, "x", 0, "time", duration, "easetype", iTween.EaseType.easeOutQuint));
             iTween.MoveTo(BottomCalloutHolder.gameObject, iTween.Hash("islocal", true, "y", 0, "time", duration, "easetype", iTween.EaseType.easeOutQuint));
         }
-        else if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+        else if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
         {
             iTween.MoveTo(TopButtons.gameObject, iTween.Hash("islocal", true, "y", 400, "time", duration, "easetype", iTween.EaseType.easeInQuad));
             iTween.MoveTo(TopRightButtons.gameObject, iTween.Hash("islocal", true, "y", 400, "time", duration, "easetype", iTween.EaseType.easeInQuad));

@@ -315,7 +315,7 @@ public class ChatScrollingList : GWButtonScrollingList
 
 			AddNewEntry(logInstance, false, true, true);
 
-			if (updateSelection && GameInput.Inst.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+			if (updateSelection && GameInput.Inst.PrimaryController.CurrentInputType == GameController.InputType.MouseAndKeyboard)
 			{
 				ShowEntry(Entries.Count - 1);
 			}
@@ -450,7 +450,7 @@ public class ChatScrollingList : GWButtonScrollingList
         if (parentWidget != null && parentWidget.leftAnchor != null)
         {
             // Mouse and keyboard gets a 40 pixel left gap, other input 10.
-            parentWidget.leftAnchor.absolute = newInputType == GameController.InputType.Controller ? 40 : 10;
+            parentWidget.leftAnchor.absolute = newInputType == GameController.InputType.MouseAndKeyboard ? 40 : 10;
         }
     }
 

@@ -37,6 +37,11 @@ namespace PlatformIndependent
 			}
 		}
 
+		public static void UpdateAchievementStatic( GWAchievements.AchievementID inGameId, int value = 1 )
+		{
+			UpdateAchievementStatic( (int)inGameId, value );
+		}
+
 		public virtual Coroutine Init( BaseAchievement[] achievements )
 		{
 			return PlatformManager.Inst.StartCoroutine( InitCoroutine( achievements ) );
