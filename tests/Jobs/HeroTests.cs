@@ -181,9 +181,11 @@ namespace Tests.Jobs
 				};
 				second.BeginOutputReadLine();
 				GameServer.UserRecord record = null;
-				// The other start runs in real time: a few minutes of this game's time.
+				// The other start runs in real time: each frame here waits for it a little, so the few minutes it takes
+				// fit in this game's time on a fast machine too.
 				host.Until(() =>
 				{
+					System.Threading.Thread.Sleep(10);
 					lock (still)
 						if (still.Elapsed.TotalSeconds > 20)
 							send(true);
