@@ -26,7 +26,7 @@ namespace Tests.Jobs
 			m_Host.MapButton("ChatButton");
 			m_Host.Until(() => ChatMenu.IsChatActive);
 			ChatMenu chat = ChatMenu.Inst;
-			Assert.Equal("[GLOBAL_CHAT]", chat.LiteChat.ChatTitleLabel.text);
+			Assert.Equal(LocalizationMgr.GetText("[GLOBAL_CHAT]"), chat.LiteChat.ChatTitleLabel.text);
 
 			// A message to the room comes back from the chat server with the hero's name (as the record holds it
 			// now: an earlier job may have renamed the hero), shows in the log, and is kept in the room's history
