@@ -81,7 +81,7 @@ public class BaseCommunityItemElement : MonoBehaviour
                         // Pets are centred in the widget, while troops below are anchored to the
                         // bottom left.
                         TroopLeft.FitInWidget(HelperFunctions.GetPetTextureFilePath(troopFileBase), troopFileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);
-                    }));
+                    }, fitInWidgetAfterAsyncLoad: true));
             }
         }
         else if (troopId >= 6000)
@@ -95,7 +95,7 @@ public class BaseCommunityItemElement : MonoBehaviour
                     delegate 
                     { 
                         TroopLeft.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopFileBase), troopFileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom);
-                    }));
+                    }, fitInWidgetAfterAsyncLoad: true));
             }
         }
 

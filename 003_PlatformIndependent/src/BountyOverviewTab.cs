@@ -24,7 +24,7 @@ public class BountyOverviewTab : LiveEventsOverviewTab {
         if (GachaTroopData != null) {
             // Lazy Load
             TroopImage.SetTextureName(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), false, true, default(Rect), () => {
-                TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), GachaTroopData.FileBase);
+                TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(GachaTroopData.FileBase), GachaTroopData.FileBase, fillLeft: false);
             });
          }
 

@@ -111,7 +111,7 @@ public class ContributeTask : GWButtonDraggable
         string atlasFileName = string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY);
         // The colour tint and fit wait for the texture callback, since the atlas loads
         // asynchronously.
-        rewardBackground.SetTextureName(atlasFileName, "spell_mastery_circle_big", false, true, default(Rect), new System.Action(() => {
+        rewardBackground.SetTextureName(atlasFileName, "spell_mastery_circle_big", false, true, new System.Action(() => {
 
             this.rewardBackground.color = HelperFunctions.GemColorToColor(taskColor);
             rewardBackground.FitInWidget(atlasFileName, "spell_mastery_circle_big", GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, GWTextureManager_UITextureExtensions.VerticalAnchor.Center);

@@ -44,7 +44,7 @@ public class EventListItem : GWButtonDraggable
             // Fitting runs in the completion callback because the widget can only be sized once
             // the texture has arrived.
             Troop.FitInWidget(HelperFunctions.GetPetTextureFilePath(petData.FileBase), petData.FileBase);
-          });
+          }, replaceMissingWithPlaceholder: true);
         }
      }
       else if (troopId >= 6000)
@@ -55,7 +55,7 @@ public class EventListItem : GWButtonDraggable
          Troop.SetTextureName(HelperFunctions.GetTroopTextureFilePath(troopData.FileBase), troopData.FileBase, onTextureLoaded: () =>
          {
             Troop.FitInWidget(HelperFunctions.GetTroopTextureFilePath(troopData.FileBase), troopData.FileBase);
-         });
+         }, replaceMissingWithPlaceholder: true);
         }
       }
 

@@ -228,25 +228,29 @@ public class GWTextureManager : MonoBehaviour
 									string nameInAtlas = null, 
 									bool alterTextureSize = false, 
 									bool alterTextureRotation = false,
-									Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false) {		
+									Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false,
+									bool waitTilLoadDone = true, bool loadImmediately = true) {		
 		Entry entry = FindEntry(filePath);
 				
 		return LoadTexture(entry, target, nameInAtlas, 
 									alterTextureSize, 
 									alterTextureRotation,
-									defaultUVRect, OnComplete, showDownloadingNotification);
+									defaultUVRect, OnComplete, showDownloadingNotification, waitTilLoadDone, loadImmediately);
 	}
 	
 	public Coroutine LoadTexture(Entry entry, UITexture target = null, 
 									string nameInAtlas = null, 
 									bool alterTextureSize = false, 
 									bool alterTextureRotation = false,
-									Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false) {
+									Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false,
+									bool waitTilLoadDone = true, bool loadImmediately = true) {
 		
-		return StartCoroutine(LoadTextureAsync(entry, target, nameInAtlas, 
+		// Without waitTilLoadDone the load goes on by itself and a caller's yield waits one frame only.
+		Coroutine loading = StartCoroutine(LoadTextureAsync(entry, target, nameInAtlas, 
 									alterTextureSize, 
 									alterTextureRotation,
-									defaultUVRect, OnComplete, showDownloadingNotification));
+									defaultUVRect, OnComplete, showDownloadingNotification, loadImmediately));
+		return waitTilLoadDone ? loading : null;
 		
 	}
 	
@@ -324,7 +328,7 @@ public class GWTextureManager : MonoBehaviour
 							string nameInAtlas, 
 							bool alterTextureSize, 
 							bool alterTextureRotation,
-							Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false) {
+							Rect defaultUVRect = default(Rect), Action OnComplete = null, bool showDownloadingNotification = false, bool loadImmediately = true) {
 		
 		if(entry == null) {			
 			if(target != null) {				
@@ -338,7 +342,8 @@ public class GWTextureManager : MonoBehaviour
 				var entryAssetBundleName = 
 					GWAssetManager.Inst.GetAssetBundleNameForAsset(entry.TextureListing);
 				
-				if(!string.IsNullOrEmpty(entryAssetBundleName))
+				// Only a load wanted at once moves its bundle to the front of the queue.
+				if(!string.IsNullOrEmpty(entryAssetBundleName) && loadImmediately)
 				{
 					GWAssetManager.Inst.RequestLoadAssetFirst(entryAssetBundleName);					
 				}
@@ -774,6 +779,13 @@ public class GWTextureManager : MonoBehaviour
 		}
 		
 		return true;
+	}
+
+	// A live fit picks the side to keep from the area's shape as it is now (an area wider than the art keeps its width,
+	// a narrower one its height); any other keeps the width.
+	public static Rect FitToAtlasAspectRatio(GWTextureAtlas.Entry textureEntry, float left, float bottom, float width, float height, bool isLive)
+	{
+		return FitToAtlasAspectRatio(!isLive || width * textureEntry.Height >= height * textureEntry.Width, textureEntry, left, bottom, width, height);
 	}
 
 	public static Rect FitToAtlasAspectRatio(bool fitToWidth, GWTextureAtlas.Entry atlasEntryToMatch, float left, float bottom, float width, float height)

@@ -7,9 +7,47 @@ public static class GWTextureManager_UITextureExtensions
 		return GWTextureManager.Inst.LoadTexture(filePath, target, null, alterTextureSize, alterTextureRotation, defaultUVRect, onTextureLoaded, showDownloadNotification);
 	}
 
-	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action onTextureLoaded = null, bool showDownloadNotification = false)
+	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), System.Action onTextureLoaded = null, bool showDownloadNotification = false,
+		bool fitInWidgetAfterAsyncLoad = false, bool trimEmptyEdges = false, bool maintainAspectRatio = false, bool vertFlip = false, bool associateTextureWithWidget = true,
+		bool replaceMissingWithPlaceholder = false, bool overrideAssetQuality = false, bool waitTilLoadDone = true)
 	{
-		return GWTextureManager.Inst.LoadTexture(filePath, target, nameInAtlas, alterTextureSize, alterTextureRotation, defaultUVRect, onTextureLoaded, showDownloadNotification);
+		// Overriding the asset quality takes the file from the highest quality folder that lists it when the named one does not.
+		for (int quality = GWAssetManager.QUALITY_LEVELS; overrideAssetQuality && quality > 0 && !GWTextureManager.Inst.HasEntry(filePath); quality--)
+			filePath = System.Text.RegularExpressions.Regex.Replace(filePath, @"^Graphics/\d+/", "Graphics/" + quality + "/");
+		if (replaceMissingWithPlaceholder && !GWTextureManager.Inst.HasEntry(filePath))
+			return GWTextureManager.Inst.StartCoroutine(IconTextureHelper.SetUnknownTroopCardImage(target));
+		System.Action onLoaded = onTextureLoaded;
+		if (fitInWidgetAfterAsyncLoad || maintainAspectRatio || vertFlip)
+			onLoaded = delegate
+			{
+				if (target != null && target.mainTexture != null)
+				{
+					if (fitInWidgetAfterAsyncLoad) target.FitInWidget(filePath, nameInAtlas, trimEmptyEdges: trimEmptyEdges);
+					// The widget takes the shown part's shape, keeping its width.
+					if (maintainAspectRatio) target.height = Mathf.RoundToInt(target.width * target.uvRect.height * target.mainTexture.height / (target.uvRect.width * target.mainTexture.width));
+					if (vertFlip) target.flip = UIBasicSprite.Flip.Vertically;
+				}
+				if (onTextureLoaded != null) onTextureLoaded();
+			};
+		return GWTextureManager.Inst.LoadTexture(filePath, associateTextureWithWidget ? target : null, nameInAtlas, alterTextureSize, alterTextureRotation, defaultUVRect, onLoaded, showDownloadNotification, waitTilLoadDone);
+	}
+
+	// The first commit's forms that leave the default UV rect out.
+	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize, System.Action onTextureLoaded)
+	{
+		return SetTextureName(target, filePath, nameInAtlas, alterTextureSize, false, default(Rect), onTextureLoaded);
+	}
+
+	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool alterTextureSize, bool alterTextureRotation, System.Action onTextureLoaded)
+	{
+		return SetTextureName(target, filePath, nameInAtlas, alterTextureSize, alterTextureRotation, default(Rect), onTextureLoaded);
+	}
+
+	// The first commit's form that names vertFlip and maintainAspectRatio in the places of the two bools; its nullable rect
+	// keeps calls that pass two bools, a rect and a callback by position on the form above.
+	public static Coroutine SetTextureName(this UITexture target, string filePath, string nameInAtlas, bool vertFlip, bool maintainAspectRatio, Rect? defaultUVRect, System.Action onTextureLoaded)
+	{
+		return SetTextureName(target, filePath, nameInAtlas, defaultUVRect: defaultUVRect.GetValueOrDefault(), onTextureLoaded: onTextureLoaded, maintainAspectRatio: maintainAspectRatio, vertFlip: vertFlip);
 	}
 
 	public static Coroutine SetTextureNameFromGraphicsDir(this UITexture target, string filePath, string nameInAtlas = null, bool alterTextureSize = false, bool alterTextureRotation = false, Rect defaultUVRect = default(Rect), bool showDownloadingNotification = false)
@@ -54,18 +92,18 @@ public static class GWTextureManager_UITextureExtensions
 	public static void FitInWidget(this UITexture target, string filePath, string nameInAtlas,
 		HorizontalAnchor horizAnchor = HorizontalAnchor.Center,
 		VerticalAnchor vertAnchor = VerticalAnchor.Center,
-		bool trimEmptyEdges = false)
+		bool trimEmptyEdges = false, bool fillLeft = false, bool fitStretched = false)
 	{
 		// Falls back to looking the entry up by the widget's current texture when the path is not
 		// known.
 		var entry = GWTextureManager.Inst.FindEntry(filePath);
 		if (entry == null)
 		{
-			FitInWidget(target, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges);
+			FitInWidget(target, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges, fillLeft, fitStretched);
 			return;
 		}
 
-		FitInWidget(target, entry, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges);
+		FitInWidget(target, entry, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges, fillLeft, fitStretched);
 	}
 
 	/// <summary>
@@ -82,10 +120,10 @@ public static class GWTextureManager_UITextureExtensions
 	public static void FitInWidget(this UITexture target, string nameInAtlas,
 		HorizontalAnchor horizAnchor = HorizontalAnchor.Center,
 		VerticalAnchor vertAnchor = VerticalAnchor.Center,
-		bool trimEmptyEdges = false)
+		bool trimEmptyEdges = false, bool fillLeft = false, bool fitStretched = false)
 	{
 		var entry = target != null ? GWTextureManager.Inst.FindEntry(target.mainTexture) : null;
-		FitInWidget(target, entry, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges);
+		FitInWidget(target, entry, nameInAtlas, horizAnchor, vertAnchor, trimEmptyEdges, fillLeft, fitStretched);
 	}
 
 	/// <summary>
@@ -102,7 +140,7 @@ public static class GWTextureManager_UITextureExtensions
 	public static void FitInWidget(this UITexture target, GWTextureManager.Entry entry, string nameInAtlas,
 		HorizontalAnchor horizAnchor = HorizontalAnchor.Center,
 		VerticalAnchor vertAnchor = VerticalAnchor.Center,
-		bool trimEmptyEdges = false)
+		bool trimEmptyEdges = false, bool fillLeft = false, bool fitStretched = false)
 	{
 		if (target == null) return;
 		if (entry == null) return;
@@ -178,6 +216,18 @@ public static class GWTextureManager_UITextureExtensions
 
 		var bottom = Mathf.Abs(atlasEntry.FrameY);
 		var top = Mathf.Abs(frameHeight - bottom - entryHeight);
+
+		// A stretched fit first grows or shrinks the image until one side meets the widget's.
+		if (fitStretched)
+		{
+			float stretch = 1f / Mathf.Max(width / target.width, height / target.height);
+			width *= stretch;
+			height *= stretch;
+			left *= stretch;
+			right *= stretch;
+			top *= stretch;
+			bottom *= stretch;
+		}
 
 		// Shrinks uniformly so the width fits, then checks the height again after that shrink;
 		// only shrinks, never enlarges.
@@ -263,6 +313,12 @@ public static class GWTextureManager_UITextureExtensions
 			widgetWidthTop = widgetWidthRight;
 			widgetWidthRight = widgetWidthBottom;
 			widgetWidthBottom = tempWidth;
+		}
+
+		// Filling left draws the image out to the widget's left edge.
+		if (fillLeft)
+		{
+			widgetWidthLeft = 0f;
 		}
 
 		// drawRegion is (left, bottom, right, top) as fractions 0..1; Top is passed second because

@@ -157,11 +157,11 @@ public class GuildPopupMenuStatueOverview : GWMenu
         int colorAsInt = colorIndex;
         // Both mastery textures come from one atlas chosen by asset quality.
         string filePath = string.Format("Graphics/{0}/MasteryCards.png", GWAssetManager.ASSETS_QUALITY);
-        MasteryBack.SetTextureName(filePath, "spell_mastery_circle_big", false, false, default(Rect), delegate ()
+        MasteryBack.SetTextureName(filePath, "spell_mastery_circle_big", false, delegate ()
         {
             MasteryBack.color = ((GemColor)colorAsInt).GemColorToColor();
         });
-        MasteryIcon.SetTextureName(filePath, "icon_sm_0" + colorAsInt, false, false, default(Rect), delegate ()
+        MasteryIcon.SetTextureName(filePath, "icon_sm_0" + colorAsInt, false, delegate ()
         {
             // Fitted only once the texture has loaded, since the callback runs after
             // SetTextureName finishes.

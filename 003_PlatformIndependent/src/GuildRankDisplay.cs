@@ -58,7 +58,7 @@ public class GuildRankDisplay : GWButton
 		FeatureLabelPrefab.TextId("[WIN_LOSS_COMPARISON]", currentMembers, maxMembers);
 
 		var fileBase = HelperFunctions.GetGuildRankFileBase(Rank);
-		runningCoroutines.Add(RankIcon.SetTextureName(HelperFunctions.GetGuildRankPath(), fileBase, onTextureLoaded: () =>
+		runningCoroutines.Add(RankIcon.SetTextureName(HelperFunctions.GetGuildRankPath(), fileBase, maintainAspectRatio: false, associateTextureWithWidget: true, onTextureLoaded: () =>
 			RankIcon.FitInWidget(HelperFunctions.GetGuildRankPath(), fileBase)
 			));
 

@@ -205,7 +205,7 @@ public class GuildRosterEntry : GWButtonDraggable
         string fileBase = petData.FileBase;
         string filePath = HelperFunctions.GetPetTextureFilePath(fileBase);
 
-        yield return PetTexture.SetTextureName(filePath, fileBase,
+        yield return PetTexture.SetTextureName(filePath, fileBase, maintainAspectRatio: false, fitInWidgetAfterAsyncLoad: true, 
             onTextureLoaded: delegate () 
             {
                 // Anchored to the bottom so pets stand on the frame's base.

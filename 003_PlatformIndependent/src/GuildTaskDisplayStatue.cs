@@ -78,7 +78,7 @@ public class GuildTaskDisplayStatue : GuildTaskDisplay
 		{
 			TaskRewards[1].Init(taskData.Type, taskData.Reward);
 			string textureFilepath = string.Format("Graphics/{0}/{1}", GWAssetManager.ASSETS_QUALITY, "MasteryCards.png");
-			RewardBackground.SetTextureName(textureFilepath, "spell_mastery_circle_big", false, true, default(Rect), delegate
+			RewardBackground.SetTextureName(textureFilepath, "spell_mastery_circle_big", vertFlip: false, maintainAspectRatio: true, default(Rect), delegate
             {
                 // Tint and fit run in the load callback so they apply to the loaded texture.
                 RewardBackground.color = HelperFunctions.GemColorToColor(StatueColor);

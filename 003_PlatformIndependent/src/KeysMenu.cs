@@ -219,7 +219,7 @@ public class KeysMenu : GWMenu
 
 		// The one shared background is fitted to the whole chest area, expressed in EntryParent's
 		// local space. Each button then shows its own slice of the same image.
-		Rect backgroundRect = GWTextureManager.FitToAtlasAspectRatio(fitToWidth: true, atlasEntryToMatch: atlasEntry,
+		Rect backgroundRect = GWTextureManager.FitToAtlasAspectRatio(isLive: true, textureEntry: atlasEntry,
 				left: this.ChestButtonsArea.transform.localPosition.x - this.ChestButtonsArea.width / 2f - this.ScrollList.EntryParent.transform.localPosition.x,
 				@bottom: -(this.ChestButtonsArea.height / 2f) - this.ScrollList.EntryParent.transform.localPosition.y,
 				width: this.ChestButtonsArea.width, height: this.ChestButtonsArea.height);

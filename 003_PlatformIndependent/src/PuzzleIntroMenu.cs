@@ -1892,7 +1892,8 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 			if (troopFileBases[i].Contains("Hero") == false)
 			{
 				yield return GWTextureManager.Inst.LoadTexture(
-					HelperFunctions.GetTroopCardTextureFilePath(troopFileBases[i]));
+					HelperFunctions.GetTroopCardTextureFilePath(troopFileBases[i]),
+					loadImmediately: false);
 			}
 		}
 

@@ -189,6 +189,8 @@ public class PvPRankMenu : GWMenu
             TroopImage.SetTextureName(
                 filePath: HelperFunctions.GetTroopTextureFilePath( troopFileBase ),
                 nameInAtlas: troopFileBase,
+                fitInWidgetAfterAsyncLoad: false,
+                trimEmptyEdges: false,
                 onTextureLoaded: () => TroopImage.FitInWidget( HelperFunctions.GetTroopTextureFilePath( troopFileBase ), troopFileBase ) );
             TroopImage.gameObject.SetActive( true );
 

@@ -132,7 +132,7 @@ public class ResourceCard : GWButtonDraggable
                 if (waitForImagesToDownload)
 				{
 					GWTroopData troopData = GWTroopDataMgr.Inst.GetTroopData(id);
-					yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetTroopCardTextureFilePath(troopData.FileBase), null);
+					yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetTroopCardTextureFilePath(troopData.FileBase), null, waitTilLoadDone: true);
                 }
 
                 isTroop = true;
@@ -161,7 +161,7 @@ public class ResourceCard : GWButtonDraggable
                     // is what must be loaded first.
                     Spell weaponSpell = GWGameState.Inst.WorldData.GetSpell(weaponData.SpellId);
 
-                    yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetSpellCardTextureFilePath(weaponSpell.Id.ToString()), null);
+                    yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetSpellCardTextureFilePath(weaponSpell.Id.ToString()), null, waitTilLoadDone: true);
                 }
 
                 RewardTroopCard.InitHeroWeapon(ParentMenu, id);
@@ -188,7 +188,7 @@ public class ResourceCard : GWButtonDraggable
             {
                 PetData petData = PetDataMgr.Inst.GetPetData(id);
                 
-                yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetPetCardTextureFilePath(petData.FileBase), null);
+                yield return GWTextureManager.Inst.LoadTexture(HelperFunctions.GetPetCardTextureFilePath(petData.FileBase), null, waitTilLoadDone: true);
             }
 
             // Get the pet
@@ -226,7 +226,7 @@ public class ResourceCard : GWButtonDraggable
             {
                 // All resource cards share one texture file, so only it has to be loaded before
                 // showing.
-                yield return GWTextureManager.Inst.LoadTexture(RewardTypeHelperFunctions.GetResourceCardFilename(), null);
+                yield return GWTextureManager.Inst.LoadTexture(RewardTypeHelperFunctions.GetResourceCardFilename(), null, waitTilLoadDone: true);
             }
 
             // activate resource card, deactivate troop card
@@ -371,7 +371,7 @@ public class ResourceCard : GWButtonDraggable
 
             bool alterTextureSize = false;
             bool alterRotation = true;
-            yield return CardBackground.SetTextureName(RewardTypeHelperFunctions.GetResourceCardFilename(), backgroundName, alterTextureSize, alterRotation);
+            yield return CardBackground.SetTextureName(RewardTypeHelperFunctions.GetResourceCardFilename(), backgroundName, alterTextureSize, alterRotation, waitTilLoadDone: true);
         }
     }
 

@@ -59,7 +59,7 @@ public class TroopCard : GWButton
 			}
 		
 			string fileName = string.Format("Graphics/{0}/Traits.png", GWAssetManager.ASSETS_QUALITY);
-			yield return Icon.SetTextureName( fileName, traitImageName );
+			yield return Icon.SetTextureName( fileName, traitImageName, overrideAssetQuality: true );
 			
 			GWTextureManager.Entry textureEntry = GWTextureManager.Inst.FindEntry(fileName);
 			GWTextureAtlas atlas = (textureEntry != null) ? textureEntry.Atlas : null;
@@ -592,7 +592,8 @@ public class TroopCard : GWButton
 				if( active )
 					Traits[i].Icon.SetTextureName(
 					    string.Format("Graphics/{0}/Traits.png", GWAssetManager.ASSETS_QUALITY),
-					    wd.GetTraitImageFromCode( TroopData.TraitNames[i] ));
+					    wd.GetTraitImageFromCode( TroopData.TraitNames[i] ),
+					    overrideAssetQuality: true);
 			}
 		}
 	}

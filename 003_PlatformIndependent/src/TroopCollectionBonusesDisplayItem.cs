@@ -68,7 +68,7 @@ public class TroopCollectionBonusesDisplayItem : GWMenuChild
 				PetDisplayTexture.SetTextureName(imageFilePath, imageFileName, false, true, default(Rect), delegate
 				{
 					PetDisplayTexture.gameObject.SetActive(true);
-					PetDisplayTexture.FitInWidget(imageFilePath, imageFileName, horizAnchor: GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, vertAnchor: GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, trimEmptyEdges: true);
+					PetDisplayTexture.FitInWidget(imageFilePath, imageFileName, horizAnchor: GWTextureManager_UITextureExtensions.HorizontalAnchor.Center, vertAnchor: GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom, fitStretched: true);
 				});
 				// Positive stats turn green only while a pet multiplier is active.
 				if (teamBonusData.Armor > 0)
