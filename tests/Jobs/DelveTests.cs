@@ -202,7 +202,7 @@ namespace Tests.Jobs
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["Gold"] == 10);
 				GWLevelupTreasureHoardLoader.Inst.SetupHoardLevelUpRequestData(Faction, new System.Collections.Generic.Dictionary<int, int> { { Treasure, 1 } }, 0, 0);
 				GWLevelupTreasureHoardLoader.Inst.Load();
-				Assert.Contains("NOT_ENOUGH_GOLD", m_Host.ErrorShown());
+				Assert.Contains(LocalizationMgr.GetText("[NOT_ENOUGH_GOLD]"), m_Host.ErrorShown());
 				Assert.Equal(had + 1, Treasures(m_Host.Record().Hero));
 				Assert.Equal(xp, (int)Hoard(m_Host.Record().Hero)["TreasureHoardXP"]);
 				GWSubmitCheatLoader.DoRequest("gold_" + after["Gold"], 0, 0);

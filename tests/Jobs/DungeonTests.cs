@@ -25,7 +25,7 @@ namespace Tests.Jobs
 			GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
 			foreach (string line in new[] { "right", "down", "right" })
 				m_Host.Press(line, 0.5f);
-			Assert.Equal("[MINIGAME_DUNGEON]", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
+			Assert.Equal(LocalizationMgr.GetText("[MINIGAME_DUNGEON]"), minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
 			m_Host.Press("confirm", 1f);
 			// Its cards come with dungeon_get_info's answer, the day's current one selected.
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is DungeonMenu menu && menu.ButtonHolder.GetComponentsInChildren<DungeonOpponentCard>().Length == 3 && menu.SelectedElement != null && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);

@@ -175,7 +175,7 @@ namespace Tests.Jobs
 			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
-			Assert.Equal("[ERROR_GUILD_DISBAND_MEMBERS]", m_Host.ErrorShown());
+			Assert.Contains(LocalizationMgr.GetText("[ERROR_GUILD_DISBAND_MEMBERS]"), m_Host.ErrorShown());
 			Assert.True(File.Exists(Path.Combine(m_Host.Dir, "server", "guilds", guildId + ".json")));
 			m_Host.ToMap();
 

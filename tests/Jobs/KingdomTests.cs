@@ -90,7 +90,7 @@ namespace Tests.Jobs
 			int gold = (int)m_Host.Record().Hero["Gold"];
 			Assert.True(gold < price);
 			m_Host.Press("confirm", 2f);
-			Assert.Contains("[NOT_ENOUGH_GOLD_UNLOCK]", global::Start.Device.ScreenText());
+			Assert.Contains(LocalizationMgr.GetText("[NOT_ENOUGH_GOLD_UNLOCK]"), global::Start.Device.ScreenText());
 			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
 			Assert.Equal(gold, (int)m_Host.Record().Hero["Gold"]);
 			m_Host.Press("confirm", 1f);

@@ -26,7 +26,7 @@ namespace Tests.Jobs
 			m_Host.MapButton("MinigameButton");
 			GWMenu minigames = Assert.IsType<MinigameChoiceMenu>(m_Host.Primary.GetTopMenu());
 			m_Host.Press("down", 0.5f);
-			Assert.Equal("[MINIGAME_SOULFORGE]", minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
+			Assert.Equal(LocalizationMgr.GetText("[MINIGAME_SOULFORGE]"), minigames.SelectedElement.GetComponentInParent<BaseChoiceButton>().Heading.text);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is SoulforgeMenu menu && menu.CurrentSoulforgeData != null && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
 			GWGameState.UnlockAllGameModes = false;
