@@ -632,7 +632,7 @@ public class GWMenuSuperSystem : MonoBehaviour
     /// </summary>
     /// <returns> Success of the launch</returns>
     public bool LaunchTutorialMenu(TutorialMenu.TutorialStep id, float posX = 0, float posY = 0, TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, bool showArrow = false
-                                             , GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false)
+                                             , GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false, bool parentOnTop = false)
     {
         // A tutorial that is already completed is never shown again and returns false, so callers
         // can call this every time without checking first.
@@ -642,12 +642,15 @@ public class GWMenuSuperSystem : MonoBehaviour
         }
 
         // An existing tutorial menu on top of the overlay stack is reused, so a second tutorial
-        // replaces the contents of the first rather than stacking another menu.
-        TutorialMenu menu = Inst.OverlayMenuSystem.GetTopMenu() as TutorialMenu;
+        // replaces the contents of the first rather than stacking another menu. With parentOnTop
+        // it goes on the primary stack over the menu that launched it instead, as the highlight
+        // and interaction tutorials do, so that menu's next steps follow it there.
+        GWMenuSystem menuSystem = parentOnTop ? PrimaryMenuSystem : OverlayMenuSystem;
+        TutorialMenu menu = menuSystem.GetTopMenu() as TutorialMenu;
         if (menu == null)
         {
-            OverlayMenuSystem.PushMenu(TutorialMenuPrefab);
-            menu = Inst.OverlayMenuSystem.GetTopMenu() as TutorialMenu;
+            menuSystem.PushMenu(TutorialMenuPrefab);
+            menu = menuSystem.GetTopMenu() as TutorialMenu;
         }
 
         return menu.ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled);

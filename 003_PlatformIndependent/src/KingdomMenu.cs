@@ -634,7 +634,7 @@ public class KingdomMenu : GWTabPanelMenu
         // TutorialRunning is set only when the first step actually launched.
         if (GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.KingdomInfoGeneral1, 0, 0, 
             TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, false, null,
-            KingdomLevelTutorial_General2))
+            KingdomLevelTutorial_General2 , parentOnTop: true))
         {
             TutorialRunning = true;
             SelectedElement = null;
@@ -645,7 +645,7 @@ public class KingdomMenu : GWTabPanelMenu
     {
         GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.KingdomInfoGeneral2, 0, 0,
             TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, false, null,
-            KingdomLevelTutorial_Tribute);
+            KingdomLevelTutorial_Tribute, parentOnTop: true);
     }
 
     void KingdomLevelTutorial_Tribute()

@@ -140,6 +140,50 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void AKingdomsFirstLevelUpRunsItsWalkthroughToTheEnd_AndBackThenLeavesItsMenu()
+		{
+			// The walkthrough is for a hero of level 13 (the debug menu's Set Level) who has not seen it, at a kingdom's first level.
+			GWUserData user = GWGameState.Inst.UserData;
+			if (user.Level < 13)
+			{
+				GWSubmitCheatLoader.DoRequest("setlevel", 13, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			}
+			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.KingdomInfoGeneral1, TutorialMenu.TutorialStep.KingdomInfoGeneral2, TutorialMenu.TutorialStep.KingdomInfoTribute,
+				TutorialMenu.TutorialStep.KingdomInfoMastery, TutorialMenu.TutorialStep.KingdomInfoSkillPoint, TutorialMenu.TutorialStep.KingdomInfoPower, TutorialMenu.TutorialStep.KingdomPowerGeneral,
+				TutorialMenu.TutorialStep.KingdomPowerTasks, TutorialMenu.TutorialStep.KingdomPowerViewBonuses, TutorialMenu.TutorialStep.KingdomPowerComplete });
+			try
+			{
+				// The home kingdom's tribute, when due, is collected first.
+				SelectOnMap(Home, "down 0.3", "left 0.3");
+				if (m_Host.Primary.GetTopMenu() is TributeMenu)
+				{
+					m_Host.Press("confirm", 1f);
+					m_Host.Press("confirm", 1f);
+					SelectOnMap(Home, "down 0.3", "left 0.3");
+				}
+				Assert.Equal(0, user.GetKingdomLevel(Home));
+				foreach (string line in new[] { "down", "down", "down", "confirm", "confirm" })
+					m_Host.Press(line, 2f);
+				Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Home.ToString()]);
+				for (int presses = 0; !user.HasCompletedTutorial(TutorialMenu.TutorialStep.KingdomPowerComplete); presses++)
+				{
+					Assert.True(presses < 15, "The walkthrough stopped with on the screen:\n" + global::Start.Device.ScreenText());
+					m_Host.Press("confirm", 1f);
+				}
+				Assert.False(TutorialMenu.TutorialActive);
+				Assert.IsType<KingdomMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.Press("back", 2f);
+				Assert.IsType<KingdomPopupMenu>(m_Host.Primary.GetTopMenu());
+				m_Host.ToMap();
+			}
+			finally
+			{
+				user.MarkAllTutorialsComplete();
+			}
+		}
+
+		[Fact]
 		public void AnExploreBattleStartsFromAKingdomsPopup()
 		{
 			UnlockSecond();
