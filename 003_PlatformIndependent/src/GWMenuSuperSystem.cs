@@ -384,6 +384,11 @@ public class GWMenuSuperSystem : MonoBehaviour
             {
                 return true;
             }
+            // A tutorial launched with interactiveTutorial false takes every press itself.
+            if (overlayMenu is TutorialMenu && !((TutorialMenu)overlayMenu).InteractiveTutorial)
+            {
+                return true;
+            }
         }
 
         if (PrimaryMenuSystem.OnControllerEvent(controllerEvent))
@@ -632,7 +637,7 @@ public class GWMenuSuperSystem : MonoBehaviour
     /// </summary>
     /// <returns> Success of the launch</returns>
     public bool LaunchTutorialMenu(TutorialMenu.TutorialStep id, float posX = 0, float posY = 0, TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, bool showArrow = false
-                                             , GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false, bool parentOnTop = false)
+                                             , GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false, bool parentOnTop = false, bool interactiveTutorial = true, Action onConfirm = null)
     {
         // A tutorial that is already completed is never shown again and returns false, so callers
         // can call this every time without checking first.
@@ -653,7 +658,7 @@ public class GWMenuSuperSystem : MonoBehaviour
             menu = menuSystem.GetTopMenu() as TutorialMenu;
         }
 
-        return menu.ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled);
+        return menu.ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled, interactiveTutorial, onConfirm);
     }
 
     /// <summary>
@@ -686,17 +691,17 @@ public class GWMenuSuperSystem : MonoBehaviour
     /// before removing the highlight and closing the tutorial.
     /// </summary>
     /// <param name="interactionButtons">A GWButton object; can put a GWWidget in for testing purposes.</param>
-    public bool LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep id, ref GWButton interactionButtons, float textBubblePosX = 0.0f, float textBubblePosY = 0.0f, bool showHighlightArrow = true, TutorialMenu.OnTutorialControllerEventDelegate onControllerEventHandler = null,
-        TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, GameObject[] highlightObjects = null, Action OnTutorialCloseAction = null)
+    public bool LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep id, ref GWButton interactionButtons, float textBubblePosX = 0.0f, float textBubblePosY = 0.0f, bool showHighlightArrow = true, TutorialMenu.OnTutorialControllerEventDelegate onTutorialControllerEvent = null,
+        TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, GameObject[] highlightObjects = null, Action onTutorialComplete = null)
     {
         // The single button is wrapped in an array. Changes the tutorial makes to the array
         // through ref do not reach the caller's variable.
         GWButton[] buttonArray = new GWButton[] { interactionButtons };
-        return LaunchInteractionTutorialMenu(id, ref buttonArray, textBubblePosX, textBubblePosY, showHighlightArrow, onControllerEventHandler, hAlign, vAlign, highlightObjects, OnTutorialCloseAction);
+        return LaunchInteractionTutorialMenu(id, ref buttonArray, textBubblePosX, textBubblePosY, showHighlightArrow, onTutorialControllerEvent, horizontalAlignment, verticalAlignment, highlightObjects, onTutorialComplete);
     }
 
-    public bool LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep id, ref GWButton[] interactionButtons, float textBubblePosX = 0.0f, float textBubblePosY = 0.0f, bool showHighlightArrow = true, TutorialMenu.OnTutorialControllerEventDelegate onControllerEventHandler = null,
-        TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, GameObject[] highlightObjects = null, Action OnTutorialCloseAction = null)
+    public bool LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep id, ref GWButton[] interactionButtons, float textBubblePosX = 0.0f, float textBubblePosY = 0.0f, bool showHighlightArrow = true, TutorialMenu.OnTutorialControllerEventDelegate onTutorialControllerEvent = null,
+        TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, GameObject[] highlightObjects = null, Action onTutorialComplete = null)
     {
         if (GWGameState.Inst.UserData.HasCompletedTutorial(id))
         {
@@ -712,7 +717,7 @@ public class GWMenuSuperSystem : MonoBehaviour
             menu = PrimaryMenuSystem.GetTopMenu() as TutorialMenu;
         }
 
-        return menu.ShowInteractionTutorial(id, ref interactionButtons, highlightObjects, textBubblePosX, textBubblePosY, showHighlightArrow, onControllerEventHandler, hAlign, vAlign, OnTutorialCloseAction);
+        return menu.ShowInteractionTutorial(id, ref interactionButtons, highlightObjects, textBubblePosX, textBubblePosY, showHighlightArrow, onTutorialControllerEvent, horizontalAlignment, verticalAlignment, onTutorialComplete);
     }
 
     /// <summary>
@@ -720,19 +725,19 @@ public class GWMenuSuperSystem : MonoBehaviour
     /// </summary>
     /// <param name="highlightObject">The game object to highlight.  Should be something simple, like an empty object with a simple anchor on it.</param>
     public bool LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject highlightObject, float textBubblePosX = 0, float textBubblePosY = 0,
-        TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+        TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, Action onTutorialComplete = null, Action onConfirm = null)
     {
         // As with buttons, only the array is passed by ref, so the caller's single object is not
         // replaced.
         GameObject[] highlightObjects = new GameObject[] { highlightObject };
-        return LaunchHighlightTutorialMenu(id, ref highlightObjects, textBubblePosX, textBubblePosY, hAlign, vAlign, OnTutorialCloseAction);
+        return LaunchHighlightTutorialMenu(id, ref highlightObjects, textBubblePosX, textBubblePosY, horizontalAlignment, verticalAlignment, onTutorialComplete, onConfirm);
     }
 
     public bool LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject[] highlightObjects, float textBubblePosX = 0, float textBubblePosY = 0,
-        TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+        TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, Action onTutorialComplete = null, Action onConfirm = null)
     {
         // The three null arguments mean no arrow tween paths and no wait times.
-        return LaunchHighlightTutorialMenu(id, ref highlightObjects, null, null, null, textBubblePosX, textBubblePosY, hAlign, vAlign, OnTutorialCloseAction);
+        return LaunchHighlightTutorialMenu(id, ref highlightObjects, null, null, null, textBubblePosX, textBubblePosY, horizontalAlignment, verticalAlignment, onTutorialComplete, onConfirm);
     }
 
     /// <summary>
@@ -740,14 +745,14 @@ public class GWMenuSuperSystem : MonoBehaviour
     /// </summary>
     /// <param name="highlightObject">The game object to highlight.  Should be something simple, like an empty object with a simple anchor on it.</param>
     /// <param name="iTweenArrowMoveToArgs">The motion of the highlight arrow controlled by a iTween path.</param>
-    public bool LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject highlightObject, Hashtable[] iTweenArrowMoveToArgs, Hashtable[] iTweenArrowRotateToArgs, float[] waitTimes, float textBubblePosX = 0, float textBubblePosY = 0, TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+    public bool LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject highlightObject, Hashtable[] iTweenArrowMoveToArgs, Hashtable[] iTweenArrowRotateToArgs, float[] waitTimes, float textBubblePosX = 0, float textBubblePosY = 0, TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, Action onTutorialComplete = null, Action onConfirm = null)
     {
         GameObject[] highlightObjects = new GameObject[] { highlightObject };
-        return LaunchHighlightTutorialMenu(id, ref highlightObjects, iTweenArrowMoveToArgs, iTweenArrowRotateToArgs, waitTimes, textBubblePosX, textBubblePosY, hAlign, vAlign, OnTutorialCloseAction);
+        return LaunchHighlightTutorialMenu(id, ref highlightObjects, iTweenArrowMoveToArgs, iTweenArrowRotateToArgs, waitTimes, textBubblePosX, textBubblePosY, horizontalAlignment, verticalAlignment, onTutorialComplete, onConfirm);
     }
 
     public bool LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject[] highlightObjects, Hashtable[] iTweenArrowMoveToArgs, Hashtable[] iTweenArrowRotateToArgs, float[] waitTimes, float textBubblePosX = 0, float textBubblePosY = 0,
-        TutorialMenu.HorizontalAlignments hAlign = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments vAlign = TutorialMenu.VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+        TutorialMenu.HorizontalAlignments horizontalAlignment = TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments verticalAlignment = TutorialMenu.VerticalAlignments.Automatic, Action onTutorialComplete = null, Action onConfirm = null)
     {
         if (GWGameState.Inst.UserData.HasCompletedTutorial(id))
         {
@@ -761,7 +766,7 @@ public class GWMenuSuperSystem : MonoBehaviour
             menu = PrimaryMenuSystem.GetTopMenu() as TutorialMenu;
         }
 
-        return menu.ShowHighlightTutorial(id, ref highlightObjects, iTweenArrowMoveToArgs, iTweenArrowRotateToArgs, waitTimes, textBubblePosX, textBubblePosY, hAlign, vAlign, OnTutorialCloseAction);
+        return menu.ShowHighlightTutorial(id, ref highlightObjects, iTweenArrowMoveToArgs, iTweenArrowRotateToArgs, waitTimes, textBubblePosX, textBubblePosY, horizontalAlignment, verticalAlignment, onTutorialComplete, onConfirm);
     }
 
     /// <summary>

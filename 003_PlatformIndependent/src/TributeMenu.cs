@@ -584,7 +584,7 @@ public class TributeMenu : GWMenu
 
         Vector3 tutorialPos = this.transform.InverseTransformPoint(HonorsGroupInactiveOverlay.transform.position);
         // Waits only if the tutorial actually launched. Otherwise it continues at once.
-        if (GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorsReceived, ref HonorReceivedGroupObjects, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Center, OnTutorialCloseAction: () =>
+        if (GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorsReceived, ref HonorReceivedGroupObjects, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Center, onTutorialComplete: () =>
         {
             tutorialComplete = true;
         }))
@@ -606,7 +606,7 @@ public class TributeMenu : GWMenu
 
         // The callout point moves to the texture's lower edge to match VerticalAlignments.Below.
         tutorialPos.y -= (HonorRankTexture.height / 2f);
-        if(GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorLevel, ref honorRankTextureObject, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Below, OnTutorialCloseAction: () =>
+        if(GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TributeMenuHonorLevel, ref honorRankTextureObject, tutorialPos.x, tutorialPos.y, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Below, onTutorialComplete: () =>
             {
                 tutorialComplete = true;
             }))

@@ -80,7 +80,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             yield return HelperFunctions.waitForEndOfFrame;
         }
-        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopMenuTroopRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopMenuTroopRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.WeaponSelectTab, ref btn,
             tutorialPos.x, tutorialPos.y,
-            onControllerEventHandler: delegate (ControllerEvent controllerEvent)
+            onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
             {
                 // Confirm is turned into RightBumper so that pressing confirm on the highlighted
                 // tab changes tabs. Every event returns true, which passes it to the tutorial.
@@ -125,7 +125,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                 return true;
             },
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -158,7 +158,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.WeaponSelect, ref btn,
             tutorialPos.x, tutorialPos.y,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -181,8 +181,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.WeaponEquip, ref weaponMenu.ChangeBtn,
-            0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -195,8 +195,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(
                 TutorialMenu.TutorialStep.WeaponEquipped, ref teamListClassGroup,
-                0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
-                OnTutorialCloseAction: () => tutorialClosed = true);
+                0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
+                onTutorialComplete: () => tutorialClosed = true);
             while (!tutorialClosed)
             {
                 yield return null;
@@ -273,7 +273,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (!menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassGoToTab, ref tabButton,
                 tutorialPos.x, tutorialPos.y,
-                onControllerEventHandler: delegate (ControllerEvent controllerEvent)
+                onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
                 {
                     if (controllerEvent.IsConfirmButton)
                     {
@@ -285,7 +285,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
 
                     return true;
-                }, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
+                }, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
             {
                 break;
             }
@@ -316,7 +316,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.TroopsMenuClassSelectClass, ref btn,
             tutorialPos.x, tutorialPos.y,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -339,8 +339,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassEquip, ref classDialog.ChangeBtn, 0f, 0f, 
-            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -352,8 +352,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassComplete, ref teamListClassGroup, 0f, 0f,
-                hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
-                OnTutorialCloseAction: () => tutorialClosed = true);
+                horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
+                onTutorialComplete: () => tutorialClosed = true);
             while(!tutorialClosed)
             {
                 yield return null;
@@ -411,8 +411,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         Vector3 tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
         // A failed launch means another menu is blocking, so the other menus are closed and the
         // launch is tried again on the next frame.
-        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
+        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
         {
             GWMenu menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
             while (menu != null)
@@ -478,8 +478,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
 
@@ -504,8 +504,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (!TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
             }

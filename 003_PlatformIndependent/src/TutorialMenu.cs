@@ -370,6 +370,14 @@ public partial class TutorialMenu : GWMenu
     /// Optional action to let the tutorial invoke right before it closes.
     /// </summary>
     private Action OnTutorialClose = null;
+    /// <summary>
+    /// Optional action run after the player closes the tutorial with confirm (not with back).
+    /// </summary>
+    private Action OnConfirm = null;
+    /// <summary>
+    /// Whether the presses the tutorial does not take go on to the menus beneath it.
+    /// </summary>
+    public bool InteractiveTutorial { get; private set; } = true;
 
     /// <summary>
     /// Current tutorial tip displaying.
@@ -427,7 +435,7 @@ public partial class TutorialMenu : GWMenu
     /// <summary>
     /// Show a Tutorial Text Bubble
     /// </summary>
-    public bool ShowTutorial(TutorialStep id, float posX = 0f, float posY = 0f, HorizontalAlignments horizontalAlignment = HorizontalAlignments.Automatic, VerticalAlignments verticalAlignment = VerticalAlignments.Automatic, bool showArrow = false, GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false)
+    public bool ShowTutorial(TutorialStep id, float posX = 0f, float posY = 0f, HorizontalAlignments horizontalAlignment = HorizontalAlignments.Automatic, VerticalAlignments verticalAlignment = VerticalAlignments.Automatic, bool showArrow = false, GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false, bool interactiveTutorial = true, Action onConfirm = null)
     {
         // Both early-outs skip setup, so a refused call leaves the menu
         // untouched. CurrentID starts at Unset (99999), so the first step always passes this
@@ -450,6 +458,8 @@ public partial class TutorialMenu : GWMenu
         string descriptionID = "[TUTORIAL_DESCRIPTION_" + baseLoc + "]";
 
 		OnTutorialClose = onTutorialClose;
+		OnConfirm = onConfirm;
+		InteractiveTutorial = interactiveTutorial;
 
 		SetupTutorial(headingID, descriptionID, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, fadeEnabled);
 
@@ -650,6 +660,10 @@ public partial class TutorialMenu : GWMenu
         if (controllerEvent.IsConfirmButton || controllerEvent.IsBackButton || handleExtraButtons)
         {
             CloseMenu();
+            if (controllerEvent.IsConfirmButton && OnConfirm != null)
+            {
+                OnConfirm();
+            }
         }
         return true;
     }
@@ -1175,7 +1189,7 @@ public partial class TutorialMenu : GWMenu
     /// 
     /// Note: This function does NOT contain callbacks.
     /// </summary>
-    public bool ShowHighlightTutorial(TutorialStep id, ref GameObject[] highlightObjects, Hashtable[] iTweenMoveToArgs, Hashtable[] iTweenRotateToArgs, float[] waitTimes, float textBubblePosX = 0f, float textBubblePosY = 0f, HorizontalAlignments hAlign = HorizontalAlignments.Automatic, VerticalAlignments vAlign = VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+    public bool ShowHighlightTutorial(TutorialStep id, ref GameObject[] highlightObjects, Hashtable[] iTweenMoveToArgs, Hashtable[] iTweenRotateToArgs, float[] waitTimes, float textBubblePosX = 0f, float textBubblePosY = 0f, HorizontalAlignments hAlign = HorizontalAlignments.Automatic, VerticalAlignments vAlign = VerticalAlignments.Automatic, Action OnTutorialCloseAction = null, Action onConfirm = null)
     {
         // Same gate as ShowTutorial. On refusal, highlightObjects stay under their own parents.
         if (id >= CurrentID || GWGameState.Inst.UserData.HasCompletedTutorial(id))
@@ -1196,6 +1210,7 @@ public partial class TutorialMenu : GWMenu
         {
             onControllerEventDelegate = DefaultTutorialOnControllerEvent;
             OnTutorialClose = OnTutorialCloseAction;
+            OnConfirm = onConfirm;
             SendConfirmButtonEventOnClick = true;
         }
 

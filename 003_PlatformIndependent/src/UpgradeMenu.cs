@@ -397,7 +397,7 @@ public class UpgradeMenu : GWTabPanelMenu
 
 		GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuLevelTroopsUpgradeGeneral, 0, 0,
 			TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Below,
-			onTutorialClose: LevelUpTutorial_HighlightTraits);
+			interactiveTutorial: false, onConfirm: LevelUpTutorial_HighlightTraits);
 	}
 
 	private void LevelUpTutorial_HighlightTraits()
@@ -409,7 +409,7 @@ public class UpgradeMenu : GWTabPanelMenu
 			// Launched at end of frame so the highlighted button's position has settled first.
 			HelperFunctions.DoActionAtEndOfFrame(() => {
 				GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuLevelTroopsUpgradeTraits, ref highlightObject, 100, 0,
-					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, OnTutorialCloseAction: this.LevelUpTutorial_HighlightAscension);
+					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, onConfirm: this.LevelUpTutorial_HighlightAscension);
 			});
 		}
 	}
@@ -422,7 +422,7 @@ public class UpgradeMenu : GWTabPanelMenu
 			var highlightObject = depositElement.gameObject;
 			HelperFunctions.DoActionAtEndOfFrame(() => {
 				GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuLevelTroopsUpgradeAscension, ref highlightObject, 100, -100,
-					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Above, OnTutorialCloseAction: this.LevelUpTutorial_InteractionLevelUp);
+					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Above, onConfirm: this.LevelUpTutorial_InteractionLevelUp);
 			});
 		}
 	}
