@@ -118,6 +118,19 @@ public class GWButton: GWMenuChild
 		}
 	}
 
+	/// <summary>
+	/// The collider that takes the button's touches and clicks.
+	/// </summary>
+	public Collider ButtonCollider { get { return GetComponent<Collider>(); } }
+
+	/// <summary>
+	/// Makes the button its menu's selected element.
+	/// </summary>
+	public void Select()
+	{
+		Menu.SelectedElement = this;
+	}
+
 	public virtual void SelectOnHover(bool isOver)
 	{
 		if (isOver)

@@ -741,6 +741,14 @@ public class GWMenuSuperSystem : MonoBehaviour
     }
 
     /// <summary>
+    /// Launches a tutorial that lifts the object above the tutorial's mask, so the player sees and reaches it.
+    /// </summary>
+    public bool LaunchUnmaskedTutorialMenu(TutorialMenu.TutorialStep id, ref GameObject unmaskedObject)
+    {
+        return LaunchHighlightTutorialMenu(id, ref unmaskedObject);
+    }
+
+    /// <summary>
     /// Launches a tutorial that highlights a certain point on the screen and lets the user know what to do.  Never expires on its own.
     /// </summary>
     /// <param name="highlightObject">The game object to highlight.  Should be something simple, like an empty object with a simple anchor on it.</param>

@@ -157,6 +157,10 @@ public class GameController : MonoBehaviour
 
         // Generic Button IDs
         South = 0,
+        /// <summary>
+        /// The confirm button (CONFIRM_BUTTON) under its own name.
+        /// </summary>
+        ConfirmButton = South,
         East = 1,
         West = 2,
         North = 3,
@@ -999,4 +1003,15 @@ public class GameController : MonoBehaviour
     #endregion
     
     public delegate void OnControlMethodChangedDelegate(InputType newInputType);
+}
+
+public static class GameControllerButtonsExtensions
+{
+    /// <summary>
+    /// Whether the button went down on the primary controller this frame.
+    /// </summary>
+    public static bool GetButtonDown(this GameController.Buttons button)
+    {
+        return GameController.PrimaryController.ButtonJustPressed(button);
+    }
 }

@@ -5,6 +5,9 @@ using Newtonsoft.Json.Linq;
 using Dalnorex;
 using Dalnorex.Utility;
 using UnityEngine;
+// The weapon tab's buttons open the class dialog, which is the weapon menu there; a troop card's data is its shim.
+using WeaponMenu = ClassDialog;
+using TroopData = TroopShim;
 
 public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 {
@@ -32,7 +35,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         if (!tutorialCard)
         {
             // Try again.
-            BuildTroopList();
+            LoadTabContents(0);
 
             for (int i = 0; i < 6 && !tutorialCard; ++i)
             {
@@ -80,11 +83,22 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             yield return HelperFunctions.waitForEndOfFrame;
         }
-        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopMenuTroopRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuPetRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
     }
 
     /// <summary>
-    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in its dialog,
+    /// Loads the contents of the tab at tabIndex anew: the troops tab (0) rebuilds its troop list.
+    /// </summary>
+    private void LoadTabContents(int tabIndex)
+    {
+        if (tabIndex == (int)UIModes.Troops)
+        {
+            BuildTroopList();
+        }
+    }
+
+    /// <summary>
+    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in WeaponMenu,
     /// then highlight the team's class label. Each launch waits for its onTutorialComplete.
     /// Keep-on-screen is turned off during the flow so the list does not move away from the
     /// highlighted button, and the saved setting is restored at the end unless the flow exits
@@ -108,7 +122,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         GWButton btn = TabButtons[2];
 
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponSelectTab, ref btn,
+            TutorialMenu.TutorialStep.TroopsMenuWeaponGoToTab, ref btn,
             tutorialPos.x, tutorialPos.y,
             onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
             {
@@ -156,7 +170,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         tutorialPos = menuSystem.transform.InverseTransformPoint(classButton.transform.position);
         btn = classButton;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponSelect, ref btn,
+            TutorialMenu.TutorialStep.TroopsMenuWeaponSelectWeapon, ref btn,
             tutorialPos.x, tutorialPos.y,
             onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
@@ -166,7 +180,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         weaponTab.ScrollingList.ItemSizer.enabled = true;
 
-        ClassDialog weaponMenu = MenuSystem.GetTopMenu() as ClassDialog;
+        WeaponMenu weaponMenu = MenuSystem.GetTopMenu() as WeaponMenu;
         if(weaponMenu == null)
         {
             yield break;
@@ -180,7 +194,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponEquip, ref weaponMenu.ChangeBtn,
+            TutorialMenu.TutorialStep.TroopsMenuWeaponEquip, ref weaponMenu.ChangeBtn,
             0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
             onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
@@ -194,7 +208,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(
-                TutorialMenu.TutorialStep.WeaponEquipped, ref teamListClassGroup,
+                TutorialMenu.TutorialStep.TroopsMenuWeaponComplete, ref teamListClassGroup,
                 0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
                 onTutorialComplete: () => tutorialClosed = true);
             while (!tutorialClosed)
@@ -435,7 +449,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         bool allTroopsAreSelected = false;
         bool troopActivated = false;
 
-        while (!GameController.PrimaryController.ButtonJustPressed(GameController.CONFIRM_BUTTON))
+        while (!GameController.Buttons.ConfirmButton.GetButtonDown())
         {
             // Runs once, when no troop is left untrained. It closes other menus, unmasks the card
             // if its collider is off, and makes sure the troop is selected for training.
@@ -454,16 +468,16 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                     yield return null;
                 }
-                if (!tutorialCard.GetComponent<Collider>().enabled)
+                if (!tutorialCard.ButtonCollider.enabled)
                 {
                     GameObject group = tutorialCard.transform.parent.gameObject;
-                    GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStepSelectTroop, ref group);
+                    GWMenuSuperSystem.Inst.LaunchUnmaskedTutorialMenu(TutorialMenu.TutorialStep.TrainingPanelUnmaskTroop, ref group);
                     yield return new WaitForSeconds(1f);
                 }
                 if (!tutorialCard.Selected)
                 {
-                    SelectedElement = tutorialCard;
-                    TroopShim troopData = ((TroopCard)tutorialCard).TroopData;
+                    tutorialCard.Select();
+                    TroopData troopData = ((TroopCard)tutorialCard).TroopData;
                     TrainingMenu.SelectTroopForTraining(troopData, true);
                 }
 
@@ -488,7 +502,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             {
                 if (!tutorialCard.Selected)
                 {
-                    SelectedElement = tutorialCard;
+                    tutorialCard.Select();
                     troopActivated = true;
                 }
 

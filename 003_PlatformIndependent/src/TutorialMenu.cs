@@ -63,12 +63,18 @@ public partial class TutorialMenu : GWMenu
         WeaponSelect = 560,
         WeaponEquip = 563,
         WeaponEquipped = 565,
+        // The troops menu's weapon walkthrough goes through the same steps.
+        TroopsMenuWeaponGoToTab = WeaponSelectTab,
+        TroopsMenuWeaponSelectWeapon = WeaponSelect,
+        TroopsMenuWeaponEquip = WeaponEquip,
+        TroopsMenuWeaponComplete = WeaponEquipped,
 
         PuzzleIntroOverview = 600,
         PuzzleIntroAddTroop = 610,
         TroopMenuAddTroop = 615,
         TroopMenuTroopRecruited = 616,
         TroopMenuTroopRecruit = 617,
+        TroopsMenuPetRecruit = 618,
 
         PuzzleIntroAddTroop2 = 620,
         TroopMenuAddTroop2 = 625,
@@ -264,6 +270,8 @@ public partial class TutorialMenu : GWMenu
         WorldMapGoToMail = 3190,
         TributeMenuHonorsReceived = 3200,
         TributeMenuHonorLevel = 3202,
+
+        TrainingPanelUnmaskTroop = 3210,
 
         /// <summary>
         /// Sentinel larger than every real step, so the "id &gt;= CurrentID" gate lets any first
