@@ -689,10 +689,12 @@ public partial class TutorialMenu : GWMenu
         CloseMenuCalled = true;
 
         // Flag as completed: the step was shown until the player closed it. One replaced by
-        // another before that was never closed, and shows again when it is reached.
+        // another before that was never closed, and shows again when it is reached. The hero is
+        // saved at once, so the record keeps the step (a refresh of the hero takes the record's).
         if (CurrentID != TutorialStep.Unset)
         {
             GWGameState.Inst.UserData.SetTutorialComplete(CurrentID);
+            GWSaveHeroLoader.DoRequest();
         }
 
         // Objects are reparented back before base.CloseMenu, while the FadeBlocker they were moved

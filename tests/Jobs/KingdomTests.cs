@@ -154,7 +154,9 @@ namespace Tests.Jobs
 				TutorialMenu.TutorialStep.KingdomPowerTasks, TutorialMenu.TutorialStep.KingdomPowerViewBonuses, TutorialMenu.TutorialStep.KingdomPowerComplete });
 			try
 			{
-				// The home kingdom's tribute, when due, is collected first.
+				// What the map shows on its return (a kingdom's power rank-up) is closed first, and the home kingdom's tribute,
+				// when due, is collected.
+				m_Host.Press("wait 2", 2f);
 				SelectOnMap(Home, "down 0.3", "left 0.3");
 				if (m_Host.Primary.GetTopMenu() is TributeMenu)
 				{
