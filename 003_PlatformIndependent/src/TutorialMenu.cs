@@ -649,7 +649,8 @@ public partial class TutorialMenu : GWMenu
     }
 
     /// <summary>
-    /// Any confirm or back press closes the tutorial, as does any button in
+    /// Any confirm or back press closes the tutorial (confirm alone one that goes on when it is
+    /// confirmed, so back cannot leave its walkthrough half run), as does any button in
     /// ExtraTutorialDismissButtons. The event is always reported as handled, so the menu underneath
     /// never sees it.
     /// </summary>
@@ -665,7 +666,7 @@ public partial class TutorialMenu : GWMenu
             }
         }
 
-        if (controllerEvent.IsConfirmButton || controllerEvent.IsBackButton || handleExtraButtons)
+        if (controllerEvent.IsConfirmButton || (controllerEvent.IsBackButton && OnConfirm == null) || handleExtraButtons)
         {
             CloseMenu();
             if (controllerEvent.IsConfirmButton && OnConfirm != null)
