@@ -142,11 +142,13 @@ namespace Tests.Jobs
 		[Fact]
 		public void AKingdomsFirstLevelUpRunsItsWalkthroughToTheEnd_AndBackThenLeavesItsMenu()
 		{
-			// The walkthrough is for a hero of level 13 (the debug menu's Set Level) who has not seen it, at a kingdom's first level.
+			// The walkthrough is for a hero of level 13 with 500 gold (the debug menu's Set Level and Add Gold) who has not seen
+			// it, at a kingdom's first level.
 			GWUserData user = GWGameState.Inst.UserData;
-			if (user.Level < 13)
+			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, "gold_500" })
 			{
-				GWSubmitCheatLoader.DoRequest("setlevel", 13, 0);
+				if (cheat != null)
+					GWSubmitCheatLoader.DoRequest(cheat, 13, 0);
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			}
 			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.KingdomInfoGeneral1, TutorialMenu.TutorialStep.KingdomInfoGeneral2, TutorialMenu.TutorialStep.KingdomInfoTribute,
@@ -154,20 +156,20 @@ namespace Tests.Jobs
 				TutorialMenu.TutorialStep.KingdomPowerTasks, TutorialMenu.TutorialStep.KingdomPowerViewBonuses, TutorialMenu.TutorialStep.KingdomPowerComplete });
 			try
 			{
-				// What the map shows on its return (a kingdom's power rank-up) is closed first, and the home kingdom's tribute,
-				// when due, is collected.
-				m_Host.Press("wait 2", 2f);
+				// The home kingdom's tribute, when due, is collected first, and what the map shows as it is entered again (the
+				// kingdom's power rank-up that the new level brings) is closed.
 				SelectOnMap(Home, "down 0.3", "left 0.3");
-				if (m_Host.Primary.GetTopMenu() is TributeMenu)
+				for (int tries = 0; !(m_Host.Primary.GetTopMenu() is KingdomPopupMenu); tries++)
 				{
+					Assert.True(tries < 3, global::Start.Device.ScreenText());
 					m_Host.Press("confirm", 1f);
-					m_Host.Press("confirm", 1f);
+					m_Host.Press("confirm", 2f);
 					SelectOnMap(Home, "down 0.3", "left 0.3");
 				}
 				Assert.Equal(0, user.GetKingdomLevel(Home));
 				foreach (string line in new[] { "down", "down", "down", "confirm", "confirm" })
 					m_Host.Press(line, 2f);
-				Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Home.ToString()]);
+				Assert.True(user.GetKingdomLevel(Home) == 1, global::Start.Device.ScreenText());
 				for (int presses = 0; !user.HasCompletedTutorial(TutorialMenu.TutorialStep.KingdomPowerComplete); presses++)
 				{
 					Assert.True(presses < 15, "The walkthrough stopped with on the screen:\n" + global::Start.Device.ScreenText());
