@@ -5,6 +5,9 @@ using Newtonsoft.Json.Linq;
 using Dalnorex;
 using Dalnorex.Utility;
 using UnityEngine;
+// The weapon tab's buttons open the class dialog, which is the weapon menu there; a troop card's data is its shim.
+using WeaponMenu = ClassDialog;
+using TroopData = TroopShim;
 
 public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 {
@@ -32,7 +35,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         if (!tutorialCard)
         {
             // Try again.
-            BuildTroopList();
+            LoadTabContents(0);
 
             for (int i = 0; i < 6 && !tutorialCard; ++i)
             {
@@ -80,11 +83,22 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             yield return HelperFunctions.waitForEndOfFrame;
         }
-        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopMenuTroopRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+        GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuPetRecruit, ref tutorialCard, tutorialPos.x, tutorialPos.y, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
     }
 
     /// <summary>
-    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in its dialog,
+    /// Loads the contents of the tab at tabIndex anew: the troops tab (0) rebuilds its troop list.
+    /// </summary>
+    private void LoadTabContents(int tabIndex)
+    {
+        if (tabIndex == (int)UIModes.Troops)
+        {
+            BuildTroopList();
+        }
+    }
+
+    /// <summary>
+    /// Tutorial flow: open the weapon tab, pick the weapon to evolve, press Change in WeaponMenu,
     /// then highlight the team's class label. Each launch waits for its onTutorialComplete.
     /// Keep-on-screen is turned off during the flow so the list does not move away from the
     /// highlighted button, and the saved setting is restored at the end unless the flow exits
@@ -108,9 +122,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         GWButton btn = TabButtons[2];
 
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponSelectTab, ref btn,
+            TutorialMenu.TutorialStep.TroopsMenuWeaponGoToTab, ref btn,
             tutorialPos.x, tutorialPos.y,
-            onControllerEventHandler: delegate (ControllerEvent controllerEvent)
+            onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
             {
                 // Confirm is turned into RightBumper so that pressing confirm on the highlighted
                 // tab changes tabs. Every event returns true, which passes it to the tutorial.
@@ -125,7 +139,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                 return true;
             },
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -156,9 +170,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         tutorialPos = menuSystem.transform.InverseTransformPoint(classButton.transform.position);
         btn = classButton;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponSelect, ref btn,
+            TutorialMenu.TutorialStep.TroopsMenuWeaponSelectWeapon, ref btn,
             tutorialPos.x, tutorialPos.y,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -166,7 +180,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         weaponTab.ScrollingList.ItemSizer.enabled = true;
 
-        ClassDialog weaponMenu = MenuSystem.GetTopMenu() as ClassDialog;
+        WeaponMenu weaponMenu = MenuSystem.GetTopMenu() as WeaponMenu;
         if(weaponMenu == null)
         {
             yield break;
@@ -180,9 +194,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(
-            TutorialMenu.TutorialStep.WeaponEquip, ref weaponMenu.ChangeBtn,
-            0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            TutorialMenu.TutorialStep.TroopsMenuWeaponEquip, ref weaponMenu.ChangeBtn,
+            0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -194,9 +208,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(
-                TutorialMenu.TutorialStep.WeaponEquipped, ref teamListClassGroup,
-                0f, 0f, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
-                OnTutorialCloseAction: () => tutorialClosed = true);
+                TutorialMenu.TutorialStep.TroopsMenuWeaponComplete, ref teamListClassGroup,
+                0f, 0f, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
+                onTutorialComplete: () => tutorialClosed = true);
             while (!tutorialClosed)
             {
                 yield return null;
@@ -273,7 +287,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (!menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassGoToTab, ref tabButton,
                 tutorialPos.x, tutorialPos.y,
-                onControllerEventHandler: delegate (ControllerEvent controllerEvent)
+                onTutorialControllerEvent: delegate (ControllerEvent controllerEvent)
                 {
                     if (controllerEvent.IsConfirmButton)
                     {
@@ -285,7 +299,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
 
                     return true;
-                }, hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
+                }, horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
             {
                 break;
             }
@@ -316,7 +330,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         menuSystem.LaunchInteractionTutorialMenu(
             TutorialMenu.TutorialStep.TroopsMenuClassSelectClass, ref btn,
             tutorialPos.x, tutorialPos.y,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -339,8 +353,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         tutorialClosed = false;
         menuSystem.LaunchInteractionTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassEquip, ref classDialog.ChangeBtn, 0f, 0f, 
-            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below,
-            OnTutorialCloseAction: () => tutorialClosed = true);
+            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below,
+            onTutorialComplete: () => tutorialClosed = true);
         while (!tutorialClosed)
         {
             yield return null;
@@ -352,8 +366,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             tutorialClosed = false;
             GameObject teamListClassGroup = teamListClassNameLabel.gameObject;
             menuSystem.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TroopsMenuClassComplete, ref teamListClassGroup, 0f, 0f,
-                hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Automatic,
-                OnTutorialCloseAction: () => tutorialClosed = true);
+                horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Automatic,
+                onTutorialComplete: () => tutorialClosed = true);
             while(!tutorialClosed)
             {
                 yield return null;
@@ -411,8 +425,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         Vector3 tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
         // A failed launch means another menu is blocking, so the other menus are closed and the
         // launch is tried again on the next frame.
-        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-            hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below))
+        while (!GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectTroop, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+            horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below))
         {
             GWMenu menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
             while (menu != null)
@@ -435,7 +449,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         bool allTroopsAreSelected = false;
         bool troopActivated = false;
 
-        while (!GameController.PrimaryController.ButtonJustPressed(GameController.CONFIRM_BUTTON))
+        while (!GameController.Buttons.ConfirmButton.GetButtonDown())
         {
             // Runs once, when no troop is left untrained. It closes other menus, unmasks the card
             // if its collider is off, and makes sure the troop is selected for training.
@@ -454,16 +468,16 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
                     yield return null;
                 }
-                if (!tutorialCard.GetComponent<Collider>().enabled)
+                if (!tutorialCard.ButtonCollider.enabled)
                 {
                     GameObject group = tutorialCard.transform.parent.gameObject;
-                    GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStepSelectTroop, ref group);
+                    GWMenuSuperSystem.Inst.LaunchUnmaskedTutorialMenu(TutorialMenu.TutorialStep.TrainingPanelUnmaskTroop, ref group);
                     yield return new WaitForSeconds(1f);
                 }
                 if (!tutorialCard.Selected)
                 {
-                    SelectedElement = tutorialCard;
-                    TroopShim troopData = ((TroopCard)tutorialCard).TroopData;
+                    tutorialCard.Select();
+                    TroopData troopData = ((TroopCard)tutorialCard).TroopData;
                     TrainingMenu.SelectTroopForTraining(troopData, true);
                 }
 
@@ -478,8 +492,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
 
@@ -488,7 +502,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             {
                 if (!tutorialCard.Selected)
                 {
-                    SelectedElement = tutorialCard;
+                    tutorialCard.Select();
                     troopActivated = true;
                 }
 
@@ -504,8 +518,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         yield return null;
                     }
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
-                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, OnTutorialCloseAction: () => tutorialClosed = true,
-                        hAlign: TutorialMenu.HorizontalAlignments.Right, vAlign: TutorialMenu.VerticalAlignments.Below);
+                    GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
+                        horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
                 }
                 while (!TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
             }

@@ -63,12 +63,18 @@ public partial class TutorialMenu : GWMenu
         WeaponSelect = 560,
         WeaponEquip = 563,
         WeaponEquipped = 565,
+        // The troops menu's weapon walkthrough goes through the same steps.
+        TroopsMenuWeaponGoToTab = WeaponSelectTab,
+        TroopsMenuWeaponSelectWeapon = WeaponSelect,
+        TroopsMenuWeaponEquip = WeaponEquip,
+        TroopsMenuWeaponComplete = WeaponEquipped,
 
         PuzzleIntroOverview = 600,
         PuzzleIntroAddTroop = 610,
         TroopMenuAddTroop = 615,
         TroopMenuTroopRecruited = 616,
         TroopMenuTroopRecruit = 617,
+        TroopsMenuPetRecruit = 618,
 
         PuzzleIntroAddTroop2 = 620,
         TroopMenuAddTroop2 = 625,
@@ -267,6 +273,8 @@ public partial class TutorialMenu : GWMenu
         TributeMenuHonorsReceived = 3200,
         TributeMenuHonorLevel = 3202,
 
+        TrainingPanelUnmaskTroop = 3210,
+
         /// <summary>
         /// Sentinel larger than every real step, so the "id &gt;= CurrentID" gate lets any first
         /// step through.
@@ -372,6 +380,14 @@ public partial class TutorialMenu : GWMenu
     /// Optional action to let the tutorial invoke right before it closes.
     /// </summary>
     private Action OnTutorialClose = null;
+    /// <summary>
+    /// Optional action run after the player closes the tutorial with confirm (not with back).
+    /// </summary>
+    private Action OnConfirm = null;
+    /// <summary>
+    /// Whether the presses the tutorial does not take go on to the menus beneath it.
+    /// </summary>
+    public bool InteractiveTutorial { get; private set; } = true;
 
     /// <summary>
     /// Current tutorial tip displaying.
@@ -429,7 +445,7 @@ public partial class TutorialMenu : GWMenu
     /// <summary>
     /// Show a Tutorial Text Bubble
     /// </summary>
-    public bool ShowTutorial(TutorialStep id, float posX = 0f, float posY = 0f, HorizontalAlignments horizontalAlignment = HorizontalAlignments.Automatic, VerticalAlignments verticalAlignment = VerticalAlignments.Automatic, bool showArrow = false, GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false)
+    public bool ShowTutorial(TutorialStep id, float posX = 0f, float posY = 0f, HorizontalAlignments horizontalAlignment = HorizontalAlignments.Automatic, VerticalAlignments verticalAlignment = VerticalAlignments.Automatic, bool showArrow = false, GameController.Buttons[] TutorialDismissButtons = null, Action onTutorialClose = null, bool fadeEnabled = false, bool interactiveTutorial = true, Action onConfirm = null)
     {
         // Both early-outs skip setup, so a refused call leaves the menu
         // untouched. CurrentID starts at Unset (99999), so the first step always passes this
@@ -452,6 +468,8 @@ public partial class TutorialMenu : GWMenu
         string descriptionID = "[TUTORIAL_DESCRIPTION_" + baseLoc + "]";
 
 		OnTutorialClose = onTutorialClose;
+		OnConfirm = onConfirm;
+		InteractiveTutorial = interactiveTutorial;
 
 		SetupTutorial(headingID, descriptionID, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, fadeEnabled);
 
@@ -633,7 +651,8 @@ public partial class TutorialMenu : GWMenu
     }
 
     /// <summary>
-    /// Any confirm or back press closes the tutorial, as does any button in
+    /// Any confirm or back press closes the tutorial (confirm alone one that goes on when it is
+    /// confirmed, so back cannot leave its walkthrough half run), as does any button in
     /// ExtraTutorialDismissButtons. The event is always reported as handled, so the menu underneath
     /// never sees it.
     /// </summary>
@@ -649,9 +668,13 @@ public partial class TutorialMenu : GWMenu
             }
         }
 
-        if (controllerEvent.IsConfirmButton || controllerEvent.IsBackButton || handleExtraButtons)
+        if (controllerEvent.IsConfirmButton || (controllerEvent.IsBackButton && OnConfirm == null) || handleExtraButtons)
         {
             CloseMenu();
+            if (controllerEvent.IsConfirmButton && OnConfirm != null)
+            {
+                OnConfirm();
+            }
         }
         return true;
     }
@@ -669,10 +692,12 @@ public partial class TutorialMenu : GWMenu
         CloseMenuCalled = true;
 
         // Flag as completed: the step was shown until the player closed it. One replaced by
-        // another before that was never closed, and shows again when it is reached.
+        // another before that was never closed, and shows again when it is reached. The hero is
+        // saved at once, so the record keeps the step (a refresh of the hero takes the record's).
         if (CurrentID != TutorialStep.Unset)
         {
             GWGameState.Inst.UserData.SetTutorialComplete(CurrentID);
+            GWSaveHeroLoader.DoRequest();
         }
 
         // Objects are reparented back before base.CloseMenu, while the FadeBlocker they were moved
@@ -1177,7 +1202,7 @@ public partial class TutorialMenu : GWMenu
     /// 
     /// Note: This function does NOT contain callbacks.
     /// </summary>
-    public bool ShowHighlightTutorial(TutorialStep id, ref GameObject[] highlightObjects, Hashtable[] iTweenMoveToArgs, Hashtable[] iTweenRotateToArgs, float[] waitTimes, float textBubblePosX = 0f, float textBubblePosY = 0f, HorizontalAlignments hAlign = HorizontalAlignments.Automatic, VerticalAlignments vAlign = VerticalAlignments.Automatic, Action OnTutorialCloseAction = null)
+    public bool ShowHighlightTutorial(TutorialStep id, ref GameObject[] highlightObjects, Hashtable[] iTweenMoveToArgs, Hashtable[] iTweenRotateToArgs, float[] waitTimes, float textBubblePosX = 0f, float textBubblePosY = 0f, HorizontalAlignments hAlign = HorizontalAlignments.Automatic, VerticalAlignments vAlign = VerticalAlignments.Automatic, Action OnTutorialCloseAction = null, Action onConfirm = null)
     {
         // Same gate as ShowTutorial. On refusal, highlightObjects stay under their own parents.
         if (id >= CurrentID || GWGameState.Inst.UserData.HasCompletedTutorial(id))
@@ -1198,6 +1223,7 @@ public partial class TutorialMenu : GWMenu
         {
             onControllerEventDelegate = DefaultTutorialOnControllerEvent;
             OnTutorialClose = OnTutorialCloseAction;
+            OnConfirm = onConfirm;
             SendConfirmButtonEventOnClick = true;
         }
 
