@@ -78,6 +78,9 @@ public class UpgradeMenuLevelUp : UpgradeMenuPopup
         GWTroopDataProgress troop = Troop;
         LevelUpMenu.StatGroup oldStats = troop.IsHero ? LevelUpMenu.GetStatGroupFromClassLevel((troop as GWHeroDataProgress).ClassData, troop.GetHeroClassLevel()) : LevelUpMenu.GetStatGroupFromTroopProgress(troop);
         yield return LaunchConnectingMenu(troop.LevelUp(targetLevel, cost), "[LEVELLING_UP]", ActionEffect != null);
+        // The reply's user data holds new troop objects; a hero class reads its progress from the user data.
+        if (!troop.IsHero)
+            troop = UserData.GetTroopProgress(troop.GetTroopId());
         LevelUpMenu.StatGroup newStats = troop.IsHero ? LevelUpMenu.GetStatGroupFromClassLevel((troop as GWHeroDataProgress).ClassData, troop.GetHeroClassLevel()) : LevelUpMenu.GetStatGroupFromTroopProgress(troop);
 
         IsBusy = false;

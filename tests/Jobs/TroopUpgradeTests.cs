@@ -130,6 +130,20 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheLevelUpScreenShowsTheTroopsNewLevel()
+		{
+			OpenArcherUpgrades();
+			// The level-up button, and the popup's submit button (one level).
+			m_Host.Press("confirm", 1f);
+			m_Host.Press("confirm", 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LevelUpMenu, 20f);
+
+			int level = (int)m_Host.Record().Hero["Troops"][Archer]["Level"];
+			Assert.Contains(": " + LocalizationMgr.GetText("[LEVEL]") + " " + level + System.Environment.NewLine, global::Start.Device.ScreenText());
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void AClosedUpgradeMenuLeavesAnOpenOneToShowARecordChange()
 		{
 			System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
