@@ -195,6 +195,11 @@ namespace Start
 
 			// A team list is drawn in a panel of its own, whose depth the menu that makes it sets.
 			assets.Asset<TeamList>().gameObject.AddComponent<UIPanel>();
+			// Its scout view (the scout button with its price, the defence's score and the help line) sits in its scout
+			// group, which it shows or hides as a whole.
+			TeamList teamListPrefab = assets.Asset<TeamList>();
+			foreach (Component part in new Component[] { teamListPrefab.ScoutButton, teamListPrefab.ScoutTeamScore, teamListPrefab.ScoutHelpMessage, teamListPrefab.ScoutTeamScoreBackground.transform })
+				part.transform.SetParent(teamListPrefab.ScoutGroup.transform, false);
 
 			// The troop collection has a tab button for each of its modes, in one group.
 			TroopCollectionMenu troops = assets.Asset<TroopCollectionMenu>();
@@ -727,6 +732,7 @@ namespace Start
 				honor.HonorBtns[i] = Child(honor.gameObject, "HonorButton" + i).AddComponent<GWButton>();
 				assets.FillLinks(honor.HonorBtns[i], 2);
 				honor.HonorIcons[i] = Child(honor.HonorBtns[i].gameObject, "Icon").AddComponent<UITexture>();
+				honor.HonorBtns[i].LinkDown = honor.ViewProfileBtn;
 				if (i > 0)
 				{
 					honor.HonorBtns[i].LinkLeft = honor.HonorBtns[i - 1];
@@ -734,6 +740,9 @@ namespace Start
 				}
 			}
 			honor.InitialSelectedElement = honor.HonorBtns[0];
+			// Below them, its view profile button opens the player's profile.
+			honor.ViewProfileBtn.LinkUp = honor.HonorBtns[0];
+			EventDelegate.Set(honor.ViewProfileBtn.OnClick, honor.ViewPlayerProfile);
 			// The skills tab has a card for each of attack, magic, life and armour.
 			HeroMenuTabPanelSkills heroSkills = heroMenu.GetComponentInChildren<HeroMenuTabPanelSkills>(true);
 			heroSkills.SkillLabels = (HeroMenuTabPanelSkills.SkillBreakdownLabels[])assets.Entries(typeof(HeroMenuTabPanelSkills.SkillBreakdownLabels), "Skill", heroSkills.gameObject, 4, 1);
@@ -924,6 +933,7 @@ namespace Start
 				for (int i = 0; i < tabs.Length; i++)
 				{
 					tabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
+					tabs[i].gameObject.SetActive(false);
 					GWTabToggle tab = Child(go, "Tab" + i).AddComponent<GWTabToggle>();
 					tab.ToggleGroup = tabGroup;
 					tab.ActivatedPanel = tabs[i];
@@ -1374,6 +1384,7 @@ namespace Start
 				assets.FillLinks(tab, 1);
 				assets.FillLinks(panel, 1);
 				panel.TabType = (GWShopData.Tabs)i;
+				panel.gameObject.SetActive(false);
 				tab.ActivatedPanel = panel;
 				shop.TabButtons.Add(tab);
 			}
@@ -1542,12 +1553,26 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				kingdomMenu.TabButtons.Add(tab);
 			}
+			// Each tab's parts (the level, income, tribute and lore elements) sit in its panel, which the tab shows or hides.
+			object[] kingdomTabParts = { kingdomMenu.Level, kingdomMenu.Income, kingdomMenu.Tribute, null, kingdomMenu.Lore };
+			for (int i = 0; i < kingdomTabParts.Length; i++)
+			{
+				foreach (System.Reflection.FieldInfo field in kingdomTabParts[i]?.GetType().GetFields() ?? new System.Reflection.FieldInfo[0])
+				{
+					object value = field.GetValue(kingdomTabParts[i]);
+					Transform t = value is GameObject go ? go.transform : value is Component c ? c.transform : null;
+					if (t != null && t.parent == kingdomMenu.transform)
+						t.SetParent(kingdomMenu.TabButtons[i].ActivatedPanel.transform, false);
+				}
+			}
+			GameObject incomePanel = kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Income].ActivatedPanel.gameObject;
+			GameObject lorePanel = kingdomMenu.TabButtons[(int)KingdomMenu.KingdomTabs.Lore].ActivatedPanel.gameObject;
 			for (int i = 0; i < 3; i++)
 			{
-				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(kingdomMenu.gameObject, "OverallBreakdown" + i).AddComponent<UILabel>();
-				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(kingdomMenu.gameObject, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
-				kingdomMenu.Lore.ManaColorIcons[i] = Child(kingdomMenu.gameObject, "ManaColorIcon" + i).AddComponent<UITexture>();
-				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(kingdomMenu.gameObject, "ManaColorBackground" + i).AddComponent<UITexture>();
+				kingdomMenu.Income.OverallBreakdownLabels[i] = Child(incomePanel, "OverallBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Income.ThisKingdomBreakdownLabels[i] = Child(incomePanel, "ThisKingdomBreakdown" + i).AddComponent<UILabel>();
+				kingdomMenu.Lore.ManaColorIcons[i] = Child(lorePanel, "ManaColorIcon" + i).AddComponent<UITexture>();
+				kingdomMenu.Lore.ManaColorBackgrounds[i] = Child(lorePanel, "ManaColorBackground" + i).AddComponent<UITexture>();
 			}
 			EventDelegate.Set(kingdomMenu.Level.LevelUpButton.OnClick, kingdomMenu.TryToLevelUpKingdom);
 			EventDelegate.Set(kingdomMenu.Income.SetHomeButton.OnClick, kingdomMenu.TryToSetAsHome);
