@@ -130,7 +130,7 @@ public class Avatar : MonoBehaviour {
 	
 	public float AvatarHelmYMult = 1.75f;
 
-	public void SetData( AvatarData data, bool calledFromInit ) {
+	public void SetData( AvatarData data, bool calledFromInit = false ) {
 		bool invalidateSkins = false;
 		
 		if( data.Gender != this.Gender ) {
@@ -257,7 +257,7 @@ public class Avatar : MonoBehaviour {
 		this.Init( parent, xPosition, yPosition, scale );
 	}
 	
-	public void Init( GWUserData userData, Transform parent, float xPosition, float yPosition, float scale ) {
+	public void Init( GWUserData userData, Transform parent, float xPosition, float yPosition, float scale = 1f ) {
 		this.LinkedToHero = false;
 		this.SetToUserData( userData, true );
 		this.Init( parent, xPosition, yPosition, scale );

@@ -199,7 +199,7 @@ public class BackgroundAnimator : MonoBehaviour
                 // Splash entries are built in and always count as available; server kingdoms count
                 // only once their background bundle is downloaded.
                 if (KingdomAnimationData[i].SplashIndex != -1 ||
-                    !GWAssetManager.Inst.AssetNeedsDownloading(GWAssetManager.Inst.GetAssetBundleNameForAsset(HelperFunctions.GetBackgroundTextureFilePath(KingdomAnimationData[i].FileBase)), true))
+                    !GWAssetManager.Inst.AssetNeedsDownloading(GWAssetManager.Inst.GetAssetBundleNameForAsset(HelperFunctions.GetBackgroundTextureFilePath(KingdomAnimationData[i].FileBase))))
                 {
                     ++kingdomsAvailableToShowCount;
                 }
@@ -227,7 +227,7 @@ public class BackgroundAnimator : MonoBehaviour
                 if (kingdomShowData.SplashIndex == -1)
                 {
                     // If the kingdom assets have not been downloaded , dont' show this kingdom in the cycle.
-                    if (GWAssetManager.Inst.AssetNeedsDownloading(GWAssetManager.Inst.GetAssetBundleNameForAsset(HelperFunctions.GetBackgroundTextureFilePath(kingdomShowData.FileBase)), true))
+                    if (GWAssetManager.Inst.AssetNeedsDownloading(GWAssetManager.Inst.GetAssetBundleNameForAsset(HelperFunctions.GetBackgroundTextureFilePath(kingdomShowData.FileBase))))
                     {
                         // If we've shown at least 1 kingdom but are at the end - remove the first one.
                         if (KingdomIdsShown.Count > 0 && kingdomsAvailableToShowCount <= KingdomIdsShown.Count)

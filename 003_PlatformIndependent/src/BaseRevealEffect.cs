@@ -68,7 +68,7 @@ public class BaseRevealEffect : MonoBehaviour
         IsInitialized = true;
     }
 
-    public void SetData(Action onComplete, bool restartAnimation, string displayText = "", float playEffectInSeconds = -1f)
+    public void SetData(Action onComplete, bool restartAnimation = false, string displayText = "", float playEffectInSeconds = -1f)
     {
         if (RevealedNameParent != null)
         {

@@ -79,7 +79,7 @@ public class Chat : MonoBehaviour {
     /// Pushes the current features, environment and user credentials to the connection. Must be
     /// called after Awake, since it uses Inst and NewChatInst.
     /// </summary>
-    public static void NewUpdateSettings(bool ignoreGlobalSoftLimit)
+    public static void NewUpdateSettings(bool ignoreGlobalSoftLimit = false)
     {
         // Chat stays off during the battle tutorial or when the local setting disables it.
         bool enabled = GWLocalSave.ConnectToChat && (ChatEnabled || GlobalChatEnabled) && !GWGameState.Inst.UserData.IsBattleTutorial();

@@ -486,7 +486,7 @@ public class ChestOpenMenu : GWMenu
 													null,
 													delegate() {
 														// Once we are done showing the dialog, return to the world map / quest menu
-														GWMenuSuperSystem.Inst.ReturnToMapOrQuest(false);
+														GWMenuSuperSystem.Inst.ReturnToMapOrQuest();
 													});
 		}
 		else if(buyLoader.UnlockData != null && buyLoader.UnlockData.Count > 0)
@@ -498,7 +498,7 @@ public class ChestOpenMenu : GWMenu
 													null,
 													delegate() {
 														// Once we are done showing the dialog, return to the world map / quest menu
-														GWMenuSuperSystem.Inst.ReturnToMapOrQuest(false);
+														GWMenuSuperSystem.Inst.ReturnToMapOrQuest();
 													});
 		}
 	}

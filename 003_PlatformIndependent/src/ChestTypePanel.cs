@@ -630,7 +630,7 @@ public class ChestTypePanel : MonoBehaviour
             var rewardTypeTextureFilePath = ResourceCardManager.GetRewardTypeTextureFilePath(rewardType, id);
             var assetBundleName = GWAssetManager.Inst.GetAssetBundleNameForAsset(rewardTypeTextureFilePath);
             
-            if(GWAssetManager.Inst.AssetNeedsDownloading(assetBundleName, true))
+            if(GWAssetManager.Inst.AssetNeedsDownloading(assetBundleName))
             {
                 // A reward already in the download list is not added again, so a duplicate reward
                 // needing a download plays only once. Duplicates that need no download are all
@@ -758,7 +758,7 @@ public class ChestTypePanel : MonoBehaviour
             var rewardTypeTextureFilePath = ResourceCardManager.GetRewardTypeTextureFilePath(rewardType, id);
             var assetBundleName = GWAssetManager.Inst.GetAssetBundleNameForAsset(rewardTypeTextureFilePath);
 
-            if (GWAssetManager.Inst.AssetNeedsDownloading(assetBundleName, true))
+            if (GWAssetManager.Inst.AssetNeedsDownloading(assetBundleName))
             {
                 if (needsDownloadingChestUnlockDataList.Contains(thisSimpleReward) == false)
                 {

@@ -134,7 +134,7 @@ public class ChestsMenu : GWMenu
             && SelectedElement is TroopCard)
         {
             TroopCard card = SelectedElement as TroopCard;
-            GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(card.TroopId, TroopInfoMenu.ButtonFlags.Inspecting);
+            GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(card.TroopId);
             return true;
         }
 

@@ -187,7 +187,7 @@ public class DebugTabMenuGeneralTab : DebugTabMenuTab
 		CreateCheatEntryButton( "Test Web View", TestWebView );
 		CreateCheatEntryButton( "Test Content Callout", TestContentCallout );
 		CreateCheatEntryButton( "Test Screenshot Share", TestScreenshotShare );
-		CreateCheatEntryList("Open Flash Offer From Kingdom", KingdomAndFactionNames, 0, OpenOfferFromKingdom);
+		CreateCheatEntryList("Open Flash Offer From Kingdom", KingdomAndFactionNames, OpenOfferFromKingdom);
 		CreateCheatEntryButton("Test Survey Popup", TriggerDummySurvey );
 		// Declared before it is assigned so the lambda below can reach the button it belongs to.
 		CheatEntry testButton = null;

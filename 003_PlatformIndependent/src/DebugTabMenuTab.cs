@@ -181,6 +181,11 @@ public abstract class DebugTabMenuTab : GWTabPanel
 		return newEntry;
 	}
 
+	public CheatEntry CreateCheatEntryList(string sButtonText, List<string> entries, CheatEntryList.CheatFn cheatFn)
+	{
+		return CreateCheatEntryList(sButtonText, entries, 0, cheatFn);
+	}
+
 	public CheatEntry CreateCheatEntryList(string sButtonText, List<string> entries, int nDefaultSelected = 0, CheatEntryList.CheatFn cheatFn = null, CheatEntryList.CheatFn onChangeFn = null, string sHelpText = null)
 	{
 		CheatEntry newEntry = CheatEntry.CreateCheatEntryList(DebugTabMenu.CheatUIElements.CheatListEntryPrefab, sButtonText, entries, nDefaultSelected, cheatFn, onChangeFn, sHelpText);

@@ -157,7 +157,7 @@ public class FactionTreasureHoardQualityTab : FactionTreasureHoardMenuTab
     string valueText = GetNumberCompareWithColorToString(targetQuality, CurrentTreasureHoardQuality);
     // The bar is full for the current or a lower tier and empty for a higher one.
     float valueFill = targetQuality > CurrentTreasureHoardQuality ? 0f : 1f;
-    ProgressBar.SetLabels(null, valueText);
+    ProgressBar.SetLabels(valueText);
     ProgressBar.AnimateFill(valueFill, (isInit ? 0f : 0.25f), iTween.EaseType.linear);
   }
 

@@ -632,7 +632,7 @@ public class FactionTreasureHoardUpgradeTab : FactionTreasureHoardMenuTab
 			bool isComplete = false;
 			// The effect reports completion through this callback; the wait below is for it before
 			// the effect object is destroyed.
-			revealEffect.SetData(() => { isComplete = true; }, false);
+			revealEffect.SetData(() => { isComplete = true; });
 			revealEffect.PlayRevealEffect();
 			while (!isComplete)
 			{

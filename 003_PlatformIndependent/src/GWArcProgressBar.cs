@@ -64,6 +64,11 @@ public class GWArcProgressBar: MonoBehaviour
 		EndPercent = EndAngleDegrees / 360.0f;
 	}
 
+	public void SetLabels(string value)
+	{
+		SetLabels(null, value);
+	}
+
 	public void SetLabels(string title, string value)
 	{
 		if (Title != null)
@@ -77,7 +82,7 @@ public class GWArcProgressBar: MonoBehaviour
 		}
 	}
 
-	public Coroutine AnimateFill(float fillTarget, float duration, iTween.EaseType fillEaseType = iTween.EaseType.linear)
+	public Coroutine AnimateFill(float fillTarget, float duration = 0.25f, iTween.EaseType fillEaseType = iTween.EaseType.linear)
 	{
 		if (gameObject.activeInHierarchy)
 		{

@@ -1066,7 +1066,7 @@ public class GWAssetManager : MonoBehaviour
         // Out-of-range indexes fall back to a lookup by file path.
         return (assetEntry.BundleIdx >= 0 && assetEntry.BundleIdx < this.AssetsListing.AssetBundleNames.Count) ? this.AssetsListing.AssetBundleNames[assetEntry.BundleIdx] : this.GetAssetBundleNameForAsset(assetEntry.FilePath);
     }
-    public bool AssetNeedsDownloading( string assetName, bool isAssetBundle ) {
+    public bool AssetNeedsDownloading( string assetName, bool isAssetBundle = true ) {
         bool needsDownloading = true;
 
         // A non-bundle asset that is not on disk always needs downloading.

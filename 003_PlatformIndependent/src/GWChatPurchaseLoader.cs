@@ -46,7 +46,7 @@ public class GWChatPurchaseLoader : GWParseLoader<GWChatPurchaseLoader.Data>
             UnlockData = loadResult.result.UnlockData;
         }
         // Chat settings are refreshed after the new hero data and unlocks have been applied.
-        Chat.NewUpdateSettings(false);
+        Chat.NewUpdateSettings();
 
         if (loadResult.result.SimpleRewardArray != null && loadResult.result.SimpleRewardArray.Length > 0)
         {

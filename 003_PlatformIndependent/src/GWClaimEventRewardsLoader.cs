@@ -42,7 +42,7 @@ public class GWClaimEventRewardsLoader : GWParseLoader<GWClaimEventRewardsLoader
 		else if (loadResult.result.UnlockData != null && loadResult.result.UnlockData.Length > 0)
 		{
 			GWGameState.Inst.PushUnlockData(loadResult.result.UnlockData);
-			GWMenuSuperSystem.Inst.ShowAllUnlocks(null, false, true);
+			GWMenuSuperSystem.Inst.ShowAllUnlocks(isTemporary: false, showNextUI: true);
 		}
 	}
 

@@ -69,7 +69,7 @@ public class GWClaimSealsLoader : GWParseLoader<GWClaimSealsLoader.Data>
 		else if (loadResult.result.UnlockData != null && loadResult.result.UnlockData.Length > 0)
 		{
 			GWGameState.Inst.PushUnlockData(loadResult.result.UnlockData);
-			GWMenuSuperSystem.Inst.ShowAllUnlocks(null, false, true);
+			GWMenuSuperSystem.Inst.ShowAllUnlocks(isTemporary: false, showNextUI: true);
 		}
 	}
 

@@ -247,7 +247,7 @@ public class GWMenu : GWMenuElement {
 		}
 	}
 
-	public virtual void OnBackButtonEvent(ControllerEvent controllerEvent) {
+	public virtual void OnBackButtonEvent(ControllerEvent controllerEvent = null) {
 		// The back button never pops the last menu on the stack.
 		if(MenuSystem.MenuStack.Count <= 1) {
 			return;

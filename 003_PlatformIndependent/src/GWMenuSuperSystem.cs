@@ -426,7 +426,7 @@ public class GWMenuSuperSystem : MonoBehaviour
         menu.RefreshUI();
 	}
 
-    public void LaunchTroopInfoMenu(int troopID, TroopInfoMenu.ButtonFlags showState, int slotIndex = -1, bool showingAddTutorial = false, TroopInfoMenu.CardStates onOpenCardShown = TroopInfoMenu.CardStates.Troop, TutorialMenu.TutorialStep runTutorialStep = TutorialMenu.TutorialStep.Unset, string classCode = "", GWMenuSystem menuSystem = null)
+    public void LaunchTroopInfoMenu(int troopID, TroopInfoMenu.ButtonFlags showState = TroopInfoMenu.ButtonFlags.Inspecting, int slotIndex = -1, bool showingAddTutorial = false, TroopInfoMenu.CardStates onOpenCardShown = TroopInfoMenu.CardStates.Troop, TutorialMenu.TutorialStep runTutorialStep = TutorialMenu.TutorialStep.Unset, string classCode = "", GWMenuSystem menuSystem = null)
     {
         if (menuSystem == null)
         {
@@ -568,6 +568,29 @@ public class GWMenuSuperSystem : MonoBehaviour
         }
 
         return false;
+    }
+
+    /// <summary>
+    /// Shows the unlock data pushed before, on the cards. A temporary unlock is not logged (deltaDNA) as the
+    /// hero's; with showNextUI, unlock data pushed while the cards show is shown next, once they close.
+    /// </summary>
+    public bool ShowAllUnlocks(bool isTemporary, bool showNextUI)
+    {
+        return ShowAllUnlocks(null, isTemporary, true, null, showNextUI ? () => { ShowAllUnlocks(isTemporary, showNextUI); } : (Action)null);
+    }
+
+    /// <summary>
+    /// The chat's purchases: markAsSeen leaves them unlogged (deltaDNA), markBuildingSlotsAsFree shows them on
+    /// the cards' free slots; onLoadedCallback runs once the unlock menu is up, onClosedCallback once it closes.
+    /// </summary>
+    public bool ShowAllUnlocks(SimpleReward[] simpleRewards, Action onClosedCallback, bool markAsSeen, bool markBuildingSlotsAsFree, Action onLoadedCallback)
+    {
+        bool shown = ShowAllUnlocks(simpleRewards, markAsSeen, markBuildingSlotsAsFree, null, onClosedCallback);
+        if (shown && onLoadedCallback != null)
+        {
+            onLoadedCallback();
+        }
+        return shown;
     }
 
     public void LaunchUnlockMenu(SimpleReward[] simpleRewards = null, bool disableDeltaDNA = false, bool useCardMenu = false, string overwriteHeading = null, Action onCloseNextScreenAction = null)
@@ -1115,6 +1138,14 @@ public class GWMenuSuperSystem : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Returns to the quest menu when one is open under the current menus, else to the map (or the battle mode's menu).
+    /// </summary>
+    public Coroutine ReturnToMapOrQuest()
+    {
+        return ReturnToMapOrQuest(PrimaryMenuSystem.FindMenuByType(typeof(QuestMenu)) != null);
+    }
+
     public Coroutine ReturnToMapOrQuest(bool isQuest, Action OnComplete = null)
     {
         return StartCoroutine(ReturnToMapOrQuestAsync(isQuest, OnComplete));
@@ -1324,7 +1355,7 @@ public class GWMenuSuperSystem : MonoBehaviour
         }
     }
 
-    public Coroutine DoWithConnectingMenu(Coroutine cr, string connectingMenuMessage, bool waitForOtherConnectingMenu = false)
+    public Coroutine DoWithConnectingMenu(Coroutine cr, string connectingMenuMessage = "[CONNECTING...]", bool waitForOtherConnectingMenu = false)
     {
         return StartCoroutine(DoWithConnectingMenuAsync(cr, connectingMenuMessage, waitForOtherConnectingMenu));
     }

@@ -212,7 +212,7 @@ public class GWPvPCardButton : GWButton
 
         AvatarData data = new AvatarData(userData);
 
-        avatar.SetData(data, false);
+        avatar.SetData(data);
 
         avatar.transform.localScale = AvatarScale;
 

@@ -269,7 +269,7 @@ public class GWScrollingList : MonoBehaviour
         }
     }
 
-    public int FindFirstActiveEntryIndex(int startIndex, bool checkActiveSelf = false)
+    public int FindFirstActiveEntryIndex(int startIndex = 0, bool checkActiveSelf = false)
     {
         for (int i = startIndex; i < Entries.Count; ++i)
         {

@@ -199,11 +199,11 @@ public class GWTextureManager : MonoBehaviour
 		
 	}
 	
-	public Coroutine PreloadTextures(List<string> filePaths, bool showDownloadingNotification) {
+	public Coroutine PreloadTextures(List<string> filePaths, bool showDownloadingNotification = false) {
 		return StartCoroutine(PreloadTexturesAsync(filePaths.ToArray(), showDownloadingNotification));
 	}
 	
-	public Coroutine PreloadTextures(string[] filePaths, bool showDownloadingNotification) {
+	public Coroutine PreloadTextures(string[] filePaths, bool showDownloadingNotification = false) {
 		return StartCoroutine(PreloadTexturesAsync(filePaths, showDownloadingNotification));
 	}
 	

@@ -151,7 +151,7 @@ public class GWTrophyMgr : MonoBehaviour
     /// </summary>
     /// <param name="name">Name.</param>
     /// <param name="award">If set to <c>true</c> award.</param>
-    public bool AwardTrophyChecked( string name, bool award )
+    public bool AwardTrophyChecked( string name, bool award = true )
     {
         if (!award)
         {

@@ -1762,7 +1762,7 @@ public partial class GWUserData
         // A kingdom with no progress entry counts as locked.
         return KingdomStatus.Locked;
     }
-    public KingdomData GetKingdomData(int kingdomId)
+    public KingdomData GetKingdomData(int kingdomId = KingdomIds.CurrentKingdom)
     {
         //map check
         kingdomId = KingdomIds.GetKingdomId(kingdomId);
@@ -3327,7 +3327,7 @@ public partial class GWUserData
         return false;
     }
 
-    public float ManaSurgeChance(GemColor gemColor, string classCode)
+    public float ManaSurgeChance(GemColor gemColor, string classCode = GWDataConstants.HeroClass.NONE)
     {
         int mastery = GetGemMastery(gemColor, true, classCode);
 

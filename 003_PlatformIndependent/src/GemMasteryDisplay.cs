@@ -31,7 +31,7 @@ public class GemMasteryDisplay : MonoBehaviour {
 		int guildMastery = userData.GetGemMasteryContributionFromGuild( color );
 		int kingdomsMastery = userData.GetGemMasteryContributionFromKingdoms( color );
 		int petsMastery = userData.GetGemMasteryContributionFromPets( color );
-		float surgeChance = userData.ManaSurgeChance( color, GWDataConstants.HeroClass.NONE );
+		float surgeChance = userData.ManaSurgeChance( color );
 
 		// The surge chance is truncated toward zero, not rounded, so 12.9 shows as 12.
 		ManaSurgeChanceValue.TextId("[N_PERCENT]", ((int)surgeChance).ToString());

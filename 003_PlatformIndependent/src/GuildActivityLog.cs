@@ -310,7 +310,7 @@ public class GuildActivityLog : GWMenu
 		// Focus starts on the first newly created entry, or on null when nothing new was added.
 		InitialSelectedElement = selected;
 
-		ScrollingList.ShowEntry(ScrollingList.FindFirstActiveEntryIndex(0));
+		ScrollingList.ShowEntry(ScrollingList.FindFirstActiveEntryIndex());
 	}
 
 	public void RequestNext100Entries()
@@ -463,7 +463,7 @@ public class GuildActivityLog : GWMenu
 	{
 		LogFilter.PlayerName = PlayerNameInputField.InputField.value;
 		RefreshLogEntries();
-		int firstActive = ScrollingList.FindFirstActiveEntryIndex(0);
+		int firstActive = ScrollingList.FindFirstActiveEntryIndex();
 		// FindFirstActiveEntryIndex may return -1 when nothing passes the filter.
 		if (firstActive >= 0 && firstActive < entries.Count)
 		{

@@ -36,7 +36,7 @@ public class GuildCentralMenu : GWMenu
 	{
 		StartCoroutine(this.GetGuildData());
 		PlatformIndependent.AchievementManager.UpdateAchievementStatic(12);
-		GWTrophyMgr.Inst.AwardTrophyChecked("Team Player", true);
+		GWTrophyMgr.Inst.AwardTrophyChecked("Team Player");
 	}
 
 	private IEnumerator GetGuildData()

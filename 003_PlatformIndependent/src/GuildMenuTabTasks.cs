@@ -55,7 +55,7 @@ public class GuildMenuTabTasks : GuildMenuTab
             // Runs on every refresh while all tasks are done; the trophy call is the checked
             // variant.
             PlatformIndependent.AchievementManager.UpdateAchievementStatic(30, 1);
-            GWTrophyMgr.Inst.AwardTrophyChecked("Team Synergy", true);
+            GWTrophyMgr.Inst.AwardTrophyChecked("Team Synergy");
         }
         else
         {

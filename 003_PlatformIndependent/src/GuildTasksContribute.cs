@@ -546,7 +546,7 @@ public class GuildTasksContribute : GWMenu
 		
 		if (controllerEvent.IsConfirmButton && SelectedElement is TroopCard)
 		{
-			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu((SelectedElement as TroopCard).TroopId, TroopInfoMenu.ButtonFlags.Inspecting);
+			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu((SelectedElement as TroopCard).TroopId);
 			return true;
 		}
 		

@@ -178,7 +178,7 @@ public class GuildWarsSetDaysDefenseTeamMenu : GWMenu
 			if(GWGameState.Inst.UserData.Teams.Length > ChosenDefenseTeamIndex 
 			   && GWGameState.Inst.UserData.Teams[ChosenDefenseTeamIndex].GetNumTroops() > 0)
 			{
-				GWMenuSuperSystem.Inst.DoWithConnectingMenu(StartCoroutine(SaveNewTeamAndExit()), "[CONNECTING...]");
+				GWMenuSuperSystem.Inst.DoWithConnectingMenu(StartCoroutine(SaveNewTeamAndExit()));
 			}
 			else
 			{

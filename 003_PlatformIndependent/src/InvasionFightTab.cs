@@ -39,7 +39,7 @@ public class InvasionFightTab : LiveEventsFightTab
         PlatformIndependent.AchievementManager.UpdateAchievementStatic(41, score);
         if (score >= 50)
         {
-            GWTrophyMgr.Inst.AwardTrophyChecked("Siegebreaker", true);
+            GWTrophyMgr.Inst.AwardTrophyChecked("Siegebreaker");
         }
 
         // The label shows the stage one-based, so current stage 0 reads as stage 1.

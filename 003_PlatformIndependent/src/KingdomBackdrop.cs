@@ -42,7 +42,7 @@ public class KingdomBackdrop : MonoBehaviour {
         while ((GWGameState.Inst.WorldLoader.Loaded == false) || GWGameState.Inst.WorldData == null || GWGameState.Inst.WorldData.Kingdoms == null || GWGameState.Inst.UserData == null) {
             yield return null;
         }
-        KingdomData kingdom = GWGameState.Inst.UserData.GetKingdomData(KingdomIds.CurrentKingdom);
+        KingdomData kingdom = GWGameState.Inst.UserData.GetKingdomData();
         if (kingdom == null) {
             kingdom = GWGameState.Inst.WorldData.Kingdoms[0];
         }

@@ -220,7 +220,7 @@ public class KingdomData
             // The localized text is looked up once and cached, but an empty result is looked up
             // again on every access.
             if (string.IsNullOrEmpty(this._LocalizedName))
-                this._LocalizedName = LocalizationMgr.GetTextNonParams(this.Name, null);
+                this._LocalizedName = LocalizationMgr.GetTextNonParams(this.Name);
 
             return this._LocalizedName;
         }
@@ -232,7 +232,7 @@ public class KingdomData
         get
         {
             if (string.IsNullOrEmpty(this._LocalizedBannerName))
-                this._LocalizedBannerName = LocalizationMgr.GetTextNonParams(this.BannerName, null);
+                this._LocalizedBannerName = LocalizationMgr.GetTextNonParams(this.BannerName);
 
             return this._LocalizedBannerName;
         }

@@ -126,7 +126,7 @@ public class KingdomPowerRankupMenu : GWMenu
         bool[] starSpriteArray = GetStarEnabledSpriteArray(powerLevel);
         for (int i = 0; i < Stars.Length; i++) {
             if (starSpriteArray[i]) {
-                ParticleEffect.Create(StarsUpgradedEffectPrefab, Stars[i].cachedTransform, Stars[i], Stars[i].depth);
+                ParticleEffect.Create(StarsUpgradedEffectPrefab, Stars[i].cachedTransform, widget: Stars[i]);
             }
         }
     }

@@ -282,7 +282,7 @@ public class LevelUpMenu : GWMenu {
             statRow.IncrementValue.TextId(this.IncrementStats.GetStat(statType).ToString());
             statRow.IncrementGroup.SetActive(true);
 
-            ParticleEffect.Create(statRow.IncreaseEffect, statRow.IncrementGroup.transform, this.Effects, depth: 150);
+            ParticleEffect.Create(statRow.IncreaseEffect, statRow.IncrementGroup.transform, this.Effects, pitch: 150);
             SoundManager.Inst.PlayByPath("Sounds/FX/LevelUpStat");
 
             yield return new WaitForSeconds(this.StatAnimationLength);

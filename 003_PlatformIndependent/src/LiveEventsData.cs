@@ -475,14 +475,14 @@ public class LiveEventsData
                     PlatformIndependent.AchievementManager.UpdateAchievementStatic(42, scoreGained);
                     // Achievement ids and trophy thresholds are fixed per event type; the trophy
                     // call runs on every check.
-                    if (scoreGained >= 505) GWTrophyMgr.Inst.AwardTrophyChecked("Godslayer", true);			
+                    if (scoreGained >= 505) GWTrophyMgr.Inst.AwardTrophyChecked("Godslayer");			
                 }
                 break;
             case EventType.Invasion:
                 {
                     int scoreGained = GetProgress(ScoreType.IndividualScore);
                     PlatformIndependent.AchievementManager.UpdateAchievementStatic(41, scoreGained);
-                    if (scoreGained >= 50) GWTrophyMgr.Inst.AwardTrophyChecked("Siegebreaker", true);
+                    if (scoreGained >= 50) GWTrophyMgr.Inst.AwardTrophyChecked("Siegebreaker");
                     
                 }
                 break;
@@ -493,7 +493,7 @@ public class LiveEventsData
                         return;
                     int stagesComplete = GetNumStagesComplete(StageArray);					
                     PlatformIndependent.AchievementManager.UpdateAchievementStatic(44, stagesComplete);
-                    if (stagesComplete >= StageArray.Length) GWTrophyMgr.Inst.AwardTrophyChecked("A Friend in Need", true);
+                    if (stagesComplete >= StageArray.Length) GWTrophyMgr.Inst.AwardTrophyChecked("A Friend in Need");
                 }
                 break;
 
@@ -501,7 +501,7 @@ public class LiveEventsData
 				{
 					int scoreGained = GetProgress(ScoreType.IndividualScore);			
 					PlatformIndependent.AchievementManager.UpdateAchievementStatic(54, scoreGained);
-					if (scoreGained >= 6) GWTrophyMgr.Inst.AwardTrophyChecked("IDDQD", true);
+					if (scoreGained >= 6) GWTrophyMgr.Inst.AwardTrophyChecked("IDDQD");
 				}
 				break;
         }

@@ -41,7 +41,7 @@ public class LocalizationMgr
 		return LocalizationMgr.GetTextNonParams(fmt, array);
 	}
 
-	public static string GetTextNonParams(string fmt, object[] parms)
+	public static string GetTextNonParams(string fmt, object[] parms = null)
 	{
 		if (fmt == null || fmt.Length == 0)
 		{

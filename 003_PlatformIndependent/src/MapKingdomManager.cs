@@ -115,7 +115,7 @@ public class MapKingdomManager
     {
         WorldMapManager.MapType mapType = WorldMapManager.MapType.Main;
         WorldMapManager.Inst.InitKingdomLocations(KingdomDataMgr.Inst.KingdomData, mapType);
-        WorldMap.OnMapChange(mapType, 0f);
+        WorldMap.OnMapChange(mapType);
 
         var parent = KingdomsLayer.transform;
         // Kingdoms on the map come from the player's progress, so kingdoms without progress have

@@ -1220,7 +1220,7 @@ public class OfferBundleDisplay : MonoBehaviour
                         var kingdomBelonged = KingdomDataMgr.Inst.GetKingdomData(weapon.KingdomId);
                         if (kingdomBelonged != null)
                         {
-                            subtext = kingdomBelonged.LocalizedName + " " + LocalizationMgr.GetTextNonParams("[WEAPON]", null);
+                            subtext = kingdomBelonged.LocalizedName + " " + LocalizationMgr.GetTextNonParams("[WEAPON]");
                         }
                     }
 

@@ -273,7 +273,7 @@ public class OfferItem : MonoBehaviour
                     }
 
                     // The menu closes after the confirm whether or not the purchase went ahead.
-                    parentMenu.OnBackButtonEvent(null);
+                    parentMenu.OnBackButtonEvent();
                 }
             });
     }
@@ -283,7 +283,7 @@ public class OfferItem : MonoBehaviour
         GWShopData thisShopData = this.thisOffer.ShopData;
 
         GWShopData.PurchaseProductWithCash(thisShopData);
-        parentMenu.OnBackButtonEvent(null);
+        parentMenu.OnBackButtonEvent();
     }
 
     private void ChangeLootItemSelection(int dir)

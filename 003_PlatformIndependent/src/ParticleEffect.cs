@@ -29,6 +29,19 @@ public class ParticleEffect : RenderQueueModifier
         return Create(effectPrefab, parent, effectPrefab.m_target, depth);
     }
 
+    /// <summary>
+    /// Keeps the widget's depth; pitch turns the effect about its x axis, in degrees.
+    /// </summary>
+    public static ParticleEffect Create(ParticleEffect effectPrefab, Transform parent, UIWidget widget, float pitch = 0f)
+    {
+        ParticleEffect particleEf = Create(effectPrefab, parent, widget, -1);
+        if (particleEf != null && pitch != 0f)
+        {
+            particleEf.transform.localEulerAngles = new Vector3(pitch, 0f, 0f);
+        }
+        return particleEf;
+    }
+
     public static ParticleEffect Create(ParticleEffect effectPrefab, Transform parent, UIWidget targetWidget, int depth)
     {
         GameObject go = HelperFunctions.CreatePoolableGameObject(effectPrefab.gameObject, parent);

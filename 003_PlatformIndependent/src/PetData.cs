@@ -116,7 +116,7 @@ public class PetData
 
 	public void UpdateLocalizedName()
 	{
-		LocalizedName = LocalizationMgr.GetTextNonParams(Name, null);
+		LocalizedName = LocalizationMgr.GetTextNonParams(Name);
 	}
 
 	public string GetPetTypeString()

@@ -819,7 +819,7 @@ public class PuzzleAISpell
 				target.nTroopIndex = pOtherPlayer.GetRandomTroopIndex (-1, !ignoreStealth);
 			} else if (sTarget == "Ally") {
 				target.nPlayerIndex = pPlayer.PlayerIndex;
-				target.nTroopIndex = pPlayer.GetRandomTroopIndex (-1);
+				target.nTroopIndex = pPlayer.GetRandomTroopIndex ();
 			} else if (sTarget == "AllyButNotSelf") {
 				target.nPlayerIndex = pPlayer.PlayerIndex;
 				target.nTroopIndex = pPlayer.GetRandomTroopIndex (nTroopCasterIndex);

@@ -820,9 +820,10 @@ public class PuzzlePlayer : MonoBehaviour
     /// Applies a signed health change to each listed troop, running armor, barrier, submerge,
     /// faerie fire and spell-damage traits first, and returns the combat damage per troop index.
     /// Dead and -1 entries are skipped, and the returned list always has one entry per troop, all
-    /// zero when there are no targets.
+    /// zero when there are no targets. bDelay holds the board while the damage's effects play; bUpdateDisplay
+    /// updates each hit troop's health display.
     /// </summary>
-    public List<int> AdjustHealth(int nAdjust, List<int> nTargetIndex = null, bool isAoEDamage = false, bool bTrueDamage = false, bool bSplashDamage = false, int nSplashDamageAmount = 1, bool forceDisplayUpdate = false, bool playAttackEffect = true, bool isSpellDamage = false, bool bSkullMatchDamage = false, PuzzleTroop pAdjustmentCause = null)
+    public List<int> AdjustHealth(int nAdjust, List<int> nTargetIndex = null, bool isAoEDamage = false, bool bTrueDamage = false, bool bSplashDamage = false, int nSplashDamageAmount = 1, bool forceDisplayUpdate = false, bool playAttackEffect = true, bool isSpellDamage = false, bool bSkullMatchDamage = false, PuzzleTroop pAdjustmentCause = null, bool bDelay = false, bool bUpdateDisplay = false)
     {
         int[] nCombatDamageDone = new int[Troops.Count];
         bool bDoEnemyFatalEffect = false;
@@ -918,7 +919,7 @@ public class PuzzlePlayer : MonoBehaviour
                     thisTroopsDamageDone = thisTroopsDamageDone + pPuzzleTroop.Armor + pPuzzleTroop.Health;   //Since the troop will die from the attack, combat damage will be = to the health + armor of the troop
 
                     bHasNoArmor = pPuzzleTroop.AdjustArmor(-pPuzzleTroop.Armor, false, false, false, bSkullMatchDamage, pAdjustmentCause);
-                    pPuzzleTroop.AdjustHealth(-pPuzzleTroop.Health, damageReceivedAlreadyTriggered: bHasNoArmor, pAdjustmentCause: pAdjustmentCause);
+                    pPuzzleTroop.AdjustHealth(-pPuzzleTroop.Health, bHasNoArmor: bHasNoArmor, pAdjustmentCause: pAdjustmentCause);
                 }
                 else if (!bTrueDamage)
                 {
@@ -948,6 +949,8 @@ public class PuzzlePlayer : MonoBehaviour
                 thisTroopsDamageDone = thisTroopsDamageDone + Mathf.Min(-nAdjust, pPuzzleTroop.GetHealth() > 0 ? pPuzzleTroop.GetHealth() : -nAdjust); // Max thisTroopsDamageDone is the original health (or the original nAdjust if the troop has < 0 health), so add the minimum of those two
 
                 pPuzzleTroop.AdjustHealth((troopHasBarrier || troopHasSubmerged) ? 0 : nAdjust, false, forceDisplayUpdate, false, 0, bHasNoArmor, pAdjustmentCause, bSkullMatchDamage);
+                if (bUpdateDisplay)
+                    pPuzzleTroop.UpdateHealthDisplay();
 
                 int totalHitPoints = pPuzzleTroop.Health + pPuzzleTroop.Armor;
                 // The shield-down sound plays only when armor was broken and the troop survived
@@ -1000,6 +1003,11 @@ public class PuzzlePlayer : MonoBehaviour
                 PuzzleUI.ShowDamageEffect(this, nCombatDamageMsgs.ToArray(), -1);
             }
             PuzzleUI.ShowTroopAttack(this, nCombatDamageMsgs.ToIntArray());
+        }
+
+        if (bDelay)
+        {
+            PuzzleUI.EffectsPlaying(1f);
         }
 
         if (bDoEnemyFatalEffect)
@@ -1749,7 +1757,7 @@ public class PuzzlePlayer : MonoBehaviour
     /// it uses the matched color, or the match was skulls and it is the front troop. The loop goes
     /// on after a denial so every frozen card linked to the move plays its effect.
     /// </summary>
-    public bool IsEligibleForExtraTurn(GemColor nColor, int nSpellCasterIdx, bool bPlayEffect = true)
+    public bool IsEligibleForExtraTurn(GemColor nColor, int nSpellCasterIdx = -1, bool bPlayEffect = true)
     {
         bool bReturnVal = true;
         bool bPlayed = false;
@@ -2150,7 +2158,7 @@ public class PuzzlePlayer : MonoBehaviour
     /// Picks a random living troop other than nIgnoreIndex. Returns int.MinValue only when no troop
     /// is alive.
     /// </summary>
-    public int GetRandomTroopIndex(int nIgnoreIndex, bool bExcludeStealth = false)
+    public int GetRandomTroopIndex(int nIgnoreIndex = -1, bool bExcludeStealth = false)
     {
         List<int> validTargetIndexList = new List<int>();
         for (int troopIndex = 0; troopIndex < Troops.Count; troopIndex += 1)

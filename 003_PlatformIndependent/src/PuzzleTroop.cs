@@ -957,9 +957,10 @@ public class PuzzleTroop
 	/// bCantDie: If damage is going to reduce the troop to 0 health or below, set it to 1.
 	/// damageAlreadyDoneThisAttack: this damage has already been considered for this attack; the damage received traits are not triggered.
 	/// damageReceivedAlreadyTriggered: damage received traits have already been triggered, do not run the damage received trait when taking damage
+	/// bHasNoArmor: the same hit took the troop's armour (AdjustArmor's result), whose loss ran the damage received trait
 	/// </summary>
 	public void AdjustHealth(int nAdjust, bool bLimitToMax = false, bool bForceDisplayUpdate = false, bool bCantDie = false,
-		int damageAlreadyDoneThisAttack = 0, bool damageReceivedAlreadyTriggered = false, PuzzleTroop pAdjustmentCause = null, bool bCausedBySkullMatch = false)
+		int damageAlreadyDoneThisAttack = 0, bool damageReceivedAlreadyTriggered = false, PuzzleTroop pAdjustmentCause = null, bool bCausedBySkullMatch = false, bool bHasNoArmor = false)
 	{
 		// A barrier absorbs one entire hit of any size and is consumed by it; no health is lost
 		// and no damage traits fire.
@@ -987,7 +988,7 @@ public class PuzzleTroop
 		if (nAdjust < 0 && damageAlreadyDoneThisAttack == 0)
 		{
             PuzzleUI.ActivateTraits("life_damage_received", this);
-			if (!damageReceivedAlreadyTriggered)
+			if (!damageReceivedAlreadyTriggered && !bHasNoArmor)
 				PuzzleUI.ActivateTraits("damage_received", this);
 		}
 
@@ -1214,7 +1215,7 @@ public class PuzzleTroop
 		PuzzlePlayer.GetOtherPlayer().m_nSpellDamageDone += effectiveBurnDamage;
 
 		PuzzlePlayer.AdjustHealth(-effectiveBurnDamage, new List<int> { TroopIndex }, false, false, false,
-            playAttackEffect: true, forceDisplayUpdate: true, pAdjustmentCause: pBurnCause);
+            bDelay: true,bUpdateDisplay: true, pAdjustmentCause: pBurnCause);
 		UpdateHealthDisplay();
 	}
 

@@ -671,7 +671,7 @@ public partial class PuzzleUI : GWMenu
 
 
             PuzzleGem convertGem = pOriginalGem;
-            bool bDoExtraTurn = pCurrentPlayer.IsEligibleForExtraTurn(convertGem.GemColor, -1);
+            bool bDoExtraTurn = pCurrentPlayer.IsEligibleForExtraTurn(convertGem.GemColor);
             nOldColor = nColor;
 
             bool b3OfAKind = false;

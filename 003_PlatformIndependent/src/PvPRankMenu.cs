@@ -557,7 +557,7 @@ public class PvPRankMenu : GWMenu
     #region Honor Methods
     protected void SetHonorBtnData( HonorType honorType )
     {
-        HonorBtn.Label.text = RewardTypeHelperFunctions.GetTextFromType( RewardType.PlayerHonor, 1, (int)honorType );
+        HonorBtn.Label.text = RewardTypeHelperFunctions.GetTextFromType( RewardType.PlayerHonor, 1, (int)honorType, useType: false );
         IconTextureHelper.SetTextureFromType( RewardType.PlayerHonor, (int)honorType, HonorTexture, new IconTextureOptions { FitInWidget = true, TrimEmptyEdges = true } );
 
         // Reset click.

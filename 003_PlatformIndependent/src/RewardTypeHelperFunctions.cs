@@ -271,10 +271,13 @@ public static class RewardTypeHelperFunctions
 	/// Builds the player-facing quantity text. Most types pick a singular key for amount 1 or less
 	/// and a plural key above, so 0 and negative amounts read as singular; PVPPoints and
 	/// LiveEventPoints for Invasion treat every amount but exactly 1 as plural. alwaysShowQuantity
-	/// forces a count onto TeamSlot, Troop, TroopIcon and Pet even when amount is 1.
+	/// forces a count onto TeamSlot, Troop, TroopIcon and Pet even when amount is 1. Without useType the text is
+	/// the reward's name alone (GetName), with no amount.
 	/// </summary>
-	public static string GetTextFromType(RewardType type, int amount, int id = 0, bool didGainItem = true, bool alwaysShowQuantity = false)
+	public static string GetTextFromType(RewardType type, int amount, int id = 0, bool didGainItem = true, bool alwaysShowQuantity = false, bool useType = true)
 	{
+		if (!useType)
+			return LocalizationMgr.GetText(type.GetName(id, amount));
 		switch (type)
 		{
 		case RewardType.LevelUp:

@@ -150,7 +150,7 @@ public class RoomData
 
     public void UpdateLocalizedName()
     {
-        LocalizedName = LocalizationMgr.GetTextNonParams(Name, null);
+        LocalizedName = LocalizationMgr.GetTextNonParams(Name);
     }
     public TroopRarity GetCardRarity()
     {

@@ -591,7 +591,7 @@ public class RoundResultsMenu : GWMenu
 				Avatar avatarRef = avatarContainer.GetComponent<Avatar>();
 				// Offsets, scale and torso clip come from the virtual properties so a subclass can
 				// change the layout.
-				avatarRef.Init(userData, avatarHolder, AvatarXOffset, AvatarYOffset, 1f);
+				avatarRef.Init(userData, avatarHolder, AvatarXOffset, AvatarYOffset);
 				avatarRef.transform.localScale = AvatarScale;
 				avatarRef.ClipTorsoPct(AvatarClipTorsoPct);
 				(attacker ? AttackerImage : DefenderImage).mainTexture = null;
@@ -1490,7 +1490,7 @@ public class RoundResultsMenu : GWMenu
 					assetNames [i] = HelperFunctions.GetTroopCardTextureFilePath (HelperFunctions.GetHeroBackdropTextureName (GWMenuSuperSystem.Inst.LevelUpMenuPrefab.StatRows [i].KingdomFilebase));
 				}
 
-				yield return GWTextureManager.Inst.PreloadTextures (assetNames, false);
+				yield return GWTextureManager.Inst.PreloadTextures (assetNames);
 
 				GWMenuSuperSystem.Inst.LaunchLevelUp (GetOldUserStats (), GetNewUserStats (), true, IsQuestBattle);
 

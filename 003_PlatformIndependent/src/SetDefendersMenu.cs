@@ -70,7 +70,7 @@ public class SetDefendersMenu : GWMenu, TeamListParent
 
         if (controllerEvent.IsBackButton)
         {
-            OnBackButtonEvent(controllerEvent);
+            OnBackButtonEvent();
             return true;
         }
 
@@ -137,7 +137,7 @@ public class SetDefendersMenu : GWMenu, TeamListParent
             yield return DoWithLoadingScreen(setDefendersLoader.Load());
         }
 
-        OnBackButtonEvent(null);
+        OnBackButtonEvent();
 
         IsBusy = false;
     }

@@ -222,7 +222,7 @@ public abstract class SocialItemDisplay : GWButtonDraggable
 		if (chatPurchaseLoader.SimpleRewards != null && chatPurchaseLoader.SimpleRewards.Length > 0)
 		{
 			GWGameState.Inst.PushUnlockData(chatPurchaseLoader.UnlockData);
-			GWMenuSuperSystem.Inst.ShowAllUnlocks(chatPurchaseLoader.SimpleRewards, false, true, null, delegate()
+			GWMenuSuperSystem.Inst.ShowAllUnlocks(chatPurchaseLoader.SimpleRewards, markAsSeen : false, markBuildingSlotsAsFree : true, onLoadedCallback : null, onClosedCallback : delegate()
 			{
 				menuClosed = true;
 			});
@@ -230,7 +230,7 @@ public abstract class SocialItemDisplay : GWButtonDraggable
 		else if (chatPurchaseLoader.UnlockData != null && chatPurchaseLoader.UnlockData.Length > 0)
 		{
 			GWGameState.Inst.PushUnlockData(chatPurchaseLoader.UnlockData);
-			GWMenuSuperSystem.Inst.ShowAllUnlocks(null, false, true, null, delegate ()
+			GWMenuSuperSystem.Inst.ShowAllUnlocks(null, markAsSeen : false, markBuildingSlotsAsFree : true, onLoadedCallback : null, onClosedCallback : delegate ()
 			{
 				menuClosed = true;
 			});

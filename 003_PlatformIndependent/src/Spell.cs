@@ -37,7 +37,7 @@ public class Spell
             // until it returns text.
             if (string.IsNullOrEmpty(_LocalizedName))
             {
-                _LocalizedName = LocalizationMgr.GetTextNonParams(Name, null);
+                _LocalizedName = LocalizationMgr.GetTextNonParams(Name);
             }
             return _LocalizedName;
         }

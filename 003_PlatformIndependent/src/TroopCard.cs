@@ -822,7 +822,7 @@ public class TroopCard : GWButton
 		Avatar.LinkedToHero = false;
 		
 		AvatarData data = new AvatarData(TroopData.GuildTroop);
-		Avatar.SetData(data, false);
+		Avatar.SetData(data);
 		
 		Avatar.transform.localScale = AvatarScale;
 		ClipAvatarTorso();

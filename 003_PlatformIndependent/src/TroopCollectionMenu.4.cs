@@ -15,7 +15,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (TabButtons[ActiveTabIndex] != null && ActivePanel as TroopCollectionTabPanel != null)
             {
-                (ActivePanel as TroopCollectionTabPanel).TeamListTeamChanged(false);
+                (ActivePanel as TroopCollectionTabPanel).TeamListTeamChanged();
             }
         }
         else if (eventType == "TeamUnSelected")
@@ -1039,7 +1039,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         {
             if (useWeapon)
             {
-                return LocalizationMgr.GetTextNonParams(troopShim.Spell.Name, null);
+                return LocalizationMgr.GetTextNonParams(troopShim.Spell.Name);
             }
             else
             {

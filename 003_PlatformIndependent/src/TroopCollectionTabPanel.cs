@@ -35,6 +35,6 @@ public class TroopCollectionTabPanel : GWTabPanel
 	}
 
 	//override with extra things to do when the team changes
-	public virtual void TeamListTeamChanged(bool teamUnselected) { }
+	public virtual void TeamListTeamChanged(bool teamUnselected = false) { }
 
 }

@@ -233,7 +233,7 @@ public class VIPInfoMenu : GWMenu
         }
         PreviewVIPLevelLabel.TextId((SelectedLevel == UserData.VIPLevel) ? "[VIP_LEVEL_PROGRESS]" : "[PREVIEW_VIP_LEVEL]");
         Progress.Slider.SetLabels(currentVipLbl, progressLbl);
-        Progress.Slider.AnimateFill(progressBarValue, 0.25f);
+        Progress.Slider.AnimateFill(progressBarValue);
     }
 
 

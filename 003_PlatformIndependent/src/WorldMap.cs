@@ -1603,7 +1603,7 @@ public class WorldMap : GWMenu
     /// transition time sets the label at once and returns null. Otherwise it fades in with the new
     /// name.
     /// </summary>
-    public Coroutine OnMapChange(WorldMapManager.MapType activeMapType, float transitionDuration)
+    public Coroutine OnMapChange(WorldMapManager.MapType activeMapType, float transitionDuration = 0f)
     {
         KingdomManager.SetSelectedKingdom(activeMapType, true, false);
 
