@@ -13,6 +13,7 @@ public class ClassDialog : GWMenu
         public bool ClassEvent;
         public System.Action<string> OnClassSelectedEvent;
         public bool CanChange;
+        public bool LinkedTeamList = true;
         
         public InitData(HeroClassData classData, HeroClassButton heroClassButtonParent, bool classEvent = false,
             System.Action<string> onClassSelectedEvent = null, bool canChange = true)
@@ -22,6 +23,16 @@ public class ClassDialog : GWMenu
             ClassEvent = classEvent;
             OnClassSelectedEvent = onClassSelectedEvent;
             CanChange = canChange;
+        }
+
+        /// <summary>
+        /// From a team list's class button: linkedTeamList tells that the list has a team selected, whose
+        /// class Change sets; without one the dialog offers no Change.
+        /// </summary>
+        public InitData(HeroClassData classData, HeroClassButton heroClassButtonParent, System.Action<string> onClassSelected, bool linkedTeamList)
+            : this(classData, heroClassButtonParent, false, onClassSelected)
+        {
+            LinkedTeamList = linkedTeamList;
         }
     }
 
@@ -66,7 +77,7 @@ public class ClassDialog : GWMenu
 
             // CanChange is applied after SetClass, so it overrides any Disabled value SetClass
             // gave ChangeBtn.
-            ChangeBtn.Disabled = !classDialogData.CanChange;
+            ChangeBtn.Disabled = !classDialogData.CanChange || !classDialogData.LinkedTeamList;
         }
     }
 

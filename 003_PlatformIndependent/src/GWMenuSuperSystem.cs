@@ -1614,6 +1614,16 @@ public class GWMenuSuperSystem : MonoBehaviour
             filteredWeaponKingdomId, filteredManaColors, filterUseAllManaColors, tutorialToRun, overrideBackgroundKindomId)));
     }
 
+    /// <summary>
+    /// The team list's form: forceAddTutorialTroop runs the troops menu's add-troop tutorial for the troop
+    /// selected first (initialSelectedCardID).
+    /// </summary>
+    public Coroutine LaunchTroopsMenu(TroopCollectionMenu.UIModes mode, int initialSelectedCardID, bool forceAddTutorialTroop, int activeKingdom, string filterClass, List<GemColor> colorFilters, bool filterByColor)
+    {
+        return LaunchTroopsMenu(mode, initialSelectedCardID, false, activeKingdom, filterClass, -1, colorFilters, filterByColor,
+            (forceAddTutorialTroop && initialSelectedCardID >= 0) ? TutorialMenu.TutorialStep.TroopMenuAddTroop : TutorialMenu.TutorialStep.Unset);
+    }
+
     private IEnumerator LaunchTroopsMenuAsync(TroopCollectionMenu.UIModes mode, int initialSelectedCardID, bool isArena, int filteredKingdomId, string filteredTroopType,
         int filteredWeaponKingdomId, List<GemColor> filteredManaColors, bool filterUseAllManaColors, TutorialMenu.TutorialStep tutorialToRun, int overrideBackgroundKindomId)
     {

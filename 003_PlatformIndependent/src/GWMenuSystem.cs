@@ -66,9 +66,46 @@ public class GWMenuSystem : GWMenuElement
     menu.gameObject.SafeDestroy();
   }
 
-  public Coroutine PushMenu(GWMenu newMenu, OnPushMenuDelegate onPushMenuDelegate = null, bool hideImmediately = false, bool useExistingMenu = false, GWMenuData menuData = null)
+  /// <summary>
+  /// cutToMenu, or asAnimatedMenu false, shows the menu at once, without its push transition; replaceCurrent
+  /// takes the top menu off the stack for it; setInUse false leaves it unselected. initData and init are
+  /// menuData under the names some callers give it.
+  /// </summary>
+  public Coroutine PushMenu(GWMenu newMenu, OnPushMenuDelegate onPushMenuDelegate = null, bool hideImmediately = false, bool useExistingMenu = false, GWMenuData menuData = null,
+    bool cutToMenu = false, bool replaceCurrent = false, bool setInUse = true, bool asAnimatedMenu = true, GWMenuData initData = null, GWMenuData init = null)
   {
-    return StartCoroutine(PushMenuAsync(newMenu, onPushMenuDelegate, hideImmediately, useExistingMenu, menuData));
+    if (replaceCurrent && MenuStack.Count > 0)
+      DestroyMenu(MenuStack[MenuStack.Count - 1]);
+    OnPushMenuDelegate onPush = onPushMenuDelegate;
+    if (cutToMenu || !setInUse || !asAnimatedMenu)
+    {
+      onPush = delegate(GWMenu menu)
+      {
+        if (cutToMenu || !asAnimatedMenu)
+          menu.PushTransition = null;
+        menu.Selected = setInUse;
+        if (onPushMenuDelegate != null)
+          onPushMenuDelegate(menu);
+      };
+    }
+    return StartCoroutine(PushMenuAsync(newMenu, onPush, hideImmediately, useExistingMenu, menuData ?? initData ?? init));
+  }
+
+  /// <summary>
+  /// A push as a navigation: not forward, the menu shows at once, without its push transition; reversePop
+  /// plays its push transition again when it is popped; parentElement, when given, is its parent element.
+  /// </summary>
+  public Coroutine PushMenu(GWMenu menu, bool forward, bool reversePop, GWMenuElement parentElement, GWMenuData menuData)
+  {
+    return PushMenu(menu, delegate(GWMenu pushed)
+    {
+      if (parentElement != null)
+        pushed.Init(parentElement);
+      if (reversePop)
+        pushed.PopTransition = pushed.PushTransition;
+      if (!forward)
+        pushed.PushTransition = null;
+    }, false, false, menuData);
   }
 
   private IEnumerator PushMenuAsync(GWMenu newMenu, OnPushMenuDelegate onPushMenuDelegate, bool hideImmediately, bool useExistingMenu, GWMenuData menuData)

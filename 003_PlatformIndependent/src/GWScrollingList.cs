@@ -79,20 +79,27 @@ public class GWScrollingList : MonoBehaviour
 
     /// <summary>
     /// A null element is ignored. With hookUpEntries the new entry is linked to the one added
-    /// before it.
+    /// before it. recenter resets the list's position as resetPosition does; tween scales the entry
+    /// in; makeEntryPositionSelected makes it the list's shown entry; canBeRemoved false keeps
+    /// RemoveEntry from dropping it; performSanityChecks skips an entry the list holds already;
+    /// force false leaves an entry that has a parent under it.
     /// </summary>
-    public virtual void AddNewEntry(GWMenuChild newElement, bool resetPosition = true, bool hookUpEntries = true, bool adjustScale = true)
+    public virtual void AddNewEntry(GWMenuChild newElement, bool resetPosition = true, bool hookUpEntries = true, bool adjustScale = true,
+        bool makeEntryPositionSelected = false, bool tween = false, bool recenter = false, bool canBeRemoved = true, bool performSanityChecks = false, bool force = true)
     {
-        if (newElement == null)
+        if (newElement == null || (performSanityChecks && Entries.Contains(newElement)))
             return;
 
         // moved this to the start of the function to prevent null reference being thrown in HookupNewEntry().
-        if (resetPosition)
+        if (resetPosition || recenter)
         {
             ResetPosition();
         }
         Entries.Add(newElement);
-        newElement.transform.parent = EntryParent.transform;
+        if (force || newElement.transform.parent == null)
+        {
+            newElement.transform.parent = EntryParent.transform;
+        }
         if (adjustScale)
         {
             newElement.transform.localScale = Vector3.one;
@@ -101,7 +108,21 @@ public class GWScrollingList : MonoBehaviour
         {
             HookUpNewEntry();
         }
+        if (tween)
+        {
+            iTween.ScaleFrom(newElement.gameObject, Vector3.zero, 0.25f);
+        }
+        if (!canBeRemoved)
+        {
+            FixedEntries.Add(newElement);
+        }
+        if (makeEntryPositionSelected)
+        {
+            SetShownEntry(newElement);
+        }
     }
+
+    private HashSet<GWMenuChild> FixedEntries = new HashSet<GWMenuChild>();
 
     /// <summary>
     /// Takes an entry from the preallocated pool if one is left, otherwise instantiates the prefab;
@@ -174,7 +195,7 @@ public class GWScrollingList : MonoBehaviour
     /// </summary>
     public void RemoveEntry(int entryIndex)
     {
-        if(entryIndex < 0 || entryIndex >= Entries.Count)
+        if(entryIndex < 0 || entryIndex >= Entries.Count || FixedEntries.Contains(Entries[entryIndex]))
         {
             return;
         }

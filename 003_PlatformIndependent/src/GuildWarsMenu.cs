@@ -403,7 +403,7 @@ public class GuildWarsMenu : GWTabPanelMenu
 		GWMenuSystem menuSystem = GWMenuSuperSystem.Inst.PrimaryMenuSystem;
 		GuildWarsRegisterMenu menu = GuildWarsRegisterMenuPrefab;
 		GuildWarsRegisterMenu.InitData menuData = new GuildWarsRegisterMenu.InitData(this);
-		menuSystem.PushMenu(menu, menuData: menuData);
+		menuSystem.PushMenu(menu: menu, parentElement: null, forward: false, reversePop: false, menuData: menuData);
 	}
 
 	public void ShowHelp()

@@ -92,7 +92,7 @@ public class HeroClassButton : GWButtonDraggable {
 		return GWGameState.Inst.StartCoroutine(ShowDialogAsync());
     }
 	public IEnumerator ShowDialogAsync() {
-		yield return GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(ClassDialog, menuData: new ClassDialog.InitData(ClassData, this, onClassSelectedEvent: OnClassSelected, canChange: LinkedTeamList != null ? LinkedTeamList.TeamIsSelected : false));
+		yield return GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(ClassDialog, init: new ClassDialog.InitData(ClassData, this, onClassSelected: OnClassSelected, linkedTeamList: LinkedTeamList != null ? LinkedTeamList.TeamIsSelected : false));
 	}
 
 	public void UpdateClassIsSelected(bool selected) {

@@ -118,7 +118,7 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 
 	public void OnChangeAppearanceBtn()
 	{
-		GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(CustomizeHeroMenuPrefab, null);
+		GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(CustomizeHeroMenuPrefab, null, cutToMenu: false, replaceCurrent: false);
 	}
 
 	private IEnumerator GetRenameHeroInfo(bool retry = false)

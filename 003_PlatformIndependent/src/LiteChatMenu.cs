@@ -498,7 +498,7 @@ public class LiteChatMenu : GWMenu, IChatMenuChild
 
         // Options are built once and reused; the highlighted entry is the preset nearest the
         // current size.
-        MenuSystem.PushMenu(DropDownMenuPrefab, null, false, false, new DropDownOptionsMenu.InitData(DropDownMenuOptions, v, ResizeMenuButton.Background.width, initialSelectionIndex, 0, 0));
+        MenuSystem.PushMenu(DropDownMenuPrefab, setInUse: false, asAnimatedMenu: false, initData: new DropDownOptionsMenu.InitData(DropDownMenuOptions, v, ResizeMenuButton.Background.width, initialSelectionIndex, 0, 0));
     }
     protected void SetNewWindowSizeFromPercent(float menuSizePercent)
     {

@@ -44,7 +44,7 @@ public class LoginCalendarDailyRewardMenu : GWMenu
     		summaryItem.SetData(DailyLoginCalendarData[i]);
     		summaryItem.ParentDragScrollView = ItemDragScrollView;
 
-			DailyLoginScrollingList.AddNewEntry(summaryItem);
+			DailyLoginScrollingList.AddNewEntry(summaryItem, makeEntryPositionSelected:false);
 			DailyRewardSummaryItems.Add(summaryItem);
 		}
 

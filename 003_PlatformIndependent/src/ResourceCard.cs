@@ -140,7 +140,7 @@ public class ResourceCard : GWButtonDraggable
                 // Only show the quantity if its greater than 0
                 // This is for the unlock screen animations
                 bool showQuantity = amount > 0;
-                RewardTroopCard.Init(ParentMenu, id, TroopCard.CardStyles.LargeTroop, showQuantity: showQuantity);
+                RewardTroopCard.Init(ParentMenu, id, TroopCard.CardStyles.LargeTroop, showQuantity: showQuantity, inspectEnabled: true);
 				RewardTroopCard.DisableProfileUpdates();
 
                 TroopCardLarge troopCardLarge = RewardTroopCard as TroopCardLarge;

@@ -2300,7 +2300,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 			tutorialTroopId = puzzleIntroParent.GetTutorialRecruitmentTroopId();
 		}
 		
-		GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, tutorialTroopId, filteredKingdomId: activeKingdom, filteredTroopType: activeClass, filteredManaColors: colorFilters, filterUseAllManaColors: filterByColor);
+		GWMenuSuperSystem.Inst.LaunchTroopsMenu(TroopCollectionMenu.UIModes.Troops, tutorialTroopId, forceAddTutorialTroop: false, activeKingdom: activeKingdom, filterClass: activeClass, colorFilters: colorFilters, filterByColor: filterByColor);
 	}
 	
 	// call back for users customizing a custom team information

@@ -436,7 +436,7 @@ public class TributeMenu : GWMenu
 				var newDisplayItem = this.gameObject.InstantiateChild<KingdomTributeDisplay> (KingdomTributeDisplayPrefab, "Kingdom_"+kvPair.Key);
 
 				newDisplayItem.SetData (kvPair.Key, kvPair.Value);
-				TributeList.AddNewEntry (newDisplayItem, resetPosition: true);
+				TributeList.AddNewEntry (newDisplayItem, tween: false, recenter: true, canBeRemoved: true);
 				newDisplayItem.Widget.alpha = 0;
 
 				// The delay comes from the entry's position in the list, which grows by one per

@@ -130,6 +130,11 @@ public class TroopCard : GWButton
 	List<UISprite> ExtraEventBonusIcons = new List<UISprite>();
 	
 	public bool BlockOnClick = false;
+
+	/// <summary>
+	/// A click opens the troop's info to inspect (set by Init with inspectEnabled).
+	/// </summary>
+	private bool InspectEnabled = false;
 	
 	private Dictionary<UIWidget, int> WidgetDepths = null;
 	
@@ -290,7 +295,7 @@ public class TroopCard : GWButton
 
 	//call this to insert an instance of this prefab into another
 	// troopID >= 6000 clears the weapon override
-	public void Init(GWMenu parentMenu, int troopID, CardStyles cardStyle, int slotIndex = 0, bool showQuantity = false, bool useBaseRarity = false)
+	public void Init(GWMenu parentMenu, int troopID, CardStyles cardStyle, int slotIndex = 0, bool showQuantity = false, bool useBaseRarity = false, bool inspectEnabled = false)
 	{
 		if (troopID >= 6000)
 		{
@@ -299,6 +304,7 @@ public class TroopCard : GWButton
 		}
 		
 		Init(parentMenu, new TroopShim(troopID), cardStyle, slotIndex, showQuantity, useBaseRarity);
+		InspectEnabled = inspectEnabled;
 	}
 
 	public void Init(GWMenu parentMenu, GWTroopDataProgress troopProgress, CardStyles cardStyle, int slotIndex = 0, bool showQuantity = false, bool useBaseRarity = false)
@@ -331,6 +337,7 @@ public class TroopCard : GWButton
 		// The card image is reloaded only when the troop id changes. Re-initialising with the same
 		// troop keeps the loaded image.
 		TroopImageDirty = TroopId != shim.Id;
+		InspectEnabled = false;
 		
 		CardStyle = cardStyle;
 		_SlotIndex = slotIndex;
@@ -1259,6 +1266,11 @@ public class TroopCard : GWButton
 		// BlockOnClick lets owners keep the card from becoming the menu selection.
 		if( BlockOnClick )
 			return;
+		if (InspectEnabled)
+		{
+			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(TroopId);
+			return;
+		}
 		
 		Menu.SelectedElement = this;
 		Menu.OnControllerEvent(new ControllerEvent(GameController.Buttons.South));

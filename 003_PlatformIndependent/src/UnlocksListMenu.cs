@@ -74,7 +74,7 @@ public class UnlocksListMenu : GWMenu {
 
             UnlocksListEntry entry = ListParent.gameObject.InstantiateChild(EntryPrefab);
 
-            ListController.AddNewEntry(entry);
+            ListController.AddNewEntry(entry, performSanityChecks: true, force: true);
 
             entry.ParentSizer = ListParent;
             entry.SetDataFromUnlockData(unlock);
@@ -140,7 +140,7 @@ public class UnlocksListMenu : GWMenu {
 
             UnlocksListEntry entry = ListParent.gameObject.InstantiateChild(EntryPrefab);
 
-            ListController.AddNewEntry(entry);
+            ListController.AddNewEntry(entry, performSanityChecks: true, force: true);
 
             entry.ParentSizer = ListParent;
             entry.SetDataFromSimpleReward(simpleReward);
