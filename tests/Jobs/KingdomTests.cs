@@ -142,10 +142,10 @@ namespace Tests.Jobs
 		[Fact]
 		public void AKingdomsFirstLevelUpRunsItsWalkthroughToTheEnd_AndBackThenLeavesItsMenu()
 		{
-			// The walkthrough is for a hero of level 13 with 500 gold (the debug menu's Set Level and Add Gold) who has not seen
-			// it, at a kingdom's first level.
+			// The walkthrough is for a hero of level 13 with 500 gold (the debug menu's Set Level and Add Gold, only where short:
+			// later jobs spend the gold the hero has) who has not seen it, at a kingdom's first level.
 			GWUserData user = GWGameState.Inst.UserData;
-			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, "gold_500" })
+			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, user.Gold < 500 ? "gold_500" : null })
 			{
 				if (cheat != null)
 					GWSubmitCheatLoader.DoRequest(cheat, 13, 0);
