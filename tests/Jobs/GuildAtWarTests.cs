@@ -155,10 +155,10 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ProfileMenu profile && profile.HeroProfileData?.Id == member.Username && profile.BackgroundGroup.alpha == 1f && !m_Host.Primary.Transitioning);
 			m_Host.Press("confirm", 1f);
 			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
-			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => Invites() == invites + 1 && popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => Invites() == invites + 1 && popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.ToMap();
@@ -172,7 +172,7 @@ namespace Tests.Jobs
 			OpenAdminMenu();
 			foreach (string line in new[] { "down", "down", "down", "down", "down", "confirm" })
 				m_Host.Press(line, 1f);
-			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
 			Assert.Contains(LocalizationMgr.GetText("[ERROR_GUILD_DISBAND_MEMBERS]"), m_Host.ErrorShown());
@@ -192,10 +192,10 @@ namespace Tests.Jobs
 				m_Host.Press("down", 1f);
 			foreach (string line in new[] { "confirm", "right", "right", "confirm" })
 				m_Host.Press(line, 1f);
-			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => (string)Hero(member)["GuildId"] == "none" && popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => (string)Hero(member)["GuildId"] == "none" && popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.ToMap();

@@ -164,12 +164,12 @@ namespace Tests.Jobs
 			// The dialog that tells it is closed. The demote button (right of promote) demotes the member again
 			// (guild_demote_user).
 			GWMenuSystem popups = GWMenuSuperSystem.Inst.PopupMenuSystem;
-			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
 				m_Host.Press(line, 1f);
-			m_Host.Until(() => (int)Player(member.Username).Hero["GuildRank"] == 5 && popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => (int)Player(member.Username).Hero["GuildRank"] == 5 && popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => popups.GetTopMenu() == null);
 			m_Host.Press("back", 1f);
@@ -215,7 +215,7 @@ namespace Tests.Jobs
 			Assert.Equal(BaseChoiceMenu.MenuType.UseClanOrb, orbChoice.Type);
 			m_Host.Until(() => orbChoice.Buttons != null && orbChoice.Buttons.All(b => b.HasLoaded));
 			m_Host.Press("confirm", 2f);
-			m_Host.Until(() => popups.GetTopMenu() is MessageDialog);
+			m_Host.Until(() => popups.GetTopMenu() is MessageDialog dialog && !dialog.InputBlocked);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildSealsWeekly"] == 1);
