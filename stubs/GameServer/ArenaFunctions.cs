@@ -163,7 +163,8 @@ namespace GameServer
 		/// <summary>
 		/// Ends the arena run (over, or retired) and pays the economy's ArenaRewards for its wins (gold,
 		/// souls, keys and trophies). From ArenaWinsRequiredForOffer wins the drafted troops are offered,
-		/// for ArenaOfferTroop_Gems gems each less the ArenaTroopCostDiscount (buy_arena_troops).
+		/// for ArenaOfferTroop_Gems gems each less the ArenaTroopCostDiscount (buy_arena_troops). What it paid is
+		/// answered as simple rewards, which the game shows on its cards (the keys as the arena's banners show them).
 		/// </summary>
 		private JToken CompleteArena(FunctionCall call)
 		{
@@ -195,7 +196,8 @@ namespace GameServer
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
 				new JProperty("OfferData", offer?.DeepClone()),
 				new JProperty("UnlockData", new JArray()),
-				new JProperty("SimpleRewardArray", null));
+				new JProperty("SimpleRewardArray", new JArray(new[] { ("gold", 0, reward.Gold), ("soul", 0, reward.Souls), ("key", (int)RewardKeyType.GloryKeys, reward.Keys), ("trophy", 0, reward.Trophies) }
+					.Where(r => r.Item3 > 0).Select(r => new JObject(new JProperty("Type", r.Item1), new JProperty("Data", r.Item2), new JProperty("Amount", r.Item3))))));
 		}
 
 		/// <summary>Buys the troops the last completed arena run offered, for the offer's gems.</summary>

@@ -85,14 +85,19 @@ namespace Tests.Jobs
 				m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
 
-			// Retired: the run is paid for its one win.
+			// Retired: the run is paid for its one win, which the reward cards show before the map.
 			int gold = (int)m_Host.Record().Hero["Gold"];
 			foreach (string line in new[] { "right", "confirm", "right", "confirm" })
 				m_Host.Press(line, 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlockCardMenu || m_Host.Primary.GetTopMenu() is WorldMap);
+			UnlockCardMenu cards = Assert.IsType<UnlockCardMenu>(m_Host.Primary.GetTopMenu());
 			hero = m_Host.Record().Hero;
 			Assert.Equal(0, (int)hero["ProgressArena"]["Status"]);
 			Assert.Equal(gold + 50, (int)hero["Gold"]);
+			Assert.Equal(50, cards.CardManager.Cards.Single(c => c.CardData.type == RewardType.Gold).CardData.amount);
+			for (int i = 0; i < 5 && !(m_Host.Primary.GetTopMenu() is WorldMap); i++)
+				m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap);
 			m_Host.ToMap();
 		}
 	}
