@@ -38,8 +38,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The week's next step: the registration's end starts the war (the registered guilds paired for each day,
-		/// each day's gem colour given); a day's end starts the next; the last day's end keeps the week's results
-		/// as each guild's last week's and opens the next registration.
+		/// each day's gem colour given; they stay registered while it runs); a day's end starts the next; the last
+		/// day's end keeps the week's results as each guild's last week's and opens the next registration, for which
+		/// the guilds register again.
 		/// </summary>
 		private JObject GuildWarsStep(JObject week, long now)
 		{
@@ -54,7 +55,6 @@ namespace GameServer
 					guild["GuildWarsSchedule"] = index < 0 || registered.Count < 2 ? new JArray()
 						: new JArray(Enumerable.Range(0, GuildWarsDays).Select(d => registered[(index + 1 + d % (registered.Count - 1)) % registered.Count]["Id"]));
 					guild["GuildWarsResults"] = new JArray(Enumerable.Range(0, GuildWarsDays).Select(d => new JObject(new JProperty("W", 0), new JProperty("L", 0), new JProperty("S", 0), new JProperty("R", ""))));
-					guild["GuildWarsRegistered"] = false;
 					SaveGuild(guild);
 				}
 				week["Bonuses"] = new JArray(Enumerable.Range(0, GuildWarsDays).Select(d => ((int)week["Week"] + d) % 6));
@@ -69,6 +69,7 @@ namespace GameServer
 					if (rank > 0)
 						guild["GuildWarsLastWeek"] = new JObject(new JProperty("Rank", rank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)));
 					guild["GuildWarsSchedule"] = new JArray();
+					guild["GuildWarsRegistered"] = false;
 					SaveGuild(guild);
 				}
 				week["Week"] = (int)week["Week"] + 1;
@@ -242,6 +243,18 @@ namespace GameServer
 					new JProperty("RankingsGuild", ownRank > 0 ? new JArray(Ranking(guild, ownRank)) : new JArray()))),
 				new JProperty("LastWeekResults", lastWeek == null ? null : new JObject(new JProperty("Rank", lastWeek["Rank"]), new JProperty("GuildWarsScoreTotal", lastWeek["GuildWarsScoreTotal"]),
 					new JProperty("RankingsTop", new JArray()), new JProperty("UserResults", new JArray()))));
+		}
+
+		/// <summary>
+		/// The war as the events hub reads it (a live event of the GuildWars type, in seconds): from the war's start (the
+		/// registration's end while guilds register) to the end of its last day.
+		/// </summary>
+		private JObject GuildWarsLiveEvent(long now)
+		{
+			JObject week = GuildWarsWeek(now);
+			long end = (long)week["NextDayTime"] + (GuildWarsDays - 1 - (int)week["Day"]) * GuildWarsStepTime(week);
+			return new JObject(new JProperty("Id", week["Week"]), new JProperty("Type", (int)LiveEventsData.EventType.GuildWars),
+				new JProperty("StartDate", (long)week["StartTime"] / 1000), new JProperty("EndDate", end / 1000));
 		}
 
 		/// <summary>The guild's record with the end of the war's current step (CurrentEventEndTime, in seconds).</summary>

@@ -22,11 +22,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format).
+		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format), with the guild war's.
 		/// </summary>
 		private JArray BasicLiveEvents(long now)
 		{
-			JArray basic = new JArray();
+			JArray basic = new JArray(GuildWarsLiveEvent(now));
 			foreach (JObject ev in RunningLiveEvents(now).Children<JObject>())
 			{
 				basic.Add(new JObject(

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -60,8 +61,13 @@ namespace Tests.Jobs
 			m_Host.Until(() => Guild(guildId)["GuildWarsSchedule"] is JArray schedule && schedule.Count == 5);
 			Assert.Equal((string)Hero(rival)["GuildId"], (string)Guild(guildId)["GuildWarsSchedule"][0]);
 
+			// The guild stays registered while the war runs: as after a new start of the game (its register prompt not
+			// shown yet), the guild wars menu opens with no register menu over it.
+			typeof(GuildWarsMenu).GetField("ShownRegisterPopup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			// The attack tab (rb three times) has the day's first battle selected, against the rival guild's member.
 			GuildWarsMenu menu = OpenGuildWars();
+			Assert.Same(menu, m_Host.Primary.GetTopMenu());
+			Assert.True((bool)Guild(guildId)["GuildWarsRegistered"] && GWGameState.Inst.GuildWarsData.GuildWarsRegistered);
 			Assert.True(GWGameState.Inst.GuildWarsData.IsPlayingGuildWars);
 			// The schedule tab's first day, selected first, opens the profile of the guild it is against
 			// (get_guild_profile), with the guild's place in the week's ranking.
