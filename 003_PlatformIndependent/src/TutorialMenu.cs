@@ -693,11 +693,16 @@ public partial class TutorialMenu : GWMenu
 
         // Flag as completed: the step was shown until the player closed it. One replaced by
         // another before that was never closed, and shows again when it is reached. The hero is
-        // saved at once, so the record keeps the step (a refresh of the hero takes the record's).
+        // saved at once, so the record keeps the step (a refresh of the hero takes the record's),
+        // but not in the troops menu's steps: the save's answer is a new hero, which the menu takes
+        // only after its steps, so the team that they change would be the old one. The menu saves
+        // the hero, its steps with it, as it closes.
         if (CurrentID != TutorialStep.Unset)
         {
             GWGameState.Inst.UserData.SetTutorialComplete(CurrentID);
-            GWSaveHeroLoader.DoRequest();
+            TroopCollectionMenu troops = GWMenuSuperSystem.Inst.PrimaryMenuSystem.FindMenuByType<TroopCollectionMenu>();
+            if (troops == null || !troops.IsShowingTutorial)
+                GWSaveHeroLoader.DoRequest();
         }
 
         // Objects are reparented back before base.CloseMenu, while the FadeBlocker they were moved

@@ -49,6 +49,33 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheClassStepsEquipTheirClassOnTheTeam()
+		{
+			// The map's "Hero classes" step, as a new hero meets it when the map next shows.
+			m_Host.ToMap();
+			GWUserData user = GWGameState.Inst.UserData;
+			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.WorldMapGoToTroopsClass, TutorialMenu.TutorialStep.TroopsMenuClassGoToTab,
+				TutorialMenu.TutorialStep.TroopsMenuClassSelectClass, TutorialMenu.TutorialStep.TroopsMenuClassEquip, TutorialMenu.TutorialStep.TroopsMenuClassComplete });
+			m_Host.MapButton("MinigameButton");
+			m_Host.Press("back", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TutorialMenu);
+			// Its troops button, the classes tab, the class, its change button, the class label.
+			foreach (string line in new[] { "confirm", "rb", "confirm", "confirm", "confirm" })
+				m_Host.Press(line, 3f);
+			TroopCollectionMenu troops = Assert.IsType<TroopCollectionMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Until(() => !troops.IsShowingTutorial, 10f);
+			Assert.Equal(Class, troops.TeamList.Team.Class);
+
+			// Leaving the collection saves the team with it (save_hero); then it goes off again, as the other tests find the team.
+			m_Host.ToMap();
+			m_Host.Until(() => (string)m_Host.Record().Hero["Teams"][0]["Class"] == Class);
+			m_Host.MapButton("TroopsButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TroopCollectionMenu);
+			((TroopCollectionMenu)m_Host.Primary.GetTopMenu()).TeamList.ChangeTeamClass("none");
+			m_Host.ToMap();
+		}
+
+		[Fact]
 		public void AChampionTraitIsChosenInTheRowsItsLevelReached()
 		{
 			// Champion XP for the first milestone's level only, from the debug menu's classes tab.
