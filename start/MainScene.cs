@@ -628,13 +628,15 @@ namespace Start
 			EventDelegate.Callback chooseSelected = (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mastery, typeof(MainScene).GetMethod(nameof(ChooseSelectedCard), BindingFlags.NonPublic | BindingFlags.Static));
 			EventDelegate.Set(mastery.LeftChoice.OnClick, chooseSelected);
 			EventDelegate.Set(mastery.RightChoice.OnClick, chooseSelected);
-			// The level-up screen has a row for each stat, in StatType's order: its value with its name, and its increase.
+			// The level-up screen has a row for each stat, in StatType's order: its value with its name, and its increase
+			// with the increase's effect (the blank effect, as the mastery choice's).
 			LevelUpMenu levelUpScreen = assets.Asset<LevelUpMenu>();
 			string[] statNames = { "[ATTACK]", "[ARMOR]", "[MAGIC]", "[LIFE]" };
 			for (int i = 0; i < statNames.Length; i++)
 			{
 				LevelUpMenu.StatRow row = (LevelUpMenu.StatRow)assets.Entries(typeof(LevelUpMenu.StatRow), "Row", Child(levelUpScreen.StatsGroup.gameObject, ((LevelUpMenu.StatType)i) + "Row"), 1, 1).GetValue(0);
 				row.StatName = statNames[i];
+				row.IncreaseEffect = assets.Asset<ParticleEffect>();
 				levelUpScreen.StatRows.Add(row);
 			}
 			// Each show state's parts sit in its group, which the menu shows or hides as a whole; the quest progress strip is a sprite.
