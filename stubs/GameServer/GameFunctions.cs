@@ -416,6 +416,9 @@ namespace GameServer
 			result["pDungeonBattleIndex"] = 0;
 			result["pDungeonCurrentBossTroopId"] = 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
+			// A chest's featured kingdom and troops hold for the week (the PvP week): each chest ends with it.
+			foreach (JObject chest in ((JObject)result["ChestInfo"]).PropertyValues())
+				chest["EndTime"] = (PvPWeek(call.Now) * 7 + 4) * DayMilliseconds / 1000;
 			result["pBlockedByList"] = BlockedBy(record);
 			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
 			result["ActiveDelveIdArray"] = ActiveDelveIds(record);
