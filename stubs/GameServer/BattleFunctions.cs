@@ -64,6 +64,7 @@ namespace GameServer
 				KingdomId = kingdomId,
 				BattleId = battleId,
 				IsQuest = call.GetBool("IsQuest"),
+				IsExplore = call.GetBool("Explore"),
 			};
 			call.Log("  battle " + battleId + " in kingdom " + kingdomId + (call.Record.Battle.IsQuest ? " (quest)" : string.Empty));
 
@@ -118,7 +119,9 @@ namespace GameServer
 				return SubmitPvPResult(call, ticket);
 
 			bool victory = call.GetInt("Result") > 0;
-			KingdomBattle battle = MinigameBattle(ticket) ?? Data.GetBattle(ticket.KingdomId, ticket.BattleId);
+			// An explore battle's enemies are troops of the kingdom's own.
+			KingdomBattle battle = ticket.IsExplore ? new KingdomBattle { TroopIds = Data.GetKingdom(ticket.KingdomId).TroopIds }
+				: MinigameBattle(ticket) ?? Data.GetBattle(ticket.KingdomId, ticket.BattleId);
 			int kills = CountKills(battle, call.Request["TroopIdsKilled"] as JArray);
 
 			GWEconomyModel economy = Data.Economy;

@@ -163,6 +163,7 @@ namespace GameServer
 		public int KingdomId;
 		public int BattleId;
 		public bool IsQuest;
+		public bool IsExplore;
 		public int LiveEventId;
 		public int DungeonBattleId;
 		public bool IsVault;
