@@ -27,8 +27,8 @@ namespace GameServer
 						continue;
 					fighter.SaltyBet = fighter.SaltyBet ?? new SaltyBetMgr.SaltyBetData.SaltyBetRecord();
 					fighter.SaltyBet.UpdateResult((SaltyBetMgr.Results)((int?)result["Result"] ?? 0));
-					if (fighter != call.Record)
-						Users.Save(fighter);
+					// Saved at once, the caller's record too: the fighters below are read from the saved records.
+					Users.Save(fighter);
 					call.Log("  exhibition " + userId + ": " + (SaltyBetMgr.Results)fighter.SaltyBet.LastResult);
 				}
 			}
