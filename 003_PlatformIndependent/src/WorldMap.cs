@@ -2057,9 +2057,14 @@ public class WorldMap : GWMenu
             float xPos = missionButtonPos.x;
             float yPos = missionButtonPos.y;
 
-            // The step is kept as seen once the player closes it, as every step is; one that the next
-            // menu to open closes at once shows again.
             isTutorialShown = GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.TreasureMapIntroUnlocked, xPos, yPos, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Above, true, new GameController.Buttons[] { GameController.Buttons.North });
+
+            if (isTutorialShown)
+            {
+                // Marked complete only when it actually showed, so a blocked attempt is tried
+                // again next time.
+                userData.SetTutorialComplete(TutorialMenu.TutorialStep.TreasureMapIntroUnlocked);
+            }
         }
 
         return isTutorialShown;
