@@ -133,13 +133,13 @@ namespace GameServer
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)));
 		}
 
-		/// <summary>The names of the guilds whose name holds the text (without case).</summary>
+		/// <summary>The names of the guilds whose name holds the text (without case), in lower case as the game compares them.</summary>
 		private JToken DownloadGuildNames(FunctionCall call)
 		{
 			string text = call.GetString("SearchText") ?? string.Empty;
 			return new JObject(new JProperty("GuildNames", new JArray(AllGuilds()
 				.Where(g => ((string)g["Name"]).Contains(text, StringComparison.OrdinalIgnoreCase))
-				.Select(g => new JObject(new JProperty("Name", g["Name"]))))));
+				.Select(g => new JObject(new JProperty("Name", ((string)g["Name"]).ToLowerInvariant()))))));
 		}
 
 		/// <summary>
