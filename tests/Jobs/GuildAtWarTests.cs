@@ -94,6 +94,18 @@ namespace Tests.Jobs
 			Assert.Equal(50, (int)results["S"]);
 			Assert.Equal(1, (int)m_Host.Record().Hero["GuildWarsProgress"]["Fought"][0]);
 
+			// The ranking tab (rb five times) lists the guild at its rank, under its bracket; y lists the top guilds.
+			m_Host.ToMap();
+			menu = OpenGuildWars();
+			foreach (string line in new[] { "rb", "rb", "rb", "rb", "rb" })
+				m_Host.Press(line, 1f);
+			GuildWarsMenuTabRanking ranking = menu.GetComponentInChildren<GuildWarsMenuTabRanking>();
+			string[] Listed() => ranking.GuildWarsRankingEntries.Where(e => e.gameObject.activeSelf).Select(e => e.Rank.text + " " + e.Name.text).ToArray();
+			Assert.Equal(new[] { "1. " + Guild(guildId)["Name"] }, Listed());
+			Assert.Equal("Ranks 1-10", ranking.GuildWarsRankingBrakectDividers[0].DividerLabels[1].text.Trim('(', ')'));
+			m_Host.Press("y", 1f);
+			Assert.Equal(new[] { "1. " + Guild(guildId)["Name"], "2. Rival Keep" }, Listed());
+
 			// On the sentinels tab (rb twice) the first sentinel's upgrade menu buys its first level for its gold.
 			m_Host.ToMap();
 			int gold = (int)m_Host.Record().Hero["Gold"];
