@@ -195,7 +195,8 @@ namespace GameServer
 					new JProperty("SentinelLevels", member.Hero["GuildWarsSentinelLevels"]?.DeepClone() ?? new JArray(new int[(int)GuildWarsSentinelDisplay.SentinelType.Count])));
 			}
 			JObject Ranking(JObject g, int rank) => new JObject(new JProperty("Name", g["Name"]), new JProperty("Id", g["Id"]), new JProperty("Rank", rank),
-				new JProperty("Trophies", (int?)g["Trophies"] ?? 0), new JProperty("GuildWarsScoreTotal", GuildWarsScore(g)), new JProperty("UserGuild", (string)g["Id"] == (string)guild["Id"]));
+				new JProperty("Trophies", (int?)g["Trophies"] ?? 0), new JProperty("GuildWarsScoreTotal", GuildWarsScore(g)), new JProperty("UserGuild", (string)g["Id"] == (string)guild["Id"]),
+				new JProperty("Bracket", (rank - 1) / Data.Economy.GuildWarsGuildsPerBracket + 1));
 
 			List<JObject> ranked = GuildWarsRanked(AllGuilds());
 			int ownRank = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
