@@ -72,6 +72,9 @@ namespace GameServer
 					guild["GuildWarsRegistered"] = false;
 					SaveGuild(guild);
 				}
+				// The week's top guilds, as the next week shows them as last week's.
+				week["LastWeekTop"] = new JArray(ranked.Take(GuildLeagueTop).Select((g, i) => new JObject(new JProperty("Name", g["Name"]), new JProperty("Id", g["Id"]), new JProperty("Rank", i + 1),
+					new JProperty("GuildWarsScoreTotal", GuildWarsScore(g)), new JProperty("Bracket", i / Data.Economy.GuildWarsGuildsPerBracket + 1))));
 				week["Week"] = (int)week["Week"] + 1;
 				week["StartTime"] = now + GuildWarsStepTime(week);
 				day = -1;
@@ -243,7 +246,8 @@ namespace GameServer
 					new JProperty("RankingsTop", new JArray(ranked.Take(GuildLeagueTop).Select((g, i) => Ranking(g, i + 1)))),
 					new JProperty("RankingsGuild", ownRank > 0 ? new JArray(Ranking(guild, ownRank)) : new JArray()))),
 				new JProperty("LastWeekResults", lastWeek == null ? null : new JObject(new JProperty("Rank", lastWeek["Rank"]), new JProperty("GuildWarsScoreTotal", lastWeek["GuildWarsScoreTotal"]),
-					new JProperty("RankingsTop", new JArray()), new JProperty("UserResults", new JArray()))));
+					new JProperty("RankingsTop", new JArray((week["LastWeekTop"] ?? new JArray()).Select(e => { JObject entry = (JObject)e.DeepClone(); entry["UserGuild"] = (string)e["Id"] == (string)guild["Id"]; return entry; }))),
+					new JProperty("UserResults", new JArray()))));
 		}
 
 		/// <summary>

@@ -100,11 +100,12 @@ namespace Tests.Jobs
 			foreach (string line in new[] { "rb", "rb", "rb", "rb", "rb" })
 				m_Host.Press(line, 1f);
 			GuildWarsMenuTabRanking ranking = menu.GetComponentInChildren<GuildWarsMenuTabRanking>();
-			string[] Listed() => ranking.GuildWarsRankingEntries.Where(e => e.gameObject.activeSelf).Select(e => e.Rank.text + " " + e.Name.text).ToArray();
-			Assert.Equal(new[] { "1. " + Guild(guildId)["Name"] }, Listed());
+			string[] Listed(UnityEngine.Component list) => list.GetComponentsInChildren<GuildWarsRankingEntry>().Select(e => e.Rank.text + " " + e.Name.text).ToArray();
+			string[] topGuilds = { "1. " + Guild(guildId)["Name"], "2. Rival Keep" };
+			Assert.Equal(topGuilds.Take(1), Listed(ranking));
 			Assert.Equal("Ranks 1-10", ranking.GuildWarsRankingBrakectDividers[0].DividerLabels[1].text.Trim('(', ')'));
 			m_Host.Press("y", 1f);
-			Assert.Equal(new[] { "1. " + Guild(guildId)["Name"], "2. Rival Keep" }, Listed());
+			Assert.Equal(topGuilds, Listed(ranking));
 
 			// On the sentinels tab (rb twice) the first sentinel's upgrade menu buys its first level for its gold.
 			m_Host.ToMap();
@@ -118,6 +119,22 @@ namespace Tests.Jobs
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => (int?)m_Host.Record().Hero["GuildWarsSentinelLevels"]?[0] == 1 && GWGameState.Inst.GuildWarsData.UserGuildWarsSentinelLevels[0] == 1);
 			Assert.Equal(gold - 100, (int)m_Host.Record().Hero["Gold"]);
+			m_Host.ToMap();
+
+			// The week's end (the step after its last day) keeps its top guilds: on the ranking tab (under the register
+			// menu, which back closes) the last week's winners button, selected first, shows them.
+			JObject Week() => JObject.Parse(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "guildwars.json")));
+			for (int day = (int)Week()["Day"]; day >= 0; day = (int)Week()["Day"])
+			{
+				GWSimpleLoader.LoadAction("guild_wars_progress", new Dictionary<string, object> { ["Name"] = "guildwars_nextstep" });
+				m_Host.Until(() => (int)Week()["Day"] != day);
+			}
+			menu = OpenGuildWars();
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsRegisterMenu && !m_Host.Primary.Transitioning);
+			foreach (string line in new[] { "back", "rb", "rb", "rb", "rb", "rb", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsTopGuildsMenu && !m_Host.Primary.Transitioning);
+			Assert.Equal(topGuilds, Listed(m_Host.Primary.GetTopMenu()));
 			m_Host.ToMap();
 		}
 
