@@ -1223,11 +1223,14 @@ namespace Start
 			// A day's entry on the schedule tab opens the profile of the guild it is against that day.
 			GuildWarsScheduleEntry scheduleEntry = guildWars.GetComponentInChildren<GuildWarsMenuTabSchedule>(true).ScheduleEntryPrefab;
 			EventDelegate.Set(scheduleEntry.OnClick, scheduleEntry.LaunchGuildProfile);
-			// The ranking tab lists the guilds (in its list's parent, hidden with no ranking) with entries made from the
-			// ranking entry prefab, as its top guilds menu does, each bracket under a divider with its two labels (the
-			// bracket and its ranks). Its last week's winners button, selected first, opens that menu.
+			// The ranking tab lists the guilds (in its list's parent, hidden with no ranking; it resets the clipping of its
+			// scroll view's panel and scrolls it by its scroll bar) with entries made from the ranking entry prefab, as its
+			// top guilds menu does, each bracket under a divider with its two labels (the bracket and its ranks). Its last
+			// week's winners button, selected first, opens that menu.
 			GuildWarsMenuTabRanking rankingTab = guildWars.GetComponentInChildren<GuildWarsMenuTabRanking>(true);
 			rankingTab.GuildEntries.transform.SetParent(rankingTab.GuildListParent.transform, false);
+			rankingTab.GuildEntries.ScrollView.gameObject.AddComponent<UIPanel>();
+			rankingTab.GuildEntries.ScrollView.verticalScrollBar = Child(rankingTab.GuildEntries.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
 			rankingTab.GuildEntries.EntryPrefab = rankingTab.TopGuildsMenuPrefab.GuildEntries.EntryPrefab = assets.Asset<GuildWarsRankingEntry>();
 			rankingTab.ListDividerPrefab.DividerLabels = (UILabel[])assets.Entries(typeof(UILabel), "DividerLabel", rankingTab.ListDividerPrefab.gameObject, 2, 2);
 			rankingTab.InitialSelection = rankingTab.LastWeekWinnersButton;
