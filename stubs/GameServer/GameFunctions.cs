@@ -426,6 +426,9 @@ namespace GameServer
 			result["pNotificationData"] = NotificationData(record);
 			result["pLoginCalendarData"] = LoginCalendar(record);
 			result["AllowAccountCopying"] = !string.IsNullOrEmpty(MasterPassword);
+			JObject guild = FindGuild((string)record.Hero["GuildId"]);
+			if (guild != null)
+				result["GuildInfo"] = UserGuildAnswer(call, guild);
 			result["ExistingUserFound"] = isNew ? 0 : 1;
 			call.Log("  " + (isNew ? "new user " : "signed in ") + record.Username);
 			return result;

@@ -189,12 +189,17 @@ namespace GameServer
 		private JToken GetUserGuild(FunctionCall call)
 		{
 			Authenticate(call);
-			JObject guild = CallersGuild(call);
+			return new JObject(
+				new JProperty("GuildData", UserGuildAnswer(call, CallersGuild(call))),
+				new JProperty("GloryData", new JArray()));
+		}
+
+		/// <summary>The caller's guild as get_user_guild and login_user answer it: with its members and its place in the league.</summary>
+		private JObject UserGuildAnswer(FunctionCall call, JObject guild)
+		{
 			JObject data = GuildAnswer(guild, call.Record);
 			data["LeagueData"] = GuildLeague(call, guild);
-			return new JObject(
-				new JProperty("GuildData", data),
-				new JProperty("GloryData", new JArray()));
+			return data;
 		}
 
 		/// <summary>The caller's guild and its guild war, with the hero as the server has it.</summary>

@@ -1,0 +1,58 @@
+using System.Collections;
+using System.Linq;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>A guild member's next sign-in: the login brings the hero's guild, before any guild menu loads it.</summary>
+	[Collection(JobsCollection.Name)]
+	public class GuildMemberStartTests
+	{
+		private readonly JobsHost m_Host;
+
+		public GuildMemberStartTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		[Fact]
+		public void AGuildMembersNextSignInOpensTheKeysMenuWithItsGuildChestsLevel()
+		{
+			m_Host.ToMap();
+			// Alone, the hero founds a guild first, as the create guild menu does (and disbands it at the end).
+			bool founded = !GWGameState.Inst.UserData.IsInGuild;
+			if (founded)
+			{
+				GWCreateGuildLoader.DoRequest("Keys Keep");
+				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+			}
+
+			// The map signs in again through the game's login loader (login_user), as it does an hour on and as a new
+			// start does: the game's guild is the login's.
+			string session = m_Host.Record().SessionToken;
+			bool signedIn = false;
+			IEnumerator SignIn()
+			{
+				yield return ((WorldMap)m_Host.Primary.GetTopMenu()).ReloadLoginData(true);
+				signedIn = true;
+			}
+			GWGameState.Inst.StartCoroutine(SignIn());
+			m_Host.Until(() => signedIn);
+			Assert.NotEqual(session, m_Host.Record().SessionToken);
+
+			// The keys menu's guild chest shows the guild's chest level (its first: level 0 shows as 1).
+			m_Host.MapButton("ChestButton");
+			KeysMenu keys = Assert.IsType<KeysMenu>(m_Host.Primary.GetTopMenu());
+			m_Host.Until(() => keys.SelectedElement is ChestButton);
+			ChestButton guildChest = keys.GetComponentsInChildren<ChestButton>().Single(b => b.Title.text == LocalizationMgr.GetText("[KEYTYPE_5_TITLE]"));
+			Assert.Equal("Guild chest level 1", guildChest.Subtitle.text);
+
+			m_Host.ToMap();
+			if (founded)
+			{
+				GWDisbandGuildLoader.DoRequest();
+				m_Host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
+			}
+		}
+	}
+}
