@@ -124,7 +124,24 @@ namespace GameServer
 			UserRecord other = Users.Find(call.GetString("Id"));
 			if (other == null || other.Hero == null)
 				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
-			return new JObject(new JProperty("ProfileData", WholeHero(other.Hero)));
+			JObject profile = WholeHero(other.Hero);
+			JObject guild = FindGuild((string)other.Hero["GuildId"]);
+			if (guild != null)
+				profile["GuildRankTitleName"] = GuildRankTitleName(guild, (int)other.Hero["GuildRank"] - 1, (int?)other.Hero["Gender"] ?? 0);
+			return new JObject(new JProperty("ProfileData", profile));
+		}
+
+		/// <summary>
+		/// The title of a rank (from 0) in the guild, as the game's GuildData.GetGuildRankTitleName reads the guild's
+		/// rank titles: the gender's, else the other gender's, else the guild's title set's text key for the rank.
+		/// </summary>
+		private static string GuildRankTitleName(JObject guild, int rank, int gender)
+		{
+			string[] fields = { "RankTitlesMale", "RankTitlesFemale" };
+			JArray titles = gender < 0 || gender >= fields.Length ? null : (guild[fields[gender]] ?? guild[fields[1 - gender]]) as JArray;
+			if (titles == null || rank < 0 || rank >= titles.Count)
+				return string.Format("[GUILDRANK_{0}_{1}]", (int?)guild["RankTitle"] ?? 0, rank);
+			return (string)titles[rank];
 		}
 
 		/// <summary>
