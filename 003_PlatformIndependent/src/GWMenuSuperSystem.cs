@@ -672,9 +672,16 @@ public class GWMenuSuperSystem : MonoBehaviour
         // An existing tutorial menu on top of the overlay stack is reused, so a second tutorial
         // replaces the contents of the first rather than stacking another menu. With parentOnTop
         // it goes on the primary stack over the menu that launched it instead, as the highlight
-        // and interaction tutorials do, so that menu's next steps follow it there.
+        // and interaction tutorials do, so that menu's next steps follow it there. A push running
+        // there (the menu launching the step as it is pushed) holds the tutorial menu's push back,
+        // so the step is shown on it as it is pushed.
         GWMenuSystem menuSystem = parentOnTop ? PrimaryMenuSystem : OverlayMenuSystem;
         TutorialMenu menu = menuSystem.GetTopMenu() as TutorialMenu;
+        if (menu == null && parentOnTop && menuSystem.Transitioning)
+        {
+            menuSystem.PushMenu(TutorialMenuPrefab, pushed => ((TutorialMenu)pushed).ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled, interactiveTutorial, onConfirm));
+            return true;
+        }
         if (menu == null)
         {
             menuSystem.PushMenu(TutorialMenuPrefab);
