@@ -127,11 +127,11 @@ namespace Tests.Jobs
 			foreach (string line in new[] { "down", "down", "down", "confirm" })
 				m_Host.Press(line, 1f);
 			KingdomMenu menu = Assert.IsType<KingdomMenu>(m_Host.Primary.GetTopMenu());
-			int gold = (int)m_Host.Record().Hero["Gold"];
+			int gold = (int)m_Host.Record().Hero["Gold"], level = GWGameState.Inst.UserData.GetKingdomLevel(Second);
 			Assert.Equal(KingdomMenu.KingdomTabs.Level, menu.ActiveTab);
 			m_Host.Press("confirm", 3f);
-			Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Second.ToString()]);
-			Assert.Equal(gold - GWGameState.Inst.EconomyModel.KingdomLevelCost[1], (int)m_Host.Record().Hero["Gold"]);
+			Assert.Equal(level + 1, (int)m_Host.Record().Hero["KingdomLevels"][Second.ToString()]);
+			Assert.Equal(gold - GWGameState.Inst.EconomyModel.KingdomLevelCost[level + 1], (int)m_Host.Record().Hero["Gold"]);
 			foreach (string line in new[] { "rb", "rb", "rb" })
 				m_Host.Press(line, 1f);
 			Assert.Equal(KingdomMenu.KingdomTabs.Power, menu.ActiveTab);

@@ -9,7 +9,7 @@ namespace Tests.Jobs
 	[Collection(JobsCollection.Name)]
 	public class KingdomTutorialTests
 	{
-		private const int Home = 3001;
+		private const int Second = 3002;
 
 		private readonly JobsHost m_Host;
 
@@ -18,10 +18,16 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The home kingdom's popup from the map (its tribute, when due, collected first), then its menu.</summary>
+		/// <summary>The second kingdom's popup from the map (bought on its conquest screen first, where no job did), then its menu.</summary>
 		private void OpenKingdomMenu()
 		{
-			m_Host.OpenKingdom(Home);
+			m_Host.OpenKingdom(Second);
+			if (m_Host.Primary.GetTopMenu() is ConquestMenu)
+			{
+				m_Host.Press("confirm", 3f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is KingdomRevealMenu);
+				m_Host.OpenKingdom(Second);
+			}
 			Assert.IsType<KingdomPopupMenu>(m_Host.Primary.GetTopMenu());
 			foreach (string line in new[] { "down", "down", "down", "confirm" })
 				m_Host.Press(line, 2f);
@@ -30,22 +36,23 @@ namespace Tests.Jobs
 		[Fact]
 		public void AKingdomsMenuOpenedAtItsFirstLevelShowsItsWalkthrough_AndBackThenLeavesIt()
 		{
-			// The debug menu's Set Level and Add Gold, only where short.
+			// The debug menu's Set Level and Add Gold, only where short (the kingdom is bought and levelled, and later jobs
+			// level it again).
 			GWUserData user = GWGameState.Inst.UserData;
-			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, user.Gold < 500 ? "gold_500" : null })
+			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, user.Gold < 1000 ? "gold_1000" : null })
 			{
 				if (cheat != null)
 					GWSubmitCheatLoader.DoRequest(cheat, 13, 0);
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			}
 			// The kingdom at its first level: levelled in its menu, with the walkthrough seen, where no job did before.
-			if (user.GetKingdomLevel(Home) == 0)
+			if (user.GetKingdomLevel(Second) == 0)
 			{
 				OpenKingdomMenu();
 				m_Host.Press("confirm", 3f);
 				m_Host.ToMap();
 			}
-			Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Home.ToString()]);
+			Assert.Equal(1, (int)m_Host.Record().Hero["KingdomLevels"][Second.ToString()]);
 			// Its walkthrough not yet seen, as the kingdom menu's rerun clears it.
 			user.SetTutorialIncomplete(new[] { TutorialMenu.TutorialStep.KingdomInfoGeneral1, TutorialMenu.TutorialStep.KingdomInfoGeneral2, TutorialMenu.TutorialStep.KingdomInfoTribute,
 				TutorialMenu.TutorialStep.KingdomInfoMastery, TutorialMenu.TutorialStep.KingdomInfoSkillPoint, TutorialMenu.TutorialStep.KingdomInfoPower, TutorialMenu.TutorialStep.KingdomPowerGeneral,
