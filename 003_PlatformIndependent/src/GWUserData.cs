@@ -3235,7 +3235,7 @@ public partial class GWUserData
             ProgressTutorial.Add(stepString, true);
     }
 
-    public void SetTutorialIncomplete(TutorialMenu.TutorialStep[] steps)
+    public void SetTutorialIncomplete(params TutorialMenu.TutorialStep[] steps)
     {
         for (int i = 0; i < steps.Length; i++)
             SetTutorialIncomplete(steps[i]);

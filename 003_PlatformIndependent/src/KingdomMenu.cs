@@ -613,7 +613,7 @@ public class KingdomMenu : GWTabPanelMenu
         GWUserData userData = GWGameState.Inst.UserData;
         // All level and power tutorial steps are cleared so the full chain can run again from the
         // start.
-        userData.SetTutorialIncomplete(new TutorialMenu.TutorialStep[] {
+        userData.SetTutorialIncomplete(
             TutorialMenu.TutorialStep.KingdomInfoGeneral1,
             TutorialMenu.TutorialStep.KingdomInfoGeneral2,
             TutorialMenu.TutorialStep.KingdomInfoTribute,
@@ -624,7 +624,7 @@ public class KingdomMenu : GWTabPanelMenu
             TutorialMenu.TutorialStep.KingdomPowerTasks,
             TutorialMenu.TutorialStep.KingdomPowerViewBonuses,
             TutorialMenu.TutorialStep.KingdomPowerComplete
-        });
+        );
 
         RunKingdomLevelTutorial();
     }
