@@ -669,26 +669,35 @@ public class GWMenuSuperSystem : MonoBehaviour
             return false;
         }
 
-        // An existing tutorial menu on top of the overlay stack is reused, so a second tutorial
-        // replaces the contents of the first rather than stacking another menu. With parentOnTop
-        // it goes on the primary stack over the menu that launched it instead, as the highlight
-        // and interaction tutorials do, so that menu's next steps follow it there. A push running
-        // there (the menu launching the step as it is pushed) holds the tutorial menu's push back,
-        // so the step is shown on it as it is pushed.
-        GWMenuSystem menuSystem = parentOnTop ? PrimaryMenuSystem : OverlayMenuSystem;
-        TutorialMenu menu = menuSystem.GetTopMenu() as TutorialMenu;
-        if (menu == null && parentOnTop && menuSystem.Transitioning)
+        // With parentOnTop the step goes on the primary stack over the menu that launched it, as the
+        // highlight and interaction tutorials do, so that menu's next steps follow it there. A push
+        // running there (the menu launching the step as it is pushed) holds the tutorial menu's push
+        // back, so the step is shown on it as it is pushed. A step that is not interactive, or waits
+        // for its confirm (onConfirm), is shown with them.
+        if (parentOnTop || !interactiveTutorial || onConfirm != null)
         {
-            menuSystem.PushMenu(TutorialMenuPrefab, pushed => ((TutorialMenu)pushed).ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled, interactiveTutorial, onConfirm));
-            return true;
-        }
-        if (menu == null)
-        {
-            menuSystem.PushMenu(TutorialMenuPrefab);
-            menu = menuSystem.GetTopMenu() as TutorialMenu;
+            GWMenuSystem menuSystem = parentOnTop ? PrimaryMenuSystem : OverlayMenuSystem;
+            Func<GWMenu, bool> show = shown => ((TutorialMenu)shown).ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled, interactiveTutorial, onConfirm);
+            if (!(menuSystem.GetTopMenu() is TutorialMenu) && menuSystem.Transitioning)
+            {
+                menuSystem.PushMenu(TutorialMenuPrefab, pushed => show(pushed));
+                return true;
+            }
+            if (!(menuSystem.GetTopMenu() is TutorialMenu))
+                menuSystem.PushMenu(TutorialMenuPrefab);
+            return show(menuSystem.GetTopMenu());
         }
 
-        return menu.ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled, interactiveTutorial, onConfirm);
+        // An existing tutorial menu on top of the overlay stack is reused, so a second tutorial
+        // replaces the contents of the first rather than stacking another menu.
+        TutorialMenu menu = Inst.OverlayMenuSystem.GetTopMenu() as TutorialMenu;
+        if (menu == null)
+        {
+            OverlayMenuSystem.PushMenu(TutorialMenuPrefab);
+            menu = Inst.OverlayMenuSystem.GetTopMenu() as TutorialMenu;
+        }
+
+        return menu.ShowTutorial(id, posX, posY, horizontalAlignment, verticalAlignment, showArrow, TutorialDismissButtons, onTutorialClose, fadeEnabled);
     }
 
     /// <summary>
