@@ -1148,6 +1148,10 @@ namespace Start
 				assets.FillLinks(panel, 1);
 				guildAdmin.TabButtons.Add(tab);
 			}
+			// The rank tab's display of a rank has the button of its title for each gender, male then female, which the
+			// tab saves as the guild's rank titles.
+			GuildRankDisplay rankDisplay = guildAdmin.GetComponentInChildren<GuildAdminRankTab>(true).GuildRankDisplayPrefab;
+			rankDisplay.RankNameButtons = (GWButton[])assets.Entries(typeof(GWButton), "RankNameButton", rankDisplay.gameObject, 2, 1);
 			// The goals tab's display of a colour's task goal has a toggle for each priority.
 			GuildTaskGoalDisplay goalDisplay = guildAdmin.GetComponentInChildren<GuildAdminGoalsTab>(true).GuildTaskGoalDisplayPrefab;
 			for (int i = 0; i < 3; i++)
