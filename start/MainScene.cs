@@ -1239,6 +1239,13 @@ namespace Start
 			rankingTab.ListDividerPrefab.DividerLabels = (UILabel[])assets.Entries(typeof(UILabel), "DividerLabel", rankingTab.ListDividerPrefab.gameObject, 2, 2);
 			rankingTab.InitialSelection = rankingTab.LastWeekWinnersButton;
 			EventDelegate.Set(rankingTab.LastWeekWinnersButton.OnClick, rankingTab.ShowLastWeekWinners);
+			// Its x opens the rewards menu: a banner for each of the economy's rank bands, made from the banner prefab, with
+			// an icon (sized by its widget) for each of the band's rewards, and the colours of the banners' four tiers.
+			RewardsBanner rewardsBanner = assets.Asset<RewardsBanner>();
+			assets.Asset<RewardBannersMenu>().BannersList.EntryPrefab = rewardsBanner;
+			rewardsBanner.RewardIconPrefab = assets.Asset<RewardsIcon>().gameObject;
+			rewardsBanner.RewardIconPrefab.AddComponent<UIWidget>();
+			rewardsBanner.BannerRankColors = new Color[4];
 			// The register menu: its two how-to-play steps and their arrows, and its register button, selected first.
 			GuildWarsRegisterMenu guildWarsRegister = assets.Asset<GuildWarsRegisterMenu>();
 			guildWarsRegister.HowToPlayStepArrows = (UISprite[])assets.Entries(typeof(UISprite), "HowToPlayStepArrow", guildWarsRegister.gameObject, 2, 1);
