@@ -161,6 +161,13 @@ namespace GameServer
 			return defenders.Count == 0 ? null : defenders[(int)mine["Fought"][current] % defenders.Count];
 		}
 
+		/// <summary>The week's reward troop: the world's troops a player sees, in turn by the week's number.</summary>
+		private int GuildWarsRewardTroop(int week)
+		{
+			GWTroopData[] troops = Data.World.Troops.Where(t => !t.Invisible).ToArray();
+			return troops[week % troops.Length].Id;
+		}
+
 		/// <summary>The guild's war as the game's GuildWarsDataClass reads it, for the caller.</summary>
 		private JObject GuildWarsAnswer(FunctionCall call, JObject guild)
 		{
@@ -229,6 +236,8 @@ namespace GameServer
 				new JProperty("GuildWarsResults", guild["GuildWarsResults"]?.DeepClone() ?? new JArray()),
 				new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)),
 				new JProperty("GuildWarsRank", 0),
+				new JProperty("GuildWarsTroopIdReward", GuildWarsRewardTroop((int)week["Week"])),
+				new JProperty("GuildWarsTroopIdRewardLastWeek", GuildWarsRewardTroop((int)week["Week"] - 1)),
 				new JProperty("GuildWarsCurrentGuild", current),
 				new JProperty("GuildWarsCurrentBattle", playing ? (int)mine["Fought"][current] : 0),
 				new JProperty("GuildWarsBattlesPlayedForGuild", playing ? (int)mine["Fought"][current] : 0),
