@@ -1230,7 +1230,8 @@ namespace Start
 			// The ranking tab lists the guilds (in its list's parent, hidden with no ranking; it resets the clipping of its
 			// scroll view's panel and scrolls it by its scroll bar) with entries made from the ranking entry prefab, as its
 			// top guilds menu does, each bracket under a divider with its two labels (the bracket and its ranks). Its last
-			// week's winners button, selected first, opens that menu.
+			// week's winners button, selected first, opens that menu; below it the last week's results button lists the
+			// guild's members' results, and below that its rewards button the rewards of its rank.
 			GuildWarsMenuTabRanking rankingTab = guildWars.GetComponentInChildren<GuildWarsMenuTabRanking>(true);
 			rankingTab.GuildEntries.transform.SetParent(rankingTab.GuildListParent.transform, false);
 			rankingTab.GuildEntries.ScrollView.gameObject.AddComponent<UIPanel>();
@@ -1239,6 +1240,12 @@ namespace Start
 			rankingTab.ListDividerPrefab.DividerLabels = (UILabel[])assets.Entries(typeof(UILabel), "DividerLabel", rankingTab.ListDividerPrefab.gameObject, 2, 2);
 			rankingTab.InitialSelection = rankingTab.LastWeekWinnersButton;
 			EventDelegate.Set(rankingTab.LastWeekWinnersButton.OnClick, rankingTab.ShowLastWeekWinners);
+			EventDelegate.Set(rankingTab.LastWeekGuildResultsButton.OnClick, rankingTab.ShowYourResultsLastWeek);
+			EventDelegate.Set(rankingTab.LastWeekGuildRewardsButton.OnClick, rankingTab.ShowYourRewardsLastWeek);
+			rankingTab.LastWeekWinnersButton.LinkDown = rankingTab.LastWeekGuildResultsButton;
+			rankingTab.LastWeekGuildResultsButton.LinkUp = rankingTab.LastWeekWinnersButton;
+			rankingTab.LastWeekGuildResultsButton.LinkDown = rankingTab.LastWeekGuildRewardsButton;
+			rankingTab.LastWeekGuildRewardsButton.LinkUp = rankingTab.LastWeekGuildResultsButton;
 			// Its x opens the rewards menu: a banner for each of the economy's rank bands, made from the banner prefab, with
 			// an icon (sized by its widget) for each of the band's rewards, and the colours of the banners' four tiers.
 			RewardsBanner rewardsBanner = assets.Asset<RewardsBanner>();

@@ -66,8 +66,10 @@ namespace GameServer
 				foreach (JObject guild in guilds)
 				{
 					int rank = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
+					// The guild's rank and score, and its members' results, as the next week shows them as last week's.
 					if (rank > 0)
-						guild["GuildWarsLastWeek"] = new JObject(new JProperty("Rank", rank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)));
+						guild["GuildWarsLastWeek"] = new JObject(new JProperty("Rank", rank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)),
+							new JProperty("UserResults", new JArray { new JArray(Users.Heroes(r => (string)r.Hero["GuildId"] == (string)guild["Id"]).Select(m => GuildWarsUserResult(m, m.Hero["GuildWarsProgress"] as JObject, week))) }));
 					guild["GuildWarsSchedule"] = new JArray();
 					guild["GuildWarsRegistered"] = false;
 					SaveGuild(guild);
@@ -161,6 +163,18 @@ namespace GameServer
 			return defenders.Count == 0 ? null : defenders[(int)mine["Fought"][current] % defenders.Count];
 		}
 
+		/// <summary>A member's results in the week (its points, its wins and losses each day, given its part of the week) and its sentinels.</summary>
+		private static JObject GuildWarsUserResult(UserRecord member, JObject theirs, JObject week)
+		{
+			bool thisWeek = theirs != null && (int)theirs["Week"] == (int)week["Week"];
+			JArray Counts(string field) => thisWeek ? (JArray)theirs[field].DeepClone() : new JArray(new int[GuildWarsDays]);
+			JArray wins = Counts("Wins"), fought = Counts("Fought");
+			return new JObject(new JProperty("Name", member.Hero["Name"]), new JProperty("NameCode", member.Hero["NameCode"]), new JProperty("UserId", member.Username),
+				new JProperty("Points", Counts("Points").Sum(p => (int)p)), new JProperty("Wins", wins),
+				new JProperty("Losses", new JArray(fought.Select((f, i) => (int)f - (int)wins[i]))),
+				new JProperty("SentinelLevels", member.Hero["GuildWarsSentinelLevels"]?.DeepClone() ?? new JArray(new int[(int)GuildWarsSentinelDisplay.SentinelType.Count])));
+		}
+
 		/// <summary>The week's reward troop: the world's troops a player sees, in turn by the week's number.</summary>
 		private int GuildWarsRewardTroop(int week)
 		{
@@ -193,17 +207,7 @@ namespace GameServer
 					new JProperty("GuildWarsResults", other["GuildWarsResults"]?.DeepClone() ?? new JArray()), new JProperty("GuildWarsScoreTotal", GuildWarsScore(other)),
 					new JProperty("StatueLevels", other["StatueLevels"]?.DeepClone()));
 			}
-			JObject UserResult(UserRecord member)
-			{
-				JObject theirs = member == call.Record ? mine : member.Hero["GuildWarsProgress"] as JObject;
-				bool thisWeek = theirs != null && (int)theirs["Week"] == (int)week["Week"];
-				JArray Counts(string field) => thisWeek ? (JArray)theirs[field].DeepClone() : new JArray(new int[GuildWarsDays]);
-				JArray wins = Counts("Wins"), fought = Counts("Fought");
-				return new JObject(new JProperty("Name", member.Hero["Name"]), new JProperty("NameCode", member.Hero["NameCode"]), new JProperty("UserId", member.Username),
-					new JProperty("Points", Counts("Points").Sum(p => (int)p)), new JProperty("Wins", wins),
-					new JProperty("Losses", new JArray(fought.Select((f, i) => (int)f - (int)wins[i]))),
-					new JProperty("SentinelLevels", member.Hero["GuildWarsSentinelLevels"]?.DeepClone() ?? new JArray(new int[(int)GuildWarsSentinelDisplay.SentinelType.Count])));
-			}
+			JObject UserResult(UserRecord member) => GuildWarsUserResult(member, member == call.Record ? mine : member.Hero["GuildWarsProgress"] as JObject, week);
 			JObject Ranking(JObject g, int rank) => new JObject(new JProperty("Name", g["Name"]), new JProperty("Id", g["Id"]), new JProperty("Rank", rank),
 				new JProperty("Trophies", (int?)g["Trophies"] ?? 0), new JProperty("GuildWarsScoreTotal", GuildWarsScore(g)), new JProperty("UserGuild", (string)g["Id"] == (string)guild["Id"]),
 				new JProperty("Bracket", (rank - 1) / Data.Economy.GuildWarsGuildsPerBracket + 1));
@@ -256,7 +260,7 @@ namespace GameServer
 					new JProperty("RankingsGuild", ownRank > 0 ? new JArray(Ranking(guild, ownRank)) : new JArray()))),
 				new JProperty("LastWeekResults", lastWeek == null ? null : new JObject(new JProperty("Rank", lastWeek["Rank"]), new JProperty("GuildWarsScoreTotal", lastWeek["GuildWarsScoreTotal"]),
 					new JProperty("RankingsTop", new JArray((week["LastWeekTop"] ?? new JArray()).Select(e => { JObject entry = (JObject)e.DeepClone(); entry["UserGuild"] = (string)e["Id"] == (string)guild["Id"]; return entry; }))),
-					new JProperty("UserResults", new JArray()))));
+					new JProperty("UserResults", lastWeek["UserResults"]?.DeepClone() ?? new JArray()))));
 		}
 
 		/// <summary>

@@ -135,6 +135,12 @@ namespace Tests.Jobs
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsTopGuildsMenu && !m_Host.Primary.Transitioning);
 			Assert.Equal(topGuilds, Listed(m_Host.Primary.GetTopMenu()));
+			// Below it, the last week's results button lists the members' results the week's end kept: the hero's points.
+			foreach (string line in new[] { "back", "down", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsGuildResultsMenu && !m_Host.Primary.Transitioning);
+			GuildWarsResultsEntry heroResults = m_Host.Primary.GetTopMenu().GetComponentsInChildren<GuildWarsResultsEntry>().Single(e => e.MemberNameLabel.text == (string)leader.Hero["Name"]);
+			Assert.Contains("50", heroResults.TotalPointsLabel.text);
 			m_Host.ToMap();
 		}
 
