@@ -1229,9 +1229,9 @@ namespace Start
 			EventDelegate.Set(scheduleEntry.OnClick, scheduleEntry.LaunchGuildProfile);
 			// The ranking tab lists the guilds (in its list's parent, hidden with no ranking; it resets the clipping of its
 			// scroll view's panel and scrolls it by its scroll bar) with entries made from the ranking entry prefab, as its
-			// top guilds menu does, each bracket under a divider with its two labels (the bracket and its ranks). Its last
-			// week's winners button, selected first, opens that menu; below it the last week's results button lists the
-			// guild's members' results, and below that its rewards button the rewards of its rank.
+			// top guilds menu does, each bracket under a divider with its two labels (the bracket and its ranks); a guild's
+			// entry opens its profile. Its last week's winners button, selected first, opens that menu; below it the last
+			// week's results button lists the guild's members' results, and below that its rewards button the rewards of its rank.
 			GuildWarsMenuTabRanking rankingTab = guildWars.GetComponentInChildren<GuildWarsMenuTabRanking>(true);
 			rankingTab.GuildEntries.transform.SetParent(rankingTab.GuildListParent.transform, false);
 			rankingTab.GuildEntries.ScrollView.gameObject.AddComponent<UIPanel>();
@@ -1246,6 +1246,8 @@ namespace Start
 			rankingTab.LastWeekGuildResultsButton.LinkUp = rankingTab.LastWeekWinnersButton;
 			rankingTab.LastWeekGuildResultsButton.LinkDown = rankingTab.LastWeekGuildRewardsButton;
 			rankingTab.LastWeekGuildRewardsButton.LinkUp = rankingTab.LastWeekGuildResultsButton;
+			GuildWarsRankingEntry rankingEntry = assets.Asset<GuildWarsRankingEntry>();
+			EventDelegate.Set(rankingEntry.OnClick, rankingEntry.OpenGuildProfile);
 			// Its x opens the rewards menu: a banner for each of the economy's rank bands, made from the banner prefab, with
 			// an icon (sized by its widget) for each of the band's rewards, and the colours of the banners' four tiers.
 			RewardsBanner rewardsBanner = assets.Asset<RewardsBanner>();
