@@ -440,8 +440,27 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The team slots a level gives: the first team, and one each TeamSlotLevelInterval levels (the
+		/// levels the team list's locked entry names), up to MaxFreeTeamSlots; each slot the hero lacks
+		/// gets a team made as a new hero's first. Returns how many were added.
+		/// </summary>
+		private int AddTeamSlots(HeroChanges changes, int level)
+		{
+			Features features = Data.FeaturesJson.ToObject<Features>();
+			JArray teams = (JArray)changes.Hero["Teams"].DeepClone();
+			int had = teams.Count;
+			while (features.TeamSlotLevelInterval > 0 && teams.Count < Math.Min(features.MaxFreeTeamSlots, 1 + level / features.TeamSlotLevelInterval))
+				teams.Add(Data.NewHeroJson["Teams"][0].DeepClone());
+			if (teams.Count > had)
+				changes.Set("Teams", teams);
+			return teams.Count - had;
+		}
+
+		/// <summary>
 		/// Takes the pending levels: the level and stats become the new ones, and the mana colour the
-		/// player chose (0 to 5; -1 when there is no choice) gains a mastery point per level.
+		/// player chose (0 to 5; -1 when there is no choice) gains a mastery point per level; a level that
+		/// reaches a team slot adds its team, answered as the unlock (its Team, the teams added) and as its
+		/// reward, which the battle's results show on the cards and wait for before they go on.
 		/// </summary>
 		private JToken SubmitLevelup(FunctionCall call)
 		{
@@ -468,12 +487,13 @@ namespace GameServer
 			foreach (string stat in new[] { "Attack", "Armor", "MaxHealth", "SpellPower" })
 				changes.Set(stat, Math.Max(changes.GetInt(stat), changes.GetInt(stat + "New")));
 			changes.Set("Level", levelNew);
+			int teams = AddTeamSlots(changes, levelNew);
 			call.Log("  level " + levelNew + (manaType >= 0 ? ", mastery " + (GemColor)manaType : string.Empty));
 
 			return new JObject(
 				new JProperty("NewHeroData", changes.NewHeroData(call.Now)),
-				new JProperty("UnlockData", new JArray()),
-				new JProperty("SimpleRewardArray", new JArray()));
+				new JProperty("UnlockData", teams > 0 ? new JArray(new JObject(new JProperty("Team", teams))) : new JArray()),
+				new JProperty("SimpleRewardArray", teams > 0 ? new JArray(new JObject(new JProperty("Type", "teamSlot"), new JProperty("Amount", teams))) : new JArray()));
 		}
 
 		#endregion

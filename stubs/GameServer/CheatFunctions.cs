@@ -220,8 +220,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The hero at a level, with the glory it starts at; levels gained raise their stats as
-		/// submit_levelup does.
+		/// The hero at a level, with the glory it starts at; levels gained raise their stats and give
+		/// their team slots as submit_levelup does.
 		/// </summary>
 		private void SetLevel(HeroChanges changes, int level)
 		{
@@ -239,6 +239,7 @@ namespace GameServer
 				changes.Set(stat, Math.Max(changes.GetInt(stat), changes.GetInt(stat + "New")));
 			changes.Set("Level", level);
 			changes.Set("LevelNew", level);
+			AddTeamSlots(changes, level);
 			changes.Set("Glory", GloryForLevel(level));
 			changes.Set("GloryTargetPrev", GloryForLevel(level));
 			changes.Set("GloryTargetNext", GloryForLevel(level + 1));
