@@ -12,7 +12,6 @@ namespace Tests.Jobs
 	[Collection(JobsCollection.Name)]
 	public class TeamSlotTests
 	{
-		private const int Home = 3001;
 		private readonly JobsHost m_Host;
 
 		public TeamSlotTests(JobsHost host)
@@ -31,17 +30,20 @@ namespace Tests.Jobs
 		public void ALevelUpPastTheFirstSlotsLevelAddsASecondTeam_KeptByTheTroopsMenu()
 		{
 			// The hero (the debug menu's Set Level, where below it) a level short of the first slot, its glory a point
-			// short of its next level, which the home kingdom's first challenge won passes; the results are confirmed
-			// through the level-up, the mastery choice and the unlocks' cards.
+			// short of its next level, which a vault battle won (for a vault key the debug menu adds) passes; the results
+			// are confirmed through the level-up, the mastery choice and the unlocks' cards.
 			m_Host.ToMap();
 			int slot = GWGameState.Inst.Features.TeamSlotLevelInterval;
 			if (GWGameState.Inst.UserData.Level < slot - 1)
 				Cheat("setlevel", slot - 1);
 			int level = GWGameState.Inst.UserData.Level;
 			Cheat("glory_" + (50 * (level + 1) * level - 1), 0);
-			m_Host.OpenKingdom(Home);
-			foreach (string line in new[] { "down", "down", "confirm", "confirm", "confirm" })
-				m_Host.Press(line, 2f);
+			Cheat("VaultKeys_" + (GWGameState.Inst.UserData.VaultKeys + 1), 0);
+			m_Host.MapButton("MinigameButton");
+			foreach (string line in new[] { "right", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
 			m_Host.WinBattle();
 			string unlocks = null;
 			m_Host.Until(() =>
@@ -51,9 +53,9 @@ namespace Tests.Jobs
 					return false;
 				if (top is UnlockCardMenu)
 					unlocks = global::Start.Device.ScreenText();
-				if (!(top is ChallengesChoiceMenu) && !m_Host.Primary.Transitioning && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
+				if (!(top is WorldMap) && !m_Host.Primary.Transitioning && !(top is RoundResultsMenu && RoundResultsMenu.IntroAnimationRunning))
 					m_Host.Press("confirm", 0f);
-				return top is ChallengesChoiceMenu && !m_Host.Primary.Transitioning;
+				return top is WorldMap && !m_Host.Primary.Transitioning;
 			}, 60);
 			Assert.Equal(level + 1, (int)m_Host.Record().Hero["Level"]);
 			Assert.Equal(2, ((JArray)m_Host.Record().Hero["Teams"]).Count);
