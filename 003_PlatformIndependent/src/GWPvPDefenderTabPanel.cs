@@ -277,6 +277,9 @@ public class GWPvPDefenderTabPanel : GWPvPTabPanel, TeamListParent
 		{
 			return;
 		}
+		// A defence team set elsewhere (the set defenders menu) becomes the list's team, which Deactivate keeps.
+		if (TeamList.TeamIndex != UserData.DefenseTeam)
+			TeamList.Init(UserData, UserData.DefenseTeam, global::TeamList.ConfigFlags.AttackingTeam, null, -1);
 		TeamList.RedrawCanEditTeam = true;
 		// The list reselects its item only if it currently has control.
 		TeamList.ReselectSelectedItem = TeamListHasFocus;

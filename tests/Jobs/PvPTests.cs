@@ -105,7 +105,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The PvP menu, over the defence rewards if they showed (closed with back).</summary>
-		private void OpenPvPMenu()
+		internal void OpenPvPMenu()
 		{
 			OpenPvP();
 			for (int i = 0; i < 6 && !(m_Host.Primary.GetTopMenu() is PvPv2Menu && !m_Host.Primary.Transitioning); i++)
