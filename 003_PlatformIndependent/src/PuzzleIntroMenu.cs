@@ -465,7 +465,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 				gameState.UserData.Level > gameState.Features.Hero_Level_To_Begin_Scout && 
 				!GWGameState.Inst.IsTraining;
 			
-			TeamList.ConfigFlags defenderFlags = (scoutable ? (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power | TeamList.ConfigFlags.ScoutMode) : (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power));
+			TeamList.ConfigFlags defenderFlags = (scoutable ? (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power | TeamList.ConfigFlags.Scoutable) : (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power));
 			this.TeamListDefender.Init(gameState.DefendingTeam, defenderFlags);
 		}
 		else
@@ -489,7 +489,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 				gameState.UserData.Level > gameState.Features.Hero_Level_To_Begin_Scout && 
 				!GWGameState.Inst.IsTraining;
 			
-			TeamList.ConfigFlags defenderFlags = (scoutable ? (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power | TeamList.ConfigFlags.ScoutMode) : (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power));
+			TeamList.ConfigFlags defenderFlags = (scoutable ? (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power | TeamList.ConfigFlags.Scoutable) : (TeamList.ConfigFlags.BannerColour | TeamList.ConfigFlags.KingdomRenown | TeamList.ConfigFlags.Power));
 			// A PvP defender is shown from the opponent's chosen defense team. Every other mode
 			// uses the game state's defending team.
 			if(gameState.BattleMode == GWGameState.BattleModes.PvP && gameState.PvPUserData != null)

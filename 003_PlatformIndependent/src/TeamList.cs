@@ -116,6 +116,8 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 
 		DefenseTeam = TroopsFrozen | CanEditTeams | IsDefense,
 		ScoutMode = IsDefense | IsScoutMode,
+		// A defender list the player may scout shows the scout view.
+		Scoutable = ScoutMode,
 
 		DelveModeFirstBattle = AttackingTeam | TeamsFrozen | ExternalPlayerTeam,
         DelveModeSubsequentBattle = TroopsFrozen | TeamsFrozen | NoDefaultSelection | UseTeamOverrideData	
