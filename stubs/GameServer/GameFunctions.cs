@@ -527,6 +527,11 @@ namespace GameServer
 				offers[offer.Name] = running;
 			}
 			record.Hero["RunningOffers"] = offers;
+			// The vault's kingdom (which the vault's team screen makes the current one) has its progress as a new hero's,
+			// given to a hero saved without it.
+			string vault = Data.FeaturesJson["VaultKingdomId"].ToString();
+			if (record.Hero["Progress"][vault] == null)
+				record.Hero["Progress"][vault] = Data.NewHeroJson["Progress"][vault].DeepClone();
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The other players in the server's data folder whose defence team is full.</summary>
-		private string[] Defenders()
+		internal string[] Defenders()
 		{
 			return Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json")
 				.Select(f => JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(f)))
@@ -28,7 +28,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>A second real player (HeroTests.SecondPlayer) in a player folder of its own, once its defence team is full.</summary>
-		private void SecondPlayer(string name)
+		internal void SecondPlayer(string name)
 		{
 			HeroTests.SecondPlayer(m_Host, name, "pvp-" + name);
 			m_Host.Until(() => UnityEngine.Time.frameCount % 20 == 0 && Defenders().Length > 0, 600);

@@ -36,7 +36,7 @@ namespace Tests.Jobs
 			int slot = GWGameState.Inst.Features.TeamSlotLevelInterval;
 			if (GWGameState.Inst.UserData.Level < slot - 1)
 				Cheat("setlevel", slot - 1);
-			int level = GWGameState.Inst.UserData.Level, kingdom = GWGameState.Inst.UserData.CurrentKingdomId;
+			int level = GWGameState.Inst.UserData.Level;
 			Cheat("glory_" + (50 * (level + 1) * level - 1), 0);
 			Cheat("VaultKeys_" + (GWGameState.Inst.UserData.VaultKeys + 1), 0);
 			m_Host.MapButton("MinigameButton");
@@ -57,9 +57,6 @@ namespace Tests.Jobs
 					m_Host.Press("confirm", 0f);
 				return top is WorldMap && !m_Host.Primary.Transitioning;
 			}, 60);
-			// The vault battle left the vault's kingdom the map's current one, which the jobs after it (the PvP team screen's
-			// title) find no progress of: the hero's is put back.
-			GWGameState.Inst.UserData.CurrentKingdomId = kingdom;
 			Assert.Equal(level + 1, (int)m_Host.Record().Hero["Level"]);
 			Assert.Equal(2, ((JArray)m_Host.Record().Hero["Teams"]).Count);
 			// The level that reached the slot (not one past it, where an earlier job levelled the hero) answered it as its unlock.
