@@ -187,7 +187,7 @@ namespace Dalnorex.Utility
 
             //Don't place any more MelravikDebug::Trace below this or it will loop!
 
-            MelravikDebug.Trace(_outputFile.GetFileDescription());
+            MelravikDebug.Trace(_outputFile.GetFileDescription(), false);
         }
 
         public void Trace(string message, bool isError)

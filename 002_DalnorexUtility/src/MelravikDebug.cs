@@ -528,6 +528,18 @@ namespace Dalnorex.Utility
             TraceInternal(Category.General, line);
         }
 
+        /// <summary>
+        /// The text goes out as it is, with no formatting; isError sends it as an error.
+        /// </summary>
+        [Conditional("ENABLE_TRACE")]
+        public static void Trace(string text, bool isError)
+        {
+            if (isError)
+                TraceErrorInternal(Category.General, text);
+            else
+                TraceInternal(Category.General, text);
+        }
+
         [Conditional("ENABLE_TRACE")]
         public static void Trace(string format, params object[] args)
         {

@@ -875,16 +875,16 @@ public partial class GWUserData
         return false;
     }
 
-    public int AreNotificationsEnabledForPlayer()
+    public bool AreNotificationsEnabledForPlayer()
     {
         // Both device and player queries read index 0; NotificationsEnabled must hold at least one
         // entry.
-        return NotificationsEnabled[0];
+        return NotificationsEnabled[0] == 1;
     }
 
-    public int AreNotificationsEnabledForDevice()
+    public bool AreNotificationsEnabledForDevice()
     {
-        return NotificationsEnabled[0];
+        return NotificationsEnabled[0] == 1;
     }
 
     public string GuildRankTitleName;

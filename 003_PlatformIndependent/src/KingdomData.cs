@@ -637,8 +637,10 @@ public class KingdomDataMgr : MonoBehaviour
     }
 
 
-    public int GetNumKingdomsUsed(int mapIndex = -1, bool visibleKingdoms = true)
+    public int GetNumKingdomsUsed(int mapIndex = -1, bool visibleKingdoms = true, bool includeHidden = false)
     {
+        // Hidden kingdoms are those with no links, which the world map does not show.
+        visibleKingdoms &= !includeHidden;
         bool includeAll = mapIndex < 0 || (2 <= mapIndex);
 
         int count = 0;

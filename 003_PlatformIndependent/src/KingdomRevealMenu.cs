@@ -207,7 +207,7 @@ public class KingdomRevealMenu : GWMenu
         this.CounterReveal.TargetCount = GWGameState.Inst.UserData.GetKingdomsOwned(this.UnlockedKingdomData.MapIndex).Count;
         // Hidden kingdoms are counted in the total; for example, 3 owned of 12 gives 0.25, shown
         // as 25 percent.
-        this.CounterReveal.TargetPercentage = (float)this.CounterReveal.TargetCount / (float)GWGameState.Inst.KingdomDataMgr.GetNumKingdomsUsed(this.UnlockedKingdomData.MapIndex, visibleKingdoms: false);
+        this.CounterReveal.TargetPercentage = (float)this.CounterReveal.TargetCount / (float)GWGameState.Inst.KingdomDataMgr.GetNumKingdomsUsed(this.UnlockedKingdomData.MapIndex, includeHidden: true);
         this.CounterReveal.KingdomPercentageText.TextId("[N_PERCENT]", "0");
 
         for (int i = 0; i < runningCoroutines.Count; i++)

@@ -793,7 +793,7 @@ public class LiveEventsReward
     }
 }
 
-public class LiveEventsLeaderboardReward
+public class LiveEventsLeaderboardReward : LiveEventsReward
 {
     public int MinPosition;
     public int MaxPosition;

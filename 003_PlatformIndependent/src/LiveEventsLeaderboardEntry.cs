@@ -29,6 +29,14 @@ public class LiveEventsLeaderboardEntry : GWButtonDraggable
     }
 
     /// <summary>
+    /// For rewards held as LiveEventsReward; the array must be a leaderboard reward array.
+    /// </summary>
+    public void PopulateMemberData(LiveEventsLeaderboardData member, LiveEventsReward[] rewards, int pos, LiveEventsData.EventType type = LiveEventsData.EventType.Count)
+    {
+        PopulateMemberData(member, (LiveEventsLeaderboardReward[])rewards, pos, type);
+    }
+
+    /// <summary>
     /// The default type Count means not a class event, so the battles column shows EnemyLevel.
     /// </summary>
     public void PopulateMemberData(LiveEventsLeaderboardData member, LiveEventsLeaderboardReward[] rewards, int pos, LiveEventsData.EventType type = LiveEventsData.EventType.Count)

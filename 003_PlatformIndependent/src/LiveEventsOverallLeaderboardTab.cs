@@ -126,7 +126,7 @@ public class LiveEventsOverallLeaderboardTab : LiveEventsMenuTab
 					rank = i + 1;
 				}
 
-				LiveEventsLeaderboardReward[] rewardArray = liveEventsData.GlobalLeaderboardRewardArray;
+				LiveEventsReward[] rewardArray = liveEventsData.GlobalLeaderboardRewardArray;
 
 				Leaderboard[i].PopulateMemberData(SortedMemberList[i], rewardArray, rank, liveEventsData.Type);
 				if (!Leaderboard[i].gameObject.activeInHierarchy)

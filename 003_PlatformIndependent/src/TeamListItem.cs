@@ -245,6 +245,23 @@ public class TeamListItem : GWButtonDraggable
 		}
 	}
 
+	/// <summary>
+	/// Troop slot form for a copy made outside the list's slots: the image starts at
+	/// initialImageAlpha percent, and resetTransform puts the item at its parent's origin,
+	/// unrotated and unscaled; without it the item stays where the caller placed it.
+	/// </summary>
+	public void Init( TeamList teamList, int? troopId, float initialImageAlpha, bool resetTransform, int teamIndex )
+	{
+		Init(teamList, troopId, -1, false, teamIndex);
+		Image.alpha = initialImageAlpha / 100f;
+		if ( resetTransform )
+		{
+			transform.localPosition = Vector3.zero;
+			transform.localRotation = Quaternion.identity;
+			transform.localScale = Vector3.one;
+		}
+	}
+
 	private void SetupComponents( bool notEmpty )
 	{
 		Image.gameObject.SetActive( notEmpty );

@@ -169,7 +169,7 @@ public class TroopCardLarge : TroopCard
             // The copy starts under the pointer, converted into the root's local space.
             child.transform.localPosition = UICamera.currentCamera.ScreenPointToLocalPoint(Input.mousePosition, root.transform);
 			// Heroes are identified by their weapon id, other cards by the troop id.
-			child.Init(teamList, IsHero ? WeaponOverride.Id : TroopData.Id, 100, false, 0);
+			child.Init(teamList, IsHero ? WeaponOverride.Id : TroopData.Id, initialImageAlpha: 100, resetTransform : false, 0);
 			// Handing the touch to the copy makes the rest of this gesture move the copy; it
 			// starts as if it had been pressed and picked up.
 			UICamera.currentTouch.dragged = child.gameObject;

@@ -740,6 +740,20 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             }
         }
 
+        /// <summary>
+        /// Init with the kingdom lock lifted first when closeDisableKingdom is set, so a reset
+        /// also clears a kingdom that SetFilterOverrides locked.
+        /// </summary>
+        public void Init(bool reset, bool onlyShowwWeapons, bool closeDisableKingdom, bool resetAllFilters = false)
+        {
+            if (closeDisableKingdom)
+            {
+                DisableKingdoms = false;
+            }
+
+            Init(reset, onlyShowwWeapons, resetAllFilters);
+        }
+
         public void Init(FilterData filterData)
         {
             if (SortOrdersLocIds.Count == 0)

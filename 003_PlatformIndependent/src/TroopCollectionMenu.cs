@@ -363,9 +363,9 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
     public void PopulateComplete()
     {
-        TroopsFilter.Init(true, false, false);
-        PetsFilter.Init(true, false, false);
-        BannersFilter.Init(true, false, false);
+        TroopsFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
+        PetsFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
+        BannersFilter.Init(reset: true, onlyShowwWeapons: false, closeDisableKingdom: false);
         if (TeamList == null)
         {
             UIPanel component = GetComponent<UIPanel>();
@@ -450,8 +450,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         // cards a tutorial points at.
         bool resetFilter = TroopsFilter.DisableKingdoms || TroopsFilter.DisablePetType || TroopsFilter.DisableTroopType || TroopsFilter.DoTroopsHaveManaColorRequirements || runEquipTroopTutorial || runEquipWeaponTutorial || runTutorial;
         TroopsFilter.Init(resetFilter, StartingUIMode == UIModes.Weapons, resetFilter);
-        PetsFilter.Init(PetsFilter.DisableKingdoms || PetsFilter.DisablePetType || PetsFilter.DisableTroopType || PetsFilter.DoTroopsHaveManaColorRequirements, false, false);
-        BannersFilter.Init(BannersFilter.DisableKingdoms || BannersFilter.DisablePetType || BannersFilter.DisableTroopType || BannersFilter.DoTroopsHaveManaColorRequirements, false, false);
+        PetsFilter.Init(PetsFilter.DisableKingdoms || PetsFilter.DisablePetType || PetsFilter.DisableTroopType || PetsFilter.DoTroopsHaveManaColorRequirements, onlyShowwWeapons: false, closeDisableKingdom: false);
+        BannersFilter.Init(BannersFilter.DisableKingdoms || BannersFilter.DisablePetType || BannersFilter.DisableTroopType || BannersFilter.DoTroopsHaveManaColorRequirements, onlyShowwWeapons: false, closeDisableKingdom: false);
         ActiveFilter = ((StartingUIMode == UIModes.Pets) ? PetsFilter : ((StartingUIMode == UIModes.Banners) ? BannersFilter : TroopsFilter));
         ActiveFilter.FilterShowWeapons = (StartingUIMode == UIModes.Weapons);
         RefreshPetMasteryInfo();
