@@ -30,7 +30,7 @@ public class ClassDialog : GWMenu
         /// class Change sets; without one the dialog offers no Change.
         /// </summary>
         public InitData(HeroClassData classData, HeroClassButton heroClassButtonParent, System.Action<string> onClassSelected, bool linkedTeamList)
-            : this(classData, heroClassButtonParent, false, onClassSelected)
+            : this(classData, heroClassButtonParent, false, onClassSelected, linkedTeamList)
         {
             LinkedTeamList = linkedTeamList;
         }
@@ -77,7 +77,7 @@ public class ClassDialog : GWMenu
 
             // CanChange is applied after SetClass, so it overrides any Disabled value SetClass
             // gave ChangeBtn.
-            ChangeBtn.Disabled = !classDialogData.CanChange || !classDialogData.LinkedTeamList;
+            ChangeBtn.Disabled = !classDialogData.CanChange;
         }
     }
 

@@ -79,16 +79,17 @@ public class GWMenuSystem : GWMenuElement
     OnPushMenuDelegate onPush = onPushMenuDelegate;
     if (cutToMenu || !setInUse || !asAnimatedMenu)
     {
-      onPush = delegate(GWMenu menu)
+      onPushMenuDelegate = delegate(GWMenu menu)
       {
         if (cutToMenu || !asAnimatedMenu)
           menu.PushTransition = null;
         menu.Selected = setInUse;
-        if (onPushMenuDelegate != null)
-          onPushMenuDelegate(menu);
+        if (onPush != null)
+          onPush(menu);
       };
     }
-    return StartCoroutine(PushMenuAsync(newMenu, onPush, hideImmediately, useExistingMenu, menuData ?? initData ?? init));
+    menuData = menuData ?? initData ?? init;
+    return StartCoroutine(PushMenuAsync(newMenu, onPushMenuDelegate, hideImmediately, useExistingMenu, menuData));
   }
 
   /// <summary>

@@ -87,11 +87,14 @@ public class GWScrollingList : MonoBehaviour
     public virtual void AddNewEntry(GWMenuChild newElement, bool resetPosition = true, bool hookUpEntries = true, bool adjustScale = true,
         bool makeEntryPositionSelected = false, bool tween = false, bool recenter = false, bool canBeRemoved = true, bool performSanityChecks = false, bool force = true)
     {
-        if (newElement == null || (performSanityChecks && Entries.Contains(newElement)))
+        if (newElement == null)
+            return;
+        if (performSanityChecks && Entries.Contains(newElement))
             return;
 
+        resetPosition |= recenter;
         // moved this to the start of the function to prevent null reference being thrown in HookupNewEntry().
-        if (resetPosition || recenter)
+        if (resetPosition)
         {
             ResetPosition();
         }
@@ -195,7 +198,11 @@ public class GWScrollingList : MonoBehaviour
     /// </summary>
     public void RemoveEntry(int entryIndex)
     {
-        if(entryIndex < 0 || entryIndex >= Entries.Count || FixedEntries.Contains(Entries[entryIndex]))
+        if(entryIndex < 0 || entryIndex >= Entries.Count)
+        {
+            return;
+        }
+        if(FixedEntries.Contains(Entries[entryIndex]))
         {
             return;
         }

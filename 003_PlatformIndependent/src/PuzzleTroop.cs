@@ -983,12 +983,15 @@ public class PuzzleTroop
 			SetStat(ref Health, 1);
 		}
 
+		// With no armour, the armour's loss in the same hit already ran the damage received trait.
+		damageReceivedAlreadyTriggered |= bHasNoArmor;
+
 		// damageAlreadyDoneThisAttack must be 0 for damage traits to fire, so a multi-part attack
 		// triggers them once.
 		if (nAdjust < 0 && damageAlreadyDoneThisAttack == 0)
 		{
             PuzzleUI.ActivateTraits("life_damage_received", this);
-			if (!damageReceivedAlreadyTriggered && !bHasNoArmor)
+			if (!damageReceivedAlreadyTriggered)
 				PuzzleUI.ActivateTraits("damage_received", this);
 		}
 

@@ -835,10 +835,13 @@ public partial class PuzzleUI : GWMenu
 
 		// Shorten the number of items in our list if necesary
 		int nResult = Mathf.Min(nAmount, cGridPool.Count);
+		// skipUiUpdate converts every gem at once.
+		if (skipUiUpdate)
+			fDelay = 0f;
 		for(int i = 0; i < nResult; i++)
 		{
 			// A negative fDelay means each gem gets its own random delay between 0 and 0.5 s.
-			float fTempDelay = skipUiUpdate ? 0f : (fDelay < 0f ? UnityEngine.Random.value / 2f : fDelay);
+			float fTempDelay = fDelay < 0f ? UnityEngine.Random.value / 2f : fDelay;
 			ConvertGemAt(cGridPool[i].nGridX, cGridPool[i].nGridY, cCreateList, fTempDelay);
 		}
 		if (!skipUiUpdate)

@@ -668,7 +668,14 @@ public partial class TutorialMenu : GWMenu
             }
         }
 
-        if (controllerEvent.IsConfirmButton || (controllerEvent.IsBackButton && OnConfirm == null) || handleExtraButtons)
+        // A step that goes on when confirmed closes on confirm alone, so back cannot leave its
+        // walkthrough half run.
+        if (controllerEvent.IsBackButton && OnConfirm != null && !controllerEvent.IsConfirmButton && !handleExtraButtons)
+        {
+            return true;
+        }
+
+        if (controllerEvent.IsConfirmButton || controllerEvent.IsBackButton || handleExtraButtons)
         {
             CloseMenu();
             if (controllerEvent.IsConfirmButton && OnConfirm != null)
