@@ -875,16 +875,16 @@ public partial class GWUserData
         return false;
     }
 
-    public bool AreNotificationsEnabledForPlayer()
+    public int AreNotificationsEnabledForPlayer()
     {
         // Both device and player queries read index 0; NotificationsEnabled must hold at least one
         // entry.
-        return NotificationsEnabled[0] == 1;
+        return NotificationsEnabled[0];
     }
 
-    public bool AreNotificationsEnabledForDevice()
+    public int AreNotificationsEnabledForDevice()
     {
-        return NotificationsEnabled[0] == 1;
+        return NotificationsEnabled[0];
     }
 
     public string GuildRankTitleName;

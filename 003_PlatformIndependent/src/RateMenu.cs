@@ -109,8 +109,8 @@ public class RateMenu : GWMenu
             "messageHeaderText", LocalizationMgr.Inst.GetEntry("[RATE_PROMPT_TITLE]"),
             "messageType", "ReviewPrompt",
             "vipPoints", GWGameState.Inst.UserData != null ? GWGameState.Inst.UserData.VIPPoints : 0, // For when sending event before initial data load
-            "notificationEnrolledPlayer", GWGameState.Inst.UserData != null && GWGameState.Inst.UserData.AreNotificationsEnabledForPlayer(),
-            "notificationEnrolledDevice", GWGameState.Inst.UserData != null && GWGameState.Inst.UserData.AreNotificationsEnabledForDevice()
+            "notificationEnrolledPlayer", GWGameState.Inst.UserData != null ? GWGameState.Inst.UserData.AreNotificationsEnabledForPlayer() : 0,
+            "notificationEnrolledDevice", GWGameState.Inst.UserData != null ? GWGameState.Inst.UserData.AreNotificationsEnabledForDevice() : 0
             );
     }
 
