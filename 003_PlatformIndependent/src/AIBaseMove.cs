@@ -5,6 +5,7 @@ public class AIBaseMove : IComparable
 	public enum MoveType
 	{
 		BoardMatch,
+		Match = BoardMatch,
 		CastSpell,
 		Count
 	}

@@ -18,6 +18,14 @@ public class ControllerEvent
     /// </summary>
     public EventTypes EventType = EventTypes.Pressed;
 
+    /// <summary>
+    /// GameController's input types under the names some callers give them: a joystick is the pad.
+    /// </summary>
+    public static class InputType
+    {
+        public const GameController.InputType Joystick = GameController.InputType.Controller;
+    }
+
     public GameController.Buttons Button = GameController.Buttons.None;
 
     /// <summary>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using HeroData = GWUserData;
 
 /// <summary>
 /// Debug tab that only shows loader status; it defines no cheat entries.
@@ -43,7 +44,7 @@ public class DebugTabMenuXboneTab : DebugTabMenuTab
 
     string GetStatusText()
     {
-        GWUserData heroData = GWGameState.Inst.UserData;
+        HeroData heroData = GWGameState.Inst.UserData;
         // Shows nothing until user data exists.
         if (heroData == null)
         {

@@ -29,6 +29,19 @@ public class DelveDataProgress
         Complete = 3
     }
 
+    /// <summary>
+    /// ProgressStatus values under the names some callers give them.
+    /// </summary>
+    public static class State
+    {
+        public const ProgressStatus Progress = ProgressStatus.InProgress;
+    }
+
+    public static class DelveStatus
+    {
+        public const ProgressStatus NotStarted = ProgressStatus.Start;
+    }
+
     public ProgressStatus Status;
     public GWUserData LinkedUserData;
 

@@ -219,7 +219,7 @@ public class DetailedChatMenuTabPanelSettings : DetailedChatMenuTabPanel
 
 	public override void OnChatChannelChanged(NewChat.ChatType chatType, string roomId)
 	{
-		if (chatType == NewChat.ChatType.Global)
+		if (chatType == NewChat.ChatType.GlobalChat)
 		{
 			ChangeChannelBtn.Label.TextId(roomId);
 		}

@@ -113,7 +113,7 @@ public class GWButtonSlideInOut : GWButton
         {
             // Joystick selection keeps the button open because there is no hover event with a
             // gamepad.
-            if( openButton || keepButtonOpen || ( Selected && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller ) )
+            if( openButton || keepButtonOpen || ( Selected && GameController.PrimaryController.CurrentInputType == ControllerEvent.InputType.Joystick ) )
             {
                 if( TargetScaleObject.width < TargetWidth )
                 {

@@ -12,6 +12,11 @@ public class GWGameState : MonoBehaviour
 {
 	private Queue<Action> MainThreadActions = new Queue<Action>();
 
+	/// <summary>
+	/// The quest whose completion opens the underworld.
+	/// </summary>
+	public const int UNDERWORLD_UNLOCK_QUEST_ID = QuestData.UNDERWORLD_ENTRY_QUEST_ID;
+
     public static GWGameState Inst { get { return GWMaster.Inst == null ? null : GWMaster.Inst.GameState; } }
 
 	public GoWApplication.Platforms Platform;

@@ -1535,7 +1535,7 @@ public class GWMenuSuperSystem : MonoBehaviour
 
         // Troop selection data still there means the arena draft is not done, so the intro opens
         // in recruit mode. Without it, the intro opens in arena mode.
-        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData == null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.ArenaSetup;
+        PuzzleIntroMenu.Modes puzzleMode = GWGameState.Inst.UserData.ProgressArena.TroopSelectionData == null ? PuzzleIntroMenu.Modes.Arena : PuzzleIntroMenu.Modes.RecruitTroops;
 
         yield return Inst.PrimaryMenuSystem.PushMenu(PuzzleIntroMenuPrefab, null, false, false, new PuzzleIntroMenu.InitData(puzzleMode));
     }
@@ -2956,7 +2956,7 @@ public class GWMenuSuperSystem : MonoBehaviour
             }
 
             // this can happen when debugging. Drop down to DelveChoiceMenu so other dialog comes up
-            if (delveProgress == null || delveProgress.Status == DelveDataProgress.ProgressStatus.Start)
+            if (delveProgress == null || delveProgress.Status == DelveDataProgress.DelveStatus.NotStarted)
             {
                 yield return PrimaryMenuSystem.PushMenu(DelveChoiceMenuPrefab, null, false, false, new DelveChoiceMenu.InitData(delveId));
             }

@@ -396,7 +396,7 @@ public class SoulforgeLevelTab : SoulforgeTab
 	{
 		// The A button triggers the upgrade only while the upgrade button is visible, which means
 		// only below max level.
-		if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.South && (bool)UpgradeButton && UpgradeButton.isActiveAndEnabled)
+		if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.A && (bool)UpgradeButton && UpgradeButton.isActiveAndEnabled)
 		{
 			OnUpgradePressed();
 		}
@@ -653,7 +653,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 		{
 			SoulforgeCraftingPanel.IncrementCraftNumber();
 		}
-		else if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.South && (bool)SoulforgeCraftingPanel)
+		else if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.A && (bool)SoulforgeCraftingPanel)
 		{
 			SoulforgeCraftingPanel.CraftButtonPress();
 		}

@@ -211,6 +211,7 @@ public class GWShopData
 		DelveAttempts,
 		FactionRenown,
 		LiveEventPoints,
+		Subscriptions = Subscription,
 	}
 	
 	public enum CostTypes
@@ -218,6 +219,7 @@ public class GWShopData
 		Cash = 0,
 		Bux = Cash,
 		Normal = Cash,
+		RealMoney = Cash,
 		Gems,
 		Glory,
 		

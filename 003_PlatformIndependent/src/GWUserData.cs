@@ -1582,6 +1582,10 @@ public partial class GWUserData
     {
         return GetKingdomsFromStatus(KingdomStatus.Owned, mapIndex);
     }
+    public List<KingdomData> GetKingdomsOwned(WorldMapManager.MapType mapType)
+    {
+        return GetKingdomsOwnedByMapType(mapType);
+    }
 
     public List<KingdomData> GetUnlockedKingdomsByMapType(WorldMapManager.MapType mapType = WorldMapManager.MapType.Count)
     {
@@ -3856,7 +3860,7 @@ public partial class GWUserData
         {
             case WorldMapManager.MapType.Underworld:
                 {
-                    GWProgressQuest progress = GetQuestProgressData(QuestData.UNDERWORLD_ENTRY_QUEST_ID);
+                    GWProgressQuest progress = GetQuestProgressData(GWGameState.UNDERWORLD_UNLOCK_QUEST_ID);
                     // The underworld opens once its quest is done or when the feature unlocks it
                     // automatically.
                     return (progress != null && progress.Status >= (int)QuestDataProgress.Status.Complete) || GWGameState.Inst.Features.UnderworldAutoUnlock;

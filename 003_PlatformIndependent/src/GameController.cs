@@ -161,6 +161,7 @@ public class GameController : MonoBehaviour
         /// The confirm button (CONFIRM_BUTTON) under its own name.
         /// </summary>
         ConfirmButton = South,
+        A = South,
         East = 1,
         West = 2,
         North = 3,
@@ -300,6 +301,7 @@ public class GameController : MonoBehaviour
     public enum InputType
     {
         Controller,
+        gamepad_xbox = Controller,
         Touch,
         Keyboard,
         MouseAndKeyboard,

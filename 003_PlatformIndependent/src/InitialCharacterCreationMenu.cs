@@ -73,7 +73,7 @@ public class InitialCharacterCreationMenu : GWMenu
 				string userName = PlatformManager.Inst.UserManager.GetUserName();
 				if (userName == string.Empty)
 				{
-					userName = ((GWGameState.Inst.UserData.Gender != (int)Avatar.Genders.Female) ? GWGameState.Inst.UserData.RandomNameMale : GWGameState.Inst.UserData.RandomNameFemale);
+					userName = ((GWGameState.Inst.UserData.Gender != GenderType.FEMALE) ? GWGameState.Inst.UserData.RandomNameMale : GWGameState.Inst.UserData.RandomNameFemale);
 				}
 				return userName;
 			}

@@ -52,6 +52,14 @@ public class KingdomBattle
 	}
 }
 
+/// <summary>
+/// Kingdoms named by what they are for.
+/// </summary>
+public static class KingdomIdentifier
+{
+    public const int Treasure = GWDataConstants.KINGDOM_ID_TREASURE_HUNT;
+}
+
 public class KingdomIds
 {
     public const int BaseKingdomId = 3000;
@@ -679,7 +687,7 @@ public class KingdomDataMgr : MonoBehaviour
         {
             // Every kingdom-count achievement gets the same owned count, and each achievement
             // applies its own threshold.
-            int normalKingdoms = GWGameState.Inst.UserData.GetKingdomsOwnedByMapType(WorldMapManager.MapType.Main).Count;
+            int normalKingdoms = GWGameState.Inst.UserData.GetKingdomsOwned(WorldMapManager.MapType.Main).Count;
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0040, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0010, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0014, normalKingdoms);
@@ -687,7 +695,7 @@ public class KingdomDataMgr : MonoBehaviour
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0016, normalKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0041, normalKingdoms);
 
-            int underworldKingdoms = GWGameState.Inst.UserData.GetKingdomsOwnedByMapType(WorldMapManager.MapType.Underworld).Count;
+            int underworldKingdoms = GWGameState.Inst.UserData.GetKingdomsOwned(WorldMapManager.MapType.Underworld).Count;
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0055, underworldKingdoms);
             achievementMgr.UpdateAchievement(AchievementType.Achieve_0064, underworldKingdoms);
         }

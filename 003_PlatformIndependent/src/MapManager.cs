@@ -99,7 +99,7 @@ public class MapManager
         // Use this value to move the map with the controller's stick state, which need applying.
 
         // Handle controller input
-        if ( GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller )
+        if ( GameController.PrimaryController.CurrentInputType == GWInputType.Standard )
         {
             GameController gameController = GameInput.Inst.PrimaryController;
             Vector2 leftStickState = gameController.LeftStick;

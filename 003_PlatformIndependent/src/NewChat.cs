@@ -14,6 +14,7 @@ public partial class NewChat
     public enum ChatType
     {
         Global = 0,
+        GlobalChat = Global,
         Guild,
         All,
         Count,

@@ -84,7 +84,7 @@ public class OfferItem : MonoBehaviour
 
             VIPPoints.TextId("[VIP_POINTS_AMOUNT]", thisShopData.VIPPoints);
 
-            if (thisShopData.GetCostType() == GWShopData.CostTypes.Cash)
+            if (thisShopData.GetCostType() == GWShopData.CostTypes.RealMoney)
             {
                 PurchaseButton.Label.TextId(thisShopData.GetCostString());
             }
@@ -235,7 +235,7 @@ public class OfferItem : MonoBehaviour
             return;
         }
 
-        if (thisShopData.GetCostType() == GWShopData.CostTypes.Cash)
+        if (thisShopData.GetCostType() == GWShopData.CostTypes.RealMoney)
         {
             PurchaseItemWithCash();
         }

@@ -251,7 +251,7 @@ public class OfferSubscriptionDisplay : MonoBehaviour
     {
         // Stick scrolling and the help button are active only with a gamepad, the purchase button
         // selected, and a list long enough to move.
-        canScroll = newInputType == GameController.InputType.Controller && buttonSelected && ScrollList.ShouldMove;
+        canScroll = newInputType == GameController.InputType.gamepad_xbox && buttonSelected && ScrollList.ShouldMove;
         HelpButton.gameObject.SetActive(canScroll);
     }
 
@@ -313,7 +313,7 @@ public class OfferSubscriptionDisplay : MonoBehaviour
 
         // DRAG SCROLL CONTAINERS DON'T WORK CORRECTLY WITH CONTROLLERS. THIS IS A WORK AROUND
         if (canScroll
-            && GameInput.Inst.PrimaryController.CurrentInputType == GameController.InputType.Controller)
+            && GameInput.Inst.PrimaryController.CurrentInputType == GameController.InputType.gamepad_xbox)
         {
             GameController input = GameInput.Inst.PrimaryController;
             float amount = input.RightStick.x;

@@ -51,7 +51,7 @@ public class OffersMenuMonthlyTab : OffersMenuBaseTab
         // Walks the bundles backwards, so the first Subscriptions bundle in array order wins.
         for (int i = bundleArray.Length - 1; i >= 0; --i)
         {
-            if (bundleArray[i].RewardType == (int)GWShopData.RewardTypes.Subscription)
+            if (bundleArray[i].RewardType == (int)GWShopData.RewardTypes.Subscriptions)
                 subShopBundleData = bundleArray[i];
         }
 

@@ -2515,6 +2515,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 		Battle,
 		Arena,
 		ArenaSetup,
+		RecruitTroops = ArenaSetup,
 		Dungeon,
 		LiveEvents,
 		Vault,

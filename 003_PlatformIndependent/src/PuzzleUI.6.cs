@@ -356,7 +356,7 @@ public partial class PuzzleUI : GWMenu
     {
         Port.GenericObject theEvent = new Port.GenericObject();
 
-        KingdomData kingdom = UserData.GetKingdomData(GWDataConstants.KINGDOM_ID_TREASURE_HUNT);
+        KingdomData kingdom = UserData.GetKingdomData(KingdomIdentifier.Treasure);
 
         string missionID = "Treasure";
 

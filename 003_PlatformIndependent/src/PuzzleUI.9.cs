@@ -317,7 +317,7 @@ public partial class PuzzleUI : GWMenu
 			yield break;
 		}
 		bool moveComplete = false;
-		if (aiMove.Type == AIBaseMove.MoveType.BoardMatch)
+		if (aiMove.Type == AIBaseMove.MoveType.Match)
 		{
 			AIMatchMove aiMatchMove = aiMove as AIMatchMove;
 			if (aiMatchMove == null)

@@ -1818,7 +1818,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 				}
 				else if (selectedItem.IsTroop)
 				{
-                    buttonFlags = (TroopInfoMenu.ButtonFlags)(AreAllFlagsSet(ConfigFlags.AttackingTeam) ? 0 : TroopInfoMenu.ButtonFlags.Removing);
+                    buttonFlags = (TroopInfoMenu.ButtonFlags)(AreAllFlagsSet(ConfigFlags.AttackingTeam) ? 0 : TroopInfoMenu.ButtonFlags.Remove);
                     buttonFlags |= TroopInfoMenu.ButtonFlags.Recruited | TroopInfoMenu.ButtonFlags.Bonuses;
                     if (AreAllFlagsSet(ConfigFlags.NoRestraints))
                     {

@@ -1048,7 +1048,7 @@ public class TroopCollectionFilterMenu : GWMenu
     /// </summary>
     public void InitSortByOptions()
     {
-        int maxSortOrders = FilterData.IsPetFilter ? (int)TroopCollectionMenu.SortOrders.NumPetSortOrders : (int)TroopCollectionMenu.SortOrders.NumSortOrders;
+        int maxSortOrders = FilterData.IsPetFilter ? (int)TroopCollectionMenu.SortOrders.Total_Pets : (int)TroopCollectionMenu.SortOrders.Total;
         for (int i = 0; i < maxSortOrders; i++)
         {
             if (FilterData.FilterShowWeapons && i == (int)TroopCollectionMenu.SortOrders.AbilityType)
@@ -1081,7 +1081,7 @@ public class TroopCollectionFilterMenu : GWMenu
         int currentSortOrderIdx = -1;
         // The highlight is the enum value, not the position in the list, so when weapons skip
         // ability-type, later entries are off by one.
-        int maxSortOrders = FilterData.IsPetFilter ? (int)TroopCollectionMenu.SortOrders.NumPetSortOrders : (int)TroopCollectionMenu.SortOrders.NumSortOrders;
+        int maxSortOrders = FilterData.IsPetFilter ? (int)TroopCollectionMenu.SortOrders.Total_Pets : (int)TroopCollectionMenu.SortOrders.Total;
         for (int i = 0; i < maxSortOrders; i++)
         {
             if (FilterData.FilterOrder == (TroopCollectionMenu.SortOrders)i)

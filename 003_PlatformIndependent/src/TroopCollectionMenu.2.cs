@@ -341,7 +341,7 @@ using System;
 			bool digsPet = UserData.DoesOwnPet(petData.Id);
 			// Because && binds tighter than ||, each clause is tested on its own. An exclusive pet
 			// the player does not own is always hidden, whatever the show setting.
-			if (!digsPet && ActiveFilter.FilterVisible == FilterData.ShowType.Owned
+			if (!digsPet && ActiveFilter.FilterVisible == FilterData.ShowType.OwnedOnly
 				|| (digsPet && ActiveFilter.FilterVisible == FilterData.ShowType.Unowned)
 				|| (!digsPet && petData.Exclusive))
 				return false;
@@ -428,7 +428,7 @@ using System;
 						return false;
 				}
 				bool owned = UserData.OwnsWeapon(troopData.WeaponOverride);
-				if(!owned && ActiveFilter.FilterVisible == FilterData.ShowType.Owned ||
+				if(!owned && ActiveFilter.FilterVisible == FilterData.ShowType.OwnedOnly ||
 					(owned && ActiveFilter.FilterVisible == FilterData.ShowType.Unowned))
 					return false;
 				if (ActiveFilter.FilterWeaponType != "All" && !weapon.Type.ContainsCaseInsenitive(ActiveFilter.FilterWeaponType))
@@ -446,7 +446,7 @@ using System;
 						return false;
 				}
 				int qty = troopData.Troop.GetQuantity();
-				if(qty == 0 && ActiveFilter.FilterVisible == FilterData.ShowType.Owned ||
+				if(qty == 0 && ActiveFilter.FilterVisible == FilterData.ShowType.OwnedOnly ||
 					qty > 0 && ActiveFilter.FilterVisible == FilterData.ShowType.Unowned)
 					return false;
 				if (ActiveFilter.FilterTroopType != "All" && !troopData.Troop.IsTroopTypeForceLower(ActiveFilter.FilterTroopType))

@@ -21,6 +21,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         public enum ShowType
         {
             Owned = 0, 
+            OwnedOnly = Owned,
             Unowned, 
             All, 
         }
@@ -30,7 +31,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             // The default visibility depends on the filter kind: pet filters start on Unowned, all
             // others on Owned. Anything that differs from its default counts as an active filter.
             return (FilterVisible != (IsPetFilter ? FilterData.ShowType.Unowned : FilterData.ShowType.Owned)
-                || FilterOrder != SortOrders.CardNameAZ //Because that is now the default sorting order for alot of cases.. Other sorting order should have their own dedicated button somewhere else. 
+                || FilterOrder != SortOrders.ALPHABETICAL //Because that is now the default sorting order for alot of cases.. Other sorting order should have their own dedicated button somewhere else. 
                 || FilterManaColor.Count > 0
                 || FilterExcludeManaColor.Count > 0 
                 || (!FilterShowWeapons && DoTroopsHaveManaColorRequirements)

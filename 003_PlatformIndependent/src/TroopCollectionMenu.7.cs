@@ -30,6 +30,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 	public enum SortOrders
 	{
 		CardNameAZ	= 0,
+		ALPHABETICAL = CardNameAZ,
 		CardNameZA	,
 		Level		,
 		Upgradable	,
@@ -41,12 +42,14 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 		/// on from BaseRarity and NumPetSortOrders is not a separate entry.
 		/// </summary>
 		NumPetSortOrders = BaseRarity,
+		Total_Pets = NumPetSortOrders,
 		Attack		,
 		Life		,
 		Defense		,
 		Magic		,
 
 		NumSortOrders,
+		Total = NumSortOrders,
 
 		/// <summary>
 		/// The filter menu leaves this order out while weapons are shown. There is no such order

@@ -21,6 +21,7 @@ public class TroopInfoMenu : GWMenu
 		Inspecting = 0,
 		None = 0,
 		Recruiting = 1,
+		Remove = 2,
 		Removing = 2,
 		Swapping = 2,
 		Crafting = 4,
