@@ -33,9 +33,9 @@ public class CheatButtonsPuzzle : MonoBehaviour
             
             // Only grandchildren are searched. The first toggled one, in child order, decides the
             // state; unknown names are skipped.
-            foreach (Transform row in transform.GetChildren<Transform>())
+            foreach (Transform row in transform.GetChildren())
             {
-                foreach (Transform child in row.GetChildren<Transform>())
+                foreach (Transform child in row.GetChildren())
                 {
                     GWToggle toggle = child.GetComponent<GWToggle>();
                     if (toggle && toggle.Toggled)
@@ -85,9 +85,9 @@ public class CheatButtonsPuzzle : MonoBehaviour
                 return;
             }
 
-            foreach (Transform row in transform.GetChildren<Transform>())
+            foreach (Transform row in transform.GetChildren())
             {
-                foreach (Transform child in row.GetChildren<Transform>())
+                foreach (Transform child in row.GetChildren())
                 {
                     GWToggle toggle = child.GetComponent<GWToggle>();
                     if (toggle)
@@ -222,7 +222,7 @@ public class CheatButtonsPuzzle : MonoBehaviour
                 return PuzzleTroop.StatusEffect.None;
             }
 
-            foreach(Transform row in transform.GetChildren<Transform>())
+            foreach(Transform row in transform.GetChildren())
             {
                 // Returns the label of the first row that has a StatusEffectTroop child. The label
                 // must hold a valid StatusEffect name, or Parse throws.
@@ -260,9 +260,9 @@ public class CheatButtonsPuzzle : MonoBehaviour
     /// </summary>
     public GWToggle GetCheatButton(string name)
     {
-        foreach (Transform row in transform.GetChildren<Transform>())
+        foreach (Transform row in transform.GetChildren())
         {
-            foreach (Transform child in row.GetChildren<Transform>())
+            foreach (Transform child in row.GetChildren())
             {
                 GWToggle toggle = child.GetComponent<GWToggle>();
                 if (toggle && toggle.name == name)

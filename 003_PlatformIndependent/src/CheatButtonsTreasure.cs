@@ -24,9 +24,9 @@ public class CheatButtonsTreasure : MonoBehaviour
 
             // Grandchildren are searched, and the first toggled one with a known name decides the
             // state.
-            foreach (Transform row in transform.GetChildren<Transform>())
+            foreach (Transform row in transform.GetChildren())
             {
-                foreach (Transform child in row.GetChildren<Transform>())
+                foreach (Transform child in row.GetChildren())
                 {
                     GWToggle toggle = child.GetComponent<GWToggle>();
                     if (toggle && toggle.Toggled)

@@ -338,13 +338,13 @@ public class SoulforgeLevelTab : SoulforgeTab
 			{
 				upgradeDialogInProgress = true;
 				string message = LocalizationMgr.GetText("[SOULFORGE_LEVELUP_CONFIRMATION]", SoulforgeData.pUpgradeCost.nNumGem);
-				MessageDialog.ShowMessage("[SOULFORGE]", message, "[NO]", "[YES]", delegate(int results)
+				MessageDialog.ShowMessage("[SOULFORGE]", message, "[NO]", "[YES]", delegate(MessageDialog.Results results)
 				{
-					if (results == (int)MessageDialog.Results.CONFIRM && SoulforgeMenu != null)
+					if (results == MessageDialog.Results.CONFIRM && SoulforgeMenu != null)
 					{
 						SoulforgeMenu.StartCoroutine(UpgradeSoulforge());
 					}
-					else if (results == (int)MessageDialog.Results.DECLINE)
+					else if (results == MessageDialog.Results.DECLINE)
 					{
 						RefocusSelectedItem();
 					}

@@ -93,6 +93,14 @@ public class GWMenuSystem : GWMenuElement
   }
 
   /// <summary>
+  /// PushMenu with the menu's type and its data's type named.
+  /// </summary>
+  public Coroutine PushMenu<TMenu, TData>(GWMenu newMenu, OnPushMenuDelegate onPushMenuDelegate, bool hideImmediately, bool useExistingMenu, GWMenuData menuData) where TMenu : GWMenu where TData : GWMenuData
+  {
+    return PushMenu(newMenu, onPushMenuDelegate, hideImmediately, useExistingMenu, menuData);
+  }
+
+  /// <summary>
   /// A push as a navigation: not forward, the menu shows at once, without its push transition; reversePop
   /// plays its push transition again when it is popped; parentElement, when given, is its parent element.
   /// </summary>

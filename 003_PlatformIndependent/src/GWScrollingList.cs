@@ -344,6 +344,14 @@ public class GWScrollingList : MonoBehaviour
         ShownEntry = Entries.IndexOf(entry);
     }
 
+    /// <summary>
+    /// An element that is not one of the list's children is not among its entries.
+    /// </summary>
+    public void SetShownEntry(GWMenuElement entry)
+    {
+        SetShownEntry(entry as GWMenuChild);
+    }
+
     public void SetShownEntryIndex(int index)
     {
         ShownEntry = index;

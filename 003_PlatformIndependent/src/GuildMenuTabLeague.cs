@@ -192,7 +192,7 @@ public class GuildMenuTabLeague : GuildMenuTab
 		Menu.SelectedElement = GuildLeagueDataEntries[0];
 		ScrollingList.DragInstantly = true;
 		ScrollingList.ScrollView.UpdateScrollbars(true);
-		ScrollingList.SetShownEntry(Menu.SelectedElement as GWMenuChild);
+		ScrollingList.SetShownEntry(Menu.SelectedElement);
 		ScrollingList.UpdateBounds();
 		ScrollingList.KeepShownEntryOnscreen();
 		ScrollingList.DragInstantly = false;
@@ -221,7 +221,7 @@ public class GuildMenuTabLeague : GuildMenuTab
 		}
 		ScrollingList.DragInstantly = true;
 		ScrollingList.ScrollView.UpdateScrollbars(true);
-		ScrollingList.SetShownEntry(Menu.SelectedElement as GWMenuChild);
+		ScrollingList.SetShownEntry(Menu.SelectedElement);
 		ScrollingList.UpdateBounds();
 		ScrollingList.KeepShownEntryOnscreen();
 		ScrollingList.DragInstantly = false;

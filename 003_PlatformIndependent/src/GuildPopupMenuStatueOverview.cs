@@ -47,6 +47,11 @@ public class GuildPopupMenuStatueOverview : GWMenu
     public UILabel SubtitleSkillBonus;
     public UISprite IconSkillBonus;
 
+    /// <summary>
+    /// The guild whose statue is shown.
+    /// </summary>
+    private GuildData GuildData;
+
     public override void InitialiseMenuData(GWMenuData menuData)
     {
         InitData initData = menuData as InitData;
@@ -57,6 +62,7 @@ public class GuildPopupMenuStatueOverview : GWMenu
         }
 
         GuildData guildData = initData.GuildData;
+        GuildData = guildData;
         int colorAsInt = (int)initData.StatueColor;
         GuildStatueData statueData = guildData.StatueData[colorAsInt];
         GuildStatueBonus currentBonuses = null;
@@ -120,7 +126,7 @@ public class GuildPopupMenuStatueOverview : GWMenu
         var taskSkillSprite = "icon_skill_" + statueData.TaskSkillBonus.ToLower();
         // TaskBonuses holds an expiry time per colour; a missing entry or null counts as 0, which
         // is always in the past.
-        var skillBonusTime = colorAsInt < guildData.TaskBonuses.Length ? guildData.TaskBonuses[colorAsInt].GetValueOrDefault() : 0;
+        var skillBonusTime = colorAsInt < GuildData.TaskBonuses.Length ? GuildData.TaskBonuses[colorAsInt].GetValueOrDefault() : 0;
 		// After this the value is the time remaining, e.g. expiry 1000 at server time 940 leaves
 		// 60.
 		skillBonusTime -= GWGameState.Inst.CurrentServerTime;

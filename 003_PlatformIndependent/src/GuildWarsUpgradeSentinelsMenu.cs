@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using PlatformIndependent;
+using AchievementID = GWAchievements.AchievementID;
 
 /// <summary>
 /// Menu for buying sentinel levels: the player picks a target level above the current one and pays
@@ -295,7 +296,7 @@ public class GuildWarsUpgradeSentinelsMenu : GWMenu
 
             if ( AreAllSentinelsUpgraded )
             {
-                AchievementManager.UpdateAchievementStatic( GWAchievements.AchievementID.SENTINEL_PRIME, 1 );
+                AchievementManager.UpdateAchievementStatic( AchievementID.SENTINEL_PRIME, 1 );
                 GWTrophyMgr.Inst.AwardTrophyChecked( "Sentinel Prime", true );
             }
         }

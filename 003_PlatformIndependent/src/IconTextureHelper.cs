@@ -1215,3 +1215,19 @@ public class IconTextureHelper
     }
     #endregion
 }
+
+/// <summary>
+/// IconTextureHelper's loaders as calls on the texture they fill.
+/// </summary>
+public static class IconTextureHelperExtensions
+{
+    public static IEnumerator SetRuneImage(this UITexture texture, int RuneId, IconTextureOptions optionsSet = null)
+    {
+        return IconTextureHelper.SetRuneImage(texture, RuneId, optionsSet);
+    }
+
+    public static IEnumerator SetAvatarImage(this UITexture texture, int raceId, IconTextureOptions optionsSet = null)
+    {
+        return IconTextureHelper.SetAvatarImage(texture, raceId, optionsSet);
+    }
+}

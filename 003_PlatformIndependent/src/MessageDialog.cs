@@ -184,6 +184,14 @@ public class MessageDialog : GWMenu
         return GWGameState.Inst.StartCoroutine(ShowMessageDialog(title, message, button0Text, button1Text, resultsDelegate, false, layoutData, inputResultsDelegate, menuSystem));
     }
 
+    /// <summary>
+    /// ShowMessage for a callback that takes the result as an enum, such as Results.
+    /// </summary>
+    public static Coroutine ShowMessage<TResults>(string title, string message, string button0Text, string button1Text, System.Action<TResults> resultsDelegate) where TResults : System.Enum
+    {
+        return ShowMessage(title, message, button0Text, button1Text, delegate(int results) { resultsDelegate((TResults)System.Enum.ToObject(typeof(TResults), results)); });
+    }
+
     public static Coroutine ShowError(string title, string message, string button0Text = "[OK]", string button1Text = null, Delegate resultsDelegate = null, LayoutData layoutData = null, InputDelegate inputResultsDelegate = null, GWMenuSystem menuSystem = null)
     {
         return GWGameState.Inst.StartCoroutine(ShowMessageDialog(title, message, button0Text, button1Text, resultsDelegate, true, layoutData, inputResultsDelegate, menuSystem));

@@ -133,7 +133,7 @@ public class MessageDialogInput : MessageDialog
 
             Vector3 menuPos = GetDropMenuPosition(DropDownButton);
             // The list always opens with the first option selected.
-            yield return GWMenuSuperSystem.Inst.PopupMenuSystem.PushMenu(DropDownMenuPrefab, null, false, false,new DropDownOptionsMenu.InitData(DropDownOptions, menuPos, DropDownButton.Background.width, startingIndex, 46, 172));
+            yield return GWMenuSuperSystem.Inst.PopupMenuSystem.PushMenu<DropDownOptionsMenu, DropDownOptionsMenu.InitData>(DropDownMenuPrefab, null, false, false,new DropDownOptionsMenu.InitData(DropDownOptions, menuPos, DropDownButton.Background.width, startingIndex, 46, 172));
             openingDropDown = false;
         }
     }

@@ -1,5 +1,6 @@
 using PlatformIndependent;
 using static PuzzleTroop;
+using Achievement = GWAchievements;
 
 using System;
 using System.Collections.Generic;
@@ -429,7 +430,7 @@ public static class PvPRankMenuBadges {
 
     // Levels go from 1 to 3 here; a badge with no levels yields 1.
     int achievementBarameter = checkBadgeData.LevelIdx + 1;
-    AchievementManager.UpdateAchievementStatic(GWAchievements.AchievementID.AWD_ACH_RANK_MENU, achievementBarameter);
+    AchievementManager.UpdateAchievementStatic(Achievement.AchievementID.AWD_ACH_RANK_MENU, achievementBarameter);
 
     // The trophy checks for level 3, which is LevelIdx 2, the same condition as IsLevel3Badge.
     GWTrophyMgr.Inst.AwardTrophyChecked("The Real MVP", achievementBarameter >= 3);

@@ -70,6 +70,14 @@ public static class TransformExtension
     }
 
     /// <summary>
+    /// Direct children only, in sibling order.
+    /// </summary>
+    public static List<Transform> GetChildren(this Transform xf)
+    {
+        return xf.GetChildren<Transform>();
+    }
+
+    /// <summary>
     /// Direct children only, one component per child, in sibling order.
     /// </summary>
     public static List<T> GetChildren<T>(this Transform xf) where T:Component

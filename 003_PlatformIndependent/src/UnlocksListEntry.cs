@@ -528,7 +528,7 @@ public class UnlocksListEntry : GWButtonDraggable
                 break;
             case ListTypes.Rune:
                 this.Texture.gameObject.SetActive(true);
-                StartCoroutine(IconTextureHelper.SetRuneImage(this.Texture, this.Data.RuneId, new IconTextureOptions() { TrimEmptyEdges = true }));
+                StartCoroutine(this.Texture.SetRuneImage(this.Data.RuneId, new IconTextureOptions() { TrimEmptyEdges = true }));
                 break;
             case ListTypes.Jewel:
             case ListTypes.JewelDiamond:
@@ -550,7 +550,7 @@ public class UnlocksListEntry : GWButtonDraggable
                 }
                 break;
             case ListTypes.Race:
-                StartCoroutine(IconTextureHelper.SetAvatarImage(this.Texture, this.Data.Race, null));
+                StartCoroutine(this.Texture.SetAvatarImage(this.Data.Race, null));
                 break;
             default:
                 SetCommonImage();

@@ -93,7 +93,7 @@ public class WeaponUpgradeMenu : GWMenu
 		SelectedElement = InitialSelectedElement;
 		if (WeaponLevelsScrollingList.ShouldMove)
 		{
-			WeaponLevelsScrollingList.SetShownEntry(SelectedElement as GWMenuChild);
+			WeaponLevelsScrollingList.SetShownEntry(SelectedElement);
 			WeaponLevelsScrollingList.ShowEntry(-1);
 		}
 	}
