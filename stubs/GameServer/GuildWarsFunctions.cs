@@ -259,6 +259,7 @@ namespace GameServer
 					new JProperty("RankingsTop", new JArray(ranked.Take(GuildLeagueTop).Select((g, i) => Ranking(g, i + 1)))),
 					new JProperty("RankingsGuild", ownRank > 0 ? new JArray(Ranking(guild, ownRank)) : new JArray()))),
 				new JProperty("LastWeekResults", lastWeek == null ? null : new JObject(new JProperty("Rank", lastWeek["Rank"]), new JProperty("GuildWarsScoreTotal", lastWeek["GuildWarsScoreTotal"]),
+					new JProperty("MyPoints", (int?)lastWeek["UserResults"]?.SelectMany(results => results).FirstOrDefault(r => (string)r["UserId"] == call.Record.Username)?["Points"] ?? 0),
 					new JProperty("RankingsTop", new JArray((week["LastWeekTop"] ?? new JArray()).Select(e => { JObject entry = (JObject)e.DeepClone(); entry["UserGuild"] = (string)e["Id"] == (string)guild["Id"]; return entry; }))),
 					new JProperty("UserResults", lastWeek["UserResults"]?.DeepClone() ?? new JArray()))));
 		}

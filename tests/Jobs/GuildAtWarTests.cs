@@ -131,6 +131,8 @@ namespace Tests.Jobs
 			}
 			menu = OpenGuildWars();
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsRegisterMenu && !m_Host.Primary.Transitioning);
+			// The register menu's last week's results show the hero's own points.
+			Assert.Equal("50", ((GuildWarsRegisterMenu)m_Host.Primary.GetTopMenu()).LastWeekMyPoints.Value.text);
 			foreach (string line in new[] { "back", "rb", "rb", "rb", "rb", "rb", "confirm" })
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsTopGuildsMenu && !m_Host.Primary.Transitioning);
