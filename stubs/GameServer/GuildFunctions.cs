@@ -449,7 +449,7 @@ namespace GameServer
 			int gifts = (int?)(call.Record.Hero["Gifts"] as JObject)?[type] ?? 0;
 			UserRecord member = GuildMember(call, guild, call.GetString("NameCode"));
 			if (gifts < 1)
-				throw FunctionError.Recoverable("[NO_GIFTS_LEFT]");
+				throw FunctionError.Recoverable("[NOT_ENOUGH_GIFTS]");
 			call.Changes.SetEntry("Gifts", type, gifts - 1);
 			string unpacked = ((int)GiftType.NormalUnpacked).ToString();
 			JObject received = member.Hero["Gifts"] as JObject ?? new JObject();

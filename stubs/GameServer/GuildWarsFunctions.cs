@@ -251,7 +251,7 @@ namespace GameServer
 				new JProperty("UserGuildWarsSentinelLevels", hero["GuildWarsSentinelLevels"]?.DeepClone() ?? new JArray(new int[(int)GuildWarsSentinelDisplay.SentinelType.Count])),
 				new JProperty("GuildWarsOpponent", defender),
 				new JProperty("OpponentGuildTotalMembers", playing ? GuildAnswer(FindGuild((string)scheduleIds[current]), call.Record)["TotalMembers"] : 0),
-				new JProperty("NoBattlesText", playing && defender == null && GuildWarsTokens(mine, week) > 0 ? "[GUILD_WARS_NO_BATTLES]" : null),
+				new JProperty("NoBattlesText", playing && defender == null && GuildWarsTokens(mine, week) > 0 ? "[NO_OPPONENTS_FOUND]" : null),
 				new JProperty("GuildWarsUserResults", new JArray { new JArray(members.Select(UserResult)) }),
 				new JProperty("GuildWarsBattleResults", new JArray(Enumerable.Range(0, GuildWarsDays).Select(d => new JArray(
 					(mine["Battles"]?[d] as JArray ?? new JArray()).Select(b => b.DeepClone()))))),
