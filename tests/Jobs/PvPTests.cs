@@ -137,7 +137,7 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
-		public void TheDefendersTabSendsTheDefenceTeamChosenInItsMenu()
+		public void TheDefendersTabSendsTheDefenceTeamChosenInItsMenu_KeptAfterThePvPMenuClosesAndOpens()
 		{
 			OpenPvPMenu();
 			// A second full team, as a team slot filled in the troops menu gives (kept with the hero's data).
@@ -156,7 +156,20 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPv2Menu && !m_Host.Primary.Transitioning);
 			Assert.Equal(chosen, (int)m_Host.Record().Hero["DefenseTeam"]);
 			Assert.Equal(chosen, GWGameState.Inst.UserData.DefenseTeam);
+			Assert.Equal(chosen, DefendersTab().TeamList.SelectedTeam.TeamIndex);
+
+			// Closed (back) and opened again (get_pvp_data), the record and the defenders tab still have it.
 			m_Host.ToMap();
+			OpenPvPMenu();
+			Assert.Equal(chosen, (int)m_Host.Record().Hero["DefenseTeam"]);
+			Assert.Equal(chosen, DefendersTab().TeamList.SelectedTeam.TeamIndex);
+			m_Host.ToMap();
+		}
+
+		/// <summary>The PvP menu's defenders tab.</summary>
+		private GWPvPDefenderTabPanel DefendersTab()
+		{
+			return (GWPvPDefenderTabPanel)((PvPv2Menu)m_Host.Primary.GetTopMenu()).TabButtons[(int)PvPv2Menu.PvPTabs.Defenders].ActivatedPanel;
 		}
 
 		/// <summary>A call to the server as another player, as the game's loaders post it.</summary>
