@@ -39,8 +39,12 @@ namespace Tests.Jobs
 				foreach (string line in new[] { "down", "down", "confirm" })
 					m_Host.Press(line, 2f);
 				m_Host.Until(() => m_Host.Primary.MenuStack.Exists(m => m is GuildWarsMenu) && !m_Host.Primary.Transitioning);
-				if (m_Host.Primary.GetTopMenu() is GuildWarsRegisterMenu)
+				// The menu's OnEnter marks the register menu shown and pushes it, which comes on top a frame after its own push.
+				if (!(bool)wasShown && (bool)registerShown.GetValue(null))
+				{
+					m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildWarsRegisterMenu && !m_Host.Primary.Transitioning);
 					m_Host.Press("back", 2f);
+				}
 				GuildWarsMenu menu = Assert.IsType<GuildWarsMenu>(m_Host.Primary.GetTopMenu());
 				foreach (string line in new[] { "rb", "rb", "rb", "rb", "rb" })
 					m_Host.Press(line, 1f);
