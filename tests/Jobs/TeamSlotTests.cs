@@ -26,6 +26,19 @@ namespace Tests.Jobs
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 		}
 
+		/// <summary>From the map's buttons, a vault battle (for a vault key the debug menu adds), won up to its results.</summary>
+		internal static void WinVaultBattle(JobsHost host)
+		{
+			GWSubmitCheatLoader.DoRequest("VaultKeys_" + (GWGameState.Inst.UserData.VaultKeys + 1), 0, 0);
+			host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
+			host.MapButton("MinigameButton");
+			foreach (string line in new[] { "right", "right", "confirm" })
+				host.Press(line, 1f);
+			host.Until(() => host.Primary.GetTopMenu() is PuzzleIntroMenu && !host.Primary.Transitioning);
+			host.Press("confirm", 2f);
+			host.WinBattle();
+		}
+
 		[Fact]
 		public void ALevelUpPastTheFirstSlotsLevelAddsASecondTeam_KeptByTheTroopsMenu()
 		{
@@ -38,13 +51,7 @@ namespace Tests.Jobs
 				Cheat("setlevel", slot - 1);
 			int level = GWGameState.Inst.UserData.Level;
 			Cheat("glory_" + (50 * (level + 1) * level - 1), 0);
-			Cheat("VaultKeys_" + (GWGameState.Inst.UserData.VaultKeys + 1), 0);
-			m_Host.MapButton("MinigameButton");
-			foreach (string line in new[] { "right", "right", "confirm" })
-				m_Host.Press(line, 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
-			m_Host.Press("confirm", 2f);
-			m_Host.WinBattle();
+			WinVaultBattle(m_Host);
 			string unlocks = null;
 			m_Host.Until(() =>
 			{

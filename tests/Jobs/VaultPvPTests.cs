@@ -25,14 +25,7 @@ namespace Tests.Jobs
 
 			// A vault battle (for a vault key the debug menu adds), won, its results confirmed to the map.
 			m_Host.ToMap();
-			GWSubmitCheatLoader.DoRequest("VaultKeys_" + (GWGameState.Inst.UserData.VaultKeys + 1), 0, 0);
-			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
-			m_Host.MapButton("MinigameButton");
-			foreach (string line in new[] { "right", "right", "confirm" })
-				m_Host.Press(line, 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
-			m_Host.Press("confirm", 2f);
-			m_Host.WinBattle();
+			TeamSlotTests.WinVaultBattle(m_Host);
 			m_Host.Until(() =>
 			{
 				GWMenu top = m_Host.Primary.GetTopMenu();
