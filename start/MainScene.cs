@@ -919,8 +919,47 @@ namespace Start
 			}
 			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
 
+			// The store and the leaderboards, by the event's type: every event but the pet rescue (whose fights need no
+			// energy, so that nothing sends the player to a store) has the store (the raid boss its own); the guild
+			// hub's events (raid boss, invasion, Tower of Doom) the guild's leaderboard (the tower its own); every event
+			// the overall leaderboard, whose rows are the tower's guilds or the other events' players. Each lists its
+			// steps or rows in its own list; a row opens its player's (or guild's) profile.
+			LiveEventsMenuTab[] LiveEventStoreAndLeaderboards(GameObject go, LiveEventsData.EventType type, LiveEventsMenuTab[] tabs)
+			{
+				Array.Resize(ref tabs, Math.Max(tabs.Length, (int)LiveEventsMenu.LiveEventTabs.Info));
+				T Tab<T>(LiveEventsMenu.LiveEventTabs place, Type variant) where T : LiveEventsMenuTab
+				{
+					T tab = (T)Child(go, place + "Tab").AddComponent(variant);
+					tabs[(int)place] = tab;
+					return tab;
+				}
+				T List<T>(Component tab) where T : GWScrollingList => Child(tab.gameObject, "List").AddComponent<T>();
+				bool tower = type == LiveEventsData.EventType.TowerOfDoom;
+				if (type != LiveEventsData.EventType.PetRescue)
+				{
+					LiveEventsStepGachaTab store = Tab<LiveEventsStepGachaTab>(LiveEventsMenu.LiveEventTabs.StepGacha, type == LiveEventsData.EventType.RaidBoss ? typeof(RaidBossStepGachaTab) : typeof(LiveEventsStepGachaTab));
+					store.ScrollList = List<GWButtonScrollingList>(store);
+				}
+				if (tower || type == LiveEventsData.EventType.RaidBoss || type == LiveEventsData.EventType.Invasion)
+				{
+					LiveEventsGuildLeaderboardTab guild = Tab<LiveEventsGuildLeaderboardTab>(LiveEventsMenu.LiveEventTabs.GuildLeaderboard, tower ? typeof(TowerOfDoomGuildLeaderboardTab) : typeof(LiveEventsGuildLeaderboardTab));
+					guild.ScrollList = List<GWScrollingList>(guild);
+				}
+				LiveEventsOverallLeaderboardTab overall = Tab<LiveEventsOverallLeaderboardTab>(LiveEventsMenu.LiveEventTabs.OverallLeaderboard, typeof(LiveEventsOverallLeaderboardTab));
+				overall.ScrollList = List<GWScrollingList>(overall);
+				overall.EntryPrefab = tower ? assets.Asset<TowerOfDoomGuildLeaderboardEntry>() : assets.Asset<LiveEventsLeaderboardEntry>();
+				EventDelegate.Set(overall.EntryPrefab.OnClick, overall.EntryPrefab.OpenProfileMenu);
+				LiveEventsGuildRosterEntry member = assets.Asset<LiveEventsGuildRosterEntry>();
+				EventDelegate.Set(member.OnClick, member.OpenProfileMenu);
+				// A member's row links no roster of its own in the prefab.
+				if (member.ParentRoster != null)
+					UnityEngine.Object.DestroyImmediate(member.ParentRoster.gameObject);
+				member.ParentRoster = null;
+				return tabs;
+			}
 			// A live events menu of its type: live_event_get_info fetches its event before it opens. Its tabs (made on
-			// its object) are its overview, its fights and its rewards, each shown by its tab button, in one group.
+			// its object) are its overview, its fights and its rewards, then the store and the leaderboards of its
+			// type (LiveEventStoreAndLeaderboards), each at its LiveEventTabs place and shown by its tab button, in one group.
 			LiveEventsMenu LiveEventMenu(string name, LiveEventsData.EventType type, Func<GameObject, LiveEventsMenuTab[]> makeTabs)
 			{
 				GameObject go = Child(assets.Holder, name);
@@ -930,16 +969,20 @@ namespace Start
 				menu.RequiredEveryLoaders = new List<string> { nameof(GWLiveEventGetInfoLoader) };
 				menu.HandleLoadersManually = true;
 				menu.TabButtons = new List<GWTabToggle>();
-				LiveEventsMenuTab[] tabs = makeTabs(go);
+				LiveEventsMenuTab[] tabs = LiveEventStoreAndLeaderboards(go, type, makeTabs(go));
 				GWToggleGroup tabGroup = Child(go, "TabGroup").AddComponent<GWToggleGroup>();
 				for (int i = 0; i < tabs.Length; i++)
 				{
+					// A place its type has no tab for stays empty (the bumpers pass it by).
+					menu.TabButtons.Add(null);
+					if (tabs[i] == null)
+						continue;
 					tabs[i].TabType = (LiveEventsMenu.LiveEventTabs)i;
 					tabs[i].gameObject.SetActive(false);
 					GWTabToggle tab = Child(go, "Tab" + i).AddComponent<GWTabToggle>();
 					tab.ToggleGroup = tabGroup;
 					tab.ActivatedPanel = tabs[i];
-					menu.TabButtons.Add(tab);
+					menu.TabButtons[i] = tab;
 				}
 				foreach (Component c in go.GetComponentsInChildren<Component>(true))
 					assets.FillLinks(c, c.gameObject == go ? 1 : 2);

@@ -134,6 +134,7 @@ namespace GameServer
 				rewards[i]["State"] = (int)state;
 				rewards[i]["Current"] = Math.Min(wins, (int)rewards[i]["Total"]);
 			}
+			AddLiveEventStandings(call, data, progress);
 			return data;
 		}
 

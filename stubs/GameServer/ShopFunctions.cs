@@ -50,6 +50,7 @@ namespace GameServer
 			if (call.Changes.GetInt("Gems") < cost)
 				throw FunctionError.Recoverable("Not enough gems to buy " + item["Name"] + ".");
 			call.Changes.Add("Gems", -cost);
+			BuyLiveEventStoreStep(call, item, count);
 
 			JObject reward = ShopReward((GWShopData.RewardTypes)(int)item["RewardType"], (int)item["Reward"] * count);
 			GiveReward(call.Changes, reward);
