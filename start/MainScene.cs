@@ -933,7 +933,14 @@ namespace Start
 					tabs[(int)place] = tab;
 					return tab;
 				}
-				T List<T>(Component tab) where T : GWScrollingList => Child(tab.gameObject, "List").AddComponent<T>();
+				// A list scrolls its view with a scroll bar, as the scene's other lists do.
+				T List<T>(Component tab) where T : GWScrollingList
+				{
+					T list = Child(tab.gameObject, "List").AddComponent<T>();
+					list.ScrollView = Child(list.gameObject, "ScrollView").AddComponent<UIScrollView>();
+					list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
+					return list;
+				}
 				bool tower = type == LiveEventsData.EventType.TowerOfDoom;
 				if (type != LiveEventsData.EventType.PetRescue)
 				{

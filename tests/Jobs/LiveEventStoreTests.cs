@@ -88,8 +88,10 @@ namespace Tests.Jobs
 			OfferBundleDisplay[] steps = store.GetComponentsInChildren<OfferBundleDisplay>();
 			Assert.True(steps[0].PurchaseButton.Disabled);
 			Assert.Same(steps[1].PurchaseButton, menu.SelectedElement);
-			m_Host.Press("confirm", 1f);
-			Assert.True(MessageDialog.ShowingDialog);
+			foreach (string line in new[] { "confirm", "right", "confirm" })
+				m_Host.Press(line, 1f);
+			MessageDialog refusal = Assert.IsType<MessageDialog>(GWMenuSuperSystem.Inst.PopupMenuSystem.GetTopMenu());
+			Assert.Contains(LocalizationMgr.GetText("[NOT_ENOUGH_RESOURCES]", LocalizationMgr.Inst.GetEntry("[GEMS]")), refusal.Message.text);
 			m_Host.Press("confirm", 1f);
 			Assert.Equal(30, (int)m_Host.Record().Hero["Gems"]);
 			Assert.Equal(1, (int)m_Host.Record().LiveEvents["1"]["GachaProgress"]);
