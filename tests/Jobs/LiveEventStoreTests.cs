@@ -14,20 +14,14 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The bounty's menu from the minigames' bounty card, bumped round to the tab.</summary>
-		private LiveEventsMenu OpenBountyTab(LiveEventsMenu.LiveEventTabs tab)
+		/// <summary>The live event menu's bumper, round to the tab.</summary>
+		private void ToTab(LiveEventsMenu menu, LiveEventsMenu.LiveEventTabs tab)
 		{
-			m_Host.ToMap();
-			m_Host.MapButton("MinigameButton");
-			m_Host.Press("confirm", 3f);
-			LiveEventsMenu menu = Assert.IsType<LiveEventsMenu>(m_Host.Primary.GetTopMenu());
-			Assert.Equal(LiveEventsData.EventType.Bounty, menu.EventData.Type);
 			for (int presses = 0; menu.ActiveTab != tab; presses++)
 			{
 				Assert.True(presses < 6, "Still on the tab " + menu.ActiveTab);
 				m_Host.Press("rb", 1f);
 			}
-			return menu;
 		}
 
 		/// <summary>
@@ -42,17 +36,13 @@ namespace Tests.Jobs
 			LiveEventTests.WinBountyBattle(m_Host);
 			int wins = (int)m_Host.Record().LiveEvents["1"]["Wins"];
 			LiveEventsMenu menu = Assert.IsType<LiveEventsMenu>(m_Host.Primary.GetTopMenu());
-			for (int presses = 0; menu.ActiveTab != LiveEventsMenu.LiveEventTabs.OverallLeaderboard; presses++)
-			{
-				Assert.True(presses < 6, "Still on the tab " + menu.ActiveTab);
-				m_Host.Press("rb", 1f);
-			}
+			ToTab(menu, LiveEventsMenu.LiveEventTabs.OverallLeaderboard);
 
 			LiveEventsOverallLeaderboardTab board = menu.GetComponentInChildren<LiveEventsOverallLeaderboardTab>();
 			string[] names = board.GetComponentsInChildren<LiveEventsLeaderboardEntry>().Select(e => e.Name.text).ToArray();
 			string hero = (string)m_Host.Record().Hero["Name"];
 			Assert.Equal(hero, names[0]);
-			Assert.Contains((string)other.Hero["Name"], names);
+			Assert.Contains((string)other.Hero["Name"], names.Skip(1));
 			Assert.Equal(wins.ToString(), board.PlayerScore.text);
 			Assert.Equal(LocalizationMgr.GetText("[RANK_N]", "1"), board.PlayerPosition.text);
 			m_Host.ToMap();
@@ -69,7 +59,12 @@ namespace Tests.Jobs
 			GWSubmitCheatLoader.DoRequest("gems_50", 0, 0);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			int keys = (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GoldKeys];
-			LiveEventsMenu menu = OpenBountyTab(LiveEventsMenu.LiveEventTabs.StepGacha);
+			// The minigames' bounty card, to its store.
+			m_Host.MapButton("MinigameButton");
+			m_Host.Press("confirm", 3f);
+			LiveEventsMenu menu = Assert.IsType<LiveEventsMenu>(m_Host.Primary.GetTopMenu());
+			Assert.Equal(LiveEventsData.EventType.Bounty, menu.EventData.Type);
+			ToTab(menu, LiveEventsMenu.LiveEventTabs.StepGacha);
 			LiveEventsStepGachaTab store = menu.GetComponentInChildren<LiveEventsStepGachaTab>();
 			Assert.Equal(0, store.CurrentPurchaseIndex);
 			foreach (string line in new[] { "confirm", "right", "confirm" })
