@@ -40,12 +40,14 @@ namespace Tests.Jobs
 			m_Host.Until(() => signedIn);
 			Assert.NotEqual(session, m_Host.Record().SessionToken);
 
-			// The keys menu's guild chest shows the guild's chest level (its first: level 0 shows as 1).
+			// The keys menu's guild chest shows the guild's chest level (its record's, one up: level 0 shows as 1; a guild
+			// founded before, by another test, may have claimed seals since).
 			m_Host.MapButton("ChestButton");
 			KeysMenu keys = Assert.IsType<KeysMenu>(m_Host.Primary.GetTopMenu());
 			m_Host.Until(() => keys.SelectedElement is ChestButton);
 			ChestButton guildChest = keys.GetComponentsInChildren<ChestButton>().Single(b => b.Title.text == LocalizationMgr.GetText("[KEYTYPE_5_TITLE]"));
-			Assert.Equal("Guild chest level 1", guildChest.Subtitle.text);
+			string guild = System.IO.File.ReadAllText(System.IO.Path.Combine(m_Host.Dir, "server", "guilds", m_Host.Record().Hero["GuildId"] + ".json"));
+			Assert.Equal("Guild chest level " + (((int?)Newtonsoft.Json.Linq.JObject.Parse(guild)["ChestLevel"] ?? 0) + 1), guildChest.Subtitle.text);
 
 			m_Host.ToMap();
 			if (founded)
