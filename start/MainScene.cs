@@ -230,6 +230,70 @@ namespace Start
 			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
 			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
 			filter.InitialSelectedElement = filter.ApplyFilterButton;
+			// A toggle's click (also made when it is set) hands its state, and the named values after it, to the method.
+			void OnToggled(GWToggle toggle, MonoBehaviour target, string method, params string[] values)
+			{
+				EventDelegate click = new EventDelegate(target, method);
+				click.parameters[0] = new EventDelegate.Parameter(toggle, nameof(toggle.Toggled));
+				for (int i = 0; i < values.Length; i++)
+					click.parameters[i + 1] = new EventDelegate.Parameter(target, values[i]);
+				toggle.OnClick.Add(click);
+			}
+			// Rows of controls top down, each walked left and right; up and down go to the next row's control below (or its last).
+			void Rows(params GWMenuElement[][] rows)
+			{
+				for (int r = 0; r < rows.Length; r++)
+					for (int i = 0; i < rows[r].Length; i++)
+					{
+						rows[r][i].LinkLeft = i > 0 ? rows[r][i - 1] : null;
+						rows[r][i].LinkRight = i + 1 < rows[r].Length ? rows[r][i + 1] : null;
+						rows[r][i].LinkUp = r > 0 ? rows[r - 1][Math.Min(i, rows[r - 1].Length - 1)] : null;
+						rows[r][i].LinkDown = r + 1 < rows.Length ? rows[r + 1][Math.Min(i, rows[r + 1].Length - 1)] : null;
+					}
+			}
+			// A row of toggles in one group, of which one is on: a toggle's click turns it on.
+			void OneOf(GameObject parent, GWToggle[] toggles)
+			{
+				GWToggleGroup group = Child(parent, "ToggleGroup").AddComponent<GWToggleGroup>();
+				foreach (GWToggle toggle in toggles)
+				{
+					toggle.ToggleGroup = group;
+					toggle.ToggleType = GWToggle.ToggleTypes.TurnTrue;
+				}
+			}
+			// Top down: the mana colours (each cycles off, include and exclude, told to its colour's handler), the must-use
+			// pair, the kingdom, troop type, spell effect and sort drop-downs (each, selected, names the filter that reset
+			// clears), the kinds of card shown, the keyword, the banner suggestion, then apply, reset and save in a row.
+			string[] cycles = { nameof(filter.CycleBlueMana), nameof(filter.CycleGreenMana), nameof(filter.CycleRedMana), nameof(filter.CycleYellowMana), nameof(filter.CyclePurpleMana), nameof(filter.CycleBrownMana) };
+			for (int i = 0; i < cycles.Length; i++)
+			{
+				filter.FilterData.ManaColors[i].StateGroups = (GameObject[])assets.Entries(typeof(GameObject), "StateGroup", filter.FilterData.ManaColors[i].gameObject, 3, 2);
+				filter.FilterData.ManaColors[i].OnStateChange.Add(new EventDelegate(filter, cycles[i]));
+			}
+			OneOf(filter.gameObject, filter.ToggleOnMustUseManaColours);
+			OneOf(filter.gameObject, filter.ToggleOnVisibility);
+			string[] showTypes = { nameof(filter.ShowTypeOwned), nameof(filter.ShowTypeUnowned), nameof(filter.ShowTypeAll) };
+			for (int i = 0; i < showTypes.Length; i++)
+				OnToggled(filter.ToggleOnVisibility[i], filter, nameof(filter.SetShowType), showTypes[i]);
+			foreach ((GWButton dropDown, EventDelegate.Callback open, string reset) in new[] { (filter.KingdomDropMenu, (EventDelegate.Callback)filter.OpenKingdomOptions, nameof(filter.ResetKingdomFilterFn)),
+				(filter.TroopTypeDropMenu, filter.OpenTroopTypeOptions, nameof(filter.ResetTypeFilterFn)), (filter.SpellEffectDropMenu, filter.OpenSpellEffectOptions, nameof(filter.ResetSpellEffectFilterFn)), (filter.SortByDropMenu, filter.OpenSortByOptions, nameof(filter.ResetSortOrderFilterFn)) })
+			{
+				EventDelegate.Set(dropDown.OnClick, open);
+				EventDelegate selected = new EventDelegate(filter, nameof(filter.SetResetCurrentFilterFunction));
+				selected.parameters[0] = new EventDelegate.Parameter(filter, reset);
+				dropDown.OnSelected.Add(selected);
+			}
+			filter.FilterData.SaveFilterButton.transform.SetParent(filter.SaveFilterGroup.transform, false);
+			EventDelegate.Set(filter.ApplyFilterButton.OnClick, filter.ApplyFilterAndClose);
+			EventDelegate.Set(filter.ResetFilterButton.OnClick, filter.ResetCurrentFilter);
+			EventDelegate.Set(filter.FilterData.SaveFilterButton.OnClick, filter.OnSaveFilter);
+			EventDelegate.Set(filter.SuggestABannerBtn.OnClick, filter.OnSuggestABanner);
+			filter.KeywordField.InputField.label = filter.FilterData.Keyword;
+			Rows(filter.FilterData.ManaColors, filter.ToggleOnMustUseManaColours, new[] { filter.KingdomDropMenu }, new[] { filter.TroopTypeDropMenu }, new[] { filter.SpellEffectDropMenu }, new[] { filter.SortByDropMenu },
+				filter.ToggleOnVisibility, new[] { filter.KeywordField }, new[] { filter.ApplyFilterButton, filter.ResetFilterButton, filter.FilterData.SaveFilterButton });
+			filter.SuggestABannerBtn.LinkDown = filter.ApplyFilterButton;
+			// The drop-downs' options are listed top down.
+			filter.DropDownMenuPrefab.MenuOptionsScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
 
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
