@@ -1361,6 +1361,14 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				pvp.TabButtons.Add(tab);
 			}
+			// The leaders tab's rows are listed top down in a button list, each row the height of its background apart.
+			GWPvPRankingTabPanel leaders = (GWPvPRankingTabPanel)pvp.TabButtons[(int)PvPv2Menu.PvPTabs.Leaders].ActivatedPanel;
+			UnityEngine.Object.DestroyImmediate(leaders.LeaderboardScrollingList.gameObject);
+			GWButtonScrollingList leaderRows = Child(leaders.gameObject, "LeaderboardScrollingList").AddComponent<GWButtonScrollingList>();
+			leaderRows.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+			assets.FillLinks(leaderRows, 2);
+			leaders.LeaderboardScrollingList = leaderRows;
+			leaders.LeaderboardButtonPrefab.Background.height = 100;
 			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
 			// closes it, and its honour button beside it honours the opponent.
 			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();

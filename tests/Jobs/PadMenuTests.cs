@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using GameServer;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests.Jobs
@@ -23,6 +26,19 @@ namespace Tests.Jobs
 				m_Host.Until(() => !m_Host.Primary.Transitioning && !(m_Host.Primary.GetTopMenu() is TroopCollectionFilterMenu filter && filter.InputBlocked));
 				m_Host.Press(line, 1f);
 			}
+		}
+
+		/// <summary>The other real players in the server's data folder.</summary>
+		private UserRecord[] Others()
+		{
+			return Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json").Select(f => JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(f)))
+				.Where(r => r.Username != m_Host.Record().Username && (string)r.Hero["Name"] != "unknown").ToArray();
+		}
+
+		/// <summary>The other player of that name, started (HeroTests.SecondPlayer) if there is none.</summary>
+		private UserRecord Player(string name)
+		{
+			return Others().FirstOrDefault(r => (string)r.Hero["Name"] == name) ?? HeroTests.SecondPlayer(m_Host, name, "pad-" + name);
 		}
 
 		/// <summary>The troops the collection shows.</summary>
@@ -61,6 +77,27 @@ namespace Tests.Jobs
 
 			// The collection keeps its filter from one visit to the next: back to the default for the other tests.
 			collection.TroopsFilter.Init(true);
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void TheLeadersTabsSecondRowOpensItsPlayersHonourMenu()
+		{
+			// Two other players at least, so that the second row is another's whatever the hero's score.
+			foreach (string name in new[] { "Hollis", "Isolde" })
+				if (Others().Length < 2)
+					Player(name);
+			new PvPTests(m_Host).OpenPvPMenu();
+			PvPv2Menu pvp = (PvPv2Menu)m_Host.Primary.GetTopMenu();
+			// The leaders tab (rb five times) selects its first row; down goes to the second, whose confirm opens its player's
+			// honour menu (get_hero_profile).
+			Press("rb", "rb", "rb", "rb", "rb");
+			Assert.Equal(PvPv2Menu.PvPTabs.Leaders, pvp.ActiveTab);
+			Press("down", "confirm");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is ProfileHonorMenu && !m_Host.Primary.Transitioning);
+			LeaderboardEntry second = GWGameState.Inst.Leaderboard[1];
+			Assert.NotEqual(GWGameState.Inst.UserData.Id, second.UserId);
+			m_Host.Until(() => ((ProfileHonorMenu)m_Host.Primary.GetTopMenu()).MenuTitle.text == second.Name);
 			m_Host.ToMap();
 		}
 	}
