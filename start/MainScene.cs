@@ -1082,6 +1082,16 @@ namespace Start
 			GuildJoinMenu guildJoin = assets.Asset<GuildJoinMenu>();
 			guildJoin.GuildJoinEntryScrollList.EntryPrefab = guildJoin.GuildJoinEntryPrefab;
 			EventDelegate.Set(guildJoin.GuildJoinEntryPrefab.OnClick, guildJoin.GuildJoinEntryPrefab.JoinGuild);
+			// Its x opens the refine menu: top down its minimum level's drop-down (selected first), the style slider, the name
+			// field (a text input whose label shows the name) and the search button, which searches again with them.
+			RefineGuildSearchMenu refine = guildJoin.RefineGuildSearchMenuPrefab;
+			refine.NameField.InputField.label = Child(refine.NameField.InputField.gameObject, "Label").AddComponent<UILabel>();
+			GWButton search = Child(refine.gameObject, "SearchButton").AddComponent<GWButton>();
+			assets.FillLinks(search, 2);
+			EventDelegate.Set(search.OnClick, refine.OnClickSearch);
+			EventDelegate.Set(refine.MinimumLevelRequirementDropDown.OnClick, refine.OnLevelRequirementsButtonPressed);
+			refine.InitialSelectedElement = refine.MinimumLevelRequirementDropDown;
+			Rows(new[] { refine.MinimumLevelRequirementDropDown }, new[] { refine.GuildStyleSlider }, new[] { refine.NameField }, new[] { search });
 			GuildProfileMenu guildProfile = assets.Asset<GuildProfileMenu>();
 			guildProfile.InitialSelectedElement = guildProfile.JoinButton;
 			EventDelegate.Set(guildProfile.JoinButton.OnClick, guildProfile.JoinGuild);
@@ -1266,6 +1276,25 @@ namespace Start
 			profile.RecruitButton.LinkUp = profile.BlockButton;
 			// The roster's north button shows the guild's ranks (a label each, the player's own highlighted).
 			roster.GuildPermissionsMenuPrefab.GuildRankLabels = (UILabel[])assets.Entries(typeof(UILabel), "GuildRankLabel", roster.GuildPermissionsMenuPrefab.gameObject, 5, 2);
+			// The roster's x opens its sort menu: on its close button, selected first, which sorts the roster and closes it; below
+			// it a row of toggles for each column (in the order of SortOrders), its row of weekly and total (shown for the columns
+			// that have them) and its row of ascending and descending, each row in a group of its own.
+			GuildRosterSortMenu rosterSort = roster.FilterMenuPrefab;
+			GWButton sortClose = Child(rosterSort.gameObject, "CloseButton").AddComponent<GWButton>();
+			assets.FillLinks(sortClose, 2);
+			EventDelegate.Set(sortClose.OnClick, rosterSort.ApplyFilterAndClose);
+			rosterSort.InitialSelectedElement = sortClose;
+			string[][] sortToggles = { new[] { nameof(rosterSort.ToggleAlphabetical), nameof(rosterSort.ToggleRank), nameof(rosterSort.ToggleLevel), nameof(rosterSort.ToggleGold), nameof(rosterSort.ToggleSeals), nameof(rosterSort.ToggleTrophies) },
+				new[] { nameof(rosterSort.ToggleWeekly), nameof(rosterSort.ToggleTotal) }, new[] { nameof(rosterSort.ToggleAscending), nameof(rosterSort.ToggleDescending) } };
+			GWToggle[][] sortRows = sortToggles.Select((row, r) => (GWToggle[])assets.Entries(typeof(GWToggle), "SortToggle" + r + "_", r == 1 ? rosterSort.TimeframeSorts : rosterSort.gameObject, row.Length, 2)).ToArray();
+			(rosterSort.ToggleOnFilters, rosterSort.ToggleOnTimeframes, rosterSort.ToggleOnDirections) = (sortRows[0], sortRows[1], sortRows[2]);
+			for (int r = 0; r < sortRows.Length; r++)
+			{
+				OneOf(rosterSort.gameObject, sortRows[r]);
+				for (int i = 0; i < sortRows[r].Length; i++)
+					OnToggled(sortRows[r][i], rosterSort, sortToggles[r][i]);
+			}
+			Rows(new[] { sortClose }, sortRows[0], sortRows[1], sortRows[2]);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;

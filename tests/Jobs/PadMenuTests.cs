@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using GameServer;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.Jobs
@@ -99,6 +100,86 @@ namespace Tests.Jobs
 			Assert.NotEqual(GWGameState.Inst.UserData.Id, second.UserId);
 			m_Host.Until(() => ((ProfileHonorMenu)m_Host.Primary.GetTopMenu()).MenuTitle.text == second.Name);
 			m_Host.ToMap();
+		}
+
+		/// <summary>A call to the server as that player's game sends it.</summary>
+		private void Call(UserRecord player, string function, JObject fields)
+		{
+			fields["functionName"] = function;
+			fields["HeroData"] = new JObject();
+			Assert.Null(GuildTests.CallAs(m_Host, player, fields)["error"]);
+		}
+
+		[Fact]
+		public void TheRefineMenusNameFindsAGuildAndTheRostersSortMenuSortsTheMembersByLevel()
+		{
+			m_Host.ToMap();
+			UserRecord hollis = Player("Hollis");
+			if ((string)hollis.Hero["GuildId"] == "none")
+				Call(hollis, "create_guild", new JObject { ["Name"] = "Hollow Crown" });
+
+			// The join menu (the guild button's first card for a player in no guild) lists the guilds open to the hero; its x
+			// opens the refine menu on its minimum level: down twice to the name, typed in, down to search (search_guilds).
+			GWMenuSuperSystem.Inst.LaunchGuildJoinMenu();
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildJoinMenu && GWSearchGuildsLoader.Inst.Loaded && !GWSearchGuildsLoader.Inst.Loading);
+			GuildJoinMenu join = (GuildJoinMenu)m_Host.Primary.GetTopMenu();
+			Press("x", "down", "down", "confirm", "type Hollow", "confirm", "down", "confirm");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() == join && !m_Host.Primary.Transitioning && GWSearchGuildsLoader.Inst.FilterName == "Hollow" && !GWSearchGuildsLoader.Inst.Loading);
+			Assert.Equal("Hollow Crown", Assert.Single(join.GuildJoinEntries).Data.Name);
+
+			// A guild with another member: a hero in no guild joins that one (its entry's profile, join_guild; left at the end);
+			// a hero alone in its guild invites another player, who joins (guild_invite, accept_mail, join_guild; leaves at the end).
+			bool joined = !GWGameState.Inst.UserData.IsInGuild;
+			UserRecord invited = null;
+			if (joined)
+			{
+				m_Host.Until(() => join.SelectedElement is GuildJoinEntry);
+				Press("confirm");
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildProfileMenu && !m_Host.Primary.Transitioning);
+				Press("confirm");
+				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+			}
+			else if (Others().All(r => (string)r.Hero["GuildId"] != GWGameState.Inst.UserData.GuildId))
+			{
+				invited = Player("Isolde");
+				Call(m_Host.Record(), "guild_invite", new JObject { ["Name"] = invited.Hero["NameCode"] });
+				JToken mail = Others().First(r => r.Username == invited.Username).Mail.Last(m => (string)m["GuildInviteGuildId"] == GWGameState.Inst.UserData.GuildId);
+				Call(invited, "accept_mail", new JObject { ["Mail"] = new JArray(new JObject { ["Id"] = mail["Id"] }) });
+				Call(invited, "join_guild", new JObject { ["GuildId"] = GWGameState.Inst.UserData.GuildId });
+			}
+			m_Host.ToMap();
+
+			// The hub's guild button opens the guild menu; on its roster (rb three times) x opens the sort menu on its close button:
+			// down to the columns, right twice to the level, confirm; down to ascending (right: descending), confirm; up twice
+			// to the close button, whose confirm sorts the roster.
+			m_Host.MapButton("GuildButton");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			Press("confirm");
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenu && !m_Host.Primary.Transitioning);
+			GuildMenuTabRoster roster = m_Host.Primary.GetTopMenu().GetComponentInChildren<GuildMenuTabRoster>(true);
+			Press("rb", "rb", "rb");
+			string[] firsts = new[] { new string[0], new[] { "right" } }.Select(descending =>
+			{
+				Press(new[] { "x", "down", "right", "right", "confirm", "down" }.Concat(descending).Concat(new[] { "confirm", "up", "up", "confirm" }).ToArray());
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildMenu && !m_Host.Primary.Transitioning);
+				GuildRosterEntry[] entries = roster.RosterListParent.ListEntries.Cast<GuildRosterEntry>().ToArray();
+				int[] levels = entries.Select(e => e.GuildUserData.Level).ToArray();
+				Assert.Equal(descending.Length == 0 ? levels.OrderBy(l => l) : levels.OrderByDescending(l => l), levels);
+				return entries[0].GuildUserData.Id;
+			}).ToArray();
+			Assert.NotEqual(firsts[0], firsts[1]);
+			m_Host.ToMap();
+
+			if (joined)
+			{
+				m_Host.MapButton("GuildButton");
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+				Press("down", "confirm", "right", "confirm");
+				m_Host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
+				m_Host.ToMap();
+			}
+			if (invited != null)
+				Call(invited, "leave_guild", new JObject());
 		}
 	}
 }
