@@ -180,6 +180,8 @@ namespace Tests.Jobs
 			}
 			if (invited != null)
 				Call(invited, "leave_guild", new JObject());
+			// The other player's guild goes again, so that the guilds open to a player are as they were.
+			Call(hollis, "disband_guild", new JObject());
 		}
 	}
 }
