@@ -230,6 +230,70 @@ namespace Start
 			filter.ToggleOnVisibility = (GWToggle[])assets.Entries(typeof(GWToggle), "ToggleOnVisibility", filter.gameObject, 3, 1);
 			filter.FilterData.ManaColors = (GWButtonCycleState[])assets.Entries(typeof(GWButtonCycleState), "ManaColor", filter.gameObject, 6, 1);
 			filter.InitialSelectedElement = filter.ApplyFilterButton;
+			// A toggle's click (also made when it is set) hands its state, and the named values after it, to the method.
+			void OnToggled(GWToggle toggle, MonoBehaviour target, string method, params string[] values)
+			{
+				EventDelegate click = new EventDelegate(target, method);
+				click.parameters[0] = new EventDelegate.Parameter(toggle, nameof(toggle.Toggled));
+				for (int i = 0; i < values.Length; i++)
+					click.parameters[i + 1] = new EventDelegate.Parameter(target, values[i]);
+				toggle.OnClick.Add(click);
+			}
+			// Rows of controls top down, each walked left and right; up and down go to the next row's control below (or its last).
+			void Rows(params GWMenuElement[][] rows)
+			{
+				for (int r = 0; r < rows.Length; r++)
+					for (int i = 0; i < rows[r].Length; i++)
+					{
+						rows[r][i].LinkLeft = i > 0 ? rows[r][i - 1] : null;
+						rows[r][i].LinkRight = i + 1 < rows[r].Length ? rows[r][i + 1] : null;
+						rows[r][i].LinkUp = r > 0 ? rows[r - 1][Math.Min(i, rows[r - 1].Length - 1)] : null;
+						rows[r][i].LinkDown = r + 1 < rows.Length ? rows[r + 1][Math.Min(i, rows[r + 1].Length - 1)] : null;
+					}
+			}
+			// A row of toggles in one group, of which one is on: a toggle's click turns it on.
+			void OneOf(GameObject parent, GWToggle[] toggles)
+			{
+				GWToggleGroup group = Child(parent, "ToggleGroup").AddComponent<GWToggleGroup>();
+				foreach (GWToggle toggle in toggles)
+				{
+					toggle.ToggleGroup = group;
+					toggle.ToggleType = GWToggle.ToggleTypes.TurnTrue;
+				}
+			}
+			// Top down: the mana colours (each cycles off, include and exclude, told to its colour's handler), the must-use
+			// pair, the kingdom, troop type, spell effect and sort drop-downs (each, selected, names the filter that reset
+			// clears), the kinds of card shown, the keyword, the banner suggestion, then apply, reset and save in a row.
+			string[] cycles = { nameof(filter.CycleBlueMana), nameof(filter.CycleGreenMana), nameof(filter.CycleRedMana), nameof(filter.CycleYellowMana), nameof(filter.CyclePurpleMana), nameof(filter.CycleBrownMana) };
+			for (int i = 0; i < cycles.Length; i++)
+			{
+				filter.FilterData.ManaColors[i].StateGroups = (GameObject[])assets.Entries(typeof(GameObject), "StateGroup", filter.FilterData.ManaColors[i].gameObject, 3, 2);
+				filter.FilterData.ManaColors[i].OnStateChange.Add(new EventDelegate(filter, cycles[i]));
+			}
+			OneOf(filter.gameObject, filter.ToggleOnMustUseManaColours);
+			OneOf(filter.gameObject, filter.ToggleOnVisibility);
+			string[] showTypes = { nameof(filter.ShowTypeOwned), nameof(filter.ShowTypeUnowned), nameof(filter.ShowTypeAll) };
+			for (int i = 0; i < showTypes.Length; i++)
+				OnToggled(filter.ToggleOnVisibility[i], filter, nameof(filter.SetShowType), showTypes[i]);
+			foreach ((GWButton dropDown, EventDelegate.Callback open, string reset) in new[] { (filter.KingdomDropMenu, (EventDelegate.Callback)filter.OpenKingdomOptions, nameof(filter.ResetKingdomFilterFn)),
+				(filter.TroopTypeDropMenu, filter.OpenTroopTypeOptions, nameof(filter.ResetTypeFilterFn)), (filter.SpellEffectDropMenu, filter.OpenSpellEffectOptions, nameof(filter.ResetSpellEffectFilterFn)), (filter.SortByDropMenu, filter.OpenSortByOptions, nameof(filter.ResetSortOrderFilterFn)) })
+			{
+				EventDelegate.Set(dropDown.OnClick, open);
+				EventDelegate selected = new EventDelegate(filter, nameof(filter.SetResetCurrentFilterFunction));
+				selected.parameters[0] = new EventDelegate.Parameter(filter, reset);
+				dropDown.OnSelected.Add(selected);
+			}
+			filter.FilterData.SaveFilterButton.transform.SetParent(filter.SaveFilterGroup.transform, false);
+			EventDelegate.Set(filter.ApplyFilterButton.OnClick, filter.ApplyFilterAndClose);
+			EventDelegate.Set(filter.ResetFilterButton.OnClick, filter.ResetCurrentFilter);
+			EventDelegate.Set(filter.FilterData.SaveFilterButton.OnClick, filter.OnSaveFilter);
+			EventDelegate.Set(filter.SuggestABannerBtn.OnClick, filter.OnSuggestABanner);
+			filter.KeywordField.InputField.label = filter.FilterData.Keyword;
+			Rows(filter.FilterData.ManaColors, filter.ToggleOnMustUseManaColours, new[] { filter.KingdomDropMenu }, new[] { filter.TroopTypeDropMenu }, new[] { filter.SpellEffectDropMenu }, new[] { filter.SortByDropMenu },
+				filter.ToggleOnVisibility, new[] { filter.KeywordField }, new[] { filter.ApplyFilterButton, filter.ResetFilterButton, filter.FilterData.SaveFilterButton });
+			filter.SuggestABannerBtn.LinkDown = filter.ApplyFilterButton;
+			// The drop-downs' options are listed top down.
+			filter.DropDownMenuPrefab.MenuOptionsScrollingList.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
 
 			// The cards are laid out four a row, a row below the last.
 			troops.TroopLayoutData.TroopsInRow = 4;
@@ -1068,6 +1132,16 @@ namespace Start
 			GuildJoinMenu guildJoin = assets.Asset<GuildJoinMenu>();
 			guildJoin.GuildJoinEntryScrollList.EntryPrefab = guildJoin.GuildJoinEntryPrefab;
 			EventDelegate.Set(guildJoin.GuildJoinEntryPrefab.OnClick, guildJoin.GuildJoinEntryPrefab.JoinGuild);
+			// Its x opens the refine menu: top down its minimum level's drop-down (selected first), the style slider, the name
+			// field (a text input whose label shows the name) and the search button, which searches again with them.
+			RefineGuildSearchMenu refine = guildJoin.RefineGuildSearchMenuPrefab;
+			refine.NameField.InputField.label = Child(refine.NameField.InputField.gameObject, "Label").AddComponent<UILabel>();
+			GWButton search = Child(refine.gameObject, "SearchButton").AddComponent<GWButton>();
+			assets.FillLinks(search, 2);
+			EventDelegate.Set(search.OnClick, refine.OnClickSearch);
+			EventDelegate.Set(refine.MinimumLevelRequirementDropDown.OnClick, refine.OnLevelRequirementsButtonPressed);
+			refine.InitialSelectedElement = refine.MinimumLevelRequirementDropDown;
+			Rows(new[] { refine.MinimumLevelRequirementDropDown }, new[] { refine.GuildStyleSlider }, new[] { refine.NameField }, new[] { search });
 			GuildProfileMenu guildProfile = assets.Asset<GuildProfileMenu>();
 			guildProfile.InitialSelectedElement = guildProfile.JoinButton;
 			EventDelegate.Set(guildProfile.JoinButton.OnClick, guildProfile.JoinGuild);
@@ -1252,6 +1326,25 @@ namespace Start
 			profile.RecruitButton.LinkUp = profile.BlockButton;
 			// The roster's north button shows the guild's ranks (a label each, the player's own highlighted).
 			roster.GuildPermissionsMenuPrefab.GuildRankLabels = (UILabel[])assets.Entries(typeof(UILabel), "GuildRankLabel", roster.GuildPermissionsMenuPrefab.gameObject, 5, 2);
+			// The roster's x opens its sort menu: on its close button, selected first, which sorts the roster and closes it; below
+			// it a row of toggles for each column (in the order of SortOrders), its row of weekly and total (shown for the columns
+			// that have them) and its row of ascending and descending, each row in a group of its own.
+			GuildRosterSortMenu rosterSort = roster.FilterMenuPrefab;
+			GWButton sortClose = Child(rosterSort.gameObject, "CloseButton").AddComponent<GWButton>();
+			assets.FillLinks(sortClose, 2);
+			EventDelegate.Set(sortClose.OnClick, rosterSort.ApplyFilterAndClose);
+			rosterSort.InitialSelectedElement = sortClose;
+			string[][] sortToggles = { new[] { nameof(rosterSort.ToggleAlphabetical), nameof(rosterSort.ToggleRank), nameof(rosterSort.ToggleLevel), nameof(rosterSort.ToggleGold), nameof(rosterSort.ToggleSeals), nameof(rosterSort.ToggleTrophies) },
+				new[] { nameof(rosterSort.ToggleWeekly), nameof(rosterSort.ToggleTotal) }, new[] { nameof(rosterSort.ToggleAscending), nameof(rosterSort.ToggleDescending) } };
+			GWToggle[][] sortRows = sortToggles.Select((row, r) => (GWToggle[])assets.Entries(typeof(GWToggle), "SortToggle" + r + "_", r == 1 ? rosterSort.TimeframeSorts : rosterSort.gameObject, row.Length, 2)).ToArray();
+			(rosterSort.ToggleOnFilters, rosterSort.ToggleOnTimeframes, rosterSort.ToggleOnDirections) = (sortRows[0], sortRows[1], sortRows[2]);
+			for (int r = 0; r < sortRows.Length; r++)
+			{
+				OneOf(rosterSort.gameObject, sortRows[r]);
+				for (int i = 0; i < sortRows[r].Length; i++)
+					OnToggled(sortRows[r][i], rosterSort, sortToggles[r][i]);
+			}
+			Rows(new[] { sortClose }, sortRows[0], sortRows[1], sortRows[2]);
 			// Guild wars: the hub's guild wars button sits below its admin button. The menu has a tab for each of its
 			// tabs in the order of its tab types, in one group, each showing its panel.
 			guildHub.AdminBtn.ButtonComponent.LinkDown = guildHub.GuildWarsBtn.ButtonComponent;
@@ -1347,6 +1440,14 @@ namespace Start
 				tab.ActivatedPanel = panel;
 				pvp.TabButtons.Add(tab);
 			}
+			// The leaders tab's rows are listed top down in a button list, each row the height of its background apart.
+			GWPvPRankingTabPanel leaders = (GWPvPRankingTabPanel)pvp.TabButtons[(int)PvPv2Menu.PvPTabs.Leaders].ActivatedPanel;
+			UnityEngine.Object.DestroyImmediate(leaders.LeaderboardScrollingList.gameObject);
+			GWButtonScrollingList leaderRows = Child(leaders.gameObject, "LeaderboardScrollingList").AddComponent<GWButtonScrollingList>();
+			leaderRows.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+			assets.FillLinks(leaderRows, 2);
+			leaders.LeaderboardScrollingList = leaderRows;
+			leaders.LeaderboardButtonPrefab.Background.height = 100;
 			// After a PvP battle the rank menu animates the rank's change; its close button, selected first,
 			// closes it, and its honour button beside it honours the opponent.
 			PvPRankMenu pvpRank = assets.Asset<PvPRankMenu>();
