@@ -1079,6 +1079,25 @@ namespace Start
 			// The delve event's menu (the minigames' delve event card opens it): its fights tab holds the event's delve
 			// map, whose rooms open their room card.
 			menus.DelveEventPrefab = LiveEventMenu("DelveEventMenu", LiveEventsData.EventType.Delve, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<DelveEventOverviewTab>(), Child(go, "FightTab").AddComponent<DelveFightTab>(), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			// The guild's raid boss and invasion (the guild hub's buttons open them): their fights tabs have a stage
+			// button for each of the event's stages, which starts the stage's battle.
+			LiveEventsFightTab StagesTab<TTab, TStage>(GameObject go, int stages) where TTab : LiveEventsFightTab where TStage : LiveEventsFightStage
+			{
+				TTab fights = Child(go, "FightTab").AddComponent<TTab>();
+				fights.FightStageDisplays = new LiveEventsFightStage[stages];
+				for (int i = 0; i < stages; i++)
+					fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<TStage>();
+				return fights;
+			}
+			menus.RaidPrefab = LiveEventMenu("RaidMenu", LiveEventsData.EventType.RaidBoss, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<RaidBossOverviewTab>(), StagesTab<RaidBossFightTab, RaidBossFightStage>(go, 2), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			menus.InvasionPrefab = LiveEventMenu("InvasionMenu", LiveEventsData.EventType.Invasion, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<InvasionOverviewTab>(), StagesTab<InvasionFightTab, LiveEventsFightStage>(go, 2), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			// Their rewards tabs' collect buttons, selected first, collect them.
+			foreach (LiveEventsMenu guildEvent in new[] { menus.RaidPrefab, menus.InvasionPrefab })
+			{
+				LiveEventsRewardsTab guildRewards = guildEvent.GetComponentInChildren<LiveEventsRewardsTab>(true);
+				guildRewards.InitialSelection = guildRewards.CollectButton;
+				EventDelegate.Set(guildRewards.CollectButton.OnClick, guildRewards.CollectButtonPressed);
+			}
 
 			// The minigames menu makes its cards from the minigame card prefab, whose price button is its
 			// button (the pad's confirm clicks it).
@@ -1153,6 +1172,14 @@ namespace Start
 			EventDelegate.Set(guildHub.AdminBtn.ButtonComponent.OnClick, guildHub.OnGuildAdmin);
 			EventDelegate.Set(guildHub.GuildWarsBtn.ButtonComponent.OnClick, guildHub.OpenGuildWarsMenu);
 			EventDelegate.Set(guildHub.TowerOfDoomBtn.ButtonComponent.OnClick, guildHub.OpenTowerOfDoomMenu);
+			// The raid boss's and the invasion's buttons sit in a column above the Tower of Doom's (the guild button
+			// leads sideways to the last running one).
+			EventDelegate.Set(guildHub.RaidBossBtn.ButtonComponent.OnClick, guildHub.OpenRaidBossMenu);
+			EventDelegate.Set(guildHub.InvasionBtn.ButtonComponent.OnClick, guildHub.OpenInvasionMenu);
+			guildHub.RaidBossBtn.ButtonComponent.LinkDown = guildHub.InvasionBtn.ButtonComponent;
+			guildHub.InvasionBtn.ButtonComponent.LinkUp = guildHub.RaidBossBtn.ButtonComponent;
+			guildHub.InvasionBtn.ButtonComponent.LinkDown = guildHub.TowerOfDoomBtn.ButtonComponent;
+			guildHub.TowerOfDoomBtn.ButtonComponent.LinkUp = guildHub.InvasionBtn.ButtonComponent;
 			guildHub.GuildBtn.ButtonComponent.LinkDown = guildHub.AdminBtn.ButtonComponent;
 			guildHub.AdminBtn.ButtonComponent.LinkUp = guildHub.GuildBtn.ButtonComponent;
 			// The guild menu loads the player's guild (get_user_guild) each time it opens.

@@ -79,7 +79,7 @@ namespace GameServer
 		/// <summary>
 		/// LiveEventData: the event with the hero's progress. The stages (StageArray, battles won
 		/// each) before the battles won are complete and the next one is active; a reward stage
-		/// (RewardStageArray, battles won in all) is ready once reached, complete once collected.
+		/// (RewardStageArray, battles won in all, or the score of its type) is ready once reached, complete once collected.
 		/// </summary>
 		private JObject LiveEventData(FunctionCall call, JObject ev)
 		{
@@ -89,6 +89,7 @@ namespace GameServer
 			data["Energy"] = progress["Energy"];
 			data["EventTeam"] = progress["Team"].DeepClone();
 			data["ProgressArray"] = new JArray(wins, wins, 0);
+			AddGuildEventProgress(call, data);
 			data["NextResetDate"] = ((long)progress["EnergyDay"] + DayMilliseconds) / 1000;
 
 			int before = 0;
@@ -122,9 +123,10 @@ namespace GameServer
 			for (int i = 0; i < rewards.Count; i++)
 			{
 				LiveEventsReward.RewardState state = LiveEventsReward.RewardState.Locked;
+				int score = (int)data["ProgressArray"][(int)rewards[i]["Type"]];
 				if (((JArray)progress["Collected"]).Values<int>().Contains(i))
 					state = LiveEventsReward.RewardState.Complete;
-				else if (wins >= (int)rewards[i]["Total"])
+				else if (score >= (int)rewards[i]["Total"])
 					state = LiveEventsReward.RewardState.Ready;
 				else if (!active)
 				{
@@ -132,7 +134,7 @@ namespace GameServer
 					active = true;
 				}
 				rewards[i]["State"] = (int)state;
-				rewards[i]["Current"] = Math.Min(wins, (int)rewards[i]["Total"]);
+				rewards[i]["Current"] = Math.Min(score, (int)rewards[i]["Total"]);
 			}
 			AddLiveEventStandings(call, data, progress);
 			return data;
@@ -173,7 +175,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Pays every reward stage the hero's battles won have reached and that is not collected
+		/// Pays every reward stage the hero's battles won (or the score of its type) have reached and that is not collected
 		/// yet, once.
 		/// </summary>
 		private JToken LiveEventCollectRewards(FunctionCall call)
@@ -187,9 +189,10 @@ namespace GameServer
 			JArray collected = (JArray)progress["Collected"];
 			JArray paid = new JArray();
 			JArray rewards = (JArray)ev["RewardStageArray"];
+			JArray scores = (JArray)LiveEventData(call, ev)["ProgressArray"];
 			for (int i = 0; i < rewards.Count; i++)
 			{
-				if ((int)progress["Wins"] < (int)rewards[i]["Total"] || collected.Values<int>().Contains(i))
+				if ((int)scores[(int)rewards[i]["Type"]] < (int)rewards[i]["Total"] || collected.Values<int>().Contains(i))
 					continue;
 				foreach (JToken reward in (JArray)rewards[i]["RewardArray"])
 				{
