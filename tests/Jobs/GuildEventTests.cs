@@ -14,20 +14,24 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		[Fact]
-		public void TheTowerOfDoomOpensFromTheGuildHubOnItsFloorWithItsMapAndItsHelp()
+		/// <summary>From the map to the guild's hub (alone, the hero founds a guild first, as the create guild menu does).</summary>
+		internal static void OpenGuildHub(JobsHost host)
 		{
-			m_Host.ToMap();
-			// Alone, the hero founds a guild first, as the create guild menu does.
+			host.ToMap();
 			if (!GWGameState.Inst.UserData.IsInGuild)
 			{
 				GWCreateGuildLoader.DoRequest("Tower Watch");
-				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+				host.Until(() => GWGameState.Inst.UserData.IsInGuild);
 			}
+			host.MapButton("GuildButton");
+			host.Until(() => host.Primary.GetTopMenu() is GuildPopup && !host.Primary.Transitioning);
+		}
 
+		[Fact]
+		public void TheTowerOfDoomOpensFromTheGuildHubOnItsFloorWithItsMapAndItsHelp()
+		{
 			// The hub's guild button, selected first, leads sideways to the running Tower of Doom's button.
-			m_Host.MapButton("GuildButton");
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildPopup && !m_Host.Primary.Transitioning);
+			OpenGuildHub(m_Host);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !m_Host.Primary.Transitioning);

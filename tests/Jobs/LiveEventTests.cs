@@ -15,8 +15,8 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>
-		/// From the map's buttons to the minigames and the bounty's menu (live_event_get_info), its fights tab, the
-		/// stage's team screen and the LiveEvents battle, which the game's AI wins for the player; back on the bounty.
+		/// From the map's buttons to the minigames and the bounty's menu (live_event_get_info), where a battle of it is
+		/// won (WinLiveEventBattle).
 		/// </summary>
 		public static void WinBountyBattle(JobsHost host)
 		{
@@ -26,13 +26,22 @@ namespace Tests.Jobs
 			Assert.IsType<MinigameChoiceMenu>(host.Primary.GetTopMenu());
 			host.Press("confirm", 3f);
 			Assert.Equal(LiveEventsData.EventType.Bounty, Assert.IsType<LiveEventsMenu>(host.Primary.GetTopMenu()).EventData.Type);
+			WinLiveEventBattle(host);
+		}
+
+		/// <summary>
+		/// From a live event's menu, on its overview, to its fights tab, the current stage's team screen and the LiveEvents
+		/// battle, which the game's AI wins for the player; back on the event's menu.
+		/// </summary>
+		public static void WinLiveEventBattle(JobsHost host)
+		{
 			host.Press("rb", 1f);
 			host.Press("confirm", 3f);
 			Assert.IsType<PuzzleIntroMenu>(host.Primary.GetTopMenu());
 			host.Press("confirm", 3f);
 			host.WinBattle();
 			Assert.Equal(1, host.Record().Results.Last().Result);
-			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the bounty.
+			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the event.
 			host.Until(() =>
 			{
 				GWMenu top = host.Primary.GetTopMenu();
