@@ -35,6 +35,8 @@ namespace Tests.Jobs
 			Assert.Equal(type, guildEvent.EventData.Type);
 			JObject before = (JObject)m_Host.Record().LiveEvents[id];
 			LiveEventTests.WinLiveEventBattle(m_Host);
+			// The menu fetches its event again (live_event_get_info) behind its loading screen, which takes no pad.
+			m_Host.Until(() => !guildEvent.InputBlocked && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && !GWMenuSuperSystem.Inst.IsShowingLoadingScreen());
 			JObject progress = (JObject)m_Host.Record().LiveEvents[id];
 			Assert.Equal((before == null ? 0 : (int)before["Wins"]) + 1, (int)progress["Wins"]);
 			Assert.Equal((before == null ? 5 : (int)before["Energy"]) - 1, (int)progress["Energy"]);
