@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	/// <summary>The guild's raid boss and invasion, from the guild's hub (GuildEventTests.OpenGuildHub founds the hero's guild when it has none).</summary>
+	/// <summary>The guild's raid boss and invasion, from the guild's hub (GuildEventTests.OpenGuildHub founds the hero's guild when it has none; InGuild disbands it after).</summary>
 	[Collection(JobsCollection.Name)]
 	public class RaidInvasionTests
 	{
@@ -16,6 +16,32 @@ namespace Tests.Jobs
 		public RaidInvasionTests(JobsHost host)
 		{
 			m_Host = host;
+		}
+
+		/// <summary>
+		/// Runs the test in the hero's guild; one that it founds for the test (alone) it disbands after, as the admin menu
+		/// does, and the debug menu's cheat gives back the gold it had, so that the guild tests that may follow find the
+		/// hero as it was.
+		/// </summary>
+		private void InGuild(System.Action test)
+		{
+			bool founds = !GWGameState.Inst.UserData.IsInGuild;
+			int gold = (int)m_Host.Record().Hero["Gold"];
+			try
+			{
+				test();
+			}
+			finally
+			{
+				m_Host.ToMap();
+				if (founds && GWGameState.Inst.UserData.IsInGuild)
+				{
+					GWDisbandGuildLoader.DoRequest();
+					m_Host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
+					GWSubmitCheatLoader.DoRequest("gold_" + gold);
+					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gold == gold);
+				}
+			}
 		}
 
 		/// <summary>
@@ -51,17 +77,19 @@ namespace Tests.Jobs
 		[Fact]
 		public void ARaidBossBattleWonFromTheGuildHubCountsForTheHeroAndItsGuild()
 		{
-			LiveEventsMenu raid = WinGuildEventBattle(LiveEventsData.EventType.RaidBoss, "5001", 2);
-			m_Host.Press("lb", 1f);
-			int wins = (int)m_Host.Record().LiveEvents["5001"]["Wins"];
-			m_Host.Until(() => raid.GetComponentInChildren<RaidBossOverviewTab>(true).DamageDone.text == wins + " damage to the boss", 10);
-			string guild = (string)m_Host.Record().Hero["GuildId"];
-			int guildWins = Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json")
-				.Select(f => JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(f)))
-				.Where(r => r.Hero != null && (string)r.Hero["GuildId"] == guild)
-				.Sum(r => (int?)r.LiveEvents["5001"]?["Wins"] ?? 0);
-			Assert.Equal(guildWins, raid.EventData.GetProgress(LiveEventsData.ScoreType.GuildTotalScore));
-			m_Host.ToMap();
+			InGuild(() =>
+			{
+				LiveEventsMenu raid = WinGuildEventBattle(LiveEventsData.EventType.RaidBoss, "5001", 2);
+				m_Host.Press("lb", 1f);
+				int wins = (int)m_Host.Record().LiveEvents["5001"]["Wins"];
+				m_Host.Until(() => raid.GetComponentInChildren<RaidBossOverviewTab>(true).DamageDone.text == wins + " damage to the boss", 10);
+				string guild = (string)m_Host.Record().Hero["GuildId"];
+				int guildWins = Directory.GetFiles(Path.Combine(m_Host.Dir, "server", "users"), "*.json")
+					.Select(f => JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(f)))
+					.Where(r => r.Hero != null && (string)r.Hero["GuildId"] == guild)
+					.Sum(r => (int?)r.LiveEvents["5001"]?["Wins"] ?? 0);
+				Assert.Equal(guildWins, raid.EventData.GetProgress(LiveEventsData.ScoreType.GuildTotalScore));
+			});
 		}
 
 		/// <summary>
@@ -71,12 +99,14 @@ namespace Tests.Jobs
 		[Fact]
 		public void AnInvasionBattleWonFromTheGuildHubCountsItsTowersAndStage()
 		{
-			LiveEventsMenu invasion = WinGuildEventBattle(LiveEventsData.EventType.Invasion, "5002", 1);
-			Assert.Equal("Stage 2 reward", invasion.GetComponentInChildren<InvasionFightTab>(true).StageReward.text);
-			m_Host.Press("lb", 1f);
-			int wins = (int)m_Host.Record().LiveEvents["5002"]["Wins"];
-			Assert.Equal(wins + " towers destroyed", invasion.GetComponentInChildren<InvasionOverviewTab>(true).DamageDone.text);
-			m_Host.ToMap();
+			InGuild(() =>
+			{
+				LiveEventsMenu invasion = WinGuildEventBattle(LiveEventsData.EventType.Invasion, "5002", 1);
+				Assert.Equal("Stage 2 reward", invasion.GetComponentInChildren<InvasionFightTab>(true).StageReward.text);
+				m_Host.Press("lb", 1f);
+				int wins = (int)m_Host.Record().LiveEvents["5002"]["Wins"];
+				m_Host.Until(() => invasion.GetComponentInChildren<InvasionOverviewTab>(true).DamageDone.text == wins + " towers destroyed", 10);
+			});
 		}
 	}
 }
