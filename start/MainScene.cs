@@ -1057,22 +1057,43 @@ namespace Start
 				}
 				foreach (Component c in go.GetComponentsInChildren<Component>(true))
 					assets.FillLinks(c, c.gameObject == go ? 1 : 2);
+				// Its rewards tab's collect button, selected first, collects them.
+				LiveEventsRewardsTab rewards = menu.GetComponentInChildren<LiveEventsRewardsTab>(true);
+				rewards.InitialSelection = rewards.CollectButton;
+				EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 				return menu;
 			}
-			// The bounty's menu: its fights tab has a stage button for each of the event's stages, which starts the
-			// stage's battle, and its rewards tab's collect button, selected first, collects them.
-			LiveEventsMenu bounty = LiveEventMenu("BountyMenu", LiveEventsData.EventType.Bounty, go =>
+			// A fights tab of its type (made on the menu's object) with a stage button of its type for each of the
+			// event's stages.
+			LiveEventsFightTab FightTab<TTab, TStage>(GameObject go, int stages) where TTab : LiveEventsFightTab where TStage : LiveEventsFightStage
 			{
-				LiveEventsFightTab fights = Child(go, "FightTab").AddComponent<LiveEventsFightTab>();
-				fights.FightStageDisplays = new LiveEventsFightStage[3];
-				for (int i = 0; i < fights.FightStageDisplays.Length; i++)
-					fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<LiveEventsFightStage>();
-				return new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<LiveEventsOverviewTab>(), fights, Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() };
-			});
-			LiveEventsRewardsTab rewards = bounty.GetComponentInChildren<LiveEventsRewardsTab>(true);
-			rewards.InitialSelection = rewards.CollectButton;
-			EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
+				LiveEventsFightTab fights = Child(go, "FightTab").AddComponent<TTab>();
+				fights.FightStageDisplays = new LiveEventsFightStage[stages];
+				for (int i = 0; i < stages; i++)
+					fights.FightStageDisplays[i] = Child(fights.gameObject, "Stage" + i).AddComponent<TStage>();
+				return fights;
+			}
+			// The bounty's menu: its fights tab has a stage button for each of the event's stages, which starts the
+			// stage's battle.
+			LiveEventsMenu bounty = LiveEventMenu("BountyMenu", LiveEventsData.EventType.Bounty, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<BountyOverviewTab>(), FightTab<BountyFightTab, BountyEventFightStage>(go, 3), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			foreach (BountyEventFightStage stage in bounty.GetComponentsInChildren<BountyEventFightStage>(true))
+				EventDelegate.Set(stage.OnClick, stage.LaunchBountyFight);
 			menus.BountyMenuPrefab = bounty;
+			// The pet rescue's menu (the minigames' pet rescue card opens it): its overview shows the pet, its fights
+			// the rescue's battles, the last one the pet's.
+			menus.PetRescuePrefab = LiveEventMenu("PetRescueMenu", LiveEventsData.EventType.PetRescue, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<PetRescueOverviewTab>(), FightTab<LiveEventsFightTab, PetRescueFightStage>(go, 3), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });
+			// The class event's menu (the minigames' class event card opens it): its overview's quest button opens the
+			// class's quest, its fights start their battles, and its info tab's customise button opens the class's
+			// upgrade menu.
+			LiveEventsMenu classEvent = LiveEventMenu("ClassEventMenu", LiveEventsData.EventType.Class, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<ClassEventOverviewTab>(), FightTab<ClassEventFightTab, ClassEventFightStage>(go, 3), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>(), null, null, null, Child(go, "InfoTab").AddComponent<ClassEventClassInfoTab>() });
+			foreach (ClassEventFightStage stage in classEvent.GetComponentsInChildren<ClassEventFightStage>(true))
+				EventDelegate.Set(stage.OnClick, stage.LaunchClassFight);
+			ClassEventOverviewTab classOverview = classEvent.GetComponentInChildren<ClassEventOverviewTab>(true);
+			EventDelegate.Set(classOverview.QuestButton.OnClick, classOverview.ShowQuestMenuIfPossible);
+			ClassEventClassInfoTab classInfo = classEvent.GetComponentInChildren<ClassEventClassInfoTab>(true);
+			classInfo.InitialSelection = classInfo.CustomizeButton;
+			EventDelegate.Set(classInfo.CustomizeButton.OnClick, classInfo.LaunchClassUpgradeMenu);
+			menus.ClassEventPrefab = classEvent;
 			// The Tower of Doom's menu (the guild hub's button opens it): its overview shows the floor, its fights the
 			// floor's map of rooms (the tower's help on the first visit).
 			menus.TowerOfDoomPrefab = LiveEventMenu("TowerOfDoomMenu", LiveEventsData.EventType.TowerOfDoom, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<TowerOfDoomOverviewTab>(), Child(go, "FightTab").AddComponent<TowerOfDoomFightTab>(), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>() });

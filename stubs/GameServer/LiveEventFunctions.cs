@@ -135,6 +135,7 @@ namespace GameServer
 				rewards[i]["Current"] = Math.Min(wins, (int)rewards[i]["Total"]);
 			}
 			AddLiveEventStandings(call, data, progress);
+			MinigameEventData(ev, progress, data);
 			return data;
 		}
 
@@ -196,6 +197,8 @@ namespace GameServer
 					string field;
 					if (TaskRewardFields.TryGetValue((string)reward["Type"], out field))
 						call.Changes.Add(field, (int)reward["Amount"]);
+					else if ((string)reward["Type"] == "pet")
+						AddPets(call.Changes, (int)reward["Data"], (int)reward["Amount"]);
 					paid.Add(reward.DeepClone());
 				}
 				collected.Add(i);
@@ -237,21 +240,22 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// start_battle in LiveEvents mode: the event's current battle, fought in its kingdom, for
-		/// one energy.
+		/// start_battle in LiveEvents mode: the event's battle (LiveEventBattleIndex), fought in its
+		/// kingdom, for its energy.
 		/// </summary>
 		private JToken StartLiveEventBattle(FunctionCall call)
 		{
 			JObject ev = RunningLiveEvent(call, "Id", call.GetInt("LiveEventId", -1));
 			JObject progress = LiveEventProgress(call, ev);
-			if ((int)progress["Energy"] <= 0)
+			int battle = LiveEventBattleIndex(call, ev, LiveEventData(call, ev));
+			if ((int)progress["Energy"] < LiveEventBattleEnergy(ev))
 				throw FunctionError.Recoverable("[LIVE_EVENT_NO_ENERGY]");
-			progress["Energy"] = (int)progress["Energy"] - 1;
+			progress["Energy"] = (int)progress["Energy"] - LiveEventBattleEnergy(ev);
 			call.Record.Battle = new BattleTicket
 			{
 				Token = NewToken(),
 				KingdomId = (int)ev["Kingdom"],
-				BattleId = (int)LiveEventData(call, ev)["CurrentBattleIndex"],
+				BattleId = battle,
 				LiveEventId = (int)ev["Id"],
 			};
 			call.Log("  live event " + ev["Id"] + " battle " + call.Record.Battle.BattleId);
@@ -266,8 +270,10 @@ namespace GameServer
 			if (!victory || ticket.LiveEventId <= 0)
 				return;
 			JObject progress = call.Record.LiveEvents[ticket.LiveEventId.ToString()] as JObject;
-			if (progress != null)
-				progress["Wins"] = (int)progress["Wins"] + 1;
+			if (progress == null)
+				return;
+			progress["Wins"] = (int)progress["Wins"] + 1;
+			AddMinigameEventWin(ticket, progress);
 		}
 	}
 }

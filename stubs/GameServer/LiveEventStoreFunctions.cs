@@ -11,10 +11,10 @@ namespace GameServer
 		/// <summary>How many entries the overall leaderboard lists (LiveEventsOverallLeaderboardTab's MAX_LEADERBOARD_ENTRIES).</summary>
 		private const int LiveEventLeaderboardTop = 100;
 
-		/// <summary>A record's points in the event: its battles won, as its ProgressArray counts them.</summary>
+		/// <summary>A record's points in the event, as its ProgressArray counts them: the class event's own, the others' battles won.</summary>
 		private static int LiveEventPoints(UserRecord record, string eventId)
 		{
-			return (int?)record.LiveEvents[eventId]?["Wins"] ?? 0;
+			return (int?)record.LiveEvents[eventId]?["Points"] ?? (int?)record.LiveEvents[eventId]?["Wins"] ?? 0;
 		}
 
 		/// <summary>A player's leaderboard entry (LiveEventsLeaderboardData's format); battles won go in EnemyLevel too, as the game reads them there for all events but the class event.</summary>
