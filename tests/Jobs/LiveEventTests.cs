@@ -15,24 +15,46 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>
-		/// From the map's buttons to the minigames and the bounty's menu (live_event_get_info), its fights tab, the
-		/// stage's team screen and the LiveEvents battle, which the game's AI wins for the player; back on the bounty.
+		/// From the map's buttons to the minigames and, by the pad's keys from its first card, to a live event's card,
+		/// which opens the event's menu (live_event_get_info) with its event.
 		/// </summary>
-		public static void WinBountyBattle(JobsHost host)
+		public static LiveEventsMenu OpenMinigameEvent(JobsHost host, LiveEventsData.EventType type, params string[] keys)
 		{
 			if (GWMenuSuperSystem.Inst.WorldMap.MapMode != WorldMap.MapBehavior.UI)
 				host.Press("y", 1f);
 			host.MapButton("MinigameButton");
 			Assert.IsType<MinigameChoiceMenu>(host.Primary.GetTopMenu());
-			host.Press("confirm", 3f);
-			Assert.Equal(LiveEventsData.EventType.Bounty, Assert.IsType<LiveEventsMenu>(host.Primary.GetTopMenu()).EventData.Type);
+			foreach (string key in keys)
+				host.Press(key, 0.5f);
+			host.Press("confirm", 1f);
+			host.Until(() => host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !host.Primary.Transitioning);
+			LiveEventsMenu opened = (LiveEventsMenu)host.Primary.GetTopMenu();
+			Assert.Equal(type, opened.EventData.Type);
+			return opened;
+		}
+
+		/// <summary>
+		/// From the map's buttons to the minigames and the bounty's menu, and a battle of it won.
+		/// </summary>
+		public static void WinBountyBattle(JobsHost host)
+		{
+			OpenMinigameEvent(host, LiveEventsData.EventType.Bounty, "right", "right", "right");
+			WinLiveEventBattle(host);
+		}
+
+		/// <summary>
+		/// The open live event menu's fights tab, its selected stage's team screen and the LiveEvents battle, which the
+		/// game's AI wins for the player; back on the event's menu.
+		/// </summary>
+		public static void WinLiveEventBattle(JobsHost host)
+		{
 			host.Press("rb", 1f);
 			host.Press("confirm", 3f);
 			Assert.IsType<PuzzleIntroMenu>(host.Primary.GetTopMenu());
 			host.Press("confirm", 3f);
 			host.WinBattle();
 			Assert.Equal(1, host.Record().Results.Last().Result);
-			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the bounty.
+			// The results (and a mastery choice, when the hero levels up) are confirmed away, back to the event's menu.
 			host.Until(() =>
 			{
 				GWMenu top = host.Primary.GetTopMenu();
