@@ -60,10 +60,7 @@ namespace Tests.Jobs
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			int keys = (int)m_Host.Record().Hero["KeyTypes"][(int)RewardKeyType.GoldKeys];
 			// The minigames' bounty card, to its store.
-			m_Host.MapButton("MinigameButton");
-			m_Host.Press("confirm", 3f);
-			LiveEventsMenu menu = Assert.IsType<LiveEventsMenu>(m_Host.Primary.GetTopMenu());
-			Assert.Equal(LiveEventsData.EventType.Bounty, menu.EventData.Type);
+			LiveEventsMenu menu = LiveEventTests.OpenMinigameEvent(m_Host, LiveEventsData.EventType.Bounty, "right", "right", "right");
 			ToTab(menu, LiveEventsMenu.LiveEventTabs.StepGacha);
 			LiveEventsStepGachaTab store = menu.GetComponentInChildren<LiveEventsStepGachaTab>();
 			Assert.Equal(0, store.CurrentPurchaseIndex);
