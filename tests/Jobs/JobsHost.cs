@@ -77,7 +77,9 @@ namespace Tests.Jobs
 		/// <summary>Back to the bare world map, in its buttons mode.</summary>
 		public void ToMap()
 		{
-			for (int presses = 0; Primary.MenuStack.Count > 1 || !(Primary.GetTopMenu() is WorldMap); presses++)
+			// The pet rescue's call to rescue its pet (once a start, from level 10) pops up over the map or a battle's
+			// results; back dismisses it.
+			for (int presses = 0; Primary.MenuStack.Count > 1 || !(Primary.GetTopMenu() is WorldMap) || GWMenuSuperSystem.Inst.PopupMenuSystem.GetTopMenu() is MessageDialog; presses++)
 			{
 				Assert.True(presses < 20, "Still on " + Primary.GetTopMenu() + " with on the screen:\n" + global::Start.Device.ScreenText());
 				// A level gained in a battle is taken with the mastery choice, which back doesn't leave.
