@@ -107,6 +107,11 @@ namespace GameServer
 		/// </summary>
 		public readonly JObject GuildsJson;
 
+		/// <summary>
+		/// The names an unnamed hero is offered at random, by gender (Male, Female).
+		/// </summary>
+		public readonly JObject NamesJson;
+
 		public readonly WorldData World;
 		public readonly GWEconomyModel Economy;
 
@@ -131,6 +136,7 @@ namespace GameServer
 			MailJson = ReadObject(folder, "Mail.json");
 			SurveysJson = ReadObject(folder, "Surveys.json");
 			GuildsJson = ReadObject(folder, "Guilds.json");
+			NamesJson = ReadObject(folder, "Names.json");
 			World = JsonConvert.DeserializeObject<WorldData>(File.ReadAllText(Path.Combine(folder, "World.json")));
 			Economy = EconomyModelJson.ToObject<GWEconomyModel>();
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the game's server: the game functions posted to /call_function, answered from the request and the user's record.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -546,7 +547,7 @@ namespace GameServer
 				new JProperty("pCredentials", new JObject(
 					new JProperty("username", record.Username),
 					new JProperty("password", record.Password))),
-				new JProperty("pUser", record.Hero.DeepClone()),
+				new JProperty("pUser", SignInHero(record.Hero)),
 				new JProperty("pEconomyModel", Data.EconomyModelJson.DeepClone()),
 				new JProperty("pFeatures", Features()),
 				new JProperty("pGuildRanks", Data.GuildsJson["Ranks"].DeepClone()),
@@ -556,6 +557,24 @@ namespace GameServer
 				new JProperty("pBonuses", new JArray()),
 				new JProperty("pEvents", RunningEvents(call.Now)),
 				new JProperty("pTasksData", Data.TasksJson.DeepClone()));
+		}
+
+		/// <summary>
+		/// The hero as sign-in hands it out: an unnamed hero's carries the names it is offered (RandomNameMale,
+		/// RandomNameFemale, and RandomName of its gender), each drawn from the data's names of that gender that no hero has.
+		/// </summary>
+		private JObject SignInHero(JObject hero)
+		{
+			JObject user = (JObject)hero.DeepClone();
+			if ((string)hero["Name"] != "unknown")
+				return user;
+			foreach (string gender in new[] { "Male", "Female" })
+			{
+				string[] free = Data.NamesJson[gender].Values<string>().Where(n => !Users.IsNameTaken(n, null)).ToArray();
+				user["RandomName" + gender] = free.Length == 0 ? string.Empty : free[Random.Shared.Next(free.Length)];
+			}
+			user["RandomName"] = user[(int?)hero["Gender"] == GenderType.FEMALE ? "RandomNameFemale" : "RandomNameMale"].DeepClone();
+			return user;
 		}
 
 		#endregion
@@ -586,7 +605,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A hero name: 4 to 20 letters, digits or spaces, not "unknown", and not another hero's.
+		/// A hero name: 4 to 20 letters, digits or spaces, and not "unknown".
 		/// </summary>
 		private string CheckHeroName(FunctionCall call, string name)
 		{
@@ -600,8 +619,6 @@ namespace GameServer
 				if (!char.IsLetterOrDigit(c) && c != ' ')
 					throw FunctionError.Recoverable("[NAME_HAS_INVALID_CHARACTERS]");
 			}
-			if (Users.IsNameTaken(name, call.Record.Username))
-				throw FunctionError.Recoverable("[CHOSEN_NAME_IS_INVALID]");
 			return name;
 		}
 
@@ -621,6 +638,8 @@ namespace GameServer
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			string name = CheckHeroName(call, call.GetString("Name"));
+			if (Users.IsNameTaken(name, call.Record.Username))
+				throw FunctionError.Recoverable("[CHOSEN_NAME_IS_INVALID]");
 			if (call.Record.Renames > 0)
 			{
 				int cost = Data.Economy.UserRenameGemCost;

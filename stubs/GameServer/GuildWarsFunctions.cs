@@ -66,9 +66,9 @@ namespace GameServer
 				foreach (JObject guild in guilds)
 				{
 					int rank = ranked.FindIndex(g => (string)g["Id"] == (string)guild["Id"]) + 1;
-					// The guild's rank and score, and its members' results, as the next week shows them as last week's.
-					if (rank > 0)
-						guild["GuildWarsLastWeek"] = new JObject(new JProperty("Rank", rank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)),
+					// The guild's rank and score, and its members' results, as the next week shows them as last week's (none
+					// for a guild not ranked this week).
+					guild["GuildWarsLastWeek"] = rank == 0 ? null : new JObject(new JProperty("Rank", rank), new JProperty("GuildWarsScoreTotal", GuildWarsScore(guild)),
 							new JProperty("UserResults", new JArray { new JArray(Users.Heroes(r => (string)r.Hero["GuildId"] == (string)guild["Id"]).Select(m => GuildWarsUserResult(m, m.Hero["GuildWarsProgress"] as JObject, week))) }));
 					guild["GuildWarsSchedule"] = new JArray();
 					guild["GuildWarsRegistered"] = false;
@@ -201,6 +201,9 @@ namespace GameServer
 			JObject ScheduleEntry(JToken id)
 			{
 				JObject other = FindGuild((string)id);
+				// A guild disbanded since the war began: a day with no opponent.
+				if (other == null)
+					return new JObject(new JProperty("Name", string.Empty), new JProperty("GuildWarsResults", new JArray()));
 				JObject data = GuildAnswer(other, call.Record);
 				return new JObject(new JProperty("Id", other["Id"]), new JProperty("Name", other["Name"]), new JProperty("Level", other["Level"]),
 					new JProperty("TotalMembers", data["TotalMembers"]), new JProperty("Trophies", (int?)other["Trophies"] ?? 0),
@@ -250,7 +253,7 @@ namespace GameServer
 				new JProperty("UserGuildWarsScoreTotal", mine["Points"].Sum(p => (int)p)),
 				new JProperty("UserGuildWarsSentinelLevels", hero["GuildWarsSentinelLevels"]?.DeepClone() ?? new JArray(new int[(int)GuildWarsSentinelDisplay.SentinelType.Count])),
 				new JProperty("GuildWarsOpponent", defender),
-				new JProperty("OpponentGuildTotalMembers", playing ? GuildAnswer(FindGuild((string)scheduleIds[current]), call.Record)["TotalMembers"] : 0),
+				new JProperty("OpponentGuildTotalMembers", playing && FindGuild((string)scheduleIds[current]) is JObject opponent ? GuildAnswer(opponent, call.Record)["TotalMembers"] : 0),
 				new JProperty("NoBattlesText", playing && defender == null && GuildWarsTokens(mine, week) > 0 ? "[NO_OPPONENTS_FOUND]" : null),
 				new JProperty("GuildWarsUserResults", new JArray { new JArray(members.Select(UserResult)) }),
 				new JProperty("GuildWarsBattleResults", new JArray(Enumerable.Range(0, GuildWarsDays).Select(d => new JArray(

@@ -145,8 +145,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Honours another player: the caller gives one of the honours it has to award, once to each
-		/// player until its recent honours are cleared, and that player's record counts it by type.
+		/// Honours another player (by UserId, and its NameCode when one is sent): the caller gives one of the honours it
+		/// has to award, once to each player until its recent honours are cleared, and that player's record counts it by type.
 		/// </summary>
 		private JToken HonorPlayer(FunctionCall call)
 		{
@@ -154,8 +154,9 @@ namespace GameServer
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			string userId = call.GetString("UserId");
 			int honorType = call.GetInt("HonorType", -1);
+			string nameCode = call.GetString("NameCode");
 			UserRecord other = userId == call.Record.Username ? null : Users.Find(userId);
-			if (other == null || other.Hero == null || (string)other.Hero["NameCode"] != call.GetString("NameCode"))
+			if (other == null || other.Hero == null || (!string.IsNullOrEmpty(nameCode) && (string)other.Hero["NameCode"] != nameCode))
 				throw FunctionError.Recoverable("[PLAYER_NOT_FOUND]");
 			if (honorType < 0 || honorType >= other.HonorsReceived.Length)
 				throw FunctionError.Recoverable("There is no honour " + honorType + ".");

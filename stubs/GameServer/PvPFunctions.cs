@@ -67,7 +67,44 @@ namespace GameServer
 			opponent["TrophiesToWin"] = 0;
 			opponent["PointsToWin"] = Data.PvPJson["InvadeWinScore"].DeepClone();
 			opponent["PointsToLose"] = 0;
+			opponent["TeamScoreDefense"] = DefenseTeamScore(hero);
 			return opponent;
+		}
+
+		/// <summary>
+		/// The hero's defence team's score as the game's Team.GetTeamScore reckons it: each owned troop's level, traits and
+		/// rarity, the hero's level, weapon and class where the team has the hero, and the bonuses of its level, stats and guild.
+		/// </summary>
+		private int DefenseTeamScore(JObject hero)
+		{
+			int Field(string name) => (int?)hero[name] ?? 0;
+			int?[] team = DefenseTroops(hero);
+			string classCode = (string)hero["Teams"][Field("DefenseTeam")]["Class"];
+			JObject heroClass = string.IsNullOrEmpty(classCode) ? null : hero["ClassData"]?[classCode] as JObject;
+			// The team's members, as GWUserData.GetTroops lists them: the hero (its id or a weapon's), then the troops owned.
+			bool IsHero(int? id) => id == GWDataConstants.Troop_Hero_ID || (id >= GWDataConstants.Weapon_ID_Min && id < GWDataConstants.Weapon_ID_Max);
+			List<int?> members = team.Where(t => t > 0 && (IsHero(t) || hero["Troops"]?[t.ToString()] is JObject)).ToList();
+			int score = 0;
+			for (int i = 0; i < members.Count; i++)
+			{
+				if (!IsHero(members[i]))
+				{
+					JObject troop = (JObject)hero["Troops"][members[i].ToString()];
+					GWTroopData data = Data.World.GetTroop(members[i].Value);
+					int traits = (int?)troop["TraitsOwned"] ?? 0;
+					score += ((int?)troop["Level"] ?? 0) * 35 + traits * traits * 50 + (data == null ? (int?)troop["CurrentRarity"] ?? 0 : CurrentRarity(troop, data)) * 25;
+				}
+				else if (team[i] >= 1000 && team[i] <= 2000)
+				{
+					int weaponLevel = (int?)hero["ProgressWeapons"]?[team[i].ToString()]?["Level"] ?? 0;
+					int classTraits = (int?)heroClass?["TraitsOwned"] ?? 0;
+					score += 60 + Math.Min(Field("Level"), 100) * 4 + weaponLevel * weaponLevel * 3 + classTraits * classTraits * 50 + ((int?)heroClass?["Level"] ?? 0) * 17
+						+ (heroClass?["ChampionTraits"] as JArray ?? new JArray()).Select((t, j) => (int)t > 0 ? Math.Max(j * 30, 30) : 0).Sum();
+				}
+			}
+			int statues = Math.Min((hero["GuildStatueLevels"] as JArray)?.Sum(l => (int)l) ?? 0, 500);
+			int Bonuses(string prefix) => (Field(prefix + "ArmorBonus") + Field(prefix + "HealthBonus")) * 40 + Field(prefix + "AttackBonus") * 60 + Field(prefix + "MagicBonus") * 80;
+			return score + Field("Level") * 2250 / (Field("Level") + 140) + Bonuses("Troop") + Bonuses("RenownTroop") + statues + Bonuses("GuildTroop");
 		}
 
 		private static void Pay(HeroChanges changes, string currency, int cost)
