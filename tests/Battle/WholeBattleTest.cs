@@ -14,8 +14,9 @@ namespace Tests.Battle
 				GWMenuSystem primary = GWMenuSuperSystem.Inst.PrimaryMenuSystem;
 				host.Until(() => primary.GetTopMenu() is InitialCharacterCreationMenu);
 
-				// X customizes the portrait, whose Continue opens the name dialog; confirm types into its field, down goes to its confirm button.
-				foreach (string line in new[] { "x", "confirm", "confirm", "type Aldric", "confirm", "down", "confirm" })
+				// X customizes the portrait, whose Continue opens the name dialog; confirm types into its field (backspaces first clear the
+				// name the server offers), down goes to its confirm button.
+				foreach (string line in new[] { "x", "confirm", "confirm", "type " + new string('\b', 20) + "Aldric", "confirm", "down", "confirm" })
 					host.Press(line, 2f);
 				host.Until(() => primary.GetTopMenu() is TutorialMenu && (string)host.Record().Hero["Name"] == "Aldric");
 

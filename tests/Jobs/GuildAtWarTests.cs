@@ -244,6 +244,53 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 		}
 
+		[Fact]
+		public void AGuildWarWhoseOpponentGuildIsDisbandedStillOpens_ItsDaysWithNoOpponent()
+		{
+			m_Host.ToMap();
+			// The hero's guild (GuildTests' or, alone, a guild of its own founded here) and another player's, both registered
+			// for a war that begins (the debug menu's guild wars steps: a week's end first, should one run).
+			void Step(string name)
+			{
+				GWSimpleLoader.LoadAction("guild_wars_progress", new Dictionary<string, object> { ["Name"] = name });
+				m_Host.Until(() => !GWSimpleLoader.Inst.Loading);
+			}
+			Step("guildwars_endweek");
+			bool founded = !GWGameState.Inst.UserData.IsInGuild;
+			if (founded)
+			{
+				GWCreateGuildLoader.DoRequest("Lone Tower");
+				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+			}
+			UserRecord rival = Player(r => (string)r.Hero["GuildId"] == "none" && (string)r.Hero["Name"] != "unknown") ?? HeroTests.SecondPlayer(m_Host, "Sigrun", "guildfallen");
+			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Fallen Keep", ["HeroData"] = new JObject() })["error"]);
+			string rivalGuild = (string)Hero(rival)["GuildId"];
+			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+			Assert.Null(GuildTests.CallAs(m_Host, m_Host.Record(), new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+			Step("guildwars_nextstep");
+			Assert.Equal(rivalGuild, (string)Guild((string)m_Host.Record().Hero["GuildId"])["GuildWarsSchedule"][0]);
+
+			// The other guild is disbanded; the hero's guild wars menu still opens (get_guild_data), its days with no opponent.
+			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "disband_guild" })["error"]);
+			try
+			{
+				OpenGuildWars();
+				Assert.True(GWGameState.Inst.GuildWarsData.IsPlayingGuildWars);
+				Assert.All(GWGameState.Inst.GuildWarsData.GuildWarsSchedule, day => Assert.True(string.IsNullOrEmpty(day.Id) && day.Name == string.Empty));
+				Assert.Null(GWGameState.Inst.GuildWarsData.GuildWarsOpponent);
+			}
+			finally
+			{
+				m_Host.ToMap();
+				Step("guildwars_endweek");
+				if (founded)
+				{
+					GWDisbandGuildLoader.DoRequest();
+					m_Host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
+				}
+			}
+		}
+
 		/// <summary>From the map, the guild's hub and its admin button (below its guild button).</summary>
 		private void OpenAdminMenu()
 		{

@@ -143,9 +143,37 @@ namespace Tests.Jobs
 			return message;
 		}
 
+		[Fact]
+		public void ANewHerosDataCarriesARandomNameOfEachGender_WhichNamesIt()
+		{
+			// A new start's sign-in (login_user with no credentials yet): its unnamed hero is offered a name of each gender
+			// from the server's names, RandomName its own gender's (a new hero is male).
+			JObject names = JObject.Parse(File.ReadAllText(Path.Combine(GameServer.GameServerHost.ContentFolder, "Names.json")));
+			JObject signIn = (JObject)GuildTests.CallAs(m_Host, new GameServer.UserRecord(), new JObject { ["functionName"] = "login_user" })["result"];
+			string Offered(string field) => (string)signIn["pUser"][field];
+			Assert.Contains(Offered(nameof(GWUserData.RandomNameMale)), names["Male"].Values<string>());
+			Assert.Contains(Offered(nameof(GWUserData.RandomNameFemale)), names["Female"].Values<string>());
+			Assert.Equal(Offered(nameof(GWUserData.RandomNameMale)), Offered(nameof(GWUserData.RandomName)));
+
+			// The name offered names the hero (name_hero, as the name dialog sends it).
+			GameServer.UserRecord newcomer = signIn["pCredentials"].ToObject<GameServer.UserRecord>();
+			Assert.Null(GuildTests.CallAs(m_Host, newcomer, new JObject { ["functionName"] = "name_hero", ["NameData"] = new JObject { ["Name"] = Offered(nameof(GWUserData.RandomName)) } })["error"]);
+		}
+
+		[Fact]
+		public void ASecondHeroNamedAsAnotherIsNamedAndGoesOnToTheMap()
+		{
+			m_Host.ToMap();
+			string name = (string)m_Host.Record().Hero["Name"];
+			GameServer.UserRecord second = SecondPlayer(m_Host, name, "samename");
+			Assert.NotEqual(m_Host.Record().Username, second.Username);
+			Assert.Equal(name, (string)second.Hero["Name"]);
+		}
+
 		/// <summary>
 		/// A second real player: the start program with a player folder of its own, against the same server,
-		/// past the engagement menu to a hero named by the pad. Returns the player's record once the name is kept.
+		/// past the engagement menu to a hero named by the pad. Returns the player's record once the name is kept
+		/// and its game is on the map.
 		/// </summary>
 		internal static GameServer.UserRecord SecondPlayer(JobsHost host, string name, string folder = "second")
 		{
@@ -189,7 +217,8 @@ namespace Tests.Jobs
 					lock (still)
 						if (still.Elapsed.TotalSeconds > 20)
 							send(true);
-					return UnityEngine.Time.frameCount % 20 == 0 && (record = Directory.GetFiles(users, "*.json").Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name)) != null;
+					return UnityEngine.Time.frameCount % 20 == 0 && screen.Contains("WorldMap") && !screen.Contains("InitialCharacterCreationMenu") && (record = Directory.GetFiles(users, "*.json")
+						.Select(f => Newtonsoft.Json.JsonConvert.DeserializeObject<GameServer.UserRecord>(File.ReadAllText(f))).FirstOrDefault(r => (string)r.Hero["Name"] == name && r.Username != host.Record().Username)) != null;
 				}, 3000);
 				second.StandardInput.WriteLine("quit");
 				second.WaitForExit(30000);

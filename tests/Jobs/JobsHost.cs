@@ -21,7 +21,7 @@ namespace Tests.Jobs
 		public JobsHost()
 		{
 			Until(() => Primary.GetTopMenu() is InitialCharacterCreationMenu);
-			foreach (string line in new[] { "x", "confirm", "confirm", "type Aldric", "confirm", "down", "confirm" })
+			foreach (string line in new[] { "x", "confirm", "confirm", "type " + new string('\b', 20) + "Aldric", "confirm", "down", "confirm" })
 				Press(line, 2f);
 			Until(() => Primary.GetTopMenu() is TutorialMenu && (string)Record().Hero["Name"] == "Aldric");
 

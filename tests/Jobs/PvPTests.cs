@@ -51,17 +51,20 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
-		public void APvPVictoryOverASecondPlayersDefenceTeamMovesTheRank()
+		public void APvPVictoryOverASecondPlayersDefenceTeamMovesTheRank_AndItsOpponentIsHonouredFromTheRankMenu()
 		{
 			if (Defenders().Length == 0)
 				SecondPlayer("Osric");
 			OpenPvP();
-			string opponent = GWGameState.Inst.RankedOpponents[0].Id;
+			// The first card whose player the hero has not honoured yet (right from the first, selected first).
+			int card = System.Array.FindIndex(GWGameState.Inst.RankedOpponents, o => !GWGameState.Inst.UserData.RecentlyHonoredPlayers.ContainsKey(o.Id));
+			string opponent = GWGameState.Inst.RankedOpponents[card].Id;
 			UserRecord before = m_Host.Record();
 			UserRecord defender = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", opponent + ".json")));
 
-			// The first card, selected first, opens the team screen; its battle button starts the battle,
-			// which the board's debug cheat wins.
+			// The card opens the team screen; its battle button starts the battle, which the board's debug cheat wins.
+			for (int i = 0; i < card; i++)
+				m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
 			Assert.Equal(GWGameState.BattleModes.PvP, GWGameState.Inst.BattleMode);
@@ -89,6 +92,15 @@ namespace Tests.Jobs
 			m_Host.Until(() => rank.PvPScoreTotal.text == HelperFunctions.LocalizeInt((int)after.Hero["PvPScore"]) + " (+20)");
 			Assert.Equal(LocalizationMgr.GetText("[PVP_RANK_" + GWGameState.Inst.RankData.RankNew + "]"), rank.RankTitle.text);
 			m_Host.Until(() => !rank.InputBlocked);
+
+			// Its honour button (right of the close button, selected first) honours the opponent, whose record counts it.
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => (int)m_Host.Record().Hero["HonorToAward"] == (int)after.Hero["HonorToAward"] - 1);
+			Assert.Equal((int)HonorType.Fun, (int)m_Host.Record().Hero["RecentlyHonoredPlayers"][opponent]);
+			UserRecord honoured = JsonConvert.DeserializeObject<UserRecord>(File.ReadAllText(Path.Combine(m_Host.Dir, "server", "users", opponent + ".json")));
+			Assert.Equal(defender.HonorsReceived[(int)HonorType.Fun] + 1, honoured.HonorsReceived[(int)HonorType.Fun]);
+			m_Host.Press("left", 1f);
 			m_Host.Press("confirm", 2f);
 
 			// The reward of the new rank's tier (PvP.json's RankRewards) waits, and is paid as the PvP menu opens.
@@ -215,6 +227,9 @@ namespace Tests.Jobs
 			Assert.Equal(defenders.Take(3), GWGameState.Inst.RankedOpponents.Select(o => o.Id).OrderBy(u => u));
 			GWPvPOpponentTabPanel ranked = (GWPvPOpponentTabPanel)menu.TabButtons[0].ActivatedPanel;
 			Assert.Equal(System.Math.Min(3, defenders.Length), ranked.OpponentButtons.Count(b => b.gameObject.activeSelf));
+			// Each card's team score is its defence team's, as the game scores a team.
+			Assert.All(GWGameState.Inst.RankedOpponents, o => Assert.Equal(Team.GetTeamScore(o.Teams[o.DefenseTeam], false, o), o.TeamScoreDefense));
+			Assert.All(ranked.OpponentButtons.Where(b => b.gameObject.activeSelf), b => Assert.NotEqual("0", b.PlayerTeamScore.text));
 			// Its help opens over it with the left stick's click, and back returns to it.
 			m_Host.Press("l3", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PvPHelpMenu && !m_Host.Primary.Transitioning, 10f);
