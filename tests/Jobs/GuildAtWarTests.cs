@@ -257,23 +257,23 @@ namespace Tests.Jobs
 			}
 			Step("guildwars_endweek");
 			bool founded = !GWGameState.Inst.UserData.IsInGuild;
-			if (founded)
-			{
-				GWCreateGuildLoader.DoRequest("Lone Tower");
-				m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
-			}
-			UserRecord rival = Player(r => (string)r.Hero["GuildId"] == "none" && (string)r.Hero["Name"] != "unknown") ?? HeroTests.SecondPlayer(m_Host, "Sigrun", "guildfallen");
-			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Fallen Keep", ["HeroData"] = new JObject() })["error"]);
-			string rivalGuild = (string)Hero(rival)["GuildId"];
-			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
-			Assert.Null(GuildTests.CallAs(m_Host, m_Host.Record(), new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
-			Step("guildwars_nextstep");
-			Assert.Equal(rivalGuild, (string)Guild((string)m_Host.Record().Hero["GuildId"])["GuildWarsSchedule"][0]);
-
-			// The other guild is disbanded; the hero's guild wars menu still opens (get_guild_data), its days with no opponent.
-			Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "disband_guild" })["error"]);
 			try
 			{
+				if (founded)
+				{
+					GWCreateGuildLoader.DoRequest("Lone Tower");
+					m_Host.Until(() => GWGameState.Inst.UserData.IsInGuild);
+				}
+				UserRecord rival = HeroTests.SecondPlayer(m_Host, "Sigrun", "guildfallen");
+				Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "create_guild", ["Name"] = "Fallen Keep", ["HeroData"] = new JObject() })["error"]);
+				string rivalGuild = (string)Hero(rival)["GuildId"];
+				Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+				Assert.Null(GuildTests.CallAs(m_Host, m_Host.Record(), new JObject { ["functionName"] = "guild_wars_register", ["HeroData"] = new JObject() })["error"]);
+				Step("guildwars_nextstep");
+				Assert.Equal(rivalGuild, (string)Guild((string)m_Host.Record().Hero["GuildId"])["GuildWarsSchedule"][0]);
+
+				// The other guild is disbanded; the hero's guild wars menu still opens (get_guild_data), its days with no opponent.
+				Assert.Null(GuildTests.CallAs(m_Host, rival, new JObject { ["functionName"] = "disband_guild" })["error"]);
 				OpenGuildWars();
 				Assert.True(GWGameState.Inst.GuildWarsData.IsPlayingGuildWars);
 				Assert.All(GWGameState.Inst.GuildWarsData.GuildWarsSchedule, day => Assert.True(string.IsNullOrEmpty(day.Id) && day.Name == string.Empty));
