@@ -17,12 +17,12 @@ namespace GameServer
 			return (int?)record.LiveEvents[eventId]?["Points"] ?? (int?)record.LiveEvents[eventId]?["Wins"] ?? 0;
 		}
 
-		/// <summary>A player's leaderboard entry (LiveEventsLeaderboardData's format); battles won go in EnemyLevel too, as the game reads them there for all events but the class event.</summary>
+		/// <summary>A player's leaderboard entry (LiveEventsLeaderboardData's format): its points, and its battles won, in EnemyLevel too, as the game reads them there for all events but the class event.</summary>
 		private static JObject LiveEventPlayerEntry(UserRecord record, string eventId)
 		{
-			int points = LiveEventPoints(record, eventId);
+			int wins = (int?)record.LiveEvents[eventId]?["Wins"] ?? 0;
 			return new JObject(new JProperty("DisplayName", record.Hero["Name"]), new JProperty("Id", record.Username), new JProperty("GuildName", record.Hero["GuildName"] ?? "none"),
-				new JProperty("Level", record.Hero["Level"]), new JProperty("EnemyLevel", points), new JProperty("BattlesWon", points), new JProperty("Score", points));
+				new JProperty("Level", record.Hero["Level"]), new JProperty("EnemyLevel", wins), new JProperty("BattlesWon", wins), new JProperty("Score", LiveEventPoints(record, eventId)));
 		}
 
 		/// <summary>
