@@ -285,7 +285,7 @@ namespace Start
 			}
 			filter.FilterData.SaveFilterButton.transform.SetParent(filter.SaveFilterGroup.transform, false);
 			EventDelegate.Set(filter.ApplyFilterButton.OnClick, filter.ApplyFilterAndClose);
-			EventDelegate.Set(filter.ResetFilterButton.OnClick, filter.ResetCurrentFilter);
+			EventDelegate.Set(filter.ResetFilterButton.OnClick, filter.ResetAllFilters);
 			EventDelegate.Set(filter.FilterData.SaveFilterButton.OnClick, filter.OnSaveFilter);
 			EventDelegate.Set(filter.SuggestABannerBtn.OnClick, filter.OnSuggestABanner);
 			filter.KeywordField.InputField.label = filter.FilterData.Keyword;
