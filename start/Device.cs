@@ -167,7 +167,7 @@ namespace Start
 			return menu.gameObject.activeInHierarchy && !(menu is ChatMenu && !ChatMenu.IsChatActive);
 		}
 
-		/// <summary>The text of the active labels of the shown menus on the stacks, menu by menu.</summary>
+		/// <summary>The text of the active labels of the shown menus on the stacks, menu by menu, and the log viewer's window while it shows.</summary>
 		public static string ScreenText()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -188,6 +188,14 @@ namespace Start
 					if (menu is PuzzleUI board && board.Gems != null)
 						Board(board, sb);
 				}
+			}
+			// The log viewer's window, over everything while it is shown: its last screenful of the game's log lines.
+			if (LogReporter.Reporter.ShowReporter)
+			{
+				sb.Append("Reporter / log").AppendLine();
+				List<string> lines = LogReporter.Reporter.Lines;
+				for (int i = Math.Max(0, lines.Count - 20); i < lines.Count; i++)
+					sb.Append("    ").Append(lines[i].Replace("\n", " / ")).AppendLine();
 			}
 			return sb.Length == 0 ? "(nothing on the screen)" + Environment.NewLine : sb.ToString();
 		}
