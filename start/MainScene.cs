@@ -983,6 +983,14 @@ namespace Start
 			}
 			events.ItemPrefabs = new BaseCommunityItemElement[] { assets.Asset<NewsItemElement>(), assets.Asset<EventItemElement>() };
 
+			// A live event tab's list scrolls its view with a scroll bar, as the scene's other lists do.
+			T List<T>(Component tab) where T : GWScrollingList
+			{
+				T list = Child(tab.gameObject, "List").AddComponent<T>();
+				list.ScrollView = Child(list.gameObject, "ScrollView").AddComponent<UIScrollView>();
+				list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
+				return list;
+			}
 			// The store and the leaderboards, by the event's type: every event but the pet rescue (whose fights need no
 			// energy, so that nothing sends the player to a store) has the store (the raid boss its own); the guild
 			// hub's events (raid boss, invasion, Tower of Doom) the guild's leaderboard (the tower its own); every event
@@ -997,13 +1005,12 @@ namespace Start
 					tabs[(int)place] = tab;
 					return tab;
 				}
-				// A list scrolls its view with a scroll bar, as the scene's other lists do.
-				T List<T>(Component tab) where T : GWScrollingList
+				// A leaderboard's rows stand one below the other: up and down walk them.
+				GWScrollingList Rows(Component tab)
 				{
-					T list = Child(tab.gameObject, "List").AddComponent<T>();
-					list.ScrollView = Child(list.gameObject, "ScrollView").AddComponent<UIScrollView>();
-					list.ScrollView.verticalScrollBar = Child(list.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
-					return list;
+					GWButtonScrollingList rows = List<GWButtonScrollingList>(tab);
+					rows.LayoutType = GWButtonScrollingList.ListLayoutType.Vertical;
+					return rows;
 				}
 				bool tower = type == LiveEventsData.EventType.TowerOfDoom;
 				if (type != LiveEventsData.EventType.PetRescue)
@@ -1014,10 +1021,10 @@ namespace Start
 				if (tower || type == LiveEventsData.EventType.RaidBoss || type == LiveEventsData.EventType.Invasion)
 				{
 					LiveEventsGuildLeaderboardTab guild = Tab<LiveEventsGuildLeaderboardTab>(LiveEventsMenu.LiveEventTabs.GuildLeaderboard, tower ? typeof(TowerOfDoomGuildLeaderboardTab) : typeof(LiveEventsGuildLeaderboardTab));
-					guild.ScrollList = List<GWScrollingList>(guild);
+					guild.ScrollList = Rows(guild);
 				}
 				LiveEventsOverallLeaderboardTab overall = Tab<LiveEventsOverallLeaderboardTab>(LiveEventsMenu.LiveEventTabs.OverallLeaderboard, typeof(LiveEventsOverallLeaderboardTab));
-				overall.ScrollList = List<GWScrollingList>(overall);
+				overall.ScrollList = Rows(overall);
 				overall.EntryPrefab = tower ? assets.Asset<TowerOfDoomGuildLeaderboardEntry>() : assets.Asset<LiveEventsLeaderboardEntry>();
 				EventDelegate.Set(overall.EntryPrefab.OnClick, overall.EntryPrefab.OpenProfileMenu);
 				LiveEventsGuildRosterEntry member = assets.Asset<LiveEventsGuildRosterEntry>();
@@ -1041,6 +1048,12 @@ namespace Start
 				menu.HandleLoadersManually = true;
 				menu.TabButtons = new List<GWTabToggle>();
 				LiveEventsMenuTab[] tabs = LiveEventStoreAndLeaderboards(go, type, makeTabs(go));
+				// Its rewards tab lays a display for each reward stage out in its holder, the entries of its own list.
+				LiveEventsRewardsTab rewards = (LiveEventsRewardsTab)tabs[(int)LiveEventsMenu.LiveEventTabs.Rewards];
+				rewards.ScrollList = List<GWButtonScrollingList>(rewards);
+				rewards.ItemHolder = Child(rewards.ScrollList.ScrollView.gameObject, "ItemHolder").AddComponent<GWSizer>();
+				rewards.ScrollList.EntryParent = rewards.ItemHolder.gameObject;
+				rewards.ScrollList.ItemSizer = rewards.ItemHolder;
 				GWToggleGroup tabGroup = Child(go, "TabGroup").AddComponent<GWToggleGroup>();
 				for (int i = 0; i < tabs.Length; i++)
 				{
@@ -1058,7 +1071,6 @@ namespace Start
 				foreach (Component c in go.GetComponentsInChildren<Component>(true))
 					assets.FillLinks(c, c.gameObject == go ? 1 : 2);
 				// Its rewards tab's collect button, selected first, collects them.
-				LiveEventsRewardsTab rewards = menu.GetComponentInChildren<LiveEventsRewardsTab>(true);
 				rewards.InitialSelection = rewards.CollectButton;
 				EventDelegate.Set(rewards.CollectButton.OnClick, rewards.CollectButtonPressed);
 				return menu;
@@ -1088,6 +1100,13 @@ namespace Start
 			LiveEventsMenu classEvent = LiveEventMenu("ClassEventMenu", LiveEventsData.EventType.Class, go => new LiveEventsMenuTab[] { Child(go, "OverviewTab").AddComponent<ClassEventOverviewTab>(), FightTab<ClassEventFightTab, ClassEventFightStage>(go, 3), Child(go, "RewardsTab").AddComponent<LiveEventsRewardsTab>(), null, null, null, Child(go, "InfoTab").AddComponent<ClassEventClassInfoTab>() });
 			foreach (ClassEventFightStage stage in classEvent.GetComponentsInChildren<ClassEventFightStage>(true))
 				EventDelegate.Set(stage.OnClick, stage.LaunchClassFight);
+			// Its battles stand in a row: left and right pick one.
+			ClassEventFightStage[] classFights = classEvent.GetComponentsInChildren<ClassEventFightStage>(true);
+			for (int i = 1; i < classFights.Length; i++)
+			{
+				classFights[i].LinkLeft = classFights[i - 1];
+				classFights[i - 1].LinkRight = classFights[i];
+			}
 			ClassEventOverviewTab classOverview = classEvent.GetComponentInChildren<ClassEventOverviewTab>(true);
 			EventDelegate.Set(classOverview.QuestButton.OnClick, classOverview.ShowQuestMenuIfPossible);
 			ClassEventClassInfoTab classInfo = classEvent.GetComponentInChildren<ClassEventClassInfoTab>(true);
