@@ -162,11 +162,12 @@ namespace GameServer
 			JObject team = call.Request["Team"] as JObject;
 			JArray troops = team == null ? null : team["Troops"] as JArray;
 			JObject owned = call.Record.Hero["Troops"] as JObject;
-			if (troops == null || troops.Count == 0 || troops.Count > 4)
+			if (troops == null || !troops.Any(troop => (int?)troop > 0) || troops.Count > 4)
 				throw FunctionError.Recoverable("A team has one to four troops.");
+			// An empty slot (0) holds none.
 			foreach (JToken troop in troops)
 			{
-				if (owned == null || owned[troop.ToString()] == null)
+				if ((int?)troop > 0 && (owned == null || owned[troop.ToString()] == null))
 					throw FunctionError.Recoverable("The team has a troop the hero does not own.");
 			}
 			LiveEventProgress(call, ev)["Team"] = team.DeepClone();
