@@ -22,10 +22,13 @@ namespace GameServer
 
 		/// <summary>
 		/// The battle a start_battle fights: the class event's one its stage sends (LiveEventBattleIndex), open to a
-		/// hero of the event's class and not won in this round yet; the other events' current battle.
+		/// hero of the event's class and not won in this round yet; a tower's or a delve event's room (LiveEventRoomIndex);
+		/// the other events' current battle.
 		/// </summary>
 		private int LiveEventBattleIndex(FunctionCall call, JObject ev, JObject data)
 		{
+			if (IsLiveEventFloorType(ev))
+				return LiveEventRoomIndex(call, LiveEventProgress(call, ev));
 			if (!IsLiveEventType(ev, LiveEventsData.EventType.Class))
 				return (int)data["CurrentBattleIndex"];
 			int index = call.GetInt("LiveEventBattleIndex", -1);

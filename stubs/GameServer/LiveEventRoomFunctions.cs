@@ -1,0 +1,52 @@
+// Stand-in for the game's server: the rooms of a live event's floor, the Tower of Doom's and the delve event's, fought as a delve's rooms are.
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public partial class GameFunctions
+	{
+		private static bool IsLiveEventFloorType(JObject ev)
+		{
+			return IsLiveEventType(ev, LiveEventsData.EventType.Delve) || IsLiveEventType(ev, LiveEventsData.EventType.TowerOfDoom);
+		}
+
+		/// <summary>
+		/// The room a tower's or a delve event's start_battle fights: the room card's (CurrentBattleId, the room's index
+		/// on the floor, as a delve's), an open room of the hero's floor.
+		/// </summary>
+		private static int LiveEventRoomIndex(FunctionCall call, JObject progress)
+		{
+			int room = call.GetInt("CurrentBattleId", -1);
+			JArray rooms = (progress["Floor"] as JObject)?["Rooms"] as JArray;
+			if (rooms == null || room < 0 || room >= rooms.Count || (int)rooms[room]["Status"] != (int)DelveRoomData.RoomStatus.Unlocked)
+				throw FunctionError.Recoverable("The event's room " + room + " is not open.");
+			return room;
+		}
+
+		/// <summary>
+		/// The hero's floor is the current battle's (CurrentBattleIndex, the floor's stage): once the battles won move
+		/// it on, the next floor is the event's Floor anew.
+		/// </summary>
+		private static void LiveEventFloorForBattle(JObject ev, JObject progress, int battle)
+		{
+			if (progress["Floor"] is JObject && ((int?)progress["FloorIndex"] ?? 0) != battle)
+			{
+				progress["Floor"] = ev["Floor"].DeepClone();
+				progress["FloorIndex"] = battle;
+			}
+		}
+
+		/// <summary>
+		/// A won battle of a tower's or a delve event's room clears it and opens the rooms it leads to, as a delve's does.
+		/// </summary>
+		private void AddLiveEventRoomWin(FunctionCall call, BattleTicket ticket, JObject progress)
+		{
+			JObject ev = Data.EventsJson["LiveEvents"].Children<JObject>().FirstOrDefault(e => (int)e["Id"] == ticket.LiveEventId);
+			if (ev == null || !IsLiveEventFloorType(ev) || !(progress["Floor"]?["Rooms"] is JArray rooms))
+				return;
+			ClearDelveRoom(rooms, ticket.BattleId);
+			call.Log("  live event " + ticket.LiveEventId + " room " + ticket.BattleId + " cleared");
+		}
+	}
+}
