@@ -421,7 +421,7 @@ namespace GameServer
 			foreach (JObject chest in ((JObject)result["ChestInfo"]).PropertyValues())
 				chest["EndTime"] = (PvPWeek(call.Now) * 7 + 4) * DayMilliseconds / 1000;
 			result["pBlockedByList"] = BlockedBy(record);
-			result["BasicLiveEventArray"] = BasicLiveEvents(call.Now);
+			result["BasicLiveEventArray"] = BasicLiveEvents(record, call.Now);
 			result["ActiveDelveIdArray"] = ActiveDelveIds(record);
 			result["pFestiveGems"] = new JArray();
 			result["pNotificationData"] = NotificationData(record);

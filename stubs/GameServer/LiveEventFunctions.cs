@@ -22,9 +22,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format), with the guild war's.
+		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format), with the guild war's; an event the hero has
+		/// finished is Completed.
 		/// </summary>
-		private JArray BasicLiveEvents(long now)
+		private JArray BasicLiveEvents(UserRecord record, long now)
 		{
 			JArray basic = new JArray(GuildWarsLiveEvent(now));
 			foreach (JObject ev in RunningLiveEvents(now).Children<JObject>())
@@ -34,9 +35,21 @@ namespace GameServer
 					new JProperty("Type", ev["Type"]),
 					new JProperty("StartDate", ev["StartDate"]),
 					new JProperty("EndDate", ev["EndDate"]),
-					new JProperty("GachaTroop", ev["GachaTroop"])));
+					new JProperty("GachaTroop", ev["GachaTroop"]),
+					new JProperty("Completed", LiveEventCompleted(record, ev))));
 			}
 			return basic;
+		}
+
+		/// <summary>
+		/// Whether the hero has finished the event: every stage won (StageArray, battles won each, as LiveEventData
+		/// judges them) and every reward stage collected.
+		/// </summary>
+		private static bool LiveEventCompleted(UserRecord record, JObject ev)
+		{
+			JObject progress = record.LiveEvents[((int)ev["Id"]).ToString()] as JObject;
+			return progress != null && (int)progress["Wins"] >= ((JArray)ev["StageArray"]).Sum(stage => (int)stage["Total"])
+				&& ((JArray)progress["Collected"]).Count >= ((JArray)ev["RewardStageArray"]).Count;
 		}
 
 		/// <summary>
