@@ -23,23 +23,23 @@ namespace Tests.Jobs
 		/// does, and the debug menu's cheat gives back the gold it had, so that the guild tests that may follow find the
 		/// hero as it was.
 		/// </summary>
-		private void InGuild(System.Action test)
+		internal static void InGuild(JobsHost host, System.Action test)
 		{
 			bool founds = !GWGameState.Inst.UserData.IsInGuild;
-			int gold = (int)m_Host.Record().Hero["Gold"];
+			int gold = (int)host.Record().Hero["Gold"];
 			try
 			{
 				test();
 			}
 			finally
 			{
-				m_Host.ToMap();
+				host.ToMap();
 				if (founds && GWGameState.Inst.UserData.IsInGuild)
 				{
 					GWDisbandGuildLoader.DoRequest();
-					m_Host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
+					host.Until(() => !GWGameState.Inst.UserData.IsInGuild);
 					GWSubmitCheatLoader.DoRequest("gold_" + gold);
-					m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gold == gold);
+					host.Until(() => !GWSubmitCheatLoader.Inst.Loading && GWGameState.Inst.UserData.Gold == gold);
 				}
 			}
 		}
@@ -77,7 +77,7 @@ namespace Tests.Jobs
 		[Fact]
 		public void ARaidBossBattleWonFromTheGuildHubCountsForTheHeroAndItsGuild()
 		{
-			InGuild(() =>
+			InGuild(m_Host, () =>
 			{
 				LiveEventsMenu raid = WinGuildEventBattle(LiveEventsData.EventType.RaidBoss, "5001", 2);
 				m_Host.Press("lb", 1f);
@@ -99,7 +99,7 @@ namespace Tests.Jobs
 		[Fact]
 		public void AnInvasionBattleWonFromTheGuildHubCountsItsTowersAndStage()
 		{
-			InGuild(() =>
+			InGuild(m_Host, () =>
 			{
 				LiveEventsMenu invasion = WinGuildEventBattle(LiveEventsData.EventType.Invasion, "5002", 1);
 				Assert.Equal("Stage 2 reward", invasion.GetComponentInChildren<InvasionFightTab>(true).StageReward.text);
