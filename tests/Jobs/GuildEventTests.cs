@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -30,22 +31,26 @@ namespace Tests.Jobs
 		[Fact]
 		public void TheTowerOfDoomOpensFromTheGuildHubOnItsFloorWithItsMapAndItsHelp()
 		{
-			// The hub's guild button, selected first, leads sideways to the running Tower of Doom's button.
+			// The hub's guild button, selected first, leads sideways to the running Tower of Doom's button (the day's energy,
+			// less a battle of TowerOfDoomRoomTests when it ran before).
+			int energy = (int?)m_Host.Record().LiveEvents["4001"]?["Energy"] ?? 5;
 			OpenGuildHub(m_Host);
 			m_Host.Press("right", 1f);
 			m_Host.Press("confirm", 2f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !m_Host.Primary.Transitioning);
 			LiveEventsMenu tower = (LiveEventsMenu)m_Host.Primary.GetTopMenu();
 			Assert.Equal(LiveEventsData.EventType.TowerOfDoom, tower.EventData.Type);
-			// Its overview shows the floor (live_event_get_info) with its rooms, none cleared.
+			// Its overview shows the floor (live_event_get_info) with its rooms, those cleared the record's (none, or the room
+			// of TowerOfDoomRoomTests when it ran before).
 			TowerOfDoomOverviewTab overview = tower.GetComponentInChildren<TowerOfDoomOverviewTab>(true);
-			Assert.Contains("0/3", overview.StageName.text);
+			JArray rooms = (JArray)m_Host.Record().LiveEvents["4001"]["Floor"]["Rooms"];
+			Assert.Contains(rooms.Count(room => (int)room["Status"] == (int)DelveRoomData.RoomStatus.Complete) + "/3", overview.StageName.text);
 
 			// Its fights tab shows the floor's map; the left stick opens the tower's help, which back leaves.
 			m_Host.Press("rb", 1f);
 			Assert.Equal(LiveEventsMenu.LiveEventTabs.Fight, tower.ActiveTab);
 			Assert.Equal("Floor 1", tower.GetComponentInChildren<TowerOfDoomFightTab>(true).Map.DelveLevelLabel.text);
-			Assert.Equal(5, (int)m_Host.Record().LiveEvents["4001"]["Energy"]);
+			Assert.Equal(energy, (int)m_Host.Record().LiveEvents["4001"]["Energy"]);
 			m_Host.Press("l3", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is TowerOfDoomHelpMenu && !m_Host.Primary.Transitioning);
 			m_Host.Press("back", 1f);
