@@ -122,7 +122,7 @@ namespace GameServer
 			data["CurrentBattleIndex"] = Math.Min(current < 0 ? stages.Count - 1 : current, ((JArray)data["BattleArray"]).Count - 1);
 			// A tower's or a delve event's floor is a delve of the event's id at the current battle's level
 			// (DelveDataProgress' format), with the hero's event scrolls.
-			LiveEventFloorForBattle(ev, progress, (int)data["CurrentBattleIndex"]);
+			LiveEventFloorForBattle(call, ev, progress, (int)data["CurrentBattleIndex"]);
 			if (progress["Floor"]?.DeepClone() is JObject floor)
 			{
 				floor["Id"] = data["Id"];
