@@ -22,9 +22,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format), with the guild war's.
+		/// BasicLiveEventArray at login (LiveEventsStartEndTime's format), with the guild war's; an event the hero has
+		/// finished is Completed.
 		/// </summary>
-		private JArray BasicLiveEvents(long now)
+		private JArray BasicLiveEvents(UserRecord record, long now)
 		{
 			JArray basic = new JArray(GuildWarsLiveEvent(now));
 			foreach (JObject ev in RunningLiveEvents(now).Children<JObject>())
@@ -34,9 +35,21 @@ namespace GameServer
 					new JProperty("Type", ev["Type"]),
 					new JProperty("StartDate", ev["StartDate"]),
 					new JProperty("EndDate", ev["EndDate"]),
-					new JProperty("GachaTroop", ev["GachaTroop"])));
+					new JProperty("GachaTroop", ev["GachaTroop"]),
+					new JProperty("Completed", LiveEventCompleted(record, ev))));
 			}
 			return basic;
+		}
+
+		/// <summary>
+		/// Whether the hero has finished the event: every stage won (StageArray, battles won each, as LiveEventData
+		/// judges them) and every reward stage collected.
+		/// </summary>
+		private static bool LiveEventCompleted(UserRecord record, JObject ev)
+		{
+			JObject progress = record.LiveEvents[((int)ev["Id"]).ToString()] as JObject;
+			return progress != null && (int)progress["Wins"] >= ((JArray)ev["StageArray"]).Sum(stage => (int)stage["Total"])
+				&& ((JArray)progress["Collected"]).Count >= ((JArray)ev["RewardStageArray"]).Count;
 		}
 
 		/// <summary>
@@ -109,6 +122,7 @@ namespace GameServer
 			data["CurrentBattleIndex"] = Math.Min(current < 0 ? stages.Count - 1 : current, ((JArray)data["BattleArray"]).Count - 1);
 			// A tower's or a delve event's floor is a delve of the event's id at the current battle's level
 			// (DelveDataProgress' format), with the hero's event scrolls.
+			LiveEventFloorForBattle(call, ev, progress, (int)data["CurrentBattleIndex"]);
 			if (progress["Floor"]?.DeepClone() is JObject floor)
 			{
 				floor["Id"] = data["Id"];
@@ -162,11 +176,12 @@ namespace GameServer
 			JObject team = call.Request["Team"] as JObject;
 			JArray troops = team == null ? null : team["Troops"] as JArray;
 			JObject owned = call.Record.Hero["Troops"] as JObject;
-			if (troops == null || troops.Count == 0 || troops.Count > 4)
+			if (troops == null || !troops.Any(troop => (int?)troop > 0) || troops.Count > 4)
 				throw FunctionError.Recoverable("A team has one to four troops.");
+			// An empty slot (0) holds none.
 			foreach (JToken troop in troops)
 			{
-				if (owned == null || owned[troop.ToString()] == null)
+				if ((int?)troop > 0 && (owned == null || owned[troop.ToString()] == null))
 					throw FunctionError.Recoverable("The team has a troop the hero does not own.");
 			}
 			LiveEventProgress(call, ev)["Team"] = team.DeepClone();
@@ -277,6 +292,7 @@ namespace GameServer
 				return;
 			progress["Wins"] = (int)progress["Wins"] + 1;
 			AddMinigameEventWin(ticket, progress);
+			AddLiveEventRoomWin(call, ticket, progress);
 		}
 	}
 }
