@@ -453,6 +453,11 @@ namespace Start
 			PetCardMgr petCardPools = Parts<PetCardMgr>().First();
 			petCardPools.PetCardBonusPrefab.CardStyle = PetCard.CardStyles.Bonus;
 			petCardPools.PetCardUnlockPrefab.CardStyle = PetCard.CardStyles.Unlock;
+			// So do the room card pools' (a room card's sides: room, team, effect or scroll).
+			RoomCardMgr roomCardPools = Parts<RoomCardMgr>().First();
+			roomCardPools.RoomCardTeamPrefab.CardStyle = RoomCard.CardStyles.Team;
+			roomCardPools.RoomCardEffectPrefab.CardStyle = RoomCard.CardStyles.Effect;
+			roomCardPools.RoomCardScrollPrefab.CardStyle = RoomCard.CardStyles.Scroll;
 
 			// The connecting screen pulses its arcs, a pair at a time, left and right.
 			ConnectingMenu connecting = assets.Asset<ConnectingMenu>();
