@@ -32,8 +32,10 @@ namespace GameServer
 			GWEconomyModel economy = Data.Economy;
 			int gold = economy.DailyBonus_Gold + economy.LoyaltyBonusPerDay_Gold * (record.DaysLoggedIn - 1);
 			call.Changes.Add("Gold", gold);
-			// The day is seen: the map shows no more daily bonus today.
+			// The day is seen, in this session and at the next sign-in (which hands out the record's LastLoginTime): the
+			// map shows no more daily bonus today.
 			call.Changes.Set("LastLoginTime", call.Now);
+			record.LastLoginTime = call.Now;
 
 			JArray rewards = (JArray)Data.LoginCalendarJson["DailyRewards"];
 			if (record.CalendarDays < rewards.Count)
