@@ -114,6 +114,14 @@ public static partial class HelperFunctions
     bool hasTarget = !ReferenceEquals( target, null );
     bool skipped = false;
 
+    // A tween of no length still ends on the next frame: its callers take its end after the call returns.
+    if ( delay <= 0f && duration <= 0f )
+    {
+      yield return null;
+      if ( hasTarget && target == null )
+        yield break;
+    }
+
     float waited = 0f;
     while ( waited < delay )
     {
