@@ -672,6 +672,13 @@ namespace Start
 			roomInfo.UseScrollCallout.LinkUp = roomInfo.FightCallout;
 			EventDelegate.Set(roomInfo.FightCallout.OnClick, roomInfo.OnClickFightDelve);
 			EventDelegate.Set(roomInfo.UseScrollCallout.OnClick, roomInfo.OnClickUseScroll);
+			// The delve map (the delve's, the Tower of Doom's and the delve event's): its map's size, of which its rooms'
+			// places are fractions, its room selector's size, and the selector's speed on the d-pad (the world map's).
+			DelveMap delveMap = assets.Asset<DelveMap>();
+			delveMap.MapTexture.width = 1200;
+			delveMap.MapTexture.height = 900;
+			delveMap.RoomSelector.width = delveMap.RoomSelector.height = 100;
+			delveMap.SelectedHighlightSpeed = 3000;
 			// The quest's conversation goes on with its continue and next buttons; its fight button starts the roar, then the team screen.
 			QuestMenu quest = assets.Asset<QuestMenu>();
 			EventDelegate.Set(quest.Dialogue.ContinueButton.OnClick, quest.GoToNextConversationStep);
