@@ -50,7 +50,7 @@ namespace Tests.Jobs
 		private static int Treasures(JObject hero) => (int?)hero["Troops"]?[Treasure.ToString()]?["Amount"] ?? 0;
 
 		/// <summary>Gold for the faction (its price grows with the kingdoms owned) and the hoard (the debug menu's gold field).</summary>
-		private void GoldForTheFaction()
+		internal void GoldForTheFaction()
 		{
 			if ((int)m_Host.Record().Hero["Gold"] < 15000)
 			{
@@ -64,7 +64,7 @@ namespace Tests.Jobs
 		/// list): a press once the menu on top has stood still a while and no loading screen is asked for, so that a menu
 		/// on its way out (the results under a level-up's mastery choice) is not pressed again.
 		/// </summary>
-		private T ConfirmUntil<T>() where T : GWMenu
+		internal T ConfirmUntil<T>() where T : GWMenu
 		{
 			GWMenu last = null;
 			int since = 0;
