@@ -13,13 +13,15 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>Confirm on the map's selected room: its card, of the given room.</summary>
+		/// <summary>Confirm on the map's selected room: its card, of the given room, showing its name.</summary>
 		private RoomInfoMenu OpenRoom(int roomId)
 		{
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoomInfoMenu menu && menu.IsInitialized && !m_Host.Primary.Transitioning);
 			RoomInfoMenu room = (RoomInfoMenu)m_Host.Primary.GetTopMenu();
 			Assert.Equal(roomId, room.RoomId);
+			// Every card shows its room, not only the first of the session.
+			Assert.Contains("RoomName: " + LocalizationMgr.Inst.GetEntry(room.RoomData.Name), global::Start.Device.ScreenText());
 			return room;
 		}
 
