@@ -20,7 +20,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The pad's lines, each once the top menu has come in.</summary>
-		private void Press(params string[] lines)
+		internal void Press(params string[] lines)
 		{
 			foreach (string line in lines)
 			{

@@ -14,15 +14,8 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The pad's lines, each once the top menu has come in.</summary>
-		private void Press(params string[] lines)
-		{
-			foreach (string line in lines)
-			{
-				m_Host.Until(() => !m_Host.Primary.Transitioning && !(m_Host.Primary.GetTopMenu() is TroopCollectionFilterMenu filter && filter.InputBlocked));
-				m_Host.Press(line, 1f);
-			}
-		}
+		/// <summary>The pad's lines, each once the top menu has come in (as PadMenuTests presses them).</summary>
+		private void Press(params string[] lines) => new PadMenuTests(m_Host).Press(lines);
 
 		/// <summary>The troops the collection shows.</summary>
 		private static int[] Listed(TroopCollectionMenu collection)
