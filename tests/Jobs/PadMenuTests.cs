@@ -43,7 +43,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The troops the collection shows.</summary>
-		private static int[] Listed(TroopCollectionMenu collection)
+		internal static int[] Listed(TroopCollectionMenu collection)
 		{
 			return collection.GetComponentsInChildren<TroopCardLarge>().Select(c => c.TroopId).OrderBy(id => id).ToArray();
 		}

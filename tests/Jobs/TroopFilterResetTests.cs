@@ -17,11 +17,8 @@ namespace Tests.Jobs
 		/// <summary>The pad's lines, each once the top menu has come in (as PadMenuTests presses them).</summary>
 		private void Press(params string[] lines) => new PadMenuTests(m_Host).Press(lines);
 
-		/// <summary>The troops the collection shows.</summary>
-		private static int[] Listed(TroopCollectionMenu collection)
-		{
-			return collection.GetComponentsInChildren<TroopCardLarge>().Select(c => c.TroopId).OrderBy(id => id).ToArray();
-		}
+		/// <summary>The troops the collection shows (as PadMenuTests reads them).</summary>
+		private static int[] Listed(TroopCollectionMenu collection) => PadMenuTests.Listed(collection);
 
 		[Fact]
 		public void TheResetButtonClearsTheKingdomAndTheColourSoEveryTroopIsListedAgain()
