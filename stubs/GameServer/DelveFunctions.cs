@@ -219,8 +219,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// submit_delve (GWSubmitDelveLoader): DelveId, a started delve left, complete or not. Its chest pays
-		/// Delve.json's ChestReward a chest level, times the treasure multiplier. A completed delve past the
+		/// submit_delve (GWSubmitDelveLoader): DelveId, a started delve left, complete or not (or a tower's or delve
+		/// event's floor, SubmitLiveEventFloor). Its chest pays as it is (DelveChestRewards). A completed delve past the
 		/// faction's highest delve level (its progress' RenownTaskLevels) raises that level.
 		/// </summary>
 		private JToken SubmitDelve(FunctionCall call)
@@ -228,6 +228,8 @@ namespace GameServer
 			Authenticate(call);
 			KeepHeroData(call.Record.Hero, call.Request["HeroData"] as JObject);
 			int delveId = call.GetInt("DelveId");
+			if (call.Record.Delves[delveId.ToString()] == null && LiveEventWithFloor(call, delveId) is JObject ev)
+				return SubmitLiveEventFloor(call, ev);
 			JObject delve = StartedDelve(call, delveId);
 			int level = (int)delve["Level"], chestLevel = (int)delve["ChestLevel"];
 			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Complete && level > CurrentDelveLevel(call.Changes.Hero, delveId))
@@ -238,14 +240,7 @@ namespace GameServer
 				entry["RenownTaskLevels"] = levels;
 				call.Changes.SetEntry("Progress", delveId.ToString(), entry);
 			}
-			JArray rewards = new JArray();
-			if (chestLevel > 0)
-			{
-				JObject reward = (JObject)Data.DelveJson["ChestReward"].DeepClone();
-				reward["Amount"] = (int)Math.Round((int)reward["Amount"] * chestLevel * (float)delve["TreasureMultiplier"]);
-				GiveReward(call.Changes, reward);
-				rewards.Add(reward);
-			}
+			JArray rewards = DelveChestRewards(call, delve);
 			call.Record.Delves.Remove(delveId.ToString());
 			call.Log("  delve " + delveId + " left at status " + delve["Status"] + ", chest level " + chestLevel);
 			return new JObject(
@@ -253,6 +248,24 @@ namespace GameServer
 				new JProperty("ChestRewards", new JArray()),
 				new JProperty("ChestSimpleRewards", rewards),
 				new JProperty("ActiveDelveIdArray", ActiveDelveIds(call.Record)));
+		}
+
+		/// <summary>
+		/// A delve's chest as it is, given: Delve.json's ChestReward a chest level, times the treasure multiplier; none
+		/// before a chest level is reached.
+		/// </summary>
+		private JArray DelveChestRewards(FunctionCall call, JObject delve)
+		{
+			JArray rewards = new JArray();
+			int chestLevel = (int?)delve["ChestLevel"] ?? 0;
+			if (chestLevel > 0)
+			{
+				JObject reward = (JObject)Data.DelveJson["ChestReward"].DeepClone();
+				reward["Amount"] = (int)Math.Round((int)reward["Amount"] * chestLevel * ((float?)delve["TreasureMultiplier"] ?? 1f));
+				GiveReward(call.Changes, reward);
+				rewards.Add(reward);
+			}
+			return rewards;
 		}
 	}
 }

@@ -232,9 +232,9 @@ namespace GameServer
 
 		/// <summary>
 		/// live_event_use_scroll (GWLiveEventUseScrollLoader): DelveId (the event), ScrollId, RoomIndex. One of the
-		/// hero's event scrolls clears an open room of the event's floor in place of its battle: the end room takes
-		/// the scroll 8, the others the scroll 9, as the room card offers them. A room not open, another scroll or
-		/// none left is refused.
+		/// hero's event scrolls clears an open room of the event's floor in place of its battle, and counts for the
+		/// floor's stage as the battle won would: the end room takes the scroll 8, the others the scroll 9, as the room
+		/// card offers them. A room not open, another scroll or none left is refused.
 		/// </summary>
 		private JToken LiveEventUseScroll(FunctionCall call)
 		{
@@ -250,7 +250,8 @@ namespace GameServer
 			if (scroll != (room == (int)progress["Floor"]["EndRoomIndex"] ? 8 : 9) || held <= 0)
 				throw FunctionError.Recoverable("The hero has no scroll " + scroll + " for this room.");
 			progress["Scrolls"][scroll.ToString()] = held - 1;
-			ClearDelveRoom(rooms, room);
+			progress["Wins"] = (int)progress["Wins"] + 1;
+			ClearLiveEventRoom(progress, room);
 			call.Log("  live event " + ev["Id"] + " room " + room + " cleared with the scroll " + scroll);
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),

@@ -53,7 +53,7 @@ namespace GameServer
 			JObject ev = Data.EventsJson["LiveEvents"].Children<JObject>().FirstOrDefault(e => (int)e["Id"] == ticket.LiveEventId);
 			if (ev == null || !IsLiveEventFloorType(ev) || !(progress["Floor"]?["Rooms"] is JArray rooms))
 				return;
-			ClearDelveRoom(rooms, ticket.BattleId);
+			ClearLiveEventRoom(progress, ticket.BattleId);
 			call.Log("  live event " + ticket.LiveEventId + " room " + ticket.BattleId + " cleared");
 		}
 	}
