@@ -181,8 +181,8 @@ namespace GameServer
 
 		/// <summary>
 		/// A delve room won: it is complete and the rooms it leads to open; the room's treasure multiplier increase
-		/// adds to the delve's, its chest upgrade chance to the chest's, whose level rises by one for each whole
-		/// chance (up to DelveMaxChestLevel). The end room won completes the delve.
+		/// (a percent, as its card reads it) adds to the delve's, its chest upgrade chance (a percent) to the chest's,
+		/// whose level rises by one for each whole chance (up to DelveMaxChestLevel). The end room won completes the delve.
 		/// </summary>
 		private void AddDelveWin(FunctionCall call, BattleTicket ticket, bool victory)
 		{
@@ -191,8 +191,8 @@ namespace GameServer
 				return;
 			JToken room = ClearDelveRoom((JArray)delve["Rooms"], ticket.BattleId);
 			RoomData data = Data.World.Rooms.First(r => r.Id == (int)room["Id"]);
-			delve["TreasureMultiplier"] = (float)delve["TreasureMultiplier"] + data.TreasureMultiplierIncrease;
-			float chance = (float)delve["ChestChance"] + data.ChestUpgradeChance;
+			delve["TreasureMultiplier"] = (float)delve["TreasureMultiplier"] + data.TreasureMultiplierIncrease / 100f;
+			float chance = (float)delve["ChestChance"] + data.ChestUpgradeChance / 100f;
 			int chestLevel = (int)delve["ChestLevel"];
 			for (; chance >= 1f && chestLevel < (int)Data.FeaturesJson["DelveMaxChestLevel"]; chance -= 1f)
 				chestLevel++;

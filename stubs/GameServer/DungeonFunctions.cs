@@ -140,7 +140,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A dungeon, vault or delve room's battle's line-up, which its kills are counted from; null for other battles.
+		/// A dungeon, vault, delve or live event room's battle's line-up, which its kills are counted from; null for other battles.
 		/// </summary>
 		private KingdomBattle MinigameBattle(BattleTicket ticket)
 		{
@@ -150,6 +150,9 @@ namespace GameServer
 				return new KingdomBattle { TroopIds = Data.FeaturesJson["VaultBattleTroops"][ticket.BattleId].ToObject<int[]>() };
 			if (ticket.DelveId > 0)
 				return new KingdomBattle { TroopIds = Data.World.Rooms.First(r => r.Id == (int)Data.DelveJson["Layouts"][ticket.DelveId.ToString()]["Rooms"][ticket.BattleId]["Id"]).TroopIds };
+			// A tower's or a delve event's room: the room of the event's floor (BattleId, its index).
+			if (ticket.LiveEventId > 0 && Data.EventsJson["LiveEvents"].Children<JObject>().First(e => (int)e["Id"] == ticket.LiveEventId)["Floor"] is JObject floor)
+				return new KingdomBattle { TroopIds = Data.World.Rooms.First(r => r.Id == (int)floor["Rooms"][ticket.BattleId]["Id"]).TroopIds };
 			return null;
 		}
 

@@ -104,6 +104,7 @@ namespace GameServer
 			data["ProgressArray"] = new JArray(wins, wins, 0);
 			AddGuildEventProgress(call, data);
 			MinigameEventData(ev, progress, data);
+			DelveEventPointsData(ev, progress, data);
 			data["NextResetDate"] = ((long)progress["EnergyDay"] + DayMilliseconds) / 1000;
 
 			int before = 0;
@@ -251,6 +252,7 @@ namespace GameServer
 				throw FunctionError.Recoverable("The hero has no scroll " + scroll + " for this room.");
 			progress["Scrolls"][scroll.ToString()] = held - 1;
 			ClearDelveRoom(rooms, room);
+			AddDelveEventRoomPoints(ev, progress, room);
 			call.Log("  live event " + ev["Id"] + " room " + room + " cleared with the scroll " + scroll);
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),

@@ -54,6 +54,7 @@ namespace GameServer
 			if (ev == null || !IsLiveEventFloorType(ev) || !(progress["Floor"]?["Rooms"] is JArray rooms))
 				return;
 			ClearDelveRoom(rooms, ticket.BattleId);
+			AddDelveEventRoomPoints(ev, progress, ticket.BattleId);
 			call.Log("  live event " + ticket.LiveEventId + " room " + ticket.BattleId + " cleared");
 		}
 	}

@@ -11,7 +11,7 @@ namespace GameServer
 		/// <summary>How many entries the overall leaderboard lists (LiveEventsOverallLeaderboardTab's MAX_LEADERBOARD_ENTRIES).</summary>
 		private const int LiveEventLeaderboardTop = 100;
 
-		/// <summary>A record's points in the event, as its ProgressArray counts them: the class event's own, the others' battles won.</summary>
+		/// <summary>A record's points in the event, as its ProgressArray counts them: the class and delve events' own, the others' battles won.</summary>
 		private static int LiveEventPoints(UserRecord record, string eventId)
 		{
 			return (int?)record.LiveEvents[eventId]?["Points"] ?? (int?)record.LiveEvents[eventId]?["Wins"] ?? 0;

@@ -37,7 +37,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>The other player of that name, started (HeroTests.SecondPlayer) if there is none.</summary>
-		private UserRecord Player(string name)
+		internal UserRecord Player(string name)
 		{
 			return Others().FirstOrDefault(r => (string)r.Hero["Name"] == name) ?? HeroTests.SecondPlayer(m_Host, name, "pad-" + name);
 		}
