@@ -175,10 +175,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// One field of a kingdom's progress the hero has (RenownTaskLevels: its delve level); the debug menu's
-		/// kingdom entries.
+		/// One field of a kingdom's progress the hero has (RenownTaskLevels: its delve level, and with it the kingdom's
+		/// renown); the debug menu's kingdom entries.
 		/// </summary>
-		private static void SetProgress(HeroChanges changes, int kingdomId, string field, int value)
+		private void SetProgress(HeroChanges changes, int kingdomId, string field, int value)
 		{
 			JObject entry = (JObject)ProgressEntry(changes.Hero, kingdomId)?.DeepClone();
 			if (entry == null)
@@ -190,6 +190,7 @@ namespace GameServer
 					levels.Add(0);
 				levels[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = value;
 				entry[field] = levels;
+				SetRenown(entry);
 			}
 			else
 				entry[field] = value;

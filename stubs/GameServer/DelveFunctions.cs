@@ -158,6 +158,17 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// A faction's renown (its progress' Renown): the sum of its renown tasks' points, a task's level (RenownTaskLevels)
+		/// times the economy's RenownPerTaskLevel, each task at most its MaxRenownPerTask, as the faction's info shows them.
+		/// </summary>
+		private void SetRenown(JObject entry)
+		{
+			GWEconomyModel economy = Data.Economy;
+			entry["Renown"] = entry["RenownTaskLevels"].Take(economy.RenownPerTaskLevel.Length)
+				.Select((level, i) => Math.Min((int)Math.Floor((int)level * economy.RenownPerTaskLevel[i]), economy.MaxRenownPerTask[i])).Sum();
+		}
+
+		/// <summary>
 		/// start_battle in Delve mode: DelveId, CurrentBattleId (the room's index), an open room of the started
 		/// delve, in its faction.
 		/// </summary>
@@ -221,7 +232,7 @@ namespace GameServer
 		/// <summary>
 		/// submit_delve (GWSubmitDelveLoader): DelveId, a started delve left, complete or not. Its chest pays
 		/// Delve.json's ChestReward a chest level, times the treasure multiplier. A completed delve past the
-		/// faction's highest delve level (its progress' RenownTaskLevels) raises that level.
+		/// faction's highest delve level (its progress' RenownTaskLevels) raises that level, and the faction's renown.
 		/// </summary>
 		private JToken SubmitDelve(FunctionCall call)
 		{
@@ -236,6 +247,7 @@ namespace GameServer
 				JArray levels = entry["RenownTaskLevels"] as JArray ?? new JArray(0, 0, 0, 0);
 				levels[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = level;
 				entry["RenownTaskLevels"] = levels;
+				SetRenown(entry);
 				call.Changes.SetEntry("Progress", delveId.ToString(), entry);
 			}
 			JArray rewards = new JArray();
