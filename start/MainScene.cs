@@ -556,6 +556,10 @@ namespace Start
 				orb.AnimatorController = orb.gameObject.AddComponent<Animator>();
 				orb.AnimatorController.TriggerEvents["Spawn"] = new[] { "RevealOrb", "AnimationComplete" };
 			}
+			// A delve's chest is revealed the same way, by its effect's animator on the effect's object.
+			RevealDelveChestEffect chestReveal = assets.Asset<RevealDelveChestContentsMenu>().RevealChestEffect;
+			chestReveal.AnimatorController = chestReveal.gameObject.AddComponent<Animator>();
+			chestReveal.AnimatorController.TriggerEvents["Spawn"] = new[] { "RevealOrb", "AnimationComplete" };
 
 			// The plain dialog has no background picture: with one, a dialog shown without layout data stops
 			// in its opening animation and never takes input.

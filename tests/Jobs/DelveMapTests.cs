@@ -14,7 +14,7 @@ namespace Tests.Jobs
 		}
 
 		/// <summary>Confirm on the map's selected room: its card, of the given room, showing its name.</summary>
-		private RoomInfoMenu OpenRoom(int roomId)
+		internal RoomInfoMenu OpenRoom(int roomId)
 		{
 			m_Host.Press("confirm", 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoomInfoMenu menu && menu.IsInitialized && !m_Host.Primary.Transitioning);

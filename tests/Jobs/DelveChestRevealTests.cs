@@ -1,0 +1,79 @@
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>A faction delve won to its end, its chest claimed (y on its map: submit_delve) and revealed.</summary>
+	[Collection(JobsCollection.Name)]
+	public class DelveChestRevealTests
+	{
+		private readonly JobsHost m_Host;
+
+		public DelveChestRevealTests(JobsHost host)
+		{
+			m_Host = host;
+		}
+
+		/// <summary>
+		/// The delve's three rooms (Delve.json's layout 3100) won in turn, y claims its chest at once: confirm plays the
+		/// chest's reveal, which ends (its effect's clip events) on "Press to continue"; confirm then shows the rewards' list.
+		/// </summary>
+		[Fact]
+		public void AFinishedDelvesChestIsRevealed_AndItsRewardsListed()
+		{
+			DelveTests delve = new DelveTests(m_Host);
+			DelveMapTests map = new DelveMapTests(m_Host);
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			try
+			{
+				// The test brings its own delve attempt (the debug menu's field), so the others' stay.
+				int attempts = (int)m_Host.Record().Hero["DelveAttempts"];
+				GWSubmitCheatLoader.DoRequest("delveattempts_" + (attempts + 1), 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["DelveAttempts"] == attempts + 1);
+				delve.GoldForTheFaction();
+				delve.OpenFaction();
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveChoiceMenu && !m_Host.Primary.Transitioning);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
+				foreach (var step in new[] { (Keys: "", Room: 16000), (Keys: "up 1", Room: 16001), (Keys: "right 1", Room: 16002) })
+				{
+					if (step.Keys != "")
+						m_Host.Press(step.Keys, 2f);
+					map.OpenRoom(step.Room);
+					m_Host.Press("confirm", 2f);
+					m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+					m_Host.Press("confirm", 2f);
+					m_Host.WinBattle();
+					GoWApplication.CHEATS = true;
+					delve.ConfirmUntil<DelveMenu>();
+				}
+				Assert.Equal((int)DelveDataProgress.ProgressStatus.Complete, (int)m_Host.Record().Delves["3100"]["Status"]);
+				int gold = (int)m_Host.Record().Hero["Gold"];
+
+				m_Host.Press("y", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RevealDelveChestContentsMenu && !m_Host.Primary.Transitioning, 30);
+				RevealDelveChestContentsMenu reveal = (RevealDelveChestContentsMenu)m_Host.Primary.GetTopMenu();
+				Assert.Equal(0, m_Host.Record().Delves.Count);
+				int won = (int)m_Host.Record().Hero["Gold"] - gold;
+				Assert.True(won > 0);
+				Assert.Equal(LocalizationMgr.GetText("[TAP_TO_REVEAL_DELVE_CHEST]"), reveal.ContinueLabel.text);
+				// Confirm once the menu's content has faded in (input is ignored while it opens).
+				m_Host.Until(() => reveal.ContentWidget.alpha >= 1f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => reveal.ContinueLabel.text == LocalizationMgr.GetText("[TAP_TO_CONTINUE]"), 10);
+				Assert.Same(reveal, m_Host.Primary.GetTopMenu());
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is UnlocksListMenu && !m_Host.Primary.Transitioning);
+				Assert.Contains("QuantityLabel: " + won, global::Start.Device.ScreenText());
+				delve.ConfirmUntil<DelveChoiceMenu>();
+			}
+			finally
+			{
+				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
+					delve.ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
+	}
+}
