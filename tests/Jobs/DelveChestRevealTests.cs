@@ -2,10 +2,15 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-	/// <summary>A faction delve won to its end, its chest claimed (y on its map: submit_delve) and revealed.</summary>
+	/// <summary>
+	/// A faction delve won to its end, its chest claimed (y on its map: submit_delve) and revealed; the claim raises the
+	/// faction's renown by the delve task's points.
+	/// </summary>
 	[Collection(JobsCollection.Name)]
 	public class DelveChestRevealTests
 	{
+		private const int Faction = 3100;
+
 		private readonly JobsHost m_Host;
 
 		public DelveChestRevealTests(JobsHost host)
@@ -16,9 +21,11 @@ namespace Tests.Jobs
 		/// <summary>
 		/// The delve's three rooms (Delve.json's layout 3100) won in turn, y claims its chest at once: confirm plays the
 		/// chest's reveal, which ends (its effect's clip events) on "Press to continue"; confirm then shows the rewards' list.
+		/// The faction's renown, in the record and the game's progress, rises by the delve task's points (its level, the one
+		/// the choice selects, times RenownPerTaskLevel, at most MaxRenownPerTask).
 		/// </summary>
 		[Fact]
-		public void AFinishedDelvesChestIsRevealed_AndItsRewardsListed()
+		public void AFinishedDelvesChestIsRevealed_AndItsRewardsListed_AndTheFactionsRenownRaised()
 		{
 			DelveTests delve = new DelveTests(m_Host);
 			DelveMapTests map = new DelveMapTests(m_Host);
@@ -31,8 +38,13 @@ namespace Tests.Jobs
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int)m_Host.Record().Hero["DelveAttempts"] == attempts + 1);
 				delve.GoldForTheFaction();
 				delve.OpenFaction();
+				GWProgress progress = GWGameState.Inst.UserData.GetKingdomProgressData(Faction);
+				GWEconomyModel economy = GWGameState.Inst.EconomyModel;
+				int Points(int level) => System.Math.Min(UnityEngine.Mathf.FloorToInt(level * economy.RenownPerTaskLevel[0]), economy.MaxRenownPerTask[0]);
+				int renown = progress.Renown, before = Points(progress.CurrentDelveLevel);
 				m_Host.Press("confirm", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveChoiceMenu && !m_Host.Primary.Transitioning);
+				int delveLevel = ((DelveChoiceButton)m_Host.Primary.GetTopMenu().SelectedElement).DelveLevel;
 				m_Host.Press("confirm", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
 				foreach (var step in new[] { (Keys: "", Room: 16000), (Keys: "up 1", Room: 16001), (Keys: "right 1", Room: 16002) })
@@ -47,7 +59,7 @@ namespace Tests.Jobs
 					GoWApplication.CHEATS = true;
 					delve.ConfirmUntil<DelveMenu>();
 				}
-				Assert.Equal((int)DelveDataProgress.ProgressStatus.Complete, (int)m_Host.Record().Delves["3100"]["Status"]);
+				Assert.Equal((int)DelveDataProgress.ProgressStatus.Complete, (int)m_Host.Record().Delves[Faction.ToString()]["Status"]);
 				int gold = (int)m_Host.Record().Hero["Gold"];
 
 				m_Host.Press("y", 1f);
@@ -56,6 +68,10 @@ namespace Tests.Jobs
 				Assert.Equal(0, m_Host.Record().Delves.Count);
 				int won = (int)m_Host.Record().Hero["Gold"] - gold;
 				Assert.True(won > 0);
+				int after = renown + Points(delveLevel) - before;
+				Assert.True(after > renown);
+				Assert.Equal(after, (int?)m_Host.Record().Hero["Progress"][Faction.ToString()]["Renown"] ?? 0);
+				Assert.Equal(after, GWGameState.Inst.UserData.GetKingdomProgressData(Faction).Renown);
 				Assert.Equal(LocalizationMgr.GetText("[TAP_TO_REVEAL_DELVE_CHEST]"), reveal.ContinueLabel.text);
 				// Confirm once the menu's content has faded in (input is ignored while it opens).
 				m_Host.Until(() => reveal.ContentWidget.alpha >= 1f);
