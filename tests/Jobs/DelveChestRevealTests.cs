@@ -49,13 +49,7 @@ namespace Tests.Jobs
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
 				foreach (var step in new[] { (Keys: "", Room: 16000), (Keys: "up 1", Room: 16001), (Keys: "right 1", Room: 16002) })
 				{
-					if (step.Keys != "")
-						m_Host.Press(step.Keys, 2f);
-					map.OpenRoom(step.Room);
-					m_Host.Press("confirm", 2f);
-					m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
-					m_Host.Press("confirm", 2f);
-					m_Host.WinBattle();
+					map.WinRoom(step.Keys, step.Room);
 					GoWApplication.CHEATS = true;
 					delve.ConfirmUntil<DelveMenu>();
 				}

@@ -49,15 +49,7 @@ namespace Tests.Jobs
 			Assert.Equal(DelveRoomData.RoomStatus.Locked, map.DelveProgress.Rooms[2].Status);
 		}
 
-		/// <summary>Confirm on the map's selected room: its card, of the given room.</summary>
-		private RoomInfoMenu OpenRoom(int roomId)
-		{
-			m_Host.Press("confirm", 1f);
-			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RoomInfoMenu room && room.IsInitialized && !m_Host.Primary.Transitioning);
-			RoomInfoMenu card = (RoomInfoMenu)m_Host.Primary.GetTopMenu();
-			Assert.Equal(roomId, card.RoomId);
-			return card;
-		}
+		private RoomInfoMenu OpenRoom(int roomId) => new DelveMapTests(m_Host).OpenRoom(roomId);
 
 		/// <summary>
 		/// The first two rooms won by their battles (start_battle, one energy each) and the end room cleared by the hero's
@@ -78,13 +70,7 @@ namespace Tests.Jobs
 				int wins = (int)m_Host.Record().LiveEvents["4002"]["Wins"];
 				foreach (var step in new[] { (Keys: "", Room: 16000), (Keys: "up 1", Room: 16001) })
 				{
-					if (step.Keys != "")
-						m_Host.Press(step.Keys, 2f);
-					OpenRoom(step.Room);
-					m_Host.Press("confirm", 2f);
-					m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
-					m_Host.Press("confirm", 3f);
-					m_Host.WinBattle();
+					new DelveMapTests(m_Host).WinRoom(step.Keys, step.Room);
 					Assert.Same(delve, new DelveTests(m_Host).ConfirmUntil<LiveEventsMenu>());
 				}
 				m_Host.Press("right 1", 2f);

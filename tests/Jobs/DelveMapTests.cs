@@ -25,6 +25,18 @@ namespace Tests.Jobs
 			return room;
 		}
 
+		/// <summary>The d-pad's keys (if any) to a room of the map, its card, its fight, and its battle won.</summary>
+		internal void WinRoom(string keys, int roomId)
+		{
+			if (keys != "")
+				m_Host.Press(keys, 2f);
+			OpenRoom(roomId);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
+			m_Host.Press("confirm", 2f);
+			m_Host.WinBattle();
+		}
+
 		/// <summary>
 		/// A delve started (Delve.json's layout 3100: three rooms), each room's battle won in turn: the d-pad (held up, then
 		/// right) brings the selector to the second room and then to the last, whose card opens its fight (the team screen).
@@ -44,13 +56,7 @@ namespace Tests.Jobs
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is DelveMenu && !m_Host.Primary.Transitioning && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null);
 				foreach (var step in new[] { (Keys: "", Room: 16000), (Keys: "up 1", Room: 16001) })
 				{
-					if (step.Keys != "")
-						m_Host.Press(step.Keys, 2f);
-					OpenRoom(step.Room);
-					m_Host.Press("confirm", 2f);
-					m_Host.Until(() => m_Host.Primary.GetTopMenu() is PuzzleIntroMenu && !m_Host.Primary.Transitioning);
-					m_Host.Press("confirm", 2f);
-					m_Host.WinBattle();
+					WinRoom(step.Keys, step.Room);
 					GoWApplication.CHEATS = true;
 					delve.ConfirmUntil<DelveMenu>();
 				}
