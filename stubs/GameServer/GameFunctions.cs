@@ -414,8 +414,11 @@ namespace GameServer
 			JObject result = SignInResult(call);
 			result["pKingdomLinks"] = Data.KingdomLinks();
 			result["pContentCallouts"] = new JArray();
-			result["pDungeonBattleIndex"] = 0;
-			result["pDungeonCurrentBossTroopId"] = 0;
+			// The dungeon day's battle and its boss (none once the day's battles are won), as dungeon_get_info has them.
+			int dungeonBattle = (int)DungeonDay(call)["BattleIndex"];
+			JArray dungeonBattles = (JArray)Data.DungeonJson["Battles"];
+			result["pDungeonBattleIndex"] = dungeonBattle;
+			result["pDungeonCurrentBossTroopId"] = dungeonBattle < dungeonBattles.Count ? (int)dungeonBattles[dungeonBattle]["DisplayTroopId"] : 0;
 			result["ChestInfo"] = Data.ChestsJson["ChestInfo"].DeepClone();
 			// A chest's featured kingdom and troops hold for the week (the PvP week): each chest ends with it.
 			foreach (JObject chest in ((JObject)result["ChestInfo"]).PropertyValues())

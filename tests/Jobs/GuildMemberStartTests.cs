@@ -15,6 +15,19 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
+		/// <summary>The map signs in again through the game's login loader (login_user).</summary>
+		public static void SignInAgain(JobsHost host)
+		{
+			bool signedIn = false;
+			IEnumerator SignIn()
+			{
+				yield return ((WorldMap)host.Primary.GetTopMenu()).ReloadLoginData(true);
+				signedIn = true;
+			}
+			GWGameState.Inst.StartCoroutine(SignIn());
+			host.Until(() => signedIn);
+		}
+
 		[Fact]
 		public void AGuildMembersNextSignInOpensTheKeysMenuWithItsGuildChestsLevel()
 		{
@@ -30,14 +43,7 @@ namespace Tests.Jobs
 			// The map signs in again through the game's login loader (login_user), as it does an hour on and as a new
 			// start does: the game's guild is the login's.
 			string session = m_Host.Record().SessionToken;
-			bool signedIn = false;
-			IEnumerator SignIn()
-			{
-				yield return ((WorldMap)m_Host.Primary.GetTopMenu()).ReloadLoginData(true);
-				signedIn = true;
-			}
-			GWGameState.Inst.StartCoroutine(SignIn());
-			m_Host.Until(() => signedIn);
+			SignInAgain(m_Host);
 			Assert.NotEqual(session, m_Host.Record().SessionToken);
 
 			// The keys menu's guild chest shows the guild's chest level (its record's, one up: level 0 shows as 1; a guild
