@@ -632,6 +632,11 @@ namespace Start
 			factionPopup.FactionInfoMenuPrefab = factionInfo;
 			factionInfo.FactionRenownTaskDisplays = (FactionRenownTaskDisplay[])assets.Entries(typeof(FactionRenownTaskDisplay), "FactionRenownTask", factionInfo.gameObject, 3, 1);
 			factionInfo.StatLabels = (UILabel[])assets.Entries(typeof(UILabel), "StatLabel", factionInfo.gameObject, 4, 1);
+			// Its total renown button, selected first, opens the list of the total renown rewards.
+			GWButton totalRenownButton = Child(factionInfo.gameObject, "TotalRenownRewardsButton").AddComponent<GWButton>();
+			assets.FillLinks(totalRenownButton, 2);
+			EventDelegate.Set(totalRenownButton.OnClick, factionInfo.ShowTotalRenownRewards);
+			factionInfo.InitialSelectedElement = totalRenownButton;
 			// The faction's treasure hoard: its upgrade, hoard and quality tabs, in one group; the upgrade tab's treasure
 			// cards (a card adds one of its treasure on confirm) and its upgrade button.
 			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();

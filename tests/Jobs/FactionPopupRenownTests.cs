@@ -15,7 +15,8 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		private void Cheat(int delveLevel)
+		/// <summary>The faction's highest delve level (the debug menu's cheat), and with it the delve level task's renown.</summary>
+		internal void Cheat(int delveLevel)
 		{
 			GWSubmitCheatLoader.DoRequest("sethighestdelvelevel", Faction, delveLevel);
 			m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
