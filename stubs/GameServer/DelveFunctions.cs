@@ -200,7 +200,19 @@ namespace GameServer
 			JObject delve = call.Record.Delves[ticket.DelveId.ToString()] as JObject;
 			if (!victory || ticket.DelveId <= 0 || delve == null)
 				return;
-			JToken room = ClearDelveRoom((JArray)delve["Rooms"], ticket.BattleId);
+			int chestLevel = AddDelveRoomValues(delve, ClearDelveRoom((JArray)delve["Rooms"], ticket.BattleId));
+			delve["CurrentRoomIndex"] = ticket.BattleId;
+			if (ticket.BattleId == (int)delve["EndRoomIndex"])
+				delve["Status"] = (int)DelveDataProgress.ProgressStatus.Complete;
+			call.Log("  delve " + ticket.DelveId + " room " + ticket.BattleId + " cleared, chest level " + chestLevel);
+		}
+
+		/// <summary>
+		/// A delve's (or a live event floor's) room cleared adds its values to the multiplier and chest, as AddDelveWin
+		/// tells; the chest's level.
+		/// </summary>
+		private int AddDelveRoomValues(JObject delve, JToken room)
+		{
 			RoomData data = Data.World.Rooms.First(r => r.Id == (int)room["Id"]);
 			delve["TreasureMultiplier"] = (float)delve["TreasureMultiplier"] + data.TreasureMultiplierIncrease / 100f;
 			float chance = (float)delve["ChestChance"] + data.ChestUpgradeChance / 100f;
@@ -209,10 +221,7 @@ namespace GameServer
 				chestLevel++;
 			delve["ChestLevel"] = chestLevel;
 			delve["ChestChance"] = chance;
-			delve["CurrentRoomIndex"] = ticket.BattleId;
-			if (ticket.BattleId == (int)delve["EndRoomIndex"])
-				delve["Status"] = (int)DelveDataProgress.ProgressStatus.Complete;
-			call.Log("  delve " + ticket.DelveId + " room " + ticket.BattleId + " cleared, chest level " + chestLevel);
+			return chestLevel;
 		}
 
 		/// <summary>

@@ -8,12 +8,13 @@ namespace GameServer
 	{
 		/// <summary>
 		/// A room of the hero's floor cleared, by its battle won or a scroll: it is complete and opens the rooms it leads
-		/// to, as a delve's; its end room cleared completes the floor, as a delve's end room does.
+		/// to, and adds its values to the floor's multiplier and chest, as a delve's; its end room cleared completes the
+		/// floor, as a delve's end room does.
 		/// </summary>
-		private static void ClearLiveEventRoom(JObject progress, int room)
+		private void ClearLiveEventRoom(JObject progress, int room)
 		{
 			JObject floor = (JObject)progress["Floor"];
-			ClearDelveRoom((JArray)floor["Rooms"], room);
+			AddDelveRoomValues(floor, ClearDelveRoom((JArray)floor["Rooms"], room));
 			if (room == (int)floor["EndRoomIndex"])
 				floor["Status"] = (int)DelveDataProgress.ProgressStatus.Complete;
 		}

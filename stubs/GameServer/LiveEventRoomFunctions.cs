@@ -26,15 +26,22 @@ namespace GameServer
 
 		/// <summary>
 		/// The hero's floor is the current battle's (CurrentBattleIndex, the floor's stage): once the battles won move
-		/// it on, the next floor is the event's Floor anew. The delve event's floor is in progress with the hero's
-		/// selected team, as a delve started is (DelveTeam, which its team screen fights with).
+		/// it on, the next floor is the event's Floor anew. A floor starts as a delve at its current level does: its
+		/// treasure multiplier the economy's CurrentDelveStartTreasureMultiplier, no chest. The delve event's floor is in
+		/// progress with the hero's selected team, as a delve started is (DelveTeam, which its team screen fights with).
 		/// </summary>
-		private static void LiveEventFloorForBattle(FunctionCall call, JObject ev, JObject progress, int battle)
+		private void LiveEventFloorForBattle(FunctionCall call, JObject ev, JObject progress, int battle)
 		{
 			if (progress["Floor"] is JObject && ((int?)progress["FloorIndex"] ?? 0) != battle)
 			{
 				progress["Floor"] = ev["Floor"].DeepClone();
 				progress["FloorIndex"] = battle;
+			}
+			if (progress["Floor"] is JObject started && started["TreasureMultiplier"] == null)
+			{
+				started["TreasureMultiplier"] = Data.Economy.CurrentDelveStartTreasureMultiplier;
+				started["ChestLevel"] = 0;
+				started["ChestChance"] = 0f;
 			}
 			if (progress["Floor"] is JObject floor && IsLiveEventType(ev, LiveEventsData.EventType.Delve) && floor["DelveTeam"] == null)
 			{

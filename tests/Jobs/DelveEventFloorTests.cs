@@ -31,16 +31,24 @@ namespace Tests.Jobs
 
 		/// <summary>
 		/// The map's button (y), and for a floor not complete the dialog's Run away (right, confirm): submit_delve leaves the
-		/// floor, and the map shows the event's floor anew in place, its start room open, and takes the pad again.
+		/// floor, its chest (if a room raised it) revealed and listed, and the map shows the event's floor anew in place,
+		/// its start room open, and takes the pad again.
 		/// </summary>
 		private void LeaveFloor(LiveEventsMenu delve, DelveMap map, bool complete)
 		{
+			bool chest = map.DelveProgress.ChestLevel > 0;
 			m_Host.Press("y", 1f);
 			if (!complete)
 			{
 				m_Host.Until(() => MessageDialog.ShowingDialog);
 				m_Host.Press("right", 0.5f);
 				m_Host.Press("confirm", 1f);
+			}
+			if (chest)
+			{
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is RevealDelveChestContentsMenu, 30);
+				new DelveTests(m_Host).ConfirmUntil<UnlocksListMenu>();
+				new DelveTests(m_Host).ConfirmUntil<LiveEventsMenu>();
 			}
 			m_Host.Until(() => Rooms().All(room => (int)room["Status"] != (int)DelveRoomData.RoomStatus.Complete), 10);
 			m_Host.Until(() => !map.InputBlocked && !GWMenuSuperSystem.Inst.IsShowingLoadingScreen(), 10);
@@ -53,9 +61,9 @@ namespace Tests.Jobs
 
 		/// <summary>
 		/// The first two rooms won by their battles (start_battle, one energy each) and the end room cleared by the hero's
-		/// event scroll (live_event_use_scroll): the floor is complete, and the map's button reads Leave the delve; leaving
-		/// it (submit_delve) moves on to the event's floor anew, shown in place, and the event opened again shows its
-		/// stage's fights done.
+		/// event scroll (live_event_use_scroll): the floor is complete, and the map's button claims the chest its rooms
+		/// raised; leaving it (submit_delve) pays the chest and moves on to the event's floor anew, shown in place, and the
+		/// event opened again shows its stage's fights done.
 		/// </summary>
 		[Fact]
 		public void ADelveEventFloorWithARoomClearedByAScrollMovesOnWhenItsEndRoomIsCleared()
@@ -87,8 +95,12 @@ namespace Tests.Jobs
 				JObject progress = (JObject)m_Host.Record().LiveEvents["4002"];
 				Assert.Equal((int)DelveDataProgress.ProgressStatus.Complete, (int)progress["Floor"]["Status"]);
 				Assert.Equal(wins + 3, (int)progress["Wins"]);
-				m_Host.Until(() => map.CompleteDelveButton.Label.text == "Leave the delve", 10);
+				// Its rooms' values raised its chest (x1.5 and 100%, x1.5 and 50%, x2 and 100%): the button claims it, and
+				// leaving pays it (Delve.json's 50 gold a chest level, two levels, times x3).
+				m_Host.Until(() => map.CompleteDelveButton.Label.text == "Claim rewards", 10);
+				int gold = (int)m_Host.Record().Hero["Gold"];
 				LeaveFloor(delve, map, true);
+				Assert.Equal(gold + 300, (int)m_Host.Record().Hero["Gold"]);
 				// Opened again (live_event_get_info), its overview shows the stage's fights done.
 				GoWApplication.CHEATS = true;
 				(delve, map) = OpenFloor();

@@ -62,6 +62,10 @@ namespace Tests.Jobs
 					return top == tower;
 				}, 30);
 				m_Host.Until(() => !tower.InputBlocked && GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() == null && !GWMenuSuperSystem.Inst.IsShowingLoadingScreen());
+				// The floor's map: the room's values (its card's x1.5 and 100%) added to the floor's multiplier and chest.
+				DelveMap map = tower.GetComponentInChildren<TowerOfDoomFightTab>(true).Map;
+				Assert.Equal("x1.5", map.TreasureMultiplierLabel.text);
+				Assert.Equal("Level 1", map.ChestLevel.text);
 				m_Host.Press("lb", 1f);
 				TowerOfDoomOverviewTab overview = tower.GetComponentInChildren<TowerOfDoomOverviewTab>(true);
 				m_Host.Until(() => overview.StageName.text == "Floor 1 - 1/3 rooms", 10);
