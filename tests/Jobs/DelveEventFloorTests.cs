@@ -24,17 +24,17 @@ namespace Tests.Jobs
 			return (delve, delve.GetComponentInChildren<DelveFightTab>(true).Map);
 		}
 
-		private JArray Rooms()
+		private JArray Rooms(string eventId = "4002")
 		{
-			return (JArray)m_Host.Record().LiveEvents["4002"]["Floor"]["Rooms"];
+			return (JArray)m_Host.Record().LiveEvents[eventId]["Floor"]["Rooms"];
 		}
 
 		/// <summary>
 		/// The map's button (y), and for a floor not complete the dialog's Run away (right, confirm): submit_delve leaves the
 		/// floor, its chest (if a room raised it) revealed and listed, and the map shows the event's floor anew in place,
-		/// its start room open, and takes the pad again.
+		/// its start room open, and takes the pad again (the delve event's floor, or the event's of eventId).
 		/// </summary>
-		private void LeaveFloor(LiveEventsMenu delve, DelveMap map, bool complete)
+		internal void LeaveFloor(LiveEventsMenu delve, DelveMap map, bool complete, string eventId = "4002")
 		{
 			bool chest = map.DelveProgress.ChestLevel > 0;
 			m_Host.Press("y", 1f);
@@ -50,7 +50,7 @@ namespace Tests.Jobs
 				new DelveTests(m_Host).ConfirmUntil<UnlocksListMenu>();
 				new DelveTests(m_Host).ConfirmUntil<LiveEventsMenu>();
 			}
-			m_Host.Until(() => Rooms().All(room => (int)room["Status"] != (int)DelveRoomData.RoomStatus.Complete), 10);
+			m_Host.Until(() => Rooms(eventId).All(room => (int)room["Status"] != (int)DelveRoomData.RoomStatus.Complete), 10);
 			m_Host.Until(() => !map.InputBlocked && !GWMenuSuperSystem.Inst.IsShowingLoadingScreen(), 10);
 			Assert.Same(delve, m_Host.Primary.GetTopMenu());
 			Assert.Equal(DelveRoomData.RoomStatus.Unlocked, map.DelveProgress.Rooms[0].Status);

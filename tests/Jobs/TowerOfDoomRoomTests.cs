@@ -19,7 +19,8 @@ namespace Tests.Jobs
 		/// The hub's Tower of Doom, its fights tab's floor map: confirm on the open start room opens its room card (a room of
 		/// the world's), whose fight goes to the team screen (the tower's team, the hero's troops of its colour, kept with
 		/// live_event_save_team), and its battle won (start_battle, submit_result) clears the room in the record and opens
-		/// the next; the overview shows the room cleared and the doom defeated.
+		/// the next and raises the floor's chest, which Run away pays; the overview shows the room cleared and the doom
+		/// defeated.
 		/// </summary>
 		[Fact]
 		public void ATowerRoomsBattleWonFromTheGuildHubClearsTheRoomOnItsOverview()
@@ -66,6 +67,10 @@ namespace Tests.Jobs
 				DelveMap map = tower.GetComponentInChildren<TowerOfDoomFightTab>(true).Map;
 				Assert.Equal("x1.5", map.TreasureMultiplierLabel.text);
 				Assert.Equal("Level 1", map.ChestLevel.text);
+				// Run away leaves the floor, which starts in progress as a delve does, and pays its chest as it is.
+				int gold = (int)m_Host.Record().Hero["Gold"];
+				new DelveEventFloorTests(m_Host).LeaveFloor(tower, map, false, "4001");
+				Assert.True((int)m_Host.Record().Hero["Gold"] > gold);
 				m_Host.Press("lb", 1f);
 				TowerOfDoomOverviewTab overview = tower.GetComponentInChildren<TowerOfDoomOverviewTab>(true);
 				m_Host.Until(() => overview.StageName.text == "Floor 1 - 1/3 rooms", 10);
