@@ -191,14 +191,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A delve room won: it is complete and the rooms it leads to open; the room's treasure multiplier increase
+		/// A delve room's battle: its troops lost (submit_result's TroopsLost) add up in the delve's. Won, the room is
+		/// complete and the rooms it leads to open; the room's treasure multiplier increase
 		/// (a percent, as its card reads it) adds to the delve's, its chest upgrade chance (a percent) to the chest's,
 		/// whose level rises by one for each whole chance (up to DelveMaxChestLevel). The end room won completes the delve.
 		/// </summary>
 		private void AddDelveWin(FunctionCall call, BattleTicket ticket, bool victory)
 		{
 			JObject delve = call.Record.Delves[ticket.DelveId.ToString()] as JObject;
-			if (!victory || ticket.DelveId <= 0 || delve == null)
+			if (ticket.DelveId <= 0 || delve == null)
+				return;
+			delve["TroopsLost"] = ((int?)delve["TroopsLost"] ?? 0) + call.GetInt("TroopsLost");
+			if (!victory)
 				return;
 			JToken room = ClearDelveRoom((JArray)delve["Rooms"], ticket.BattleId);
 			RoomData data = Data.World.Rooms.First(r => r.Id == (int)room["Id"]);
@@ -231,8 +235,10 @@ namespace GameServer
 
 		/// <summary>
 		/// submit_delve (GWSubmitDelveLoader): DelveId, a started delve left, complete or not (or a tower's or delve
-		/// event's floor, SubmitLiveEventFloor). Its chest pays as it is (DelveChestRewards). A completed delve past the
-		/// faction's highest delve level (its progress' RenownTaskLevels) raises that level, and the faction's renown.
+		/// event's floor, SubmitLiveEventFloor). Its chest pays as it is (DelveChestRewards). A completed delve raises the
+		/// faction's renown tasks (its progress' RenownTaskLevels) that its level passes: the highest delve level, the one
+		/// with no troop lost in its room battles, and the one with a team all of the faction's troops (World.json's
+		/// TroopIds); and with them the faction's renown.
 		/// </summary>
 		private JToken SubmitDelve(FunctionCall call)
 		{
@@ -243,11 +249,21 @@ namespace GameServer
 				return SubmitLiveEventFloor(call, ev);
 			JObject delve = StartedDelve(call, delveId);
 			int level = (int)delve["Level"], chestLevel = (int)delve["ChestLevel"];
-			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Complete && level > CurrentDelveLevel(call.Changes.Hero, delveId))
+			if ((int)delve["Status"] == (int)DelveDataProgress.ProgressStatus.Complete)
 			{
 				JObject entry = (JObject)ProgressEntry(call.Changes.Hero, delveId).DeepClone();
-				JArray levels = entry["RenownTaskLevels"] as JArray ?? new JArray(0, 0, 0, 0);
-				levels[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = level;
+				JArray levels = entry["RenownTaskLevels"] as JArray ?? new JArray();
+				while (levels.Count <= GWProgress.RENOWN_TASK_INDEX_HOARD_LEVEL)
+					levels.Add(0);
+				int[] troops = Data.GetKingdom(delveId).TroopIds;
+				Dictionary<int, bool> tasks = new Dictionary<int, bool>
+				{
+					[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL] = true,
+					[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL_NO_DEATHS] = ((int?)delve["TroopsLost"] ?? 0) == 0,
+					[GWProgress.RENOWN_TASK_INDEX_DELVE_LEVEL_FACTION_TEAM] = delve["DelveTeam"]["Troops"].All(t => troops.Contains((int?)t ?? -1)),
+				};
+				foreach (KeyValuePair<int, bool> task in tasks.Where(t => t.Value && level > (int)levels[t.Key]))
+					levels[task.Key] = level;
 				entry["RenownTaskLevels"] = levels;
 				SetRenown(entry);
 				call.Changes.SetEntry("Progress", delveId.ToString(), entry);
