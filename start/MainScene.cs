@@ -637,6 +637,9 @@ namespace Start
 			assets.FillLinks(totalRenownButton, 2);
 			EventDelegate.Set(totalRenownButton.OnClick, factionInfo.ShowTotalRenownRewards);
 			factionInfo.InitialSelectedElement = totalRenownButton;
+			// Its list scrolls with a scroll bar, as the scene's other lists do.
+			GWScrollingList totalRenownList = factionInfo.TotalRenownRewardsMenuPrefab.RewardList;
+			totalRenownList.ScrollView.verticalScrollBar = Child(totalRenownList.ScrollView.gameObject, "ScrollBar").AddComponent<UIProgressBar>();
 			// The faction's treasure hoard: its upgrade, hoard and quality tabs, in one group; the upgrade tab's treasure
 			// cards (a card adds one of its treasure on confirm) and its upgrade button.
 			FactionTreasureHoardMenu hoardMenu = assets.Asset<FactionTreasureHoardMenu>();
