@@ -17,7 +17,7 @@ namespace Tests.Jobs
 
 		/// <summary>
 		/// The faction's renown raised to 100 (the debug menu's highest delve level 10): the faction's info opens and shows
-		/// the total renown and a gold income bonus, its total renown rewards list opens, and back from the popup the map
+		/// the total renown and a gold income bonus, its total renown rewards list opens on its scroll bar, and back from the popup the map
 		/// opens. A hang here blocks the game's thread: run under dotnet test's --blame-hang-timeout.
 		/// </summary>
 		[Fact]
@@ -44,6 +44,7 @@ namespace Tests.Jobs
 				m_Host.Press("confirm", 1f);
 				m_Host.Until(() => m_Host.Primary.GetTopMenu() is TotalFactionRenownRewardsMenu && !m_Host.Primary.Transitioning);
 				Assert.Equal(HelperFunctions.LocalizeInt(user.TotalFactionRenown), ((TotalFactionRenownRewardsMenu)m_Host.Primary.GetTopMenu()).UserFactionRenown.text);
+				Assert.True(((TotalFactionRenownRewardsMenu)m_Host.Primary.GetTopMenu()).RewardList.ScrollBarValue >= 0f, "The rewards list has no scroll bar");
 				m_Host.ToMap();
 			}
 			finally
