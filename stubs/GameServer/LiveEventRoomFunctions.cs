@@ -25,20 +25,17 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The hero's floor is the current battle's (CurrentBattleIndex, the floor's stage): once the battles won move
-		/// it on, the next floor is the event's Floor anew. A floor starts as a delve at its current level does: its
-		/// treasure multiplier the economy's CurrentDelveStartTreasureMultiplier, no chest. The delve event's floor is in
-		/// progress with the hero's selected team, as a delve started is (DelveTeam, which its team screen fights with).
+		/// The hero's floor stays until submit_delve leaves it, however the battles won move the stage on; the next
+		/// floor, the event's Floor anew, is the current battle's (CurrentBattleIndex, its FloorIndex). A floor starts as
+		/// a delve at its current level does: its treasure multiplier the economy's CurrentDelveStartTreasureMultiplier,
+		/// no chest. The delve event's floor is in progress with the hero's selected team, as a delve started is
+		/// (DelveTeam, which its team screen fights with).
 		/// </summary>
 		private void LiveEventFloorForBattle(FunctionCall call, JObject ev, JObject progress, int battle)
 		{
-			if (progress["Floor"] is JObject && ((int?)progress["FloorIndex"] ?? 0) != battle)
-			{
-				progress["Floor"] = ev["Floor"].DeepClone();
-				progress["FloorIndex"] = battle;
-			}
 			if (progress["Floor"] is JObject started && started["TreasureMultiplier"] == null)
 			{
+				progress["FloorIndex"] = battle;
 				started["TreasureMultiplier"] = Data.Economy.CurrentDelveStartTreasureMultiplier;
 				started["ChestLevel"] = 0;
 				started["ChestChance"] = 0f;

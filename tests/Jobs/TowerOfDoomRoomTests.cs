@@ -15,6 +15,24 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
+		/// <summary>The guild hub's Tower of Doom (live_event_get_info), its team the hero's troops of its colour (live_event_save_team).</summary>
+		internal static LiveEventsMenu OpenTower(JobsHost host)
+		{
+			GuildEventTests.OpenGuildHub(host);
+			host.Press("right", 1f);
+			host.Press("confirm", 2f);
+			host.Until(() => host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !host.Primary.Transitioning);
+			LiveEventsMenu tower = (LiveEventsMenu)host.Primary.GetTopMenu();
+			Assert.Equal(LiveEventsData.EventType.TowerOfDoom, tower.EventData.Type);
+			int[] troops = ((JObject)host.Record().Hero["Troops"]).Properties().Select(p => int.Parse(p.Name))
+				.Where(id => GWTroopDataMgr.Inst.GetTroopData(id).ManaColors.HasColor((GemColor)tower.EventData.Color)).Take(4).ToArray();
+			GWLiveEventSaveTeamLoader.Inst.EventId = tower.EventData.Id;
+			GWLiveEventSaveTeamLoader.Inst.EventTeam = new Team(troops);
+			GWLiveEventSaveTeamLoader.Inst.Load();
+			host.Until(() => host.Record().LiveEvents["4001"]?["Team"]?.Type == JTokenType.Object && !GWLiveEventSaveTeamLoader.Inst.Loading);
+			return tower;
+		}
+
 		/// <summary>
 		/// The hub's Tower of Doom, its fights tab's floor map: confirm on the open start room opens its room card (a room of
 		/// the world's), whose fight goes to the team screen (the tower's team, the hero's troops of its colour, kept with
@@ -27,18 +45,7 @@ namespace Tests.Jobs
 		{
 			RaidInvasionTests.InGuild(m_Host, () =>
 			{
-				GuildEventTests.OpenGuildHub(m_Host);
-				m_Host.Press("right", 1f);
-				m_Host.Press("confirm", 2f);
-				m_Host.Until(() => m_Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !m_Host.Primary.Transitioning);
-				LiveEventsMenu tower = (LiveEventsMenu)m_Host.Primary.GetTopMenu();
-				Assert.Equal(LiveEventsData.EventType.TowerOfDoom, tower.EventData.Type);
-				int[] troops = ((JObject)m_Host.Record().Hero["Troops"]).Properties().Select(p => int.Parse(p.Name))
-					.Where(id => GWTroopDataMgr.Inst.GetTroopData(id).ManaColors.HasColor((GemColor)tower.EventData.Color)).Take(4).ToArray();
-				GWLiveEventSaveTeamLoader.Inst.EventId = tower.EventData.Id;
-				GWLiveEventSaveTeamLoader.Inst.EventTeam = new Team(troops);
-				GWLiveEventSaveTeamLoader.Inst.Load();
-				m_Host.Until(() => m_Host.Record().LiveEvents["4001"]?["Team"]?.Type == JTokenType.Object && !GWLiveEventSaveTeamLoader.Inst.Loading);
+				LiveEventsMenu tower = OpenTower(m_Host);
 				int wins = (int)m_Host.Record().LiveEvents["4001"]["Wins"];
 
 				m_Host.Press("rb", 1f);
