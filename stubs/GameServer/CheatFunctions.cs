@@ -176,7 +176,7 @@ namespace GameServer
 
 		/// <summary>
 		/// One field of a kingdom's progress the hero has (RenownTaskLevels: its delve level, and with it the kingdom's
-		/// renown); the debug menu's kingdom entries.
+		/// renown and the hero's renown rewards); the debug menu's kingdom entries.
 		/// </summary>
 		private void SetProgress(HeroChanges changes, int kingdomId, string field, int value)
 		{
@@ -197,6 +197,7 @@ namespace GameServer
 			if (field == "TreasureHoardLevel")
 				entry["TreasureHoardXP"] = FactionTreasureHoardMenuTab.GetXPForLevel(value);
 			changes.SetEntry("Progress", kingdomId.ToString(), entry);
+			SetRenownRewards(changes);
 		}
 
 		/// <summary>

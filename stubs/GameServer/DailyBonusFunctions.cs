@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the daily bonus and the login calendar (do_daily_bonus), once a UTC day.
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -14,8 +15,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The day's bonus, once a day: the economy's daily gold plus its loyalty gold for each day in
-		/// a row before today, and the login calendar's reward for its next day. A second call on the
-		/// same day is refused.
+		/// a row before today, the factions' total renown rewards' daily ingots (as the first ingot),
+		/// and the login calendar's reward for its next day. A second call on the same day is refused.
 		/// </summary>
 		private JToken DoDailyBonus(FunctionCall call)
 		{
@@ -32,6 +33,9 @@ namespace GameServer
 			GWEconomyModel economy = Data.Economy;
 			int gold = economy.DailyBonus_Gold + economy.LoyaltyBonusPerDay_Gold * (record.DaysLoggedIn - 1);
 			call.Changes.Add("Gold", gold);
+			int ingots = RenownRewards(call.Changes.Hero).GetValueOrDefault("dailyIngotIncome");
+			if (ingots > 0)
+				AddToList(call.Changes, "Ingots", 0, ingots);
 			// The day is seen, in this session and at the next sign-in (which hands out the record's LastLoginTime): the
 			// map shows no more daily bonus today.
 			call.Changes.Set("LastLoginTime", call.Now);
@@ -47,7 +51,7 @@ namespace GameServer
 			JArray goldPerDay = new JArray();
 			for (int day = 2; day <= LoyaltyDays + 1; day++)
 				goldPerDay.Add(economy.DailyBonus_Gold + economy.LoyaltyBonusPerDay_Gold * (day - 1));
-			call.Log("  daily bonus, day " + record.DaysLoggedIn + " in a row: " + gold + " gold; calendar day " + record.CalendarDays);
+			call.Log("  daily bonus, day " + record.DaysLoggedIn + " in a row: " + gold + " gold, " + ingots + " ingots; calendar day " + record.CalendarDays);
 
 			return new JObject(
 				new JProperty("NewHeroData", call.Changes.NewHeroData(call.Now)),
@@ -60,7 +64,7 @@ namespace GameServer
 					new JProperty("GoldBonus", gold),
 					new JProperty("FlatGoldBonus", economy.DailyBonus_Gold),
 					new JProperty("GoldWithoutBonus", gold),
-					new JProperty("IngotsBonus", new JArray(0, 0, 0, 0, 0, 0)),
+					new JProperty("IngotsBonus", new JArray(ingots, 0, 0, 0, 0, 0)),
 					new JProperty("SealsBonus", 0),
 					new JProperty("WeeklyTokensToday", 0),
 					new JProperty("WeeklyTokensGained", 0),

@@ -169,6 +169,41 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The total renown rewards the hero's total faction renown has reached (GetTotalRenownRewardsForRenown of its owned
+		/// factions' Renown, summed as GWUserData.TotalFactionRenown sums it), their amounts by type; the skill rewards take
+		/// in turn the economy's TotalFactionRenownRewardsSkillLoop stats, as the total renown rewards list names them.
+		/// </summary>
+		private Dictionary<string, int> RenownRewards(JObject hero)
+		{
+			GWEconomyModel economy = Data.Economy;
+			int renown = ((hero["Progress"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+				.Where(p => (int?)p.Value["Status"] == (int)global::KingdomStatus.Owned && int.TryParse(p.Name, out int id) && Data.GetKingdom(id)?.MapIndex == 1)
+				.Sum(p => (int?)p.Value["Renown"] ?? 0);
+			Dictionary<string, int> rewards = new Dictionary<string, int>();
+			int skills = 0;
+			foreach (SimpleReward reward in economy.GetTotalRenownRewardsForRenown(renown, string.Empty))
+			{
+				string type = reward.Type == "skill" ? economy.TotalFactionRenownRewardsSkillLoop[skills++ % economy.TotalFactionRenownRewardsSkillLoop.Length] : reward.Type;
+				rewards[type] = rewards.GetValueOrDefault(type) + reward.Amount;
+			}
+			return rewards;
+		}
+
+		/// <summary>
+		/// The hero's renown rewards (RenownRewards) that the game reads from the hero: its daily ingot income and its
+		/// troops' renown stat bonuses.
+		/// </summary>
+		private void SetRenownRewards(HeroChanges changes)
+		{
+			Dictionary<string, int> rewards = RenownRewards(changes.Hero);
+			changes.Set("DailyIngotIncome", rewards.GetValueOrDefault("dailyIngotIncome"));
+			changes.Set("RenownTroopAttackBonus", rewards.GetValueOrDefault("attack"));
+			changes.Set("RenownTroopArmorBonus", rewards.GetValueOrDefault("armor"));
+			changes.Set("RenownTroopMagicBonus", rewards.GetValueOrDefault("magic"));
+			changes.Set("RenownTroopHealthBonus", rewards.GetValueOrDefault("life"));
+		}
+
+		/// <summary>
 		/// start_battle in Delve mode: DelveId, CurrentBattleId (the room's index), an open room of the started
 		/// delve, in its faction.
 		/// </summary>
@@ -247,7 +282,7 @@ namespace GameServer
 		/// event's floor, SubmitLiveEventFloor). Its chest pays as it is (DelveChestRewards). A completed delve raises the
 		/// faction's renown tasks (its progress' RenownTaskLevels) that its level passes: the highest delve level, the one
 		/// with no troop lost in its room battles, and the one with a team all of the faction's troops (World.json's
-		/// TroopIds); and with them the faction's renown.
+		/// TroopIds); and with them the faction's renown and the hero's renown rewards.
 		/// </summary>
 		private JToken SubmitDelve(FunctionCall call)
 		{
@@ -276,6 +311,7 @@ namespace GameServer
 				entry["RenownTaskLevels"] = levels;
 				SetRenown(entry);
 				call.Changes.SetEntry("Progress", delveId.ToString(), entry);
+				SetRenownRewards(call.Changes);
 			}
 			JArray rewards = DelveChestRewards(call, delve);
 			call.Record.Delves.Remove(delveId.ToString());

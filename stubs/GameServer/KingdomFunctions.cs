@@ -180,6 +180,7 @@ namespace GameServer
 		/// passed. Each owned kingdom's tribute chance (its level's KingdomLevelEffect.Tribute, raised
 		/// by its power rank) adds up over the collections; a kingdom whose chances reach a hundred
 		/// pays its KingdomTributeData, doubled at home. The honours received since the last collection come with it.
+		/// The factions' total renown rewards' income (RenownRewards) is paid with the other kingdoms' gold.
 		/// </summary>
 		private JToken CollectGold(FunctionCall call)
 		{
@@ -232,6 +233,7 @@ namespace GameServer
 				tributeGlory += paid.Glory;
 				tributeSouls += paid.Souls;
 			}
+			otherGold += RenownRewards(call.Record.Hero).GetValueOrDefault("income");
 			homeGold = (int)Math.Round(homeGold * share);
 			otherGold = (int)Math.Round(otherGold * share);
 
