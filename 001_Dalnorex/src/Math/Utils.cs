@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Dalnorex.Math{
 	/// <summary>
@@ -12,7 +13,7 @@ namespace Dalnorex.Math{
 		public float Y { get { return Vector.Y; } set { Vector.Y = value; } }
 
 		public override string ToString(){
-			return string.Format("({0},{1})", X, Y);
+			return string.Format(CultureInfo.InvariantCulture, "({0},{1})", X, Y);
 		}
 
 		/// <summary>
@@ -32,8 +33,8 @@ namespace Dalnorex.Math{
 			
 			float x, y;
 			if(
-				float.TryParse(splits[0], out x) &&
-				float.TryParse(splits[1], out y)){
+				float.TryParse(splits[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+				float.TryParse(splits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)){
 				result.Vector = new Vector2(x, y);
 				return true;
 			}
@@ -50,7 +51,7 @@ namespace Dalnorex.Math{
 		public float Z { get { return Vector.Z; } set { Vector.Z = value; } }
 		
 		public override string ToString(){
-			return string.Format("({0},{1},{2})", X, Y, Z);
+			return string.Format(CultureInfo.InvariantCulture, "({0},{1},{2})", X, Y, Z);
 		}
 
 		/// <summary>
@@ -68,9 +69,9 @@ namespace Dalnorex.Math{
 			
 			float x, y, z;
 			if(
-				float.TryParse(splits[0], out x) &&
-				float.TryParse(splits[1], out y) &&
-				float.TryParse(splits[2], out z)){
+				float.TryParse(splits[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+				float.TryParse(splits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y) &&
+				float.TryParse(splits[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z)){
 				result.Vector = new Vector3(x, y, z);
 				return true;
 			}
