@@ -57,6 +57,11 @@ namespace Dalnorex
         {
             if (!Running)
             {
+                // A previous thread may still be finishing after Stop; wait for it to end first.
+                if (SystemThread != null)
+                {
+                    SystemThread.Join();
+                }
                 // Running is set before the thread starts, so the loop condition is already true
                 // when EntryPoint begins.
                 Running = true;
