@@ -30,7 +30,7 @@ public class AIBaseMove : IComparable
 		int toRet = -(GetFinalWeighting().CompareTo(tempMove.GetFinalWeighting()));
 		// If 2 moves have the same weight, randomly pick which one to go first
 		if (toRet == 0) {
-			toRet = (Random > tempMove.Random) ? -1 : 1;
+			toRet = -(Random.CompareTo(tempMove.Random));
 		}
 		return toRet;
 	}

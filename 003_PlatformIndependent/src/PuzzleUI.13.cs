@@ -175,9 +175,7 @@ public partial class PuzzleUI : GWMenu {
             int result = -Size.CompareTo(compareMatch.Size);
             if (result == 0)
             {
-                // Never returns 0 for equal sizes, even when Random values are the same, so
-                // ordering between such ties is not stable.
-                result = Random > compareMatch.Random ? -1 : 1;
+                result = -Random.CompareTo(compareMatch.Random);
             }
             return result;
         }
