@@ -52,9 +52,13 @@ public class AssetsListing
     {
         string bundleName = string.Empty;
 
-        // IndexOf returns -1 for a path with no '.', and Remove then throws.
-        string assetName = assetNamePath.Remove(assetNamePath.IndexOf("."));
-        assetName = assetName.Remove(0, assetName.LastIndexOf("/") + 1);
+        // A file name with no '.' is kept whole.
+        string assetName = assetNamePath.Remove(0, assetNamePath.LastIndexOf("/") + 1);
+        int dotIdx = assetName.IndexOf(".");
+        if (dotIdx >= 0)
+        {
+            assetName = assetName.Remove(dotIdx);
+        }
         int bundleIdx = AssetBundleNames.IndexOf(assetName + ".unity3d");
         if (bundleIdx >= 0)
         {
