@@ -133,8 +133,15 @@ public class Avatar : MonoBehaviour {
 	public void SetData( AvatarData data, bool calledFromInit = false ) {
 		bool invalidateSkins = false;
 		
-		if( data.Gender != this.Gender ) {
-			this.Gender = data.Gender;
+		var gender = data.Gender;
+		if( data.Race == Races.Dwarf && gender == Genders.Female ) {
+			gender = Genders.Male;
+		}
+		else if( data.Race == Races.Lapina && gender == Genders.Male ) {
+			gender = Genders.Female;
+		}
+		if( gender != this.Gender ) {
+			this.Gender = gender;
 			invalidateSkins = true;
 		}
 		if( data.Race != this.Race ) {
@@ -148,11 +155,12 @@ public class Avatar : MonoBehaviour {
 			}
 			invalidateSkins = true;
 		}
-		if( data.CostumeArmor != this.Armor ) {
-			this.Armor = data.CostumeArmor;
-			invalidateSkins = true;
+		var armor = ( data.CostumeArmor == 1 ? 0 : data.CostumeArmor );
+		if( armor != this.Armor ) {
+			this.Armor = armor;
+			invalidateSkins |= ( this.Armor == armor );
 		}
-		if( data.CostumeHelmet != this.CostumeHelmet ) {
+		if( ( data.CostumeHelmet == 1 ? 0 : data.CostumeHelmet ) != this.CostumeHelmet ) {
 			this.CostumeHelmet = data.CostumeHelmet;
 			invalidateSkins = true;
 		}
