@@ -100,11 +100,11 @@ public class BaseChoiceButton : GWMenuChild
         {
             if (isDisabled)
             {
-                StartCoroutine(HelperFunctions.SetStartsInLabel(DisabledText, TimeUtil.EpochToDateTime(choiceButtonInfo.ExpiresTime), choiceButtonInfo.DisabledMessage, choiceButtonInfo.DisabledMessage));
+                GWGameState.Inst.StartCoroutine(HelperFunctions.SetStartsInLabel(DisabledText, TimeUtil.EpochToDateTime(choiceButtonInfo.ExpiresTime), choiceButtonInfo.DisabledMessage, choiceButtonInfo.DisabledMessage));
             }
             else
             {
-                StartCoroutine(HelperFunctions.SetStartsInLabel(Button.Label, TimeUtil.EpochToDateTime(choiceButtonInfo.ExpiresTime), choiceButtonInfo.ButtonText, choiceButtonInfo.ButtonText));                
+                GWGameState.Inst.StartCoroutine(HelperFunctions.SetStartsInLabel(Button.Label, TimeUtil.EpochToDateTime(choiceButtonInfo.ExpiresTime), choiceButtonInfo.ButtonText, choiceButtonInfo.ButtonText));                
             }
         }
 
@@ -364,7 +364,7 @@ public class BaseChoiceButton : GWMenuChild
                 continue;
             }
 
-            if (!tutorialInfo.CanShowTutorial())
+            if (!CanShowTutorial(tutorialInfo))
             {
                 continue;
             }
