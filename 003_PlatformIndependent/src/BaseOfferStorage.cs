@@ -133,10 +133,13 @@ public class BaseOfferStorage
                     tempShopData = new List<GWShopBundle>();
                     title = LocalizationMgr.GetText("[DAY]") + " " + day;
 
-                    tempShopData.AddRange(LootTable.ConvertLootTableToShopBundleArray(packData[i].LootTables[lootTableIndex]).ToArray());
-                    // Days past the number of loot tables wrap around, so with 2 tables, days 1–3
-                    // use tables 0, 1, 0. This throws if LootTables is null or empty.
-                    lootTableIndex = (lootTableIndex + 1) % packData[i].LootTables.Length;
+                    if (lootTableCount > 0)
+                    {
+                        tempShopData.AddRange(LootTable.ConvertLootTableToShopBundleArray(packData[i].LootTables[lootTableIndex]).ToArray());
+                        // Days past the number of loot tables wrap around, so with 2 tables, days 1–3
+                        // use tables 0, 1, 0. A null or empty LootTables gives rows with no rewards.
+                        lootTableIndex = (lootTableIndex + 1) % lootTableCount;
+                    }
                     OfferRewards.Add(new OfferRewardData(title, tempShopData.ToArray(), isLevelReward));
                 }
 
