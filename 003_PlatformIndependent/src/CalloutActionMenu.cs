@@ -90,11 +90,15 @@ public class CalloutActionMenu : GWMenu
         SubMessage.TextId(MenuInitData.SubMessage);
 
         if (MenuInitData.Button0Text != null) ActionButton.Label.TextId(MenuInitData.Button0Text);
-        BackgroundColor.color = MenuInitData.LayoutData.Color;
-        BannerLeft.color = MenuInitData.LayoutData.Color;
-        BannerRight.color = MenuInitData.LayoutData.Color;
+        if (MenuInitData.LayoutData != null)
+        {
+            BackgroundColor.color = MenuInitData.LayoutData.Color;
+            BannerLeft.color = MenuInitData.LayoutData.Color;
+            BannerRight.color = MenuInitData.LayoutData.Color;
+        }
+        string calloutType = MenuInitData.LayoutData != null ? MenuInitData.LayoutData.CalloutType : null;
 
-        if (MenuInitData.LayoutData.CalloutType == "AccountLink")
+        if (calloutType == "AccountLink")
         {
             // The gem reward card is shown only when the economy gives gems for linking.
             if (Economy.Link_Account_Gems > 0)    // Only show the reward if there is one.
@@ -107,7 +111,7 @@ public class CalloutActionMenu : GWMenu
                 coroutineList.Add(GemRewardIcon.SetTextureName(RewardTypeHelperFunctions.GetResourceCardFilename(), rewardFilebase, false, true));
             }
         }
-        else if (MenuInitData.LayoutData.CalloutType == "AlertOptIn")
+        else if (calloutType == "AlertOptIn")
         {
             ExampleGroup.SetActive(true);
         }
@@ -155,7 +159,7 @@ public class CalloutActionMenu : GWMenu
         yield return HelperFunctions.FadeWidget(ContentHolder, 0f, 1, 0.2f);
 
         // load the particle effect
-        string particleName = "Callout" + MenuInitData.LayoutData.CalloutType;
+        string particleName = "Callout" + calloutType;
         KingdomParticleEffect kingdomParticlesPrefab = KingdomParticleEffectMgr.Inst.GetKingdomParticleEffect(particleName);
 
         // if it exists (often not used)
@@ -172,18 +176,19 @@ public class CalloutActionMenu : GWMenu
     /// </summary>
     protected virtual IEnumerator CallResultsDelegateAfterPopping( int result )
     {
-        if (MenuInitData.LayoutData.CalloutType == "AccountLink")
+        string calloutType = MenuInitData.LayoutData != null ? MenuInitData.LayoutData.CalloutType : null;
+        if (calloutType == "AccountLink")
         {
             // The result code itself is stored as the link state.
             GWGameState.Inst.UserData.HasLinkedAccount = result;
             StartCoroutine(SaveHeroAsync());
         }
-        else if (MenuInitData.LayoutData.CalloutType == "AlertOptIn")
+        else if (calloutType == "AlertOptIn")
         {
             GWGameState.Inst.UserData.HasViewedAlertsPrompt = true;
             StartCoroutine(SaveHeroAsync());
         }
-        else if (MenuInitData.LayoutData.CalloutType == "Rate")
+        else if (calloutType == "Rate")
         {
             yield return HelperFunctions.waitForEndOfFrame;
 
@@ -193,7 +198,7 @@ public class CalloutActionMenu : GWMenu
                 {
                     // With a gem reward, the claim coroutine shows the rate prompt after claiming;
                     // otherwise the prompt is shown directly.
-                    StartCoroutine( ClaimRateRewardAsync() );
+                    GWMaster.Inst.StartCoroutine( ClaimRateRewardAsync() );
                 }
                 else if( PlatformIndependent.UtilityManager.Inst != null )
                 {
