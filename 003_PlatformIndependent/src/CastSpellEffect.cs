@@ -157,8 +157,8 @@ public class CastSpellEffect : MonoBehaviour {
                 }, false );
             SoundManager.Inst.PlayByPath( string.IsNullOrEmpty(overridePlaySoundPath) ? string.Format("Sounds/Troops/{0}", (object)troop.TroopProgress.TroopData.SoundCastSpell) : overridePlaySoundPath);
             if(CastFromCenter) {
-                // Dereferences panel, so a center cast for a non-hero needs a panel from PuzzleUI.
-                TroopGroup.transform.localPosition = new Vector3(0f, -this.TroopImage.height - panel.height * 0.5f);
+                // Uses half the panel height as an extra offset when a panel from PuzzleUI is present.
+                TroopGroup.transform.localPosition = new Vector3(0f, -this.TroopImage.height - (panel != null ? panel.height * 0.5f : 0f));
             } 
         }
 
