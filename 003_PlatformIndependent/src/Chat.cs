@@ -377,6 +377,11 @@ public class Chat : MonoBehaviour {
 
     private void OnDestroy()
     {
+        if (Chat.Inst != this)
+        {
+            return;
+        }
+
         DoLogoutCallback();
         HelperFunctions.OnQualityChanged -= OnQualitySettingsChanged;
         Chat.Inst = null;
