@@ -180,6 +180,7 @@ public class ChatLogMessage : GWButtonDraggable
     {
         // A blank line separates the appended text from the text already shown. The emoji texture
         // is included because the new text may add emojis.
+        Label.useEmojis = Label.useEmojis || EmojiMgr.Inst.StringHasEmojis( message );
         Label.text += ( "\n\n" + message );
         
         UpdateAnchorsToUpdateForNumFrames( includeEmojiTextures: true );
