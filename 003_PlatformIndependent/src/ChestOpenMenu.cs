@@ -82,8 +82,8 @@ public class ChestOpenMenu : GWMenu
 		
 		int index = 0;
 		
-		// Only ids of 6000 and above make a card, so fewer than three cards may be created, while
-		// ShowArenaUI and FixupButtonLinks still touch all three slots.
+		// Only ids of 6000 and above make a card, so fewer than three cards may be created, and
+		// ShowArenaUI and FixupButtonLinks skip the slots left without a card.
 		foreach(int troopId in arenaLoader.ArenaResults.OfferData.Troops)
 		{
 			// Create a troop card
@@ -126,6 +126,9 @@ public class ChestOpenMenu : GWMenu
 		
 		for(int i = 0; i < 3; i++)
 		{
+			if(CardRevealData[i].TroopCard == null)
+				continue;
+			
 			StartCoroutine(CardRevealData[i].RevealCard());
 			
 			// The reveals are staggered by 0.55s, so the three cards take about 1.65s before the
@@ -393,12 +396,17 @@ public class ChestOpenMenu : GWMenu
 		}
 		else
 		{
-			CardRevealData[0].TroopCard.LinkRight		= CardRevealData[1].TroopCard;
+			if(CardRevealData[0].TroopCard != null)
+				CardRevealData[0].TroopCard.LinkRight		= CardRevealData[1].TroopCard;
 			
-			CardRevealData[1].TroopCard.LinkLeft 		= CardRevealData[0].TroopCard;
-			CardRevealData[1].TroopCard.LinkRight 		= CardRevealData[2].TroopCard;
+			if(CardRevealData[1].TroopCard != null)
+			{
+				CardRevealData[1].TroopCard.LinkLeft 		= CardRevealData[0].TroopCard;
+				CardRevealData[1].TroopCard.LinkRight 		= CardRevealData[2].TroopCard;
+			}
 			
-			CardRevealData[2].TroopCard.LinkLeft 		= CardRevealData[1].TroopCard;
+			if(CardRevealData[2].TroopCard != null)
+				CardRevealData[2].TroopCard.LinkLeft 		= CardRevealData[1].TroopCard;
 			
 			NoThanksButton.LinkUp						= CardRevealData[0].TroopCard;
 			PurchaseButton.LinkUp						= CardRevealData[2].TroopCard;
