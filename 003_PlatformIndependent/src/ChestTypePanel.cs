@@ -102,6 +102,10 @@ public class ChestTypePanel : MonoBehaviour
     //Index contains an array where the array index means the # of rewards displayed and the values in the array are the indexes in the RewardCardHolders, starting with the first card displayed in the hierarchy
     private int[][]             RewardCardsDisplayedPerChest;
 
+    private Vector3[]           RewardCardHolderScales;
+    private Vector3[]           RewardCardHolderPositions;
+    private Quaternion[]        RewardCardHolderRotations;
+
     /// <summary>
     /// Information for displaying the existing troops that are each possible in a chest
     /// Index contains an array where the array index means the # of rewards displayed and the values in the array are the indexes in the RewardCardHolders, starting with the first card displayed in the hierarchy
@@ -127,9 +131,17 @@ public class ChestTypePanel : MonoBehaviour
         // There is one card per holder. The display tables address holders 0 to 5, so the holder
         // array must be at least that long.
         RewardCards = new TroopCard[RewardCardHolders.Length];
+        RewardCardHolderScales = new Vector3[RewardCardHolders.Length];
+        RewardCardHolderPositions = new Vector3[RewardCardHolders.Length];
+        RewardCardHolderRotations = new Quaternion[RewardCardHolders.Length];
 
         for (var i = 0; i < RewardCardHolders.Length; ++i)
         {
+            var holderTransform = RewardCardHolders[i].transform;
+            RewardCardHolderScales[i] = holderTransform.localScale;
+            RewardCardHolderPositions[i] = holderTransform.localPosition;
+            RewardCardHolderRotations[i] = holderTransform.localRotation;
+
             //put dummy data on them to start with
             InitRewardCard(i, 6000);
         }
@@ -149,13 +161,18 @@ public class ChestTypePanel : MonoBehaviour
     {
         var newCardStyle = HelperFunctions.IsWeaponId(troopId) ? TroopCard.CardStyles.Weapon : TroopCard.CardStyles.LargeTroop;
 
+        var holderTransform = RewardCardHolders[rewardCardIndex].transform;
+        holderTransform.localScale = RewardCardHolderScales[rewardCardIndex];
+        holderTransform.localPosition = RewardCardHolderPositions[rewardCardIndex];
+        holderTransform.localRotation = RewardCardHolderRotations[rewardCardIndex];
+
         // An existing card is reused when its style already matches, so only a change between
         // weapon and troop style creates a new card.
         if (RewardCards[rewardCardIndex] == null || RewardCards[rewardCardIndex].CardStyle != newCardStyle)
         {
             if (RewardCards[rewardCardIndex] != null)
             {
-                Destroy(RewardCards[rewardCardIndex]);
+                Destroy(RewardCards[rewardCardIndex].gameObject);
             }
 
             RewardCards[rewardCardIndex] = CreateTroopCard(RewardCardHolders[rewardCardIndex], troopId);
@@ -182,8 +199,8 @@ public class ChestTypePanel : MonoBehaviour
         {
             var rewardCardTransform = RewardCardHolders[rewardCardIndex].transform;
 
-            // This is applied to the holder rather than the card, so the holder keeps this scale
-            // and position when later chest types use it.
+            // This is applied to the holder rather than the card; the holder's original scale
+            // and position are restored the next time a card is initialised in it.
             rewardCardTransform.localScale = new Vector3(0.35f, 0.35f);
             rewardCardTransform.localPosition = Vector3.zero;
             rewardCardTransform.localRotation = Quaternion.identity;
