@@ -496,13 +496,17 @@ public class ChestsMenu : GWMenu
         }
         else
         {
+            if (unlocks == null)
+            {
+                unlocks = new UnlockData[0];
+            }
             RecordChestOpening(KeyType, quantity, usedCurrencyToOpen, null, unlocks);
             GWTroopData troopData = null;
             string heroName = GWGameState.Inst.UserData.Name;
             int troopRarityIndex = 0;
 
-            // This branch reads unlocks without a null check, so it relies on unlock data being
-            // present when no rewards came back.
+            // Missing unlock data is treated as an empty list above, so the reveal still finishes
+            // when no rewards came back.
             foreach (var troop in unlocks)
             {
                 if (troop.TroopId > 0)
