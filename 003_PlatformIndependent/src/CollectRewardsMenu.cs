@@ -93,9 +93,6 @@ public class CollectRewardsMenu : GWMenu {
 		// SetupBackground ends by running CountUpValues as well, after the textures and icons are
 		// ready.
 		StartCoroutine(SetupBackground());
-
-		// Start counting up values.
-		StartCoroutine(CountUpValues());
 	}
 
 	public override bool OnControllerEvent(ControllerEvent controllerEvent) {
@@ -130,9 +127,10 @@ public class CollectRewardsMenu : GWMenu {
 		
 		GWTextureManager.Entry kingdomBackgroundEntry;
 		GWTextureAtlas.Entry atlasEntry;
-		// If the kingdom background cannot be found, the cutouts, icons and its own count-up run
-		// are all left out.
+		// If the kingdom background cannot be found, the cutouts and icons are left out and only
+		// the count-up runs.
 		if(!GWTextureManager.Inst.GetTextureAndAtlasEntries(HelperFunctions.GetBackgroundTextureFilePath(homeKingdomData.FileBase), homeKingdomData.FileBase, out kingdomBackgroundEntry, out atlasEntry)) {
+			yield return CountUpValues();
 			yield break;
 		}
 		
