@@ -58,9 +58,15 @@ public class CommandDispatcher : MonoBehaviour
 
             foreach (System.Action act in pending)
             {
-                // An exception thrown by an action ends the coroutine, so the queue stops being
-                // processed.
-                act();
+                // An exception thrown by an action is logged, and the remaining actions still run.
+                try
+                {
+                    act();
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
 
             yield return null;
