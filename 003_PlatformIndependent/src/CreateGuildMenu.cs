@@ -126,9 +126,9 @@ public class CreateGuildMenu : GWMenu
 						// without another request.
 						foreach (GuildName guildName in result.result.GuildNames)
 						{
-							if (!FoundGuildNames.Contains(guildName.Name))
+							if (!FoundGuildNames.Contains(guildName.Name.ToLower()))
 							{
-								FoundGuildNames.Add(guildName.Name);
+								FoundGuildNames.Add(guildName.Name.ToLower());
 							}
 						}
 
