@@ -41,8 +41,9 @@ public class CreditsMenu : GWMenu
 		BackgroundAnimator backgroundAnimator = FaderHolder.cachedGameObject.InstantiateChild(BackgroundAnimatorPrefab);
 		backgroundAnimator.Init(Panel, Background.depth - 1, false, 1, null, true, 0f, 10f, 1f);
 
-		// A non-positive speed falls back to 75; otherwise the slow and fast speeds stay 0 unless
-		// the credits file sets YSpeed.
+		// A non-positive speed falls back to 75; otherwise the serialized speed sets the slow and
+		// fast speeds unless the credits file sets YSpeed.
+		SetInitialSpeed(YSpeed);
 		if (YSpeed <= 0f)
 		{
 			SetInitialSpeed(75);
