@@ -143,6 +143,9 @@ public class DamageEffect : MonoBehaviour {
 		}
 		
 		yield return new WaitForSeconds(2.0f);
+		while (ActiveTroops.Exists(e => e.DamageLabel != null && e.DamageLabel.transform.IsChildOf(transform))) {
+			yield return null;
+		}
 		gameObject.SafeDestroy();
 	}
 	

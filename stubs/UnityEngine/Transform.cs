@@ -124,6 +124,16 @@ namespace UnityEngine
             SetSiblingIndex(int.MaxValue);
         }
 
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; !ReferenceEquals(t, null); t = t.m_Parent)
+            {
+                if (ReferenceEquals(t, p))
+                    return true;
+            }
+            return false;
+        }
+
         public Transform Find(string n)
         {
             if (n == null)
