@@ -49,9 +49,8 @@ public class DebugAlertsMenu : GWMenu
             {
                 allTags.Add(GWGameState.Inst.Features.Notification_Types[i].Tag);
             }
-            // This indexes the element without the null check used above, so every entry in
-            // Notification_Types must be non-null.
-            if (GWGameState.Inst.Features.Notification_Types[i].SubTypes != null)
+            // Null entries in Notification_Types are skipped here as well.
+            if ((GWGameState.Inst.Features.Notification_Types[i] != null) && (GWGameState.Inst.Features.Notification_Types[i].SubTypes != null))
             {
                 for (int j = 0; j < GWGameState.Inst.Features.Notification_Types[i].SubTypes.Length; j++)
                 {
