@@ -45,9 +45,9 @@ public class DebugAutoMenu : MonoBehaviour
 
 		foreach ( GWMenu nav in Navs )
 		{
-			// Every nav button calls GotoNav, which always pushes Navs[0], whichever nav named the
-			// button.
-			EventDelegate.Callback cb = new EventDelegate.Callback(GotoNav);
+			// Every nav button pushes the nav that named the button.
+			GWMenu target = nav;
+			EventDelegate.Callback cb = () => GWMenuSuperSystem.Inst.PrimaryMenuSystem.PushMenu(target);
 			AddButton(nav.name, new EventDelegate(cb));
 		}
 
