@@ -84,7 +84,7 @@ public class DebugLoginMenu : GWMenu
 		if(a.IsDefaultConfigEntry != b.IsDefaultConfigEntry) return b.IsDefaultConfigEntry.CompareTo(a.IsDefaultConfigEntry);
 		if(a.BelongsToMe != b.BelongsToMe) return b.BelongsToMe.CompareTo(a.BelongsToMe);
 		if(a.Environment != b.Environment) return a.Environment.CompareTo(b.Environment);
-		if(a.HeroName != b.HeroName) return a.HeroName.CompareTo(b.HeroName);
+		if(a.HeroName != b.HeroName) return string.Compare(a.HeroName, b.HeroName);
 		return a.UserName.CompareTo(b.UserName);
 	}
 
