@@ -143,7 +143,7 @@ public class DelveFightTab : LiveEventsFightTab, DelveMapParent
 			var mapData = GWGameState.Inst.GetDelveDataProgress(liveEventsData.Id);
 			// Tip 0 follows the map state: once the map reaches InProgress or later it gives the
 			// in-progress hint, before that the preparation hint.
-			CycleTips[0] = mapData.Status >= DelveDataProgress.State.Progress ? "[DELVE_EVENT_FIGHT_HELP_PROGRESS]" : "[DELVE_EVENT_FIGHT_HELP_PREP]";
+			CycleTips[0] = mapData != null && mapData.Status >= DelveDataProgress.State.Progress ? "[DELVE_EVENT_FIGHT_HELP_PROGRESS]" : "[DELVE_EVENT_FIGHT_HELP_PREP]";
 			// The label changes right away only while tip 0 is on screen.
 			if (CurrentCycleTipIndex == 0)
 				HelpText.text = LocalizationMgr.Inst.GetEntry(CycleTips[CurrentCycleTipIndex]);
