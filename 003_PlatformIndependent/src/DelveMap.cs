@@ -104,7 +104,8 @@ public class DelveMap : MonoBehaviour
             {
                 for (var i = DelveRoomObjects.Length - 1; i >= delveRoomData.Length; --i)
                 {
-                    Destroy(DelveRoomObjects[i]);
+                    if (DelveRoomObjects[i] != null)
+                        Destroy(DelveRoomObjects[i].gameObject);
                 }
             }
 
@@ -127,8 +128,8 @@ public class DelveMap : MonoBehaviour
             //  If the entry is null then we're probably recycling the room data from a previous data set so we don't have to worry about it
             if (delveRoomData[i] == null || DelveRoomObjects[i] != null)
             {
-                // Existing nodes are reused, and a null entry gets no node; RefreshMapData then
-                // calls that slot and FindNearestNode reads it without a null check.
+                // Existing nodes are reused, and a null entry gets no node; RefreshMapData and
+                // FindNearestNode skip that slot.
                 continue;
             }
 
@@ -172,7 +173,7 @@ public class DelveMap : MonoBehaviour
         // past the data.
         for (var i = 0; i < DelveRoomObjects.Length; ++i)
         {
-            if (i < delveRoomData.Length)
+            if (i < delveRoomData.Length && DelveRoomObjects[i] != null && delveRoomData[i] != null)
             {
                 DelveRoomObjects[i].RefreshRoomData(delveRoomData[i], DelveProgress.Level, i, MapTexture, SetSelectedMapNode);
             }
@@ -325,6 +326,9 @@ public class DelveMap : MonoBehaviour
 
         foreach (var node in DelveRoomObjects)
         {
+            if (node == null)
+                continue;
+
             // Only x and y count towards the distance; depth is ignored.
             var diff = (Vector2)(node.transform.localPosition - localPosition);
 
@@ -518,8 +522,10 @@ public class DelveMap : MonoBehaviour
 
         if (submitDelveLoader.GetFailed())
         {
-            // On failure the method returns without popping the loading screen or clearing
-            // SubmitDelveRunning, so finishing cannot be retried.
+            // On failure the loading screen is popped and SubmitDelveRunning cleared, so finishing
+            // can be retried.
+            GWMenuSuperSystem.Inst.PopLoadingScreen();
+            SubmitDelveRunning = false;
             yield break;
         }
 
