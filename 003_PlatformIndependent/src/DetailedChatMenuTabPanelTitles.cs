@@ -196,10 +196,13 @@ public class DetailedChatMenuTabPanelTitles : DetailedChatMenuTabPanel
 		LeftLinkToSideMenuElements = new GWMenuElement[0];
 
 		// Removed from the back so the remaining indices stay valid.
-		for (int i = TitleDisplays.Length - 1; i >= 0; --i)
+		if (TitleDisplays != null)
 		{
-			GWMenuChild child = TitleScollView.RetrieveEntryAndRemove(i);
-			UnityEngine.Object.Destroy(child.gameObject);
+			for (int i = TitleDisplays.Length - 1; i >= 0; --i)
+			{
+				GWMenuChild child = TitleScollView.RetrieveEntryAndRemove(i);
+				UnityEngine.Object.Destroy(child.gameObject);
+			}
 		}
 
 		HelperFunctions.DoActionAtEndOfFrame(TitleScollView.ItemSizer.ClearSizingList);
