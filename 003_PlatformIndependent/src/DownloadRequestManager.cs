@@ -20,6 +20,8 @@ public class DownloadRequestManager
 	private static Port.Event.EventCallback OnDownloadCompleteCallback;
 	private static Port.Event.EventCallback OnDownloadErrorCallback;
 
+	private static Port.URLLoader CurrentLoader;
+
 	public const int NO_MORE_RETRIES_ERROR_CODE = 999;
 
 	public static Coroutine DownloadRequest(string fileURL, Port.Event.EventCallback onComplete, int failedErrorCode, Port.Event.EventCallback onError = null, bool showDownloadProgress = true, long downloadByteSize = 0, string contentType="application/json", int numRetryAttempts = 10, bool sendLoadTimes = false)
@@ -147,11 +149,12 @@ public class DownloadRequestManager
 		request.method = "GET";
 
 		Port.URLLoader urlLoader = new Port.URLLoader();
+		CurrentLoader = urlLoader;
 		urlLoader.load(request);
 
-		urlLoader.addEventListener(Port.Event.COMPLETE, OnComplete);
-		urlLoader.addEventListener(Port.IOErrorEvent.IO_ERROR, OnError);
-		urlLoader.addEventListener(Port.SecurityErrorEvent.SECURITY_ERROR, OnError);
+		urlLoader.addEventListener(Port.Event.COMPLETE, delegate (Port.Event e) { if (urlLoader == CurrentLoader) OnComplete(e); });
+		urlLoader.addEventListener(Port.IOErrorEvent.IO_ERROR, delegate (Port.Event e) { if (urlLoader == CurrentLoader) OnError(e); });
+		urlLoader.addEventListener(Port.SecurityErrorEvent.SECURITY_ERROR, delegate (Port.Event e) { if (urlLoader == CurrentLoader) OnError(e); });
 		return urlLoader;
 	}
 
