@@ -81,6 +81,8 @@ public class EmojiPopupMenu : GWMenu
 
 		if( initData.MenuOptions == null )
 			initData.MenuOptions = GetReleasedEmojiOptions( initData.DefaultOptionsCallback );
+		if( initData.MenuOptions == null )
+			return;
 
 		List<DropDownOptionsMenu.Option> menuOptions = initData.MenuOptions;
 		int optionHeight = OptionPrefab.Background.height;
