@@ -64,10 +64,12 @@ public class EventListItem : GWButtonDraggable
       if(data.GetMenuType() == BaseCommunityData.MenuType.NewsItem)
       {
          newsData = data as NewsData;
+         eventData = null;
       }
       else if(data.GetMenuType() == BaseCommunityData.MenuType.EventItem)
       {
          eventData = data as EventData;
+         newsData = null;
       }
       else
       {
