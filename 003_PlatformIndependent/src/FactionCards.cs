@@ -526,6 +526,8 @@ public class TotalFactionRenownRewardsMenu : GWMenu
 		UserFactionRenown.text = HelperFunctions.LocalizeInt(renown);
 
 		int completedRewardIdx = 0;
+		int completedEntryIdx = 0;
+		int skippedCount = 0;
 		bool rewardCompleted;
 
 		// Counts skill rewards in order so each one takes the next stat type from the loop list.
@@ -550,7 +552,7 @@ public class TotalFactionRenownRewardsMenu : GWMenu
 			else rewards[rewardType] += reward.Amount;
 
 			// Don't add in rewards that are for 4,000 + renown rewards than user
-			if (renownLvls[i] < firstRenown) continue;
+			if (renownLvls[i] < firstRenown) { ++skippedCount; continue; }
 
 			firstSelectableReward = Mathf.Min(renownLvls[i], firstSelectableReward);
 
@@ -564,6 +566,7 @@ public class TotalFactionRenownRewardsMenu : GWMenu
 			if(rewardCompleted)
 			{
 				completedRewardIdx = i;
+				completedEntryIdx = i - skippedCount;
 			}
 
 			// Need to resize income entries
@@ -593,7 +596,7 @@ public class TotalFactionRenownRewardsMenu : GWMenu
 		SelectedElement = InitialSelectedElement;
 
 		RewardList.ItemSizer.ForceRefresh();
-		RewardList.ShowEntry(completedRewardIdx);
+		RewardList.ShowEntry(completedEntryIdx);
 	}
 
 	public override bool OnControllerEvent(ControllerEvent controllerEvent)
