@@ -308,7 +308,7 @@ public class FactionPopupMenu : LocationPopupMenu<FactionPopupMenu>
 			return true;
 
 		// West toggles the delve help only while the delve button is selected.
-		if(controllerEvent.Button == GameController.Buttons.West && DelveBtn.ButtonComponent.Selected)
+		if(controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.West && DelveBtn.ButtonComponent.Selected)
 		{
 			ToggleHelp(DelveHelpParent);
 		}
