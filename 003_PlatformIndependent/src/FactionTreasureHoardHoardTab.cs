@@ -77,7 +77,7 @@ public class FactionTreasureHoardHoardTab : FactionTreasureHoardMenuTab
 	{
 		base.RefreshData();
 
-		UpdateCurrentTargetLevel(CurrentTargetLevel);
+		UpdateCurrentTargetLevel(CurrentTargetLevel < 0 ? CurrentTreasureHoardLevel : CurrentTargetLevel);
 	}
 
 	public void SetBonusesStats(int targetLevel = -1, bool isInit = false)
