@@ -103,8 +103,8 @@ public class FactionTreasureHoardQualityTab : FactionTreasureHoardMenuTab
   {
     base.RefreshData();
 
-    // A refresh wraps the stored target into 1..max, so a -1 target becomes max.
-    UpdateCurrentTargetQuality(CurrentTargetQuality);
+    // A refresh wraps the stored target into 1..max, and a negative target becomes the current quality.
+    UpdateCurrentTargetQuality(CurrentTargetQuality < 0 ? CurrentTreasureHoardQuality : CurrentTargetQuality);
   }
 
   /// <summary>
