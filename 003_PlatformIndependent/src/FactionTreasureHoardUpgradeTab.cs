@@ -101,8 +101,8 @@ public class FactionTreasureHoardUpgradeTab : FactionTreasureHoardMenuTab
 		runningCoroutines.Add(OverviewBackground.SetTextureAndOffset(HelperFunctions.GetBackgroundTextureFilePath("Vault"), "Vault", 0.85f, 0.3f));
 
 		GWButton initialSelected = null;
-		// Buttons are only created for the first TreasureCardHolders.Length entries, so a
-		// dictionary with more entries than holders would index past the list.
+		// Buttons are only created for the first TreasureCardHolders.Length entries, so
+		// dictionary entries beyond the holders are skipped.
 		TreasureButtons = new List<FactionTreasureHoardTreasure>(TreasureCardHolders.Length);
 		int currentIndex = 0;
 		foreach(KeyValuePair<int, GWEconomyModel.TreasureValueData> currentTreasure in treasureData)
@@ -115,6 +115,8 @@ public class FactionTreasureHoardUpgradeTab : FactionTreasureHoardMenuTab
 				treasureButton.Init(ParentFactionHoardMenu);
 				TreasureButtons.Add(treasureButton);
 			}
+			else
+				break;
 			///Initialize the FactionTreasureHoardTreasure
 			FactionTreasureHoardTreasure instantiated = TreasureButtons[currentIndex];
 			runningCoroutines.Add(instantiated.Init(currentTreasure.Key, currentTreasure.Value, UpdateSelectedTreasure));
