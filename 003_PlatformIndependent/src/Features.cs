@@ -278,7 +278,7 @@ public class Features
 
     /// <summary>
     /// For example, level 250 reaches 100 and 200, so the frame index is 2. The remainder is 250
-    /// minus 300, which is -50, so the embellishment index is 0. Level 1050 passes every threshold,
+    /// minus 200, which is 50, so the embellishment index is 2. Level 1050 passes every threshold,
     /// so the frame index is 10, which is one past the last index. The remainder is then 50
     /// measured against 1000, giving an embellishment index of 2.
     /// </summary>
@@ -294,8 +294,8 @@ public class Features
         }
 
         int remainingLevelsFromMax = userLevel;
-        // Past the last threshold, the last entry is used so the index stays in range.
-        remainingLevelsFromMax -= ChatFrameMaxLevels[( frameIndex < ChatFrameMaxLevels.Length ) ? frameIndex : ChatFrameMaxLevels.Length - 1];
+        // The last reached threshold is used; below the first threshold, the first entry is used.
+        remainingLevelsFromMax -= ChatFrameMaxLevels[( frameIndex > 0 ) ? frameIndex - 1 : 0];
 
         frameEmbellishmentIndex = 0;
         while ( frameEmbellishmentIndex < ChatFrameEmbellishmentIncrements.Length )
