@@ -152,7 +152,10 @@ public class FlashOfferButton : GWButton
 
 		// This kicks off the time remaining coroutine
 		DisableTimerCoroutine();
-		OnEnable();
+		if (isActiveAndEnabled)
+		{
+			OnEnable();
+		}
 	}
 
 	void OnEnable()
