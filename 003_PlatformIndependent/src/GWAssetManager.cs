@@ -912,10 +912,11 @@ public class GWAssetManager : MonoBehaviour
 
             int attempts = 0;
             string supportLink = string.Empty;
-            // This keeps retrying until a download succeeds, which clears DownloadingAssetBundle,
+            bool downloadSucceeded = false;
+            // This keeps retrying until this bundle's download succeeds,
             // or until ClearAssetLoadQueue raises StopLoadingAssets. There is no attempt limit;
             // each failure only shows the retry dialog again.
-            while (this.DownloadingAssetBundle && this.StopLoadingAssets == false) {
+            while (!downloadSucceeded && this.StopLoadingAssets == false) {
                 this.ConcurrentDownloads++;
                 UnityWebRequest assetBundleRequest = UnityWebRequest.GetAssetBundle(fileLocation, bundleHash, 0);
                 UnityWebRequestAsyncOperation asyncOp = assetBundleRequest.SendWebRequest();
@@ -969,6 +970,7 @@ public class GWAssetManager : MonoBehaviour
 
                     CheckLoadingMenusForClosing();
 
+                    downloadSucceeded = true;
                     this.DownloadingAssetBundle = false;
 					// The download slot is released only on success here, and in the failure
 					// branch below.
