@@ -178,7 +178,7 @@ public class GWButtonScrollingList : GWScrollingList
 					int direction = targetYPosition < firstYPosition ? 1 : -1;
 					// Walks along entries sharing the target's y position so the scroll stops at
 					// the edge of that row.
-					int nextIndex = leftmostIndex + direction;
+					int nextIndex = realLeftMostIndex + direction;
 					while (nextIndex < Entries.Count && nextIndex >= 0)
 					{
 						if (Entries[nextIndex].transform.localPosition.y != targetYPosition)
@@ -186,7 +186,7 @@ public class GWButtonScrollingList : GWScrollingList
 
 						nextIndex += direction;
 					}
-					leftmostIndex = nextIndex - direction;
+					leftmostIndex = GetActiveIndexFromIndex(nextIndex - direction);
 					percentage = ((float)leftmostIndex) / (elementCount - OnscreenElementCount);
 				}
 				else
