@@ -48,7 +48,8 @@ public class GWBuyArenaTroopsLoader : GWParseLoader<GWBuyArenaTroopsLoader.Data>
                 UnlockData.Add(new UnlockData { TroopId = arenaTroop.TroopId, Description = string.Empty });
             }
         }
-        // SimpleRewards keeps its previous value when the response has no rewards.
+        // SimpleRewards is null when the response has no rewards.
+        SimpleRewards = null;
         if (loadResult.result.SimpleRewardArray != null && loadResult.result.SimpleRewardArray.Length > 0)
         {
             SimpleRewards = loadResult.result.SimpleRewardArray;
