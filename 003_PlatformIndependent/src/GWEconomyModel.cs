@@ -762,9 +762,9 @@ public class GWEconomyModel
 			prevAmount = pair.Amount;
 
 			if (rewardCountup >= MaxTotalFactionRenown) {
-				// This assigns into the shared loop entry, so past the cap the max reward also
-				// stays on that pair for every later call.
-				pair.Reward = MaxTotalFactionRenownReward;
+				// Past the cap the max reward is used on a separate pair, leaving the configured
+				// loop entry as it was.
+				pair = new RewardAmountPair { Amount = pair.Amount, Reward = MaxTotalFactionRenownReward };
 			}
 
 			if (rewardCountup > nStartRenownCount && nTotalRenown >= rewardCountup)

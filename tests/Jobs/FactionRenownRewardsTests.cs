@@ -57,5 +57,26 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
+
+		/// <summary>
+		/// The total renown rewards walked up to their cap (MaxTotalFactionRenown, which pays MaxTotalFactionRenownReward)
+		/// leave the economy's loop as it was: a renown of 100 then gets the rewards it got before. A copy of the game's
+		/// economy is walked, so the booted game's stays as it is.
+		/// </summary>
+		[Fact]
+		public void TotalRenownRewardsWalkedToTheCap_LeaveALowerRenownsRewards()
+		{
+			GWEconomyModel economy = GWGameState.Inst.EconomyModel;
+			GWEconomyModel copy = new GWEconomyModel
+			{
+				MaxTotalFactionRenown = economy.MaxTotalFactionRenown,
+				MaxTotalFactionRenownReward = economy.MaxTotalFactionRenownReward,
+				TotalFactionRenownRewardsLoop = System.Array.ConvertAll(economy.TotalFactionRenownRewardsLoop, pair => new GWEconomyModel.RewardAmountPair(pair)),
+			};
+			string Rewards(int renown) => string.Join(", ", System.Array.ConvertAll(copy.GetTotalRenownRewardsForRenown(renown, string.Empty), reward => reward.Type + " " + reward.Amount));
+			string before = Rewards(100);
+			copy.GetTotalRenownRewardsForRenown(copy.MaxTotalFactionRenown, string.Empty);
+			Assert.Equal(before, Rewards(100));
+		}
 	}
 }
