@@ -142,6 +142,7 @@ public class GWGameState : MonoBehaviour
 
     private GWUserData _UserData;
     private UnityEngine.Coroutine SetUserDataCoroutine;
+    private bool SetUserDataRunning;
     private GWUserData _PvPUserData;
     private UnityEngine.Coroutine pvpCountdownTimer;
 	public int PvPGoldToWin;
@@ -234,7 +235,13 @@ public class GWGameState : MonoBehaviour
 	public UnityEngine.Coroutine SetUserData(object newUserDataJsonString)
 	{
 		if(SetUserDataCoroutine == null)
-			SetUserDataCoroutine = StartCoroutine(SetUserDataAsync(newUserDataJsonString.SafeToString()));
+		{
+			SetUserDataRunning = true;
+			UnityEngine.Coroutine started = StartCoroutine(SetUserDataAsync(newUserDataJsonString.SafeToString()));
+			if (SetUserDataRunning)
+				SetUserDataCoroutine = started;
+			return started;
+		}
 
 		return SetUserDataCoroutine;
 	}
@@ -260,6 +267,7 @@ public class GWGameState : MonoBehaviour
 			HelperFunctions.DeserializeVariables<GWUserData>(ref userData, newUserDataJsonString);
 			SetUserData(userData);
 		}
+		SetUserDataRunning = false;
 		SetUserDataCoroutine = null;
 	}
 
@@ -2528,7 +2536,7 @@ public class GWGameState : MonoBehaviour
 		for(int i=0; i<result.Length; ++i)
 		{
 			GWTroopData troopData = GWTroopDataMgr.Inst.GetTroopData(result[i]);
-			if(troopData.GetRarityIndex() == rarity)
+			if(troopData != null && troopData.GetRarityIndex() == rarity)
 			{
 				finalResults.Add(result[i]);
 			}
