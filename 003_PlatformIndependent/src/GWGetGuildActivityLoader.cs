@@ -49,8 +49,12 @@ public class GWGetGuildActivityLoader : GWParseLoader<GWGetGuildActivityLoader.D
     /// </summary>
     public Coroutine Load(long PredateTime)
     {
+        long previousPredateTime = this.LogPredateTime;
         this.LogPredateTime = PredateTime;
-        return Load();
+        Coroutine co = Load();
+        if (co == null)
+            this.LogPredateTime = previousPredateTime;
+        return co;
     }
 
     public override Coroutine Load()
