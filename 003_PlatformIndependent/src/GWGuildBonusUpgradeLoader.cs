@@ -63,21 +63,20 @@ public class GWGuildBonusUpgradeLoader : GWParseLoader<GWGuildBonusUpgradeLoader
 
 	public static Coroutine DoRequest(int expectedCost, string bonusType)
 	{
-		// Fields are set before waiting for a pending request, so an earlier request that has not
-		// yet called SetupRequestData sends these new values.
+		// Fields are set only after any pending request has finished loading.
 		var inst = Inst;
-		inst.ExpectedCost = expectedCost;
-		inst.BonusType = bonusType;
-		return inst.StartCoroutine(inst.DoRequestAsync());
+		return inst.StartCoroutine(inst.DoRequestAsync(expectedCost, bonusType));
 	}
 
-	private IEnumerator DoRequestAsync()
+	private IEnumerator DoRequestAsync(int expectedCost, string bonusType)
 	{
 		while (this.Loading)
 		{
 			yield return null;
 		}
 
+		this.ExpectedCost = expectedCost;
+		this.BonusType = bonusType;
 		yield return Load();
 	}
 }
