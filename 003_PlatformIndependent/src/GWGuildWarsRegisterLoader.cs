@@ -46,7 +46,7 @@ public class GWGuildWarsRegisterLoader : GWParseLoader<GWGuildWarsRegisterLoader
 		{
 			var dnaEvent = GWGameState.Inst.GuildData.GetBaseDeltaDNAEvent();
 			// Rank falls back from the current war to last week's results, then to -1.
-			var currentRank = guildWarsData.GuildWarsData != null ? guildWarsData.GuildWarsData.Rank : guildWarsData.LastWeekResults != null ? guildWarsData.LastWeekResults.Rank : -1;
+			var currentRank = guildWarsData != null && guildWarsData.GuildWarsData != null ? guildWarsData.GuildWarsData.Rank : guildWarsData != null && guildWarsData.LastWeekResults != null ? guildWarsData.LastWeekResults.Rank : -1;
 			dnaEvent.Set("guildRank", currentRank.ToString());
 		}
 		
