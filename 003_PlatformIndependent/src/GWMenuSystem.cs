@@ -160,7 +160,7 @@ public class GWMenuSystem : GWMenuElement
       if (topMenu.PushType == GWMenu.ePushType.PopOver &&
           MenuStack.Count > 1 &&
           MenuStack[MenuStack.Count - 2].gameObject.activeSelf &&
-          (newMenu.PushType != GWMenu.ePushType.PopOver))
+          (newMenu != null && newMenu.PushType != GWMenu.ePushType.PopOver))
         this.MenuStack[this.MenuStack.Count - 2].gameObject.SetActive(false);
       if (topMenu.DestroyOnPush)
         this.DestroyMenu(topMenu);
@@ -183,7 +183,7 @@ public class GWMenuSystem : GWMenuElement
         // stacking a second one.
         if (LoadingMenuPrefab != null && GWMenuSuperSystem.Inst.LoadingMenuSystem.FindMenuByName(LoadingMenuPrefab.name) == null)
         {
-          GWMenuSuperSystem.Inst.LoadingMenuSystem.PushMenu(LoadingMenuPrefab);
+          yield return GWMenuSuperSystem.Inst.LoadingMenuSystem.PushMenu(LoadingMenuPrefab);
           loadingMenu = GWMenuSuperSystem.Inst.LoadingMenuSystem.GetTopMenu() as LoadingMenu;
           loadingMenu.AddLoaders(GWLoaderMgr.Inst.GetLoadersFromNames(newMenu.RequiredOnceLoaders, true, true));
           loadingMenu.AddLoaders(GWLoaderMgr.Inst.GetLoadersFromNames(newMenu.RequiredEveryLoaders, true, false));
@@ -555,7 +555,7 @@ public class GWMenuSystem : GWMenuElement
           PushChildPanels(panel, false);
           // Child offsets are removed with the old depth and added back with the new one, for
           // example depth 13 becoming 12 when DepthSpacing is 1 and BaseDepth is 10.
-          panel.depth = i * this.DepthSpacing + this.BaseDepth;
+          panel.depth = (i + 1) * this.DepthSpacing + this.BaseDepth;
           PushChildPanels(panel, true);
         }
       }
