@@ -78,7 +78,7 @@ public class GWProgress
         // slot counts as unfinished.
         for (int i = 0; i < 7; i++)
         {
-            if (i >= this.Battles.Length || this.Battles[i] < 6)
+            if (i >= this.Battles.Length || this.Battles[i].GetValueOrDefault(0) < 6)
             {
                 // found one that wasn't defeated, YET
                 return false;
