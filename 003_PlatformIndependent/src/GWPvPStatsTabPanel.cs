@@ -85,7 +85,9 @@ public class GWPvPStatsTabPanel : GWPvPTabPanel
 		PlayerTierLabel.text = LocalizationMgr.GetText(string.Format("[PVP_RANK_{0}]", userData.PvPTier));			
 		PVPScore.text = userData.PvPScore.ToString("N0");
 		
-		PVPRank.text = GWGameState.Inst.HeroLeaderboardEntry.GetRank.ToString("N0");
+		if (GWGameState.Inst.HeroLeaderboardEntry != null) {
+			PVPRank.text = GWGameState.Inst.HeroLeaderboardEntry.GetRank.ToString("N0");
+		}
 		
 		if (eventData != null) {
 			// A localised event name takes priority, then the current news heading, then the raw
