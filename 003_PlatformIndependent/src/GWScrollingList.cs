@@ -286,8 +286,8 @@ public class GWScrollingList : MonoBehaviour
         while(firstActiveIndex >= 0)    //could happen to not exexute due to -1.
         {
             GWMenuElement entry = Entries[firstActiveIndex];
-            // This later search ignores checkActiveSelfElements and checks only activeInHierarchy.
-            firstActiveIndex = FindFirstActiveEntryIndex(firstActiveIndex + 1);    //if firstActiveIndex hits the end, it will return -1 and end loop.
+            // This later search uses the same checkActiveSelfElements rule as the first one.
+            firstActiveIndex = FindFirstActiveEntryIndex(firstActiveIndex + 1, checkActiveSelfElements);    //if firstActiveIndex hits the end, it will return -1 and end loop.
             if(firstActiveIndex >= 0)
             {
                 GWMenuElement nextEntry = Entries[firstActiveIndex];
@@ -587,8 +587,8 @@ public class GWScrollingList : MonoBehaviour
         }
         UpdateBounds();
 
-        // With the default index of -1 this asks for the scroll value of a negative first slot.
-        float newScrollBarValue = CalculateScrollPercentage(index);
+        // Uses the shown entry's active index, so the default index of -1 keeps the current shown entry.
+        float newScrollBarValue = CalculateScrollPercentage(GetActiveIndexFromIndex(ShownEntry));
         scrollBar.value = newScrollBarValue;
     }
 
