@@ -192,8 +192,8 @@ public class GWSizer : MonoBehaviour {
             }
         }
         /// <summary>
-        /// This is checked against the vertical alignment, not the horizontal one, so a left or
-        /// right pivot adds no correction.
+        /// This is checked against the horizontal alignment, so a left or right pivot shifts the
+        /// child by half its width.
         /// </summary>
         public float OffsetFromCenteredHorizontalEdgeAlignment(EdgeAlignments edgeAlignment) {
             float offset = 0.0f;
@@ -206,11 +206,11 @@ public class GWSizer : MonoBehaviour {
                     offset -= hw;
                     break;
             }
-            switch (VerticalAlignment) {
-                case VerticalAlignments.Bottom:
+            switch (HorizontalAlignment) {
+                case HorizontalAlignments.Left:
                     offset -= hw;
                     break;
-                case VerticalAlignments.Top:
+                case HorizontalAlignments.Right:
                     offset += hw;
                     break;
             }
