@@ -25,9 +25,10 @@ public class GWSizerBox : MonoBehaviour {
     public void CalculateBoundsOfAllChildObjects() {
 
         var childWidgets = gameObject.GetComponentsInChildren<UIWidget>();
-        // A default Bounds starts at the origin with zero size, so the result always encloses the
-        // local origin.
+        // A default Bounds starts at the origin with zero size; the first measured widget replaces
+        // it, so the local origin is not enclosed unless a widget covers it.
         Bounds bounds = new Bounds();
+        bool hasBounds = false;
 
         for (int i = 0; i < childWidgets.Length; ++i) {
 
@@ -54,7 +55,12 @@ public class GWSizerBox : MonoBehaviour {
                 widgetBounds.size = new Vector3(printedSize.x, printedSize.y, widgetBounds.size.z);
             }
 
-            bounds.Encapsulate(widgetBounds);
+            if (!hasBounds) {
+                bounds = widgetBounds;
+                hasBounds = true;
+            } else {
+                bounds.Encapsulate(widgetBounds);
+            }
         }
 
         Size = bounds.size;
