@@ -70,10 +70,18 @@ public class GWTasksLoader : GWParseLoader<GWTasksLoader.Data>
                 tmpStrs.Add(task.Id);
             }
         }
-        // TaskTrack is set at once, before any earlier load finishes, so it can change the track
+        // TaskTrack is set only after any earlier load finishes, so it cannot change the track
         // of a request still in flight.
+        return (StartCoroutine(DoRequestAsync(action, taskProgress, tmpStrs, track)));
+    }
+
+    private IEnumerator DoRequestAsync(string action, TaskProgressGroup taskProgress, List<string> completedTasks, string track)
+    {
+        while (Loading)
+            yield return HelperFunctions.waitForEndOfFrame;
+
         this.TaskTrack = track;
-        return (StartCoroutine(DoRequestAsync(action, taskProgress, tmpStrs)));
+        yield return DoRequestAsync(action, taskProgress, completedTasks);
     }
 
     IEnumerator DoRequestAsync(string action, TaskProgressGroup taskProgress, List<string> completedTasks)
