@@ -149,7 +149,7 @@ public class GWTextureManager : MonoBehaviour
 			
 			GWTextureAtlas atlas = entry.Atlas;
 			
-			if(atlas != null) {
+			if(atlas != null && entry.MainTexture != null) {
 				atlasEntry = atlas.FindEntry(entry.MainTexture.name);
 			}
 			
@@ -811,7 +811,7 @@ public class GWTextureManager : MonoBehaviour
 			matchingRect = new Rect(left,
 				                    bottom - adjustBy,
 				                    width,
-				                    height + adjustBy);
+				                    height + heightDiff);
 
 		}
 		else
@@ -831,7 +831,7 @@ public class GWTextureManager : MonoBehaviour
 
 			matchingRect = new Rect(left - adjustBy,	//adjust leftward
 				                    bottom,
-				                    width + adjustBy,	//adjust leftward
+				                    width + widthDiff,	//adjust leftward
 				                    height);						
 		}
 
