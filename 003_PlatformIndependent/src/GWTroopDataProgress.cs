@@ -602,10 +602,9 @@ public class GWTroopDataProgress : ManaColorOwner
     public virtual Spell Spell(int[] affixes = null)
     {
 		int team = (BelongsToLocalPlayer ? 0 : 1);
-		// The returned affix array is discarded, so a null argument stays null and the spell gets
-		// no affixes.
+		// When no affixes are given, the team's current affixes are used.
 		if (affixes == null)
-		    GWGameState.Inst.GetCurrentAffixes(team);	
+		    affixes = GWGameState.Inst.GetCurrentAffixes(team);	
 
         if (TroopData == null)
         {
