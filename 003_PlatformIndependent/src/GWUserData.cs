@@ -588,12 +588,12 @@ public partial class GWUserData
              // If we found an offer
              if (bestOffer != null)
              {
-                 // If the offer is lower in priority, or ends later than the best offer, then we will skip it.
+                 // If the offer is lower in priority, or ends later than the best offer at equal priority, then we will skip it.
                  if (bestOffer.Priority > offer.Priority)
                  {
                      continue;
                  }
-                 else if (bestOffer.EndTime < offer.EndTime)
+                 else if (bestOffer.Priority == offer.Priority && bestOffer.EndTime < offer.EndTime)
                      continue;
              }
 
@@ -1635,9 +1635,8 @@ public partial class GWUserData
                 continue;
 
             KingdomData tempKingdomData = GWGameState.Inst.KingdomDataMgr.GetKingdomData(key);
-            // Locked kingdoms are only listed once released and linked; the lookup result is used
-            // here before its null check.
-            bool releaseCheck = isLocked ? tempKingdomData.IsReleased && tempKingdomData.HasLinks() : true;
+            // Locked kingdoms are only listed once released and linked.
+            bool releaseCheck = isLocked ? tempKingdomData != null && tempKingdomData.IsReleased && tempKingdomData.HasLinks() : true;
             if (tempKingdomData != null)
             {
                 // && binds before ||, so showing unreleased content lists a kingdom regardless of
