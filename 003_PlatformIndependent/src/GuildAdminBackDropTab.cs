@@ -158,13 +158,15 @@ public class GuildAdminBackdropTab : GuildAdminMenuTab
 	}
 
 	/// <summary>
-	/// Reverts to the backdrop held when the tab was set up; if that name is missing, entry 0 is
-	/// selected.
+	/// Reverts to the backdrop held when the tab was set up (the default entry if none was held);
+	/// if that name is missing, entry 0 is selected.
 	/// </summary>
 	public void UndoChanges()
 	{
-		int resetIndex = FindBackdropIndexForName(BackdropOnPush);
+		string resetName = string.IsNullOrEmpty(BackdropOnPush) ? GuildData.BackdropNameDefault : BackdropOnPush;
+		int resetIndex = FindBackdropIndexForName(resetName);
 		SelectBackdrop(resetIndex);
+		GuildData.Backdrop = BackdropOnPush;
 		Menu.SelectedElement = ListEntries[resetIndex];
 		ScrollingList.KeepShownEntryOnscreen();
 	}
