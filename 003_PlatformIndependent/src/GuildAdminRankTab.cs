@@ -189,6 +189,11 @@ public class GuildAdminRankTab : GuildAdminMenuTab
 	{
 		bool change = false;
 
+		if(GuildRankDisplays == null)
+		{
+			return base.SaveRequired();
+		}
+
 		// Null snapshots become empty arrays so the comparison below reports every rank as changed
 		// instead of throwing.
 		if(GuildRankTitlesMaleOnPush == null)
