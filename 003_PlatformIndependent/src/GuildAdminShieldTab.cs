@@ -66,7 +66,7 @@ public class GuildAdminShieldTab : GuildAdminMenuTab
 
 		if (GuildShield == null)
 		{
-			// The shield is taken from the manager's pool once and reused across Inits. OnPop
+			// The shield is taken from the manager's pool when none is held. OnPop
 			// hands it back.
 			GuildShield = GuildShieldMgr.Inst.GetGuildShieldFromStack(GuildShieldHolder);
 		}
@@ -732,6 +732,7 @@ public class GuildAdminShieldTab : GuildAdminMenuTab
 		if (GuildShield != null)
 		{
 			GuildShieldMgr.ReturnShieldToPool(GuildShield);
+			GuildShield = null;
 		}
 
 		if (ShieldPreviewButtons != null)
