@@ -53,12 +53,13 @@ public class GuildLeagueEntry : GWButtonDraggable
 	}
 	
 	/// <summary>
-	/// Returns the shield to the pool. A later InitFromGuildData would still use the stale
-	/// reference, because the field is not cleared.
+	/// Returns the shield to the pool. The field is cleared, so a later InitFromGuildData
+	/// takes a fresh shield from the pool.
 	/// </summary>
 	public void OnCloseMenu()
 	{
 		GuildShieldMgr.ReturnShieldToPool(GuildShield);
+		GuildShield = null;
 	}
 
 	public void LaunchGuildProfileMenu()

@@ -17,7 +17,7 @@ public class TowerOfDoomGuildLeaderboardEntry : LiveEventsLeaderboardEntry
         Score.text = HelperFunctions.LocalizeInt(entryData.Score);
         Position.text = HelperFunctions.LocalizeInt(position);
         ThisPlayer.SetActive(GWGameState.Inst.GuildData != null && GWGameState.Inst.UserData.IsInGuild && entryData.Id == GWGameState.Inst.GuildData.Id);
-        // A shield is taken from the pool only once per entry and reused on later refreshes.
+        // A shield is taken from the pool when the entry holds none, and reused on later refreshes.
         if (GuildShield == null)
         {
             GuildShield = GuildShieldMgr.Inst.GetGuildShieldFromStack(ShieldHolder);
@@ -31,9 +31,10 @@ public class TowerOfDoomGuildLeaderboardEntry : LiveEventsLeaderboardEntry
     public override void OnCloseMenu()
     {
         base.OnCloseMenu();
-        // The shield goes back to the pool when the menu closes. The entry's reference to it is
-        // not cleared.
+        // The shield goes back to the pool when the menu closes, and the entry's reference to it is
+        // cleared, so a later refresh takes a fresh shield from the pool.
         GuildShieldMgr.ReturnShieldToPool(GuildShield);
+        GuildShield = null;
     }
     public override void OpenProfileMenu()
     {
