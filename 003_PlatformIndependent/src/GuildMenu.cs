@@ -66,6 +66,7 @@ public class GuildMenu : GWTabPanelMenu
 		set
 		{
 			activeTabIndex = value;
+			ActiveTab = (GuildTabs) value;
 		}
     }
 	private int activeTabIndex;
@@ -94,6 +95,7 @@ public class GuildMenu : GWTabPanelMenu
 		{
 			InitialTab = GuildTabs.Statues;
 		}
+		InitialTabIndex = (int) InitialTab;
 	}
 
     #endregion
