@@ -240,8 +240,13 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void OnUserKicked()
   {
-    // The roster is rebuilt from SortedMemberList, then the top entry is selected if any remain.
-    RefreshList();
+    // The member list is reloaded from the guild data and re-sorted with the last used sort, then the top entry is selected if any remain.
+    SortedMemberList.Clear();
+    SortedMemberList.AddRange(GWGameState.Inst.GuildData.Users);
+    if (LastSortingMethod != null)
+      LastSortingMethod();
+    else
+      SortByRank(true);
     if (GuildRoster.Count > 0)
     {
       Menu.SelectedElement = GuildRoster[0];
@@ -376,6 +381,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByName(bool ascending)
   {
+    LastSortingMethod = () => SortByName(ascending);
     // List.Sort is not stable, so members with equal keys may swap places between sorts.
     if (ascending)
       SortedMemberList.Sort((a, b) => { return a.Name.CompareTo(b.Name); });
@@ -395,6 +401,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByGoldWeekly(bool ascending)
   {
+    LastSortingMethod = () => SortByGoldWeekly(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildGoldContributedWeekly.CompareTo(b.GuildGoldContributedWeekly); });
     else
@@ -413,6 +420,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByGoldTotal(bool ascending)
   {
+    LastSortingMethod = () => SortByGoldTotal(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildGoldContributedTotal.CompareTo(b.GuildGoldContributedTotal); });
     else
@@ -431,6 +439,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortBySealsWeekly(bool ascending)
   {
+    LastSortingMethod = () => SortBySealsWeekly(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildSealsWeekly.CompareTo(b.GuildSealsWeekly); });
     else
@@ -449,6 +458,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortBySealsTotal(bool ascending)
   {
+    LastSortingMethod = () => SortBySealsTotal(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildSealsTotal.CompareTo(b.GuildSealsTotal); });
     else
@@ -467,6 +477,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByTrophiesWeekly(bool ascending)
   {
+    LastSortingMethod = () => SortByTrophiesWeekly(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildTrophiesWeekly.CompareTo(b.GuildTrophiesWeekly); });
     else
@@ -485,6 +496,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByTrophiesTotal(bool ascending)
   {
+    LastSortingMethod = () => SortByTrophiesTotal(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.GuildTrophiesTotal.CompareTo(b.GuildTrophiesTotal); });
     else
@@ -503,6 +515,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByLastActivity(bool ascending)
   {
+    LastSortingMethod = () => SortByLastActivity(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.LastHeroDataSave.CompareTo(b.LastHeroDataSave); });
     else
@@ -521,6 +534,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByLevel(bool ascending)
   {
+    LastSortingMethod = () => SortByLevel(ascending);
     if (ascending)
       SortedMemberList.Sort((a, b) => { return -a.Level.CompareTo(b.Level); });
     else
@@ -539,6 +553,7 @@ public class GuildMenuTabRoster : GuildMenuTab
   /// </summary>
   public void SortByRank(bool ascending)
   {
+    LastSortingMethod = () => SortByRank(ascending);
     if (ascending)
       SortedMemberList.Sort(CompareMembersByGuildRankThenLevelThenName);
     else
