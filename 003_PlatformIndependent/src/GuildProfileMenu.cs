@@ -237,6 +237,7 @@ public class GuildProfileMenu : GWMenu
 
         //return the guild shield in the UI back into its pool
         GuildShieldMgr.ReturnShieldToPool(GuildShield);
+        GuildShield = null;
 
         if (DidComeFromChatMenu)
             GWMenuSuperSystem.Inst.ChatMenu.OnActivated();
@@ -339,6 +340,9 @@ public class GuildProfileMenu : GWMenu
         //Set the illustration based on the guild's backdrop
         var GuildBackgroundFileBase = GuildProfileData.BackdropNameSafe;
         var GuildBackgroundFilePath = HelperFunctions.GetBackgroundTextureFilePath(GuildBackgroundFileBase);
+
+        //lock until the backdrop has loaded; a backdrop missing from the assets never calls back
+        requestingProfileData = GWTextureManager.Inst.FindEntry(GuildBackgroundFilePath) != null;
 
         // requestingProfileData is cleared only in the nested cutout callback, so AnimateMenuOpen
         // waits for the backdrop to finish.
