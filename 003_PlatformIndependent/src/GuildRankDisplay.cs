@@ -50,12 +50,12 @@ public class GuildRankDisplay : GWButton
 
 			FeatureLabels[i] = instance;
 		}
+		// The member count goes onto its own created label, leaving the prefab untouched.
+		UILabel memberCountLabel = FeaturesSizer.gameObject.InstantiateChild(FeatureLabelPrefab);
+		memberCountLabel.TextId("[WIN_LOSS_COMPARISON]", currentMembers, maxMembers);
+
 		// The sizer is refreshed after all labels exist so it lays them out in one pass.
 		FeaturesSizer.ForceRefresh();
-
-		// The member count goes onto the prefab, not a created label, so it affects labels made on
-		// later inits.
-		FeatureLabelPrefab.TextId("[WIN_LOSS_COMPARISON]", currentMembers, maxMembers);
 
 		var fileBase = HelperFunctions.GetGuildRankFileBase(Rank);
 		runningCoroutines.Add(RankIcon.SetTextureName(HelperFunctions.GetGuildRankPath(), fileBase, maintainAspectRatio: false, associateTextureWithWidget: true, onTextureLoaded: () =>

@@ -174,6 +174,14 @@ namespace Tests.Jobs
 			Assert.Equal(1, (int)Guild(guildId)["InviteOnly"]);
 			m_Host.ToMap();
 
+			// The admin menu's ranks tab (rb twice) shows under each rank its members of its most: the leader's rank, 1.
+			OpenAdminMenu();
+			m_Host.Press("rb", 1f);
+			m_Host.Press("rb", 1f);
+			GuildRankDisplay leaders = m_Host.Primary.GetTopMenu().GetComponentsInChildren<GuildRankDisplay>()[0];
+			Assert.Contains("1 / " + GWGameState.Inst.GuildData.GetMaxMembersForRank(0), leaders.FeaturesSizer.GetComponentsInChildren<UILabel>(true).Select(label => label.text));
+			m_Host.ToMap();
+
 			// The member leaves, and may not join again uninvited. The recruit tab's invite button (below the toggle)
 			// opens the invite menu: the member's name, typed in, opens the member's profile, whose recruit button mails
 			// an invite (guild_invite), confirmed in its dialog; then the member joins with the invite's Yes (accept_mail,
