@@ -69,8 +69,8 @@ public class GuildShieldPreviewButton : GWButtonCurrency
 			TargetAmount.cachedGameObject.SetActive(hasRequirement);
 		}
 
-		// This line reads unlockData.Id whether or not the earlier null check passed.
-		return Init(unlockData.Id, guildData, backgroundFileBase, callback, disabled);
+		// Without unlock data the current index is kept.
+		return Init(unlockData != null ? unlockData.Id : Index, guildData, backgroundFileBase, callback, disabled);
 	}
 
 	public Coroutine Init(int index, GuildData guildData, string backgroundFileBase, System.Action<int> callback, bool disabled = false)
@@ -203,5 +203,6 @@ public class GuildShieldPreviewButton : GWButtonCurrency
 	public void OnCloseMenu()
 	{
 		GuildShieldMgr.ReturnShieldToPool(GuildShield);
+		GuildShield = null;
 	}
 }
