@@ -60,5 +60,6 @@ public class GuildStatue : GWButton
 		// Slider fill is the fraction of this level's XP earned; 30 of 120 gives 0.25.
 		XPSlider.value = (float)xpCurrent / (float)xpToLevel;
 		LevelLabel.text = string.Format("{0} {1}", LocalizationMgr.GetText("[LEVEL_ABBREVIATED]"), statueLevel.LocalizeInt());
+		UpdateGuardianPlaqueImage(statueLevel);
 	}
 }
