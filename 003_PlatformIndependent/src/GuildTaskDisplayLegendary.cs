@@ -116,7 +116,7 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 		}
 
 		TroopCard troopCard = TroopCardMgr.InitTroopCard(Troop1Anchor, Troop1.Id);
-		TroopCard troopCard2 = TroopCardMgr.InitTroopCard(Troop2Anchor, Troop1.Id);
+		TroopCard troopCard2 = TroopCardMgr.InitTroopCard(Troop2Anchor, Troop2.Id);
 
 		// Falls back to level 1 when the per-rarity max level table has no entry for this rarity;
 		// the same level is then used for both troops.

@@ -242,7 +242,7 @@ public class GuildTasksContribute : GWMenu
 
 		// Basically initialising things like name, image
 		TroopCard newTroopCard1 = TroopCardMgr.InitTroopCard(Troop1Anchor, troop1.Id, null, true);
-		TroopCard newTroopCard2 = TroopCardMgr.InitTroopCard(Troop2Anchor, troop1.Id, null, true);
+		TroopCard newTroopCard2 = TroopCardMgr.InitTroopCard(Troop2Anchor, troop2.Id, null, true);
 		
 		
 		// Falls back to level 1 when the economy table has no entry for this rarity; troop2 uses
