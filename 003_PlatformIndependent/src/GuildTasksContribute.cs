@@ -104,8 +104,8 @@ public class GuildTasksContribute : GWMenu
 		// E.g. 12000 gold with 10000 already added turns a 5000 step into 2000.
 		amount = Mathf.Min(amount, GWGameState.Inst.UserData.Gold - Amount);
 		
-		// Treasure hunt has no task rows, so it skips the progress display.
-		if(TaskIndex == TREASURE_HUNT_TASK_INDEX)
+		// Treasure hunt and menus built without task rows skip the progress display.
+		if(TaskIndex == TREASURE_HUNT_TASK_INDEX || tasks.Count == 0)
 		{
 			Amount += amount;
 			
@@ -448,10 +448,11 @@ public class GuildTasksContribute : GWMenu
 
 	private IEnumerator ContributeAsync()
 	{
-		// Contributing stays true on this early exit.
+		// Contributing is cleared on this early exit.
 		if (GWGameState.Inst.UserData.Gold < Amount)
 		{
 			MessageDialog.ShowMessage("[MORE_GOLD]", "[NOT_ENOUGH_GOLD]", "[OK]");
+			Contributing = false;
 			yield break;
 		}
 
