@@ -144,9 +144,9 @@ public class GuildWarsGuildResultsMenu : GWMenu
 			}
 			
 			
-			// Index 1 is the first member row only when the first rank has members; otherwise it
-			// is a divider and the cast yields null, leaving nothing selected.
-			GuildWarsResultsEntry defaultElement = ListEntries.Count > 1 ? ListEntries[1] as GuildWarsResultsEntry : null;
+			// The first member row in the list is selected, skipping dividers and empty ranks;
+			// nothing is selected when no rank has members.
+			GuildWarsResultsEntry defaultElement = ListEntries.Find(entry => entry is GuildWarsResultsEntry) as GuildWarsResultsEntry;
 			if (defaultElement != null)
 			{
 				SelectedElement = defaultElement;
