@@ -153,7 +153,7 @@ public class GuildWarsMenu : GWTabPanelMenu
 
 		// A lower GuildRank value passes here, so ranks at or below the feature threshold get
 		// prompted.
-		if (!ShownRegisterPopup && !GuildWarsData.GuildWarsRegistered && GWGameState.Inst.UserData.GuildRank <= GWGameState.Inst.Features.MinGuildRankRequiredForGuildWarsRegister)
+		if (!ShownRegisterPopup && GuildWarsData != null && !GuildWarsData.GuildWarsRegistered && GWGameState.Inst.UserData.GuildRank <= GWGameState.Inst.Features.MinGuildRankRequiredForGuildWarsRegister)
 		{
 			OpenRegisterMenu();
 			ShownRegisterPopup = true;
