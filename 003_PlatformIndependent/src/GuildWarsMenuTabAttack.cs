@@ -275,6 +275,10 @@ public class GuildWarsMenuTabAttack : GuildWarsMenuTab
             FightButton.Disabled = true;
             FightButton.Label.TextId("[COMPLETED_ALL_GUILD_WAR_BATTLES]");
         }
+        else
+        {
+            FightButton.Disabled = false;
+        }
 
         GuildWarsBattlesParent.ForceRefresh();
         battle = null;
@@ -344,6 +348,10 @@ public class GuildWarsMenuTabAttack : GuildWarsMenuTab
 
     public void StartGuildBattle()
     {
+        if (GuildWarsData.GuildWarsOpponent == null)
+        {
+            return;
+        }
         // Token check again here since the button's click handler can fire after tokens ran out.
         if (GuildWarsData.UserGuildWarsTokens > 0)
         {
