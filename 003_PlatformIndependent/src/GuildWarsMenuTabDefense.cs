@@ -96,7 +96,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 		
 		if (this.TroopBonusTextCoroutine != null)
 		{
-			StopCoroutine(this.TroopBonusTextCoroutine);
+			GWGameState.Inst.StopCoroutine(this.TroopBonusTextCoroutine);
 		}
 		if(this.gameObject.activeInHierarchy && this.GuildWarsData != null)
 		{
@@ -119,7 +119,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 
 		if (this.TroopBonusTextCoroutine != null)
 		{
-			StopCoroutine(this.TroopBonusTextCoroutine);
+			GWGameState.Inst.StopCoroutine(this.TroopBonusTextCoroutine);
 			// Makes any fade still in progress finish at once instead of being left half faded.
 			this.SkipText = true;
 		}
@@ -275,7 +275,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 			GetUniqueTroopTeamBonuses(true, out PotentialDifferentTroopBonus, out PotentialDifferentTroopCount);
 			if (this.TroopBonusTextCoroutine != null)
 			{
-				StopCoroutine(this.TroopBonusTextCoroutine);
+				GWGameState.Inst.StopCoroutine(this.TroopBonusTextCoroutine);
 			}
 			if(this.gameObject.activeInHierarchy && this.GuildWarsData != null)
 			{
@@ -456,7 +456,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 		// The help text restarts even when the team was rejected as empty.
 		if (this.TroopBonusTextCoroutine != null)
 		{
-			StopCoroutine(this.TroopBonusTextCoroutine);
+			GWGameState.Inst.StopCoroutine(this.TroopBonusTextCoroutine);
 		}
 		if(this.gameObject.activeInHierarchy && this.GuildWarsData != null)
 		{
