@@ -217,9 +217,9 @@ public class GuildWarsMenuTabRanking : GuildWarsMenuTab
 		}
 
 		int groupSize = GWGameState.Inst.EconomyModel.GuildWarsGuildsPerBracket;
-		// Integer division: with 50 entries and 8 per bracket this gives 6, while dividers are
-		// made at 0,8,..,48, which is 7; it fits only when the bracket size divides 50.
-		int brackets = GUILD_ENTRY_POOL_COUNT / GWGameState.Inst.EconomyModel.GuildWarsGuildsPerBracket;
+		// Rounded-up division: with 50 entries and 8 per bracket this gives 7, matching the
+		// dividers made at 0,8,..,48.
+		int brackets = (GUILD_ENTRY_POOL_COUNT + groupSize - 1) / groupSize;
 		int ind = 0;
 		
 		// Create the entries
