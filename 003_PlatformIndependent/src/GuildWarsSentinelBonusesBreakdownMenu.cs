@@ -86,9 +86,9 @@ public class GuildWarsSentinelBonusesBreakdownMenu : GWMenu
 			{
 				sentinelLevel = sentinelRankCellIndex < guildmateSentinalLevels.Length && sentinelRowIndex < guildmateSentinalLevels[sentinelRankCellIndex].Length ? guildmateSentinalLevels[sentinelRankCellIndex][sentinelRowIndex] : 0;
 				sentinelData = em.GuildWarsSentinels[sentinelRowIndex];
-				// The guard compares the type index against HigherBonus length, but the array is
+				// The guard compares the rank index against HigherBonus length, and the array is
 				// read with the rank index.
-				if(sentinelRowIndex < sentinelData.HigherBonus.Length)
+				if(sentinelRankCellIndex < sentinelData.HigherBonus.Length)
 				{
 					// Example: a guildmate at level 3 with a HigherBonus of 0.5 for that rank adds
 					// 1.5 to this cell.
