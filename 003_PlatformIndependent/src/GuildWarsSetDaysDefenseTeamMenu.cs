@@ -145,8 +145,8 @@ public class GuildWarsSetDaysDefenseTeamMenu : GWMenu
 	{
 		get
 		{
-			// Input is blocked only when the base menu blocks input and a save is running.
-			return base.InputBlocked && Saving == true;
+			// Input is blocked when the base menu blocks input or a save is running.
+			return base.InputBlocked || Saving == true;
 		}
 	}
 	
