@@ -66,9 +66,9 @@ public class HeroClassButton : GWButtonDraggable {
                 LevelLabel.TextId("[LEVEL_NUMBER]",playerClassData.Level);
                 LockedObject.SetActive(false);
 
-                // A champion level of zero hides the label. Nothing here reactivates it, so after
-                // a refresh a positive level stays hidden once it has been hidden.
+                // A champion level of zero hides the label; a positive level shows it again.
                 if(playerClassData.ChampionLevel > 0) {
+                    ChampionLevel.gameObject.SetActive(true);
                     ChampionLevel.text = HelperFunctions.LocalizeInt(playerClassData.ChampionLevel);
                 }else{
                     ChampionLevel.gameObject.SetActive(false);

@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -100,6 +101,28 @@ namespace Tests.Jobs
 				m_Host.Press(line, 1f);
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is UpgradeMenu, 10f);
 			Assert.Equal(new[] { 2, 0, 0, 0, 0, 0, 0 }, m_Host.Record().Hero["ClassData"][Class]["ChampionTraits"].ToObject<int[]>());
+			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void AClassButtonShowsTheChampionLevelItsClassGains()
+		{
+			// With the classes tab open, the class's champion XP from the debug menu's classes tab: none, then the first
+			// milestone's; its button shows the champion level once there is one.
+			JObject classes = (JObject)m_Host.Record().Hero["ClassData"].DeepClone();
+			TroopCollectionMenu troops = OpenClass();
+			HeroClassButton button = troops.GetComponentsInChildren<HeroClassButton>().Single(b => b.ClassData?.Code == Class);
+			foreach (int xp in new[] { 0, 100 * GWGameState.Inst.EconomyModel.ChampionMilestoneLevels[0], (int)classes[Class]["ChampionXP"] })
+			{
+				JObject changed = (JObject)classes.DeepClone();
+				changed[Class]["ChampionXP"] = xp;
+				GWSubmitCheatLoader.DoRequest("setheroclassdata", changed.ToString());
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && !GWGameState.Inst.UserData.Dirty);
+				int level = (int)m_Host.Record().Hero["ClassData"][Class]["ChampionLevel"];
+				Assert.Equal(level > 0, button.ChampionLevel.gameObject.activeSelf);
+				if (level > 0)
+					Assert.Equal(HelperFunctions.LocalizeInt(level), button.ChampionLevel.text);
+			}
 			m_Host.ToMap();
 		}
 
