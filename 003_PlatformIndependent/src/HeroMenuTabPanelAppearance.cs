@@ -156,7 +156,7 @@ public class HeroMenuTabPanelAppearance : HeroMenuTabPanelArmour
 			}
 		}
 		FreeRenameHero = GWUserRenameGetInfoLoader.Inst.Free;
-		RenameHeroGemCost = GWGameState.Inst.EconomyModel.UserRenameGemCost;
+		RenameHeroGemCost = GWUserRenameGetInfoLoader.Inst.GemCost;
 		if (FreeRenameHero)
 		{
 			ChangeNameButton.ClearCostObjects();
