@@ -43,7 +43,7 @@ public static class HttpHelper
 
         if ( onDone != null )
         {
-            onDone(www.texture);
+            onDone(string.IsNullOrEmpty(www.error) ? www.texture : null);
         }
     }
 }
