@@ -61,6 +61,9 @@ public class InvasionFightTab : LiveEventsFightTab
             return;
         }
 
+        RewardIcon.gameObject.SetActive(true);
+        RewardAmount.gameObject.SetActive(true);
+        StageReward.gameObject.SetActive(true);
         SimpleReward container = stageReward.RewardArray[0];
         IconTextureHelper.SetTextureFromType(RewardTypeConverters.ConvertSimpleRewardToRewardType(container.Type, 0).RewardType, container.Data, RewardIcon);
         RewardAmount.TextId(string.Format("x{0}", container.Amount));
