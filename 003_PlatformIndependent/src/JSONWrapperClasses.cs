@@ -34,8 +34,8 @@ public class NullableIntDictionary : JsonConverter
             string dictEntryCleaned = dictEntry.Trim(',').Replace(":", ",");
             string[] dictEntryArray = dictEntryCleaned.Split(',');
             int key;
-            // Entries whose key isn't an integer are skipped; null or non-numeric values are
-            // dropped, not kept as null.
+            // Entries whose key isn't an integer are skipped; null values are kept in place and
+            // non-numeric values are dropped.
             if (int.TryParse(dictEntryArray[0], out key))
             {
                 List<int?> values = new List<int?>();
@@ -45,6 +45,10 @@ public class NullableIntDictionary : JsonConverter
                     if (int.TryParse(dictEntryArray[i], out value))
                     {
                         values.Add(value);
+                    }
+                    else if (dictEntryArray[i] == "null")
+                    {
+                        values.Add(null);
                     }
                 }
                 // A key repeated after integer normalising, such as "01" and "1", throws on Add.
