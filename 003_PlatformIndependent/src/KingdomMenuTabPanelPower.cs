@@ -20,8 +20,8 @@ public class KingdomMenuTabPanelPower : KingdomMenuTabPanel
         TaskProgress[] taskData = KingdomProgress.Tasks;
         int tasks = taskData.Length;
 
-        // The array only grows: if the task count shrinks, existing rows stay, and taskData[i]
-        // below would run past the end of the shorter task array.
+        // The array only grows: if the task count shrinks, existing rows stay and the rows past
+        // the end of the shorter task array are hidden below.
         if (KingdomPowerTaskItems == null || tasks > KingdomPowerTaskItems.Length) {
             KingdomPowerTaskItem[] oldList = KingdomPowerTaskItems;
             KingdomPowerTaskItems = new KingdomPowerTaskItem[tasks];
@@ -46,15 +46,18 @@ public class KingdomMenuTabPanelPower : KingdomMenuTabPanel
                 powerTaskItem = KingdomPowerTaskItems[i];
             }
 
-            powerTaskItem.SetData(taskData[i]);
             KingdomPowerTaskItems[i] = powerTaskItem;
+            powerTaskItem.gameObject.SetActive(i < tasks);
+            if (i < tasks) {
+                powerTaskItem.SetData(taskData[i]);
+            }
         }
 
         // Controller navigation wraps: up from the first task and down from the last both reach
         // the bonuses button.
-        if (KingdomPowerTaskItems.Length > 0) {
+        if (tasks > 0) {
             HelperFunctions.LinkControllerButtons(KingdomPowerTaskItems[0], ViewBonusesButton, GameController.Buttons.DPadUp);
-            HelperFunctions.LinkControllerButtons(KingdomPowerTaskItems[KingdomPowerTaskItems.Length - 1], ViewBonusesButton, GameController.Buttons.DPadDown);
+            HelperFunctions.LinkControllerButtons(KingdomPowerTaskItems[tasks - 1], ViewBonusesButton, GameController.Buttons.DPadDown);
         }
         // Force update since the size of the item may have changed
         ScrollList.ItemSizer.ForceRefresh();
