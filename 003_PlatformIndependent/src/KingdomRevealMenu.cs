@@ -260,6 +260,7 @@ public class KingdomRevealMenu : GWMenu
         this.CounterReveal.CurrentCount = 0;
         this.CurrentStepTime = 0.0f;
         this.Exitting = false;
+        this.skipAnimations = false;
         this.RefreshUI();
         this.PlayStepIntroAnimations();
     }
