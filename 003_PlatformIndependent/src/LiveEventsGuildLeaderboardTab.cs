@@ -46,6 +46,11 @@ public class LiveEventsGuildLeaderboardTab : LiveEventsMenuTab
     public void RefreshList()
     {
         UpdateLeaderboardData();
+        DrawList();
+    }
+
+    private void DrawList()
+    {
         GWButton newInitialSelection = null;
         // Rows past the member count are hidden, not destroyed, so the pool is reused across
         // refreshes.
@@ -99,6 +104,7 @@ public class LiveEventsGuildLeaderboardTab : LiveEventsMenuTab
 
     public void Sort()
     {
+        UpdateLeaderboardData();
         // Descending by enemy level, then score, then player level.
         SortedMemberList.Sort((a, b) =>
         {
@@ -119,9 +125,8 @@ public class LiveEventsGuildLeaderboardTab : LiveEventsMenuTab
 
             return -comparison;
         });
-        // RefreshList reloads the data before drawing, so this ordering is replaced by server
-        // order.
-        RefreshList();
+        // The data was reloaded before sorting, so the rows are drawn in this order.
+        DrawList();
     }
 
     private void PopulateRosterEntries()
