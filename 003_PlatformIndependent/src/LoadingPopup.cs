@@ -505,7 +505,7 @@ public class LoadingPopup : GWMenu
 				KingdomBattle battle = kingdom.GetBattle(GWGameState.Inst.CurrentBattle.Id);
 				//select a random troop this battle might use
 				//by getting the first randomally selected troop that exists
-				while (this.troopData == null)
+				while (this.troopData == null && retry++ < 20)
 				{
 					this.troopData = GWTroopDataMgr.Inst.GetTroopData(battle.TroopIds[UnityEngine.Random.Range(0, battle.TroopIds.Length)]);
 				}
@@ -521,7 +521,7 @@ public class LoadingPopup : GWMenu
 			//set up the troops for the newly selected arena level for the chapter
 			kingdomID = GWGameState.Inst.UserData.CurrentKingdomId;
 
-			while (this.troopData == null)
+			while (this.troopData == null && retry++ < 20)
 			{
 				//select a random troop from the array for the troop portrait
 				//by getting the first randomally selected troop that exists
@@ -534,7 +534,7 @@ public class LoadingPopup : GWMenu
 			kingdomID = GWGameState.Inst.PvPUserData.HomeKingdomId;
 			Team team = GWGameState.Inst.PvPUserData.GetDefenseTeam();
 			//select a valid troop
-			this.troopData = GWTroopDataMgr.Inst.GetTroopData(team.Troops[UnityEngine.Random.Range(0, 4)].Value);
+			this.troopData = GWTroopDataMgr.Inst.GetTroopData(team.Troops[UnityEngine.Random.Range(0, 4)].GetValueOrDefault());
 
 			break;
 		case GWGameState.BattleModes.Treasure:
@@ -646,6 +646,7 @@ public class LoadingPopup : GWMenu
 
 				// Ids below 6000 mean no troop was accepted yet. The loop gives up after 20 draws,
 				// and in that case troopData may be a rejected troop and not null.
+				retry = 0;
 				while (newTroopID < 6000)
 				{
 					this.troopId = possibleTroops[UnityEngine.Random.Range(0, possibleTroops.Length)];
