@@ -396,7 +396,7 @@ public class LocalizationMgr
 			entry = entry.Replace("<R1>", "<SWITCH_R1>");
 			entry = entry.Replace("<RS>", "<SWITCH_RS>");
 		}
-		else if (GWGameState.Inst.Platform == GoWApplication.Platforms.XboxOne || GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard)
+		else if (GWGameState.Inst.Platform == GoWApplication.Platforms.XboxOne || (GameController.PrimaryController != null && GameController.PrimaryController.CurrentInputType == GameController.InputType.Keyboard))
 		{
 			entry = entry.Replace("<PS4_X>", "<A>");
 			entry = entry.Replace("<PS4_CIRCLE>", "<B>");
