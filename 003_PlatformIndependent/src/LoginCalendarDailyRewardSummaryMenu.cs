@@ -65,7 +65,7 @@ public class LoginCalendarDailyRewardSummaryMenu : GWMenu
 		{
 			ItemAvailableInTimeLabel.TextId("[CLAIMED]");
 		}
-		else if (initData.LoginCalendar.CurrentDay + initData.LoginCalendar.DaysRemaining < initData.RewardDay)
+		else if ((long)initData.LoginCalendar.CurrentDay + initData.LoginCalendar.DaysRemaining < initData.RewardDay)
 		{
 			ItemAvailableInTimeLabel.TextId("[UNAVAILABLE]");
 			ItemAvailableInTimeLabel.color = HelperFunctions.GemColorToColor(GemColor.Red);

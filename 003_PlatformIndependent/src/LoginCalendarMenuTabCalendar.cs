@@ -99,7 +99,7 @@ public class LoginCalendarMenuTabCalendar : GWTabPanel
 
         int currentDay = calendarData.CurrentDay;
         // Rewards with an index past lastDay can no longer be reached before the calendar ends.
-        int lastDay = currentDay + calendarData.DaysRemaining;
+        long lastDay = (long)currentDay + calendarData.DaysRemaining;
 
         for(int rewardIndex = 0; rewardIndex < dailyRewards.Length; rewardIndex++)
         {
