@@ -80,7 +80,7 @@ public class LootTable
     public int DelveAttempts;
     /// <summary>
     /// The id fields below default to -1 because 0 counts as "no item" in AddLootItemToShopBundle.
-    /// A -1 id still reaches the bundle with quantity 1, so -1 does not suppress that reward.
+    /// A -1 id is also skipped there, so -1 suppresses that reward.
     /// </summary>
     [DefaultValue(-1)]
     public int Challenge = -1;
@@ -120,8 +120,8 @@ public class LootTable
         AddLootItemToShopBundle(ref gwShopBundleList, GWShopData.RewardTypes.VIPKeys, lootTable.ShopKeyType4);
         AddLootItemToShopBundle(ref gwShopBundleList, GWShopData.RewardTypes.GuildKeys, lootTable.ShopKeyType5);
 
-        // Troop, weapon and skin always pass quantity 1 with the id. They are skipped only when
-        // the id is 0.
+        // Troop, weapon and skin always pass quantity 1 with the id. They are skipped when
+        // the id is 0 or -1.
         AddLootItemToShopBundle(ref gwShopBundleList, GWShopData.RewardTypes.Troop, 1, lootTable.TroopId);
         AddLootItemToShopBundle(ref gwShopBundleList, GWShopData.RewardTypes.Weapon, 1, lootTable.WeaponId);
         AddLootItemToShopBundle(ref gwShopBundleList, GWShopData.RewardTypes.Skin, 1, lootTable.SkinId);
@@ -250,14 +250,14 @@ public class LootTable
 
     /// <summary>
     /// Appends a bundle unless the quantity is 0 or negative. Weapon, Troop, RandomTroop and Skin
-    /// are also skipped when their id is 0, because they need a real id. The ref modifier is not
+    /// are also skipped when their id is 0 or -1, because they need a real id. The ref modifier is not
     /// required, because the list is only added to and never replaced.
     /// </summary>
     public static void AddLootItemToShopBundle(ref List<GWShopBundle> bundleList,
         GWShopData.RewardTypes rewardType, int quantity, int itemId = 0)
     {
         if (quantity <= 0
-            || (((rewardType == GWShopData.RewardTypes.Weapon) || (rewardType == GWShopData.RewardTypes.Troop) || (rewardType == GWShopData.RewardTypes.RandomTroop) || (rewardType == GWShopData.RewardTypes.Skin)) && itemId == 0)) //These items HAVE to have an ID.
+            || (((rewardType == GWShopData.RewardTypes.Weapon) || (rewardType == GWShopData.RewardTypes.Troop) || (rewardType == GWShopData.RewardTypes.RandomTroop) || (rewardType == GWShopData.RewardTypes.Skin)) && (itemId == 0 || itemId == -1))) //These items HAVE to have an ID.
         {
             return;
         }
