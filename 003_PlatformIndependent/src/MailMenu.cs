@@ -116,15 +116,16 @@ public class MailMenu : GWMenu {
         yield return DoWithLoadingScreen(GWSimpleLoader.LoadAction("get_mail", null, null));
         MailTabArray = GWSimpleLoader.Inst.Results.MailTabArray;
         if (MailTabArray == null) {
-            MailTabArray = new MailTab[2];
-            MailTabArray[0] = new MailTab() {
+            var defaultTabs = new MailTab[2];
+            defaultTabs[0] = new MailTab() {
                 Name = "[INBOX]",
                 MailArray = GWSimpleLoader.Inst.Results.Mail
             };
-            MailTabArray[1] = new MailTab() {
+            defaultTabs[1] = new MailTab() {
                 Name = "[COLLECTED]",
                 MailArray = GWSimpleLoader.Inst.Results.MailCollected
             };
+            MailTabArray = defaultTabs;
         }
 
         DebugCompareMailRewards();
@@ -346,7 +347,9 @@ public class MailMenu : GWMenu {
         }
 
         // The server tab data replaces the local tabs before the list animation runs.
-        MailTabArray = GWSimpleLoader.Inst.Results.MailTabArray;
+        if (GWSimpleLoader.Inst.Results.MailTabArray != null) {
+            MailTabArray = GWSimpleLoader.Inst.Results.MailTabArray;
+        }
 
         yield return StartCoroutine(RemoveAllMailItems());
 
@@ -508,9 +511,8 @@ public class MailMenu : GWMenu {
         if (MailItems.Count > 0) {                    
             for (var i = 0; i < MailItems.Count; i++) {
                 var item = MailItems[i];
-                // Uses positive y plus ItemSpacing, unlike CreateMailList, which uses -(i *
-                // interval).
-                iTween.MoveTo(item.gameObject, iTween.Hash("islocal", true, "y", i * (ScrollList.ItemSizer.ItemSpacing + mailItemInterval), "time", time, "easetype", iTween.EaseType.easeOutQuad));
+                // Uses -(i * interval), the same layout as CreateMailList.
+                iTween.MoveTo(item.gameObject, iTween.Hash("islocal", true, "y", -(i * mailItemInterval), "time", time, "easetype", iTween.EaseType.easeOutQuad));
             }
         }
     }
