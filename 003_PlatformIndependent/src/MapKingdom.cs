@@ -340,6 +340,12 @@ public class MapKingdom : WorldMapTouchMovement
 
         // The rank-up notification is only shown on a visible map.
         NotificationGroup.SetActive(targetAlpha > 0.0f && KingdomProgress != null && KingdomProgress.HasRankedUpPower);
+
+        // The active map may have changed again while fading; settle on its current state.
+        if (WorldMapManager.Inst != null)
+        {
+            OnMapChanged(WorldMapManager.Inst.ActiveMap, duration);
+        }
     }
 
     protected Coroutine SetKingdomIcon(string fileBase, int mapIndex = 0)
