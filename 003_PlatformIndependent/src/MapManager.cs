@@ -319,7 +319,7 @@ public class MapManager
             // Too far down
             correctionApplied = true;
             releventNewPosition.y 
-                = -KingdomArea.height / 2f * cameraHalfHeight - kingdomDimensions.y / 2;
+                = -KingdomArea.height / 2f * cameraHalfHeight + kingdomDimensions.y / 2;
         }
 
         if ( kingdomPosition.y - kingdomDimensions.y / 2 > ( KingdomArea.height / 2f ) )
@@ -327,7 +327,7 @@ public class MapManager
             // Too far up
             correctionApplied = true;
             releventNewPosition.y
-                = ( KingdomArea.height / 2f ) * cameraHalfHeight + kingdomDimensions.y / 2;
+                = ( KingdomArea.height / 2f ) * cameraHalfHeight - kingdomDimensions.y / 2;
         }
 
         // Reposition the marker accordingly.
