@@ -452,7 +452,7 @@ public class MessageDialog : GWMenu
 
             if (!string.IsNullOrEmpty(layoutData.Button0))
             {
-                Button0.Label.TextId(button0Text);
+                Button0.Label.TextId(layoutData.Button0);
             }
 
             if (ForegroundImageTexture != null && layoutData.CalloutLink != null)
@@ -463,7 +463,7 @@ public class MessageDialog : GWMenu
                 }, false);
             }
 
-            if (layoutData.CalloutScaleModifier != 1)
+            if (ForegroundImageTexture != null && layoutData.CalloutScaleModifier != 1)
             {
                 ForegroundImageTexture.transform.localScale = new Vector2(layoutData.CalloutScaleModifier, layoutData.CalloutScaleModifier);
             }

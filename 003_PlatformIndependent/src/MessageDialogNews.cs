@@ -67,7 +67,7 @@ public class MessageDialogNews : MessageDialog
             // Button 0
             if (!string.IsNullOrEmpty(layoutData.Button0))
             {
-                Button0.Label.TextId(button0Text);
+                Button0.Label.TextId(layoutData.Button0);
             }
         }
     }
