@@ -184,12 +184,15 @@ public class MinigameBigButton : BaseChoiceButton
 		else if (troopid > 0 && troopid <= 12999)
 		{
 			GWTroopData troopData = GWTroopDataMgr.Inst.GetTroopData(troopid);
-			string troopTextureFilePath = HelperFunctions.GetTroopTextureFilePath(troopData.FileBase);
-			result = new AssetBundleLink?(new AssetBundleLink
+			if (troopData != null)
 			{
-				FileName = troopTextureFilePath,
-				FileBase = troopData.FileBase
-			});
+				string troopTextureFilePath = HelperFunctions.GetTroopTextureFilePath(troopData.FileBase);
+				result = new AssetBundleLink?(new AssetBundleLink
+				{
+					FileName = troopTextureFilePath,
+					FileBase = troopData.FileBase
+				});
+			}
 		}
 		return result;
 	}
