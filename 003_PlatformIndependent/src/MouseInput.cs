@@ -101,7 +101,7 @@ public static class MouseInput
         {
             return ( float ) nCenterYPixel;
         }
-        else if (axis > 0)
+        else if (axis < 0)
         {
             return Mathf.Round(( float ) nCenterYPixel - Mathf.Abs(( float ) nCenterYPixel * axis));
         }
