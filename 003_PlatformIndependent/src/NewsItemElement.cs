@@ -388,12 +388,12 @@ public class NewsItemElement : BaseCommunityItemElement
 
     public void LaunchLiveEventsMenu(LiveEventsData.EventType eventType)
     {
-        // Deferred to end of frame so the news menu closes first. eventStartEndTime is used
-        // without a null check, unlike in InitLiveEventSpecificCodeAsync.
+        // Deferred to end of frame so the news menu closes first. A null eventStartEndTime counts
+        // as not active, as in InitLiveEventSpecificCodeAsync.
         HelperFunctions.DoActionAtEndOfFrame(() =>
         {
             LiveEventsStartEndTime eventStartEndTime = GWGameState.Inst.GetLiveEventStartEndTime(eventType);
-            bool currentlyActive = eventStartEndTime.IsEventActive();
+            bool currentlyActive = eventStartEndTime != null && eventStartEndTime.IsEventActive();
 
             if (currentlyActive)
             {
