@@ -436,10 +436,9 @@ public class OfferBundleDisplay : MonoBehaviour
                     var showBundle = focusBundle;
                     if(showBundle == null)
                     {
-                        // Checks OfferRewards rather than the icon list. If all rewards were
-                        // grouped or skipped, the icon list can be empty while OfferRewards is
-                        // not.
-                        showBundle = offerData.OfferRewards.Count >= 1 ? rewardDisplayItemList[0].Reward.ShopBundle : null;
+                        // Checks the icon list itself. If all rewards were grouped or skipped,
+                        // the icon list can be empty while OfferRewards is not.
+                        showBundle = rewardDisplayItemList.Count >= 1 ? rewardDisplayItemList[0].Reward.ShopBundle : null;
                     }
 
                     RewardSinglePopupDisplayItem usedSinglePopupPrefab = SingleItemDisplayPopup;
