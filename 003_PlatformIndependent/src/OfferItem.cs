@@ -186,8 +186,11 @@ public class OfferItem : MonoBehaviour
                 currentIndex = 0;
             }
 
-            // An empty rewards list still reaches this line with index 0 and would throw.
-            LootItemArray[currentIndex].SetItemSelected(true);
+            // An empty rewards list has no entry to select.
+            if (LootItemArray.Length > 0)
+            {
+                LootItemArray[currentIndex].SetItemSelected(true);
+            }
         }
 
         HasLoaded = loadComplete;
@@ -197,10 +200,9 @@ public class OfferItem : MonoBehaviour
     {
         if (HasLoaded)
         {
-            // && binds before ||, so a DPadRight release also counts here while DPadLeft needs a
-            // press.
-            if (controllerEvent.IsPressedEvent && controllerEvent.Button == GameController.Buttons.DPadLeft ||
-                controllerEvent.Button == GameController.Buttons.DPadRight)
+            // Only a press of DPadLeft or DPadRight moves the selection.
+            if (controllerEvent.IsPressedEvent && (controllerEvent.Button == GameController.Buttons.DPadLeft ||
+                controllerEvent.Button == GameController.Buttons.DPadRight))
             {
                 int dir = controllerEvent.Button == GameController.Buttons.DPadRight ? 1 : -1;
 
