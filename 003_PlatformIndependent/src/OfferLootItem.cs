@@ -96,7 +96,8 @@ public class OfferLootItem : GWButtonDraggable
     SingleQtyLabel.gameObject.SetActive(showSingleQuantity);
     // Waits for the first icon to load before marking the item loaded, so cycling never fades in
     // an empty texture.
-    yield return SetDisplayValues(CurrentReward);
+    if (CurrentReward != null)
+      yield return SetDisplayValues(CurrentReward);
     HasLoaded = true;
     // OnEnable is called by hand because Unity's own call may have come before HasLoaded was true.
     OnEnable();
