@@ -216,7 +216,8 @@ public class OfferSubscriptionDisplay : MonoBehaviour
             if (showIndex < 0 || showIndex >= LootItemArray.Length)
                 showIndex = 0;
 
-            LootItemArray[showIndex].SetItemSelected(true);
+            if (LootItemArray.Length > 0)
+                LootItemArray[showIndex].SetItemSelected(true);
         }
 
         yield return setKingdomBackdropCoroutine;
