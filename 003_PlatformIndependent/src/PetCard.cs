@@ -115,6 +115,7 @@ public class PetCard : GWButtonDraggable
 		LinkedUserData = null;
 		KingdomData = null;
 		SetProfileUpdates(false);
+		UpdateWithProfile = null;
 	}
 
 	public Coroutine InitData(int petId, bool showQuantity = false, GWUserData linkedUserData = null)
