@@ -209,6 +209,10 @@ public class PetDataProgress
 		{
 			int neededCount = 0;
 			KeyValuePair<PetData.FoodType, int> pair = sortedAmounts[i];
+			if (pair.Value <= 0)
+			{
+				continue;
+			}
 			int amount = PetData.GetFoodColorXPAmount(pair.Key);
 			// Feeds one item at a time and stops as soon as the target is reached, so the last
 			// colour used holds only what is needed.

@@ -97,6 +97,26 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void ALevelsFoodIsFoundInAColourOtherThanThePetsOwn()
+		{
+			// FrostKit is blue. With no blue and no generic food, two red (10 XP each) pay the 20 XP of its level 2,
+			// as the level-up menu's two-colour buttons ask.
+			m_Host.ToMap();
+			int[] food = GWGameState.Inst.UserData.PetFood;
+			try
+			{
+				GWGameState.Inst.UserData.PetFood = new[] { 0, 0, 5, 0, 0, 0 };
+				var needed = new PetDataProgress(13001).GetFoodRequiredForLevel(2, true, 2);
+				Assert.NotNull(needed);
+				Assert.Equal(new[] { new System.Collections.Generic.KeyValuePair<PetData.FoodType, int>(PetData.FoodType.Red, 2) }, needed);
+			}
+			finally
+			{
+				GWGameState.Inst.UserData.PetFood = food;
+			}
+		}
+
+		[Fact]
 		public void APetsInfoOpenedAgainShowsItsCard()
 		{
 			try
