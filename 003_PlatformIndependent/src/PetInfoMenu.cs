@@ -84,6 +84,7 @@ public class PetInfoMenu : GWMenu {
 	private bool AnimationRunning;
 	private Coroutine AvatarAnimationCoroutine;
 	private bool Busy { get; set; }
+	private bool InitRunning;
 	private bool IsOtherPlayersCard { get; set; }
 
 	public override bool InputBlocked
@@ -149,6 +150,8 @@ public class PetInfoMenu : GWMenu {
 
 	protected IEnumerator InitAsync(PetCard.CardStyles onOpenCardState = PetCard.CardStyles.Pet)
 	{
+		InitRunning = true;
+
 		// Falls back to the player's own progress, then to fresh progress, so the cards never get
 		// null data.
 		if (PetDataProgress == null)
@@ -196,8 +199,10 @@ public class PetInfoMenu : GWMenu {
 		SetupHeroAvatar();
 		RestoreAvatarOriginalAlpha();
 
-		// These subscriptions are removed in OnDestroy; calling Init again adds them a second
-		// time.
+		// These subscriptions are removed in OnDestroy; any earlier ones are removed first so
+		// calling Init again does not add them a second time.
+		GWGameState.Inst.OnUserDataChanged -= RefreshUI;
+		GameController.OnPrimaryControlMethodChanged -= OnControlMethodChanged;
 		GWGameState.Inst.OnUserDataChanged += RefreshUI;
 		GameController.OnPrimaryControlMethodChanged += OnControlMethodChanged;
 
@@ -208,6 +213,7 @@ public class PetInfoMenu : GWMenu {
 		}
 
 		IsInitialized = true;
+		InitRunning = false;
 	}
 
 	public void SetupHeroAvatar ()
@@ -336,7 +342,7 @@ public class PetInfoMenu : GWMenu {
 
 	public void RefreshUI(PetCard.CardStyles onInitCardState) {
 
-		if(!IsInitialized) {
+		if(!IsInitialized && !InitRunning) {
 			Init(onInitCardState);
 		}
 
@@ -345,7 +351,7 @@ public class PetInfoMenu : GWMenu {
 
 	public void RefreshUI() {
 
-		if(!IsInitialized) {
+		if(!IsInitialized && !InitRunning) {
 			Init ();
 		}
 
