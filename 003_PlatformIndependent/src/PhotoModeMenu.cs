@@ -401,7 +401,7 @@ public class PhotoModeMenu : GWMenu
                     continue;
                 }
 
-                if (!GWGameState.ShowUnreleasedTroopsAndKingdoms && modelRef.IsClassReleased(classData.Code))
+                if (!GWGameState.ShowUnreleasedTroopsAndKingdoms && !modelRef.IsClassReleased(classData.Code))
                 {
                     continue;
                 }
@@ -1063,7 +1063,13 @@ public class PhotoModeMenu : GWMenu
         // is cleared when it finishes.
         if (IsSizingCoroutine == null)
         {
-            IsSizingCoroutine = GWGameState.Inst.StartCoroutine(SizeWhenActiveAsync());
+            bool willWait = !SizerGroupHolder.gameObject.activeInHierarchy;
+            Coroutine sizing = GWGameState.Inst.StartCoroutine(SizeWhenActiveAsync());
+            if (!willWait)
+            {
+                return sizing;
+            }
+            IsSizingCoroutine = sizing;
         }
 
         return IsSizingCoroutine;
