@@ -73,10 +73,14 @@ namespace PlatformIndependent
 
         protected void OnAchievementsLoaded(IAchievement[] achievements)
         {
-            // An empty or failed server result leaves CurrentAchievements and IsInitialised
-            // untouched.
+            // An empty or failed server result leaves CurrentAchievements untouched and finishes
+            // initialisation with local data only.
             if (achievements == null || achievements.Length <= 0)
+            {
+                IsUsingServerData = false;
+                IsInitialised = true;
                 return;
+            }
 
             BaseAchievement[] cachedOriginalAchievements = CurrentAchievements;
             AndroidUserManager cachedAndroidUserManager = PlatformManager.Inst.AndroidUserManager;
