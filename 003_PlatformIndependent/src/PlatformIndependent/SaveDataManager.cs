@@ -448,6 +448,10 @@ namespace PlatformIndependent
             {
                 var k = key.Key;
                 var v = key.Value;
+                if (k == TimestampKey)
+                {
+                    continue;
+                }
                 if (PlatformHelperFunctions.IsObjectBool(v))
                 {
                     var cloudBool = System.Convert.ToBoolean(v);
