@@ -159,6 +159,7 @@ public class PopupOfferDropDownMenu : GWMenu
 		if (FlashOfferButtons == null || FlashOfferButtons.Length <= 0)
 		{
 			// Close because there are no offers
+			CloseImmediately = true;
 			CloseMenu();
 			return;
 		}
