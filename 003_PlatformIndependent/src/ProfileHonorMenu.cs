@@ -77,8 +77,8 @@ public class ProfileHonorMenu : GWMenu
 
     protected virtual IEnumerator RequestHeroProfile()
     {
-        // Guards against overlapping requests. An early exit via the block checks leaves the flag
-        // set, so later requests on this instance are ignored.
+        // Guards against overlapping requests. The flag is cleared on every exit path, including
+        // the block checks.
         if (requestingProfileData)
             yield break;
 
@@ -102,6 +102,7 @@ public class ProfileHonorMenu : GWMenu
                 {
                     OnBackButtonEvent(new ControllerEvent { Button = GameController.Buttons.East });
                 }, null, null, MenuSystem);
+                requestingProfileData = false;
                 yield break;
             }
 
@@ -111,6 +112,7 @@ public class ProfileHonorMenu : GWMenu
                 {
                     OnBackButtonEvent(new ControllerEvent { Button = GameController.Buttons.East });
                 }, null, null, MenuSystem);
+                requestingProfileData = false;
                 yield break;
             }
 
