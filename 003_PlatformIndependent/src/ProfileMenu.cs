@@ -357,9 +357,8 @@ public class ProfileMenu : GWTabPanelMenu
 
 	private IEnumerator RequestHeroProfile()
 	{
-		// Guards against a second concurrent load. The flag is cleared only at the end of the
-		// successful and not-found paths; the two blocked-player branches exit without clearing
-		// it, so input stays swallowed until the menu is closed.
+		// Guards against a second concurrent load. The flag is cleared on every exit path,
+		// including the two blocked-player branches.
 		if (requestingProfileData)
 		{
 			yield break;
@@ -404,6 +403,7 @@ public class ProfileMenu : GWTabPanelMenu
 				,	null
 				,	messagePopupMenuSystem
 				);				
+				requestingProfileData	= false;
 				yield break;
 			}
 			else if (GWGameState.Inst.UserData.IsUserBlocked(HeroProfileData.Id))
@@ -422,6 +422,7 @@ public class ProfileMenu : GWTabPanelMenu
 				,	null
 				,	messagePopupMenuSystem
 				);				
+				requestingProfileData	= false;
 				yield break;
 			}
 
@@ -444,7 +445,7 @@ public class ProfileMenu : GWTabPanelMenu
 			OnBackButtonEvent(new ControllerEvent() { Button = GameController.Buttons.East });
 		}
 
-		// Not reached by the blocked-player branches above, which leave through yield break.
+		// The blocked-player branches above clear this themselves before their yield break.
 		requestingProfileData	= false;
 	}
 
