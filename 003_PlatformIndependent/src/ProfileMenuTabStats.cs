@@ -234,6 +234,7 @@ public class ProfileMenuTabStats : ProfileMenuTab
 		// Called even when the player was in no guild, in which case GuildShield may still be
 		// null.
 		GuildShieldMgr.ReturnShieldToPool(GuildShield);
+		GuildShield = null;
 	}
 
 	public override bool OnControllerEvent(ControllerEvent controllerEvent)
