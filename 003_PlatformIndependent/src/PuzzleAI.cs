@@ -408,6 +408,7 @@ public class PuzzleAI
 
 				for (int targetTroopIndex = 0; targetTroopIndex < spellTargetTroops.Count; targetTroopIndex++)
 				{
+					calculatedWeighting = chosenWeighting.BaseSpell;
 					// The counter and the chosen board area are reset for each target, so
 					// counter-based and board steps only see earlier steps of this same cast.
 					lastCountAmount = 0;
@@ -2372,7 +2373,8 @@ public class PuzzleAI
 		for (int idx = 0; idx < getTargets.Count; idx++)
 		{
 			int checkNumber = puzzleUI.CountGemsOfType(getTargets[idx]);
-			float checkWeighting = checkNumber / (gemMatchWeighting[idx] == 0 ? 1 : gemMatchWeighting[idx]);
+			int colorIndex = (int)getTargets[idx];
+			float checkWeighting = checkNumber / (float)(gemMatchWeighting[colorIndex] == 0 ? 1 : gemMatchWeighting[colorIndex]);
 			if (checkWeighting > bestWeighting || (checkWeighting == bestWeighting && UnityEngine.Random.value > 0.5f))
 			{
 				bestColor = getTargets[idx];
