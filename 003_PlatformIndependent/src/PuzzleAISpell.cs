@@ -584,9 +584,9 @@ public class PuzzleAISpell
 			idealTroop = 0;
 			highestPriority = int.MinValue;
 			for (int i = 0; i < pOtherPlayer.Troops.Count; i++) {
-			    // Starts at 1 rather than 0, so dead or stealthed troops here score 1 instead of
-			    // 0.
-			    currentPriority = 1;
+			    // Starts at int.MinValue, so dead or stealthed troops here rank below every
+			    // eligible troop.
+			    currentPriority = int.MinValue;
 				ot = pOtherPlayer.GetTroop (i);
 				if (ot.GetHealth () > 0) {
 					if (!ot.IsTraitStealth() || ignoreStealth) {
