@@ -338,7 +338,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 						this.BountyPointsGroup.SetActive(false);
 					}
 				}
-				else if(eventData.Type != LiveEventsData.EventType.Bounty)
+				else if(eventData == null || eventData.Type != LiveEventsData.EventType.Bounty)
 				{
 					this.BountyPointsGroup.SetActive(false);
 					showAttackerFilter = true;
