@@ -1536,9 +1536,9 @@ public class PuzzlePlayer : MonoBehaviour
 
             //get the index from where the object gets moved and calc where it should go
             int fromIndex = nTargetIndex[i];
-            // The destination is worked out from i, the troop's position in nTargetIndex, plus
-            // nAmount. It is not worked out from fromIndex.
-            int toIndex = Mathf.Clamp(i + nAmount, 0, (int)Player.Total - 1);
+            // The destination is worked out from fromIndex, the troop's current slot, plus
+            // nAmount.
+            int toIndex = Mathf.Clamp(fromIndex + nAmount, 0, (int)Player.Total - 1);
 
             //if no moving, don't move - return
             if (fromIndex == toIndex)
@@ -2305,9 +2305,9 @@ public class PuzzlePlayer : MonoBehaviour
             {
                 PuzzleTroop trp = Troops[nTargetIndex[i]];
 
-                if (trp.GetHealth() > 0)
+                if (trp.GetHealth() > 0 && trp.GetMana() >= trp.GetManaRequired())
                 {
-                    nCount += trp.GetHealth();
+                    nCount++;
                 }
             }
             return nCount;
@@ -2582,7 +2582,7 @@ public class PuzzlePlayer : MonoBehaviour
             {
                 for (int i = 0; i < nTargetIndex.Count; ++i)
                 {
-                    if (i == nTargetIndex[i])
+                    if (trp.GetTroopIndex() == nTargetIndex[i])
                     {
                         return true;
                     }
