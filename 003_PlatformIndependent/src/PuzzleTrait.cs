@@ -6,6 +6,7 @@ using System.Collections.Generic;
 public class PuzzleTrait
 {
 	private string m_sType;
+	private bool m_bPvPOnly;
 	private float m_modifier;
 
 	private object m_pMustBeTarget;
@@ -164,12 +165,13 @@ public class PuzzleTrait
         }
 
         bool activatedOnPVPFlag = true;
-        if (m_sType.Contains("pvp_"))
+        if (m_bPvPOnly || m_sType.Contains("pvp_"))
         {
+            m_bPvPOnly = true;
             activatedOnPVPFlag = m_pPlayer.PuzzleUI.IsPvP;
             // The case labels below carry no "pvp_" prefix, so it is removed before matching. The
-            // removal is stored back into m_sType, and the IsPvP check above runs only while the
-            // prefix is still there.
+            // removal is stored back into m_sType, and m_bPvPOnly keeps the IsPvP check running
+            // after the prefix is gone.
             m_sType = m_sType.Replace("pvp_", string.Empty);
         }
 
@@ -829,7 +831,7 @@ public class PuzzleTrait
                                     }
                                     // A true third argument tells the player that the "all" filter
                                     // was used.
-                                    targetPlayer.AdjustHealth((int)m_modifier, targetTroopIndicesOnPlayer, ((string)m_mustBeType == TARGET_FILTER_ALL), false, false, 1, true, true, false, false, m_pTroop);
+                                    targetPlayer.AdjustHealth((int)m_modifier, targetTroopIndicesOnPlayer, (((object)m_mustBeType as string) == TARGET_FILTER_ALL), false, false, 1, true, true, false, false, m_pTroop);
                                 }
                                 if (m_sType.Contains("_attack"))
                                 {
