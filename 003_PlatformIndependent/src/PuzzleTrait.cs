@@ -1322,10 +1322,10 @@ public class PuzzleTrait
                         {
                             if (Random.value <= m_modifier)
                             {
-                                // Random.value can be exactly 1, which would index one past the
-                                // end. The chance test above uses <= so a modifier of 1 always
-                                // fires.
-                                int nRand = Mathf.FloorToInt(Random.value * PuzzleTroop.NegativeStatusEffects.Length);
+                                // Random.value can be exactly 1, so the index is capped at the
+                                // last entry. The chance test above uses <= so a modifier of 1
+                                // always fires.
+                                int nRand = Mathf.Min(Mathf.FloorToInt(Random.value * PuzzleTroop.NegativeStatusEffects.Length), PuzzleTroop.NegativeStatusEffects.Length - 1);
 
                                 if (m_sType.Contains("on_mana"))
                                 {
@@ -1344,7 +1344,7 @@ public class PuzzleTrait
                         {
                             if (Random.value <= m_modifier)
                             {
-                                int nRand = Mathf.FloorToInt(Random.value * PuzzleTroop.PositiveStatusEffects.Length);
+                                int nRand = Mathf.Min(Mathf.FloorToInt(Random.value * PuzzleTroop.PositiveStatusEffects.Length), PuzzleTroop.PositiveStatusEffects.Length - 1);
 
                                 if (m_sType.Contains("on_mana"))
                                 {

@@ -1626,14 +1626,14 @@ public class PuzzleTroop
 		case StatusEffect.RandomNegative:
 			int rand = 0;
 
-			// Random.value can be exactly 1, which would index one past the end of the array.
-			rand = Mathf.FloorToInt(UnityEngine.Random.value * NegativeStatusEffects.Length);
+			// Random.value can be exactly 1, so the index is capped at the last entry.
+			rand = Mathf.Min(Mathf.FloorToInt(UnityEngine.Random.value * NegativeStatusEffects.Length), NegativeStatusEffects.Length - 1);
 
 			effect = NegativeStatusEffects[rand];
 			break;
 
 		case StatusEffect.RandomPositive:
-			effect = PositiveStatusEffects[Mathf.FloorToInt(UnityEngine.Random.value * PositiveStatusEffects.Length)];
+			effect = PositiveStatusEffects[Mathf.Min(Mathf.FloorToInt(UnityEngine.Random.value * PositiveStatusEffects.Length), PositiveStatusEffects.Length - 1)];
 			break;
 		}
 
@@ -1862,11 +1862,13 @@ public class PuzzleTroop
 
 	public void RemoveDeathMark()
 	{
+		bool hadDeathMark = HasDeathMark();
 		StatusEffectDeathMark = 0;
 		StatusEffectDeathMarkTimer = GWGameState.Inst.Features.DeathMarkSafetyTurns;
 		TroopCardPuzzle.SetDeathMark(false);
 
-		TroopStats.AddToStat(TroopStatType.SurvivalsStatEffectDeathmark, 1);
+		if (hadDeathMark)
+			TroopStats.AddToStat(TroopStatType.SurvivalsStatEffectDeathmark, 1);
 	}
 
 	public bool HasDisease()
