@@ -799,9 +799,9 @@ public partial class PuzzleUI : GWMenu
 	public Vector2 WorldToGrid(float xPos, float yPos)
 	{
 		float x = Mathf.Floor(xPos / (this.GridDimensions.x / 8f));
-		// The row is flipped so that the world y value counts upward while row 0 is the top of the
-		// grid.
-		float y = 7f - Mathf.Floor(yPos / (this.GridDimensions.y / 8f));
+		// The row counts upward with the world y value, so row 0 is the bottom of the grid, as in
+		// GridToWorld.
+		float y = Mathf.Floor(yPos / (this.GridDimensions.y / 8f));
 		return new Vector2(x, y);
 	}
 
