@@ -483,7 +483,7 @@ public partial class PuzzleUI : GWMenu
 			pDestroyer.TroopStats.AddToStat(PuzzleTroop.TroopStatType.GemsDestroyed, cGridPool.Count);
 		}
 
-		if(nShowEffect == PuzzleSpell.SpellEffect.ExplodeRow)
+		if(nShowEffect == PuzzleSpell.SpellEffect.ExplodeRow && cGridPool.Count > 0)
 		{
 			PlaySound("Sounds/FX/Explosion");
 			StartScreenShake(ShakeAmount.Large, 0f);
@@ -824,8 +824,8 @@ public partial class PuzzleUI : GWMenu
 		// Weight against gem spamming after a few turns in a row, to avoid gem-spam looping
 		if(m_nTurnsInARow > 0 && cCreateList.Count > 0)
 		{
-			// Candidates that would create a new match of a spammed colour get lower random
-			// values. Since the sort is ascending, this makes them more likely to be picked, and
+			// Candidates that would create a new match of a spammed colour get higher random
+			// values. Since the sort is ascending, this makes them less likely to be picked, and
 			// the effect grows with m_nTurnsInARow.
 			AdjustForGemSpamLooping(ref cGridPool, cCreateList, m_nTurnsInARow);
 		}
@@ -881,7 +881,7 @@ public partial class PuzzleUI : GWMenu
 				{
 					// The match-3 penalty scales with GEM_MOVE_DURATION and the match-4 penalty
 					// with 0.3. Both are multiplied by turns in a row and the feature weighting.
-					pGridPool[i].fRandom -= GEM_MOVE_DURATION * numTurnsTaken * fDelay; //adjusts the weight by a constant factor depending on how many times you've done it.
+					pGridPool[i].fRandom += GEM_MOVE_DURATION * numTurnsTaken * fDelay; //adjusts the weight by a constant factor depending on how many times you've done it.
 				}
 			}
 			//check for match 4s
@@ -902,7 +902,7 @@ public partial class PuzzleUI : GWMenu
 					pGem1.GemColor == pGem2.GemColor && pGem2.GemColor == pGem3.GemColor &&
 					typesToStopSpam.Contains(pGem1.GemColor))
 				{
-					pGridPool[i].fRandom -= 0.3f  * numTurnsTaken * fDelay; //adjusts the weight by a constant factor depending on how many times you've done it.
+					pGridPool[i].fRandom += 0.3f  * numTurnsTaken * fDelay; //adjusts the weight by a constant factor depending on how many times you've done it.
 				}
 			}
 		}
