@@ -59,9 +59,9 @@ public partial class PuzzleUI : GWMenu
         int[] nAmountOfGemColorGrabbedArray = new int[9];
         for (int i = 0; i < listGrids.Count; i++)
         {
-            // This passes (nGridX, nGridY) into the (y, x) parameters of GetGemYX, while
-            // DestroyGemAt below gets them in x, y order.
-            PuzzleGem pGem = GetGemYX(listGrids[i].nGridX, listGrids[i].nGridY);
+            // GetGemYX takes its parameters in y, x order, while DestroyGemAt below gets them in
+            // x, y order.
+            PuzzleGem pGem = GetGemYX(listGrids[i].nGridY, listGrids[i].nGridX);
             // If bGiveEffect is false, nothing is destroyed here, but the mana call below still
             // runs with an all-zero array.
             if (pGem != null && bGiveEffect)
