@@ -439,8 +439,8 @@ public partial class PuzzleUI : GWMenu {
 			}
 
 			questBattleData.Tasks = 0;
-			// Objectives is used here without a null check, unlike the check just above.
-			for (int i = 0; i < pQuestData.Objectives.Length; i++)
+			// Objectives is null-checked here, like the check just above.
+			for (int i = 0; pQuestData.Objectives != null && i < pQuestData.Objectives.Length; i++)
 			{
 				if (pQuestData.Objectives[i] != null)
 					if (pQuestData.Objectives[i].Type != "None")
