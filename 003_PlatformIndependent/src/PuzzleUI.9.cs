@@ -737,14 +737,16 @@ public partial class PuzzleUI : GWMenu
 		else
 		{
 			List<GemColor> list2 = new List<GemColor>();
-			// Blocks are excluded from every grid target except "AllGemsIncludingBlocks". That
-			// name matches no case below, so it leaves the list empty.
+			// Blocks are excluded from every grid target except "AllGemsIncludingBlocks".
 			if (sTarget != "AllGemsIncludingBlocks")
 			{
 				list2.Add(GemColor.Block);
 			}
 			switch (sTarget)
 			{
+			case "AllGemsIncludingBlocks":
+				list = this.GetGridsOfNotType(list2, true);
+				break;
 			case "Board":
 				list2.Add(GemColor.Block);
 				list = this.GetGridsOfNotType(list2, true);
