@@ -130,7 +130,10 @@ public class PvPRankMenu : GWMenu
         // Update display values
         SetDisplayValues( pvpHighlightTroop );
         SetHonorBtnData( HonorType.Fun );
-        UpdateHonorDisplay( GWGameState.Inst.PvPUserData.Id );
+        if ( GWGameState.Inst.PvPUserData != null )
+        {
+            UpdateHonorDisplay( GWGameState.Inst.PvPUserData.Id );
+        }
 
         CheckAchievementsAndAnnouncements();
     }
