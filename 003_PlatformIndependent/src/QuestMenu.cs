@@ -433,11 +433,11 @@ public class QuestMenu : GWMenu
             return;
         }
 
-        // SkipRoarDelay was started on GWGameState. StopCoroutine on this menu cannot stop it,
-        // because Unity only stops coroutines from the component that started them.
+        // SkipRoarDelay was started on GWGameState, so it is stopped there, because Unity only
+        // stops coroutines from the component that started them.
         if (SkipRoarDelay != null)
         {
-            StopCoroutine(SkipRoarDelay);
+            GWGameState.Inst.StopCoroutine(SkipRoarDelay);
             SkipRoarDelay = null;
         }
 
