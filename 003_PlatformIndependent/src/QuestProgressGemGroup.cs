@@ -62,9 +62,10 @@ public class QuestProgressGemGroup : MonoBehaviour
 
 	public Coroutine AnimateGroup(float duration, float delay)
 	{		
-		animateCoroutine = StartCoroutine(AnimateGroupCoroutine(duration, delay));
+		Coroutine routine = StartCoroutine(AnimateGroupCoroutine(duration, delay));
+		animateCoroutine = TotalObjectivesComplete < 0 ? null : routine;
 
-		return animateCoroutine;
+		return routine;
 	}
 
 	private System.Collections.IEnumerator AnimateGroupCoroutine(float duration, float delay)
