@@ -119,7 +119,7 @@ namespace RNGTest
 		
 		public double rand()
 		{
-			mySeed = (mySeed * 16807) % 2147483647;
+			mySeed = (uint)(((ulong)mySeed * 16807UL) % 2147483647UL);
 			return mySeed / 2147483647.0;
 		}
 	}
