@@ -71,9 +71,9 @@ public class RaidBossFightStage : LiveEventsFightStage
             troopName = troop.Name;
         }
 
-        // A stage total of -1 shows just the troop name, with no progress counter. stageData is
-        // dereferenced here without the null check used above, so it must exist.
-        if (stageData.Total == -1)
+        // A stage total of -1 shows just the troop name, with no progress counter. A missing
+        // stage is shown the same way.
+        if (stageData == null || stageData.Total == -1)
         {
             subtitle = troopName;
         }
