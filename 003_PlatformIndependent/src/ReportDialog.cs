@@ -106,6 +106,9 @@ public class ReportDialog : GWMenu
         // Without options or a player code, nothing could be reported, so the menu closes at once
         // and the delegate gets -1. Later code relies on ReportOptions[0] existing.
         if (initData == null || initData.ReportOptions == null || initData.ReportOptions.Length == 0 || string.IsNullOrEmpty(initData.PlayerNameCode)) {
+            if (initData != null) {
+                ResultsDelegate = initData.ResultsDelegate;
+            }
             CloseMenu();
             return;
         }
