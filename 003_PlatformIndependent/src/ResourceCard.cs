@@ -108,11 +108,13 @@ public class ResourceCard : GWButtonDraggable
         if (RewardTroopCard != null)
         {
             TroopCardMgr.ReturnTroopCard(RewardTroopCard);
+            RewardTroopCard = null;
         }
 
 		if (RewardPetCard != null )
         {
             PetCardMgr.ReturnPetCard(RewardPetCard);
+            RewardPetCard = null;
         }
 
 		bool isTroopOrWeapon = type == RewardType.Troop || type == RewardType.Weapon;
