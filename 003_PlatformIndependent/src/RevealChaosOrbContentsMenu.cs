@@ -155,8 +155,8 @@ public class RevealChaosOrbContentsMenu : GWMenu
 
         ContinueLabel.TextId("[TAP_TO_REVEAL_CHAOS_ORB]");
 
-        // DisplayCount is the number of orbs on this page, and it decides when EndIdle is reached.
-        DisplayCount = Mathf.Min(RevealOrbEffects.Length, remainingCount);
+        // DisplayCount is the number of orbs up to the end of this page, and it decides when EndIdle is reached.
+        DisplayCount = startIndex + Mathf.Min(RevealOrbEffects.Length, remainingCount);
 
         OrbSizer.ForceRefresh();
     }
@@ -207,9 +207,8 @@ public class RevealChaosOrbContentsMenu : GWMenu
     public void OnOrbRevealComplete() {
         RevealCompleteCounter++;
         
-        // RevealCompleteCounter keeps growing across pages, while DisplayCount is per page. On a
-        // second page, a counter that already covers the first page may reach EndIdle before this
-        // page's reveals finish.
+        // RevealCompleteCounter keeps growing across pages, and DisplayCount counts the orbs up to
+        // the end of the current page, so EndIdle is reached once this page's reveals finish.
         if (RevealCompleteCounter >= DisplayCount) {
             CurrentState = ShowState.EndIdle;
             ContinueLabel.TextId("[TAP_TO_CONTINUE]");

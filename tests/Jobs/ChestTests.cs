@@ -186,5 +186,74 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
+
+		[Fact]
+		public void TenChaosPortalsOpenedAtOnceRevealEveryOrbOfAPageBeforeItAsksToContinue()
+		{
+			GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = true;
+			DelveTests delves = new DelveTests(m_Host);
+			try
+			{
+				// Shards for ten portals, the faction's portal button, and its second button (ten portals).
+				int shards = (int?)m_Host.Record().Hero["ChaosShards"] ?? 0;
+				GWSubmitCheatLoader.DoRequest("chaosshards_" + (shards + 100), 0, 0);
+				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading && (int?)m_Host.Record().Hero["ChaosShards"] == shards + 100);
+				delves.OpenFaction();
+				m_Host.Press("down", 0.5f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => m_Host.Primary.GetTopMenu() is ChaosPortalMenu && !m_Host.Primary.Transitioning);
+				ChaosPortalMenu portal = (ChaosPortalMenu)m_Host.Primary.GetTopMenu();
+				m_Host.Press("down", 0.5f);
+				m_Host.Press("confirm", 1f);
+				// Ten are asked about first; its second button (to the right) confirms.
+				m_Host.Until(() => MessageDialog.ShowingDialog);
+				m_Host.Press("right", 0.5f);
+				m_Host.Press("confirm", 2f);
+				m_Host.Until(() =>
+				{
+					GWMenu top = m_Host.Primary.GetTopMenu();
+					if (!m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 30 == 0 && (top is UnlockCardMenu || top is UnlocksListMenu || portal.OpeningChests && top == portal))
+						m_Host.Press(top == portal ? "back" : "confirm", 0f);
+					return top is RevealChaosOrbContentsMenu;
+				}, 60);
+				Assert.Equal(shards, (int)m_Host.Record().Hero["ChaosShards"]);
+
+				// Ten orbs, four a page: after the tap that reveals a page, its orbs are revealed one after another, and only
+				// then does it ask to continue.
+				RevealChaosOrbContentsMenu reveal = (RevealChaosOrbContentsMenu)m_Host.Primary.GetTopMenu();
+				string revealPrompt = reveal.ContinueLabel.text;
+				int pages = 0, tapFrame = -1;
+				bool wasAsked = false;
+				m_Host.Until(() =>
+				{
+					bool asked = m_Host.Primary.GetTopMenu() == reveal && reveal.ContinueLabel.text != revealPrompt;
+					if (asked && !wasAsked)
+					{
+						pages++;
+						int shown = reveal.RevealOrbEffects.Count(o => o.gameObject.activeSelf);
+						float waited = (UnityEngine.Time.frameCount - tapFrame) * JobsHost.Frame;
+						Assert.True(waited >= (shown - 1) * reveal.TimeBetweenOrbReveals, "Page " + pages + " asks to continue " + waited + " s after its tap, before its " + shown + " orbs are revealed");
+					}
+					if (wasAsked && !asked)
+						tapFrame = -1;
+					wasAsked = asked;
+					if (!m_Host.Primary.Transitioning && UnityEngine.Time.frameCount % 30 == 0 && m_Host.Primary.GetTopMenu() == reveal)
+					{
+						if (!asked && tapFrame < 0)
+							tapFrame = UnityEngine.Time.frameCount;
+						m_Host.Press("confirm", 0f);
+					}
+					return m_Host.Primary.GetTopMenu() is ChaosPortalMenu && !m_Host.Primary.Transitioning;
+				}, 120);
+				Assert.Equal(3, pages);
+			}
+			finally
+			{
+				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
+					delves.ChangeMap(WorldMapManager.MapType.Main);
+				m_Host.ToMap();
+				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
+			}
+		}
 	}
 }
