@@ -51,7 +51,7 @@ public class RevealDelveChestContentsMenu : GWMenu
             {
                 ChestSimpleRewards.AddRange(chestSimpleData);
             }
-            else
+            else if (chestData != null)
             {
                 ChestUnlockData.AddRange(chestData);
             }
