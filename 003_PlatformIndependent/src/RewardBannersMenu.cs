@@ -399,8 +399,8 @@ public class RewardBannersMenu : GWMenu
             
             banner.SetParentScrollView(BannersList.GetComponent<UIDragScrollView>());
 
-            // Index 1 requires at least two icons; a banner with exactly one icon would fail here.
-            if (banner.RewardIcons != null && banner.RewardIcons.Count > 0 && banner.RewardIcons[1] != null)
+            // Index 1 requires at least two icons; a banner with fewer icons gets no click action.
+            if (banner.RewardIcons != null && banner.RewardIcons.Count > 1 && banner.RewardIcons[1] != null)
             {
                 banner.RewardIcons[1].OnClickAction = () =>
                     {

@@ -57,5 +57,29 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() == tower && !m_Host.Primary.Transitioning);
 			m_Host.ToMap();
 		}
+
+		/// <summary>The tower's overall leaderboard: x lists the tower's rewards, a banner a rank band with its one reward.</summary>
+		[Fact]
+		public void TheTowerOfDoomsLeaderboardListsItsRewardsOneABand()
+		{
+			OpenGuildHub(m_Host);
+			m_Host.Press("right", 1f);
+			m_Host.Press("confirm", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is LiveEventsMenu menu && menu.EventData != null && !m_Host.Primary.Transitioning);
+			LiveEventsMenu tower = (LiveEventsMenu)m_Host.Primary.GetTopMenu();
+			for (int presses = 0; tower.ActiveTab != LiveEventsMenu.LiveEventTabs.OverallLeaderboard; presses++)
+			{
+				Assert.True(presses < 6, "Still on the tab " + tower.ActiveTab);
+				m_Host.Press("rb", 1f);
+			}
+			m_Host.Press("x", 2f);
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is RewardBannersMenu && !m_Host.Primary.Transitioning);
+			RewardBannersMenu rewards = (RewardBannersMenu)m_Host.Primary.GetTopMenu();
+			Assert.Equal(2, rewards.BannersList.GetEntryCount());
+			string Band(int i) => string.Join(" ", new[] { ((RewardsBanner)rewards.BannersList.GetEntry(i)).Title.text }
+				.Concat(((RewardsBanner)rewards.BannersList.GetEntry(i)).RewardIcons.Select(r => r.rewardLabel.text)));
+			Assert.Equal(new[] { "Rank 1 x20", "Rank 2 - Rank 100 x500" }, new[] { Band(0), Band(1) }.OrderBy(b => b, System.StringComparer.Ordinal));
+			m_Host.ToMap();
+		}
 	}
 }
