@@ -432,7 +432,7 @@ public static class RewardTypeConverters
 				conversion.RewardType = RewardType.XPBonus;
 				break;
 			// Fallback: the first enum name that contains the lower-cased type wins. An empty
-			// string is contained in every name, so it yields enum value 0; a short or common
+			// string matches nothing and keeps the -1 marker; a short or common
 			// string can also match an unrelated name, so order in the enum matters. A null type
 			// throws here.
 			default:
@@ -440,7 +440,7 @@ public static class RewardTypeConverters
 				string typeLower = type.ToLowerInvariant();
 				for (int i = 0; i < RewardTypeStringArrayLower.Length; i++)
 				{
-					if (RewardTypeStringArrayLower[i].Contains(typeLower))
+					if (typeLower.Length > 0 && RewardTypeStringArrayLower[i].Contains(typeLower))
 					{
 						conversion.RewardType = (RewardType)i;
 						break;
