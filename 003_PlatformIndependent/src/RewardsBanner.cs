@@ -109,6 +109,7 @@ public class RewardsBanner : GWMenuChild
         {
             pos.x = Title.transform.localPosition.x;
         }
+        Title.transform.parent.localPosition = pos;
 
         Sizer.ForceRefresh();
     }
