@@ -62,7 +62,7 @@ public class RichPresenceMgr : MonoBehaviour
         {
             return false;
         }else{
-            return false;
+            return true;
         }
     }
 
