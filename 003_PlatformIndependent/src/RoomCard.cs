@@ -154,6 +154,7 @@ public class RoomCard : GWButtonDraggable
         LinkedUserData = null;
 
         SetProfileUpdates(false);
+        UpdateWithProfile = null;
     }
 
     /// <summary>
