@@ -331,6 +331,12 @@ public class RoomInfoMenu : GWMenu
 
         StopAllCoroutines();
 
+        if (SwapInfoCoroutine != null && GWGameState.Inst != null)
+        {
+            GWGameState.Inst.StopCoroutine(SwapInfoCoroutine);
+            SwapInfoCoroutine = null;
+        }
+
         TroopUsageHandler = null;
     }
 
@@ -450,7 +456,7 @@ public class RoomInfoMenu : GWMenu
 
     public void RefreshUI(RoomCard.CardStyles onInitCardState)
     {
-        if (!IsInitialized)
+        if (!IsInitialized && RoomSide == null)
         {
             Init(onInitCardState);
         }
@@ -460,7 +466,7 @@ public class RoomInfoMenu : GWMenu
 
     public void RefreshUI()
     {		
-        if (!IsInitialized)
+        if (!IsInitialized && RoomSide == null)
         {
             Init(RoomCard.CardStyles.Room);
         }
@@ -793,7 +799,7 @@ public class RoomInfoMenu : GWMenu
         {
             iTween.Stop(HelpInfoCallout1.Background.gameObject, true);
             iTween.Stop(HelpInfoCallout2.Background.gameObject, true);
-            StopCoroutine(SwapInfoCoroutine);
+            GWGameState.Inst.StopCoroutine(SwapInfoCoroutine);
             SwapInfoCoroutine = null;
         }
 
@@ -801,7 +807,8 @@ public class RoomInfoMenu : GWMenu
         if (showHelpInfo)
         {
             // This runs on the global game state and not on this menu, so StopAllCoroutines in
-            // OnDestroy does not stop it. Only the handle stored here can stop it.
+            // OnDestroy does not stop it. Only the handle stored here can stop it, through the
+            // global game state.
             SwapInfoCoroutine = GWGameState.Inst.StartCoroutine(SwapHelpInfo());
         }
     }
