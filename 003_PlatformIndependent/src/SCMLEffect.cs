@@ -105,12 +105,15 @@ public class SCMLEffect : MonoBehaviour
 			//find the shortest rotation arc
 			float frame0 = prevFrame.Rotation;
 			float frame1 = this.Rotation;
-			// Only a forward jump of more than 90 degrees is unwrapped, e.g. 10 to 350 becomes 10
-			// to -10 and turns 20 degrees backwards. Backward jumps are interpolated as they
-			// stand.
-			if ((frame1 - frame0) > 90)
+			// A jump of more than 180 degrees either way is unwrapped, e.g. 10 to 350 becomes 10
+			// to -10 and turns 20 degrees backwards.
+			if ((frame1 - frame0) > 180)
 			{
 				frame1 -= 360;
+			}
+			else if ((frame1 - frame0) < -180)
+			{
+				frame1 += 360;
 			}
 			
 			float distance = frame1 - frame0;
