@@ -61,10 +61,13 @@ public class SettingsMenuAlertTab : SettingsMenuTab
     public override void Activate()
     {
         this.CanOpenAlertsWebMenu = false;
-        this.ToggleAlerts(this.AllAlertNotificationData.Device, 0, false);
-        if (GWGameState.Inst.Features.NotificaitonsWebEnabled)
+        if (this.AllAlertNotificationData != null)
         {
-            this.ToggleAlerts(this.AllAlertNotificationData.Web, 1, false);
+            this.ToggleAlerts(this.AllAlertNotificationData.Device, 0, false);
+            if (GWGameState.Inst.Features.NotificaitonsWebEnabled)
+            {
+                this.ToggleAlerts(this.AllAlertNotificationData.Web, 1, false);
+            }
         }
         base.Activate();
         // Web-menu opening stays blocked until the end of the frame, so toggle events raised while
@@ -262,6 +265,10 @@ public class SettingsMenuAlertTab : SettingsMenuTab
     /// </summary>
     public override bool ServerSaveRequired()
     {
+        if (this.AllAlertNotificationData == null)
+        {
+            return false;
+        }
         if (this.AllAlertNotificationData.Web != this.AllAlertNotificationData.WebOriginal || this.AllAlertNotificationData.Device != this.AllAlertNotificationData.DeviceOriginal)
         {
             return true;
