@@ -164,9 +164,10 @@ public class Shield : MonoBehaviour
 
 		// frame needs updating if the frame index changes
 		if (previousFrameIndex != FrameIndex
+			|| previousShieldIndex != ShieldIndex
 			|| (Frame.mainTexture == null))
 		{
-			// The frame path depends on the shield index but is not reloaded when only the shield
+			// The frame path depends on the shield index, so the frame also reloads when the shield
 			// index changes.
 			string frameFilePath = HelperFunctions.GetGuildShieldFramePath(shieldIndexString);
 			string frameFileBase = "Frame_" + FrameIndex.ToString("000");
