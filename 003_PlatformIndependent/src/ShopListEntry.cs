@@ -111,6 +111,7 @@ public class ShopListEntry : GWButtonCurrency
             buttonAtlas = null;
             Highlight = highlightSprite;
             highlightSprite = null;
+            Disabled = false;
         }
 
         PurchasedHighlight.gameObject.SetActive (!CanPurchase);
