@@ -309,7 +309,8 @@ public class ShopListIcon : MonoBehaviour
         }
 
         // weapons always use the Soulforge background
-        SetKingdomTextureData("Soulforge");
+        if (weaponData.Count > 0)
+            SetKingdomTextureData("Soulforge");
     }
 
 
@@ -634,7 +635,9 @@ public class ShopListIcon : MonoBehaviour
     public static int SortTraitStones(int a, int b)
     {
         //  Frozen Heart always shows first.
-        if (a == 39)
+        if (a == 39 && b != 39)
+            return -1;
+        if (b == 39 && a != 39)
             return 1;
 
         return a.CompareTo(b);
