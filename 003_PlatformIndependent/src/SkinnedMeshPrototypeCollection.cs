@@ -67,7 +67,7 @@ public class SkinnedMeshPrototypeCollection : MonoBehaviour {
 
     /// <summary>
     /// Returns null when no instance exists, when the quality or pose is unknown, or when the
-    /// chosen group array is null. An empty array is not guarded here.
+    /// chosen group array is null or empty.
     /// </summary>
     public static SkinnedMeshPrototype FindRandomPrototypeFor(Type type, Quality quality, Group group) {
         if (_instance == null) {
@@ -89,7 +89,7 @@ public class SkinnedMeshPrototypeCollection : MonoBehaviour {
         }
 
         SkinnedMeshPrototype[] selectedPrototypes = _instance.FindPrototypeForGroup(selectedGroup, group);
-        if (selectedPrototypes == null) {
+        if (selectedPrototypes == null || selectedPrototypes.Length == 0) {
             return null;
         }
 
