@@ -456,6 +456,10 @@ public class SoulforgeCraftingPanel : MonoBehaviour
         // Each source becomes one spent-currency entry named from its type and Data.
         for (int c = 0; c < sources.Length; ++c)
         {
+            if (sources[c] == null)
+            {
+                continue;
+            }
             string sourceType = sources[c].Type;
             string releaseDateType = sourceType;
             switch (sourceType)
