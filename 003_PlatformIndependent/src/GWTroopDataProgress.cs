@@ -812,7 +812,7 @@ public class GWTroopDataProgress : ManaColorOwner
         float spellPowerMultiplier = 1;
         // The primary-power step supplies the base amount and scale; without one, spell power
         // alone is shown.
-        var spellStep = System.Array.Find(loadedSpell.SpellSteps, el => el.Primarypower);
+        var spellStep = loadedSpell.SpellSteps != null ? System.Array.Find(loadedSpell.SpellSteps, el => el.Primarypower) : null;
         if (spellStep != null)
         {
             baseSpellPower = spellStep.Amount;

@@ -61,7 +61,7 @@ public class Spell
     {
         int amount = 0;
         float SpellPowerMultiplier = 1f;
-        SpellStep sStep = System.Array.Find<SpellStep>(SpellSteps, el => el.Primarypower);
+        SpellStep sStep = SpellSteps != null ? System.Array.Find<SpellStep>(SpellSteps, el => el.Primarypower) : null;
         if (sStep != null)
         {
             amount = sStep.Amount;
