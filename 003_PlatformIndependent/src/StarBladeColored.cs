@@ -44,6 +44,10 @@ public class StarBladeColored : StarBlade
 		if (hasLoaded)
 		{
 			base.Start ();			
+			if (CycleColorsCoroutine != null)
+			{
+				StopCoroutine(CycleColorsCoroutine);
+			}
 			CycleColorsCoroutine = StartCoroutine (CycleColors ());
 		}
 	}
