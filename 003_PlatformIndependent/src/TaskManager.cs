@@ -416,6 +416,11 @@ public class TaskData
     /// </summary>
     public int GetIndexOfTask(string taskId, TaskTracks track)
     {
+        if (track == TaskTracks.Daily)
+        {
+            return DailyTasks.GetIndexOfTask(taskId);
+        }
+
         int lastIndexOfTask = 0;
         int taskIndex = -1;
         if (track == TaskTracks.TrackA)
