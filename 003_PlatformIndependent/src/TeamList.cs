@@ -350,7 +350,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 		ScoutButton.Init(Parent as GWMenu);
 		
 		CreateListItems(scrollView);
-		SetupTeamTeams(userData, teamIndex);
+		SetupTeamTeams(userData, TeamIndex);
 		SetupTeamTroops();
 		
 		SetupUI();
@@ -813,6 +813,8 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 							    && Team.TeamOverrideData.Troops.Length > troopIndex)
 							{
 								troopOrWeaponId = Team.TeamOverrideData.Troops[troopIndex].Id;
+								// Override data is not changed by dismissal, so reading it again cannot end the loop.
+								break;
 							}
 						}
 					}
