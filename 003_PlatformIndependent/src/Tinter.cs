@@ -17,6 +17,11 @@ public class Tinter : ITintable {
     private GameObject _GameObject;
     public GameObject GameObject {
         set {
+            if (_GameObject != null && TintColor != null) {
+                Color tint = TintColor.Value;
+                RemoveTint();
+                TintColor = tint;
+            }
             _GameObject = value;
             SaveColors();
         }
