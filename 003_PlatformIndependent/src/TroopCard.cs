@@ -712,12 +712,12 @@ public class TroopCard : GWButton
 	}
 	
 	/// <summary>
-	/// If a load is already running, its handle is returned instead of starting a second one. The
-	/// field is cleared when the coroutine ends and in OnDisable.
+	/// If a load is already running and the troop is unchanged, its handle is returned instead of
+	/// starting a second one. The field is cleared when the coroutine ends and in OnDisable.
 	/// </summary>
 	public UnityEngine.Coroutine SetTroopImage()
 	{
-		if (SetImageTextureCoroutine != null)
+		if (SetImageTextureCoroutine != null && !TroopImageDirty)
 			return SetImageTextureCoroutine;
 		return SetImageTextureCoroutine = GWMaster.Inst.StartCoroutine( SetTroopImageAsync() );
 	}

@@ -89,5 +89,22 @@ namespace Tests.Jobs
 			int?[] kept = ((JArray)m_Host.Record().Hero["Teams"][0]["Troops"]).ToObject<int?[]>();
 			Assert.Equal(new[] { team[1], team[0], team[2], team[3] }, kept);
 		}
+
+		[Fact]
+		public void ACardShownAgainWithItsTroopLoadsTheNextTroopsImage()
+		{
+			OpenCollection();
+			TroopCollectionMenu menu = (TroopCollectionMenu)m_Host.Primary.GetTopMenu();
+			TroopCard card = TroopCardMgr.InitTroopCard(menu.TroopsGroup, TroopCard.CardStyles.LargeTroop);
+			card.Init(menu, int.Parse(Archer), TroopCard.CardStyles.LargeTroop);
+			float end = UnityEngine.Time.realtimeSinceStartup + 2f;
+			m_Host.Until(() => UnityEngine.Time.realtimeSinceStartup >= end);
+			card.Init(menu, int.Parse(Archer), TroopCard.CardStyles.LargeTroop);
+			card.Init(menu, 6000, TroopCard.CardStyles.LargeTroop);
+			// The Stone Guard's image load has started (it clears the flag as it starts).
+			Assert.False(card.TroopImageDirty);
+			TroopCardMgr.ReturnTroopCard(card);
+			m_Host.ToMap();
+		}
 	}
 }
