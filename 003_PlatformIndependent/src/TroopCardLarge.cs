@@ -544,7 +544,7 @@ public class TroopCardLargeTroop : TroopCardLarge
 			TypeValue.text = typeText;
 		}
 
-		TypeValue.gameObject.SetActive(empty);
+		if (TypeValue != null) { TypeValue.gameObject.SetActive(empty); }
 	}
 
 	/// <summary>
@@ -668,6 +668,7 @@ public class TroopCardLargeTroop : TroopCardLarge
 				else
 				{
 					iTween.Stop(RefundIcon.gameObject);
+					RefundIcon.alpha = 1f;
 				}
 				RefundIcon.gameObject.SetActive(true);
 			}
