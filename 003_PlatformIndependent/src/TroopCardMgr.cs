@@ -117,8 +117,8 @@ public class TroopCardMgr : MonoBehaviour
 		{
 			card.gameObject.name = nameOverride;
 		}
-		// parent must not be null. InitTroopCardGameObject passes null when it gets no parent.
-		card.transform.parent = parent.transform;
+		// A null parent places the card at the scene root. InitTroopCardGameObject passes null when it gets no parent.
+		card.transform.parent = parent != null ? parent.transform : null;
 
 		if (resetTransform)
 		{
