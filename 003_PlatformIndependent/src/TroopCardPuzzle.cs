@@ -461,7 +461,7 @@ public class TroopCardPuzzle : TroopCard
             // already running, so effects started later draw on top. Depths can repeat after
             // effects are removed, because Count goes down.
             effect = ParticleEffect.Create(effectPrefab, this.EffectGroupWidget.transform, this.EffectGroupWidget, EffectGroupWidget.depth + RunningEffects.Count);
-            RunningEffects.Add(statEffect, effect);
+            RunningEffects[statEffect] = effect;
         }
 
         return effect;
