@@ -64,16 +64,17 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             yield return new WaitForFixedUpdate();
         }
 
-        // This loop ends only once menu is null. menu is read a single time before the loop and
-        // never updated inside it, so it keeps referring to the same object from that first read.
+        // This loop ends once menu is null or is this menu. menu is read again after each frame,
+        // so it follows the current top menu.
         GWMenu menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
-        while (menu)
+        while (menu && menu != this)
         {
             if (menu != this)
             {
                 menu.CloseMenu();
             }
             yield return null;
+            menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
         }
 
         Vector3 tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
@@ -459,7 +460,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                 scrollView.RestrictWithinBounds(instant: false);
                 allTroopsAreSelected = true;
                 GWMenu menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
-                while (menu != null)
+                while (menu != null && menu != this)
                 {
                     if (menu != this)
                     {
@@ -467,6 +468,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
 
                     yield return null;
+                    menu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu();
                 }
                 if (!tutorialCard.ButtonCollider.enabled)
                 {
@@ -494,6 +496,10 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
                     GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(whileTutorialStepIsNotComplete, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
                         horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+                    while (!tutorialClosed && TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained())
+                    {
+                        yield return null;
+                    }
                 }
                 while (TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
 
@@ -520,6 +526,10 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     tutorialPos = GetPositionOfChildRelativeToMenu(tutorialCard.gameObject);
                     GWMenuSuperSystem.Inst.LaunchInteractionTutorialMenu(tutorialStepSelectCrafting, ref tutorialCard, tutorialPos.x, tutorialPos.y, onTutorialComplete: () => tutorialClosed = true,
                         horizontalAlignment: TutorialMenu.HorizontalAlignments.Right, verticalAlignment: TutorialMenu.VerticalAlignments.Below);
+                    while (!tutorialClosed && !TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained())
+                    {
+                        yield return null;
+                    }
                 }
                 while (!TrainingMenu.IsSelectedTroopsForAllTroopsAreNotTrained());
             }
@@ -955,15 +965,14 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     // When the letter index could not move, because it was already at either end,
                     // the default end-of-list target is used. Otherwise this loop searches for a
                     // card that starts with the new letter and keeps stepping letters until it
-                    // finds one. The loop guard compares the letter index against the card count,
-                    // not the letter count.
+                    // finds one. The loop guard keeps the letter index inside the letter list.
                     if (currentFirstChar != nameFirstChar)
                     {
                         newTroop = null;
 
                         List<TroopCardPosition> filteredList = ActiveFilter.FilterOrder == SortOrders.CardNameZA ? ReverseFilteredTroopCards : FilteredTroopCards;
                         while (newTroop == null && filteredList != null && filteredList.Count > 0 &&
-                               currentNameFirstLetterIndex < filteredList.Count - 1 && currentNameFirstLetterIndex >= 0)
+                               currentNameFirstLetterIndex < ValidNameFirstLetters.Count && currentNameFirstLetterIndex >= 0)
                         {
                             nameFirstChar = ValidNameFirstLetters[currentNameFirstLetterIndex];
                             newTroop = filteredList.Find(delegate (TroopCardPosition e)

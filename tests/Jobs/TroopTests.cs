@@ -72,6 +72,19 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void TheTriggerPagesOnPastLettersWithoutCards()
+		{
+			OpenCollection();
+			TroopCollectionMenu collection = (TroopCollectionMenu)m_Host.Primary.GetTopMenu();
+			// Name (A-Z): right goes to the Archer; the trigger pages to the next initial a card has (Fire Mage), and on.
+			m_Host.Press("right", 1f);
+			m_Host.Press("rt", 1f);
+			Assert.Equal(6003, ((TroopCard)collection.SelectedElement).TroopId);
+			m_Host.Press("rt", 1f);
+			Assert.NotEqual(6003, ((TroopCard)collection.SelectedElement).TroopId);
+		}
+
+		[Fact]
 		public void ATeamEditedInTheCollectionIsKept()
 		{
 			OpenCollection();
