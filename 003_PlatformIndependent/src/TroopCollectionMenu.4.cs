@@ -386,10 +386,6 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
         for (int i = 0; i < weaponsTuples.Length; i++)
         {
-            if (!locMan.EntryExists(troopTuples[i].Name))
-            {
-                continue;
-            }
             // Each weapon becomes a hero shim with id 1 that carries the weapon in WeaponOverride.
             // Card logic reads hero stats through that weapon.
             AllTroops[cardsCreated] = new TroopShim(1, string.Empty);
