@@ -568,7 +568,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 				menuSuper.LaunchTutorialMenu( TutorialMenu.TutorialStep.WeaponEquipped );
 			}
 		}
-		else
+		else if( card != null )
 		{
 			// Find the 1st empty slot (fallback to hero slot / last selected slot)
 			TeamListItem findEmptySlot = this.TeamList.SelectedTeam != null && this.TeamList.SelectedTeam.TeamData != null && this.TeamList.SelectedTeam.TeamData.GetHeroSlot() >= 0 ? this.TeamList.GetTeamListItem(this.TeamList.SelectedTeam.TeamData.GetHeroSlot() + 1) : null;
@@ -598,8 +598,8 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 				findEmptySlot.Icon.cachedGameObject.SetActive(true);
 			}
 
-			// card may be null here, since the search above can find no unequipped weapon; only
-			// the touch branch checks for that.
+			// card is not null here, since this branch runs only when an unequipped weapon was
+			// found.
 			GameObject[] highlightObjects = new GameObject[] { card.gameObject, findEmptySlot.gameObject };
 			List<Hashtable> itweenArgs = new List<Hashtable>();
 			List<float> scaleOverTime = new List<float>();
