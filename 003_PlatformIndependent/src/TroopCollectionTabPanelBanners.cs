@@ -448,9 +448,10 @@ public class TroopCollectionTabPanelBanners : TroopCollectionTabPanel
 			{
 				// The team's banner is filtered out, so the selection falls back to the first
 				// visible entry. shownBannerIndex still refers to the team banner's position.
-				SelectedBannerIndex = BannerList.FindFirstActiveEntryIndex(0, false);
-				if(SelectedBannerIndex >= 0)
+				int firstActiveIndex = BannerList.FindFirstActiveEntryIndex(0, false);
+				if(firstActiveIndex >= 0)
 				{
+					SelectedBannerIndex = firstActiveIndex;
 					// If list is not on the right spot, show it.
 					BannerList.SetShownEntryIndex(shownBannerIndex);
 					BannerList.ShowEntry(shownBannerIndex);
