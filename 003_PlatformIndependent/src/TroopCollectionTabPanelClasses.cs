@@ -106,6 +106,7 @@ public class TroopCollectionTabPanelClasses : TroopCollectionTabPanel
 			return;
 		}
 
+		Buttons[SelectedClassIndex].UpdateClassIsSelected(false);
 		int classIndex = FindSelectedClassIndex();
 		if (classIndex >= 0)
 		{
