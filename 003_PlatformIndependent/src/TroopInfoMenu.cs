@@ -545,7 +545,7 @@ public class TroopInfoMenu : GWMenu
 		// Controller tutorial for unit 1: crafting is hidden so the only prompt is the
 		// weapon-equip one. It applies only up to level 6 and only after WeaponMorePowerful is
 		// done.
-		if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller && TroopId == 1 && (ButtonShowFlags & ButtonFlags.RecruitAndCraft) == ButtonFlags.RecruitAndCraft && userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponMorePowerful) && userData.Level <= 6)
+		if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller && TroopId == 1 && (ButtonShowFlags & ButtonFlags.RecruitAndCraft) == ButtonFlags.RecruitAndCraft && userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponMorePowerful) && !userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponEquip) && userData.Level <= 6)
 		{
 			ButtonShowFlags &= ~ButtonFlags.Crafting;
 			GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.WeaponEquip, SpellHelp1.Background.transform.position.x, SpellHelp1.Background.transform.position.y);
