@@ -115,7 +115,7 @@ public class TroopStatBonusesBreakdownMenu : GWMenu
 			// Ascension sums only the first CurrentRarity steps; spell power stays 0 for this row.
 			for (int i = 0; i < rarityStep; i++)
 			{
-				attackIncrease += baseData.Ascension_Armor[i];
+				attackIncrease += baseData.Ascension_Attack[i];
 				armorIncrease += baseData.Ascension_Armor[i];
 				healthIncrease += baseData.Ascension_Health[i];
 			}
