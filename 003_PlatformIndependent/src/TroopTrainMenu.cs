@@ -36,6 +36,7 @@ public class TroopTrainMenu : GWMenu
 	public void SetTroop(int troopID)
 	{
 		TroopData = GWGameState.Inst.WorldData.GetTroop(troopID);
+		ShowState = ShowStates.TrainButton;
 		SoulsNeeded = GWUserData.GetTrainCostOfTroop(TroopProgress);
 	}
 	public void RefreshUI()
@@ -71,8 +72,7 @@ public class TroopTrainMenu : GWMenu
 			Train();
 		else
 		{
-			// ShowState is never set back to TrainButton, so the notice stays visible on later
-			// refreshes.
+			// ShowState goes back to TrainButton when a troop is set.
 			ShowState = ShowStates.InsufficentSouls;
 			RefreshUI();		
 		}
