@@ -867,7 +867,7 @@ public partial class TutorialMenu : GWMenu
         if (VerticalAlignment == VerticalAlignments.Above)
             position.y += MessageBoxToArrowOffsetAbove + MESSAGE_BOX_EXTENTS.y;
         else if (VerticalAlignment == VerticalAlignments.Below)
-            position.y -= MessageBoxToArrowOffsetBelow + MESSAGE_BOX_EXTENTS.y;
+            position.y += MessageBoxToArrowOffsetBelow - MESSAGE_BOX_EXTENTS.y;
 
         ClampMessageBoxToScreen(ref position);
 
@@ -1013,15 +1013,20 @@ public partial class TutorialMenu : GWMenu
 
         if (InteractionButtons != null)
         {
-            // The selection must equal every listed button, so in practice this only lets input
-            // through when there is a single interaction button.
+            // The selection must match one of the listed buttons for input to pass through.
+            bool buttonSelected = false;
             for (int i = 0; i < InteractionButtons.Length; ++i)
             {
-                // If the chosen button isn't our tutorial button, just return and nothing happens.
-                if (InteractingMenu.SelectedElement != InteractionButtons[i])
+                if (InteractingMenu.SelectedElement == InteractionButtons[i])
                 {
-                    return true;
+                    buttonSelected = true;
                 }
+            }
+
+            // If the chosen button isn't one of our tutorial buttons, just return and nothing happens.
+            if (!buttonSelected)
+            {
+                return true;
             }
         }
 
@@ -1155,11 +1160,11 @@ public partial class TutorialMenu : GWMenu
         Vector3[] localRotations = new Vector3[interactionButtons.Length];
 
         UISprite buttonBackground = null;
-        // Only the first Length - 1 entries are measured, so the last slot keeps its default
-        // value.
-        for (int i = 0; i < interactionButtons.Length - 1; ++i)
+        // Every entry is measured, including the last one.
+        for (int i = 0; i < interactionButtons.Length; ++i)
         {
 			buttonBackground = interactionButtons[i].Background != null ? interactionButtons[i].Background : interactionButtons[i].GetComponent<UISprite>();
+            localPositions[i] = interactionButtons[i].transform.localPosition;
             GetArrowHighlightedObjectLocation(buttonBackground, ref localPositions[i], out localRotations[i]);
         }
 
@@ -1177,8 +1182,9 @@ public partial class TutorialMenu : GWMenu
                                                             "delay", initialDelay,
                                                             "easetype", iTween.EaseType.easeOutSine));
                 iTween.RotateTo(Arrow.gameObject, iTween.Hash("islocal", true,
-                                                            "x", localPositions[i + 1].x,
-                                                            "y", localPositions[i + 1].y,
+                                                            "x", localRotations[i + 1].x,
+                                                            "y", localRotations[i + 1].y,
+                                                            "z", localRotations[i + 1].z,
                                                             "time", duration,
                                                             "delay", initialDelay,
                                                             "easetype", iTween.EaseType.easeOutSine));
@@ -1298,8 +1304,9 @@ public partial class TutorialMenu : GWMenu
                                                             "delay", initialDelay,
                                                             "easetype", iTween.EaseType.easeOutSine));
                 iTween.RotateTo(Arrow.gameObject, iTween.Hash("islocal", true,
-                                                            "x", localPositions[i + 1].x,
-                                                            "y", localPositions[i + 1].y,
+                                                            "x", localRotations[i + 1].x,
+                                                            "y", localRotations[i + 1].y,
+                                                            "z", localRotations[i + 1].z,
                                                             "time", duration,
                                                             "delay", initialDelay,
                                                             "easetype", iTween.EaseType.easeOutSine));
