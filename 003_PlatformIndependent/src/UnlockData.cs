@@ -327,8 +327,8 @@ public class UnlockData
     }
 
     /// <summary>
-    /// Troops, runes and vault keys get localised text. Everything else uses the GetIdString key
-    /// cut at its first colon.
+    /// Troops, runes, vault keys and the reward kinds of the switch below get localised text.
+    /// Everything else uses the GetIdString key cut at its first colon.
     /// </summary>
     public string GetDescription()
     {
@@ -351,10 +351,9 @@ public class UnlockData
             return LocalizationMgr.GetText( Amount > 1 ? "[N_VAULT_KEYS]" : "[N_VAULT_KEY]", Amount );
         }
 
-        // GetIdString never returns an empty string, so the RewardType switch below is not reached
-        // from here.
+        // When GetIdString only falls back to the reward type, the RewardType switch below is used.
         var idString = GetIdString();
-        if (!string.IsNullOrEmpty(idString))
+        if (!string.IsNullOrEmpty(idString) && idString != RewardType + ": " + Id)
         {
             if (idString.Contains(":"))
             {
@@ -384,6 +383,6 @@ public class UnlockData
                 return LocalizationMgr.GetText( Amount > 1 ? "[N_CHAOS_SHARDS]" : "[N_CHAOS_SHARD]", Amount );
         }
 
-        return string.Empty;
+        return RewardType != GWShopData.RewardTypes.None ? RewardType.ToString() : string.Empty;
     }
 }
