@@ -20,6 +20,7 @@ public class UnlocksListMenu : GWMenu {
     public Vector3 EntrySpawnOffset = new Vector3(100, 0);
 
     private bool creatingList;
+    private bool loadingScreenPushed;
 	/// <summary>
 	/// Stays blocked for the whole build and entry animation, so input can't act on entries that
 	/// are still being created or moving.
@@ -63,6 +64,7 @@ public class UnlocksListMenu : GWMenu {
         creatingList = true;
 
         GWMenuSuperSystem.Inst.PushLoadingScreen();
+        loadingScreenPushed = true;
 
         var unlocks = GWGameState.Inst.CachedUnlockList.ConsolidateChaosOrbs();
 
@@ -100,6 +102,7 @@ public class UnlocksListMenu : GWMenu {
         ListParent.ForceRefresh();
 
         GWMenuSuperSystem.Inst.PopLoadingScreen();
+        loadingScreenPushed = false;
 
         // One WaitForSeconds instance is reused for every delay instead of allocating one per
         // entry.
@@ -131,6 +134,7 @@ public class UnlocksListMenu : GWMenu {
         creatingList = true;
 
         GWMenuSuperSystem.Inst.PushLoadingScreen();
+        loadingScreenPushed = true;
 
         GameObject[] entries = new GameObject[simpleRewards.Count];
 
@@ -163,6 +167,7 @@ public class UnlocksListMenu : GWMenu {
         ListParent.ForceRefresh();
 
         GWMenuSuperSystem.Inst.PopLoadingScreen();
+        loadingScreenPushed = false;
 
         var delayBetweenEntriesDelay = new WaitForSeconds(DelayBetweenEntries);
 
@@ -218,7 +223,7 @@ public class UnlocksListMenu : GWMenu {
 
     /// <summary>
     /// Stops any build still running so it can't keep adding entries after the menu has gone.
-    /// creatingList is not reset here.
+    /// creatingList and any loading screen the build pushed are reset here.
     /// </summary>
     public override void OnPop() {
         if(ListCreationCoroutine != null) {
@@ -226,6 +231,11 @@ public class UnlocksListMenu : GWMenu {
         }
 
         ListCreationCoroutine = null;
+        creatingList = false;
+        if (loadingScreenPushed) {
+            GWMenuSuperSystem.Inst.PopLoadingScreen();
+            loadingScreenPushed = false;
+        }
 
         // Uses CachedUnlockList without a null check, so it has to be set whenever this menu is
         // popped.

@@ -255,5 +255,17 @@ namespace Tests.Jobs
 				GoWApplication.CHEATS = GWGameState.UnlockAllGameModes = false;
 			}
 		}
+
+		[Fact]
+		public void AnUnlocksListClosedWhileItsEntriesAreBuiltTakesItsLoadingScreenDown()
+		{
+			m_Host.ToMap();
+			// A chest's troops listed, the list closed by the game before its build is done.
+			GWMenuSuperSystem.Inst.LaunchUnlocksListMenu(new[] { 6000, 6001, 6002 }.Select(id => new SimpleReward { Type = "troop", Data = id, Amount = 1 }).ToArray());
+			Assert.True(GWMenuSuperSystem.Inst.IsShowingLoadingScreen());
+			m_Host.Primary.PopActiveMenu();
+			m_Host.Until(() => m_Host.Primary.GetTopMenu() is WorldMap && !m_Host.Primary.Transitioning);
+			Assert.False(GWMenuSuperSystem.Inst.IsShowingLoadingScreen());
+		}
 	}
 }
