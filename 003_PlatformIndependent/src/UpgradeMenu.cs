@@ -372,10 +372,8 @@ public class UpgradeMenu : GWTabPanelMenu
 	/// </summary>
 	private void RunLevelUpTutorial()
 	{
-		// TutorialRunning is cleared only in LevelUpTutorial_InteractionLevelUp. An early return
-		// here leaves input unaffected.
-		this.TutorialRunning = true;
-
+		// TutorialRunning is cleared in LevelUpTutorial_InteractionLevelUp, or when a highlighted
+		// button is missing. An early return here leaves input unaffected.
 		GWMenuSuperSystem superSystem = GWMenuSuperSystem.Inst;
 
 		UpgradeMenuTabPanelUpgrade upgradeTab = this.TabButtons[0] != null ? this.TabButtons[0].ActivatedPanel as UpgradeMenuTabPanelUpgrade : null;
@@ -384,6 +382,8 @@ public class UpgradeMenu : GWTabPanelMenu
 		{
 			return;
 		}
+
+		this.TutorialRunning = true;
 
 		if (upgradeTab.TraitsButton != null)
 		{
@@ -412,6 +412,10 @@ public class UpgradeMenu : GWTabPanelMenu
 					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, onConfirm: this.LevelUpTutorial_HighlightAscension);
 			});
 		}
+		else
+		{
+			this.TutorialRunning = false;
+		}
 	}
 
 	private void LevelUpTutorial_HighlightAscension()
@@ -424,6 +428,10 @@ public class UpgradeMenu : GWTabPanelMenu
 				GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuLevelTroopsUpgradeAscension, ref highlightObject, 100, -100,
 					TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Above, onConfirm: this.LevelUpTutorial_InteractionLevelUp);
 			});
+		}
+		else
+		{
+			this.TutorialRunning = false;
 		}
 	}
 
