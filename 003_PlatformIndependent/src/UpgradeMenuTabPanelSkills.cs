@@ -216,10 +216,10 @@ public class UpgradeMenuTabPanelSkills : UpgradeMenuTabPanel {
 
 		// For hero classes the resonance figure goes into the kingdom slot, so it is shown with
 		// the kingdom text. Guild, renown and event bonuses are always zero here.
-		Attack.UpdateValues("[ATTACK]", totalBonuses.Attack, levelBonuses.Attack, resonanceBonuses.Attack, 0, 0, 0, 0, false, BreakdownValuePrefab);
-		Armor.UpdateValues("[ARMOR]", totalBonuses.Armor, levelBonuses.Armor, resonanceBonuses.Armor, 0, 0, 0, 0, false, BreakdownValuePrefab);
-		SpellPower.UpdateValues("[MAGIC]", totalBonuses.SpellPower, levelBonuses.SpellPower, resonanceBonuses.SpellPower, 0, 0, 0, 0, false, BreakdownValuePrefab);
-		Health.UpdateValues("[LIFE]", totalBonuses.Health, levelBonuses.Health, resonanceBonuses.Health, 0, 0, 0, 0, false, BreakdownValuePrefab);
+		Attack.UpdateValues("[ATTACK]", totalBonuses.Attack, 0, levelBonuses.Attack, resonanceBonuses.Attack, 0, 0, 0, false, BreakdownValuePrefab);
+		Armor.UpdateValues("[ARMOR]", totalBonuses.Armor, 0, levelBonuses.Armor, resonanceBonuses.Armor, 0, 0, 0, false, BreakdownValuePrefab);
+		SpellPower.UpdateValues("[MAGIC]", totalBonuses.SpellPower, 0, levelBonuses.SpellPower, resonanceBonuses.SpellPower, 0, 0, 0, false, BreakdownValuePrefab);
+		Health.UpdateValues("[LIFE]", totalBonuses.Health, 0, levelBonuses.Health, resonanceBonuses.Health, 0, 0, 0, false, BreakdownValuePrefab);
 
 		// Resonance bonus reasons.
 		int weaponColorMagicIndex = 0;
