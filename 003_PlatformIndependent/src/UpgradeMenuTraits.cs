@@ -191,7 +191,7 @@ public class UpgradeMenuTraits : UpgradeMenuPopup
     {
         // Only traits not yet owned can be bought. The stone list comes from the row's
         // consolidated runes, which already include the cost of any earlier unowned traits.
-        if (Troop.TraitsOwned < upgradeTraitIndex)
+        if (Troop.TraitsOwned < upgradeTraitIndex && upgradeTraitIndex <= Troop.GetTotalTraits())
         {
             UpgradingTraitStonesRequired = Traits[upgradeTraitIndex-1].ConsolidatedRunes.ToArray();
             TryUpgrade(upgradeTraitIndex);
