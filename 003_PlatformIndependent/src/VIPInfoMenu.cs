@@ -42,7 +42,7 @@ public class VIPInfoMenu : GWMenu
 
         public void CreateBenefits()
         {
-            if (BenefitLabels == null || BenefitLabels.Length == 0)
+            if (BenefitLabels == null || BenefitLabels.Length != VIPData.GetVipBonusesCount() + 1)
             {
                 BenefitLabels = new UILabel[VIPData.GetVipBonusesCount() + 1];
             }
