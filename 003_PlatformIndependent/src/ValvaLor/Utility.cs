@@ -131,7 +131,10 @@ namespace ValvaLor
         public static UnityEngine.Object Instantiate(UnityEngine.Object obj, string node_path, string name)
         {
             UnityEngine.Object new_obj = Instantiate(obj, node_path);
-            new_obj.name = name;
+            if (new_obj != null)
+            {
+                new_obj.name = name;
+            }
             return new_obj;
         }
 
