@@ -28,8 +28,10 @@ public class WeaponUpgradeLevelButtonForgeScroll : WeaponUpgradeLevelButton
 
 	protected override bool CanAffordUpgrade()
 	{
-		// Indexes ForgeScrolls without a bounds check, unlike the menu's count label.
-		return GWGameState.Inst.UserData.ForgeScrolls[ScrollCostId] >= LevelCost;
+		// A missing ForgeScrolls entry counts as none owned, as in the menu's count label.
+		var forgeScrolls = GWGameState.Inst.UserData.ForgeScrolls;
+		int owned = (forgeScrolls == null || ScrollCostId >= forgeScrolls.Length) ? 0 : forgeScrolls[ScrollCostId];
+		return owned >= LevelCost;
 	}
 
 	protected override string GetUpgradeCostString()
