@@ -131,12 +131,12 @@ public class TimeControllerManager : MonoBehaviour
 				StopTime();
 				inputDetected = true;
 			}
-			else if (UnityEngine.Input.GetKey(KeyCode.PageDown))
+			else if (UnityEngine.Input.GetKeyDown(KeyCode.PageDown))
 			{
 				SlowDown();
 				inputDetected = true;
 			}
-			else if (UnityEngine.Input.GetKey(KeyCode.PageUp))
+			else if (UnityEngine.Input.GetKeyDown(KeyCode.PageUp))
 			{
 				SpeedUp();
 				inputDetected = true;
