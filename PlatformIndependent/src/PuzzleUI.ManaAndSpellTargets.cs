@@ -17,17 +17,17 @@ public partial class PuzzleUI : GWMenu
 			playerIndex = 0;
 		}
 		PuzzlePlayer player = this.GetPlayer(playerIndex);
-		int playerIndex2;
+		int opponentIndex;
 		if (playerIndex == 0)
 		{
-			playerIndex2 = 1;
+			opponentIndex = 1;
 		}
 		else
 		{
-			playerIndex2 = 0;
+			opponentIndex = 0;
 		}
-		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
-		int[] array = new int[9];
+		PuzzlePlayer opponent = this.GetPlayer(opponentIndex);
+		int[] manaBonus = new int[9];
 		if (wasMatch)
 		{
 			for (int i = 0; i < manaCollected.Length; i++)
@@ -37,7 +37,7 @@ public partial class PuzzleUI : GWMenu
 					// The bonus goes only into colours that were actually collected. It is
 					// recorded separately in the array so AdjustMana can tell it apart. Note that
 					// manaCollected is the caller's array and is changed in place.
-					array[i] += this.m_nManaBonus[playerIndex][i];
+					manaBonus[i] += this.m_nManaBonus[playerIndex][i];
 					manaCollected[i] += this.m_nManaBonus[playerIndex][i];
 				}
 			}
@@ -58,24 +58,24 @@ public partial class PuzzleUI : GWMenu
 				activateManaMatchTraits = false;
 			}
 		}
-		int num = 0;
+		int manaEarned = 0;
 		// Only mana gem types count toward mana earned. Skull slots in the same array are
 		// excluded.
 		for (int j = 0; j < manaCollected.Length; j++)
 		{
 			if (GemColorFunctions.IsManaGemType((GemColor)j))
 			{
-				num += manaCollected[j];
+				manaEarned += manaCollected[j];
 			}
 		}
-		player.m_nManaEarned += num;
-		player.AdjustMana(manaCollected, null, array);
+		player.m_nManaEarned += manaEarned;
+		player.AdjustMana(manaCollected, null, manaBonus);
 		if (this.HasDamageBeenRecorded(manaCollected))
 		{
-			bool flag = false;
-			int num2 = manaCollected[6];
+			bool trueDamage = false;
+			int skullDamage = manaCollected[6];
 			PuzzleTroop damageCause = null;
-			if (collectedFromBoard && player2.IsFirstTroopEligibleForSkullDamage())
+			if (collectedFromBoard && opponent.IsFirstTroopEligibleForSkullDamage())
 			{
 				if (wasMatch)
 				{
@@ -86,63 +86,63 @@ public partial class PuzzleUI : GWMenu
 						// The skull count from slot 6 is replaced by the attacker's attack value,
 						// not added to it. With attack 5: a 3-match deals 5, a 4-match deals 6,
 						// and 5 or more deals 7.
-						if (num2 == 4)
+						if (skullDamage == 4)
 						{
-							num2 = attack + 1;
+							skullDamage = attack + 1;
 						}
-						else if (num2 >= 5)
+						else if (skullDamage >= 5)
 						{
-							num2 = attack + 2;
+							skullDamage = attack + 2;
 						}
 						else
 						{
-							num2 = attack;
+							skullDamage = attack;
 						}
 					}
 					// Slot 7 is added after the attack conversion, so it is never replaced by the
 					// attack value. In the non-match branch below it is added to the raw count
 					// instead.
-					num2 += manaCollected[7];
+					skullDamage += manaCollected[7];
 					if (activateManaMatchTraits)
 					{
-						PuzzleTroop activeTroop2 = player2.GetActiveTroop();
+						PuzzleTroop activeTroop2 = opponent.GetActiveTroop();
 						string sEffect2 = "match_skulls";
 						PuzzleTroop activeTroop3 = damageCause;
 						TraitParams traitParams = new TraitParams();
-						traitParams.nDamageAmount = num2;
-						traitParams.bTrueDamage = flag;
+						traitParams.nDamageAmount = skullDamage;
+						traitParams.bTrueDamage = trueDamage;
 						traitParams.pPuzzleTroop = activeTroop2;
 						TraitParams traitParams3 = this.ActivateTraits(sEffect2, activeTroop3, traitParams);
-						num2 = traitParams3.nDamageAmount;
-						flag = traitParams3.bTrueDamage;
+						skullDamage = traitParams3.nDamageAmount;
+						trueDamage = traitParams3.bTrueDamage;
 						// An enraged attacker skips the defender's "on_skull_attacked" traits.
 						if (damageCause != null && !damageCause.HasEnraged())
 						{
-							activeTroop2 = player2.GetActiveTroop();
+							activeTroop2 = opponent.GetActiveTroop();
 							string sEffect3 = "on_skull_attacked";
 							PuzzleTroop activeTroop4 = activeTroop2;
 							TraitParams traitParams2 = new TraitParams();
-							traitParams2.nDamageAmount = num2;
-							traitParams2.bTrueDamage = flag;
+							traitParams2.nDamageAmount = skullDamage;
+							traitParams2.bTrueDamage = trueDamage;
 							traitParams2.pPuzzleTroop = damageCause;
 							TraitParams traitParams4 = this.ActivateTraits(sEffect3, activeTroop4, traitParams2);
-							num2 = traitParams4.nDamageAmount;
-							flag = traitParams4.bTrueDamage;
+							skullDamage = traitParams4.nDamageAmount;
+							trueDamage = traitParams4.bTrueDamage;
 						}
-						activeTroop2 = player2.GetActiveTroop();
+						activeTroop2 = opponent.GetActiveTroop();
 						// The active troop is read again because earlier traits may have changed
 						// who is in front. Dodge, a barrier or zero damage skip "on_skull_damage".
-						if (num2 > 0 && !this.OtherPlayer.IsDodgeActive() && activeTroop2 != null && !activeTroop2.HasBarrier())
+						if (skullDamage > 0 && !this.OtherPlayer.IsDodgeActive() && activeTroop2 != null && !activeTroop2.HasBarrier())
 						{
 							string sEffect4 = "on_skull_damage";
 							PuzzleTroop activeTroop5 = damageCause;
 							TraitParams traitParams5 = new TraitParams();
-							traitParams5.nDamageAmount = num2;
-							traitParams5.bTrueDamage = flag;
-							traitParams5.pPuzzleTroop = player2.GetActiveTroop();
+							traitParams5.nDamageAmount = skullDamage;
+							traitParams5.bTrueDamage = trueDamage;
+							traitParams5.pPuzzleTroop = opponent.GetActiveTroop();
 							TraitParams traitParams6 = this.ActivateTraits(sEffect4, activeTroop5, traitParams5);
-							num2 = traitParams6.nDamageAmount;
-							flag = traitParams6.bTrueDamage;
+							skullDamage = traitParams6.nDamageAmount;
+							trueDamage = traitParams6.bTrueDamage;
 						}
 						activateManaMatchTraits = false;
 					}
@@ -157,25 +157,25 @@ public partial class PuzzleUI : GWMenu
 						// scaled instead. The enraged state is popped and removed before scaling,
 						// so it applies to only one match. Example: 10 damage with a multiplier of
 						// 1.5 rounds to 15.
-						num2 = Mathf.RoundToInt((float)num2 * GWGameState.Inst.Features.EnragedDamageMultiplier);
+						skullDamage = Mathf.RoundToInt((float)skullDamage * GWGameState.Inst.Features.EnragedDamageMultiplier);
 					}
-					else if (num2 > 0 && !this.OtherPlayer.IsDodgeActive())
+					else if (skullDamage > 0 && !this.OtherPlayer.IsDodgeActive())
 					{
 						string sEffect5 = "received_skull_damage";
-						PuzzleTroop activeTroop6 = player2.GetActiveTroop();
+						PuzzleTroop activeTroop6 = opponent.GetActiveTroop();
 						TraitParams traitParams = new TraitParams();
-						traitParams.nDamageAmount = num2;
-						traitParams.bTrueDamage = flag;
+						traitParams.nDamageAmount = skullDamage;
+						traitParams.bTrueDamage = trueDamage;
 						traitParams.pPuzzleTroop = damageCause;
 						TraitParams traitParams7 = this.ActivateTraits(sEffect5, activeTroop6, traitParams);
-						num2 = traitParams7.nDamageAmount;
-						flag = traitParams7.bTrueDamage;
+						skullDamage = traitParams7.nDamageAmount;
+						trueDamage = traitParams7.bTrueDamage;
 					}
 					// Dodge wins over everything above it. Damage is zeroed after all traits have
 					// run, so traits still fire on the enraged path.
 					if (this.OtherPlayer.IsDodgeActive())
 					{
-						num2 = 0;
+						skullDamage = 0;
 					}
 					if (damageCause != null)
 					{
@@ -191,19 +191,19 @@ public partial class PuzzleUI : GWMenu
 				}
 				else
 				{
-					num2 += manaCollected[7];
+					skullDamage += manaCollected[7];
 				}
 			}
 			// This doubling applies to every skull-damage path, including collections not taken
 			// from the board. Example: 7 becomes 14.
 			if (this.OtherPlayer.IsFirstTroopAffectedByHuntersMark())
 			{
-				num2 *= 2;
+				skullDamage *= 2;
 			}
-			player.m_nCombatDamageDone += num2;
+			player.m_nCombatDamageDone += skullDamage;
 			// If there was no attacking troop, the caller-supplied cause is credited with the
 			// health change.
-			player2.AdjustHealth(-num2, null, false, flag, false, 1, false, true, false, true, (damageCause != null) ? damageCause : pAdjustmentCause);
+			opponent.AdjustHealth(-skullDamage, null, false, trueDamage, false, 1, false, true, false, true, (damageCause != null) ? damageCause : pAdjustmentCause);
 		}
 	}
 
@@ -369,10 +369,10 @@ public partial class PuzzleUI : GWMenu
 			{
 				yield break;
 			}
-			bool flag = GWGameState.Inst.Features.Use_Enhanced_AI_Targetting;
+			bool useEnhancedTargeting = GWGameState.Inst.Features.Use_Enhanced_AI_Targetting;
 			// The chosen spell move is passed only when enhanced targeting is on. Otherwise the
 			// troop picks its own target.
-			castingTroop.AICastSpell(flag ? aiSpellMove : null);
+			castingTroop.AICastSpell(useEnhancedTargeting ? aiSpellMove : null);
 			moveComplete = true;
 		}
 
@@ -414,8 +414,8 @@ public partial class PuzzleUI : GWMenu
 
 	private System.Collections.IEnumerator OnShowDamageEffect(PuzzlePlayer player, int?[] nTroopDamageAmount, int nTargetIndex = -1)
 	{
-		DamageEffectData[] array = new DamageEffectData[4];
-		float num = 0.6f;
+		DamageEffectData[] damageEffects = new DamageEffectData[4];
+		float effectDuration = 0.6f;
 		for (int i = 0; i < nTroopDamageAmount.Length; i++)
 		{
 			if (nTroopDamageAmount[i] != null)
@@ -426,20 +426,20 @@ public partial class PuzzleUI : GWMenu
 					// Dead troops are shown only when a non-zero amount was dealt to them.
 					if (troop != null && (!troop.IsDead || nTroopDamageAmount[i].Value != 0))
 					{
-						array[i] = new DamageEffectData
+						damageEffects[i] = new DamageEffectData
 						{
 							pPos = this.GetObjectPosition(troop.GetTroopCard().EffectsGroup),
 							nAmount = nTroopDamageAmount[i].Value,
 							troop = troop
 						};
-						num += 0.3f;
+						effectDuration += 0.3f;
 					}
 				}
 			}
 		}
 		GameObject gameObject = this.CreateGameObject(this.DamageEffectPrefab, base.transform);
 		DamageEffect component = gameObject.GetComponent<DamageEffect>();
-		component.Init(player, this.m_pDamageOrigin, array);
+		component.Init(player, this.m_pDamageOrigin, damageEffects);
 		this.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
 		this.PlaySound("Sounds/FX/Damage");
 		// With a single target, its neighbours at index ±1 get delayed splash effects that start
@@ -450,36 +450,36 @@ public partial class PuzzleUI : GWMenu
 			int i = nTargetIndex - 1;
 			if (i >= 0 && i < nTroopDamageAmount.Length && nTroopDamageAmount[i] != null)
 			{
-				PuzzleTroop troop2 = player.GetTroop(i);
-				if (troop2 != null)
+				PuzzleTroop leftTroop = player.GetTroop(i);
+				if (leftTroop != null)
 				{
 					base.StartCoroutine(this.OnShowDamageEffectSplashDamage(new DamageEffectData
 					{
-						pPos = this.GetObjectPosition(troop2.GetTroopCard().EffectsGroup),
+						pPos = this.GetObjectPosition(leftTroop.GetTroopCard().EffectsGroup),
 						nAmount = nTroopDamageAmount[i].Value,
-						troop = troop2
+						troop = leftTroop
 					}, objectPosition, 0.5f));
 				}
 			}
 			i = nTargetIndex + 1;
 			if (i <= 3 && i < nTroopDamageAmount.Length && nTroopDamageAmount[i] != null)
 			{
-				PuzzleTroop troop3 = player.GetTroop(i);
-				if (troop3 != null)
+				PuzzleTroop rightTroop = player.GetTroop(i);
+				if (rightTroop != null)
 				{
 					base.StartCoroutine(this.OnShowDamageEffectSplashDamage(new DamageEffectData
 					{
-						pPos = this.GetObjectPosition(troop3.GetTroopCard().EffectsGroup),
+						pPos = this.GetObjectPosition(rightTroop.GetTroopCard().EffectsGroup),
 						nAmount = nTroopDamageAmount[i].Value,
-						troop = troop3
+						troop = rightTroop
 					}, objectPosition, 0.5f));
 					// Extra effect time is added only for the right-hand splash.
-					num += 1.1f;
+					effectDuration += 1.1f;
 				}
 			}
 		}
 		this.m_pDamageOrigin = Vector3.zero;
-		this.EffectsPlaying(num);
+		this.EffectsPlaying(effectDuration);
 		yield break;
 	}
 
@@ -492,12 +492,12 @@ public partial class PuzzleUI : GWMenu
 			yield break;
 		}
 		int troopIndex = effectData.troop.GetTroopIndex();
-		DamageEffectData[] array = new DamageEffectData[4];
+		DamageEffectData[] damageEffects = new DamageEffectData[4];
 		// Only the splashed troop's slot is filled, so the effect shows a single hit.
-		array[troopIndex] = effectData;
+		damageEffects[troopIndex] = effectData;
 		GameObject gameObject = this.CreateGameObject(this.DamageEffectPrefab, base.transform);
 		DamageEffect component = gameObject.GetComponent<DamageEffect>();
-		component.Init(effectData.troop.PuzzlePlayer, damageOrigin, array);
+		component.Init(effectData.troop.PuzzlePlayer, damageOrigin, damageEffects);
 		yield break;
 	}
 
@@ -512,8 +512,8 @@ public partial class PuzzleUI : GWMenu
 
 	private System.Collections.IEnumerator OnShowTroopAttack(PuzzlePlayer player, int[] nTroopDamageAmount)
 	{
-		DamageEffectData[] array = new DamageEffectData[4];
-		float num = 0.4f;
+		DamageEffectData[] damageEffects = new DamageEffectData[4];
+		float effectDuration = 0.4f;
 		for (int i = 0; i < nTroopDamageAmount.Length; i++)
 		{
 			if (nTroopDamageAmount[i] != 0)
@@ -521,21 +521,21 @@ public partial class PuzzleUI : GWMenu
 				PuzzleTroop troop = player.GetTroop(i);
 				if (troop != null)
 				{
-					array[i] = new DamageEffectData
+					damageEffects[i] = new DamageEffectData
 					{
 						pPos = this.GetObjectPosition(troop.GetTroopCard().EffectsGroup),
 						nAmount = nTroopDamageAmount[i],
 						troop = troop
 					};
-					num += 0.2f;
+					effectDuration += 0.2f;
 				}
 			}
 		}
 		GameObject gameObject = this.CreateGameObject(this.TroopAttackEffectPrefab, base.transform);
 		TroopAttackEffect component = gameObject.GetComponent<TroopAttackEffect>();
-		component.Init(player, this.m_pTroopToAttack, array);
+		component.Init(player, this.m_pTroopToAttack, damageEffects);
 		this.m_pTroopToAttack = null;
-		this.EffectsPlaying(num);
+		this.EffectsPlaying(effectDuration);
 		this.StartScreenShake(GWMenu.ShakeAmount.Moderate, 0.2f);
 		this.PlaySound("Sounds/FX/Damage");
 		yield break;
@@ -595,8 +595,8 @@ public partial class PuzzleUI : GWMenu
 		{
 			return;
 		}
-		List<ManaEffect.DisplayData> list = new List<ManaEffect.DisplayData>();
-		float num = 0.6f;
+		List<ManaEffect.DisplayData> manaDisplays = new List<ManaEffect.DisplayData>();
+		float effectDuration = 0.6f;
 		for (int i = 0; i < nTroopManaAmount.Length; i++)
 		{
 			if (nTroopManaAmount[i] != 0)
@@ -607,7 +607,7 @@ public partial class PuzzleUI : GWMenu
 				bool bBonus = bTroopReceivedBonus != null && bTroopReceivedBonus[i];
 				// Every troop entry gets its own copy of all gem origins for this colour.
 				Vector3[] pGemPos = this.m_pManaOrigin[(int)nType].ToArray();
-				list.Add(new ManaEffect.DisplayData
+				manaDisplays.Add(new ManaEffect.DisplayData
 				{
 					pPos = objectPosition,
 					nAmount = nTroopManaAmount[i],
@@ -615,13 +615,13 @@ public partial class PuzzleUI : GWMenu
 					pGemPos = pGemPos,
 					Troop = troop
 				});
-				num += 0.3f;
+				effectDuration += 0.3f;
 			}
 		}
 		ManaEffect manaEffect = this.CreateManaEffect(this.m_pManaOrigin[(int)nType][0]);
-		manaEffect.Init(pPlayer, this.m_pManaOrigin[(int)nType][0], list, nType);
+		manaEffect.Init(pPlayer, this.m_pManaOrigin[(int)nType][0], manaDisplays, nType);
 		this.m_pManaOrigin[(int)nType].Clear();
-		this.EffectsPlaying(num);
+		this.EffectsPlaying(effectDuration);
 		this.PlaySound("Sounds/FX/Mana" + (int)nType);
 	}
 
@@ -681,18 +681,18 @@ public partial class PuzzleUI : GWMenu
 
 	public void SelectTheSpellTarget(string sTarget, int nPlayerIndex, int nTroopCasterIndex, string sBoardTarget)
 	{
-		List<PuzzleSpell.TargetData> list = new List<PuzzleSpell.TargetData>();
+		List<PuzzleSpell.TargetData> targetGrids = new List<PuzzleSpell.TargetData>();
 		PuzzlePlayer player = this.GetPlayer(nPlayerIndex);
-		int playerIndex;
+		int opponentIndex;
 		if (nPlayerIndex == 0)
 		{
-			playerIndex = 1;
+			opponentIndex = 1;
 		}
 		else
 		{
-			playerIndex = 0;
+			opponentIndex = 0;
 		}
-		PuzzlePlayer player2 = this.GetPlayer(playerIndex);
+		PuzzlePlayer opponent = this.GetPlayer(opponentIndex);
 		if (sTarget == "Enemy")
 		{
 			// Player 1 is always AI-controlled. Player 0 is AI-controlled only under the override
@@ -703,8 +703,8 @@ public partial class PuzzleUI : GWMenu
 			}
 			else
 			{
-				player2.SetWaitingForTargetTroop(true);
-				player2.SetCannotSelectTroopOfIndex(-1);
+				opponent.SetWaitingForTargetTroop(true);
+				opponent.SetCannotSelectTroopOfIndex(-1);
 				this.ShowSpellTargetInfo("SelectEnemy");
 			}
 		}
@@ -736,51 +736,51 @@ public partial class PuzzleUI : GWMenu
 		}
 		else
 		{
-			List<GemColor> list2 = new List<GemColor>();
+			List<GemColor> excludedTypes = new List<GemColor>();
 			// Blocks are excluded from every grid target except "AllGemsIncludingBlocks".
 			if (sTarget != "AllGemsIncludingBlocks")
 			{
-				list2.Add(GemColor.Block);
+				excludedTypes.Add(GemColor.Block);
 			}
 			switch (sTarget)
 			{
 			case "AllGemsIncludingBlocks":
-				list = this.GetGridsOfNotType(list2, true);
+				targetGrids = this.GetGridsOfNotType(excludedTypes, true);
 				break;
 			case "Board":
-				list2.Add(GemColor.Block);
-				list = this.GetGridsOfNotType(list2, true);
+				excludedTypes.Add(GemColor.Block);
+				targetGrids = this.GetGridsOfNotType(excludedTypes, true);
 				break;
 			case "BlueGems":
-				list = this.GetGridsOfType(GemColor.Blue, true);
+				targetGrids = this.GetGridsOfType(GemColor.Blue, true);
 				break;
 			case "GreenGems":
-				list = this.GetGridsOfType(GemColor.Green, true);
+				targetGrids = this.GetGridsOfType(GemColor.Green, true);
 				break;
 			case "RedGems":
-				list = this.GetGridsOfType(GemColor.Red, true);
+				targetGrids = this.GetGridsOfType(GemColor.Red, true);
 				break;
 			case "YellowGems":
-				list = this.GetGridsOfType(GemColor.Yellow, true);
+				targetGrids = this.GetGridsOfType(GemColor.Yellow, true);
 				break;
 			case "PurpleGems":
-				list = this.GetGridsOfType(GemColor.Purple, true);
+				targetGrids = this.GetGridsOfType(GemColor.Purple, true);
 				break;
 			case "BrownGems":
-				list = this.GetGridsOfType(GemColor.Brown, true);
+				targetGrids = this.GetGridsOfType(GemColor.Brown, true);
 				break;
 			case "SkullGems":
-				list = this.GetGridsOfType(GemColor.Skull, true);
+				targetGrids = this.GetGridsOfType(GemColor.Skull, true);
 				break;
 			case "DoomskullGems":
-				list = this.GetGridsOfType(GemColor.Doomskull, true);
+				targetGrids = this.GetGridsOfType(GemColor.Doomskull, true);
 				break;
 			case "BlockGems":
-				list = this.GetGridsOfType(GemColor.Block, true);
+				targetGrids = this.GetGridsOfType(GemColor.Block, true);
 				break;
 			case "ManaGemsOnly":
-				list2.Add(GemColor.Skull);
-				list = this.GetGridsOfNotType(list2, true);
+				excludedTypes.Add(GemColor.Skull);
+				targetGrids = this.GetGridsOfNotType(excludedTypes, true);
 				break;
 			default:
 				// A "Not…" name that is not listed here excludes only blocks.
@@ -788,65 +788,65 @@ public partial class PuzzleUI : GWMenu
 				{
 					if (sTarget == "NotBlueGems")
 					{
-						list2.Add(GemColor.Blue);
+						excludedTypes.Add(GemColor.Blue);
 					}
 					else if (sTarget == "NotBlueOrSkullGems")
 					{
-						list2.Add(GemColor.Blue);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Blue);
+						excludedTypes.Add(GemColor.Skull);
 					}
 					else if (sTarget == "NotGreenGems")
 					{
-						list2.Add(GemColor.Green);
+						excludedTypes.Add(GemColor.Green);
 					}
 					else if (sTarget == "NotGreenOrSkullGems")
 					{
-						list2.Add(GemColor.Green);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Green);
+						excludedTypes.Add(GemColor.Skull);
 					}
 					else if (sTarget == "NotRedGems")
 					{
-						list2.Add(GemColor.Red);
+						excludedTypes.Add(GemColor.Red);
 					}
 					else if (sTarget == "NotRedOrSkullGems")
 					{
-						list2.Add(GemColor.Red);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Red);
+						excludedTypes.Add(GemColor.Skull);
 					}
 					else if (sTarget == "NotYellowGems")
 					{
-						list2.Add(GemColor.Yellow);
+						excludedTypes.Add(GemColor.Yellow);
 					}
 					else if (sTarget == "NotYellowOrSkullGems")
 					{
-						list2.Add(GemColor.Yellow);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Yellow);
+						excludedTypes.Add(GemColor.Skull);
 					}
 					else if (sTarget == "NotPurpleGems")
 					{
-						list2.Add(GemColor.Purple);
+						excludedTypes.Add(GemColor.Purple);
 					}
 					else if (sTarget == "NotPurpleOrSkullGems")
 					{
-						list2.Add(GemColor.Purple);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Purple);
+						excludedTypes.Add(GemColor.Skull);
 					}
 					else if (sTarget == "NotBrownGems")
 					{
-						list2.Add(GemColor.Brown);
+						excludedTypes.Add(GemColor.Brown);
 					}
 					else if (sTarget == "NotBrownOrSkullGems")
 					{
-						list2.Add(GemColor.Brown);
-						list2.Add(GemColor.Skull);
+						excludedTypes.Add(GemColor.Brown);
+						excludedTypes.Add(GemColor.Skull);
 					}
-					list = this.GetGridsOfNotType(list2, true);
+					targetGrids = this.GetGridsOfNotType(excludedTypes, true);
 				}
 				break;
 			}
 			// An empty target list ends the cast straight away. The prompt and highlights are
 			// shown only when there is something to pick.
-			if (list.Count == 0)
+			if (targetGrids.Count == 0)
 			{
 				this.ShowNoLegalTarget();
 				this.EndedSpellCast();
@@ -867,15 +867,15 @@ public partial class PuzzleUI : GWMenu
 			{
 				this.ShowSpellTargetInfo("SelectGem");
 			}
-			if (list.Count > 0)
+			if (targetGrids.Count > 0)
 			{
 				if (nPlayerIndex == 1 || ((GWGameState.PlayerAIOverride || this.IsSaltyBet) && nPlayerIndex == 0))
 				{
-					this.AISpellSelectGridTarget(nPlayerIndex, list, nTroopCasterIndex);
+					this.AISpellSelectGridTarget(nPlayerIndex, targetGrids, nTroopCasterIndex);
 				}
 				else
 				{
-					this.HighlightGrids(list);
+					this.HighlightGrids(targetGrids);
 				}
 			}
 		}
