@@ -175,18 +175,18 @@ public partial class PuzzleUI : GWMenu
 			{
 				// Kingdom board setups are flattened row by row into 64 entries. More than 64
 				// cells in total would overrun this array.
-				string[] array = new string[64];
-				int num = 0;
-				foreach (string[] array2 in kingdomData.BoardSetup)
+				string[] boardLayout = new string[64];
+				int cellIndex = 0;
+				foreach (string[] row in kingdomData.BoardSetup)
 				{
-					foreach (string text in array2)
+					foreach (string cell in row)
 					{
-						array[num] = text;
-						num++;
+						boardLayout[cellIndex] = cell;
+						cellIndex++;
 					}
 				}
-				LoadPuzzleLayout(array, "No name");
-				result = array;
+				LoadPuzzleLayout(boardLayout, "No name");
+				result = boardLayout;
 			}
 		}
 		return result;
@@ -219,10 +219,10 @@ public partial class PuzzleUI : GWMenu
 					AIPlayer.Troops[0].GetTroopCard().ArmorIcon.gameObject,
 					AIPlayer.Troops[0].GetTroopCard().HealthIcon.gameObject
 				};
-				List<Hashtable> list = new List<Hashtable>();
-				List<Hashtable> list2 = new List<Hashtable>();
-				List<float> list3 = new List<float>();
-				list.Add(iTween.Hash(new object[]
+				List<Hashtable> arrowMoveToArgs = new List<Hashtable>();
+				List<Hashtable> arrowRotateToArgs = new List<Hashtable>();
+				List<float> waitTimes = new List<float>();
+				arrowMoveToArgs.Add(iTween.Hash(new object[]
 				{
 					"islocal",
 					true,
@@ -233,7 +233,7 @@ public partial class PuzzleUI : GWMenu
 					"easetype",
 					iTween.EaseType.easeInOutQuad
 				}));
-				list2.Add(iTween.Hash(new object[]
+				arrowRotateToArgs.Add(iTween.Hash(new object[]
 				{
 					"islocal",
 					true,
@@ -246,8 +246,8 @@ public partial class PuzzleUI : GWMenu
 					"easetype",
 					iTween.EaseType.easeInOutQuad
 				}));
-				list3.Add(1.85f);
-				list.Add(iTween.Hash(new object[]
+				waitTimes.Add(1.85f);
+				arrowMoveToArgs.Add(iTween.Hash(new object[]
 				{
 					"islocal",
 					true,
@@ -256,7 +256,7 @@ public partial class PuzzleUI : GWMenu
 					"easetype",
 					iTween.EaseType.easeInOutQuad
 				}));
-				list2.Add(iTween.Hash(new object[]
+				arrowRotateToArgs.Add(iTween.Hash(new object[]
 				{
 					"islocal",
 					true,
@@ -265,8 +265,8 @@ public partial class PuzzleUI : GWMenu
 					"easetype",
 					iTween.EaseType.easeInOutQuad
 				}));
-				list3.Add(1.5f);
-				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, list.ToArray(), list2.ToArray(), list3.ToArray(), 0f, -300f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, delegate
+				waitTimes.Add(1.5f);
+				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, arrowMoveToArgs.ToArray(), arrowRotateToArgs.ToArray(), waitTimes.ToArray(), 0f, -300f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, delegate
 				{
 					m_nShowingTutorial = 0;
 					// The follow-up skull prompt runs only after the breakdown prompt closes and
@@ -284,7 +284,7 @@ public partial class PuzzleUI : GWMenu
 			TutorialMenu.TutorialStep tutorialStep = TutorialMenu.TutorialStep.SecondBattleIntro;
 			if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(tutorialStep))
 			{
-				List<GameObject> list4 = new List<GameObject>();
+				List<GameObject> troopCardObjects = new List<GameObject>();
 				for (int i = 0; i < HumanPlayer.Troops.Count; i++)
 				{
 					if (HumanPlayer.Troops[i] != null && !HumanPlayer.Troops[i].IsHero && HumanPlayer.Troops[i].GetTroopCard() != null)
@@ -293,17 +293,17 @@ public partial class PuzzleUI : GWMenu
 						// Troop cards are disabled only while the intro is shown. The close
 						// callback enables them again.
 						troopCard.Disabled = true;
-						list4.Add(troopCard.gameObject);
+						troopCardObjects.Add(troopCard.gameObject);
 					}
 				}
-				GameObject[] highlightObjects = list4.ToArray();
+				GameObject[] highlightObjects = troopCardObjects.ToArray();
 				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, delegate
 				{
-					for (int num = 0; num < HumanPlayer.Troops.Count; num++)
+					for (int troopIndex = 0; troopIndex < HumanPlayer.Troops.Count; troopIndex++)
 					{
-						if (HumanPlayer.Troops[num] != null && !HumanPlayer.Troops[num].IsHero && HumanPlayer.Troops[num].GetTroopCard() != null)
+						if (HumanPlayer.Troops[troopIndex] != null && !HumanPlayer.Troops[troopIndex].IsHero && HumanPlayer.Troops[troopIndex].GetTroopCard() != null)
 						{
-							HumanPlayer.Troops[num].GetTroopCard().Disabled = false;
+							HumanPlayer.Troops[troopIndex].GetTroopCard().Disabled = false;
 						}
 					}
 					m_nShowingTutorial = 0;
@@ -326,27 +326,27 @@ public partial class PuzzleUI : GWMenu
 			tutorialStep = TutorialMenu.TutorialStep.SecondBattleAIMatch;
 			if (m_nShowingTutorial < 1 && m_pTroopCollectedMana != null && !UserData.HasCompletedTutorial(tutorialStep))
 			{
-				List<GameObject> list5 = new List<GameObject>();
+				List<GameObject> manaIcons = new List<GameObject>();
 				for (int j = 0; j < AIPlayer.Troops.Count; j++)
 				{
 					if (AIPlayer.Troops[j] != null && AIPlayer.Troops[j].GetTroopCard() != null && AIPlayer.Troops[j].GetHealth() > 0)
 					{
-						list5.Add(AIPlayer.Troops[j].GetTroopCard().ManaIcon.gameObject);
+						manaIcons.Add(AIPlayer.Troops[j].GetTroopCard().ManaIcon.gameObject);
 					}
 				}
-				GameObject[] highlightObjects = list5.ToArray();
+				GameObject[] highlightObjects = manaIcons.ToArray();
 				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, null)) ? 0 : 1);
 			}
 			tutorialStep = TutorialMenu.TutorialStep.SecondBattleTroopInfo;
 			if (m_nShowingTutorial < 1 && m_nTurnNumber > 4 && !UserData.HasCompletedTutorial(tutorialStep))
 			{
-				List<GameObject> list6 = new List<GameObject>();
+				List<GameObject> troopCards = new List<GameObject>();
 				List<PuzzleTroop> troops = HumanPlayer.Troops;
 				for (int k = 0; k < troops.Count; k++)
 				{
 					if (troops[k] != null && troops[k].GetTroopCard() != null && troops[k].GetHealth() > 0)
 					{
-						list6.Add(troops[k].GetTroopCard().gameObject);
+						troopCards.Add(troops[k].GetTroopCard().gameObject);
 					}
 				}
 				troops = AIPlayer.Troops;
@@ -354,10 +354,10 @@ public partial class PuzzleUI : GWMenu
 				{
 					if (troops[l] != null && troops[l].GetTroopCard() != null && troops[l].GetHealth() > 0)
 					{
-						list6.Add(troops[l].GetTroopCard().gameObject);
+						troopCards.Add(troops[l].GetTroopCard().gameObject);
 					}
 				}
-				GameObject[] highlightObjects = list6.ToArray();
+				GameObject[] highlightObjects = troopCards.ToArray();
 				m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(tutorialStep, ref highlightObjects, 0f, 0f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Center, null)) ? 0 : 1);
 			}
 			tutorialStep = TutorialMenu.TutorialStep.SecondBattleFreePick;
@@ -432,12 +432,12 @@ public partial class PuzzleUI : GWMenu
 					PuzzleGem[] gemsOfType2 = GetGemsOfType(GemColor.Doomskull, null);
 					if (gemsOfType2.Length > 0)
 					{
-						GameObject[] array2 = new GameObject[gemsOfType2.Length];
+						GameObject[] doomskullObjects = new GameObject[gemsOfType2.Length];
 						for (int m = 0; m < gemsOfType2.Length; m++)
 						{
-							array2[m] = gemsOfType2[m].gameObject;
+							doomskullObjects[m] = gemsOfType2[m].gameObject;
 						}
-						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardDoomskull, ref array2, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
+						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardDoomskull, ref doomskullObjects, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
 					}
 				}
 				if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock))
@@ -445,12 +445,12 @@ public partial class PuzzleUI : GWMenu
 					PuzzleGem[] gemsOfType3 = GetGemsOfType(GemColor.Block, null);
 					if (gemsOfType3.Length > 0)
 					{
-						GameObject[] array3 = new GameObject[gemsOfType3.Length];
+						GameObject[] blockObjects = new GameObject[gemsOfType3.Length];
 						for (int n = 0; n < gemsOfType3.Length; n++)
 						{
-							array3[n] = gemsOfType3[n].gameObject;
+							blockObjects[n] = gemsOfType3[n].gameObject;
 						}
-						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock, ref array3, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
+						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock, ref blockObjects, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
 					}
 				}
 			}
@@ -560,7 +560,7 @@ public partial class PuzzleUI : GWMenu
 
 	private void LoadPuzzleLayout(string[] gemData, string name = "No name")
 	{
-		GemColor[] array = new GemColor[64];
+		GemColor[] gemColors = new GemColor[64];
 		for (int i = 0; i < 64; i++)
 		{
 			GemColor gemColor = GetGemColor(gemData[i], true);
@@ -568,11 +568,11 @@ public partial class PuzzleUI : GWMenu
 			{
 				// Reports the failing entry as (column, row) in the layout text's own order.
 				// Example: i = 19 reports (3,2).
-				int num = i % 8;
-				int num2 = i / 8;
-				Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. Invalid GemColor at ({1},{2})", name, num, num2));
+				int column = i % 8;
+				int row = i / 8;
+				Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. Invalid GemColor at ({1},{2})", name, column, row));
 			}
-			array[i] = gemColor;
+			gemColors[i] = gemColor;
 		}
 		for (int j = 0; j < 8; j++)
 		{
@@ -580,9 +580,9 @@ public partial class PuzzleUI : GWMenu
 			{
 				PuzzleGem gemYX = GetGemYX(j, k);
 				// Layout text lists the top row first, so board row j reads text row 7 - j.
-				// Example: j = 0, k = 2 reads array[2 + 56] = array[58], the third entry of the
+				// Example: j = 0, k = 2 reads gemColors[2 + 56] = gemColors[58], the third entry of the
 				// last text row.
-				gemYX.SetGemColor(array[k + (7 - j) * 8]);
+				gemYX.SetGemColor(gemColors[k + (7 - j) * 8]);
 			}
 		}
 	}
@@ -590,12 +590,12 @@ public partial class PuzzleUI : GWMenu
 	private string[] LoadPuzzleLayout(string filename = "TutorialPuzzle0")
 	{
 		TextAsset textAsset = Resources.Load<TextAsset>(filename);
-		string[] array = null;
+		string[] gemData = null;
 		if (textAsset != null)
 		{
 			// Line breaks are stripped before splitting, so a row may end with or without a comma.
 			// A comma at the very start or end is trimmed so it does not add an empty entry.
-			array = textAsset.text.Replace("\n", string.Empty).Replace("\r", string.Empty).Trim(new char[]
+			gemData = textAsset.text.Replace("\n", string.Empty).Replace("\r", string.Empty).Trim(new char[]
 			{
 				','
 			}).Split(new char[]
@@ -605,14 +605,14 @@ public partial class PuzzleUI : GWMenu
 			// Only an exact 64-entry layout is applied. Any other count is logged, and the array
 			// is still returned without touching the board, so callers must not take a non-null
 			// result as proof that it loaded.
-			if (array.Length == 64)
+			if (gemData.Length == 64)
 			{
-				LoadPuzzleLayout(array, filename);
-				return array;
+				LoadPuzzleLayout(gemData, filename);
+				return gemData;
 			}
-			Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. GemCount = {1}", filename, array.Length));
+			Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. GemCount = {1}", filename, gemData.Length));
 		}
-		return array;
+		return gemData;
 	}
 
 	public int GetRandomRange(int min, int max)
@@ -640,8 +640,8 @@ public partial class PuzzleUI : GWMenu
 			Features features = GWGameState.Inst.Features;
 			// The per-color storm chance is used only when the array covers this color's index.
 			// Otherwise the single shared chance applies.
-			float num = (features.PuzzleStormGemSpawnChanceArray == null || (int)GemStormColor >= features.PuzzleStormGemSpawnChanceArray.Length) ? features.PuzzleStormGemSpawnChance : features.PuzzleStormGemSpawnChanceArray[(int)GemStormColor];
-			if (GetRandomValue() < num)
+			float stormChance = (features.PuzzleStormGemSpawnChanceArray == null || (int)GemStormColor >= features.PuzzleStormGemSpawnChanceArray.Length) ? features.PuzzleStormGemSpawnChance : features.PuzzleStormGemSpawnChanceArray[(int)GemStormColor];
+			if (GetRandomValue() < stormChance)
 			{
 				return GemStormColor;
 			}
@@ -652,33 +652,33 @@ public partial class PuzzleUI : GWMenu
 		{
 			GemWeightData = ((!IsTreasureMode) ? FallbackPuzzleGemWeights : FallbackLootGemWeights);
 		}
-		Dictionary<GemColor, int> dictionary = null;
+		Dictionary<GemColor, int> gemWeights = null;
 		if (gemBiased)
 		{
-			dictionary = GemWeightData.InitialGemWeightings;
+			gemWeights = GemWeightData.InitialGemWeightings;
 		}
 		else
 		{
-			dictionary = GemWeightData.GemWeightings;
+			gemWeights = GemWeightData.GemWeightings;
 		}
-		int num2 = 0;
-		foreach (KeyValuePair<GemColor, int> keyValuePair in dictionary)
+		int totalWeight = 0;
+		foreach (KeyValuePair<GemColor, int> keyValuePair in gemWeights)
 		{
-			num2 += keyValuePair.Value;
+			totalWeight += keyValuePair.Value;
 		}
 		// Weighted pick: a draw in [0, total) is reduced by each positive weight until it reaches
 		// zero or below. Example: weights 2, 3, 5 with a draw of 0.45 give 4.5, then 2.5, then
 		// -0.5, which picks the third color.
-		float num3 = GetRandomValue() * (float)num2;
-		foreach (KeyValuePair<GemColor, int> keyValuePair2 in dictionary)
+		float draw = GetRandomValue() * (float)totalWeight;
+		foreach (KeyValuePair<GemColor, int> keyValuePair2 in gemWeights)
 		{
 			int value = keyValuePair2.Value;
 			// Zero and negative weights are skipped, so such colors are never drawn here. They
 			// still count toward the total.
 			if (value > 0)
 			{
-				num3 -= (float)value;
-				if (num3 <= 0f)
+				draw -= (float)value;
+				if (draw <= 0f)
 				{
 					return keyValuePair2.Key;
 				}
@@ -688,10 +688,10 @@ public partial class PuzzleUI : GWMenu
 		// every weight is zero. The first key in the dictionary's enumeration order is then
 		// returned. An empty dictionary has no Current entry here, so the weight tables must not
 		// be empty.
-		Dictionary<GemColor, int>.Enumerator enumerator3 = dictionary.GetEnumerator();
-		enumerator3.MoveNext();
-		KeyValuePair<GemColor, int> current3 = enumerator3.Current;
-		return current3.Key;
+		Dictionary<GemColor, int>.Enumerator weightEnumerator = gemWeights.GetEnumerator();
+		weightEnumerator.MoveNext();
+		KeyValuePair<GemColor, int> firstWeight = weightEnumerator.Current;
+		return firstWeight.Key;
 	}
 
 	private PuzzleGem CreateGem()
@@ -710,8 +710,7 @@ public partial class PuzzleUI : GWMenu
 	private GemColor GetGemColor(string gemChar, bool gemBiased = false)
 	{
 		gemChar = gemChar.ToUpper();
-		string text = gemChar;
-		switch (text)
+		switch (gemChar)
 		{
 		case "B":
 			return GemColor.Blue;
@@ -740,7 +739,7 @@ public partial class PuzzleUI : GWMenu
 
 	public List<MatchData> GetPossibleMatches(bool endOnceFound = false)
 	{
-		List<MatchData> list = new List<MatchData>();
+		List<MatchData> possibleMatches = new List<MatchData>();
 		for (int i = 0; i < 8; i++)
 		{
 			for (int j = 0; j < 8; j++)
@@ -748,47 +747,47 @@ public partial class PuzzleUI : GWMenu
 				// Match scratch state is cleared before every cell so one cell's check does not
 				// leak into the next.
 				ResetMatchArrays();
-				List<MatchData> list2 = CheckPossibleMatch(j, i);
-				if (list2.Count > 0)
+				List<MatchData> cellMatches = CheckPossibleMatch(j, i);
+				if (cellMatches.Count > 0)
 				{
-					list.AddRange(list2);
+					possibleMatches.AddRange(cellMatches);
 					if (endOnceFound)
 					{
-						return list;
+						return possibleMatches;
 					}
 				}
 			}
 		}
-		return list;
+		return possibleMatches;
 	}
 
 	public List<SingleMoveMatchData> GetPossibleSingleMoveMatches()
 	{
-		List<SingleMoveMatchData> list = new List<SingleMoveMatchData>();
+		List<SingleMoveMatchData> singleMoveMatches = new List<SingleMoveMatchData>();
 		List<MatchData> possibleMatches = GetPossibleMatches(false);
 		for (int i = 0; i < possibleMatches.Count; i++)
 		{
 			MatchData matchData = possibleMatches[i];
-			bool flag = false;
-			for (int j = 0; j < list.Count; j++)
+			bool grouped = false;
+			for (int j = 0; j < singleMoveMatches.Count; j++)
 			{
-				SingleMoveMatchData singleMoveMatchData = list[j];
+				SingleMoveMatchData singleMoveMatchData = singleMoveMatches[j];
 				// Matches reached by the same move are grouped into one entry, so each move
 				// appears only once.
 				if (singleMoveMatchData.IsMatch(matchData))
 				{
 					singleMoveMatchData.AddMatch(matchData);
-					flag = true;
+					grouped = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!grouped)
 			{
 				SingleMoveMatchData singleMoveMatchData2 = new SingleMoveMatchData(matchData);
-				list.Add(singleMoveMatchData2);
+				singleMoveMatches.Add(singleMoveMatchData2);
 			}
 		}
-		return list;
+		return singleMoveMatches;
 	}
 
 	public Vector3 GridToWorld(Point grid)
