@@ -57,20 +57,20 @@ public partial class PuzzleUI : GWMenu
 			this.CheatButtonsTreasure.gameObject.SetActive(GoWApplication.CHEATS && this.IsTreasureMode);
 		}
 		Vector2 windowSize = this.PuzzleUIPanel.GetWindowSize();
-		float num = windowSize.x / windowSize.y;
+		float aspectRatio = windowSize.x / windowSize.y;
 		// Below a 16:9 aspect the whole menu is scaled up, but capped so the 1622-unit design
 		// width still fits the window. For a 1024x768 window the ratio is 1.333, so the scale is
 		// 1.333 and the width is 2162. That exceeds 1024, so the scale drops to 1024/1622, about
 		// 0.631.
-		if (num < 1.777f)
+		if (aspectRatio < 1.777f)
 		{
-			float num2 = 1.777f / num;
-			float num3 = 1622f * num2;
-			if (num3 > windowSize.x)
+			float scale = 1.777f / aspectRatio;
+			float scaledWidth = 1622f * scale;
+			if (scaledWidth > windowSize.x)
 			{
-				num2 = windowSize.x / 1622f;
+				scale = windowSize.x / 1622f;
 			}
-			base.transform.localScale = new Vector3(num2, num2, num2);
+			base.transform.localScale = new Vector3(scale, scale, scale);
 		}
 		this.PlayArea.depth = -1;
 		base.OnEnter();
@@ -238,19 +238,19 @@ public partial class PuzzleUI : GWMenu
 		{
 			// A higher PvP tier number gives a lower index. With NumPvPTiers 10, tier 7 uses index
 			// 3. The clamp covers tiers outside the array.
-			int num = Mathf.Clamp(this.Economy.NumPvPTiers - this.UserData.PvPTier, 0, this.Economy.AdaptiveAIFactor_Invade.Length - 1);
-			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Invade[num];
-			this.aiIndex = num;
+			int factorIndex = Mathf.Clamp(this.Economy.NumPvPTiers - this.UserData.PvPTier, 0, this.Economy.AdaptiveAIFactor_Invade.Length - 1);
+			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Invade[factorIndex];
+			this.aiIndex = factorIndex;
 		}
 		else if (this.IsPvP && this.IsArenaMode)
 		{
-			int num2 = 0;
+			int factorIndex = 0;
 			if (this.UserData.ProgressArena != null)
 			{
-				num2 = Mathf.Clamp(this.UserData.ProgressArena.Wins, 0, this.Economy.AdaptiveAIFactor_Arena.Length - 1);
+				factorIndex = Mathf.Clamp(this.UserData.ProgressArena.Wins, 0, this.Economy.AdaptiveAIFactor_Arena.Length - 1);
 			}
-			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Arena[num2];
-			this.aiIndex = num2;
+			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Arena[factorIndex];
+			this.aiIndex = factorIndex;
 		}
 		else if (this.IsPvP && this.isCasualPvP)
 		{
@@ -258,23 +258,23 @@ public partial class PuzzleUI : GWMenu
 		}
 		else if (this.IsPvP && this.IsGuildWar)
 		{
-			int num3 = 0;
+			int factorIndex = 0;
 			if (GWGameState.Inst.GuildWarsData != null)
 			{
-				num3 = Mathf.Clamp(GWGameState.Inst.GuildWarsData.GuildWarsCurrentBattle, 0, this.Economy.AdaptiveAIFactor_GuildWars.Length - 1);
+				factorIndex = Mathf.Clamp(GWGameState.Inst.GuildWarsData.GuildWarsCurrentBattle, 0, this.Economy.AdaptiveAIFactor_GuildWars.Length - 1);
 			}
-			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_GuildWars[num3];
-			this.aiIndex = num3;
+			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_GuildWars[factorIndex];
+			this.aiIndex = factorIndex;
 		}
 		else if (this.IsDungeon && this.Economy.AdaptiveAIFactor_Dungeons != null)
 		{
-			int num4 = 0;
+			int factorIndex = 0;
 			if (GWGameState.Inst.DungeonData != null)
 			{
-				num4 = Mathf.Clamp(GWGameState.Inst.DungeonData.BattleIndex, 0, this.Economy.AdaptiveAIFactor_Dungeons.Length - 1);
+				factorIndex = Mathf.Clamp(GWGameState.Inst.DungeonData.BattleIndex, 0, this.Economy.AdaptiveAIFactor_Dungeons.Length - 1);
 			}
-			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Dungeons[num4];
-			this.aiIndex = num4;
+			this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Dungeons[factorIndex];
+			this.aiIndex = factorIndex;
 		}
 		else if (this.IsDelve && this.Economy.AdaptiveAIFactor_Delve != null)
 		{
@@ -285,8 +285,8 @@ public partial class PuzzleUI : GWMenu
 				// Delve levels are split into equal buckets, one per factor. With DelveMaxLevel
 				// 500 and 10 factors each bucket holds 50 levels, so level 137 uses index 2. Min
 				// keeps levels at or past the top inside the last slot.
-				int num5 = Mathf.RoundToInt((float)GWGameState.Inst.Features.DelveMaxLevel / (float)this.Economy.AdaptiveAIFactor_Delve.Length);
-				this.aiIndex = Mathf.Min(Mathf.FloorToInt((float)level / (float)num5), this.Economy.AdaptiveAIFactor_Delve.Length - 1);
+				int levelsPerFactor = Mathf.RoundToInt((float)GWGameState.Inst.Features.DelveMaxLevel / (float)this.Economy.AdaptiveAIFactor_Delve.Length);
+				this.aiIndex = Mathf.Min(Mathf.FloorToInt((float)level / (float)levelsPerFactor), this.Economy.AdaptiveAIFactor_Delve.Length - 1);
 				this.m_adaptiveAIFactor = this.Economy.AdaptiveAIFactor_Delve[this.aiIndex];
 			}
 			else
@@ -304,9 +304,9 @@ public partial class PuzzleUI : GWMenu
 				int currentStage = liveEventDataFromId.GetCurrentStage();
 				// The live event's stage progress is mapped onto the factor array. With 5 factors
 				// at stage 3 of 8, Lerp gives 0.375*4 = 1.5, which Mathf.RoundToInt turns into 2.
-				int num6 = Mathf.RoundToInt(Mathf.Lerp(0f, (float)(adaptiveAIFactor_LiveEvents.Length - 1), (float)currentStage / (float)liveEventDataFromId.StageArray.Length));
-				this.m_adaptiveAIFactor = adaptiveAIFactor_LiveEvents[num6];
-				this.aiIndex = num6;
+				int factorIndex = Mathf.RoundToInt(Mathf.Lerp(0f, (float)(adaptiveAIFactor_LiveEvents.Length - 1), (float)currentStage / (float)liveEventDataFromId.StageArray.Length));
+				this.m_adaptiveAIFactor = adaptiveAIFactor_LiveEvents[factorIndex];
+				this.aiIndex = factorIndex;
 			}
 		}
 		int highestWinStreak = this.UserData.GetHighestWinStreak(this.isCasualPvP);
@@ -373,12 +373,12 @@ public partial class PuzzleUI : GWMenu
 		}
 		for (int i = 0; i < traits.Length; i++)
 		{
-			string text = traits[i];
+			string traitName = traits[i];
 			// Empty and "none" entries are skipped. Dead troops never get traits, and a troopIndex
 			// of -1 means every troop.
-			if (!string.IsNullOrEmpty(text) && !(text == "none"))
+			if (!string.IsNullOrEmpty(traitName) && !(traitName == "none"))
 			{
-				TraitDescription description = GWGameState.Inst.TraitsMgr.GetDescription(text);
+				TraitDescription description = GWGameState.Inst.TraitsMgr.GetDescription(traitName);
 				if (description != null)
 				{
 					for (int j = 0; j < troops.Count; j++)
@@ -419,17 +419,17 @@ public partial class PuzzleUI : GWMenu
 						// Each stat gains its Monster fraction, truncated toward zero. Health 100
 						// with Monster 0.25 becomes 125.
 						int hp = puzzleTroop.GetHealth() + (int)((float)puzzleTroop.GetHealth() * difficultySettings[difficulty].Monster);
-						int num = puzzleTroop.GetAttack() + (int)((float)puzzleTroop.GetAttack() * difficultySettings[difficulty].Monster);
-						int num2 = puzzleTroop.GetArmor() + (int)((float)puzzleTroop.GetArmor() * difficultySettings[difficulty].Monster);
-						int num3 = puzzleTroop.GetSpellPower() + (int)((float)puzzleTroop.GetSpellPower() * difficultySettings[difficulty].Monster);
+						int attack = puzzleTroop.GetAttack() + (int)((float)puzzleTroop.GetAttack() * difficultySettings[difficulty].Monster);
+						int armor = puzzleTroop.GetArmor() + (int)((float)puzzleTroop.GetArmor() * difficultySettings[difficulty].Monster);
+						int spellPower = puzzleTroop.GetSpellPower() + (int)((float)puzzleTroop.GetSpellPower() * difficultySettings[difficulty].Monster);
 						// HealthMax and Health get the same value, so the troop starts at full
 						// health after scaling.
 						puzzleTroop.SetStat(ref puzzleTroop.HealthMax, hp);
 						puzzleTroop.SetStat(ref puzzleTroop.Health, hp);
-						puzzleTroop.SetStat(ref puzzleTroop.Attack, num);
-						puzzleTroop.SetStat(ref puzzleTroop.ArmorBase, num2);
-						puzzleTroop.SetStat(ref puzzleTroop.Armor, num2);
-						puzzleTroop.SetStat(ref puzzleTroop.SpellPower, num3);
+						puzzleTroop.SetStat(ref puzzleTroop.Attack, attack);
+						puzzleTroop.SetStat(ref puzzleTroop.ArmorBase, armor);
+						puzzleTroop.SetStat(ref puzzleTroop.Armor, armor);
+						puzzleTroop.SetStat(ref puzzleTroop.SpellPower, spellPower);
 						puzzleTroop.UpdateTroopCardStats();
 					}
 				}
@@ -453,18 +453,18 @@ public partial class PuzzleUI : GWMenu
 		{
 			List<KingdomLevelEffect> kingdomLevelEffect = this.Economy.KingdomLevelEffect;
 			Dictionary<int, KingdomLevelData> kingdomLevelData = this.Economy.KingdomLevelData;
-			Dictionary<int, int> dictionary = (player.UserData != null) ? player.UserData.KingdomLevels : null;
-			if (dictionary != null)
+			Dictionary<int, int> kingdomLevels = (player.UserData != null) ? player.UserData.KingdomLevels : null;
+			if (kingdomLevels != null)
 			{
-				using (Dictionary<int, int>.KeyCollection.Enumerator enumerator = dictionary.Keys.GetEnumerator())
+				using (Dictionary<int, int>.KeyCollection.Enumerator enumerator = kingdomLevels.Keys.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						int kingdom = enumerator.Current;
-						int num4 = dictionary[kingdom];
+						int kingdomLevel = kingdomLevels[kingdom];
 						// The kingdom's level indexes the effect list. Only a positive mastery for
 						// a kingdom with level data is added, to that kingdom's colour.
-						int mastery = kingdomLevelEffect[num4].Mastery;
+						int mastery = kingdomLevelEffect[kingdomLevel].Mastery;
 						if (mastery > 0 && kingdomLevelData.ContainsKey(kingdom))
 						{
 							KingdomLevelData kingdomLevelData2 = kingdomLevelData[kingdom];
