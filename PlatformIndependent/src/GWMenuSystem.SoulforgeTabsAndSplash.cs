@@ -24,10 +24,10 @@ public class SoulforgeSummonStonesMenu : GWMenu
 		TroopIds = troopIds;
 		// The grid is indexed [column, row]: 4 columns by 2 rows, filled column-first, so index 5
 		// lands at column 2, row 1.
-		TroopButtons = new SoulforgeSummonStonesTroop[4, 2];
+		TroopButtons = new SoulforgeSummonStonesTroop[NUM_BUTTON_COLS, NUM_BUTTON_ROWS];
 		// At most 8 troops are shown; any entries beyond that are ignored.
-		int num = Mathf.Min(TroopIds.Length, 8);
-		for (int i = 0; i < num; i++)
+		int troopCount = Mathf.Min(TroopIds.Length, MAX_TROOP_BUTTONS);
+		for (int i = 0; i < troopCount; i++)
 		{
 			SoulforgeSummonStonesTroop soulforgeSummonStonesTroop = UnityEngine.Object.Instantiate(SoulforgeSummonStoneTroopPrefab);
 			soulforgeSummonStonesTroop.SetParent(CardHolder.transform);
@@ -35,14 +35,14 @@ public class SoulforgeSummonStonesMenu : GWMenu
 			soulforgeSummonStonesTroop.transform.localScale = Vector3.one;
 			soulforgeSummonStonesTroop.transform.localRotation = Quaternion.identity;
 			soulforgeSummonStonesTroop.Init(this);
-			int num2 = i / 2;
-			int num3 = i % 2;
+			int column = i / NUM_BUTTON_ROWS;
+			int row = i % NUM_BUTTON_ROWS;
 			// Columns step right by card width plus 15, and rows step down by card height plus 30.
-			soulforgeSummonStonesTroop.transform.localPosition = new Vector3(num2 * (soulforgeSummonStonesTroop.TroopImage.width + 15), num3 * -(soulforgeSummonStonesTroop.TroopImage.height + 30), 1f);
+			soulforgeSummonStonesTroop.transform.localPosition = new Vector3(column * (soulforgeSummonStonesTroop.TroopImage.width + 15), row * -(soulforgeSummonStonesTroop.TroopImage.height + 30), 1f);
 			int nTroopId = TroopIds[i].nTroopId;
 			int nQuantity = TroopIds[i].nQuantity;
 			soulforgeSummonStonesTroop.Setup(nTroopId, nQuantity);
-			TroopButtons[num2, num3] = soulforgeSummonStonesTroop;
+			TroopButtons[column, row] = soulforgeSummonStonesTroop;
 			if (i == 0)
 			{
 				InitialSelectedElement = soulforgeSummonStonesTroop;
@@ -121,8 +121,8 @@ public class SoulforgeSummonStonesTroop : GWButton
 		}
 		if ((bool)TroopName)
 		{
-			string text = LocalizationMgr.GetText(troopData.GetTroopName());
-			TroopName.text = ((quantity > 1) ? (quantity + "x " + text) : text);
+			string troopName = LocalizationMgr.GetText(troopData.GetTroopName());
+			TroopName.text = ((quantity > 1) ? (quantity + "x " + troopName) : troopName);
 		}
 		int rarityIndex = troopData.GetRarityIndex();
 		Color color = HelperFunctions.RarityToColor(troopData.GetRarityIndex());
@@ -463,8 +463,8 @@ public class SoulforgeRecipeTab : SoulforgeTab
 		}
 		// Records the old position of the selection so it can be clamped and restored after the
 		// list is rebuilt.
-		int num = RecipeScrollingList.ListEntries.FindIndex((GWMenuChild el) => el == SelectedRecipeEntry);
-		List<SoulforgeRecipe> list = new List<SoulforgeRecipe>();
+		int selectedIndex = RecipeScrollingList.ListEntries.FindIndex((GWMenuChild el) => el == SelectedRecipeEntry);
+		List<SoulforgeRecipe> recipes = new List<SoulforgeRecipe>();
 		if (SoulforgeData.pRecipeArray != null && SoulforgeData.pRecipeArray.Length > 0)
 		{
 			for (int i = 0; i < SoulforgeData.pRecipeArray.Length; i++)
@@ -472,7 +472,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 				SoulforgeRecipe soulforgeRecipe = SoulforgeData.pRecipeArray[i];
 				if (soulforgeRecipe.Tab == (int)TabType)
 				{
-					list.Add(soulforgeRecipe);
+					recipes.Add(soulforgeRecipe);
 				}
 			}
 		}
@@ -480,7 +480,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 		// ones. Within each group, same-type recipes of the listed types are ordered by
 		// Target.Data. Jewels come before diamonds before shards, summons before troops, and every
 		// other pair compares equal.
-		list.Sort((SoulforgeRecipe recipeA, SoulforgeRecipe recipeB) => 
+		recipes.Sort((SoulforgeRecipe recipeA, SoulforgeRecipe recipeB) => 
 		{
 			bool availableA = !recipeA.SoldOut && recipeA.ForgeLimit > 0;
 			bool availableB = !recipeB.SoldOut && recipeB.ForgeLimit > 0;
@@ -530,23 +530,23 @@ public class SoulforgeRecipeTab : SoulforgeTab
 			}
 			return (type == "summons" && type2 == "troop") ? (-1) : 0;
 		});
-		bool flag = list.Count > 0;
-		bool flag2 = false;
-		if (flag)
+		bool hasRecipes = recipes.Count > 0;
+		bool entriesChanged = false;
+		if (hasRecipes)
 		{
 			// Entries are reused in place when the list grows or keeps its size. A shrinking list
 			// is rebuilt from scratch, so stale trailing entries never remain.
-			if (list.Count < RecipeScrollingList.GetEntryCount())
+			if (recipes.Count < RecipeScrollingList.GetEntryCount())
 			{
 				RecipeScrollingList.ClearEntries();
 				RecipeScrollingList.ItemSizer.ClearSizingList();
 				NGUITools.DestroyChildren(RecipeScrollingList.ItemSizer.transform);
-				flag2 = true;
+				entriesChanged = true;
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < recipes.Count; j++)
 			{
 				SoulforgeRecipeEntry soulforgeRecipeEntry;
-				SoulforgeRecipe data2 = list[j];
+				SoulforgeRecipe recipe = recipes[j];
 				if (j >= RecipeScrollingList.GetEntryCount())
 				{
 					soulforgeRecipeEntry = UnityEngine.Object.Instantiate(SoulforgeRecipePrefab);
@@ -564,7 +564,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 						OnRecipeSelected(soulforgeRecipeEntry);
 					});
 					RecipeScrollingList.AddNewEntry(soulforgeRecipeEntry);
-					flag2 = true;
+					entriesChanged = true;
 				}
 				else
 				{
@@ -572,7 +572,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 				}
 				if (soulforgeRecipeEntry != null)
 				{
-					soulforgeRecipeEntry.PopulateInfo(data2, j, Menu);
+					soulforgeRecipeEntry.PopulateInfo(recipe, j, Menu);
 				}
 				// Keeps the selection pointing at the entry that now shows the same recipe. If
 				// nothing was selected, the last entry populated ends up selected.
@@ -580,7 +580,7 @@ public class SoulforgeRecipeTab : SoulforgeTab
 				{
 					SelectedRecipeEntry = soulforgeRecipeEntry;
 				}
-				else if (SelectedRecipeEntry.Recipe != null && SelectedRecipeEntry.Recipe.Equals(data2))
+				else if (SelectedRecipeEntry.Recipe != null && SelectedRecipeEntry.Recipe.Equals(recipe))
 				{
 					SelectedRecipeEntry = soulforgeRecipeEntry;
 				}
@@ -591,27 +591,27 @@ public class SoulforgeRecipeTab : SoulforgeTab
 			RecipeScrollingList.ClearEntries();
 			RecipeScrollingList.ItemSizer.ClearSizingList();
 			NGUITools.DestroyChildren(RecipeScrollingList.ItemSizer.transform);
-			flag2 = true;
+			entriesChanged = true;
 		}
 		if ((bool)NoRecipesMessage)
 		{
-			NoRecipesMessage.gameObject.SetActive(!flag);
+			NoRecipesMessage.gameObject.SetActive(!hasRecipes);
 		}
 		if ((bool)SoulforgeCraftingPanel)
 		{
-			SoulforgeCraftingPanel.gameObject.SetActive(flag);
+			SoulforgeCraftingPanel.gameObject.SetActive(hasRecipes);
 		}
 		if ((bool)RecipeArea)
 		{
-			RecipeArea.gameObject.SetActive(flag);
+			RecipeArea.gameObject.SetActive(hasRecipes);
 		}
 		// Clamps the restored index to 0..EntryCount-1; an empty list gives 0.
-		num = Mathf.Max(Mathf.Min((RecipeScrollingList != null) ? (RecipeScrollingList.EntryCount - 1) : 0, num), 0);
+		selectedIndex = Mathf.Max(Mathf.Min((RecipeScrollingList != null) ? (RecipeScrollingList.EntryCount - 1) : 0, selectedIndex), 0);
 		// Only relayouts when entries were created or destroyed, so a plain data refresh does not
 		// jump the scroll position.
-		if (flag2)
+		if (entriesChanged)
 		{
-			RefreshList(num);
+			RefreshList(selectedIndex);
 		}
 	}
 
@@ -743,11 +743,11 @@ public class StartupSplash : GWMenu
 		BackgroundSet = true;
 		BackgroundUI.mainTexture = Resources.Load<Texture>("Data/Graphics/3/LoadingSplash/LoadingSplash" + BackgroundIndex);
 		Vector2 windowSize = Panel.GetWindowSize();
-		float num = windowSize.x / windowSize.y;
+		float aspectRatio = windowSize.x / windowSize.y;
 		// 1.58 is the target aspect ratio of the splash art. On wider windows the texture is sized
 		// from the window width; on narrower ones from height times 1.58, so it always covers the
 		// screen.
-		if ((double)num >= 1.58)
+		if (aspectRatio >= 1.58)
 		{
 			// Width and height are set equal, so the texture is square; at 1920x1080 (ratio 1.78)
 			// both become 1920.
