@@ -122,7 +122,7 @@ public class GWMenuSystem : GWMenuElement
     // Waits for any running stack change, then sets Transitioning before its own first yield so a
     // second push cannot start in between.
     while (this.Transitioning)
-      yield return (object) null;
+      yield return null;
     
     this.Transitioning = true;
     
@@ -389,7 +389,7 @@ public class GWMenuSystem : GWMenuElement
   private IEnumerator PopActiveMenuAsync(bool destroyMenu)
   {
     while (this.Transitioning)
-      yield return (object) null;
+      yield return null;
     
     // Don't close the tutorial if we are a loading menu (or else it closes every time the loading menu appears)
     if(this != (GWMenuSystem)GWMenuSuperSystem.Inst.OverlayMenuSystem && this != (GWMenuSystem)GWMenuSuperSystem.Inst.LoadingMenuSystem && CloseTutorialMenuOnNewMenuPush)
@@ -458,14 +458,14 @@ public class GWMenuSystem : GWMenuElement
 
   public Coroutine PopToMenu(System.Type menuType)
   {
-    int num;
+    int menuIndex;
     // The search starts one below the top, so the top menu is never a target; with no match the
     // method returns null and nothing happens.
-    for (num = this.MenuStack.Count - 2; num >= 0 && this.MenuStack[num].GetType() != menuType; --num)
+    for (menuIndex = this.MenuStack.Count - 2; menuIndex >= 0 && this.MenuStack[menuIndex].GetType() != menuType; --menuIndex)
     {}
 
-    if (num >= 0)
-      return StartCoroutine(PopToMenuIndexAsync(num));
+    if (menuIndex >= 0)
+      return StartCoroutine(PopToMenuIndexAsync(menuIndex));
     
     return null;
   }
@@ -477,7 +477,7 @@ public class GWMenuSystem : GWMenuElement
       yield break;
     
     while (this.Transitioning)
-      yield return (object) null;
+      yield return null;
     this.Transitioning = true;
     if (this.MenuStack.Count > 2)
     {
@@ -494,9 +494,9 @@ public class GWMenuSystem : GWMenuElement
           Object.Destroy(this.MenuStack[index].gameObject);
       }
 
-      int index1 = destinationIndex + 1;
-      int num = this.MenuStack.Count - 2;
-      this.MenuStack.RemoveRange(index1, num - index1 + 1);
+      int firstIndex = destinationIndex + 1;
+      int lastIndex = this.MenuStack.Count - 2;
+      this.MenuStack.RemoveRange(firstIndex, lastIndex - firstIndex + 1);
     }
 
     if (this.MenuStack.Count > destinationIndex)
@@ -572,7 +572,7 @@ public class GWMenuSystem : GWMenuElement
       yield break;
     
     while (this.Transitioning)
-      yield return (object) null;
+      yield return null;
     
     for (int i = this.MenuStack.Count - 1; i >= 0; --i)
     {
