@@ -200,7 +200,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                 // The current selection is cached before the mode changes, so returning to this
                 // tab later can restore it from PreviousSelectedItemData.
                 SetCachedElement();
-                int num = (int)value;
+                int modeIndex = (int)value;
                 _UIMode = value;
                 // Troops and Weapons share TroopsFilter; only the FilterShowWeapons flag set next
                 // tells them apart, so changing one tab's filter also affects the other.
@@ -221,7 +221,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                         // Each mode keeps its own remembered item, indexed by mode number; the
                         // array holds six slots, so the enum values used as tabs must stay below
                         // six.
-                        BuildTroopList(PreviousSelectedItemData[num] as PetData);
+                        BuildTroopList(PreviousSelectedItemData[modeIndex] as PetData);
                         if (TeamListActive)
                         {
                             TeamList.OnLostFocus();
@@ -229,7 +229,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
                     }
                     else
                     {
-                        BuildTroopList(PreviousSelectedItemData[num] as TroopShim);
+                        BuildTroopList(PreviousSelectedItemData[modeIndex] as TroopShim);
                     }
                     // If the rebuild left no card selected, the first visible card is picked, or
                     // null when the filtered list is empty.
@@ -427,13 +427,13 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         }
         else
         {
-            int num = ShowSelectedTeam ? userData.LastSelectedTeam : 0;
+            int savedTeamIndex = ShowSelectedTeam ? userData.LastSelectedTeam : 0;
             // LastSelectedTeam is bounds-checked against Teams before use, so a stale or negative
             // saved index falls back to team 0 rather than indexing out of range.
-            num = ((userData.LastSelectedTeam >= 0 && userData.LastSelectedTeam < userData.Teams.Length) ? num : 0);
+            savedTeamIndex = ((userData.LastSelectedTeam >= 0 && userData.LastSelectedTeam < userData.Teams.Length) ? savedTeamIndex : 0);
             // An explicit SelectedTeam wins over everything, then defend mode picks the defense
             // team, and only otherwise does the last-selected or first team apply.
-            int selectedTeamId = (SelectedTeam >= 0) ? SelectedTeam : (IsDefendMode ? userData.DefenseTeam : num);
+            int selectedTeamId = (SelectedTeam >= 0) ? SelectedTeam : (IsDefendMode ? userData.DefenseTeam : savedTeamIndex);
             TeamList.IsSelectingDefenseTeam = IsDefendMode;
             TeamList.ShowTeamSelection = ShowSelectedTeam;
             TeamList.Init(userData, selectedTeamId, TeamList.ConfigFlags.ChangeTeamName | TeamList.ConfigFlags.ChangeTeamType | TeamList.ConfigFlags.NoRestraints | TeamList.ConfigFlags.DisplayAttackPoints | TeamList.ConfigFlags.DangerousShowOwnedTroopCounts);
@@ -653,7 +653,7 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
 
     private void OnRefreshEndOfFrame()
     {
-        bool flag = false;
+        bool useTeamList = false;
         // The selected card's data is captured before rebuilding, because the rebuild can replace
         // the card objects.
         TroopCardPosition currentTroopData = FilteredTroopCards.Find((TroopCardPosition e) => e.IsSelectedElement(SelectedElement));
@@ -727,28 +727,28 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
         }
         if (SelectedElement != null)
         {
-            bool flag2 = true;
+            bool highlightCard = true;
             // Only troop cards are highlighted, and only while the team list lacks focus;
             // otherwise the code falls through to the team list handling below.
             if (!(SelectedElement is TroopCard) || TeamListActive)
             {
-                flag2 = false;
+                highlightCard = false;
             }
-            if (flag2)
+            if (highlightCard)
             {
                 SelectedElement.Selected = true;
             }
             else
             {
-                flag = true;
+                useTeamList = true;
             }
             JumpToSelectedCard();
         }
         else
         {
-            flag = true;
+            useTeamList = true;
         }
-        if (flag)
+        if (useTeamList)
         {
             if (null == SelectedElement)
             {
