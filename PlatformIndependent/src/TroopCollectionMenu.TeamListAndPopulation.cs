@@ -199,10 +199,10 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             OnTeamListEvent(null, null, "RenameTeamCompleted");
             return;
         }
-        string text = inputResult.Trim();
+        string teamName = inputResult.Trim();
         // The rename targets the team that is selected at confirm time, not the team selected when
         // the dialog opened.
-        StartCoroutine(RenameTeam(TeamList.SelectedTeam.TeamData, text));
+        StartCoroutine(RenameTeam(TeamList.SelectedTeam.TeamData, teamName));
     }
 
     public IEnumerator RenameTeam(Team team, string newName)
