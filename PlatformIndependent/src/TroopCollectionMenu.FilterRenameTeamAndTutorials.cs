@@ -183,10 +183,10 @@ public partial class TroopCollectionMenu : GWTabPanelMenu, TeamListParent
             // West button or enter
             if (controllerEvent.Button == GameController.Buttons.West)
             {
-                string text = this.NameLabel.GetText();
+                string enteredName = this.NameLabel.GetText();
                 // An empty entry is not saved. The label and input go back to the team's stored
                 // name instead.
-                if( text.Length > 0 )
+                if( enteredName.Length > 0 )
                 {
                     this.TroopCollectionMenu.StartCoroutine( OnChangeTeamName() );
                 }
