@@ -195,10 +195,10 @@ public partial class PuzzleUI : GWMenu
 				
 			if (troop.CanCastSpell())
 			{
-				GWButton obj = troop.GetTroopCard();
+				GWButton troopCard = troop.GetTroopCard();
 				if(UserData.IsFirstTutorialBattle())
 				{
-					m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.FirstBattleWeaponReady, ref obj, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true);
+					m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.FirstBattleWeaponReady, ref troopCard, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true);
 					if(m_nShowingTutorial > 0)
 						SetRestrictedQuickCast((GameController.Buttons)troop.QuickCastButton);
 				}
@@ -206,12 +206,12 @@ public partial class PuzzleUI : GWMenu
 				{
 					if(m_nShowingTutorial < 1 && !troop.IsHero && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.SecondBattleTroopReady))
 					{
-						m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.SecondBattleTroopReady, ref obj, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true, TutorialMenu.HorizontalAlignments.Right);
+						m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.SecondBattleTroopReady, ref troopCard, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true, TutorialMenu.HorizontalAlignments.Right);
 					}
 					
 					if(m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.SecondBattleUseSpellReminder) && UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.SecondBattleTroopReady))
 					{					
-						m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.SecondBattleUseSpellReminder, ref obj, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true);
+						m_nShowingTutorial = LaunchInteractionTutorial(TutorialMenu.TutorialStep.SecondBattleUseSpellReminder, ref troopCard, troop.EffectsPosition.x + troop.GetTroopCard().TroopImage.width / 2f, troop.EffectsPosition.y, QuickCastTutorialControllerEvent, new GameObject[] { CardCallout }, ResetRestrictedQuickCast, true);
 					}					
 					
 					if(m_nShowingTutorial > 0)
