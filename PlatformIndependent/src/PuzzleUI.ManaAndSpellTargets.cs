@@ -632,12 +632,12 @@ public partial class PuzzleUI : GWMenu
 
 	private void AISpellSelectTroopTarget(int playerIndex, string sTarget, int nTroopCasterIndex)
 	{
-		int playerIndex2 = (playerIndex == 1) ? 0 : 1;
+		int opponentIndex = (playerIndex == 1) ? 0 : 1;
 		PuzzlePlayer player = this.GetPlayer(playerIndex);
-		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
+		PuzzlePlayer opponent = this.GetPlayer(opponentIndex);
 		PuzzleTroop troop = player.GetTroop(nTroopCasterIndex);
 		Spell spellData = troop.GetSpellData();
-		foreach (PuzzleTroop puzzleTroop in player2.Troops)
+		foreach (PuzzleTroop puzzleTroop in opponent.Troops)
 		{
 			// Stealth is removed and "select_spell_target" traits run on all enemy troops before
 			// the AI chooses, even for ally targets.
@@ -650,7 +650,7 @@ public partial class PuzzleUI : GWMenu
 		int i = 10;
 		while (targetData == null && i > 0)
 		{
-			targetData = PuzzleAISpell.ChooseTroopTarget(this, this, player, player2, nTroopCasterIndex, spellData, sTarget);
+			targetData = PuzzleAISpell.ChooseTroopTarget(this, this, player, opponent, nTroopCasterIndex, spellData, sTarget);
 			i--;
 		}
 		if (targetData == null)
@@ -670,12 +670,12 @@ public partial class PuzzleUI : GWMenu
 
 	private void AISpellSelectGridTarget(int playerIndex, List<PuzzleSpell.TargetData> pValidGrids, int nTroopCasterIndex)
 	{
-		int playerIndex2 = (playerIndex == 1) ? 0 : 1;
+		int opponentIndex = (playerIndex == 1) ? 0 : 1;
 		PuzzlePlayer player = this.GetPlayer(playerIndex);
-		PuzzlePlayer player2 = this.GetPlayer(playerIndex2);
+		PuzzlePlayer opponent = this.GetPlayer(opponentIndex);
 		PuzzleTroop troop = player.GetTroop(nTroopCasterIndex);
 		Spell spellData = troop.GetSpellData();
-		PuzzleSpell.TargetData targetData = PuzzleAISpell.ChooseBoardTarget(this, this, player, player2, nTroopCasterIndex, spellData, pValidGrids);
+		PuzzleSpell.TargetData targetData = PuzzleAISpell.ChooseBoardTarget(this, this, player, opponent, nTroopCasterIndex, spellData, pValidGrids);
 		this.SelectedSpellTarget(targetData);
 	}
 
