@@ -258,18 +258,18 @@ public class DailyTasks
             index++;
         }
 
-        foreach (UserTask userTask2 in this.MidLevel)
+        foreach (UserTask userTask in this.MidLevel)
         {
-            if (userTask2.Id == id)
+            if (userTask.Id == id)
             {
                 return index;
             }
             index++;
         }
 
-        foreach (UserTask userTask3 in this.HighLevel)
+        foreach (UserTask userTask in this.HighLevel)
         {
-            if (userTask3.Id == id)
+            if (userTask.Id == id)
             {
                 return index;
             }
