@@ -670,9 +670,9 @@ public partial class PuzzleUI : GWMenu
 		// zero or below. Example: weights 2, 3, 5 with a draw of 0.45 give 4.5, then 2.5, then
 		// -0.5, which picks the third color.
 		float draw = GetRandomValue() * (float)totalWeight;
-		foreach (KeyValuePair<GemColor, int> keyValuePair2 in gemWeights)
+		foreach (KeyValuePair<GemColor, int> weightEntry in gemWeights)
 		{
-			int value = keyValuePair2.Value;
+			int value = weightEntry.Value;
 			// Zero and negative weights are skipped, so such colors are never drawn here. They
 			// still count toward the total.
 			if (value > 0)
@@ -680,7 +680,7 @@ public partial class PuzzleUI : GWMenu
 				draw -= (float)value;
 				if (draw <= 0f)
 				{
-					return keyValuePair2.Key;
+					return weightEntry.Key;
 				}
 			}
 		}
