@@ -725,7 +725,7 @@ public partial class PuzzleUI : GWMenu
             }
             else if (pData.Trigger == "self_player")
             {
-                pTarget = (object)pTroop.PuzzlePlayer;
+                pTarget = pTroop.PuzzlePlayer;
             }
             else if (pData.Trigger == "other_player")
             {
@@ -748,7 +748,7 @@ public partial class PuzzleUI : GWMenu
 			}
 			else if (pData.Filter == "self_player")
 			{
-				pFilter = (object)pTroop.PuzzlePlayer;
+				pFilter = pTroop.PuzzlePlayer;
 			}
 			else if (pData.Filter == "other_player")
 			{
