@@ -575,20 +575,18 @@ public class TroopInfoMenu : GWMenu
 			if (team != null)
 			{
 				int?[] troops = team.Troops;
-				int num = 0;
+				int stepOffset = 0;
 
 				for (int i = 0; i < troops.Length; i++)
 				{
-					int? num2 = troops[i];
+					int? slotTroopId = troops[i];
 
-					if (num2.HasValue && !(num2.GetValueOrDefault() < 6000))
+					if (slotTroopId.HasValue && !(slotTroopId.GetValueOrDefault() < 6000))
 					{
-						int? num3 = troops[i];
-
-						if (num3.GetValueOrDefault() == TroopData.Id && num3.HasValue)
+						if (slotTroopId.GetValueOrDefault() == TroopData.Id && slotTroopId.HasValue)
 						{
 							TutorialMenu.TutorialStep tutorialStep = TutorialMenu.TutorialStep.SecondBattleTroopCast1;
-							tutorialStep += num;
+							tutorialStep += stepOffset;
 							GameObject[] destroyTogetherWith2 = new GameObject[1]
 							{
 								SpellSide.gameObject
@@ -598,7 +596,7 @@ public class TroopInfoMenu : GWMenu
 							break;
 						}
 
-						num += 10;
+						stepOffset += 10;
 					}
 				}
 			}
@@ -837,23 +835,23 @@ public class TroopInfoMenu : GWMenu
 		}
 		else if (controllerEvent.Button == GameController.Buttons.DPadLeft || controllerEvent.Button == GameController.Buttons.DPadRight || controllerEvent.Button == GameController.Buttons.LeftTrigger || controllerEvent.Button == GameController.Buttons.RightTrigger)
 		{
-			CardStates cardStates = CardState;
+			CardStates newState = CardState;
 
 			if (TraitSide.gameObject.activeSelf)
 			{
-				int num = ((controllerEvent.Button == GameController.Buttons.DPadLeft || controllerEvent.Button == GameController.Buttons.LeftTrigger) ? (-1) : 1);
+				int step = ((controllerEvent.Button == GameController.Buttons.DPadLeft || controllerEvent.Button == GameController.Buttons.LeftTrigger) ? (-1) : 1);
 				// Adding 3 before the modulo keeps the result non-negative: Spell (0) - 1 + 3 = 2
 				// gives Traits, and Traits (2) + 1 + 3 = 6 % 3 = 0 gives Spell.
-				cardStates = (CardStates)(((int)CardState + num + 3) % 3);
+				newState = (CardStates)(((int)CardState + step + 3) % 3);
 			}
 			else if (SpellSide.gameObject.activeSelf)
 			{
-				cardStates = ((CardState == CardStates.Troop) ? CardStates.Spell : CardStates.Troop);
+				newState = ((CardState == CardStates.Troop) ? CardStates.Spell : CardStates.Troop);
 			}
 
-			if (cardStates != CardState)
+			if (newState != CardState)
 			{
-				SetNewCardState(cardStates);
+				SetNewCardState(newState);
 			}
 		}
 		else if (controllerEvent.IsConfirmButton)
@@ -864,12 +862,12 @@ public class TroopInfoMenu : GWMenu
 
 			if (troopCard != null)
 			{
-				CardStates cardStates2 = CardState;
-				cardStates2 = ((troopCard.CardStyle == TroopCard.CardStyles.LargeSpell) ? CardStates.Spell : ((troopCard.CardStyle != TroopCard.CardStyles.LargeTrait) ? CardStates.Troop : CardStates.Traits));
+				CardStates cardStyleState = CardState;
+				cardStyleState = ((troopCard.CardStyle == TroopCard.CardStyles.LargeSpell) ? CardStates.Spell : ((troopCard.CardStyle != TroopCard.CardStyles.LargeTrait) ? CardStates.Troop : CardStates.Traits));
 
-				if (cardStates2 != CardState)
+				if (cardStyleState != CardState)
 				{
-					SetNewCardState(cardStates2);
+					SetNewCardState(cardStyleState);
 				}
 
 				SelectedElement = null;
@@ -1161,35 +1159,35 @@ public class TroopInfoMenu : GWMenu
 			TroopBonuses[j].SetActive(false);
 		}
 
-		List<TeamBonus> list = new List<TeamBonus>();
+		List<TeamBonus> bonuses = new List<TeamBonus>();
 		GWTroopDataProgress progress = TroopData.Progress;
 
 		// Event bonuses are shown as the difference between the stats with and without events,
 		// split among the active events.
 		if (progress != null && progress.HasEventBonuses())
 		{
-			int[] array = new int[4];
+			int[] eventStatBonuses = new int[4];
 			TroopBonusProgress troopBonusProgress = progress as TroopBonusProgress;
 
 			if (troopBonusProgress != null)
 			{
-				array[0] = troopBonusProgress.Attack(false) - troopBonusProgress.GetAttackNoEvent();
-				array[1] = troopBonusProgress.Health(false) - troopBonusProgress.GetHealthNoEvent();
-				array[2] = troopBonusProgress.Armor(false) - troopBonusProgress.GetArmorNoEvent();
-				array[3] = troopBonusProgress.SpellPower(false) - troopBonusProgress.GetSpellPowerNoEvent();
+				eventStatBonuses[0] = troopBonusProgress.Attack(false) - troopBonusProgress.GetAttackNoEvent();
+				eventStatBonuses[1] = troopBonusProgress.Health(false) - troopBonusProgress.GetHealthNoEvent();
+				eventStatBonuses[2] = troopBonusProgress.Armor(false) - troopBonusProgress.GetArmorNoEvent();
+				eventStatBonuses[3] = troopBonusProgress.SpellPower(false) - troopBonusProgress.GetSpellPowerNoEvent();
 			}
 			else
 			{
-				array[0] = progress.Attack() - progress.GetAttackNoEvent();
-				array[1] = progress.Health() - progress.GetHealthNoEvent();
-				array[2] = progress.Armor() - progress.GetArmorNoEvent();
-				array[3] = progress.SpellPower() - progress.GetSpellPowerNoEvent();
+				eventStatBonuses[0] = progress.Attack() - progress.GetAttackNoEvent();
+				eventStatBonuses[1] = progress.Health() - progress.GetHealthNoEvent();
+				eventStatBonuses[2] = progress.Armor() - progress.GetArmorNoEvent();
+				eventStatBonuses[3] = progress.SpellPower() - progress.GetSpellPowerNoEvent();
 			}
 
 			for (int k = 0; k < progress.EventBonuses.Count; k++)
 			{
 				EventData eventData = progress.EventBonuses[k];
-				int[] array2 = new int[array.Length];
+				int[] eventShare = new int[eventStatBonuses.Length];
 
 				// Each event except the last gets its share of what remains, rounded down. The
 				// last one gets the remainder, so the parts always add up to the total. Example:
@@ -1197,15 +1195,15 @@ public class TroopInfoMenu : GWMenu
 				// floor(30 * 10 / 30) = 10, and 20 is left for the remaining events.
 				if (k < progress.EventBonuses.Count - 1)
 				{
-					for (int l = 0; l < array2.Length; l++)
+					for (int l = 0; l < eventShare.Length; l++)
 					{
-						array2[l] = Mathf.FloorToInt((float)array[l] * ((float)eventData.Bonus / (float)progress.EventBonusPercentage));
-						array[l] -= array2[l];
+						eventShare[l] = Mathf.FloorToInt((float)eventStatBonuses[l] * ((float)eventData.Bonus / (float)progress.EventBonusPercentage));
+						eventStatBonuses[l] -= eventShare[l];
 					}
 				}
 				else
 				{
-					array2 = array;
+					eventShare = eventStatBonuses;
 				}
 
 				TeamBonus item = new TeamBonus
@@ -1213,9 +1211,9 @@ public class TroopInfoMenu : GWMenu
 					Heading = eventData.NameLocalised,
 					Description = eventData.GetDescription(),
 					Icon = "bonus_icon",
-					Data = new TeamBonusData(array2)
+					Data = new TeamBonusData(eventShare)
 				};
-				list.Add(item);
+				bonuses.Add(item);
 			}
 		}
 
@@ -1223,34 +1221,34 @@ public class TroopInfoMenu : GWMenu
 		// rotation starts even for an empty list, which just hides the panels.
 		if ((ButtonShowFlags & ButtonFlags.Recruited) == ButtonFlags.Recruited || (ButtonShowFlags & ButtonFlags.Bonuses) == ButtonFlags.Bonuses)
 		{
-			TroopBonusProgress troopBonusProgress2 = TroopData.Progress as TroopBonusProgress;
+			TroopBonusProgress recruitedBonusProgress = TroopData.Progress as TroopBonusProgress;
 
-			if (troopBonusProgress2 != null && troopBonusProgress2.Bonuses != null && troopBonusProgress2.Bonuses.Count > 0)
+			if (recruitedBonusProgress != null && recruitedBonusProgress.Bonuses != null && recruitedBonusProgress.Bonuses.Count > 0)
 			{
-				list.AddRange(troopBonusProgress2.Bonuses);
+				bonuses.AddRange(recruitedBonusProgress.Bonuses);
 			}
 
 			HeroBonusProgress heroBonusProgress = TroopData.Progress as HeroBonusProgress;
 
 			if (heroBonusProgress != null && heroBonusProgress.Bonuses != null && heroBonusProgress.Bonuses.Count > 0)
 			{
-				list.AddRange(heroBonusProgress.Bonuses);
+				bonuses.AddRange(heroBonusProgress.Bonuses);
 			}
 
 			// Coroutines cannot start on an inactive object. In that case the panels stay hidden
 			// until the next refresh while active.
 			if (base.gameObject.activeInHierarchy)
 			{
-				SwapBonusInfoCoroutine = StartCoroutine(SwapBonusInfo(list));
+				SwapBonusInfoCoroutine = StartCoroutine(SwapBonusInfo(bonuses));
 			}
 		}
 		else
 		{
 			// Otherwise the single help panel shows an unowned hero weapon's unlock text, or the
 			// unit's description if a localization entry exists for it.
-			if (list.Count > 0 && base.gameObject.activeInHierarchy)
+			if (bonuses.Count > 0 && base.gameObject.activeInHierarchy)
 			{
-				SwapBonusInfoCoroutine = StartCoroutine(SwapBonusInfo(list));
+				SwapBonusInfoCoroutine = StartCoroutine(SwapBonusInfo(bonuses));
 			}
 
 			bool active = false;
@@ -1290,90 +1288,90 @@ public class TroopInfoMenu : GWMenu
 		}
 
 		string result;
-		string text = LocalizationMgr.GetText("[LINK_HERO_PROGRESS]");
+		string masteryText = LocalizationMgr.GetText("[LINK_HERO_PROGRESS]");
 		int masteryRequirement = pWeaponData.MasteryRequirement;
 
-		// result lists the required colours and text lists the player's mastery in each. Both use
+		// result lists the required colours and masteryText lists the player's mastery in each. Both use
 		// " / " between colours, in the same order, so the two lines line up.
 		if (masteryRequirement < 1000)
 		{
-			int num = 0;
+			int colourCount = 0;
 			result = LocalizationMgr.GetText("[WEAPON_MASTERY_REQUIRED]");
 			result = result + " x" + HelperFunctions.LocalizeInt(masteryRequirement) + " ";
 
 			if (pWeaponData.ManaColors.ColorBlue)
 			{
 				result += HelperFunctions.ColourString(GemColor.Blue, LocalizationMgr.GetText("[BLUE]"));
-				text += HelperFunctions.ColourString(GemColor.Blue, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Blue)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Blue, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Blue)));
+				colourCount++;
 			}
 
 			if (pWeaponData.ManaColors.ColorGreen)
 			{
-				if (num > 0)
+				if (colourCount > 0)
 				{
 					result += " / ";
-					text += " / ";
+					masteryText += " / ";
 				}
 
 				result += HelperFunctions.ColourString(GemColor.Green, LocalizationMgr.GetText("[GREEN]"));
-				text += HelperFunctions.ColourString(GemColor.Green, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Green)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Green, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Green)));
+				colourCount++;
 			}
 
 			if (pWeaponData.ManaColors.ColorRed)
 			{
-				if (num > 0)
+				if (colourCount > 0)
 				{
 					result += " / ";
-					text += " / ";
+					masteryText += " / ";
 				}
 
 				result += HelperFunctions.ColourString(GemColor.Red, LocalizationMgr.GetText("[RED]"));
-				text += HelperFunctions.ColourString(GemColor.Red, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Red)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Red, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Red)));
+				colourCount++;
 			}
 
 			if (pWeaponData.ManaColors.ColorYellow)
 			{
-				if (num > 0)
+				if (colourCount > 0)
 				{
 					result += " / ";
-					text += " / ";
+					masteryText += " / ";
 				}
 
 				result += HelperFunctions.ColourString(GemColor.Yellow, LocalizationMgr.GetText("[YELLOW]"));
-				text += HelperFunctions.ColourString(GemColor.Yellow, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Yellow)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Yellow, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Yellow)));
+				colourCount++;
 			}
 
 			if (pWeaponData.ManaColors.ColorPurple)
 			{
-				if (num > 0)
+				if (colourCount > 0)
 				{
 					result += " / ";
-					text += " / ";
+					masteryText += " / ";
 				}
 
 				result += HelperFunctions.ColourString(GemColor.Purple, LocalizationMgr.GetText("[PURPLE]"));
-				text += HelperFunctions.ColourString(GemColor.Purple, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Purple)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Purple, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Purple)));
+				colourCount++;
 			}
 
 			if (pWeaponData.ManaColors.ColorBrown)
 			{
-				if (num > 0)
+				if (colourCount > 0)
 				{
 					result += " / ";
-					text += " / ";
+					masteryText += " / ";
 				}
 
 				result += HelperFunctions.ColourString(GemColor.Brown, LocalizationMgr.GetText("[BROWN]"));
-				text += HelperFunctions.ColourString(GemColor.Brown, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Brown)));
-				num++;
+				masteryText += HelperFunctions.ColourString(GemColor.Brown, HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.GetGemMastery(GemColor.Brown)));
+				colourCount++;
 			}
 
-			result += $"\n{text}";
+			result += $"\n{masteryText}";
 		}
 		else if (masteryRequirement == 1000)
 		{
@@ -1399,10 +1397,10 @@ public class TroopInfoMenu : GWMenu
 	{
 		// Class details are shown only on the traits card, for a hero with user progress, and
 		// outside arena mode.
-		bool flag = CardState == CardStates.Traits && TroopData.IsHero && TroopData.Progress != null && TroopData.Progress.UserData != null && !GWGameState.Inst.IsArenaMode();
-		ClassSizerBox.gameObject.SetActive(flag);
+		bool showClassInfo = CardState == CardStates.Traits && TroopData.IsHero && TroopData.Progress != null && TroopData.Progress.UserData != null && !GWGameState.Inst.IsArenaMode();
+		ClassSizerBox.gameObject.SetActive(showClassInfo);
 
-		if (flag)
+		if (showClassInfo)
 		{
 			GWHeroDataProgress gWHeroDataProgress = TroopData.Progress as GWHeroDataProgress;
 			ClassTitle.TextId(HelperFunctions.GetLocalizedClassName(gWHeroDataProgress.ClassCode));
@@ -1410,8 +1408,8 @@ public class TroopInfoMenu : GWMenu
 			ClassLevelText.TextId("[LEVEL_NUMBER]", gWHeroDataProgress.UserData.GetClassLevel(gWHeroDataProgress.ClassCode));
 			ChampionLevelText.TextId("[LEVEL_NUMBER]", gWHeroDataProgress.ClassProgress.ChampionLevel);
 			int traitsOwned = gWHeroDataProgress.TraitsOwned;
-			string text = string.Empty;
-			bool flag2 = true;
+			string championTraitsText = string.Empty;
+			bool isFirstTrait = true;
 
 			// Only champion traits are listed here: indices from TraitsOwned up to
 			// TraitsOwnedIncludingChampionTraits. "none" and empty slots are skipped.
@@ -1421,26 +1419,26 @@ public class TroopInfoMenu : GWMenu
 
 				if (!string.IsNullOrEmpty(activeTrait) && activeTrait != "none")
 				{
-					string str = text;
-					str += ((!flag2) ? "\n\n" : string.Empty);
-					flag2 = false;
-					text = str + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitNameTag(activeTrait)) + "\n";
-					text = text + "[9E9E9E]" + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitDescTag(activeTrait)) + "[FFFFFF]";
+					string str = championTraitsText;
+					str += ((!isFirstTrait) ? "\n\n" : string.Empty);
+					isFirstTrait = false;
+					championTraitsText = str + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitNameTag(activeTrait)) + "\n";
+					championTraitsText = championTraitsText + "[9E9E9E]" + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitDescTag(activeTrait)) + "[FFFFFF]";
 				}
 			}
 
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(championTraitsText))
 			{
-				text = LocalizationMgr.Inst.GetEntry("[NO CHAMPION_TALENTS]");
+				championTraitsText = LocalizationMgr.Inst.GetEntry("[NO CHAMPION_TALENTS]");
 			}
 
-			ClassTraits.text = text;
+			ClassTraits.text = championTraitsText;
 			ClassBackground.UpdateAnchors();
 			ClassSizerBox.CalculateBoundsOfAllChildObjects();
 		}
 
-		bool flag3 = false;
-		bool flag4 = false;
+		bool showGlobalTraits = false;
+		bool showPotionTraits = false;
 		GlobalTraitsSizerBox.gameObject.SetActive(false);
 		PotionTraitsSizerBox.gameObject.SetActive(false);
 		PuzzleTroop puzzleTroop = TroopData.PuzzleTroop;
@@ -1448,37 +1446,37 @@ public class TroopInfoMenu : GWMenu
 		// Side index for global traits: the board's player index if on the board, else 0 for the
 		// local player's progress and 1 for anyone else's. If it stays -1, no global traits are
 		// shown.
-		int num = -1;
+		int playerIndex = -1;
 
 		if (puzzleTroop != null)
 		{
-			num = ((puzzleTroop.PuzzlePlayer != null) ? puzzleTroop.PuzzlePlayer.PlayerIndex : (-1));
+			playerIndex = ((puzzleTroop.PuzzlePlayer != null) ? puzzleTroop.PuzzlePlayer.PlayerIndex : (-1));
 		}
 
-		if (num < 0 && progress != null)
+		if (playerIndex < 0 && progress != null)
 		{
-			num = (progress.BelongsToLocalPlayer ? 0 : 1);
+			playerIndex = (progress.BelongsToLocalPlayer ? 0 : 1);
 		}
 
-		if (num >= 0 && CardState == CardStates.Traits)
+		if (playerIndex >= 0 && CardState == CardStates.Traits)
 		{
-			string[] currentGlobalTraits = GWGameState.Inst.GetCurrentGlobalTraits(num);
-			flag3 = InitExtraTraits(currentGlobalTraits, GlobalTraitsSizerBox, GlobalTraitsDescription);
+			string[] currentGlobalTraits = GWGameState.Inst.GetCurrentGlobalTraits(playerIndex);
+			showGlobalTraits = InitExtraTraits(currentGlobalTraits, GlobalTraitsSizerBox, GlobalTraitsDescription);
 
-			if (flag3)
+			if (showGlobalTraits)
 			{
 				GlobalTraitsTitle.TextId($"[{GWGameState.Inst.GetCurrentBattleModeString().ToUpperInvariant()}_TRAIT_TITLE]");
 			}
 
 			// Live-event potion traits belong only to the local side (index 0).
-			if (num == 0 && GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents)
+			if (playerIndex == 0 && GWGameState.Inst.BattleMode == GWGameState.BattleModes.LiveEvents)
 			{
 				currentGlobalTraits = GWGameState.Inst.GetCurrentLiveEventPotionTraits();
-				flag4 = InitExtraTraits(currentGlobalTraits, PotionTraitsSizerBox, PotionTraitsDescription);
+				showPotionTraits = InitExtraTraits(currentGlobalTraits, PotionTraitsSizerBox, PotionTraitsDescription);
 			}
 		}
 
-		bool active = flag || flag3 || flag4;
+		bool active = showClassInfo || showGlobalTraits || showPotionTraits;
 		ClassInfoGroup.SetActive(active);
 
 		if (active)
@@ -1499,21 +1497,21 @@ public class TroopInfoMenu : GWMenu
 		}
 
 		traitGroupSizerBox.gameObject.SetActive(true);
-		string text = string.Empty;
+		string description = string.Empty;
 
 		for (int i = 0; i < extraTraits.Length; i++)
 		{
-			string text2 = extraTraits[i];
+			string traitName = extraTraits[i];
 
-			if (!string.IsNullOrEmpty(text2) && text2 != "none")
+			if (!string.IsNullOrEmpty(traitName) && traitName != "none")
 			{
-				text = text + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitNameTag(text2)) + "\n";
-				text = text + "[9E9E9E]" + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitDescTag(text2)) + "[FFFFFF]";
-				text += ((i != extraTraits.Length - 1) ? "\n\n" : string.Empty);
+				description = description + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitNameTag(traitName)) + "\n";
+				description = description + "[9E9E9E]" + LocalizationMgr.Inst.GetEntry(HelperFunctions.GetLocalizedTraitDescTag(traitName)) + "[FFFFFF]";
+				description += ((i != extraTraits.Length - 1) ? "\n\n" : string.Empty);
 			}
 		}
 
-		groupDescription.text = text;
+		groupDescription.text = description;
 		traitGroupSizerBox.CalculateBoundsOfAllChildObjects();
 
 		return true;
@@ -1526,7 +1524,7 @@ public class TroopInfoMenu : GWMenu
 	/// </summary>
 	private void ShowHelpSpellText()
 	{
-		bool flag = false;
+		bool showHelp = false;
 		PuzzleGemCounter.gameObject.SetActive(false);
 
 		if (SwapSpellInfoCoroutine != null)
@@ -1540,20 +1538,20 @@ public class TroopInfoMenu : GWMenu
 		if (CardState == CardStates.Spell)
 		{
 			UpdateHelpSpellText();
-			flag = true;
+			showHelp = true;
 		}
 		else if (CardState == CardStates.Troop)
 		{
-			flag = UpdateHelpSpellTextStatusEffect();
+			showHelp = UpdateHelpSpellTextStatusEffect();
 		}
 		else if (CardState == CardStates.Traits)
 		{
-			flag = UpdateHelpSpellTextTraits();
+			showHelp = UpdateHelpSpellTextTraits();
 		}
 
-		SpellHelpGroup.gameObject.SetActive(flag);
+		SpellHelpGroup.gameObject.SetActive(showHelp);
 
-		if (flag)
+		if (showHelp)
 		{
 			SpellHelpGroup.ForceRefresh();
 		}
@@ -1586,30 +1584,30 @@ public class TroopInfoMenu : GWMenu
 
 	private void UpdateHelpSpellText()
 	{
-		List<string> list = new List<string>();
+		List<string> helpKeys = new List<string>();
 		GWTroopDataProgress progress = TroopData.Progress;
 		// Puzzle units take their live spell from the board, which replaces the progress or static
 		// spell.
 		Spell spell = (progress != null) ? progress.GetSpellOrWeaponOverride() : TroopData.Spell;
 		PuzzleTroop puzzleTroop = TroopData.PuzzleTroop;
-		int num = -1;
+		int playerIndex = -1;
 
 		if (puzzleTroop != null)
 		{
 			spell = puzzleTroop.GetSpellData();
-			num = ((puzzleTroop.PuzzlePlayer != null) ? puzzleTroop.PuzzlePlayer.PlayerIndex : (-1));
+			playerIndex = ((puzzleTroop.PuzzlePlayer != null) ? puzzleTroop.PuzzlePlayer.PlayerIndex : (-1));
 		}
 
-		if (num < 0 && progress != null)
+		if (playerIndex < 0 && progress != null)
 		{
-			num = (progress.BelongsToLocalPlayer ? 0 : 1);
+			playerIndex = (progress.BelongsToLocalPlayer ? 0 : 1);
 		}
 
-		if (num >= 0)
+		if (playerIndex >= 0)
 		{
 			// Affixes are added first, so they appear at the front of the help rotation.
 			// Duplicates are dropped throughout.
-			int[] currentAffixes = GWGameState.Inst.GetCurrentAffixes(num);
+			int[] currentAffixes = GWGameState.Inst.GetCurrentAffixes(playerIndex);
 
 			if (currentAffixes != null)
 			{
@@ -1617,9 +1615,9 @@ public class TroopInfoMenu : GWMenu
 				{
 					string item = currentAffixes[i].ToString();
 
-					if (!list.Contains(item))
+					if (!helpKeys.Contains(item))
 					{
-						list.Add(item);
+						helpKeys.Add(item);
 					}
 				}
 			}
@@ -1639,23 +1637,23 @@ public class TroopInfoMenu : GWMenu
 				{
 					item = weapon.Affixes[j].ToString();
 
-					if (!list.Contains(item))
+					if (!helpKeys.Contains(item))
 					{
-						list.Add(item);
+						helpKeys.Add(item);
 					}
 				}
 			}
 		}
 
-		List<GemColor> list2 = new List<GemColor>();
+		List<GemColor> spellColours = new List<GemColor>();
 		int boostRatio = -1;
 		// Troop type names are lowercased so a step whose Data names a troop type is not matched
 		// against step types by substring.
-		List<string> list3 = new List<string>(TroopCollectionMenu.TroopTypes);
+		List<string> troopTypes = new List<string>(TroopCollectionMenu.TroopTypes);
 
-		for (int k = 0; k < list3.Count; k++)
+		for (int k = 0; k < troopTypes.Count; k++)
 		{
-			list3[k] = list3[k].ToLowerInvariant();
+			troopTypes[k] = troopTypes[k].ToLowerInvariant();
 		}
 
 		if (spell != null)
@@ -1675,47 +1673,47 @@ public class TroopInfoMenu : GWMenu
 					boostRatio = spellStep.Amount;
 				}
 
-				string text = null;
+				string helpKey = null;
 
 				for (int m = 0; m < SpellStep.StepTypeStrings.Length; m++)
 				{
-					if (spellStep.Type == SpellStep.StepTypeStrings[m] || (!string.IsNullOrEmpty(spellStep.Data) && SpellStep.StepTypeStrings[m].ToLowerInvariant().Contains(spellStep.Data) && !list3.Contains(spellStep.Data)))
+					if (spellStep.Type == SpellStep.StepTypeStrings[m] || (!string.IsNullOrEmpty(spellStep.Data) && SpellStep.StepTypeStrings[m].ToLowerInvariant().Contains(spellStep.Data) && !troopTypes.Contains(spellStep.Data)))
 					{
-						text = SpellStep.StepTypeHelpLocIDs[m];
+						helpKey = SpellStep.StepTypeHelpLocIDs[m];
 
 						break;
 					}
 				}
 
-				if (!string.IsNullOrEmpty(text) && !list.Contains(text))
+				if (!string.IsNullOrEmpty(helpKey) && !helpKeys.Contains(helpKey))
 				{
-					list.Add(text);
+					helpKeys.Add(helpKey);
 				}
 
-				text = null;
+				helpKey = null;
 
 				for (int n = 0; n < SpellStep.StepTargetStrings.Length; n++)
 				{
 					if (spellStep.Target == SpellStep.StepTargetStrings[n])
 					{
-						text = SpellStep.StepTargetHelpLocIDs[n];
+						helpKey = SpellStep.StepTargetHelpLocIDs[n];
 
 						break;
 					}
 				}
 
-				if (!string.IsNullOrEmpty(text) && !list.Contains(text))
+				if (!string.IsNullOrEmpty(helpKey) && !helpKeys.Contains(helpKey))
 				{
-					list.Add(text);
+					helpKeys.Add(helpKey);
 				}
 
 				GemColor[] associatedColours = spellStep.GetAssociatedColours(spell.Target);
 
-				for (int num2 = 0; num2 < associatedColours.Length; num2++)
+				for (int colourIndex = 0; colourIndex < associatedColours.Length; colourIndex++)
 				{
-					if (!list2.Contains(associatedColours[num2]))
+					if (!spellColours.Contains(associatedColours[colourIndex]))
 					{
-						list2.Add(associatedColours[num2]);
+						spellColours.Add(associatedColours[colourIndex]);
 					}
 				}
 			}
@@ -1723,27 +1721,27 @@ public class TroopInfoMenu : GWMenu
 
 		// The gem counter for the spell's colours is shown only while a board exists and the game
 		// is not over.
-		if (list2.Count > 0 && !PuzzleGemCounter.Initialised)
+		if (spellColours.Count > 0 && !PuzzleGemCounter.Initialised)
 		{
 			PuzzleUI puzzleUI = PuzzleUIBoard ?? (MenuSystem.FindMenuByType(typeof(PuzzleUI)) as PuzzleUI);
 
 			if (puzzleUI != null && !puzzleUI.IsGameOver)
 			{
 				PuzzleGemCounter.gameObject.SetActive(true);
-				StartCoroutine(UpdateGemCounts(puzzleUI, list2.ToArray()));
+				StartCoroutine(UpdateGemCounts(puzzleUI, spellColours.ToArray()));
 			}
 		}
 
 		// At least two slots, so indices 0 and 1 always exist. Unused slots stay null and are
 		// skipped as empty.
-		string[] array = new string[Mathf.Max(2, list.Count)];
+		string[] spellHelpStrings = new string[Mathf.Max(2, helpKeys.Count)];
 
-		for (int num3 = 0; num3 < list.Count; num3++)
+		for (int helpIndex = 0; helpIndex < helpKeys.Count; helpIndex++)
 		{
-			array[num3] = list[num3];
+			spellHelpStrings[helpIndex] = helpKeys[helpIndex];
 		}
 
-		UpdateHelpSpellTextCommon(array, boostRatio);
+		UpdateHelpSpellTextCommon(spellHelpStrings, boostRatio);
 	}
 
 	/// <summary>
@@ -1791,7 +1789,7 @@ public class TroopInfoMenu : GWMenu
 			return false;
 		}
 
-		List<string> list = new List<string>();
+		List<string> helpKeys = new List<string>();
 
 		// Walks the first 19 StatusEffect values. SpellDisabled uses its own help key; the others
 		// use the upper-case enum name.
@@ -1803,68 +1801,68 @@ public class TroopInfoMenu : GWMenu
 			{
 				if (statusEffect == PuzzleTroop.StatusEffect.SpellDisabled)
 				{
-					list.Add("DISABLEMYSPELL");
+					helpKeys.Add("DISABLEMYSPELL");
 				}
 				else
 				{
-					list.Add(statusEffect.ToString().ToUpper());
+					helpKeys.Add(statusEffect.ToString().ToUpper());
 				}
 			}
 		}
 
-		if (list.Count <= 0)
+		if (helpKeys.Count <= 0)
 		{
 			return false;
 		}
 
 		// With more than two effects the order is shuffled, so the two visible panels vary between
 		// openings.
-		if (list.Count > 2)
+		if (helpKeys.Count > 2)
 		{
-			list.Shuffle();
+			helpKeys.Shuffle();
 		}
 
-		string[] array = new string[Mathf.Max(2, list.Count)];
+		string[] spellHelpStrings = new string[Mathf.Max(2, helpKeys.Count)];
 
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < helpKeys.Count; j++)
 		{
-			array[j] = list[j];
+			spellHelpStrings[j] = helpKeys[j];
 		}
 
-		UpdateHelpSpellTextCommon(array);
+		UpdateHelpSpellTextCommon(spellHelpStrings);
 
 		return true;
 	}
 
 	private bool UpdateHelpSpellTextTraits()
 	{
-		string[] array = TroopData.TraitNames;
+		string[] traitNames = TroopData.TraitNames;
 
 		if (TroopData.Progress != null)
 		{
 			int traitsOwnedIncludingChampionTraits = TroopData.Progress.TraitsOwnedIncludingChampionTraits;
-			array = new string[traitsOwnedIncludingChampionTraits];
+			traitNames = new string[traitsOwnedIncludingChampionTraits];
 
 			for (int i = 0; i < traitsOwnedIncludingChampionTraits; i++)
 			{
-				array[i] = TroopData.Progress.GetActiveTrait(i, true);
+				traitNames[i] = TroopData.Progress.GetActiveTrait(i, true);
 			}
 		}
 
-		if (array == null || array.Length == 0)
+		if (traitNames == null || traitNames.Length == 0)
 		{
 			return false;
 		}
 
-		List<string> list = new List<string>();
+		List<string> helpKeys = new List<string>();
 
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < traitNames.Length; j++)
 		{
-			string text = array[j];
+			string traitName = traitNames[j];
 
-			if (!string.IsNullOrEmpty(text) && text != "none")
+			if (!string.IsNullOrEmpty(traitName) && traitName != "none")
 			{
-				TraitDescription description = GWGameState.Inst.TraitsMgr.GetDescription(text);
+				TraitDescription description = GWGameState.Inst.TraitsMgr.GetDescription(traitName);
 
 				if (description != null)
 				{
@@ -1875,15 +1873,15 @@ public class TroopInfoMenu : GWMenu
 					for (int k = 0; k < 19; k++)
 					{
 						PuzzleTroop.StatusEffect statusEffect = (PuzzleTroop.StatusEffect)k;
-						string text2 = statusEffect.ToString().ToLower();
+						string effectName = statusEffect.ToString().ToLower();
 
-						if (traitType.Contains(text2))
+						if (traitType.Contains(effectName))
 						{
-							text2 = ((statusEffect == PuzzleTroop.StatusEffect.SpellDisabled) ? "DISABLEMYSPELL" : text2.ToUpper());
+							effectName = ((statusEffect == PuzzleTroop.StatusEffect.SpellDisabled) ? "DISABLEMYSPELL" : effectName.ToUpper());
 
-							if (!list.Contains(text2))
+							if (!helpKeys.Contains(effectName))
 							{
-								list.Add(text2);
+								helpKeys.Add(effectName);
 							}
 						}
 					}
@@ -1894,9 +1892,9 @@ public class TroopInfoMenu : GWMenu
 						{
 							string item = SpellStep.TraitTypeHelpLocIDs[l];
 
-							if (!list.Contains(item))
+							if (!helpKeys.Contains(item))
 							{
-								list.Add(item);
+								helpKeys.Add(item);
 							}
 
 							break;
@@ -1906,19 +1904,19 @@ public class TroopInfoMenu : GWMenu
 			}
 		}
 
-		if (list.Count <= 0)
+		if (helpKeys.Count <= 0)
 		{
 			return false;
 		}
 
-		string[] array2 = new string[Mathf.Max(2, list.Count)];
+		string[] spellHelpStrings = new string[Mathf.Max(2, helpKeys.Count)];
 
-		for (int m = 0; m < list.Count; m++)
+		for (int m = 0; m < helpKeys.Count; m++)
 		{
-			array2[m] = list[m];
+			spellHelpStrings[m] = helpKeys[m];
 		}
 
-		UpdateHelpSpellTextCommon(array2);
+		UpdateHelpSpellTextCommon(spellHelpStrings);
 
 		return true;
 	}
@@ -1935,16 +1933,16 @@ public class TroopInfoMenu : GWMenu
 
 		if (!string.IsNullOrEmpty(spellHelpStrings[0]))
 		{
-			string result;
-			string result2;
-			HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[0], out result, out result2);
-			SpellHelp1.Init(result, result2);
+			string title;
+			string body;
+			HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[0], out title, out body);
+			SpellHelp1.Init(title, body);
 			SpellHelp1.SetActive(true);
 
 			if (!string.IsNullOrEmpty(spellHelpStrings[1]))
 			{
-				HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[1], out result, out result2);
-				SpellHelp2.Init(result, result2);
+				HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[1], out title, out body);
+				SpellHelp2.Init(title, body);
 				SpellHelp2.SetActive(true);
 			}
 		}
@@ -1952,74 +1950,74 @@ public class TroopInfoMenu : GWMenu
 		if (boostRatio > 0)
 		{
 			BoostRatio.SetActive(true);
-			string text = string.Empty;
+			string prefix = string.Empty;
 
 			// Known amounts map to fixed labels: 100 is 1:1, 50 is 2:1, 34 is 3:1, and 200 is x2.
 			// Other amounts above 100 show as a multiplier (150 gives "x1.5"); others below 100
 			// use the computed ratio.
 			if (boostRatio == 10)
 			{
-				BoostRatio.Init(text + "10:1");
+				BoostRatio.Init(prefix + "10:1");
 			}
 			else if (boostRatio == 11)
 			{
-				BoostRatio.Init(text + "9:1");
+				BoostRatio.Init(prefix + "9:1");
 			}
 			else if (boostRatio == 13)
 			{
-				BoostRatio.Init(text + "8:1");
+				BoostRatio.Init(prefix + "8:1");
 			}
 			else if (boostRatio == 14)
 			{
-				BoostRatio.Init(text + "7:1");
+				BoostRatio.Init(prefix + "7:1");
 			}
 			else if (boostRatio == 17)
 			{
-				BoostRatio.Init(text + "6:1");
+				BoostRatio.Init(prefix + "6:1");
 			}
 			else if (boostRatio == 20)
 			{
-				BoostRatio.Init(text + "5:1");
+				BoostRatio.Init(prefix + "5:1");
 			}
 			else if (boostRatio == 25)
 			{
-				BoostRatio.Init(text + "4:1");
+				BoostRatio.Init(prefix + "4:1");
 			}
 			else if (boostRatio == 34)
 			{
-				BoostRatio.Init(text + "3:1");
+				BoostRatio.Init(prefix + "3:1");
 			}
 			else if (boostRatio == 50)
 			{
-				BoostRatio.Init(text + "2:1");
+				BoostRatio.Init(prefix + "2:1");
 			}
 			else if (boostRatio == 100)
 			{
-				BoostRatio.Init(text + "1:1");
+				BoostRatio.Init(prefix + "1:1");
 			}
 			else if (boostRatio == 200)
 			{
-				BoostRatio.Init(text + "x2");
+				BoostRatio.Init(prefix + "x2");
 			}
 			else if (boostRatio == 300)
 			{
-				BoostRatio.Init(text + "x3");
+				BoostRatio.Init(prefix + "x3");
 			}
 			else if (boostRatio == 400)
 			{
-				BoostRatio.Init(text + "x4");
+				BoostRatio.Init(prefix + "x4");
 			}
 			else if (boostRatio == 500)
 			{
-				BoostRatio.Init(text + "x5");
+				BoostRatio.Init(prefix + "x5");
 			}
 			else if (boostRatio > 100)
 			{
-				BoostRatio.Init(text + "   x" + ((float)boostRatio * 0.01f).ToString("0.##"));
+				BoostRatio.Init(prefix + "   x" + ((float)boostRatio * 0.01f).ToString("0.##"));
 			}
 			else
 			{
-				BoostRatio.Init(text + "   " + HelperFunctions.CalculateRatio(boostRatio, 100));
+				BoostRatio.Init(prefix + "   " + HelperFunctions.CalculateRatio(boostRatio, 100));
 			}
 		}
 
@@ -2080,20 +2078,20 @@ public class TroopInfoMenu : GWMenu
 
 			yield return new WaitForSeconds(fadeDuration);
 
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string title = string.Empty;
+			string body = string.Empty;
 
 			if (swapBothImages)
 			{
 				currentIndex = (currentIndex + 1) % spellHelpStrings.Length;
-				HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[currentIndex], out text, out text2);
-				SpellHelp1.Init(text, text2);
+				HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[currentIndex], out title, out body);
+				SpellHelp1.Init(title, body);
 				iTween.FadeTo(SpellHelp1Object, 1f, fadeDuration);
 			}
 
 			currentIndex = (currentIndex + 1) % spellHelpStrings.Length;
-			HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[currentIndex], out text, out text2);
-			SpellHelp2.Init(text, text2);
+			HelperFunctions.GetSpellHelpLocalizationStrings(spellHelpStrings[currentIndex], out title, out body);
+			SpellHelp2.Init(title, body);
 			iTween.FadeTo(SpellHelp2Object, 1f, fadeDuration);
 
 			yield return new WaitForSeconds(fadeDuration);
@@ -2191,15 +2189,15 @@ public class TroopInfoMenu : GWMenu
 			ScaleCard(target, scaleTarget, moveDuration);
 		}
 
-		float num = eachMoveDuration * 0.6f;
+		float fadeDuration = eachMoveDuration * 0.6f;
 
 		if (fadeGradients)
 		{
-			FadeGradients(currCardState, 0f, num);
+			FadeGradients(currCardState, 0f, fadeDuration);
 
 			if (currCardState != lastCardState && currCardState == CardStates.Troop)
 			{
-				FadeGradients(lastCardState, 0f, num);
+				FadeGradients(lastCardState, 0f, fadeDuration);
 			}
 		}
 
@@ -2220,13 +2218,13 @@ public class TroopInfoMenu : GWMenu
 			// The gradient fades back in after the remaining 40% of the first leg and takes 75% of
 			// the whole move. Example with 0.2 s: out over 0.06 s, back in from 0.04 s over 0.15
 			// s.
-			float num2 = eachMoveDuration - num;
-			num = moveDuration * 0.75f;
-			FadeGradients(currCardState, 1f, num, num2);
+			float fadeInDelay = eachMoveDuration - fadeDuration;
+			fadeDuration = moveDuration * 0.75f;
+			FadeGradients(currCardState, 1f, fadeDuration, fadeInDelay);
 
 			if (currCardState != lastCardState && currCardState == CardStates.Troop)
 			{
-				FadeGradients(lastCardState, 1f, num);
+				FadeGradients(lastCardState, 1f, fadeDuration);
 			}
 		}
 	}
@@ -2239,22 +2237,22 @@ public class TroopInfoMenu : GWMenu
 	private void MoveCards(CardStates currentState, CardStates lastState)
 	{
 		float lastCardScaleTime = 0.2f;
-		CardStates num = lastState;
+		CardStates previousState = lastState;
 
 		if ((currentState == CardStates.Spell && lastState == CardStates.Traits) || (currentState == CardStates.Traits && lastState == CardStates.Spell))
 		{
 			lastState = CardStates.Troop;
 			lastCardScaleTime = 0.15f;
 			GWGameState.Inst.StartCoroutine(MoveCards(CardTroopPanel.gameObject, TroopCardPosition, TroopCardMovementBounce, 0.15f, Vector3.zero, currentState, lastState, false));
-			float num2 = lastCardScaleTime * 0.5f;
-			FadeGradients(CardStates.Troop, 0f, num2 * 0.6f);
+			float halfScaleTime = lastCardScaleTime * 0.5f;
+			FadeGradients(CardStates.Troop, 0f, halfScaleTime * 0.6f);
 			HelperFunctions.DoActionAfterDelay(delegate
 			{
 				FadeGradients(CardStates.Troop, 1f, lastCardScaleTime * 0.75f);
-			}, num2 + (num2 - lastCardScaleTime * 0.6f));
+			}, halfScaleTime + (halfScaleTime - lastCardScaleTime * 0.6f));
 		}
 
-		switch (num)
+		switch (previousState)
 		{
 		case CardStates.Spell:
 			ScaleCard(CardSpellPanel.gameObject, SpellCardStartScale, lastCardScaleTime);
@@ -2483,8 +2481,8 @@ public class TroopInfoMenu : GWMenu
 	{
 		if (TroopUsageHandler != null)
 		{
-			int num = ((TroopId == 1) ? TroopData.WeaponOverride : TroopId);
-			TroopUsageHandler.OnTroopUsageChanged(num, true);
+			int recruitedId = ((TroopId == 1) ? TroopData.WeaponOverride : TroopId);
+			TroopUsageHandler.OnTroopUsageChanged(recruitedId, true);
 			GWMenuSuperSystem.Inst.PrimaryMenuSystem.PopActiveMenu();
 		}
 		else if (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Arena)
@@ -2542,15 +2540,15 @@ public class TroopInfoMenu : GWMenu
 			return;
 		}
 
-		int num = TroopId;
+		int photoTroopId = TroopId;
 
 		if (TroopData != null && TroopData.IsHero)
 		{
 			Weapon weapon = TroopData.GetWeapon();
-			num = ((weapon != null) ? weapon.Id : num);
+			photoTroopId = ((weapon != null) ? weapon.Id : photoTroopId);
 		}
 
-		GWMenuSuperSystem.Inst.LaunchPhotoModeMenu(num);
+		GWMenuSuperSystem.Inst.LaunchPhotoModeMenu(photoTroopId);
 	}
 
 	private void Update()
