@@ -109,10 +109,10 @@ public class InitialCharacterCreationMenu : GWMenu
 		}
 		if (controllerEvent.Button == GameController.Buttons.West)
 		{
-			int num = Array.FindIndex(AvatarPortraits, (AvatarPortrait el) => el == SelectedElement);
-			if (num >= 0)
+			int portraitIndex = Array.FindIndex(AvatarPortraits, (AvatarPortrait el) => el == SelectedElement);
+			if (portraitIndex >= 0)
 			{
-				SetCustomizeAvatarIndexAndCustomize(num);
+				SetCustomizeAvatarIndexAndCustomize(portraitIndex);
 			}
 			return true;
 		}
@@ -129,18 +129,18 @@ public class InitialCharacterCreationMenu : GWMenu
 
 	private void InitializeDefaultAvatarsContent()
 	{
-		AvatarPortrait avatarPortrait = null;
+		AvatarPortrait previousPortrait = null;
 		// Only as many portraits are built as both arrays allow. Missing avatar data is randomized
 		// in place, and an unknown kingdom falls back to 3000.
-		int num = Mathf.Min(InitialAvatarKingdomIds.Length, InitialAvatarData.Length);
-		AvatarPortraits = new AvatarPortrait[num];
+		int portraitCount = Mathf.Min(InitialAvatarKingdomIds.Length, InitialAvatarData.Length);
+		AvatarPortraits = new AvatarPortrait[portraitCount];
 		// If the background is narrower than one portrait this is 0, and the modulo checks below
 		// would then divide by zero.
-		int num2 = Mathf.FloorToInt(BackgroundArea.width / AvatarPortraitPrefab.AvatarMask.width);
-		int num3 = 0;
-		int num4 = 0;
+		int portraitsPerRow = Mathf.FloorToInt(BackgroundArea.width / AvatarPortraitPrefab.AvatarMask.width);
+		int row = 0;
+		int aboveIndex = 0;
 		int depth = Panel.depth;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < portraitCount; i++)
 		{
 			if (InitialAvatarData[i] == null)
 			{
@@ -148,7 +148,7 @@ public class InitialCharacterCreationMenu : GWMenu
 				InitialAvatarData[i].Randomize();
 			}
 			AvatarData avatarData = InitialAvatarData[i];
-			string text = LocalizationMgr.GetText(string.Format("[{0}]", avatarData.Race.ToString().ToUpperInvariant()));
+			string raceName = LocalizationMgr.GetText(string.Format("[{0}]", avatarData.Race.ToString().ToUpperInvariant()));
 			KingdomData kingdomData = KingdomDataMgr.Inst.GetKingdomData(InitialAvatarKingdomIds[i]);
 			if (kingdomData == null)
 			{
@@ -164,32 +164,32 @@ public class InitialCharacterCreationMenu : GWMenu
 			}
 			AvatarPortrait component = gameObject.GetComponent<AvatarPortrait>();
 			component.Init(this);
-			component.Init(avatarData, kingdomData.FileBase, text, depth);
+			component.Init(avatarData, kingdomData.FileBase, raceName, depth);
 			SetAvatarCustomizationIndexBtnEvent(component, i);
-			// Portraits fill rows left to right. num2 is how many fit across the background, and
-			// num3 is the current row. For example, with num2 = 4, i = 5 sits in row 1, column 1.
-			gameObject.transform.localPosition = new Vector3((component.AvatarMask.width + PortraitSpacing) * (i - num3 * num2), -(component.AvatarMask.height + PortraitSpacing) * num3);
-			num4 = i - num2;
+			// Portraits fill rows left to right. portraitsPerRow is how many fit across the
+			// background. For example, with portraitsPerRow = 4, i = 5 sits in row 1, column 1.
+			gameObject.transform.localPosition = new Vector3((component.AvatarMask.width + PortraitSpacing) * (i - row * portraitsPerRow), -(component.AvatarMask.height + PortraitSpacing) * row);
+			aboveIndex = i - portraitsPerRow;
 			// This links each portrait to the one directly above it in the previous row, for
 			// controller navigation.
-			if (i >= num2 && num4 >= 0 && AvatarPortraits[num4] != null)
+			if (i >= portraitsPerRow && aboveIndex >= 0 && AvatarPortraits[aboveIndex] != null)
 			{
-				AvatarPortraits[num4].LinkDown = component;
-				component.LinkUp = AvatarPortraits[num4];
+				AvatarPortraits[aboveIndex].LinkDown = component;
+				component.LinkUp = AvatarPortraits[aboveIndex];
 			}
-			if ((i + 1) % num2 == 0)
+			if ((i + 1) % portraitsPerRow == 0)
 			{
-				num3++;
+				row++;
 			}
 			// No left or right link is made across a row break, so navigation stops at the row's
 			// edge.
-			if (avatarPortrait != null && i > 0 && i % num2 != 0)
+			if (previousPortrait != null && i > 0 && i % portraitsPerRow != 0)
 			{
-				avatarPortrait.LinkRight = component;
-				component.LinkLeft = avatarPortrait;
+				previousPortrait.LinkRight = component;
+				component.LinkLeft = previousPortrait;
 			}
 			AvatarPortraits[i] = component;
-			avatarPortrait = component;
+			previousPortrait = component;
 		}
 	}
 
@@ -352,36 +352,36 @@ public class InitialCharacterCreationMenu : GWMenu
 		{
 			if (result == 1)
 			{
-				string text = nameResults.Trim();
-				string text2 = text.ToLower();
-				bool num = text2.Length < 4;
-				bool flag = text2.Contains("_") || text2.Contains("[") || text2.Contains("]");
-				bool flag2 = ProfanityCheck.IsProfane(text2);
+				string enteredName = nameResults.Trim();
+				string lowerName = enteredName.ToLower();
+				bool tooShort = lowerName.Length < 4;
+				bool hasInvalidCharacters = lowerName.Contains("_") || lowerName.Contains("[") || lowerName.Contains("]");
+				bool isProfane = ProfanityCheck.IsProfane(lowerName);
 				if (parentMenu != null)
 				{
 					// The entered name is stored even when it fails validation, so reopening the
 					// dialog pre-fills the player's last attempt.
-					parentMenu.EnteredName = text;
+					parentMenu.EnteredName = enteredName;
 				}
-				if (num)
+				if (tooShort)
 				{
 					MessageDialog.ShowMessage("[NAME_ERROR]", "[MUST_BE_4_CHARACTERS_LONG]", "[OK]");
 				}
-				else if (flag)
+				else if (hasInvalidCharacters)
 				{
 					MessageDialog.ShowMessage("[NAME_ERROR]", "[NAME_HAS_INVALID_CHARACTERS]", "[OK]");
 				}
-				else if (flag2)
+				else if (isProfane)
 				{
 					MessageDialog.ShowMessage("[INVALID_NAME]", "[CHOSEN_NAME_IS_INVALID]", "[OK]");
 				}
 				else if (isRename)
 				{
-					GWGameState.Inst.StartCoroutine(RenameHeroAsync(text));
+					GWGameState.Inst.StartCoroutine(RenameHeroAsync(enteredName));
 				}
 				else
 				{
-					GWGameState.Inst.StartCoroutine(SaveHeroAsync(text));
+					GWGameState.Inst.StartCoroutine(SaveHeroAsync(enteredName));
 				}
 			}
 		});
