@@ -545,7 +545,7 @@ public class TroopInfoMenu : GWMenu
 		// Controller tutorial for unit 1: crafting is hidden so the only prompt is the
 		// weapon-equip one. It applies only up to level 6 and only after WeaponMorePowerful is
 		// done.
-		if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller && TroopId == 1 && (ButtonShowFlags & ButtonFlags.RecruitAndCraft) == ButtonFlags.RecruitAndCraft && userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponMorePowerful) && !userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponEquip) && userData.Level <= 6)
+		if (GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller && TroopId == GWDataConstants.Troop_Hero_ID && (ButtonShowFlags & ButtonFlags.RecruitAndCraft) == ButtonFlags.RecruitAndCraft && userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponMorePowerful) && !userData.HasCompletedTutorial(TutorialMenu.TutorialStep.WeaponEquip) && userData.Level <= 6)
 		{
 			ButtonShowFlags &= ~ButtonFlags.Crafting;
 			GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.WeaponEquip, SpellHelp1.Background.transform.position.x, SpellHelp1.Background.transform.position.y);
@@ -581,7 +581,7 @@ public class TroopInfoMenu : GWMenu
 				{
 					int? slotTroopId = troops[i];
 
-					if (slotTroopId.HasValue && !(slotTroopId.GetValueOrDefault() < 6000))
+					if (slotTroopId.HasValue && !(slotTroopId.GetValueOrDefault() < GWDataConstants.TroopData.MIN_TROOP_NUMBER))
 					{
 						if (slotTroopId.GetValueOrDefault() == TroopData.Id && slotTroopId.HasValue)
 						{
@@ -2481,13 +2481,13 @@ public class TroopInfoMenu : GWMenu
 	{
 		if (TroopUsageHandler != null)
 		{
-			int recruitedId = ((TroopId == 1) ? TroopData.WeaponOverride : TroopId);
+			int recruitedId = ((TroopId == GWDataConstants.Troop_Hero_ID) ? TroopData.WeaponOverride : TroopId);
 			TroopUsageHandler.OnTroopUsageChanged(recruitedId, true);
 			GWMenuSuperSystem.Inst.PrimaryMenuSystem.PopActiveMenu();
 		}
 		else if (GWGameState.Inst.BattleMode == GWGameState.BattleModes.Arena)
 		{
-			if (TroopId == 1)
+			if (TroopId == GWDataConstants.Troop_Hero_ID)
 			{
 				// This overwrites TroopId itself, so the sound lookup below and later calls use
 				// the weapon id.
@@ -2512,7 +2512,7 @@ public class TroopInfoMenu : GWMenu
 		{
 			SoundManager.Inst.PlayByPath("Sounds/Troops/" + troop.SoundSelection);
 		}
-		else if (TroopId == 1)
+		else if (TroopId == GWDataConstants.Troop_Hero_ID)
 		{
 			SoundManager.Inst.PlayByPath(GWGameState.Inst.UserData.GetSoundFile(-1) + "_Select");
 		}
