@@ -253,7 +253,7 @@ public class ChestTypePanel : MonoBehaviour
 
         // This is a one-based key type number used in sprite and text keys. Key type 0 gives
         // "Chest1" and "[CHESTS_1]".
-        var keyTypeInt2 = (int)KeyType + 1;
+        var keyTypeNumber = (int)KeyType + 1;
 
         var isGuildKeys = KeyType == RewardKeyType.GuildKeys;
 
@@ -263,16 +263,16 @@ public class ChestTypePanel : MonoBehaviour
         // chests.
         if (newKeyType != RewardKeyType.ChaosKeys)
         {
-            ChestIcon.spriteName = "Chest" + keyTypeInt2;
+            ChestIcon.spriteName = "Chest" + keyTypeNumber;
         } 
 
-        Title.TextId("[CHESTS_" + keyTypeInt2 + "]");
+        Title.TextId("[CHESTS_" + keyTypeNumber + "]");
 
         //Set the left prize icon to the appropriate icon
         IconTextureHelper.SetTextureFromType(RewardType.Keys, (int)KeyType, KeyIcon);
 
 
-        SubtitleLabels[0].TextId("[CHESTS_" + keyTypeInt2 + "_DESCRIPTION]", (kingdomData != null ? LocalizationMgr.GetText(kingdomData.Name) : string.Empty));
+        SubtitleLabels[0].TextId("[CHESTS_" + keyTypeNumber + "_DESCRIPTION]", (kingdomData != null ? LocalizationMgr.GetText(kingdomData.Name) : string.Empty));
 
         //Figure out end time
         var endDateTime = ChestData.EndDateTime;
@@ -314,14 +314,14 @@ public class ChestTypePanel : MonoBehaviour
 
             if (RewardDescriptions[i] != null)
             {
-                RewardDescriptions[i].TextId("[CHESTS_" + keyTypeInt2 + "_HELP_" + (i + 1).ToString()+"]");
+                RewardDescriptions[i].TextId("[CHESTS_" + keyTypeNumber + "_HELP_" + (i + 1).ToString()+"]");
             }
 
             if (RewardIcons[i] != null)
             {
-                // keyTypeInt2 - 1 brings the number back to zero-based. Key type 2 with i = 1
+                // keyTypeNumber - 1 brings the number back to zero-based. Key type 2 with i = 1
                 // gives "prize_chest2_1".
-                RewardIcons[i].spriteName = "prize_chest" + (keyTypeInt2 - 1) + "_" + i;
+                RewardIcons[i].spriteName = "prize_chest" + (keyTypeNumber - 1) + "_" + i;
             }
         }
 
@@ -507,8 +507,8 @@ public class ChestTypePanel : MonoBehaviour
                 // branch. Its length is the number of troop cards shown, and its values are the
                 // holder indexes they go into.
                 var desiredCardsDisplayedArray = RewardCardsDisplayedPerChest[(int)KeyType];
-                var d0 = desiredCardsDisplayedArray.Length;
-                var displayTroopIds = new int[d0];
+                var cardCount = desiredCardsDisplayedArray.Length;
+                var displayTroopIds = new int[cardCount];
 
 
                 // Slot 0 takes a troop from rarity group 0. Each later pass i fills slot (Length -
