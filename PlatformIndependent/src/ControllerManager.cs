@@ -245,8 +245,8 @@ public class ControllerManager : MonoBehaviour
             {
                 // Reads the single digit after "joystick ", e.g. "joystick 3 button 1" gives 3;
                 // only indices 0 to 9 can be read this way.
-                char num = button[9];
-                return int.Parse(num.ToString());
+                char digit = button[9];
+                return int.Parse(digit.ToString());
             }
             catch (System.FormatException)
             {
