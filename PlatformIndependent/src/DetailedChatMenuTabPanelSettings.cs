@@ -273,10 +273,10 @@ public class DetailedChatMenuTabPanelSettings : DetailedChatMenuTabPanel
 
 				if (found)
 				{
-					List<GWMenuChild> list = BlockScrollList.ListEntries;
-					for (int i = 0; i < list.Count; ++i)
+					List<GWMenuChild> blockEntries = BlockScrollList.ListEntries;
+					for (int i = 0; i < blockEntries.Count; ++i)
 					{
-						GWMenuChild child = list[i];
+						GWMenuChild child = blockEntries[i];
 						if (child == null)
 						{
 							continue;
