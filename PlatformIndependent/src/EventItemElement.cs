@@ -137,11 +137,11 @@ public class EventItemElement : BaseCommunityItemElement
 
 	private void SetEventHelpText()
 	{
-		bool flag = thisEventData.GetEventType != EventData.Type.TeamBonusEvent;
+		bool showHelpText = thisEventData.GetEventType != EventData.Type.TeamBonusEvent;
 		// The help key is built from the raw event type string, e.g. type "progress" gives
 		// "[EVENTMENU_HELP_PROGRESS]".
 		EventHelpText.TextId("[EVENTMENU_HELP_" + thisEventData.EventType.ToUpperInvariant() + "]");
-		EventHelpText.gameObject.SetActive(flag);
+		EventHelpText.gameObject.SetActive(showHelpText);
 	}
 
 	private void SetEventDescriptionText()
