@@ -656,7 +656,7 @@ public class Avatar : MonoBehaviour {
 		var sizeRatio = armorTextureSizeHeight / ( baseTextureSizeHeight - heightDifference );
 
 		this.ClipTexturePct( baseTexture, percent, baseTextureRotated );
-		this.ClipTexturePct( armorTexture, (float)percent * sizeRatio, armorTextureRotated );
+		this.ClipTexturePct( armorTexture, percent * sizeRatio, armorTextureRotated );
 	}
 	
 	/// <summary>

@@ -155,7 +155,7 @@ public class CastSpellEffect : MonoBehaviour {
             this.TroopImage.SetTextureName( HelperFunctions.GetTroopTextureFilePath( fileBase ), fileBase, false, false, new Rect(), () => {
                 this.TroopImage.FitInWidget(HelperFunctions.GetTroopTextureFilePath(fileBase), fileBase, GWTextureManager_UITextureExtensions.HorizontalAnchor.Left, GWTextureManager_UITextureExtensions.VerticalAnchor.Bottom);
                 }, false );
-            SoundManager.Inst.PlayByPath( string.IsNullOrEmpty(overridePlaySoundPath) ? string.Format("Sounds/Troops/{0}", (object)troop.TroopProgress.TroopData.SoundCastSpell) : overridePlaySoundPath);
+            SoundManager.Inst.PlayByPath( string.IsNullOrEmpty(overridePlaySoundPath) ? string.Format("Sounds/Troops/{0}", troop.TroopProgress.TroopData.SoundCastSpell) : overridePlaySoundPath);
             if(CastFromCenter) {
                 // Uses half the panel height as an extra offset when a panel from PuzzleUI is present.
                 TroopGroup.transform.localPosition = new Vector3(0f, -this.TroopImage.height - (panel != null ? panel.height * 0.5f : 0f));

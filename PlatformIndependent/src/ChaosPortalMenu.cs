@@ -144,7 +144,7 @@ public class ChaosPortalMenu : ChestsMenu
 		// 30 keys.
 		necessaryKeys 		= ChestData.Cost * amountToGive;
 		
-		openButton.SetData((int)amountToGive, chaosPortalRewardType, (int)KeyType, (int)necessaryKeys);
+		openButton.SetData(amountToGive, chaosPortalRewardType, (int)KeyType, necessaryKeys);
 	}
 	
 	override protected IEnumerator OpenChestsAsync(int quantity, bool usedCurrencyToOpen)

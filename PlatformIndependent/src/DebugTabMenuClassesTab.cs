@@ -34,7 +34,7 @@ public class DebugTabMenuClassesTab : DebugTabMenuTab
 
 	private void DrawStatus()
 	{
-		if ((bool)StatusText)
+		if (StatusText)
 		{
 			StatusText.text =  GetStatusText();
 		}

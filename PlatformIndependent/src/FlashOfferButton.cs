@@ -74,7 +74,7 @@ public class FlashOfferButton : GWButton
 		GWShopData.RewardTypes focusType = ShopListEntry.GetFocusRewardType(shopData);
 
 		// Generate our icon
-		var id = (int)0;
+		var id = 0;
 
 		// Troop upgrades always show a troop icon; other offers show a bundle icon when the offer
 		// carries bundle data.
