@@ -60,7 +60,7 @@ public class ArenaTroopSelect : GWMenu
         {
             GWTroopDataProgress progress = uds.GetArenaTroop(ids[i]);
             // Ids below 6000 are shown as hero weapons and the rest as troops.
-            if (ids[i] < 6000)
+            if (ids[i] < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
             {
                 TroopCards[i].InitHeroWeapon(this, ids[i]);
             }
@@ -196,7 +196,7 @@ public class ArenaTroopSelect : GWMenu
         int weaponId = uds.GetSavedArenaWeaponId();
         // Only ids from 1000 to 2000 are accepted as a saved weapon; anything else falls back to
         // the first owned weapon.
-        if (weaponId < 1000 || weaponId > 2000)
+        if (weaponId < GWDataConstants.Weapon_ID_Min || weaponId > GWDataConstants.Weapon_ID_Max)
         {
             weaponId = uds.WeaponsOwned[0];
         }

@@ -413,7 +413,7 @@ public class Avatar : MonoBehaviour {
 		this.PetTexture.gameObject.SetActive(false);
 		// Only ids of 13000 and above are looked up; anything lower is treated as no pet and still
 		// marks PetLoaded.
-		var petData = this.PetId >= 13000 ? PetDataMgr.Inst.GetPetData( this.PetId ) : null;
+		var petData = this.PetId >= PetData.START_PET_ID_INDEX ? PetDataMgr.Inst.GetPetData( this.PetId ) : null;
 		if( petData == null ) {
             this.PetTexture.mainTexture = null;
 			this.PetLoaded = true;

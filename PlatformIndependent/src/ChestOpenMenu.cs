@@ -87,7 +87,7 @@ public class ChestOpenMenu : GWMenu
 		foreach(int troopId in arenaLoader.ArenaResults.OfferData.Troops)
 		{
 			// Create a troop card
-			if(troopId >= 6000)
+			if(troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				// index++ yields the old value, so the card goes into slot index before the
 				// increment; by the time the ternary runs, index is already incremented, so only

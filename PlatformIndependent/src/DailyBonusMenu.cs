@@ -230,7 +230,7 @@ public class DailyBonusMenu : GWMenu
             }
 
             // Ids below 6000 keep the default troop; an id that finds no troop data also keeps it.
-            if (eventData.LeftTroopId >= 6000)
+            if (eventData.LeftTroopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
             {
                 GWTroopData leftTroop = GWTroopDataMgr.Inst.GetTroopData(eventData.LeftTroopId);
                 leftTroopFileBase = (leftTroop != null) ? leftTroop.FileBase : leftTroopFileBase;
@@ -238,7 +238,7 @@ public class DailyBonusMenu : GWMenu
 
             // A missing right troop id becomes -1, which fails the 6000 test and keeps the
             // default.
-            if (eventData.RightTroopId.GetValueOrDefault(-1) >= 6000)
+            if (eventData.RightTroopId.GetValueOrDefault(-1) >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
             {
                 GWTroopData rightTroop = GWTroopDataMgr.Inst.GetTroopData(eventData.RightTroopId.GetValueOrDefault());
                 rightTroopFileBase = (rightTroop != null) ? rightTroop.FileBase : rightTroopFileBase;

@@ -346,7 +346,7 @@ public class EventsMenu : GWTabPanelMenu {
 		for (int i = 0; i < NUM_ITERATIONS; ++i) {
 			// Random.Range on ints excludes the upper bound, so the last troop id is never picked.
 			int troopId = kingdomData.TroopIds[UnityEngine.Random.Range(0, kingdomData.TroopIds.Length - 1)];
-			if (troopId >= 6000)//the player should not have the champions before obtaining them - 6000+
+			if (troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)//the player should not have the champions before obtaining them - 6000+
 				return troopId;
 		}
 		// Returns -1 if 100 draws find no id at or above 6000.

@@ -288,10 +288,10 @@ public class FactionInfoMenu : GWMenu {
 				case RewardType.Pet:
 					// Only ids at or above these thresholds open an info card; other ids open
 					// nothing.
-					if (rewardContainer.Id >= 13000) GWMenuSuperSystem.Inst.LaunchPetInfoMenu(rewardContainer.Id, PetCard.CardStyles.Pet);
+					if (rewardContainer.Id >= PetData.START_PET_ID_INDEX) GWMenuSuperSystem.Inst.LaunchPetInfoMenu(rewardContainer.Id, PetCard.CardStyles.Pet);
 					break;
 				case RewardType.Troop:
-					if (rewardContainer.Id >= 6000) GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(rewardContainer.Id, TroopInfoMenu.ButtonFlags.Inspecting, -1, false, TroopInfoMenu.CardStates.Troop);
+					if (rewardContainer.Id >= GWDataConstants.TroopData.MIN_TROOP_NUMBER) GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(rewardContainer.Id, TroopInfoMenu.ButtonFlags.Inspecting, -1, false, TroopInfoMenu.CardStates.Troop);
 					break;
 				case RewardType.Weapon:
 					GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(rewardContainer.Id, TroopInfoMenu.ButtonFlags.Inspecting, -1, false, TroopInfoMenu.CardStates.Spell);
