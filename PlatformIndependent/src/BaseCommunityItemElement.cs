@@ -68,7 +68,7 @@ public class BaseCommunityItemElement : MonoBehaviour
 
         // Ids of 13000 and above are looked up as pets, 6000 to 12999 as troops; lower ids, or ids
         // with no data, leave TroopLeft untouched.
-        if (troopId >= 13000)
+        if (troopId >= PetData.START_PET_ID_INDEX)
         {
             PetData troopData = PetDataMgr.Inst.GetPetData(troopId);
             if (troopData != null)
@@ -84,7 +84,7 @@ public class BaseCommunityItemElement : MonoBehaviour
                     }, fitInWidgetAfterAsyncLoad: true));
             }
         }
-        else if (troopId >= 6000)
+        else if (troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
         {
             GWTroopData troopData = GWTroopDataMgr.Inst.GetTroopData(troopId);
             if (troopData != null)
@@ -123,7 +123,7 @@ public class BaseCommunityItemElement : MonoBehaviour
 
         if (kingdomData == null)
         {
-            kingdomData = KingdomDataMgr.Inst.GetKingdomData(3000);
+            kingdomData = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
         }
         if (kingdomData == null)
         {

@@ -34,7 +34,7 @@ public class EventListItem : GWButtonDraggable
       var troopId = data.GetTroop();
       // Ids of 13000 and up are looked up as pets, 6000 to 12999 as troops; lower ids get no art,
       // and Troop keeps whatever texture it had.
-      if (troopId >= 13000)
+      if (troopId >= PetData.START_PET_ID_INDEX)
       {
         var petData = PetDataMgr.Inst.GetPetData(troopId);
         if (petData != null)
@@ -47,7 +47,7 @@ public class EventListItem : GWButtonDraggable
           }, replaceMissingWithPlaceholder: true);
         }
      }
-      else if (troopId >= 6000)
+      else if (troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
       {
         var troopData = GWTroopDataMgr.Inst.GetTroopData(troopId);
         if(troopData != null)
@@ -164,7 +164,7 @@ public class EventListItem : GWButtonDraggable
 
       KingdomData kingdom = GWGameState.Inst.WorldData.GetKingdom(kingdomId);
       if(kingdom == null)
-         kingdom = GWGameState.Inst.WorldData.GetKingdom(3000);
+         kingdom = GWGameState.Inst.WorldData.GetKingdom(KingdomIds.BrokenSpire);
 
       AssetBundleLink assetBundleLink = new AssetBundleLink();
       assetBundleLink.FileName = HelperFunctions.GetBackgroundTextureFilePath(kingdom.FileBase);
