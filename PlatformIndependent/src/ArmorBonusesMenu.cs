@@ -46,7 +46,7 @@ public class ArmorBonusesMenu : GWMenu
         if (kd == null)
         {
             // When the armour names no known kingdom, kingdom 3000 supplies the background.
-            kd = KingdomDataMgr.Inst.GetKingdomData(3000);
+            kd = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
         }
 
         SetUpAvatarImage(AvatarHolderLeft, true);

@@ -66,7 +66,7 @@ public class ClassEventFightTab : LiveEventsFightTab
 	{
 		eventKingdom = KingdomDataMgr.Inst.GetKingdomData(liveEventsData.Kingdom);
 		if(eventKingdom == null)
-			eventKingdom = KingdomDataMgr.Inst.GetKingdomData(3000);
+			eventKingdom = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
 
 		SetBackgrounds(buttonBackgrounds, tabBackground, "Arena");
 		SetupButtons();

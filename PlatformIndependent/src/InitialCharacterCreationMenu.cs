@@ -152,7 +152,7 @@ public class InitialCharacterCreationMenu : GWMenu
 			KingdomData kingdomData = KingdomDataMgr.Inst.GetKingdomData(InitialAvatarKingdomIds[i]);
 			if (kingdomData == null)
 			{
-				kingdomData = KingdomDataMgr.Inst.GetKingdomData(3000);
+				kingdomData = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
 			}
 			GameObject gameObject = HelperFunctions.CreatePoolableGameObject(AvatarPortraitPrefab.gameObject, AvatarPortraitParent.transform);
 			if (gameObject == null)
