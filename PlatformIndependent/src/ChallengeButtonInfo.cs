@@ -40,7 +40,7 @@ public class ChallengeButtonInfo : ChoiceButtonInfo
 			result = (ChallengeButtonInfo.ChallengeUnlockLevel)kingdomProgressData.Battles[battleIndex].GetValueOrDefault(0);
 			// Stored values above 6 are capped at Mastered, so callers never see a value outside
 			// the enum.
-			if ((int)result > 6)
+			if (result > ChallengeButtonInfo.ChallengeUnlockLevel.Mastered)
 			{
 				result = ChallengeButtonInfo.ChallengeUnlockLevel.Mastered;
 			}
