@@ -162,7 +162,6 @@ public class AssetBundleEmojiProvider : BasicEmojiProvider {
     }
 
     public override BMSymbol MatchEmoji(string text, int offset, int length, bool checkUserOwnsEmoji) {
-        BMSymbol match = base.MatchEmoji(text, offset, length, checkUserOwnsEmoji);
-        return match;
+        return base.MatchEmoji(text, offset, length, checkUserOwnsEmoji);
     }
 }
