@@ -24,15 +24,15 @@ public class AIBaseMove : IComparable
 	{
 		if (obj == null) return 1;
 
-		AIBaseMove tempMove = obj as AIBaseMove;
+		AIBaseMove otherMove = obj as AIBaseMove;
 		// Negated so a higher final weighting sorts first; a null or non-move object compares
 		// greater, so it sorts last.
-		int toRet = -(GetFinalWeighting().CompareTo(tempMove.GetFinalWeighting()));
+		int order = -(GetFinalWeighting().CompareTo(otherMove.GetFinalWeighting()));
 		// If 2 moves have the same weight, randomly pick which one to go first
-		if (toRet == 0) {
-			toRet = -(Random.CompareTo(tempMove.Random));
+		if (order == 0) {
+			order = -(Random.CompareTo(otherMove.Random));
 		}
-		return toRet;
+		return order;
 	}
 	
 	/// <summary>
