@@ -157,9 +157,9 @@ namespace Dalnorex.Utility
 
         public static IEnumerable<LogCategory> LogCategories()
         {
-            foreach (LogCategory ca in _logCategories.Values)
+            foreach (LogCategory category in _logCategories.Values)
             {
-                yield return ca;
+                yield return category;
             }
         }
 
@@ -174,28 +174,28 @@ namespace Dalnorex.Utility
         public static int RegisterLogCategory(string name, bool startEnabled)
         {
             // if we already have this one registered, just use it
-            int n = -1;
-            foreach (KeyValuePair<int, LogCategory> c in _logCategories)
+            int id = -1;
+            foreach (KeyValuePair<int, LogCategory> pair in _logCategories)
             {
-                if (c.Value.Name == name)
+                if (pair.Value.Name == name)
                 {
-                    n = c.Key;
+                    id = pair.Key;
                     break;
                 }
             }
 
-            if (n == -1)
+            if (id == -1)
             {
                 LogCategory logCategory = new LogCategory(name, startEnabled);
                 logCategory.IsEnabled = startEnabled;
                 // Ids are dense and equal to the registration order, so General, registered first
                 // in Category, gets 0 unless another category was registered earlier.
-                n = NumLogCategories;
-                _logCategories.Add(n, logCategory);
+                id = NumLogCategories;
+                _logCategories.Add(id, logCategory);
                 NumLogCategories += 1;
             }
 
-            return n;
+            return id;
         }
 
         /// <summary>
@@ -295,10 +295,10 @@ namespace Dalnorex.Utility
             List<HistoryEntry> historyList = new List<HistoryEntry>();
             for (int i = _history.Count - 1; i >= 0 && historyList.Count < countRequested; --i)
             {
-                var x = _history[i];
-                if (x.Category.IsEnabled)
+                var entry = _history[i];
+                if (entry.Category.IsEnabled)
                 {
-                    historyList.Insert(0, x);
+                    historyList.Insert(0, entry);
                 }
             }
             return historyList;
@@ -513,11 +513,11 @@ namespace Dalnorex.Utility
         {
             List<HistoryEntry> entries = MelravikDebug.GetRecentHistory(countRequested);
             string msg = "";
-            foreach (var x in entries)
+            foreach (var entry in entries)
             {
-                var act = x._message.ToString();
-                msg += "[" + x._errorLevel.ToString() + "][" + x.Category.Name + "]: ";
-                msg += act + eol;
+                var messageText = entry._message.ToString();
+                msg += "[" + entry._errorLevel.ToString() + "][" + entry.Category.Name + "]: ";
+                msg += messageText + eol;
             }
             return msg;
         }
