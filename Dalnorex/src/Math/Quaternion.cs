@@ -30,7 +30,7 @@ namespace Dalnorex.Math
 		/// </summary>
 		public static bool EpsilonEqual(Quaternion left, Quaternion right)
 		{
-			return System.Math.Abs(left.X - right.X) <= 1e-6f && System.Math.Abs(left.Y - right.Y) <= 1e-6f && System.Math.Abs(left.Z - right.Z) <= 1e-6f && System.Math.Abs(left.W - right.W) <= 1e-6f;
+			return System.Math.Abs(left.X - right.X) <= Constants.Epsilon && System.Math.Abs(left.Y - right.Y) <= Constants.Epsilon && System.Math.Abs(left.Z - right.Z) <= Constants.Epsilon && System.Math.Abs(left.W - right.W) <= Constants.Epsilon;
 		}
 
 		/// <summary>
@@ -39,7 +39,7 @@ namespace Dalnorex.Math
 		/// </summary>
 		public static Quaternion FromAngle(Vector3 axis, float angle)
 		{
-			Debug.Assert(System.Math.Abs(1 - axis.LengthSquared()) < 1e-6f, "Axis must be normalized");
+			Debug.Assert(System.Math.Abs(1 - axis.LengthSquared()) < Constants.Epsilon, "Axis must be normalized");
 			
 			double theta = 0.5 * angle;
 			
@@ -189,7 +189,7 @@ namespace Dalnorex.Math
 
 			// When the inputs are nearly parallel, sin of the angle approaches zero, so a
 			// normalized linear blend is used to avoid dividing by it.
-			if (1 - System.Math.Abs(theta) < 1e-6f)
+			if (1 - System.Math.Abs(theta) < Constants.Epsilon)
 			{
 				var ts = 1f - t;
 				var sign = t * System.Math.Sign(theta);
