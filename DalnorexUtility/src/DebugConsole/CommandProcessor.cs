@@ -57,9 +57,9 @@ namespace Dalnorex.Utility.DebugConsole
 				MelravikDebug.Trace("Registered commands:");
 				// Commands are listed in dictionary enumeration order, which is not guaranteed to
 				// be sorted.
-				foreach (var def in CommandTable)
+				foreach (var entry in CommandTable)
 				{
-					MelravikDebug.Trace("\t{0}", def.Value.Name);
+					MelravikDebug.Trace("\t{0}", entry.Value.Name);
 				}
 			}
 
