@@ -38,8 +38,7 @@ namespace Utility
         {
             // The cast throws InvalidCastException if the converter returns a different type, and
             // throws NullReferenceException for a null result when T is a value type.
-            T obj = (T)Converter.ToObject(json, typeof(T));
-            return obj;
+            return (T)Converter.ToObject(json, typeof(T));
         }
     }
 
