@@ -21,13 +21,13 @@ namespace Dalnorex.Utility
 				assembly = Assembly.GetCallingAssembly();
 			}
 
-			var s = assembly.Location;
-			if (File.Exists(s))
+			var path = assembly.Location;
+			if (File.Exists(path))
 			{
 				// The buffer must hold the whole header struct, but also at least the 4 bytes used
 				// for the offset read.
 				var buffer = new byte[System.Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), 4)];
-				using (var fileStream = new FileStream(s, FileMode.Open, FileAccess.Read))
+				using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
 				{
 					try
 					{

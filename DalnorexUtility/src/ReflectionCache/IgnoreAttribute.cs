@@ -185,14 +185,14 @@ namespace Dalnorex.Utility.ReflectionCache
 		{
 			lock (Cache)
 			{
-				object o = null;
-				if (!Cache.TryGetValue(typeof(TTarget), out o))
+				object entry = null;
+				if (!Cache.TryGetValue(typeof(TTarget), out entry))
 				{
-					o = new CacheEntry<TTarget>();
-					Cache.Add(typeof(TTarget), o);
+					entry = new CacheEntry<TTarget>();
+					Cache.Add(typeof(TTarget), entry);
 				}
 
-				return o as CacheEntry<TTarget>;
+				return entry as CacheEntry<TTarget>;
 			}
 		}
 
