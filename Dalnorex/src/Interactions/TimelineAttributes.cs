@@ -48,7 +48,7 @@ namespace Dalnorex.Interactions
             {
                 // The float bound wins when set; otherwise an int bound is converted.
                 if (_MinFloat != Single.MinValue) return _MinFloat;
-                else if (_MinInt != Int32.MinValue) return (float)_MinInt;
+                else if (_MinInt != Int32.MinValue) return _MinInt;
                 return _MinFloat;
             }
         }
@@ -58,7 +58,7 @@ namespace Dalnorex.Interactions
             get
             {
                 if (_MaxFloat != Single.MaxValue) return _MaxFloat;
-                else if (_MaxInt != Int32.MaxValue) return (float)_MaxInt;
+                else if (_MaxInt != Int32.MaxValue) return _MaxInt;
                 return _MaxFloat;
             }
         }
