@@ -1177,7 +1177,7 @@ namespace Start
 				panel.RewardValue = (UILabel[])assets.Entries(typeof(UILabel), "RewardValue", panel.gameObject, 3, 2);
 				assets.FillLinks(panel, 2);
 				panel.InitialSelection = panel.BuyButton;
-				EventDelegate.Set(panel.BuyButton.OnClick, type == DungeonOffer.TabType.Paid ? (EventDelegate.Callback)dungeonOffer.PurchasePaidOffer : dungeonOffer.AcceptOffer);
+				EventDelegate.Set(panel.BuyButton.OnClick, type == DungeonOffer.TabType.Paid ? dungeonOffer.PurchasePaidOffer : dungeonOffer.AcceptOffer);
 				panel.gameObject.SetActive(false);
 				dungeonOffer.TabButtons[(int)type].ActivatedPanel = panel;
 			}
