@@ -10,7 +10,7 @@ namespace Tests.Jobs
 	{
 		/// <summary>
 		/// On the map: its map mode, then the d-pad held toward the kingdom (from the one the cursor is on,
-		/// which earlier jobs move), longer while the cursor stays, until the cursor selects it.
+		/// which earlier tests move), longer while the cursor stays, until the cursor selects it.
 		/// </summary>
 		public static void SelectKingdom(this JobsHost host, int kingdomId)
 		{

@@ -29,7 +29,7 @@ namespace Tests.Jobs
 			Assert.Equal(LocalizationMgr.GetText("[GLOBAL_CHAT]"), chat.LiteChat.ChatTitleLabel.text);
 
 			// A message to the room comes back from the chat server with the hero's name (as the record holds it
-			// now: an earlier job may have renamed the hero), shows in the log, and is kept in the room's history
+			// now: an earlier test may have renamed the hero), shows in the log, and is kept in the room's history
 			// in the server's data folder.
 			string name = (string)m_Host.Record().Hero["Name"];
 			Chat.SendMessage("Well met, travellers", NewChat.ChatType.Global, new string[0], NewChat.MessageType.Normal);
@@ -51,7 +51,7 @@ namespace Tests.Jobs
 		{
 			m_Host.ToMap();
 			m_Host.Until(() => Chat.NewChatInst.GetGlobalRoom() != null);
-			// A second real player (an earlier job's, or a new one) signs in to chat with the game's own chat client
+			// A second real player (an earlier test's, or a new one) signs in to chat with the game's own chat client
 			// as its game does at login: its user id and the chat token its sign-in handed it, at the chat server the
 			// sign-in's features name, into the hero's global room. The game has no field to type a message in: both
 			// players' messages are sent as the game sends its announcements.

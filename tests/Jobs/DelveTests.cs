@@ -210,7 +210,7 @@ namespace Tests.Jobs
 			}
 			finally
 			{
-				// Back to the main map, which the later jobs use.
+				// Back to the main map, which the later tests use.
 				if (WorldMapManager.Inst.ActiveMap != WorldMapManager.MapType.Main)
 					ChangeMap(WorldMapManager.MapType.Main);
 				m_Host.ToMap();

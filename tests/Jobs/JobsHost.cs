@@ -40,7 +40,7 @@ namespace Tests.Jobs
 				return user.IsFirstMapQuestComplete() && user.IsSecondMapQuestComplete() && !Primary.MenuStack.Exists(m => m is QuestMenu || m is RoundResultsMenu || m is MasteryChoiceMenu);
 			}, 900);
 			// From here on the hero has seen every tutorial step, as the debug tab's Finish Tutorials marks them, so no
-			// job's first-time step stands over its menu.
+			// test's first-time step stands over its menu.
 			GWGameState.Inst.UserData.MarkAllTutorialsComplete();
 			for (int presses = 0; TutorialMenu.TutorialActive && presses < 10; presses++)
 				Press("confirm", 1f);

@@ -58,7 +58,7 @@ namespace Tests.Jobs
 			UnlockSecond();
 			// Owning it reveals its neighbour, whose price (for a third kingdom) is more than the hero has
 			// (the debug menu's Add Gold, the general tab's sixth entry with y held for hundreds, takes the
-			// gold of the other jobs' rewards below it).
+			// gold of the other tests' rewards below it).
 			Assert.Equal((int)KingdomStatus.Unlocked, (int)Kingdom(Third)["Status"]);
 			int price = GWGameState.Inst.EconomyModel.UnlockKingdom_Gold[1];
 			int hundreds = Math.Max(0, ((int)m_Host.Record().Hero["Gold"] - price) / 100 + 1);
@@ -143,7 +143,7 @@ namespace Tests.Jobs
 		public void AKingdomsFirstLevelUpRunsItsWalkthroughToTheEnd_AndBackThenLeavesItsMenu()
 		{
 			// The walkthrough is for a hero of level 13 with 500 gold (the debug menu's Set Level and Add Gold, only where short:
-			// later jobs spend the gold the hero has) who has not seen it, at a kingdom's first level.
+			// later tests spend the gold the hero has) who has not seen it, at a kingdom's first level.
 			GWUserData user = GWGameState.Inst.UserData;
 			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, user.Gold < 500 ? "gold_500" : null })
 			{

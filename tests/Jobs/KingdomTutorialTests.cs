@@ -18,7 +18,7 @@ namespace Tests.Jobs
 			m_Host = host;
 		}
 
-		/// <summary>The second kingdom's popup from the map (bought on its conquest screen first, where no job did), then its menu.</summary>
+		/// <summary>The second kingdom's popup from the map (bought on its conquest screen first, where no test did), then its menu.</summary>
 		private void OpenKingdomMenu()
 		{
 			m_Host.OpenKingdom(Second);
@@ -36,7 +36,7 @@ namespace Tests.Jobs
 		[Fact]
 		public void AKingdomsMenuOpenedAtItsFirstLevelShowsItsWalkthrough_AndBackThenLeavesIt()
 		{
-			// The debug menu's Set Level and Add Gold, only where short (the kingdom is bought and levelled, and later jobs
+			// The debug menu's Set Level and Add Gold, only where short (the kingdom is bought and levelled, and later tests
 			// level it again).
 			GWUserData user = GWGameState.Inst.UserData;
 			foreach (string cheat in new[] { user.Level < 13 ? "setlevel" : null, user.Gold < 1000 ? "gold_1000" : null })
@@ -45,7 +45,7 @@ namespace Tests.Jobs
 					GWSubmitCheatLoader.DoRequest(cheat, 13, 0);
 				m_Host.Until(() => !GWSubmitCheatLoader.Inst.Loading);
 			}
-			// The kingdom at its first level: levelled in its menu, with the walkthrough seen, where no job did before.
+			// The kingdom at its first level: levelled in its menu, with the walkthrough seen, where no test did before.
 			if (user.GetKingdomLevel(Second) == 0)
 			{
 				OpenKingdomMenu();

@@ -66,7 +66,7 @@ namespace Tests.Jobs
 			}, 60);
 			Assert.Equal(level + 1, (int)m_Host.Record().Hero["Level"]);
 			Assert.Equal(2, ((JArray)m_Host.Record().Hero["Teams"]).Count);
-			// The level that reached the slot (not one past it, where an earlier job levelled the hero) answered it as its unlock.
+			// The level that reached the slot (not one past it, where an earlier test levelled the hero) answered it as its unlock.
 			if (level + 1 == slot)
 			{
 				Assert.Contains("Textbox: New team slot", unlocks);

@@ -5,7 +5,7 @@ namespace Tests.Jobs
 {
 	/// <summary>
 	/// A troop's next trait bought with traitstones in the upgrade menu's traits popup (upgrade_trait).
-	/// It runs after TroopUpgradeTests (the job run's order), whose refusal wants a hero without traitstones.
+	/// It runs after TroopUpgradeTests (the collection's run order), whose refusal wants a hero without traitstones.
 	/// </summary>
 	[Collection(JobsCollection.Name)]
 	public class TroopTraitTests
