@@ -39,12 +39,12 @@ namespace Dalnorex.Math
         /// </summary>
         public static int RotateBitfieldLeft(int bitfield, int bitfieldSize, int blockLength)
         {
-            int k = bitfieldSize - blockLength;
+            int shift = bitfieldSize - blockLength;
             // Assumes no bits above bitfieldSize are set, or they leak into the wrapped-around
             // block.
-            int l = bitfield >> k;
+            int wrapped = bitfield >> shift;
             bitfield = bitfield << blockLength;
-            bitfield |= l;
+            bitfield |= wrapped;
             // Masks off bits shifted above bitfieldSize; bitfieldSize must be below 31 for the
             // mask to be valid.
             bitfield &= (1 << bitfieldSize) - 1;
@@ -59,10 +59,10 @@ namespace Dalnorex.Math
         {
             int filter = (1 << blockLength) - 1;
             int shift = bitfieldSize - blockLength;
-            int l = (bitfield & filter) << shift;
+            int wrapped = (bitfield & filter) << shift;
             bitfield = bitfield >> blockLength;
             bitfield &= (1 << (shift + 1)) - 1;
-            bitfield |= l;
+            bitfield |= wrapped;
             return bitfield;
         }
 
