@@ -144,16 +144,16 @@ namespace Dalnorex.Utility
 
             public string GetFileDescription()
             {
-                string w;
+                string description;
                 if (_assemblyName != null)
                 {
-                    w = String.Format("Opened trace file at \"{0}\".\n\tTarget assembly: \"{1}\"\n\tAssembly build time: {2}\n\t{3}", _filePath, _assemblyName, File.GetLastWriteTime(_assemblyName), DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff (K)"));
+                    description = String.Format("Opened trace file at \"{0}\".\n\tTarget assembly: \"{1}\"\n\tAssembly build time: {2}\n\t{3}", _filePath, _assemblyName, File.GetLastWriteTime(_assemblyName), DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff (K)"));
                 }
                 else
                 {
-                    w = String.Format("Opened trace file at \"{0}\".\n\t{1}", _filePath, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff (K)"));
+                    description = String.Format("Opened trace file at \"{0}\".\n\t{1}", _filePath, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff (K)"));
                 }
-                return w;
+                return description;
             }
 
             public void WriteLine(string line)
