@@ -387,9 +387,9 @@ public class SaltyBetMgr : MonoBehaviour
 			// The first run primes ServerConfigs for platform values 0 to 5. Because the mobile
 			// and PC platforms collapse onto Steam, the loop below then visits one entry per
 			// distinct server.
-			for (int a = 0; a < 6; a++)
+			for (int platformIndex = 0; platformIndex < 6; platformIndex++)
 			{
-				yield return SetServerLinkToPlatform((Platforms)a);
+				yield return SetServerLinkToPlatform((Platforms)platformIndex);
 			}
 			ResetServerConfig();
 			List<string> usedCodes = GetUsedCodes();
@@ -499,9 +499,9 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			return;
 		}
-		for (int num = newFighters.Count - 1; num >= 0; num--)
+		for (int fighterIndex = newFighters.Count - 1; fighterIndex >= 0; fighterIndex--)
 		{
-			SaltyBetData check = newFighters[num];
+			SaltyBetData check = newFighters[fighterIndex];
 			for (int i = 0; i < SaltyBetTeams.Count; i++)
 			{
 				SaltyBetData saltyBetData = SaltyBetTeams[i];
@@ -509,7 +509,7 @@ public class SaltyBetMgr : MonoBehaviour
 				{
 					continue;
 				}
-				newFighters.RemoveAt(num);
+				newFighters.RemoveAt(fighterIndex);
 				break;
 			}
 		}
@@ -538,11 +538,11 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			return;
 		}
-		for (int num = SaltyBetTeams.Count - 1; num >= 0; num--)
+		for (int teamIndex = SaltyBetTeams.Count - 1; teamIndex >= 0; teamIndex--)
 		{
-			if (SaltyBetTeams[num].DoesOtherDataMatch(removeData))
+			if (SaltyBetTeams[teamIndex].DoesOtherDataMatch(removeData))
 			{
-				SaltyBetTeams.RemoveAt(num);
+				SaltyBetTeams.RemoveAt(teamIndex);
 				break;
 			}
 		}
@@ -570,10 +570,9 @@ public class SaltyBetMgr : MonoBehaviour
 		}
 		catch (Exception exception)
 		{
-			object obj = exception;
-			if (obj != null)
+			if (exception != null)
 			{
-				Debug.LogWarning("Error Releasing Inactive Drawcalls in SaltyBet. What went wrong? Error: " + obj);
+				Debug.LogWarning("Error Releasing Inactive Drawcalls in SaltyBet. What went wrong? Error: " + exception);
 			}
 		}
 		yield return null;
@@ -586,12 +585,11 @@ public class SaltyBetMgr : MonoBehaviour
 			}
 			GC.Collect();
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			object obj2 = exception2;
-			if (obj2 != null)
+			if (exception != null)
 			{
-				Debug.LogWarning("Error Unloading Unused Assets and Garbage Collection in SaltyBet. What went wrong? Error: " + obj2);
+				Debug.LogWarning("Error Unloading Unused Assets and Garbage Collection in SaltyBet. What went wrong? Error: " + exception);
 			}
 		}
 	}
@@ -637,18 +635,18 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			return null;
 		}
-		List<SaltyBetData> list = new List<SaltyBetData>();
+		List<SaltyBetData> platformData = new List<SaltyBetData>();
 		for (int i = 0; i < checkData.Length; i++)
 		{
 			SaltyBetData saltyBetData = checkData[i];
 			if (saltyBetData != null && saltyBetData.GetServerPlatform() == platform)
 			{
-				list.Add(saltyBetData);
+				platformData.Add(saltyBetData);
 			}
 		}
-		if (list.Count > 0)
+		if (platformData.Count > 0)
 		{
-			return list.ToArray();
+			return platformData.ToArray();
 		}
 		return null;
 	}
@@ -664,16 +662,16 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			return null;
 		}
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> fighterRounds = new Dictionary<string, int>();
 		for (int i = 0; i < checkData.Count; i++)
 		{
 			SaltyBetData saltyBetData = checkData[i];
-			if (saltyBetData != null && saltyBetData.GetServerPlatform() == platform && !dictionary.ContainsKey(saltyBetData.UserId))
+			if (saltyBetData != null && saltyBetData.GetServerPlatform() == platform && !fighterRounds.ContainsKey(saltyBetData.UserId))
 			{
-				dictionary.Add(saltyBetData.UserId, Mathf.FloorToInt((float)i / (float)fightersPerRound) + 1);
+				fighterRounds.Add(saltyBetData.UserId, Mathf.FloorToInt((float)i / (float)fightersPerRound) + 1);
 			}
 		}
-		return dictionary;
+		return fighterRounds;
 	}
 
 	/// <summary>
@@ -735,21 +733,21 @@ public class SaltyBetMgr : MonoBehaviour
 		// key.
 		if (!ServerConfigs.ContainsKey(platform) || ServerConfigs[platform] == null)
 		{
-			string text = "https://status.servers.example/";
+			string statusUrl = "https://status.servers.example/";
 			switch (platform)
 			{
 			case Platforms.PS4:
-				text += "gemsofwar_ps4_status_v2.txt";
+				statusUrl += "gemsofwar_ps4_status_v2.txt";
 				break;
 			case Platforms.XboxOne:
-				text += "gemsofwar_xb1_status_v2.txt";
+				statusUrl += "gemsofwar_xb1_status_v2.txt";
 				break;
 			case Platforms.Steam:
 			case Platforms.iOS:
 			case Platforms.Android:
 			default:
 				platform = Platforms.Steam;
-				text += "gemsofwar_pcmobunity_status_v2.txt";
+				statusUrl += "gemsofwar_pcmobunity_status_v2.txt";
 				break;
 			}
 			if (!ServerConfigs.ContainsKey(platform))
@@ -757,7 +755,7 @@ public class SaltyBetMgr : MonoBehaviour
 				// LoadServerData writes GWMaster.Inst.ServerConfig, which is then captured as this
 				// platform's config; callers are expected to restore the original config
 				// afterwards.
-				yield return GoWServerManager.LoadServerData(text, false);
+				yield return GoWServerManager.LoadServerData(statusUrl, false);
 				ServerConfigs.Add(platform, GWMaster.Inst.ServerConfig);
 			}
 		}
@@ -768,15 +766,15 @@ public class SaltyBetMgr : MonoBehaviour
 	public static SaltyBetData GetGenericTeam()
 	{
 		GWTroopData[] troopData = GWTroopDataMgr.Inst.TroopData;
-		List<int> list = new List<int>();
+		List<int> troopIds = new List<int>();
 		// Duplicate troop ids are allowed. This loop never ends if no troop is both released and
 		// visible.
-		while (list.Count < 4)
+		while (troopIds.Count < 4)
 		{
 			GWTroopData randomValue = HelperFunctions.GetRandomValue(troopData);
 			if ((randomValue != null && randomValue.IsReleased) && !randomValue.Invisible)
 			{
-				list.Add(randomValue.Id);
+				troopIds.Add(randomValue.Id);
 			}
 		}
 		List<KingdomData> releasedKingdoms = KingdomDataMgr.Inst.GetReleasedKingdoms();
@@ -787,23 +785,23 @@ public class SaltyBetMgr : MonoBehaviour
 		saltyBetData.Name = "Random AI Bot " + UnityEngine.Random.Range(1, 1000);
 		saltyBetData.Level = UnityEngine.Random.Range(1, 1000);
 		saltyBetData.BannerId = ((releasedKingdoms != null) ? releasedKingdoms[UnityEngine.Random.Range(0, releasedKingdoms.Count)].Id : 3000);
-		saltyBetData.TroopIds = list.ToArray();
+		saltyBetData.TroopIds = troopIds.ToArray();
 		saltyBetData.AvatarData = new AvatarData();
 		saltyBetData.AvatarData.Randomize();
 		saltyBetData.AvatarData.Armor = UnityEngine.Random.Range(0, GWGameState.Inst.WorldData.AvatarSkins.Length);
 		saltyBetData.AvatarData.CostumeArmor = saltyBetData.AvatarData.Armor;
 		PetData[] pets = PetDataMgr.Inst.Pets;
-		int num = UnityEngine.Random.Range(0, pets.Length);
+		int petIndex = UnityEngine.Random.Range(0, pets.Length);
 		// Starts at a random pet and wraps around, checking each pet once. If none is released,
 		// PetId stays 0.
 		for (int i = 0; i < pets.Length; i++)
 		{
-			if (pets[num].IsReleased)
+			if (pets[petIndex].IsReleased)
 			{
-				saltyBetData.PetId = pets[num].Id;
+				saltyBetData.PetId = pets[petIndex].Id;
 				break;
 			}
-			num = (num + 1) % pets.Length;
+			petIndex = (petIndex + 1) % pets.Length;
 		}
 		saltyBetData.AvatarData.PetId = saltyBetData.PetId;
 		return saltyBetData;
@@ -866,30 +864,30 @@ public class SaltyBetMgr : MonoBehaviour
 			nextCodeTime = currentServerTime + UnityEngine.Random.Range(codeMinimumIntervalTime, codeMaximumIntervalTime) * 1000;
 			return string.Empty;
 		}
-		string text = string.Empty;
+		string chosenCode = string.Empty;
 		// The first unused code is always taken, and each later unused code replaces it with
 		// probability randomCodeChance. Later codes in enumeration order are therefore favoured.
 		foreach (KeyValuePair<string, bool> code in Codes)
 		{
 			if (!code.Value)
 			{
-				if (string.IsNullOrEmpty(text) || UnityEngine.Random.value < randomCodeChance)
+				if (string.IsNullOrEmpty(chosenCode) || UnityEngine.Random.value < randomCodeChance)
 				{
-					text = code.Key;
+					chosenCode = code.Key;
 				}
 			}
 		}
-		if (!string.IsNullOrEmpty(text) && Codes.ContainsKey(text))
+		if (!string.IsNullOrEmpty(chosenCode) && Codes.ContainsKey(chosenCode))
 		{
-			Codes[text] = true;
+			Codes[chosenCode] = true;
 			// A code stays visible for at least the display time. The next one follows a random
 			// min-to-max interval after the current one is shown.
 			codeHideTime = currentServerTime + codeMinimumDisplayTime * 1000;
 			nextCodeTime = currentServerTime + UnityEngine.Random.Range(codeMinimumIntervalTime, codeMaximumIntervalTime) * 1000;
-			lastShownCode = text;
-			AddToUsedCodes(text);
+			lastShownCode = chosenCode;
+			AddToUsedCodes(chosenCode);
 		}
-		return text;
+		return chosenCode;
 	}
 
 	public bool HasValidCodes()
@@ -937,24 +935,23 @@ public class SaltyBetMgr : MonoBehaviour
 		while (gameState.IsSaltyBetMode())
 		{
 			yield return yieldWaitDuration;
-			List<MessageDialog> list = new List<MessageDialog>();
+			List<MessageDialog> dialogs = new List<MessageDialog>();
 			MessageDialog[] allMenusOfType = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetAllMenusOfType<MessageDialog>();
-			list.AddRange(allMenusOfType);
+			dialogs.AddRange(allMenusOfType);
 			allMenusOfType = GWMenuSuperSystem.Inst.PopupMenuSystem.GetAllMenusOfType<MessageDialog>();
-			list.AddRange(allMenusOfType);
+			dialogs.AddRange(allMenusOfType);
 			allMenusOfType = GWMenuSuperSystem.Inst.ErrorMenuSystem.GetAllMenusOfType<MessageDialog>();
-			list.AddRange(allMenusOfType);
-			for (int i = 0; i < list.Count; i++)
+			dialogs.AddRange(allMenusOfType);
+			for (int i = 0; i < dialogs.Count; i++)
 			{
-				list[i].OnButtonConfirm();
+				dialogs[i].OnButtonConfirm();
 			}
 		}
 	}
 
 	public static List<string> GetUsedCodes()
 	{
-		List<string> list = new List<string>();
-		return list;
+		return new List<string>();
 	}
 
 	public static void AddToUsedCodes(string[] codes)
@@ -963,12 +960,12 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Empty;
+		string joinedCodes = string.Empty;
 		for (int i = 0; i < codes.Length; i++)
 		{
-			text = text + codes[i] + ((i == codes.Length - 1) ? string.Empty : ",");
+			joinedCodes = joinedCodes + codes[i] + ((i == codes.Length - 1) ? string.Empty : ",");
 		}
-		AddToUsedCodes(text);
+		AddToUsedCodes(joinedCodes);
 	}
 
 	public static void AddToUsedCodes(string code)
