@@ -41,10 +41,10 @@ public class ServerLocalizedString
 			return OverrideText;
 		}
 
-		string text = GetStringForCurrentLanguage();
-		if (!string.IsNullOrEmpty(text))
+		string localisedText = GetStringForCurrentLanguage();
+		if (!string.IsNullOrEmpty(localisedText))
 		{
-			return text;
+			return localisedText;
 		}
 
 		if (sendErrorIfNotFound)
@@ -88,10 +88,10 @@ public class ServerLocalizedString
 		{
 			if (locale.Key.StartsWith(languagePrefix, StringComparison.OrdinalIgnoreCase) && locale.Value != null && locale.Value.Type == JTokenType.String)
 			{
-				string text = (string)locale.Value;
-				if (!string.IsNullOrEmpty(text))
+				string localeText = (string)locale.Value;
+				if (!string.IsNullOrEmpty(localeText))
 				{
-					return text;
+					return localeText;
 				}
 			}
 		}
