@@ -77,12 +77,12 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
         // Retreat only appears in battle. Download-all only appears outside battle and when the
         // menu is not limited.
         this.RetreatButton.gameObject.SetActive(GWGameState.Inst.InBattle);
-        bool flag = false;
+        bool showDownloadAll = false;
         if (!GWGameState.Inst.InBattle && !this.SettingsMenu.ShowLimitedOptions)
         {
-            flag = true;
+            showDownloadAll = true;
         }
-        this.DownloadAllButton.gameObject.SetActive(flag);
+        this.DownloadAllButton.gameObject.SetActive(showDownloadAll);
     }
 
     public override bool OnControllerEvent(ControllerEvent controllerEvent)
@@ -113,8 +113,8 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
             if (results == 1)
             {
                 this.SettingsMenu.MenuSystem.PopActiveMenu(true);
-                PuzzleUI activeMenuByType = GWMenuSuperSystem.Inst.PrimaryMenuSystem.FindMenuByType(typeof(PuzzleUI)) as PuzzleUI;
-                activeMenuByType.OnRetreat();
+                PuzzleUI puzzleUI = GWMenuSuperSystem.Inst.PrimaryMenuSystem.FindMenuByType(typeof(PuzzleUI)) as PuzzleUI;
+                puzzleUI.OnRetreat();
             }
         }, null, null, null);
     }
@@ -125,10 +125,10 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
     /// </summary>
     public override bool SaveRequired()
     {
-        bool flag = false;
+        bool changed = false;
         if (this.MusicVolumeOnEnter != MusicManager.Inst.MaxVolume)
         {
-            flag = true;
+            changed = true;
             if (this.MusicVolumeOnEnter > 0f && MusicManager.Inst.MaxVolume == 0f)
             {
                 Port.GoWUtilities.SendOptionsEvent("Music", "Off");
@@ -140,7 +140,7 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
         }
         if (this.SoundVolumeOnEnter != SoundManager.Inst.MaxVolume)
         {
-            flag = true;
+            changed = true;
             if (this.SoundVolumeOnEnter > 0f && SoundManager.Inst.MaxVolume == 0f)
             {
                 Port.GoWUtilities.SendOptionsEvent("Sound", "Off");
@@ -152,14 +152,14 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
         }
         if (this.ControllerMapHighlightSensitivityOnEnter != this.ControllerHighlightSpeedSlider.SliderValue)
         {
-            flag = true;
+            changed = true;
             // Writes the sensitivity back as a side effect of this check. A slider value of 0
             // gives 0.15.
             GWGameState.ControllerMapHighlightSensitivity = Mathf.Clamp(0.85f * this.ControllerHighlightSpeedSlider.SliderValue + 0.15f, 0.15f, 1f);
         }
         if (this.HintsOnEnter != GWGameState.Inst.PuzzleHints)
         {
-            flag = true;
+            changed = true;
             if (GWGameState.Inst.PuzzleHints)
             {
                 Port.GoWUtilities.SendOptionsEvent("Hint", "On");
@@ -171,7 +171,7 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
         }
         if (this.ManaValuesOnEnter != GWGameState.Inst.ShowManaValues)
         {
-            flag = true;
+            changed = true;
             if (GWGameState.Inst.ShowManaValues)
             {
                 Port.GoWUtilities.SendOptionsEvent("ShowMana", "On");
@@ -185,7 +185,7 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
         // ControllerManager.EnableVibration.
         if (this.VibrationOnEnter != ControllerManager.Inst.EnableVibration)
         {
-            flag = true;
+            changed = true;
             if (ControllerManager.Inst.EnableVibration)
             {
                 Port.GoWUtilities.SendOptionsEvent("Vibration", "On");
@@ -195,7 +195,7 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
                 Port.GoWUtilities.SendOptionsEvent("Vibration", "Off");
             }
         }
-        return flag;
+        return changed;
     }
 
     public void ShowSwitchControllerApplet()
