@@ -312,12 +312,12 @@ public class SettingsMenuAlertTab : SettingsMenuTab
         {
             return;
         }
-        bool flag = false;
+        bool deviceClicked = false;
         if (wasClick)
         {
             if (index == 0)
             {
-                flag = true;
+                deviceClicked = true;
                 UrbanAirshipUtilities.ToggleNotifications(toggled);
             }
             else if (index == 1)
@@ -344,15 +344,15 @@ public class SettingsMenuAlertTab : SettingsMenuTab
                 GWGameState.Inst.UserData.NotificationsEnabled[index] = (toggled ? 1 : 0);
             }
         }
-        if (!flag)
+        if (!deviceClicked)
         {
             return;
         }
         this.SaveSettingsTries = 0;
         // The stored device value is captured before the save, so SaveNotificationSettings can
         // tell whether the server changed it.
-        int item = GWGameState.Inst.UserData.NotificationsEnabled[0];
-        GWMenuSuperSystem.Inst.DoWithLoadingScreen(GWGameState.Inst.StartCoroutine(this.SaveNotificationSettings(item)));
+        int enabledValueBeforeSave = GWGameState.Inst.UserData.NotificationsEnabled[0];
+        GWMenuSuperSystem.Inst.DoWithLoadingScreen(GWGameState.Inst.StartCoroutine(this.SaveNotificationSettings(enabledValueBeforeSave)));
     }
 
     /// <summary>
