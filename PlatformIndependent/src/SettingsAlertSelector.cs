@@ -92,10 +92,10 @@ public class SettingsAlertSelector : GWMenuChild
 
         SelectorName.TextId(indent + LocalizationMgr.GetText(notificationType.Name));
 
-        string[] text = { "[DEVICE]", "[WEB_ALERTS]"};
+        string[] buttonTextIds = { "[DEVICE]", "[WEB_ALERTS]"};
         string[] propName = { "Device", "Web"};
 
-        NotificationButtons = new GWButton[text.Length];
+        NotificationButtons = new GWButton[buttonTextIds.Length];
         for(int i = 0; i < NotificationButtons.Length; i++)
         {
             // No web button is made, so NotificationButtons[1] stays null and the code reading the
@@ -120,7 +120,7 @@ public class SettingsAlertSelector : GWMenuChild
             // data.
             reflectorToggle.Toggled = true;
 
-            newButton.Label.TextId(LocalizationMgr.GetText(text[i]));
+            newButton.Label.TextId(LocalizationMgr.GetText(buttonTextIds[i]));
     
             NotificationButtons[i] = newButton;
         }
