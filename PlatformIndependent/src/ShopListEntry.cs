@@ -268,7 +268,7 @@ public class ShopListEntry : GWButtonCurrency
     {
         var convert = RewardTypeConverters.ConvertRewardTypesToRewardType (ShopData.GetRewardType ());
 
-        string text = RewardTypeHelperFunctions.GetTextFromType (convert.RewardType, ShopData.Reward, 0);
+        string subText = RewardTypeHelperFunctions.GetTextFromType (convert.RewardType, ShopData.Reward, 0);
         // When the normal reward differs, it is shown struck through in a darker shade (value
         // times 0.75) before the current amount.
         if (ShopData.RewardNormal > 0 && ShopData.RewardNormal != ShopData.Reward)
@@ -279,9 +279,9 @@ public class ShopListEntry : GWButtonCurrency
             subTitleColor = Color.HSVToRGB (h, s, v * 0.75f);
             var hex = HelperFunctions.ColourToHex(subTitleColor);
 
-            text = string.Format ("[s][{0}]{1}[-][/s] {2}", hex, HelperFunctions.LocalizeInt(ShopData.RewardNormal), text);
+            subText = string.Format ("[s][{0}]{1}[-][/s] {2}", hex, HelperFunctions.LocalizeInt(ShopData.RewardNormal), subText);
         }
-        SubTitle.TextId (text);
+        SubTitle.TextId (subText);
     }
 
     protected GWShopData.RewardTypes iconType;
