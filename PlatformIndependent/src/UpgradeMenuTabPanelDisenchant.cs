@@ -271,8 +271,8 @@ public class UpgradeMenuTabPanelDisenchant : UpgradeMenuTabPanel
 		else if (disenchantCount > 0)
 		{
 			AttemptedDisenchantCount = disenchantCount;
-			string text = LocalizationMgr.GetText("[DISENCHANT_MESSAGE]", disenchantCount, LocalizationMgr.GetText(Troop.Name()));
-			MessageDialog.ShowMessage("[DISENCHANT]", text, "[CANCEL]", "[DISENCHANT]", OnConfirmDisenchantTroops, null, null, null);
+			string message = LocalizationMgr.GetText("[DISENCHANT_MESSAGE]", disenchantCount, LocalizationMgr.GetText(Troop.Name()));
+			MessageDialog.ShowMessage("[DISENCHANT]", message, "[CANCEL]", "[DISENCHANT]", OnConfirmDisenchantTroops, null, null, null);
 		}
 	}
 	
