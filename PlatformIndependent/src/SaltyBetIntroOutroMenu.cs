@@ -148,8 +148,7 @@ public class SaltyBetIntroOutroMenu : GWMenu {
         }
         
 		SetResultsLabel(UserDatas);
-		IEnumerator enumerator = IntroAnimation();
-		StartCoroutine(enumerator);
+		StartCoroutine(IntroAnimation());
 	}
 
 	public IEnumerator IntroAnimation(float initialDuration = 1, float holdDuration = 5, float fadeDuration = 0.5f)
