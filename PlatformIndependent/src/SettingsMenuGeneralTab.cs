@@ -103,7 +103,7 @@ public class SettingsMenuGeneralTab : SettingsMenuTab
     public void RetreatFromBattle()
     {
         // This kingdom id always refuses retreat with an informational dialog.
-        if (GWGameState.Inst.UserData.CurrentKingdomId == 3031)
+        if (GWGameState.Inst.UserData.CurrentKingdomId == KingdomIds.BrokenSpireTutorial)
         {
             MessageDialog.ShowMessage("[RETREAT_FROM_BATTLE]", "[CANNOT_RETREAT_FROM_THIS_BATTLE]", "[OK]", null, null, null, null, null);
             return;
