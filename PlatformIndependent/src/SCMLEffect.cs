@@ -393,7 +393,7 @@ public class SCMLEffect : MonoBehaviour
 	{
 		// The position is reset before reparenting completes, then local position is set twice, so
 		// only the final local position counts.
-		GameObject effect = (GameObject) UnityEngine.Object.Instantiate (GWMenuSuperSystem.Inst.SCMLEffectPrefab.gameObject);
+		GameObject effect = UnityEngine.Object.Instantiate (GWMenuSuperSystem.Inst.SCMLEffectPrefab.gameObject);
 		effect.transform.parent = parent;
 		effect.transform.position = Vector3.zero;
 		effect.transform.localScale = Vector3.one;
