@@ -843,7 +843,7 @@ public class SaltyBetMgr : MonoBehaviour
 	/// </summary>
 	public string GetCode()
 	{
-		HelperFunctions.DoActionAtEndOfFrame((Action)delegate
+		HelperFunctions.DoActionAtEndOfFrame(delegate
 		{
 			WriteSaltyBetTextToFile("CurrentShownCode.txt", lastShownCode.SafeToString());
 		});
