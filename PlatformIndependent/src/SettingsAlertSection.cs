@@ -42,7 +42,7 @@ public class SettingsAlertSection : GWMenuChild
 
         SettingsMenuAlertTab = alertTab;
 
-        SectionAlertSelector = GameObjectExtension.InstantiateChild(gameObject, AlertSelectorPrefab) as SettingsAlertSelector;
+        SectionAlertSelector = GameObjectExtension.InstantiateChild(gameObject, AlertSelectorPrefab);
         SectionAlertSelector.OnToggle += OnSectionToggle;
         SectionAlertSelector.Init(menu, notificationType, 1);
          
@@ -64,7 +64,7 @@ public class SettingsAlertSection : GWMenuChild
                     continue;
                 }
 
-                SettingsAlertSelector alertSelector = GameObjectExtension.InstantiateChild(Sizer.gameObject, AlertSelectorPrefab) as SettingsAlertSelector;
+                SettingsAlertSelector alertSelector = GameObjectExtension.InstantiateChild(Sizer.gameObject, AlertSelectorPrefab);
                 alertSelector.Init(menu, subTypeNotification, 2);
 
                 AlertSelectors[index] = alertSelector;
