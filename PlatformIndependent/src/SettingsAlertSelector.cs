@@ -105,7 +105,7 @@ public class SettingsAlertSelector : GWMenuChild
                 continue;
             }
 
-            GWButton newButton = GameObjectExtension.InstantiateChild(Sizer.gameObject, AlertButtonPrefab) as GWButton;
+            GWButton newButton = GameObjectExtension.InstantiateChild(Sizer.gameObject, AlertButtonPrefab);
             newButton.transform.position = new Vector3(newButton.transform.position.x, newButton.transform.position.y);
             newButton.transform.localScale = new Vector3(0.85f, 0.85f);
             newButton.Init(menu);
