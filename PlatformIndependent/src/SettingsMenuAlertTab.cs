@@ -132,8 +132,8 @@ public class SettingsMenuAlertTab : SettingsMenuTab
             this.EnableAllAlertsSelector.Init(this.Menu, this.AllAlertNotificationData, 0);
             // Sized to the full data length and indexed the same way. Null, unnamed or inactive
             // entries leave null gaps, which every loop over AlertSections skips.
-            this.AlertSections = new SettingsAlertSection[(int)navigationData.Length];
-            for (int i = 0; i < (int)navigationData.Length; i++)
+            this.AlertSections = new SettingsAlertSection[navigationData.Length];
+            for (int i = 0; i < navigationData.Length; i++)
             {
                 NotificationData notificationDatum = navigationData[i];
                 if (notificationDatum != null && notificationDatum.Name != null && notificationDatum.Active)
@@ -236,7 +236,7 @@ public class SettingsMenuAlertTab : SettingsMenuTab
     /// </summary>
     public void RefreshSizer()
     {
-        for (int i = 0; i < (int)this.AlertSections.Length; i++)
+        for (int i = 0; i < this.AlertSections.Length; i++)
         {
             if (this.AlertSections[i] != null)
             {
@@ -273,7 +273,7 @@ public class SettingsMenuAlertTab : SettingsMenuTab
         {
             return true;
         }
-        for (int i = 0; i < (int)GWGameState.Inst.NotificationData.Length; i++)
+        for (int i = 0; i < GWGameState.Inst.NotificationData.Length; i++)
         {
             if (GWGameState.Inst.NotificationData[i] != null && GWGameState.Inst.NotificationData[i].Active)
             {
@@ -283,7 +283,7 @@ public class SettingsMenuAlertTab : SettingsMenuTab
                 }
                 if (GWGameState.Inst.NotificationData[i].SubTypes != null)
                 {
-                    for (int j = 0; j < (int)GWGameState.Inst.NotificationData[i].SubTypes.Length; j++)
+                    for (int j = 0; j < GWGameState.Inst.NotificationData[i].SubTypes.Length; j++)
                     {
                         if (GWGameState.Inst.NotificationData[i].SubTypes[j] != null && GWGameState.Inst.NotificationData[i].SubTypes[j].Active && GWGameState.Inst.NotificationData[i].SubTypes[j].Device != GWGameState.Inst.NotificationData[i].SubTypes[j].DeviceOriginal)
                         {
@@ -325,7 +325,7 @@ public class SettingsMenuAlertTab : SettingsMenuTab
                 this.OpenWebAlertsMenu();
             }
         }
-        for (int i = 0; i < (int)this.AlertSections.Length; i++)
+        for (int i = 0; i < this.AlertSections.Length; i++)
         {
             if (this.AlertSections[i] != null)
             {
