@@ -530,7 +530,7 @@ public class ShopListIcon : MonoBehaviour
                     if (type == GWShopData.RewardTypes.Troop || rewardData == 1 || rewardData == 7)
                     {
                         KingdomData kd = troop.GetKingdom(0);
-                        shieldData.Add(new AssetBundleLink(HelperFunctions.GetShieldTextureFilePath(false, (int)kd.MapIndex), kd.FileBase));
+                        shieldData.Add(new AssetBundleLink(HelperFunctions.GetShieldTextureFilePath(false, kd.MapIndex), kd.FileBase));
                     }
                 }
 
