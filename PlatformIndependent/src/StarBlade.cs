@@ -46,7 +46,7 @@ public class StarBlade : MonoBehaviour
 		{
 			// The base sprite is reused as the last blade, so clones are taken from it before it
 			// is moved.
-			GameObject blade = i == NumBlades - 1 ? BaseSprite.gameObject : Instantiate(BaseSprite.gameObject) as GameObject;
+			GameObject blade = i == NumBlades - 1 ? BaseSprite.gameObject : Instantiate(BaseSprite.gameObject);
 			blade.name = "Blade" + i;
 			blade.transform.parent = transform;
 			blade.transform.position = Vector3.zero;
