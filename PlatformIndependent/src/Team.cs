@@ -368,7 +368,7 @@ public class Team
 			{
 				if (numColors[c] == 4)
 				{
-				  bonuses.Add(new TeamBonus() { Heading = "[BONUS_COLOR_" + (int)c + "]", Description = "[BONUS_COLOR_DESCRIPTION_" + (int)c + "]", Icon = "icon_bonuses_troopcolor", DisplayKingdomFileBase = HelperFunctions.GetKingdomFileBaseForManaColour((GemColor)c), PetBonusEffectType = PetData.EffectType.BuffTeamColor, PetBonusEffectFilter = c });
+				  bonuses.Add(new TeamBonus() { Heading = "[BONUS_COLOR_" + c + "]", Description = "[BONUS_COLOR_DESCRIPTION_" + c + "]", Icon = "icon_bonuses_troopcolor", DisplayKingdomFileBase = HelperFunctions.GetKingdomFileBaseForManaColour((GemColor)c), PetBonusEffectType = PetData.EffectType.BuffTeamColor, PetBonusEffectFilter = c });
 				}
 			}
 		}
