@@ -314,7 +314,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 
 	public static TeamList Create(TeamListParent parent, GameObject prefab, Transform transform, int panelDepth = -1)
 	{
-		GameObject newPrefab = GameObject.Instantiate(prefab) as GameObject;
+		GameObject newPrefab = GameObject.Instantiate(prefab);
 		newPrefab.transform.parent = transform;
 		newPrefab.transform.localPosition = Vector3.zero;
 		newPrefab.transform.localScale = Vector3.one;
@@ -565,7 +565,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 	
 	TeamListItem CreateListItem(TeamListItem prefab, GameObject parent)
 	{
-		TeamListItem teamItem = Instantiate(prefab) as TeamListItem;
+		TeamListItem teamItem = Instantiate(prefab);
 		teamItem.transform.parent = parent.transform;
 		teamItem.transform.position = Vector3.zero;
 		teamItem.transform.localScale = Vector3.one;
@@ -577,7 +577,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 	
 	TeamListItem CreateListItem(TeamListItem prefab, GWButtonScrollingList parentList)
 	{
-		TeamListItem teamItem = Instantiate(prefab) as TeamListItem;
+		TeamListItem teamItem = Instantiate(prefab);
 		
 		parentList.AddNewEntry(teamItem);
 		teamItem.transform.localPosition = Vector3.zero;
@@ -1850,7 +1850,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 					TroopInfoMenu troopInfoMenu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu() as TroopInfoMenu;
 					// The info menu reports recruit and remove actions back to OnTroopUsageChanged
 					// on this list.
-					troopInfoMenu.TroopUsageHandler = this as TroopUsageHandler;
+					troopInfoMenu.TroopUsageHandler = this;
 				}
 				else if (selectedItem.IsWeapon)
 				{
@@ -1864,7 +1864,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
                     buttonFlags |= TroopInfoMenu.ButtonFlags.Bonuses;
 					GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(bonusProgress, buttonFlags, weaponOverride: selectedItem.WeaponData.Id);
 					TroopInfoMenu troopInfoMenu = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetTopMenu() as TroopInfoMenu;
-					troopInfoMenu.TroopUsageHandler = this as TroopUsageHandler;
+					troopInfoMenu.TroopUsageHandler = this;
 				}
 				else if (selectedItem.IsSuggestTroop && !selectedItem.Disabled)
 				{
