@@ -114,7 +114,7 @@ public class TeamListTroop : TeamListItem
 			// set the event icon
 			EventTroopIcon.gameObject.SetActive( TeamIndex == 1 && 
 										 	!GWGameState.Inst.IsTraining &&
-										 	GWGameState.Inst.DoesKillingTroopGiveEventPoint(GWHeroDataProgress.PvPHeroProgress as GWTroopDataProgress) );
+										 	GWGameState.Inst.DoesKillingTroopGiveEventPoint(GWHeroDataProgress.PvPHeroProgress) );
 		}
 	}
 
