@@ -330,7 +330,7 @@ public class TributeMenu : GWMenu
         // once RoundToInt reaches the stored width.
         while (BackgroundSprite.width < BackgroundSpriteWidth)
         {
-            BackgroundSprite.width = (int)Mathf.RoundToInt(Mathf.Lerp(BackgroundSprite.width, BackgroundSpriteWidth, widthLerpTimer / duration));
+            BackgroundSprite.width = Mathf.RoundToInt(Mathf.Lerp(BackgroundSprite.width, BackgroundSpriteWidth, widthLerpTimer / duration));
             widthLerpTimer += Time.deltaTime;
 
 			if (ChildWidgets != null)
