@@ -240,7 +240,7 @@ public class TroopCollectionTabPanelClasses : TroopCollectionTabPanel
 	
 	private void CreateHeroClassButton(HeroClassData heroClass)
 	{
-		HeroClassButton button = (HeroClassButton)Instantiate(ButtonPrefab);
+		HeroClassButton button = Instantiate(ButtonPrefab);
 		ScrollingList.AddNewEntry(button, true, true, true);
 		button.Init(Parent);
 		button.ParentDragScrollView = ScrollingList.GetComponent<UIDragScrollView>();
