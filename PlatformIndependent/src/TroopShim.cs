@@ -23,7 +23,7 @@ public class TroopShim
         if (troopID == 1) //HERO
         {
             Progress = new GWHeroDataProgress(false, classCode);
-            Troop = Progress.TroopData as GWTroopData;
+            Troop = Progress.TroopData;
         }
         else
         {
@@ -38,7 +38,7 @@ public class TroopShim
     public TroopShim(GWTroopData troop)
     {
         Troop = troop;
-        Progress = (Troop as GWTroopData).GetProgress();
+        Progress = Troop.GetProgress();
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ public class TroopShim
     public TroopShim(GWTroopDataProgress progress)
     {
         Progress = progress;
-        Troop = progress.TroopData as GWTroopData;
+        Troop = progress.TroopData;
     }
 
     /// <summary>
@@ -107,7 +107,7 @@ public class TroopShim
     public void UpdateTroopData(GWTroopData troopData)
     {
         Troop = troopData;
-        Progress = (Troop as GWTroopData).GetProgress();
+        Progress = Troop.GetProgress();
     }
 
     /// <summary>
