@@ -102,7 +102,7 @@ public class UpgradeMenuAscension : UpgradeMenuPopup
 		UITexture[] backgroundTextures = new UITexture[numAscensionLevels];
 		for (int i = 0; i < numAscensionLevels; ++i)
 		{
-			newButton = Instantiate(AscensionButtonPrefab) as UpgradeMenuAscensionButton;
+			newButton = Instantiate(AscensionButtonPrefab);
 			AscensionScrollingList.AddNewEntry(newButton, false, true, true);
 			newButton.Init(this);
 			newButton.ParentDragScrollView = ParentDragScrollView;
