@@ -180,7 +180,7 @@ public class UpgradeMenuChampionLevel : GWMenu
 		UpgradeMenuChampionLevelButton newButton;
 		for (int traitIdx = 0; traitIdx < maxTraitCount; ++traitIdx)
 		{
-			newButton = Instantiate(ChampionLevelButtonPrefab) as UpgradeMenuChampionLevelButton;
+			newButton = Instantiate(ChampionLevelButtonPrefab);
 			ScrollingList.AddNewEntry(newButton, false, true, true);
 			newButton.Init(this);
 			newButton.ParentDragScrollView = ParentDragScrollView;
