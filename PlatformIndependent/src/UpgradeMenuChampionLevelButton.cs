@@ -24,7 +24,7 @@ public class UpgradeMenuChampionLevelButton : GWButtonDraggable
 		LevelLabel.text = playerChampionLevel.ToString();
 		for (int traitIdx = 0; traitIdx < traitNames.Length; ++traitIdx)
 		{
-			UpgradeMenuChampionTraitButton thisButton = Instantiate(TraitButtonPrefab) as UpgradeMenuChampionTraitButton;
+			UpgradeMenuChampionTraitButton thisButton = Instantiate(TraitButtonPrefab);
 			thisButton.SetParent(TraitButtonParent.transform);
 			thisButton.Init(Parent);
 			thisButton.ParentDragScrollView = ParentDragScrollView;
