@@ -307,7 +307,7 @@ public class UpgradeMenuTabPanelDisenchant : UpgradeMenuTabPanel
 		int extraDisenchantCount = 0;
 		int[] disenchantSouls = GWGameState.Inst.EconomyModel.Disenchant_Souls;
 		
-		List<GWTroopDataProgress> allTroops = GWGameState.Inst.UserData.GetAvailableTroops(-1, -1, "All", (List<GemColor>)null, false);
+		List<GWTroopDataProgress> allTroops = GWGameState.Inst.UserData.GetAvailableTroops(-1, -1, "All", null, false);
 		GWTroopDataProgress troop = null;
 		
 		int MythicRarity = Hero.GetRarityIndex("Mythic");
