@@ -132,7 +132,7 @@ public class UpgradeMenuTabPanelOrbs : UpgradeMenuTabPanel
 					confirmParams.Add(HelperFunctions.LocalizeInt(amount));
 					// For heroes, the second value is the class progress wins after the increment.
 					// Example: 40 wins plus 10 shows 50.
-					confirmParams.Add(HelperFunctions.LocalizeInt(heroChar.Wins + (int)amount));
+					confirmParams.Add(HelperFunctions.LocalizeInt(heroChar.Wins + amount));
 				}
 				else
 				{
