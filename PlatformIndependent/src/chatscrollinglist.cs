@@ -222,7 +222,7 @@ public class ChatScrollingList : GWButtonScrollingList
 		{
 			// Only freshly instantiated rows are wired up and have their colliders recorded;
 			// pooled rows already were.
-			var chatMsgInstance = Instantiate(GetAppropriateChatLogMessagePrefab(chatMsg, isAppendedMsg)) as ChatLogMessage;
+			var chatMsgInstance = Instantiate(GetAppropriateChatLogMessagePrefab(chatMsg, isAppendedMsg));
             chatMsgInstance.ParentDragScrollView = DragScrollView;
 			chatMsgInstance.Init(ChatMenuParent);
             BoxCollider[] boxColliders = chatMsgInstance.GetComponentsInChildren<BoxCollider>(true);
