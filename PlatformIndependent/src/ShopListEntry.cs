@@ -41,8 +41,7 @@ public class ShopListEntry : GWButtonCurrency
             {
                 return false;
             }
-            bool ret = _canPurchase;
-            return ret;
+            return _canPurchase;
         }
         protected set
         {

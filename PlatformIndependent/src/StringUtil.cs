@@ -19,8 +19,7 @@ public class StringUtil
     {
 			int minutes = (int)Mathf.Floor(Mathf.Ceil(time) / 60);
 			float seconds = Mathf.Floor(Mathf.Ceil(time) - (minutes * 60) );
-			string stringy = string.Format("{0:00}:{1:00}", minutes, seconds);
-    	return stringy;
+    	return string.Format("{0:00}:{1:00}", minutes, seconds);
     }
 
     public static string getTimeStringHHMMSSS(float time)
@@ -35,8 +34,7 @@ public class StringUtil
       int hours = (int)Mathf.Floor(time/3600);
       int minutes = (int)Mathf.Floor((time-(hours*3600))/60);
       float seconds = Mathf.Floor(time - (hours*3600) - (minutes*60));
-      string stringy = string.Format("{0}{1:00}:{2:00}:{3:00}", negativeString, hours, minutes, seconds);
-      return stringy;
+      return string.Format("{0}{1:00}:{2:00}:{3:00}", negativeString, hours, minutes, seconds);
     }
 
     public static string SpaceatizeString(string value)
