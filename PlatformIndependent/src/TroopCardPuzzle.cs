@@ -501,7 +501,7 @@ public class TroopCardPuzzle : TroopCard
     void RefireParticleEffect(ParticleEffect particle, System.Action onCompleteAction = null)
     {
         Animator animator = particle.GetComponent<Animator>();
-        if ((bool)animator)
+        if (animator)
         {
             animator.SetTrigger("PulseTrigger");
         }
@@ -1308,7 +1308,7 @@ public class TroopCardPuzzle : TroopCard
             }
 
             Animator animator = particle.GetComponent<Animator>();
-            if ((bool)animator)
+            if (animator)
             {
                 animator.SetTrigger("Destroy");
             }
@@ -1331,7 +1331,7 @@ public class TroopCardPuzzle : TroopCard
         if (particle != null)
         {
             Animator animator = particle.GetComponent<Animator>();
-            if ((bool)animator)
+            if (animator)
             {
                 animator.SetTrigger("Reactivate");
             }
