@@ -387,7 +387,7 @@ public class SaltyBetMgr : MonoBehaviour
 			// The first run primes ServerConfigs for platform values 0 to 5. Because the mobile
 			// and PC platforms collapse onto Steam, the loop below then visits one entry per
 			// distinct server.
-			for (int platformIndex = 0; platformIndex < 6; platformIndex++)
+			for (int platformIndex = 0; platformIndex < (int)Platforms.Count; platformIndex++)
 			{
 				yield return SetServerLinkToPlatform((Platforms)platformIndex);
 			}
