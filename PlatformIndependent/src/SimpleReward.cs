@@ -94,7 +94,7 @@ public class SimpleReward
 		}
 		// Checked before the rune and orb branches, so a large treasure troop id overrides their
 		// ranks.
-		if (TreasureTroopId >= 6000)
+		if (TreasureTroopId >= GWTroopData.BASE_TROOP_ID)
 		{
 			return 103;
 		}
