@@ -176,7 +176,7 @@ public class Team
 	{
 		for (int i = 0; i < 4; ++i)
 		{
-			if (i < Troops.Length && Troops[i] != null && Troops[i] != 0 && Troops[i] < 6000)
+			if (i < Troops.Length && Troops[i] != null && Troops[i] != 0 && Troops[i] < GWTroopData.BASE_TROOP_ID)
 			{
 				return i;
 			}
@@ -350,7 +350,7 @@ public class Team
 
 				// Ids of 6000 or more are troops, which supply their own types; the hero uses its
 				// class types.
-				string[] types = troopId >= 6000 ? ((GWTroopDataProgress)troop).TroopTypes : userData.GetHeroTypeArray(Class);
+				string[] types = troopId >= GWTroopData.BASE_TROOP_ID ? ((GWTroopDataProgress)troop).TroopTypes : userData.GetHeroTypeArray(Class);
 				for (int h = 0; h < types.Length; ++h)
 				{
 					if (string.IsNullOrEmpty(types[h]) || types[h] == "None") continue;
@@ -475,7 +475,7 @@ public class Team
 				{
 					// Only weapon ids from 1000 to 2000 score as the hero. Other hero ids add
 					// nothing.
-					if(thisTeam.Troops[i] != null && thisTeam.Troops[i] >= 1000 && thisTeam.Troops[i] <= 2000)
+					if(thisTeam.Troops[i] != null && thisTeam.Troops[i] >= GWDataConstants.Weapon_ID_Min && thisTeam.Troops[i] <= GWDataConstants.Weapon_ID_Max)
 					{
 						// Player level is capped at 100 here. For example, level 100 gives 60 +
 						// 400 = 460.
