@@ -780,7 +780,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 			// Only ids from 1 to 5999 take part in this check. The first one found sets
 			// limitShowingDelveHeroes, and every later one in the team is dismissed.
 			if (troopOrWeaponId.HasValue 
-			    && troopOrWeaponId < 6000) 
+			    && troopOrWeaponId < GWTroopData.BASE_TROOP_ID) 
 			{
 				if (troopOrWeaponId.HasValue 
 				    && 0 < troopOrWeaponId)
@@ -790,7 +790,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 						// Dismissing can pull another troop into this slot, so the slot is re-read
 						// until it no longer holds such an id.
 						while (troopOrWeaponId.HasValue
-						       && troopOrWeaponId < 6000 
+						       && troopOrWeaponId < GWTroopData.BASE_TROOP_ID 
 						       && troopOrWeaponId.HasValue 
 						       && 0 < troopOrWeaponId)
 						{
@@ -1434,7 +1434,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 			// Ids below 6000 go to the slot returned by GetHeroSlot first and fall back to the
 			// first empty slot; others use the first empty slot. When no slot is found, the player
 			// picks one with the slot selector.
-			if (troopId < 6000)
+			if (troopId < GWTroopData.BASE_TROOP_ID)
 			{
 				slotIndex = Team.GetHeroSlot();
 				if (slotIndex == -1)
@@ -2361,7 +2361,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
         bool canReplaceItem = true;
         // Ids at or above 6000 may be dropped only while the player owns more copies than the team
         // already holds; for example, 2 owned with 2 already on the team refuses the drop.
-        if (draggingIdOrWeaponId >= 6000)
+        if (draggingIdOrWeaponId >= GWTroopData.BASE_TROOP_ID)
         {
             int numOwnedInTeam = 0;
             GWTroopDataProgress weaponProgress = UserData.GetTroopProgress(draggingIdOrWeaponId);
@@ -2421,7 +2421,7 @@ public class TeamList : GWMenuChild, TroopUsageHandler
 					replacementIndex = (sameIdOrFirstEmpty >= 0) ? sameIdOrFirstEmpty : replacementIndex;
 				}
 
-				if (draggingIdOrWeaponId < 6000)
+				if (draggingIdOrWeaponId < GWTroopData.BASE_TROOP_ID)
 				{
 					// For ids below 6000, the slot currently holding a weapon item is found first,
 					// so the incoming troop can move that weapon aside instead of overwriting it.
