@@ -186,7 +186,7 @@ public class TeamListItem : GWButtonDraggable
 	{
 		// Ids from 6000 up are troops; Init treats 1000 to 5999 as weapons and anything lower as
 		// empty.
-		return id >= 6000;
+		return id >= GWTroopData.BASE_TROOP_ID;
 	}
 
 	public virtual void Init( TeamList teamList, Team team, int teamIndex )
@@ -207,8 +207,8 @@ public class TeamListItem : GWButtonDraggable
 		TeamList = teamList;
 		TeamIndex = teamIndex;
 		int id = troopId ?? 0;
-		TroopData = ( id >= 6000 ) ? GWGameState.Inst.WorldData.GetTroop(id) : null;
-		WeaponData = (id >= 1000 && id < 6000) ? GWGameState.Inst.WorldData.GetWeapon(id) : null;
+		TroopData = ( id >= GWTroopData.BASE_TROOP_ID ) ? GWGameState.Inst.WorldData.GetTroop(id) : null;
+		WeaponData = (id >= GWDataConstants.Weapon_ID_Min && id < GWTroopData.BASE_TROOP_ID) ? GWGameState.Inst.WorldData.GetWeapon(id) : null;
 		IsSuggestTroop = false;
 	    
 		// Hides image, icon and name for an empty slot before any setup runs.
