@@ -250,10 +250,10 @@ public class TeamListTroop : TeamListItem
 
 		// Ids under 6000 get the small arena card with weapon data; others get the large troop
 		// card.
-		TroopCard = TroopCardMgr.InitTroopCard(CardHolder, troopId < 6000 ?	 global::TroopCard.CardStyles.ArenaCardSmall : global::TroopCard.CardStyles.ArenaCardLarge, null, false);
+		TroopCard = TroopCardMgr.InitTroopCard(CardHolder, troopId < GWTroopData.BASE_TROOP_ID ?	 global::TroopCard.CardStyles.ArenaCardSmall : global::TroopCard.CardStyles.ArenaCardLarge, null, false);
 		TroopCard.transform.localPosition = Vector3.zero;
 		TroopCard.transform.localScale = new Vector3(0.55f, 0.55f, 0.55f);
-		if (troopId < 6000)
+		if (troopId < GWTroopData.BASE_TROOP_ID)
 		{
 			Weapon weapon = GWGameState.Inst.WorldData.GetWeapon(troopId);
 			TroopCard.InitHeroWeapon(TeamList.Parent as GWMenu, weapon.Id);
