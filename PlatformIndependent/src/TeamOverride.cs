@@ -86,8 +86,8 @@ public class TeamOverride
 		foreach (var t in Troops)
 		{
 			// Both lookups use the same id, so only one range can match.
-			var weapon = t.Id >= 1000 && t.Id < 6000 ? GWGameState.Inst.WorldData.GetWeapon(t.Id) : null;
-			var troop = t.Id >= 6000 ? GWGameState.Inst.WorldData.GetTroop(t.Id) : null;
+			var weapon = t.Id >= GWDataConstants.Weapon_ID_Min && t.Id < GWTroopData.BASE_TROOP_ID ? GWGameState.Inst.WorldData.GetWeapon(t.Id) : null;
+			var troop = t.Id >= GWTroopData.BASE_TROOP_ID ? GWGameState.Inst.WorldData.GetTroop(t.Id) : null;
 
 			if ((allowWeapons && weapon != null) || troop != null)
 				remainingTroops.Add(new Data(t));
