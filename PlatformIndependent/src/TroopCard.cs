@@ -300,7 +300,7 @@ public class TroopCard : GWButton
 	// troopID >= 6000 clears the weapon override
 	public void Init(GWMenu parentMenu, int troopID, CardStyles cardStyle, int slotIndex = 0, bool showQuantity = false, bool useBaseRarity = false, bool inspectEnabled = false)
 	{
-		if (troopID >= 6000)
+		if (troopID >= GWTroopData.BASE_TROOP_ID)
 		{
 			_WeaponIdOverride = -1;
 			_WeaponOverride = null;
@@ -312,7 +312,7 @@ public class TroopCard : GWButton
 
 	public void Init(GWMenu parentMenu, GWTroopDataProgress troopProgress, CardStyles cardStyle, int slotIndex = 0, bool showQuantity = false, bool useBaseRarity = false)
 	{
-		if (troopProgress.TroopId >= 6000)
+		if (troopProgress.TroopId >= GWTroopData.BASE_TROOP_ID)
 		{
 			_WeaponIdOverride = -1;
 			_WeaponOverride = null;
