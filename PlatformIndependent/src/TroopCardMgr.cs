@@ -89,7 +89,7 @@ public class TroopCardMgr : MonoBehaviour
 	{
 		// Ids from 1000 up to 1999 get spell cards. GetTroopCardTypeFromTroopId uses IsWeaponId to
 		// decide the same thing.
-		if (troopId >= 1000 && troopId < 2000)
+		if (troopId >= GWDataConstants.Weapon_ID_Min && troopId < GWDataConstants.Weapon_ID_Max)
 		{
 			return InitTroopCard(parent, TroopCard.CardStyles.LargeSpell, nameOverride, resetTransform);
 		}
