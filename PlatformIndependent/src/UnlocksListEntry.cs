@@ -683,7 +683,7 @@ public class UnlocksListEntry : GWButtonDraggable
         if (this.Data != null)
         {
             // Ids in 13000–13999 open the pet info card, checked before troop and weapon ids.
-            if (this.Data.Id >= 13000 &&
+            if (this.Data.Id >= PetData.START_PET_ID_INDEX &&
                 this.Data.Id <= 13999)
             {
                 GWMenuSuperSystem.Inst.LaunchPetInfoMenu(this.Data.Id, PetCard.CardStyles.Pet, false);
