@@ -618,15 +618,15 @@ public class SaltyBetMgr : MonoBehaviour
 
 	public GWUserData GetUserDataForPlayerIndex(int index)
 	{
-		SaltyBetData dataForPlayerIndex = GetDataForPlayerIndex(index);
-		GWUserData gWUserData = GWGameState.Inst.UserData.CloneUserData();
-		gWUserData.IsPvPData = true;
-		gWUserData.Name = dataForPlayerIndex.Name;
-		gWUserData.Id = dataForPlayerIndex.UserId;
-		gWUserData.SetAvatarData(dataForPlayerIndex.AvatarData);
-		gWUserData.Level = dataForPlayerIndex.Level;
-		gWUserData.GuildName = dataForPlayerIndex.GuildName;
-		return gWUserData;
+		SaltyBetData playerData = GetDataForPlayerIndex(index);
+		GWUserData userData = GWGameState.Inst.UserData.CloneUserData();
+		userData.IsPvPData = true;
+		userData.Name = playerData.Name;
+		userData.Id = playerData.UserId;
+		userData.SetAvatarData(playerData.AvatarData);
+		userData.Level = playerData.Level;
+		userData.GuildName = playerData.GuildName;
+		return userData;
 	}
 
 	public SaltyBetData[] GetDataForPlatform(Platforms platform, SaltyBetData[] checkData)
@@ -936,12 +936,12 @@ public class SaltyBetMgr : MonoBehaviour
 		{
 			yield return yieldWaitDuration;
 			List<MessageDialog> dialogs = new List<MessageDialog>();
-			MessageDialog[] allMenusOfType = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetAllMenusOfType<MessageDialog>();
-			dialogs.AddRange(allMenusOfType);
-			allMenusOfType = GWMenuSuperSystem.Inst.PopupMenuSystem.GetAllMenusOfType<MessageDialog>();
-			dialogs.AddRange(allMenusOfType);
-			allMenusOfType = GWMenuSuperSystem.Inst.ErrorMenuSystem.GetAllMenusOfType<MessageDialog>();
-			dialogs.AddRange(allMenusOfType);
+			MessageDialog[] systemDialogs = GWMenuSuperSystem.Inst.PrimaryMenuSystem.GetAllMenusOfType<MessageDialog>();
+			dialogs.AddRange(systemDialogs);
+			systemDialogs = GWMenuSuperSystem.Inst.PopupMenuSystem.GetAllMenusOfType<MessageDialog>();
+			dialogs.AddRange(systemDialogs);
+			systemDialogs = GWMenuSuperSystem.Inst.ErrorMenuSystem.GetAllMenusOfType<MessageDialog>();
+			dialogs.AddRange(systemDialogs);
 			for (int i = 0; i < dialogs.Count; i++)
 			{
 				dialogs[i].OnButtonConfirm();
