@@ -92,19 +92,19 @@ public static class RewardTypeHelperFunctions
 			return LocalizationMgr.GetText((amount > 1) ? "[NEW_TEAMS]" : "[NEW_TEAM]");
 		case RewardType.ChampionLevelUp:
 		{
-			HeroClassData heroClass4 = GWGameState.Inst.WorldData.GetHeroClass(id);
-			if (heroClass4 != null)
+			HeroClassData heroClass = GWGameState.Inst.WorldData.GetHeroClass(id);
+			if (heroClass != null)
 			{
-				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_LEVELUP]"), LocalizationMgr.GetText(heroClass4.Name));
+				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_LEVELUP]"), LocalizationMgr.GetText(heroClass.Name));
 			}
 			return string.Empty;
 		}
 		case RewardType.ChampionTraitsUnlocked:
 		{
-			HeroClassData heroClass3 = GWGameState.Inst.WorldData.GetHeroClass(id);
-			if (heroClass3 != null)
+			HeroClassData heroClass = GWGameState.Inst.WorldData.GetHeroClass(id);
+			if (heroClass != null)
 			{
-				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_TRAIT_UNLOCKED]"), LocalizationMgr.GetText(heroClass3.Name));
+				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_TRAIT_UNLOCKED]"), LocalizationMgr.GetText(heroClass.Name));
 			}
 			return string.Empty;
 		}
@@ -180,9 +180,9 @@ public static class RewardTypeHelperFunctions
 		case RewardType.ChatTitle:
 			// Title ids below 17000 are offsets and are moved into the 17000 range, e.g. 12
 			// becomes "[TITLE_17012]"; GetTextFromType applies the same shift so both keys agree.
-			if (id < 17000)
+			if (id < SocialMgr.TITLE_START_INDEX)
 			{
-				id += 17000;
+				id += SocialMgr.TITLE_START_INDEX;
 			}
 			// "00000" pads to five digits; ids of 100000 or more print in full.
 			return $"[TITLE_{id:00000}]";
@@ -286,14 +286,14 @@ public static class RewardTypeHelperFunctions
 		{
 			// The challenge subtitle is looked up in the player's current kingdom, so an id from
 			// another kingdom shows only the heading.
-			KingdomData kingdomData2 = GWGameState.Inst.KingdomDataMgr.GetKingdomData(GWGameState.Inst.UserData.CurrentKingdomId);
-			KingdomBattle kingdomBattle2 = ((kingdomData2 != null) ? kingdomData2.GetChallengeBattle(id) : null);
-			string text20 = LocalizationMgr.GetText("[CHALLENGE]");
-			if (kingdomBattle2 != null)
+			KingdomData kingdomData = GWGameState.Inst.KingdomDataMgr.GetKingdomData(GWGameState.Inst.UserData.CurrentKingdomId);
+			KingdomBattle challengeBattle = ((kingdomData != null) ? kingdomData.GetChallengeBattle(id) : null);
+			string challengeText = LocalizationMgr.GetText("[CHALLENGE]");
+			if (challengeBattle != null)
 			{
-				text20 = text20 + "\n[sub]" + LocalizationMgr.Inst.GetEntry(kingdomBattle2.Name) + "[-]";
+				challengeText = challengeText + "\n[sub]" + LocalizationMgr.Inst.GetEntry(challengeBattle.Name) + "[-]";
 			}
-			return text20;
+			return challengeText;
 		}
 		case RewardType.XP:
 			return LocalizationMgr.GetText("[XP_GAIN]", HelperFunctions.LocalizeInt(amount));
@@ -314,12 +314,12 @@ public static class RewardTypeHelperFunctions
 		case RewardType.Rune:
 		{
 			// Singular rune text takes no count argument, only the plural key gets the number.
-			string key3 = string.Format((amount > 1) ? "[RUNE{0:D2}_NAME_PLURAL_N]" : "[RUNE{0:D2}_NAME]", id);
+			string runeKey = string.Format((amount > 1) ? "[RUNE{0:D2}_NAME_PLURAL_N]" : "[RUNE{0:D2}_NAME]", id);
 			if (amount > 1)
 			{
-				return LocalizationMgr.GetText(key3, HelperFunctions.LocalizeInt(amount));
+				return LocalizationMgr.GetText(runeKey, HelperFunctions.LocalizeInt(amount));
 			}
-			return LocalizationMgr.GetText(key3);
+			return LocalizationMgr.GetText(runeKey);
 		}
 		case RewardType.TreasureMaps:
 			return LocalizationMgr.GetText((amount > 1) ? "[TREASURE_MAPS_GAINED]" : "[TREASURE_MAP_GAINED]", HelperFunctions.LocalizeInt(amount));
@@ -363,16 +363,16 @@ public static class RewardTypeHelperFunctions
 			return LocalizationMgr.Inst.GetEntry(string.Format("[UNLOCK_RACE_{0}]", id + 1));
 		case RewardType.HeroClass:
 		{
-			HeroClassData heroClass3 = GWGameState.Inst.WorldData.GetHeroClass(id);
+			HeroClassData heroClass = GWGameState.Inst.WorldData.GetHeroClass(id);
 			// id may be a hero class id or a kingdom id; the class lookup is tried first, then the
 			// kingdom's class.
-			if (heroClass3 == null)
+			if (heroClass == null)
 			{
-				heroClass3 = GWGameState.Inst.WorldData.GetHeroClassForKingdom(id);
+				heroClass = GWGameState.Inst.WorldData.GetHeroClassForKingdom(id);
 			}
-			if (heroClass3 != null)
+			if (heroClass != null)
 			{
-				return LocalizationMgr.Inst.GetEntry("[HEROCLASS_" + heroClass3.Code + "_NAME]");
+				return LocalizationMgr.Inst.GetEntry("[HEROCLASS_" + heroClass.Code + "_NAME]");
 			}
 			return string.Empty;
 		}
@@ -380,128 +380,128 @@ public static class RewardTypeHelperFunctions
 			return LocalizationMgr.Inst.GetEntry("[GROWTHPACK_GAINED_" + id + "]");
 		case RewardType.Troop:
 		{
-			GWTroopData troopData3 = GWGameState.Inst.TroopDataMgr.GetTroopData(id);
-			string key = ((troopData3 == null) ? string.Empty : troopData3.Name);
-			string text19 = LocalizationMgr.GetText(key);
+			GWTroopData troopData = GWGameState.Inst.TroopDataMgr.GetTroopData(id);
+			string key = ((troopData == null) ? string.Empty : troopData.Name);
+			string troopName = LocalizationMgr.GetText(key);
 			if (amount <= 1 && !alwaysShowQuantity)
 			{
-				return text19;
+				return troopName;
 			}
 			// Quantity is written before the name, e.g. amount 3 gives "x3 " followed by the troop
 			// name.
-			return $"x{HelperFunctions.LocalizeInt(amount)} {text19}";
+			return $"x{HelperFunctions.LocalizeInt(amount)} {troopName}";
 		}
 		case RewardType.TroopIcon:
 		{
-			string text18 = LocalizationMgr.GetText("[RARITY_" + id + "]");
+			string rarityName = LocalizationMgr.GetText("[RARITY_" + id + "]");
 			if (amount <= 1 && !alwaysShowQuantity)
 			{
-				return text18;
+				return rarityName;
 			}
-			return $"x{HelperFunctions.LocalizeInt(amount)} {text18}";
+			return $"x{HelperFunctions.LocalizeInt(amount)} {rarityName}";
 		}
 		case RewardType.Weapon:
 		{
 			// Stays empty if the weapon or its spell is not found, and that empty key is then
 			// passed to GetText.
-			string empty = string.Empty;
+			string spellNameKey = string.Empty;
 			Weapon weapon = GWGameState.Inst.WorldData.GetWeapon(id);
 			if (weapon != null)
 			{
 				Spell spell = GWGameState.Inst.WorldData.GetSpell(weapon.SpellId);
 				if (spell != null)
 				{
-					empty = spell.Name;
+					spellNameKey = spell.Name;
 				}
 			}
-			return LocalizationMgr.GetText(empty);
+			return LocalizationMgr.GetText(spellNameKey);
 		}
 		case RewardType.LiveEventPoolTroop:
 		{
 			// An id of 6000 or more is a troop id, not an event type, so the text is built as a
 			// plain Troop reward with the same flags; lower ids are read as
 			// LiveEventsData.EventType.
-			if (id >= 6000)
+			if (id >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				return GetTextFromType(RewardType.Troop, amount, id, didGainItem, alwaysShowQuantity);
 			}
-			LiveEventsData.EventType eventType3 = (LiveEventsData.EventType)id;
-			string text13;
-			switch (eventType3)
+			LiveEventsData.EventType eventType = (LiveEventsData.EventType)id;
+			string troopKey;
+			switch (eventType)
 			{
 			default:
 				// The key has no {0} slot, so formatting with id leaves it as is; the count is
 				// passed to GetText below.
-				text13 = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Bounty:
-				text13 = string.Format((amount > 1) ? "[N_BOUNTY_POOL_TROOPS]" : "[N_BOUNTY_POOL_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_BOUNTY_POOL_TROOPS]" : "[N_BOUNTY_POOL_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Invasion:
-				text13 = string.Format((amount > 1) ? "[N_TROOP_TYPE_TROOPS]" : "[N_TROOP_TYPE_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TROOP_TYPE_TROOPS]" : "[N_TROOP_TYPE_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.RaidBoss:
-				text13 = string.Format((amount > 1) ? "[N_KINGDOM_TROOPS]" : "[N_KINGDOM_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_KINGDOM_TROOPS]" : "[N_KINGDOM_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.PetRescue:
-				text13 = string.Format((amount > 1) ? "[N_PET_BASKETS]" : "[N_PET_BASKET]", id);
+				troopKey = string.Format((amount > 1) ? "[N_PET_BASKETS]" : "[N_PET_BASKET]", id);
 				break;
 			case LiveEventsData.EventType.Class:
-				text13 = string.Format((amount > 1) ? "[N_CLASS_EVENT_TROOPS]" : "[N_CLASS_EVENT_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_CLASS_EVENT_TROOPS]" : "[N_CLASS_EVENT_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Delve:
-				text13 = string.Format((amount > 1) ? "[N_TREASURE_TROOPS]" : "[N_TREASURE_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TREASURE_TROOPS]" : "[N_TREASURE_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.TowerOfDoom:
 			{
-				LiveEventsData liveEventData = GWGameState.Inst.GetLiveEventData(eventType3);
+				LiveEventsData liveEventData = GWGameState.Inst.GetLiveEventData(eventType);
 				// Tower of Doom keys carry a color, taken from the live event data when it exists;
 				// otherwise id fills the slot, and here id is the TowerOfDoom event type value
 				// itself.
-				text13 = string.Format((amount > 1) ? "[N_COLOR_{0}_TROOPS]" : "[N_COLOR_{0}_TROOP]", (liveEventData != null) ? liveEventData.Color : id);
+				troopKey = string.Format((amount > 1) ? "[N_COLOR_{0}_TROOPS]" : "[N_COLOR_{0}_TROOP]", (liveEventData != null) ? liveEventData.Color : id);
 				break;
 			}
 			}
-			return LocalizationMgr.GetText(text13, HelperFunctions.LocalizeInt(amount));
+			return LocalizationMgr.GetText(troopKey, HelperFunctions.LocalizeInt(amount));
 		}
 		case RewardType.LiveEventTroop:
 		{
 			// Same split as the pool troop case: an id of 6000 or more names a troop, lower ids
 			// name an event type.
-			if (id >= 6000)
+			if (id >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				return GetTextFromType(RewardType.Troop, amount, id, didGainItem, alwaysShowQuantity);
 			}
 			LiveEventsData.EventType eventType = (LiveEventsData.EventType)id;
-			string text;
+			string troopKey;
 			switch (eventType)
 			{
 			default:
-				text = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Bounty:
-				text = string.Format((amount > 1) ? "[N_BOUNTY_TROOPS]" : "[N_BOUNTY_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_BOUNTY_TROOPS]" : "[N_BOUNTY_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Invasion:
-				text = string.Format((amount > 1) ? "[N_INVASION_TROOPS]" : "[N_INVASION_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_INVASION_TROOPS]" : "[N_INVASION_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.RaidBoss:
-				text = string.Format((amount > 1) ? "[N_RAID_TROOPS]" : "[N_RAID_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_RAID_TROOPS]" : "[N_RAID_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.PetRescue:
-				text = string.Format((amount > 1) ? "[N_PET_RESCUE_PETS]" : "[N_PET_RESCUE_PET]", id);
+				troopKey = string.Format((amount > 1) ? "[N_PET_RESCUE_PETS]" : "[N_PET_RESCUE_PET]", id);
 				break;
 			case LiveEventsData.EventType.Class:
-				text = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TROOPS]" : "[N_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.Delve:
-				text = string.Format((amount > 1) ? "[N_FACTION_TROOPS]" : "[N_FACTION_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_FACTION_TROOPS]" : "[N_FACTION_TROOP]", id);
 				break;
 			case LiveEventsData.EventType.TowerOfDoom:
-				text = string.Format((amount > 1) ? "[N_TOWER_OF_DOOM_TROOPS]" : "[N_TOWER_OF_DOOM_TROOP]", id);
+				troopKey = string.Format((amount > 1) ? "[N_TOWER_OF_DOOM_TROOPS]" : "[N_TOWER_OF_DOOM_TROOP]", id);
 				break;
 			}
-			return LocalizationMgr.GetText(text, HelperFunctions.LocalizeInt(amount));
+			return LocalizationMgr.GetText(troopKey, HelperFunctions.LocalizeInt(amount));
 		}
 		case RewardType.Orb:
 			// The plural flag and the amount both go to the orb type, which builds its own text.
@@ -513,29 +513,29 @@ public static class RewardTypeHelperFunctions
 			// A negative id means no event, so only the bare localized number is returned.
 			if (id >= 0)
 			{
-				string text16;
+				string pointsKey;
 				switch ((LiveEventsData.EventType)id)
 				{
 				default:
-					text16 = "[%_POINTS_EARNED]";
+					pointsKey = "[%_POINTS_EARNED]";
 					break;
 				case LiveEventsData.EventType.Bounty:
-					text16 = "[N_BOUNTY_POINTS]";
+					pointsKey = "[N_BOUNTY_POINTS]";
 					break;
 				case LiveEventsData.EventType.Invasion:
-					text16 = ((amount != 1) ? "[N_TOWERS_DESTROYED]" : "[N_TOWER_DESTROYED]");
+					pointsKey = ((amount != 1) ? "[N_TOWERS_DESTROYED]" : "[N_TOWER_DESTROYED]");
 					break;
 				case LiveEventsData.EventType.RaidBoss:
-					text16 = "[N_RAIDBOSS_DAMAGE]";
+					pointsKey = "[N_RAIDBOSS_DAMAGE]";
 					break;
 				case LiveEventsData.EventType.Delve:
-					text16 = "[N_FACTION_EVENT_POINTS]";
+					pointsKey = "[N_FACTION_EVENT_POINTS]";
 					break;
 				case LiveEventsData.EventType.TowerOfDoom:
-					text16 = ((amount > 1) ? "[N_DOOMS_DEFEATED]" : "[N_DOOM_DEFEATED]");
+					pointsKey = ((amount > 1) ? "[N_DOOMS_DEFEATED]" : "[N_DOOM_DEFEATED]");
 					break;
 				}
-				return LocalizationMgr.GetText(text16, HelperFunctions.LocalizeInt(amount));
+				return LocalizationMgr.GetText(pointsKey, HelperFunctions.LocalizeInt(amount));
 			}
 			return HelperFunctions.LocalizeInt(amount);
 		}
@@ -544,13 +544,13 @@ public static class RewardTypeHelperFunctions
 		case RewardType.Pet:
 		{
 			PetData petData = PetDataMgr.Inst.GetPetData(id);
-			string key2 = ((petData == null) ? string.Empty : petData.Name);
-			string text15 = LocalizationMgr.GetText(key2);
+			string key = ((petData == null) ? string.Empty : petData.Name);
+			string petName = LocalizationMgr.GetText(key);
 			if (amount <= 1 && !alwaysShowQuantity)
 			{
-				return text15;
+				return petName;
 			}
-			return $"x{HelperFunctions.LocalizeInt(amount)} {text15}";
+			return $"x{HelperFunctions.LocalizeInt(amount)} {petName}";
 		}
 		case RewardType.PetFood:
 			return LocalizationMgr.GetText((amount > 1) ? string.Format("[PETFOOD{0:D2}_NAME_PLURAL_N]", id) : string.Format("[PETFOOD{0:D2}_NAME_N]", id), HelperFunctions.LocalizeInt(amount));
@@ -560,10 +560,10 @@ public static class RewardTypeHelperFunctions
 			return LocalizationMgr.GetText($"[CHAMPION_XP_{id}_NAME_N]", HelperFunctions.LocalizeInt(amount));
 		case RewardType.ChampionLevelUp:
 		{
-			HeroClassData heroClass2 = GWGameState.Inst.WorldData.GetHeroClass(id);
-			if (heroClass2 != null)
+			HeroClassData heroClass = GWGameState.Inst.WorldData.GetHeroClass(id);
+			if (heroClass != null)
 			{
-				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_LEVELUP_N]"), LocalizationMgr.GetText(heroClass2.Name), HelperFunctions.LocalizeInt(amount));
+				return LocalizationMgr.GetText(LocalizationMgr.Inst.GetEntry("[CLASS_CHAMPION_LEVELUP_N]"), LocalizationMgr.GetText(heroClass.Name), HelperFunctions.LocalizeInt(amount));
 			}
 			return string.Empty;
 		}
@@ -611,9 +611,9 @@ public static class RewardTypeHelperFunctions
 		case RewardType.ChatPortrait:
 			return LocalizationMgr.GetText("[PORTRAIT]");
 		case RewardType.ChatTitle:
-			if (id < 17000)
+			if (id < SocialMgr.TITLE_START_INDEX)
 			{
-				id += 17000;
+				id += SocialMgr.TITLE_START_INDEX;
 			}
 			return LocalizationMgr.GetText("[NEW_TITLE_N]", LocalizationMgr.GetText($"[TITLE_{id:00000}]"));
 		case RewardType.ChatEmoji:
