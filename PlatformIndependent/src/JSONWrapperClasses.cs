@@ -20,13 +20,13 @@ public class NullableIntDictionary : JsonConverter
             return null;
         }
 
-        Dictionary<string, int?[]> dictionary = new Dictionary<string, int?[]>();
+        Dictionary<string, int?[]> result = new Dictionary<string, int?[]>();
 
-        JObject obj = JObject.Load(reader);
+        JObject jsonObject = JObject.Load(reader);
 
         // Parses by flattening the JSON text: quotes, braces, spaces and "[" are removed, then
         // each entry ends at "]".
-        string dictionaryString = CleanString(obj.ToString());
+        string dictionaryString = CleanString(jsonObject.ToString());
         string[] dictEntries = dictionaryString.Split(']');
         foreach (string dictEntry in dictEntries)
         {
@@ -52,11 +52,11 @@ public class NullableIntDictionary : JsonConverter
                     }
                 }
                 // A key repeated after integer normalising, such as "01" and "1", throws on Add.
-                dictionary.Add(key.ToString(), values.ToArray());
+                result.Add(key.ToString(), values.ToArray());
             }
         }
 
-        return dictionary;
+        return result;
     }
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
@@ -128,7 +128,7 @@ public class NullableIntArray : JsonConverter
             return null;
         }
 
-        List<int?> list = new List<int?>();
+        List<int?> values = new List<int?>();
 
         if (reader.TokenType == JsonToken.StartArray)
         {
@@ -147,12 +147,12 @@ public class NullableIntArray : JsonConverter
                     // throw.
                     value = Convert.ToInt32(reader.Value);
                 }
-                list.Add(value);
+                values.Add(value);
             }
             reader.Read();
         }
 
-        return list.ToArray();
+        return values.ToArray();
     }
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
