@@ -100,47 +100,47 @@ public class MessageMgr
 
         public string GetText(LocalizationMgr.Languages language)
         {
-            string text = null;
+            string translation = null;
             switch(language)
             {
                 case LocalizationMgr.Languages.French:
-                    text = fr;
+                    translation = fr;
                     break;
                 case LocalizationMgr.Languages.Italian:
-                    text = it;
+                    translation = it;
                     break;
                 case LocalizationMgr.Languages.German:
-                    text = de;
+                    translation = de;
                     break;
                 case LocalizationMgr.Languages.Spanish:
-                    text = es;
+                    translation = es;
                     break;
                 case LocalizationMgr.Languages.Russian:
-                    text = ru;
+                    translation = ru;
                     break;
                 case LocalizationMgr.Languages.Chinese:
-                    text = zh;
+                    translation = zh;
                     break;
                 case LocalizationMgr.Languages.Japanese:
-                    text = ja;
+                    translation = ja;
                     break;
                 case LocalizationMgr.Languages.Korean:
-                    text = ko;
+                    translation = ko;
                     break;
                 case LocalizationMgr.Languages.English:
                 default:
-                    text = en;
+                    translation = en;
                     break;
             }
 
             // Empty translations count as missing, so callers get null rather than an empty
             // string.
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(translation))
             {
                 return null;
             }
 
-            return text;
+            return translation;
         }
     }
 }
