@@ -24,8 +24,7 @@ public class ReflectionUtil
 		// comes back as null.
 		MethodInfo fn = FindMethod (obj, methodName);
 		if (fn == null) return string.Empty;
-		object val = fn.Invoke(obj, null);
-		return val as string;
+		return fn.Invoke(obj, null) as string;
 	}
 
 	// Get a list of all components attached to a GameObject that implement a function with the given name.
