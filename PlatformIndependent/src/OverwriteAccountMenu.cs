@@ -99,10 +99,10 @@ public class OverwriteAccountMenu : GWMenu
     {
         if(OtherUserData == null)
         {
-            string text = LocalizationMgr.GetText("[INVALID_EML_PWD_ERROR]");
-            text += "\n" + LocalizationMgr.GetText("[ERROR_CODE]") + ": " + 282.ToString("0000");
+            string message = LocalizationMgr.GetText("[INVALID_EML_PWD_ERROR]");
+            message += "\n" + LocalizationMgr.GetText("[ERROR_CODE]") + ": " + 282.ToString("0000");
 
-            MessageDialog.ShowMessage("[ERROR]", text, "[OK]");
+            MessageDialog.ShowMessage("[ERROR]", message, "[OK]");
             CloseMenu();
 
             return;
