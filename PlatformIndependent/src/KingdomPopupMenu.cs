@@ -283,7 +283,7 @@ public class KingdomPopupMenu : LocationPopupMenu<KingdomPopupMenu>
 	{
 		List<KingdomBattle> chals = KingdomData.GetChallenges();
 		int max = 0;
-		int num = 0;
+		int earnedPoints = 0;
 		
 		if(chals != null)
 		{
@@ -299,13 +299,13 @@ public class KingdomPopupMenu : LocationPopupMenu<KingdomPopupMenu>
 			{
 				// A stored value is converted to points as value minus 1, then clamped to 0..5.
 				// Null or 1 gives 0, 3 gives 2, and 9 gives 5.
-				int val = progressData.Battles[i].GetValueOrDefault( 0 ) - 1;
-				val = val < 0 ? 0 : ( val >= 6 ? 5 : val ) ;
-				num += (val > 0)? val : 0;
+				int points = progressData.Battles[i].GetValueOrDefault( 0 ) - 1;
+				points = points < 0 ? 0 : ( points >= 6 ? 5 : points ) ;
+				earnedPoints += (points > 0)? points : 0;
 			}
 		}
 		
-		return LocalizationMgr.GetText("[PROGRESS_N_OF_N]", num, max);
+		return LocalizationMgr.GetText("[PROGRESS_N_OF_N]", earnedPoints, max);
 	}
 
     public override bool OnControllerEvent(ControllerEvent controllerEvent)
