@@ -192,10 +192,10 @@ public class PuzzleStormEffect : MonoBehaviour
         HelpActive = true;
         HelpParent.SetActive(true);
         string title;
-        string text;
-        HelperFunctions.GetSpellHelpLocalizationStrings("STORM" + StormIndex, out title, out text);
+        string message;
+        HelperFunctions.GetSpellHelpLocalizationStrings("STORM" + StormIndex, out title, out message);
         HelpTitle.TextId(title);
-        HelpMsg.TextId(text);
+        HelpMsg.TextId(message);
     }
 
     public void HideStormHelp()
