@@ -7,15 +7,15 @@ namespace Port
     {
         public static string GenerateRandomString(int strlen = 10)
         {
-            string text = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+            string characters = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
             // range is not used; Random.Range with int bounds excludes the upper bound, so
-            // indexing by text.Length stays in range.
-            int range = text.Length - 1;
+            // indexing by characters.Length stays in range.
+            int range = characters.Length - 1;
 
             string randStr = string.Empty;
             for (int i = 0; i < strlen; ++i)
             {
-                randStr += text[UnityEngine.Random.Range(0, text.Length)];
+                randStr += characters[UnityEngine.Random.Range(0, characters.Length)];
             }
             return randStr;
         }
