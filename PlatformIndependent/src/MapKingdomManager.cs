@@ -126,8 +126,8 @@ public class MapKingdomManager
                 continue;
             }
 
-            GameObject obj = UnityEngine.Object.Instantiate(KingdomPrefab.gameObject) as GameObject;
-            MapKingdom kingdom = obj.GetComponent<MapKingdom>();
+            GameObject kingdomObject = UnityEngine.Object.Instantiate(KingdomPrefab.gameObject);
+            MapKingdom kingdom = kingdomObject.GetComponent<MapKingdom>();
             KingdomData kingdomData = progress.Kingdom;
             Transform kingdomParent = WorldMapManager.Inst.GetMapKingdomTransform(kingdomData.Id, kingdomData.MapIndex);
 
