@@ -1077,16 +1077,16 @@ public class PhotoModeMenu : GWMenu
 
     protected IEnumerator SizeWhenActiveAsync()
     {
-        GameObject obj = SizerGroupHolder.gameObject;
+        GameObject holder = SizerGroupHolder.gameObject;
 
         // Sizing is put off until the holder is active in the hierarchy, because NGUI sizes read
         // while it is inactive would be wrong. The loop ends early if the object is destroyed.
-        while (obj != null && !obj.activeInHierarchy)
+        while (holder != null && !holder.activeInHierarchy)
         {
             yield return null;
         }
 
-        if (obj != null)
+        if (holder != null)
         {
             for (int i = 0; i < InfoSizers.Length; ++i)
             {
