@@ -228,8 +228,7 @@ namespace RNGTest
 			min -= 0.4999000132083893; // the range also has to be inverted.
 			max -= 0.5001000165939331; // Found this by trial and error.
 			
-			int val = Mathf.RoundToInt((float)(min + (max - min) * rand()));
-			return val;
+			return Mathf.RoundToInt((float)(min + (max - min) * rand()));
 		}
 		
 		int GenerateIntInclusive(double min, double max)
@@ -237,15 +236,12 @@ namespace RNGTest
 			min -= 0.4999000132083893; // the range also has to be inverted.
 			max += 0.4999000132083893;
 
-			int val = Mathf.RoundToInt((float)(min + (max - min) * rand()));
-						
-			return val;
+			return Mathf.RoundToInt((float)(min + (max - min) * rand()));
 		}
 		
 		float GenerateFloat(float min, float max)
 		{
-			float val = min + (max - min) * (float)rand();
-			return val;
+			return min + (max - min) * (float)rand();
 		}
 	}
 }
