@@ -358,7 +358,7 @@ public class PuzzleTrait
                                 troop = pDamageTroop;
                                 if (troop != null)
                                 {
-                                    string sDamageType = (object)m_mustBeType as string;
+                                    string sDamageType = m_mustBeType as string;
 
                                     // The ascension variant adds the troop's ascended levels to
                                     // the multiplier. For example a hit of 10 with modifier 1.5
@@ -785,13 +785,13 @@ public class PuzzleTrait
                             // before turns start (-1).
                             if (pTarget is PuzzleUI || pTarget is PuzzlePlayer)  // for start of battle traits and end turn traits
                             {
-                                if ((object)m_mustBeType is string)
+                                if (m_mustBeType is string)
                                 {
                                     PuzzleUI puzzleUI = pTarget as PuzzleUI;
                                     if (pTarget is PuzzlePlayer || puzzleUI.GetPlayerTurn() == m_pTroop.GetPlayer().GetIndex() || puzzleUI.GetPlayerTurn() == -1)
                                     {
                                         targetPlayer = m_pPlayer.GetOtherPlayer();
-                                        targetTroopIndicesOnPlayer = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                        targetTroopIndicesOnPlayer = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                                     }
 
                                     // Marking the filter as used stops the fallback below even
@@ -808,7 +808,7 @@ public class PuzzleTrait
                                 if (troop != null && !troop.IsDead)
                                 {
                                     targetPlayer = troop.PuzzlePlayer;
-                                    targetTroopIndicesOnPlayer = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                    targetTroopIndicesOnPlayer = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
 
                                     // When the filter yields nothing, or the must-be value is not
                                     // a string, the troop that raised the event is the only
@@ -831,7 +831,7 @@ public class PuzzleTrait
                                     }
                                     // A true third argument tells the player that the "all" filter
                                     // was used.
-                                    targetPlayer.AdjustHealth((int)m_modifier, targetTroopIndicesOnPlayer, (((object)m_mustBeType as string) == TARGET_FILTER_ALL), false, false, 1, true, true, false, false, m_pTroop);
+                                    targetPlayer.AdjustHealth((int)m_modifier, targetTroopIndicesOnPlayer, ((m_mustBeType as string) == TARGET_FILTER_ALL), false, false, 1, true, true, false, false, m_pTroop);
                                 }
                                 if (m_sType.Contains("_attack"))
                                 {
@@ -932,12 +932,12 @@ public class PuzzleTrait
                             // Board-level events apply the bonus to the filtered troops on the
                             // owner's turn or before turns start (-1). Other events affect only
                             // this troop, and only on its own player's turn.
-                            if (pTarget is PuzzleUI && (object)m_mustBeType is string)
+                            if (pTarget is PuzzleUI && m_mustBeType is string)
                             {
                                 PuzzleUI puzzleUI = pTarget as PuzzleUI;
                                 if (puzzleUI.GetPlayerTurn() == m_pTroop.GetPlayer().GetIndex() || puzzleUI.GetPlayerTurn() == -1)
                                 {
-                                    List<int> targetTroopIndices = GetTargetsFromFilter(m_pPlayer, (object)m_mustBeType as string);
+                                    List<int> targetTroopIndices = GetTargetsFromFilter(m_pPlayer, m_mustBeType as string);
 
                                     if (m_sType.Contains("attack"))
                                     {
@@ -1427,13 +1427,13 @@ public class PuzzleTrait
                             // Three sources, tried in order: the board (owner's turn or before
                             // turns start), a player (dispel then switches to the opponent), or
                             // this troop alone on its own turn.
-                            if (pTarget is PuzzleUI && (object)m_mustBeType is string)
+                            if (pTarget is PuzzleUI && m_mustBeType is string)
                             { 
                                 PuzzleUI puzzleUI = pTarget as PuzzleUI;
                                 if (puzzleUI.GetPlayerTurn() == m_pTroop.GetPlayer().GetIndex() || puzzleUI.GetPlayerTurn() == -1)
                                 {                                    
                                     PuzzlePlayer targetPlayer = bIsDispelOpposite ? m_pPlayer.GetOtherPlayer() : m_pPlayer;
-                                    List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                    List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
 
                                     if (bIsDispelOpposite)
                                     {
@@ -1447,7 +1447,7 @@ public class PuzzleTrait
                                     ShowEffect();
                                 }
                             }
-                            else if (pTarget is PuzzlePlayer && (object)m_mustBeType is string)
+                            else if (pTarget is PuzzlePlayer && m_mustBeType is string)
                             {
                                 PuzzlePlayer targetPlayer = pTarget as PuzzlePlayer;
                                 if (bIsDispelOpposite)
@@ -1455,7 +1455,7 @@ public class PuzzleTrait
                                     targetPlayer = targetPlayer.GetOtherPlayer();
                                 }
 
-                                List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
 
                                 if (bIsDispelOpposite)
                                 {
@@ -1778,7 +1778,7 @@ public class PuzzleTrait
                         {
                             bool bIsEnemyTarget = m_sType.Contains("enemy");
                             PuzzlePlayer targetPlayer = bIsEnemyTarget ? m_pPlayer.GetOtherPlayer() : m_pPlayer;
-                            List<int> targetTroop = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                            List<int> targetTroop = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                             // An empty filter result falls back to the enemy's active troop, or to
                             // this troop for the own-side variant.
                             if (targetTroop.Count == 0)
@@ -1881,9 +1881,9 @@ public class PuzzleTrait
                                 PuzzlePlayer otherPlayer = m_pPlayer.GetOtherPlayer();
 
                                 List<int> targets = null;
-                                if((object)m_mustBeType is string)
+                                if(m_mustBeType is string)
                                 {
-                                    targets = GetTargetsFromFilter(otherPlayer, (object)m_mustBeType as string);
+                                    targets = GetTargetsFromFilter(otherPlayer, m_mustBeType as string);
                                 }
                                 // Without a string filter the enemy's active troop is consumed.
                                 if(targets == null)
@@ -1987,7 +1987,7 @@ public class PuzzleTrait
                             if (m_sType.Contains("exchange"))
                             {
                                 PuzzlePlayer targetPlayer = m_pPlayer;
-                                if (pTarget is PuzzleUI && (object)m_mustBeType is string)
+                                if (pTarget is PuzzleUI && m_mustBeType is string)
                                 {
                                     PuzzleUI puzzleUI = pTarget as PuzzleUI;
                                     if (puzzleUI.GetPlayerTurn() == m_pTroop.GetPlayer().GetIndex() || puzzleUI.GetPlayerTurn() == -1)
@@ -2008,9 +2008,9 @@ public class PuzzleTrait
                                 }
 
                                 List<int> validTroops = null;
-                                if((object)m_mustBeType is string)
+                                if(m_mustBeType is string)
                                 {
-                                    validTroops = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                    validTroops = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                                 }
                                 else if(m_sType.Contains("allies"))
                                 {
@@ -2038,13 +2038,13 @@ public class PuzzleTrait
 
                                     if (pTarget is PuzzleUI || pTarget is PuzzlePlayer)
                                     {
-                                        if ((object)m_mustBeType is string)
+                                        if (m_mustBeType is string)
                                         {
                                             PuzzleUI puzzleUI = pTarget as PuzzleUI;
                                             if (pTarget is PuzzlePlayer || puzzleUI.GetPlayerTurn() == m_pTroop.GetPlayer().GetIndex() || puzzleUI.GetPlayerTurn() == -1)
                                             {
                                                 targetPlayer = m_pPlayer.GetOtherPlayer();
-                                                targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                                targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                                             }
 
                                             bUsedFilter = true;
@@ -2063,7 +2063,7 @@ public class PuzzleTrait
                                             if (!troop.IsDead)
                                             {
                                                 targetPlayer = troop.PuzzlePlayer;
-                                                targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                                targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                                                 if (targetTroopIndices.Count == 0)
                                                 {
                                                     targetTroopIndices.Add(troop.GetTroopIndex());
@@ -2073,7 +2073,7 @@ public class PuzzleTrait
                                         else
                                         {
                                             targetPlayer = m_pPlayer.GetOtherPlayer();
-                                            targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+                                            targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
                                             if (targetTroopIndices.Count == 0)
                                             {
                                                 PuzzleTroop activeTroop = targetPlayer.GetActiveTroop();
@@ -2211,10 +2211,10 @@ public class PuzzleTrait
     /// </summary>
     private void CauseStatus(PuzzleTroop.StatusEffect statusEffect, ref PuzzleTroop pTroop, ref object pTarget, ref TraitParams value)
 	{
-		if((object)m_mustBeType is string)
+		if(m_mustBeType is string)
 		{
 			PuzzlePlayer targetPlayer = PuzzleTroop.IsPositiveStatusEffect(statusEffect) ? m_pPlayer : m_pPlayer.GetOtherPlayer();
-            List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, (object)m_mustBeType as string);
+            List<int> targetTroopIndices = GetTargetsFromFilter(targetPlayer, m_mustBeType as string);
 
             targetPlayer.CauseStatusEffect(statusEffect, 2, targetTroopIndices, m_pTroop);
 
@@ -2555,11 +2555,11 @@ public class PuzzleTrait
     private int GetMustBeTypeInt()
     {
         int value;
-        if ((object)m_mustBeType is string && System.Int32.TryParse((object)m_mustBeType as string, out value)) 
+        if (m_mustBeType is string && System.Int32.TryParse(m_mustBeType as string, out value)) 
         {
             return value;
         }
-        else if((object)m_mustBeType is int)
+        else if(m_mustBeType is int)
         {
             return (int)m_mustBeType;
         }
@@ -2578,7 +2578,7 @@ public class PuzzleTrait
     {
         bool troopMeets;
 
-        string mustBeTypeString = (object)m_mustBeType as string;
+        string mustBeTypeString = m_mustBeType as string;
         troopMeets = mustBeTypeString == null ? true : pTroop.ContainsType(mustBeTypeString);
         // A non-string must-be value (a boxed int) always goes to the numeric check, even though
         // the string test above already set the result to true.
