@@ -3,9 +3,9 @@ using UnityEngine;
 [System.Serializable]
 public class QuestCondition
 {
-    [System.ComponentModel.DefaultValue((int)0)]
+    [System.ComponentModel.DefaultValue(0)]
     public int Data;
-    [System.ComponentModel.DefaultValue((string)"None")]
+    [System.ComponentModel.DefaultValue("None")]
     public string Type = "None";
 }
 
