@@ -96,7 +96,7 @@ public class KeysMenu : GWMenu
 
 		// This counts how many small buttons fit across the width of one large button. The
 		// leftover becomes the horizontal gap between the two small chests in a group.
-		int smallChestPerColumnCount = Mathf.FloorToInt((float)chestButtonsAndPaddingWidth / chestButtonSmallSpriteWidth);
+		int smallChestPerColumnCount = Mathf.FloorToInt(chestButtonsAndPaddingWidth / chestButtonSmallSpriteWidth);
         // need to calculate the amount of padding to achieve the correct sized column of small chest buttons
         // calculate shortfall amount and divide by number of items (remainder compensated above on X)
         float paddingY = Mathf.Max(chestButtonsAndPaddingWidth- chestButtonSmallSpriteWidth * smallChestPerColumnCount, 0f);
