@@ -121,7 +121,7 @@ public class LoginCalendarMenuTabCalendar : GWTabPanel
             
             // Grid layout runs left to right and then top to bottom; the y value is negated so
             // rows move downward.
-            int currentRow = (int)Mathf.FloorToInt(rewardIndex / itemsPerRow);
+            int currentRow = Mathf.FloorToInt(rewardIndex / itemsPerRow);
             int currentColumn = rewardIndex % itemsPerRow;
 
             lastSpawnedRewardItem.transform.localPosition = new Vector3((itemWidth * currentColumn) + (spacingPerItem * currentColumn),
