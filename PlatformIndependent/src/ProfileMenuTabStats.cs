@@ -266,7 +266,7 @@ public class ProfileMenuTabStats : ProfileMenuTab
 		}
 		else
 		{
-			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu((int)FavoredTroopId, TroopInfoMenu.ButtonFlags.Inspecting);
+			GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(FavoredTroopId, TroopInfoMenu.ButtonFlags.Inspecting);
 		}
     }
 }
