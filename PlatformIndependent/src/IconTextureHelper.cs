@@ -461,10 +461,10 @@ public class IconTextureHelper
         // Ranges are checked from the highest down: 13000 and above is a pet, 6000 up to 12999 is
         // a troop, and anything lower shows the unknown card. The pet check has to come first
         // because every pet id is also at least 6000.
-        if (troopId >= 13000)
+        if (troopId >= PetData.START_PET_ID_INDEX)
             return SetPetImage(texture, troopId, optionsSet);
 
-        if (troopId >= 6000)
+        if (troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
             return SetTroopImage(texture, troopId);
 
         return SetUnknownTroopCardImage(texture, troopId, optionsSet);
@@ -1011,8 +1011,8 @@ public class IconTextureHelper
     {
         // Reward ids arrive with an added 19000 offset and are brought back to the raw portrait id
         // here.
-        if (portraitId >= 19000)  //On the server it's sent with a 19000 offset for rewards, it receives the data from the client, without the offset.
-            portraitId -= 19000;
+        if (portraitId >= SocialMgr.PORTRAIT_START_INDEX)  //On the server it's sent with a 19000 offset for rewards, it receives the data from the client, without the offset.
+            portraitId -= SocialMgr.PORTRAIT_START_INDEX;
         // Portraits are split across atlases of 400 each. For example, 19405 becomes 405, which is
         // shown as "Icon_405" from "Chat/Portraits1", while portrait 12 comes from
         // "Chat/Portraits0".
@@ -1042,8 +1042,8 @@ public class IconTextureHelper
     {
         // Reward ids arrive with an added 20000 offset, so 20012 becomes sticker 12 and loads
         // "stickers_012".
-        if (stickerId >= 20000)  //On the server it's sent with a 20000 offset for rewards, it receives the data from the client, without the offset.
-            stickerId -= 20000;
+        if (stickerId >= SocialMgr.STICKER_START_INDEX)  //On the server it's sent with a 20000 offset for rewards, it receives the data from the client, without the offset.
+            stickerId -= SocialMgr.STICKER_START_INDEX;
         return SetSimpleImage(texture, string.Format("stickers_{0:D3}", stickerId), "Chat/Stickers", optionsSet);
     }
 
