@@ -410,7 +410,7 @@ public class KingdomData
         foreach (int id in TroopIds)
         {
             // Don't care about main quest troops
-            if (id < 6000)
+            if (id < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
                 continue;
 
             GWTroopData td = GWTroopDataMgr.Inst.GetTroopData(id);
@@ -464,7 +464,7 @@ public class KingdomData
         foreach (int id in TroopIds)
         {
             // Don't care about main quest troops
-            if (id < 6000)
+            if (id < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
                 continue;
 
             GWTroopData td = GWTroopDataMgr.Inst.GetTroopData(id);
