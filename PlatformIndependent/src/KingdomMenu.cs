@@ -534,7 +534,7 @@ public class KingdomMenu : GWTabPanelMenu
         // Retries until an id of at least 6000 is picked; a released, visible troop sets it, and
         // after 20 tries the last drawn id is taken whatever it is. If every id in TroopIds is
         // below 6000 the loop never ends, and an empty TroopIds throws on the index.
-        while (newTroopID < 6000)
+        while (newTroopID < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
         {
             int troopID = Kingdom.TroopIds[UnityEngine.Random.Range(0, Kingdom.TroopIds.Length)];
             GWTroopData troopData = GWGameState.Inst.WorldData.GetTroop(troopID);
