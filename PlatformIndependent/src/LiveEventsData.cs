@@ -173,7 +173,7 @@ public class LiveEventsData
             
             // Only a DisplayTroopId below 6000 is replaced. RaidBoss guild score rewards and all
             // Bounty rewards keep their own display troop.
-            bool updateDisplayTroopId = reward.DisplayTroopId < 6000 && (rewardType != ScoreType.GuildTotalScore || this.Type != EventType.RaidBoss) && !(this.Type == EventType.Bounty);
+            bool updateDisplayTroopId = reward.DisplayTroopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER && (rewardType != ScoreType.GuildTotalScore || this.Type != EventType.RaidBoss) && !(this.Type == EventType.Bounty);
             int sum = totals[rewardType];
             for (int s = 0; s < stageArray.Length; ++s)
             {
@@ -288,7 +288,7 @@ public class LiveEventsData
 
             // Values of 6000 and up are kept; the same bound decides arena troop unlocks in
             // GWBuyArenaTroopsLoader.
-            if (info.DisplayTroopId < 6000 && info.RewardArray != null && info.RewardArray.Length > 0)
+            if (info.DisplayTroopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER && info.RewardArray != null && info.RewardArray.Length > 0)
             {
                 switch (Type)
                 {
