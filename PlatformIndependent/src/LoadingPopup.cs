@@ -647,7 +647,7 @@ public class LoadingPopup : GWMenu
 				// Ids below 6000 mean no troop was accepted yet. The loop gives up after 20 draws,
 				// and in that case troopData may be a rejected troop and not null.
 				retry = 0;
-				while (newTroopID < 6000)
+				while (newTroopID < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 				{
 					this.troopId = possibleTroops[UnityEngine.Random.Range(0, possibleTroops.Length)];
 					this.troopData = GWGameState.Inst.WorldData.GetTroop(this.troopId);
@@ -717,7 +717,7 @@ public class LoadingPopup : GWMenu
 		int troopId = 0;
 		for (int i = 0; i < troopIdArray.Length; i++)
 		{
-			if (troopIdArray[i] >= 6000)
+			if (troopIdArray[i] >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				troopId = troopIdArray[i];
 				// If is preferred index
