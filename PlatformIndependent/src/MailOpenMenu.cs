@@ -728,7 +728,7 @@ public class MailOpenMenu : GWMenu
 
 		// Only troops with an id of 6000 or more get their localized name as the text. Other
 		// troops keep the "xN" amount text.
-		if (mailObject != null && troopId >= 6000)
+		if (mailObject != null && troopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 		{
 			string troopName = string.Empty;
 			GWTroopData troopData = GWGameState.Inst.TroopDataMgr.GetTroopData(troopId);
