@@ -237,12 +237,12 @@ public class MinigameBigButton : BaseChoiceButton
 				troopId = arenaTroops[index];
 				// One retry uses the next slot, wrapping around. With 3 troops and index 2, the
 				// retry is index 0.
-				if (troopId < 6000)
+				if (troopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 				{
 					index = (index + 1) % arenaTroops.Length;
 					troopId = arenaTroops[index];
 				}
-				if (troopId < 6000)
+				if (troopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 				{
 					// A 0 id gives no icon, because GetFileNamesForTroopId returns null for 0.
 					troopId = 0;
