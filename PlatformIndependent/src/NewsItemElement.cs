@@ -66,7 +66,7 @@ public class NewsItemElement : BaseCommunityItemElement
         // The right-hand troop art needs an id of at least 6000 and a type that allows it.
         // IsRightTroopAvailable returns false for every type, so this branch never runs as the
         // code stands.
-        if (thisNewsData.RightTroopId.GetValueOrDefault(-1) >= 6000 && IsRightTroopAvailable())
+        if (thisNewsData.RightTroopId.GetValueOrDefault(-1) >= GWDataConstants.TroopData.MIN_TROOP_NUMBER && IsRightTroopAvailable())
         {
             GWTroopData rightTroopData = GWTroopDataMgr.Inst.GetTroopData((int)thisNewsData.RightTroopId);
             yield return TroopRight.SetTextureName(HelperFunctions.GetTroopTextureFilePath(rightTroopData.FileBase), false);
