@@ -357,7 +357,7 @@ public class OfferBundleDisplay : MonoBehaviour
 								guaranteedTroopId = eventData.GachaTroop;
 							}
 							// If we successfully got a troop id than set it
-							if (guaranteedTroopId >= 6000) {
+							if (guaranteedTroopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER) {
 								focusBundle = new GWShopBundle (reward.Reward, guaranteedTroopId, (int)(ShopReward));
 							}
 							break;
@@ -919,7 +919,7 @@ public class OfferBundleDisplay : MonoBehaviour
                 {
                     GWMenuSuperSystem.Inst.LaunchPetInfoMenu(id, PetCard.CardStyles.Pet);
                 }
-                else if (HelperFunctions.IsWeaponId(id) || id >= 6000)
+                else if (HelperFunctions.IsWeaponId(id) || id >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
                 {
                     var cardState = (TroopInfoMenu.CardStates)(HelperFunctions.IsWeaponId(id) ? 0 : 1);
                     cardState = overrideCardState != TroopInfoMenu.CardStates.NumStates ? overrideCardState : cardState;
