@@ -135,7 +135,7 @@ public class PopupOfferMenu : PurchasePopupMenu
 
 		// Only running offers with TroopId of at least 6000 that are not weapon offers get a
 		// featured troop bundle; only upgrade offers show help cards in the Upgrade state.
-		if (runningOffer.TroopId >= 6000
+		if (runningOffer.TroopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER
 			&& runningOffer.Type != GWOfferData.OfferType.WeaponOffer1
 			&& runningOffer.Type != GWOfferData.OfferType.WeaponOffer2)
 		{
