@@ -521,7 +521,7 @@ public class ProfileMenu : GWTabPanelMenu
 		MenuTitle.text = userData.Name;
 
 		// Pet ids start at 13000, so any lower value, including 0, means no pet is equipped.
-		bool hasPetEquipped = userData.EquippedPetId >= 13000;
+		bool hasPetEquipped = userData.EquippedPetId >= PetData.START_PET_ID_INDEX;
 		PetSubtitle.gameObject.SetActive(hasPetEquipped);
 
 		if (hasPetEquipped)
