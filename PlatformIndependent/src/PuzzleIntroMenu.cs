@@ -1285,7 +1285,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 				// Ids below 6000 are skipped by the filter check, so the hero slot and empty slots
 				// (null becomes -1) are never tested against the kingdom, troop type or mana
 				// filters.
-				if(troopId < 6000)
+				if(troopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 				{
 					continue;
 				}
@@ -1503,7 +1503,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 			{
 				nTroopIds.Add(troopId);
 			}
-			else if (troopId < 6000)
+			else if (troopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				sTroopNames[i] = "Hero";
 				nTroopIds.Add(troopId);
@@ -1939,7 +1939,7 @@ public class PuzzleIntroMenu : GWMenu, TeamListParent
 			if (troopId == null) continue;
 			if (troopId == 0)
 				continue;
-			else if (troopId < 6000)
+			else if (troopId < GWDataConstants.TroopData.MIN_TROOP_NUMBER)
 			{
 				sTroopNames[troopIndex++] = "Hero";
 			}
