@@ -235,7 +235,7 @@ public class ResourceCard : GWButtonDraggable
             SetResourceCardActive(true);
 
             // Set up the silhouette, if we've been passed a treasure troop id
-            if (treasureTroopId >= 6000)
+            if (treasureTroopId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
             {
                 SetTreasureTroopDisplay(ParentMenu, treasureTroopId);
             } else
