@@ -691,11 +691,11 @@ public class RewardBannersMenu : GWMenu
 
         // The id ranges decide the screen: 13000 and up opens a pet, 6000 to 12999 a troop, and
         // 1000 to 5999 a spell. Below 1000 nothing opens.
-        if (checkId >= 13000)
+        if (checkId >= PetData.START_PET_ID_INDEX)
         {
             GWMenuSuperSystem.Inst.LaunchPetInfoMenu(checkId, PetCard.CardStyles.Pet);
         }
-        else if (checkId >= 6000)
+        else if (checkId >= GWDataConstants.TroopData.MIN_TROOP_NUMBER)
         {
             GWMenuSuperSystem.Inst.LaunchTroopInfoMenu(checkId, TroopInfoMenu.ButtonFlags.Inspecting, -1, false, TroopInfoMenu.CardStates.Troop);
         }
