@@ -63,16 +63,16 @@ public class OffersMenuBundleTab : OffersMenuBaseTab
         bool assignedInitialSelection = false;
         GWButton fallbackSelection = null;
 
-        int i2 = 0;
+        int offerIndex = 0;
         int length = Mathf.Min(offerList.Count, MAX_OFFER_ITEMS);
-        for (; i2 < length; ++i2)
+        for (; offerIndex < length; ++offerIndex)
         {
             hasOffers = true;
-            BundleOfferData offerData = offerList[i2];
-            offerItems[i2] = sizerGameObj.InstantiateChild(BundleOfferPrefab, bundleName);
-            offerItems[i2].transform.localRotation = Quaternion.identity;
-            offerItems[i2].transform.localScale = Vector3.one;
-            offerItems[i2].Init(parent, offerData,
+            BundleOfferData offerData = offerList[offerIndex];
+            offerItems[offerIndex] = sizerGameObj.InstantiateChild(BundleOfferPrefab, bundleName);
+            offerItems[offerIndex].transform.localRotation = Quaternion.identity;
+            offerItems[offerIndex].transform.localScale = Vector3.one;
+            offerItems[offerIndex].Init(parent, offerData,
             (shopData, count) =>
             {
                 GWShopDataMgr.PurchaseItem(shopData, OnPurchaseStart);
@@ -80,21 +80,21 @@ public class OffersMenuBundleTab : OffersMenuBaseTab
 
             // Links neighbouring purchase buttons so the gamepad moves left and right between
             // bundles.
-            if(i2 > 0)
+            if(offerIndex > 0)
             {
-                OfferBundleDisplay fromBundle = offerItems[i2 - 1];
-                offerItems[i2].PurchaseButton.LinkLeft = fromBundle.PurchaseButton;
-                fromBundle.PurchaseButton.LinkRight = offerItems[i2].PurchaseButton;
+                OfferBundleDisplay fromBundle = offerItems[offerIndex - 1];
+                offerItems[offerIndex].PurchaseButton.LinkLeft = fromBundle.PurchaseButton;
+                fromBundle.PurchaseButton.LinkRight = offerItems[offerIndex].PurchaseButton;
             }
 
             // The first bundle is the fallback. The first purchasable bundle replaces it as the
             // initial selection.
             if (fallbackSelection == null)
-                fallbackSelection = offerItems[i2].PurchaseButton;
+                fallbackSelection = offerItems[offerIndex].PurchaseButton;
 
-            if (!assignedInitialSelection && offerItems[i2].CanPurchase)
+            if (!assignedInitialSelection && offerItems[offerIndex].CanPurchase)
             {
-                fallbackSelection = offerItems[i2].PurchaseButton;
+                fallbackSelection = offerItems[offerIndex].PurchaseButton;
                 assignedInitialSelection = true;
             }
         }
