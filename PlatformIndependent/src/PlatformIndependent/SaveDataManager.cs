@@ -377,28 +377,28 @@ namespace PlatformIndependent
                 return false;
             }
 
-            foreach (var key in overwriteDict)
+            foreach (var entry in overwriteDict)
             {
-                var val = key.Value;
+                var val = entry.Value;
                 if (PlatformHelperFunctions.IsObjectBool(val))
                 {
-                    SetBool(key.Key, System.Convert.ToBoolean(val), true);
+                    SetBool(entry.Key, System.Convert.ToBoolean(val), true);
                 }
                 else if (PlatformHelperFunctions.IsObjectInt(val))
                 {
-                    SetInt(key.Key, System.Convert.ToInt32(val), true);
+                    SetInt(entry.Key, System.Convert.ToInt32(val), true);
                 }
                 else if (PlatformHelperFunctions.IsObjectFloat(val))
                 {
-                    SetFloat(key.Key, (float)System.Convert.ToDouble(val), true);
+                    SetFloat(entry.Key, (float)System.Convert.ToDouble(val), true);
                 }
                 else if (val is string)
                 {
-                    SetString(key.Key, (string)val, true);
+                    SetString(entry.Key, (string)val, true);
                 }
                 else
                 {
-                    SetObject(key.Key, val, true);
+                    SetObject(entry.Key, val, true);
                 }
             }
 
