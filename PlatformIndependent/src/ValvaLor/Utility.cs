@@ -93,8 +93,7 @@ namespace ValvaLor
         public static T CreateComponent<T>() where T : MonoBehaviour
         {
             GameObject gameobj = new GameObject();
-            T t = gameobj.AddComponent<T>();
-            return t;
+            return gameobj.AddComponent<T>();
         }
 
         public static T CreateComponent<T>(string name) where T : MonoBehaviour
