@@ -24,10 +24,10 @@ namespace LogReporter
                     base.Add(key, new Dictionary<T2, T3>());
                 }
 
-                Dictionary<T2, T3> t;
-                base.TryGetValue(key, out t);
+                Dictionary<T2, T3> inner;
+                base.TryGetValue(key, out inner);
 
-                return t;
+                return inner;
             }
         }
 
@@ -36,14 +36,14 @@ namespace LogReporter
         /// </summary>
         public bool ContainsKey(T1 key1, T2 key2)
         {
-            Dictionary<T2, T3> t;
+            Dictionary<T2, T3> inner;
 
-            base.TryGetValue(key1, out t);
+            base.TryGetValue(key1, out inner);
 
-            if (t == null)
+            if (inner == null)
                 return false;
 
-            return t.ContainsKey(key2);
+            return inner.ContainsKey(key2);
         }
     }
 }
