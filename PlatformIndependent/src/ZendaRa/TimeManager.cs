@@ -54,9 +54,9 @@ public class TimeManager
 	/// </summary>
 	protected static void RefreshTimeScale()
 	{
-		float gameTime = (float)(applyTimeScale ? timeScale : 1f);
+		float gameTime = applyTimeScale ? timeScale : 1f;
 
-		Time.fixedDeltaTime = gameTime * (float)fixedDeltaTime * debugTimeScale;
+		Time.fixedDeltaTime = gameTime * fixedDeltaTime * debugTimeScale;
 		Time.timeScale = gameTime * debugTimeScale;
 	}
 
