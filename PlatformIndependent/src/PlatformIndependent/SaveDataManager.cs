@@ -147,7 +147,7 @@ namespace PlatformIndependent
         }
         public virtual bool GetBool(string key, bool defaultVal = false)
         {
-            return GetInt(key, (int)(defaultVal ? 1 : 0)) == 0 ? false : true;
+            return GetInt(key, defaultVal ? 1 : 0) == 0 ? false : true;
         }
 
         //Add unique identifiers (e.g _123)
