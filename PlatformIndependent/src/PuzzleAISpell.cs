@@ -873,10 +873,10 @@ public class PuzzleAISpell
 			idealCount = 0;
 			// Scores each x line: skulls weigh 3 and purples 4, e.g. 2 skulls and 3 purples give 6
 			// + 12 = 18. Only nGridX is chosen; nGridY stays 4.
-			for (i = 0; i < 8; i++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
 				idealColorCount = 0;
 				colorTotal = 0;
-				for (i2 = 0; i2 < 8; i2++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Skull) {
 						colorTotal++;
 					}
@@ -909,7 +909,7 @@ public class PuzzleAISpell
 			// x runs 1..6 so the three-cell window i - 1..i + 1 never leaves the board. Skulls
 			// weigh 4 and yellows 1.
 			for (i = 1; i < 7; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					runningTotal = 0;
 					for (int j = (i - 1); j <= (i + 1); j++) {
 						if (pPuzzleBoard.GetGemType (j, i2) == GemColor.Skull) {
@@ -950,14 +950,14 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					runningTotal = 0;
 					// A 3x3 block centred on each cell, with off-board cells skipped. Skulls weigh
 					// 3 and browns 1.
 					for (int j = (i - 1); j <= (i + 1); j++) {
 						for (int k = (i2 - 1); k <= (i2 + 1); k++) {
-							if ((j >= 0) && (j < 8) && (k >= 0) && (k < 8)) {
+							if ((j >= 0) && (j < PuzzleUI.GRID_SIZE) && (k >= 0) && (k < PuzzleUI.GRID_SIZE)) {
 								if (pPuzzleBoard.GetGemType (j, k) == GemColor.Skull) {
 									runningTotal += 3;
 								}
@@ -987,9 +987,9 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i2 = 0; i2 < 8; i2++) {
+			for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 				runningTotal = 0;
-				for (i = 0; i < 8; i++) {
+				for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Skull) {
 						runningTotal++;
 					}
@@ -1011,15 +1011,15 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					// Only green cells can be chosen as centres. Their 3x3 neighbourhood scores
 					// skull 4 and blue or purple 1.
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Green) {
 					    runningTotal = 0;
 						for (int j = (i - 1); j <= (i + 1); j++) {
 							for (int k = (i2 - 1); k <= (i2 + 1); k++) {
-								if ((j >= 0) && (j < 8) && (k >= 0) && (k < 8)) {
+								if ((j >= 0) && (j < PuzzleUI.GRID_SIZE) && (k >= 0) && (k < PuzzleUI.GRID_SIZE)) {
 									if (pPuzzleBoard.GetGemType (j, k) == GemColor.Skull) {
 										runningTotal += 4;
 									}
@@ -1060,12 +1060,12 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					runningTotal = 0;
 					for (int j = (i - 1); j <= (i + 1); j++) {
 						for (int k = (i2 - 1); k <= (i2 + 1); k++) {
-							if ((j >= 0) && (j < 8) && (k >= 0) && (k < 8)) {
+							if ((j >= 0) && (j < PuzzleUI.GRID_SIZE) && (k >= 0) && (k < PuzzleUI.GRID_SIZE)) {
 								if (pPuzzleBoard.GetGemType (j, k) == GemColor.Skull) {
 									runningTotal += 4;
 								}
@@ -1097,10 +1097,10 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
 				idealColorCount = 0;
 				colorTotal = 0;
-				for (i2 = 0; i2 < 8; i2++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Skull) {
 						colorTotal++;
 					}
@@ -1130,10 +1130,10 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i2 = 0; i2 < 8; i2++) {
+			for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 				idealColorCount = 0;
 				colorTotal = 0;
-				for (i = 0; i < 8; i++) {
+				for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Skull) {
 						colorTotal++;
 					}
@@ -1165,9 +1165,9 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i2 = 0; i2 < 8; i2++) {
+			for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 				runningTotal = 0;
-				for (i = 0; i < 8; i++) {
+				for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
 					if (pPuzzleBoard.GetGemType (i, i2) == GemColor.Skull) {
 						runningTotal += 5;
 					}
@@ -1211,12 +1211,12 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 				    runningTotal = 0;
 					// A cross through (i, i2): the full y line, plus the x line with the shared
 					// cell skipped so it is counted once.
-					for (int j = 0; j < 8; j++) {
+					for (int j = 0; j < PuzzleUI.GRID_SIZE; j++) {
 						if (pPuzzleBoard.GetGemType (j, i2) == GemColor.Skull) {
 							runningTotal += 1;
 						}
@@ -1224,7 +1224,7 @@ public class PuzzleAISpell
 							runningTotal += 1;
 						}
 					}
-					for (int j = 0; j < 8; j++) {
+					for (int j = 0; j < PuzzleUI.GRID_SIZE; j++) {
 						if (j != i2 && pPuzzleBoard.GetGemType (i, j) == GemColor.Skull) {
 							runningTotal += 1;
 						}
@@ -1276,12 +1276,12 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					runningTotal = 0;
 					for (int j = (i - 1); j <= (i + 1); j++) {
 						for (int k = (i2 - 1); k <= (i2 + 1); k++) {
-							if ((j >= 0) && (j < 8) && (k >= 0) && (k < 8)) {
+							if ((j >= 0) && (j < PuzzleUI.GRID_SIZE) && (k >= 0) && (k < PuzzleUI.GRID_SIZE)) {
 								if (pPuzzleBoard.GetGemType (j, k) == GemColor.Skull) {
 									runningTotal += 4;
 								}
@@ -1313,10 +1313,10 @@ public class PuzzleAISpell
 				fRandom = 0
 			};
 			idealCount = 0;
-			for (i = 0; i < 8; i++) {
-				for (i2 = 0; i2 < 8; i2++) {
+			for (i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+				for (i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 					runningTotal = 0;
-					for (int j = 0; j < 8; j++) {
+					for (int j = 0; j < PuzzleUI.GRID_SIZE; j++) {
 						if (pPuzzleBoard.GetGemType (j, i2) == GemColor.Skull) {
 							runningTotal += 4;
 						}
@@ -1327,7 +1327,7 @@ public class PuzzleAISpell
 							runningTotal += 1;
 						}
 					}
-					for (int j = 0; j < 8; j++) {
+					for (int j = 0; j < PuzzleUI.GRID_SIZE; j++) {
 						if (j != i2 && pPuzzleBoard.GetGemType (i, j) == GemColor.Skull) {
 							runningTotal += 4;
 						}
@@ -1675,8 +1675,8 @@ public class PuzzleAISpell
 
 		float fIncrement = 0.1f;
 
-		for (int i = 0; i < 8; i++) {
-			for (int i2 = 0; i2 < 8; i2++) {
+		for (int i = 0; i < PuzzleUI.GRID_SIZE; i++) {
+			for (int i2 = 0; i2 < PuzzleUI.GRID_SIZE; i2++) {
 				if (pPuzzleBoard.GetGemType (i, i2) == nColor) {
 					target.nGridX = i;
 					target.nGridY = i2;
