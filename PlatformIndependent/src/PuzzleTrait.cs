@@ -1487,12 +1487,12 @@ public class PuzzleTrait
                                 // 8x8 mask indexed as [row Y][column X]. Only the gems in the
                                 // event are marked, and with an int must-be value only those of
                                 // that color.
-                                bool[][] bGemArray = new bool[8][];
+                                bool[][] bGemArray = new bool[PuzzleUI.GRID_SIZE][];
                                 GemColor nMatchelseColor = (m_mustBeType is int) ? (GemColor)m_mustBeType : GemColor.None;
                                 bool bSetArray = false;
-                                for(int i = 0; i < 8; ++i)
+                                for(int i = 0; i < PuzzleUI.GRID_SIZE; ++i)
                                 {
-                                    bGemArray[i] = new bool[8];
+                                    bGemArray[i] = new bool[PuzzleUI.GRID_SIZE];
                                 }
 
                                 for(int i = 0; i < pGemList.Count; ++i)
@@ -1543,10 +1543,10 @@ public class PuzzleTrait
                                 {
                                     // The mask covers the whole 8x8 board. With a color, only that
                                     // color explodes; without one, the call passes GemColor.None.
-                                    bool[][] bGemArray = new bool[8][];
-                                    for(int i = 0; i < 8; ++i)
+                                    bool[][] bGemArray = new bool[PuzzleUI.GRID_SIZE][];
+                                    for(int i = 0; i < PuzzleUI.GRID_SIZE; ++i)
                                     {
-                                        bGemArray[i] = new bool[8];
+                                        bGemArray[i] = new bool[PuzzleUI.GRID_SIZE];
 
                                         for(int a = 0; a < bGemArray[i].Length; ++a)
                                         {
