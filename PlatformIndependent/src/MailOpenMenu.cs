@@ -16,7 +16,7 @@ public class MailOpenMenu : GWMenu
 	{
 		// Only the lower bound is checked here, unlike the 1000 to 1999 range used in
 		// AddRewardWeapon.
-		get { return this.MailData.LootTable.WeaponId >= 1000; }
+		get { return this.MailData.LootTable.WeaponId >= GWDataConstants.Weapon_ID_Min; }
 	}
 
 	// Overriden getters...
@@ -768,7 +768,7 @@ public class MailOpenMenu : GWMenu
 
 		// Only weapon ids from 1000 up to, but not including, 2000 are named after their spell.
 		// Other ids show the plain "x1".
-		if (mailObject != null && weaponId >= 1000 && weaponId < 2000)
+		if (mailObject != null && weaponId >= GWDataConstants.Weapon_ID_Min && weaponId < GWDataConstants.Weapon_ID_Max)
 		{
 			string weaponName = string.Empty;
 			Weapon weapon = GWGameState.Inst.WorldData.GetWeapon(weaponId);
