@@ -2653,10 +2653,10 @@ public class PuzzleTroop
 	public void ShowTraitEffect(string traitName, float delay, bool bAddEffectDelay = true)
 	{
 		List<string> keysToRemove = new List<string>();
-        foreach (var keyValuePair in traitEffects)
+        foreach (var traitEffect in traitEffects)
         {
-            if (keyValuePair.Value == null)
-                keysToRemove.Add(keyValuePair.Key);
+            if (traitEffect.Value == null)
+                keysToRemove.Add(traitEffect.Key);
         }
         foreach(string key in keysToRemove)
         {
