@@ -10,35 +10,35 @@ public class LocalizationMgr
 {
 	public static string[] GetText(string[] fmts)
 	{
-		List<string> list = new List<string>();
-		int num;
-		foreach (string text in fmts)
+		List<string> localizedTexts = new List<string>();
+		int number;
+		foreach (string fmt in fmts)
 		{
 			// Numeric strings are formatted with the current culture's digit grouping instead of
 			// being looked up; for example "12000" becomes "12,000" in en-US.
-			if (int.TryParse(text, out num))
+			if (int.TryParse(fmt, out number))
 			{
-				list.Add(HelperFunctions.LocalizeInt(num));
+				localizedTexts.Add(HelperFunctions.LocalizeInt(number));
 			}
 			else
 			{
-				list.Add(LocalizationMgr.GetText(text, new object[0]));
+				localizedTexts.Add(LocalizationMgr.GetText(fmt, new object[0]));
 			}
 		}
-		return list.ToArray();
+		return localizedTexts.ToArray();
 	}
 
 	public static string GetText(string fmt, params object[] parms)
 	{
-		object[] array = null;
+		object[] parmsCopy = null;
 		// A null or empty params array stays null so GetTextNonParams takes its no-substitution
 		// path.
 		if (parms != null && parms.Length > 0)
 		{
-			array = new object[parms.Length];
-			Array.Copy(parms, array, parms.Length);
+			parmsCopy = new object[parms.Length];
+			Array.Copy(parms, parmsCopy, parms.Length);
 		}
-		return LocalizationMgr.GetTextNonParams(fmt, array);
+		return LocalizationMgr.GetTextNonParams(fmt, parmsCopy);
 	}
 
 	public static string GetTextNonParams(string fmt, object[] parms = null)
@@ -60,24 +60,24 @@ public class LocalizationMgr
 		}
 		else
 		{
-			string text = fmt;
+			string result = fmt;
 			if (fmt[0] == '[' && fmt[fmt.Length - 1] == ']')
 			{
-				text = inst.GetEntry(fmt);
+				result = inst.GetEntry(fmt);
 			}
-			int num = parms.Length;
+			int parmCount = parms.Length;
 			// Each parameter fills both "%n" and "{n}" placeholders, 1-based: with parms {"Bob",
 			// 5}, "%1 has {2}" becomes "Bob has 5". Null parameters become empty text.
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < parmCount; i++)
 			{
 				// Placeholders are replaced in order, so "%1" also matches the start of "%10" and
 				// leaves a stray "0" once ten or more parameters are given.
-				string text2 = string.Format("%{0}", i + 1);
-				string text3 = string.Format("{{{0}}}", i + 1);
-				string text4 = (parms[i] == null) ? string.Empty : parms[i].ToString();
-				text = text.Replace(text2, text4).Replace(text3, text4);
+				string percentPlaceholder = string.Format("%{0}", i + 1);
+				string bracePlaceholder = string.Format("{{{0}}}", i + 1);
+				string parmText = (parms[i] == null) ? string.Empty : parms[i].ToString();
+				result = result.Replace(percentPlaceholder, parmText).Replace(bracePlaceholder, parmText);
 			}
-			return text;
+			return result;
 		}
 	}
 
@@ -160,10 +160,10 @@ public class LocalizationMgr
 	public bool LoadLanguage()
 	{
 		this.Entries = new Dictionary<string, string>();
-		string text = this.GetFilename() + ".json";
+		string assetFilename = this.GetFilename() + ".json";
 		// The downloaded JSON in the asset store comes first; the built-in resource is used only
 		// if storage is not ready or that load fails.
-		if (GWAssetManager.Inst == null || PlatformIndependent.StorageManager.Inst == null || !PlatformIndependent.StorageManager.Inst.IsInitialised || !GWAssetManager.Inst.Load<Dictionary<string, string>>(text, out this.Entries, false))
+		if (GWAssetManager.Inst == null || PlatformIndependent.StorageManager.Inst == null || !PlatformIndependent.StorageManager.Inst.IsInitialised || !GWAssetManager.Inst.Load<Dictionary<string, string>>(assetFilename, out this.Entries, false))
 		{
 			TextAsset textAsset = Resources.Load<TextAsset>(this.GetFilename());
 			if (textAsset == null)
@@ -193,8 +193,8 @@ public class LocalizationMgr
 		// reuse the same bad file.
 		if (this.Entries == null || this.Entries.Count == 0)
 		{
-			Debug.LogError(string.Format("Failed to load entries for localization. Deleting saved file: {0}", text), null);
-			GWAssetManager.Inst.DeleteAsset(text);
+			Debug.LogError(string.Format("Failed to load entries for localization. Deleting saved file: {0}", assetFilename), null);
+			GWAssetManager.Inst.DeleteAsset(assetFilename);
 			return false;
 		}
 		string localizationCodeForLanguage = LocalizationMgr.GetLocalizationCodeForLanguage(this.Language);
@@ -251,8 +251,7 @@ public class LocalizationMgr
 
 	private void ParseLocalizationTextAsset(TextAsset localizationAsset)
 	{
-		string localizationAsset2 = localizationAsset.text;
-		this.ParseLocalizationTextAsset(localizationAsset2);
+		this.ParseLocalizationTextAsset(localizationAsset.text);
 	}
 
 	private void ParseLocalizationTextAsset(string localizationAsset)
@@ -266,12 +265,12 @@ public class LocalizationMgr
 			XmlNodeList childNodes = xmlNode.ChildNodes;
 			for (int i = 0; i < childNodes.Count; i++)
 			{
-				XmlNode xmlNode2 = childNodes[i];
-				string attribute = xmlNode2.GetAttribute("tag", string.Empty);
-				if (!string.IsNullOrEmpty(attribute))
+				XmlNode entryNode = childNodes[i];
+				string tag = entryNode.GetAttribute("tag", string.Empty);
+				if (!string.IsNullOrEmpty(tag))
 				{
-					string stringFrom = xmlNode2.GetStringFrom(string.Empty);
-					this.AddOrUpdateEntry(attribute, stringFrom);
+					string entryText = entryNode.GetStringFrom(string.Empty);
+					this.AddOrUpdateEntry(tag, entryText);
 				}
 			}
 		}
@@ -304,20 +303,20 @@ public class LocalizationMgr
 	{
 		// With decimalPlaces 2 and '#', the format is "0.##": 3.5 gives "3.5" and 3.456 gives
 		// "3.46". A '0' forces trailing zeros, and zero or fewer places gives the general format.
-		string text = (decimalPlaces <= 0) ? string.Empty : ("0." + new string(formatChar, decimalPlaces));
-		return f.ToString(text, this.Culture);
+		string format = (decimalPlaces <= 0) ? string.Empty : ("0." + new string(formatChar, decimalPlaces));
+		return f.ToString(format, this.Culture);
 	}
 
 	public string LocalizeDouble(double f, char formatChar = '#', int decimalPlaces = 2)
 	{
-		string text = (decimalPlaces <= 0) ? string.Empty : ("0." + new string(formatChar, decimalPlaces));
-		return f.ToString(text, this.Culture);
+		string format = (decimalPlaces <= 0) ? string.Empty : ("0." + new string(formatChar, decimalPlaces));
+		return f.ToString(format, this.Culture);
 	}
 
 	public string GetEntry(string locId)
 	{
-		bool flag;
-		return this.GetEntry(locId, out flag);
+		bool entryFound;
+		return this.GetEntry(locId, out entryFound);
 	}
 
 	public string GetEntry(string locId, out bool entryFound)
@@ -327,32 +326,32 @@ public class LocalizationMgr
 			entryFound = false;
 			return string.Empty;
 		}
-		bool flag = GameController.PrimaryController != null && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller;
+		bool usingController = GameController.PrimaryController != null && GameController.PrimaryController.CurrentInputType == GameController.InputType.Controller;
 		// With controller input, or when the plain key is missing, a "[CONSOLE_" variant is tried
 		// first, and a PS4 or X1 variant is preferred over that when present.
-		if (flag || (this.Entries != null && !this.Entries.ContainsKey(locId)))
+		if (usingController || (this.Entries != null && !this.Entries.ContainsKey(locId)))
 		{
-			string text = locId.Replace("[", "[CONSOLE_");
-			if (this.Entries != null && this.Entries.ContainsKey(text))
+			string consoleLocId = locId.Replace("[", "[CONSOLE_");
+			if (this.Entries != null && this.Entries.ContainsKey(consoleLocId))
 			{
 				if (GWGameState.Inst.Platform == GoWApplication.Platforms.PS4)
 				{
-					string text2 = text.Replace("[CONSOLE_", "[CONSOLE_PS4_");
-					if (this.Entries.ContainsKey(text2))
+					string ps4LocId = consoleLocId.Replace("[CONSOLE_", "[CONSOLE_PS4_");
+					if (this.Entries.ContainsKey(ps4LocId))
 					{
-						text = text2;
+						consoleLocId = ps4LocId;
 					}
 				}
 				else
 				{
-					string text3 = text.Replace("[CONSOLE_", "[CONSOLE_X1_");
-					if (this.Entries.ContainsKey(text3))
+					string xboxLocId = consoleLocId.Replace("[CONSOLE_", "[CONSOLE_X1_");
+					if (this.Entries.ContainsKey(xboxLocId))
 					{
-						text = text3;
+						consoleLocId = xboxLocId;
 					}
 				}
 				entryFound = true;
-				return this.FixupEntry(this.Entries[text]);
+				return this.FixupEntry(this.Entries[consoleLocId]);
 			}
 		}
 		if (this.Entries != null && this.Entries.ContainsKey(locId))
@@ -446,96 +445,96 @@ public class LocalizationMgr
 			if (this.ControllerEmojiIconNames == null)
 			{
 				BasicEmojiProvider basicEmojiProvider = EmojiMgr.GetControllerIconProvider() as BasicEmojiProvider;
-				string text = "~!{0}~!";
+				string emojiOutputForm = "~!{0}~!";
 				if (basicEmojiProvider != null)
 				{
-					text = basicEmojiProvider.EmojiOutputForm;
+					emojiOutputForm = basicEmojiProvider.EmojiOutputForm;
 				}
 				this.ControllerEmojiIconNames = new Dictionary<string, string>(21)
 				{
 					{
 						"<PS4_X>",
-						string.Format(text, "ps4_x")
+						string.Format(emojiOutputForm, "ps4_x")
 					},
 					{
 						"<PS4_CIRCLE>",
-						string.Format(text, "ps4_circle")
+						string.Format(emojiOutputForm, "ps4_circle")
 					},
 					{
 						"<PS4_SQUARE>",
-						string.Format(text, "ps4_square")
+						string.Format(emojiOutputForm, "ps4_square")
 					},
 					{
 						"<PS4_TRIANGLE>",
-						string.Format(text, "ps4_triangle")
+						string.Format(emojiOutputForm, "ps4_triangle")
 					},
 					{
 						"<PS4_L1>",
-						string.Format(text, "ps4_l1")
+						string.Format(emojiOutputForm, "ps4_l1")
 					},
 					{
 						"<PS4_R1>",
-						string.Format(text, "ps4_r1")
+						string.Format(emojiOutputForm, "ps4_r1")
 					},
 					{
 						"<PS4_RS>",
-						string.Format(text, "ps4_rstick")
+						string.Format(emojiOutputForm, "ps4_rstick")
 					},
 					{
 						"<A>",
-						string.Format(text, "xb1_a")
+						string.Format(emojiOutputForm, "xb1_a")
 					},
 					{
 						"<B>",
-						string.Format(text, "xb1_b")
+						string.Format(emojiOutputForm, "xb1_b")
 					},
 					{
 						"<X>",
-						string.Format(text, "xb1_x")
+						string.Format(emojiOutputForm, "xb1_x")
 					},
 					{
 						"<Y>",
-						string.Format(text, "xb1_y")
+						string.Format(emojiOutputForm, "xb1_y")
 					},
 					{
 						"<L1>",
-						string.Format(text, "xb1_l1")
+						string.Format(emojiOutputForm, "xb1_l1")
 					},
 					{
 						"<R1>",
-						string.Format(text, "xb1_r1")
+						string.Format(emojiOutputForm, "xb1_r1")
 					},
 					{
 						"<RS>",
-						string.Format(text, "xb1_rstick")
+						string.Format(emojiOutputForm, "xb1_rstick")
 					},
 					{
 						"<SWITCH_A>",
-						string.Format(text, "switch_a")
+						string.Format(emojiOutputForm, "switch_a")
 					},
 					{
 						"<SWITCH_B>",
-						string.Format(text, "switch_b")
+						string.Format(emojiOutputForm, "switch_b")
 					},
 					{
 						"<SWITCH_X>",
-						string.Format(text, "switch_x")
+						string.Format(emojiOutputForm, "switch_x")
 					},
 					{
 						"<SWITCH_Y>",
-						string.Format(text, "switch_y")
+						string.Format(emojiOutputForm, "switch_y")
 					},
 					{
 						"<SWITCH_L1>",
-						string.Format(text, "switch_l1")
+						string.Format(emojiOutputForm, "switch_l1")
 					},
 					{
 						"<SWITCH_R1>",
-						string.Format(text, "switch_r1")
+						string.Format(emojiOutputForm, "switch_r1")
 					},
 					{
 						"<SWITCH_RS>",
-						string.Format(text, "switch_rstick")
+						string.Format(emojiOutputForm, "switch_rstick")
 					}
 				};
 			}
@@ -604,16 +603,16 @@ public class LocalizationMgr
 	public static int CountLanguagesAvailable()
 	{
 		int i = 0;
-		int num = 0;
+		int availableCount = 0;
 		while (i < LocalizationMgr.LanguagesAvailable.Length)
 		{
 			if (LocalizationMgr.LanguagesAvailable[i])
 			{
-				num++;
+				availableCount++;
 			}
 			i++;
 		}
-		return num;
+		return availableCount;
 	}
 
 	public static bool IsLanguageUpdateAvailable()
@@ -644,43 +643,43 @@ public class LocalizationMgr
 	{
 		// Nine covers English through Korean, while the EFIGSR pass below covers indexes 0 to 5,
 		// English through Russian.
-		for (int i = 0; i < 9; i++)
+		for (int i = 0; i < (int)LocalizationMgr.Languages.Count; i++)
 		{
-			LocalizationMgr.Languages languages = (LocalizationMgr.Languages)i;
-			string str = "PC";
-			string path = string.Format("Localization/GemsOfWar_{0}_{1}", str, languages);
+			LocalizationMgr.Languages language = (LocalizationMgr.Languages)i;
+			string platform = "PC";
+			string path = string.Format("Localization/GemsOfWar_{0}_{1}", platform, language);
 			TextAsset textAsset = Resources.Load<TextAsset>(path);
 			if (textAsset == null)
 			{
-				Debug.Log("Cannot Find file for " + languages.ToString(), null);
+				Debug.Log("Cannot Find file for " + language.ToString(), null);
 			}
 			else
 			{
-				string text = HelperFunctions.FindUniqueCharactersInString(textAsset.text, true, true);
+				string uniqueCharacters = HelperFunctions.FindUniqueCharactersInString(textAsset.text, true, true);
 				Debug.Log(string.Concat(new object[]
 				{
-					languages,
+					language,
 					" Unique Characters = \"",
-					text,
+					uniqueCharacters,
 					"\""
 				}), null);
 			}
 		}
 		string inputString = string.Empty;
-		for (int j = 0; j <= 5; j++)
+		for (int j = 0; j <= (int)LocalizationMgr.Languages.Russian; j++)
 		{
-			LocalizationMgr.Languages languages2 = (LocalizationMgr.Languages)j;
-			string str2 = "PC";
-			string path2 = string.Format("Localization/GemsOfWar_{0}_{1}", str2, languages2);
-			TextAsset textAsset2 = Resources.Load<TextAsset>(path2);
-			if (textAsset2 == null)
+			LocalizationMgr.Languages language = (LocalizationMgr.Languages)j;
+			string platform = "PC";
+			string path = string.Format("Localization/GemsOfWar_{0}_{1}", platform, language);
+			TextAsset textAsset = Resources.Load<TextAsset>(path);
+			if (textAsset == null)
 			{
-				Debug.Log("Cannot Find file for " + languages2.ToString(), null);
+				Debug.Log("Cannot Find file for " + language.ToString(), null);
 			}
 			else
 			{
-				string text2 = HelperFunctions.FindUniqueCharactersInString(textAsset2.text, true, true);
-				inputString += text2;
+				string uniqueCharacters = HelperFunctions.FindUniqueCharactersInString(textAsset.text, true, true);
+				inputString += uniqueCharacters;
 			}
 		}
 		Debug.Log("EFIGSR Character Set = " + HelperFunctions.FindUniqueCharactersInString(inputString, true, true), null);
