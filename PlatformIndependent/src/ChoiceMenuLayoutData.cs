@@ -22,9 +22,9 @@ public static class ChoiceMenuLayoutData
     {
         // The count is raised by one before the test, so two available challenges already reach
         // the threshold of 3.
-        int num = GWGameState.Inst.UserData.CountAvailableChallengesInKingdom(GWGameState.Inst.UserData.CurrentKingdomId);
-        num++;
-        return GWGameState.Inst.UserData.Level < GWGameState.Inst.EconomyModel.GrowthPack_ShowLevel && num >= 3;
+        int availableChallenges = GWGameState.Inst.UserData.CountAvailableChallengesInKingdom(GWGameState.Inst.UserData.CurrentKingdomId);
+        availableChallenges++;
+        return GWGameState.Inst.UserData.Level < GWGameState.Inst.EconomyModel.GrowthPack_ShowLevel && availableChallenges >= 3;
     };
 
     /// <summary>
@@ -46,43 +46,43 @@ public static class ChoiceMenuLayoutData
     /// </summary>
     public static List<ChoiceButtonInfo> GetKingdomPopupButtons(KingdomData kingdomData)
     {
-        List<ChoiceButtonInfo> list = new List<ChoiceButtonInfo>();
-        list.Add(ChoiceMenuLayoutData.QuestButton(kingdomData));
-        list.Add(ChoiceMenuLayoutData.ChallengeButton(kingdomData));
-        list.Add(ChoiceMenuLayoutData.ExploreButton(kingdomData));
-        list.Add(ChoiceMenuLayoutData.KingdomButton(kingdomData));
+        List<ChoiceButtonInfo> buttons = new List<ChoiceButtonInfo>();
+        buttons.Add(ChoiceMenuLayoutData.QuestButton(kingdomData));
+        buttons.Add(ChoiceMenuLayoutData.ChallengeButton(kingdomData));
+        buttons.Add(ChoiceMenuLayoutData.ExploreButton(kingdomData));
+        buttons.Add(ChoiceMenuLayoutData.KingdomButton(kingdomData));
         ChoiceButtonInfo minigameForKingdom = ChoiceMenuLayoutData.GetMinigameForKingdom(kingdomData);
         if (minigameForKingdom != null)
         {
-            list.Add(minigameForKingdom);
+            buttons.Add(minigameForKingdom);
         }
-        // num is the index of the last button that still needs an offset. It shrinks for every
+        // lastSpreadIndex is the index of the last button that still needs an offset. It shrinks for every
         // button that already carries its own offset, so the rest still reach 1. Example: five
-        // buttons with the Arena last at 0.1: the Arena keeps 0.1, num drops to 3, and indices 3,
+        // buttons with the Arena last at 0.1: the Arena keeps 0.1, lastSpreadIndex drops to 3, and indices 3,
         // 2, 1, 0 get 1, 0.67, 0.33, 0.
-        int num = list.Count - 1;
+        int lastSpreadIndex = buttons.Count - 1;
         // Walks backwards so RemoveAt does not shift the indices still to be visited.
-        for (int i = num; i >= 0; i--)
+        for (int i = lastSpreadIndex; i >= 0; i--)
         {
-            ChoiceButtonInfo choiceButtonInfo = list[i];
+            ChoiceButtonInfo choiceButtonInfo = buttons[i];
             if (choiceButtonInfo == null)
             {
                 // A null entry only comes from a null kingdomData. Removing it here means callers
                 // never receive nulls.
-                list.RemoveAt(i);
+                buttons.RemoveAt(i);
             }
             else if (Mathf.Approximately(choiceButtonInfo.BackgroundOffset, 0f))
             {
-                choiceButtonInfo.BackgroundOffset = Mathf.Lerp(0f, 1f, (float)i / (float)num);
+                choiceButtonInfo.BackgroundOffset = Mathf.Lerp(0f, 1f, (float)i / (float)lastSpreadIndex);
             }
             else
             {
                 // Presets are taken out of the spread so the remaining buttons still end at 1.
-                // Null entries do not lower num.
-                num--;
+                // Null entries do not lower lastSpreadIndex.
+                lastSpreadIndex--;
             }
         }
-        return list;
+        return buttons;
     }
 
     /// <summary>
@@ -146,13 +146,13 @@ public static class ChoiceMenuLayoutData
         ChoiceButtonInfo choiceButtonInfo = new ChoiceButtonInfo();
         choiceButtonInfo.Heading = "[CHALLENGES]";
         int kingdomId = kingdomData.Id;
-        int num = 0;
-        int num2 = 0;
+        int totalPoints = 0;
+        int earnedPoints = 0;
         List<KingdomBattle> challenges = kingdomData.GetChallenges();
         if (challenges != null)
         {
             // Each challenge is worth up to 5 progress points, so 3 challenges give a total of 15.
-            num = challenges.Count * 5;
+            totalPoints = challenges.Count * 5;
         }
         GWProgress kingdomProgressData = GWGameState.Inst.UserData.GetKingdomProgressData(kingdomId);
         if (kingdomProgressData != null && kingdomProgressData.Battles != null)
@@ -160,26 +160,26 @@ public static class ChoiceMenuLayoutData
             for (int i = 0; i < kingdomProgressData.Battles.Length; i++)
             {
                 // A battle entry that is null counts as 0.
-                int valueOrDefault = kingdomProgressData.Battles[i].GetValueOrDefault(0);
+                int storedValue = kingdomProgressData.Battles[i].GetValueOrDefault(0);
                 // The stored value is one above the points it earns, clamped to 0..5. Examples:
                 // stored 4 gives 3, stored 0 or 1 gives 0, stored 9 gives 5.
-                int num3 = valueOrDefault - 1;
-                if (num3 < 0)
+                int points = storedValue - 1;
+                if (points < 0)
                 {
-                    num3 = 0;
+                    points = 0;
                 }
-                else if (num3 >= 6)
+                else if (points >= 6)
                 {
-                    num3 = 5;
+                    points = 5;
                 }
-                num2 += ((num3 <= 0) ? 0 : num3);
+                earnedPoints += ((points <= 0) ? 0 : points);
             }
         }
         // Placeholders are filled in order: earned first, then the total.
         choiceButtonInfo.Description = LocalizationMgr.GetText("[PROGRESS_N_OF_N]", new object[]
         {
-            num2,
-            num
+            earnedPoints,
+            totalPoints
         });
         choiceButtonInfo.ButtonText = "[TO_BATTLE]";
         choiceButtonInfo.Kingdom = kingdomData;
@@ -242,34 +242,34 @@ public static class ChoiceMenuLayoutData
         }
         else
         {
-            int[] array = new int[]
+            int[] runeIds = new int[]
             {
                 39
             };
             if (rune_AfterBattleKingdomData.ContainsKey(key))
             {
-                array = rune_AfterBattleKingdomData[key];
+                runeIds = rune_AfterBattleKingdomData[key];
             }
             // Rune 39 is the default sub-icon. The table's second-to-last entry replaces it only
             // when there are at least three runes. Example: {12, 20, 7} shows rune 20, while {12,
             // 20} keeps 39.
-            int num = 39;
-            if (array.Length > 2)
+            int subIconRuneId = 39;
+            if (runeIds.Length > 2)
             {
-                num = array[array.Length - 2];
+                subIconRuneId = runeIds[runeIds.Length - 2];
             }
             string runeTextureFilePath = HelperFunctions.GetRuneTextureFilePath();
             choiceButtonInfo.ShieldSubIconFileName = runeTextureFilePath;
-            choiceButtonInfo.ShieldSubIconFileBase = HelperFunctions.GetRuneTextureFileBase(num);
-            List<BaseChoiceHelpData> list = new List<BaseChoiceHelpData>(array.Length);
-            list.Add(new BaseChoiceHelpData("[EXPLORE_INTRO_3]", null, BaseChoiceHelpData.HelpType.Normal));
+            choiceButtonInfo.ShieldSubIconFileBase = HelperFunctions.GetRuneTextureFileBase(subIconRuneId);
+            List<BaseChoiceHelpData> helpData = new List<BaseChoiceHelpData>(runeIds.Length);
+            helpData.Add(new BaseChoiceHelpData("[EXPLORE_INTRO_3]", null, BaseChoiceHelpData.HelpType.Normal));
             int[] explore_RuneNumber = GWGameState.Inst.EconomyModel.Explore_RuneNumber;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < runeIds.Length; i++)
             {
-                int num2 = array[i];
+                int runeId = runeIds[i];
                 // The rarity index is clamped into Explore_RuneNumber's range before it is used as
                 // an index.
-                int runeRarityIndex = GWGameState.GetRuneRarityIndex(num2);
+                int runeRarityIndex = GWGameState.GetRuneRarityIndex(runeId);
                 if (runeRarityIndex >= explore_RuneNumber.Length)
                 {
                     runeRarityIndex = explore_RuneNumber.Length - 1;
@@ -278,18 +278,18 @@ public static class ChoiceMenuLayoutData
                 {
                     runeRarityIndex = 0;
                 }
-                int num3 = explore_RuneNumber[runeRarityIndex];
+                int runeCount = explore_RuneNumber[runeRarityIndex];
                 // Only runes that drop more than once get a help line. A count of 3 shows the
                 // heading "3x" next to the icon "RuneNN", with the id zero-padded to two digits
                 // (e.g. Rune07).
-                if (num3 > 1)
+                if (runeCount > 1)
                 {
-                    string heading = (num3 <= 1) ? string.Empty : (num3 + "x");
-                    string fileBase = string.Format("Rune{0:D2}", num2);
-                    list.Add(new BaseChoiceHelpData(heading, new ChoiceButtonInfo.AssetBundleLink(runeTextureFilePath, fileBase), BaseChoiceHelpData.HelpType.Runes));
+                    string heading = (runeCount <= 1) ? string.Empty : (runeCount + "x");
+                    string fileBase = string.Format("Rune{0:D2}", runeId);
+                    helpData.Add(new BaseChoiceHelpData(heading, new ChoiceButtonInfo.AssetBundleLink(runeTextureFilePath, fileBase), BaseChoiceHelpData.HelpType.Runes));
                 }
             }
-            choiceButtonInfo.HelpData = list.ToArray();
+            choiceButtonInfo.HelpData = helpData.ToArray();
         }
         // BattleMode is set before launching, so the explore mode starts with the Explore rules.
         choiceButtonInfo.OnClickCallback = delegate()
@@ -384,12 +384,12 @@ public static class ChoiceMenuLayoutData
     /// </summary>
     private static ChoiceButtonInfo ArenaButton()
     {
-        bool flag = GWGameState.Inst.UserData.IsArenaInProgress();
+        bool arenaInProgress = GWGameState.Inst.UserData.IsArenaInProgress();
         ChoiceButtonInfo choiceButtonInfo = new ChoiceButtonInfo();
         choiceButtonInfo.Heading = "[ARENA]";
         choiceButtonInfo.Description = "[MINIGAME_3000_DESCRIPTION]";
         choiceButtonInfo.Kingdom = KingdomDataMgr.Inst.GetKingdomData(3000);
-        if (!flag)
+        if (!arenaInProgress)
         {
             choiceButtonInfo.CurrencyCost = new List<GWButtonCurrency.RewardCost>
             {
@@ -406,14 +406,14 @@ public static class ChoiceMenuLayoutData
         choiceButtonInfo.BackgroundFileBase = "Arena";
         choiceButtonInfo.ShieldIconFileName = HelperFunctions.GetShieldTextureFilePath(true, 0);
         choiceButtonInfo.ShieldIconFileBase = "Arena";
-        string text = LocalizationMgr.GetText("[GOLD_GAINED]", new object[]
+        string goldHeading = LocalizationMgr.GetText("[GOLD_GAINED]", new object[]
         {
             HelperFunctions.LocalizeInt(GWGameState.Inst.UserData.Gold)
         });
         ChoiceButtonInfo.AssetBundleLink icon = new ChoiceButtonInfo.AssetBundleLink(HelperFunctions.GetCommonRewardsFilePath(), "icon_gold");
         choiceButtonInfo.HelpData = ChoiceMenuLayoutData.ConvertHelpData(new string[]
         {
-            text,
+            goldHeading,
             "[MINIGAME_INTRO_3000_2]"
         }, new ChoiceButtonInfo.AssetBundleLink[]
         {
@@ -491,10 +491,10 @@ public static class ChoiceMenuLayoutData
         choiceButtonInfo.ShieldIconFileBase = "TreasureHunt";
         // The guild's green statue bonus adds extra loot turns, but only while the player is in a
         // guild with loaded guild data.
-        int num = 0;
+        int statueBonusTurns = 0;
         if (GWGameState.Inst != null && GWGameState.Inst.UserData != null && GWGameState.Inst.UserData.IsInGuild && GWGameState.Inst.GuildData != null)
         {
-            num += GWGameState.Inst.GuildData.GetStatueBonusDataAmount(GemColor.Green);
+            statueBonusTurns += GWGameState.Inst.GuildData.GetStatueBonusDataAmount(GemColor.Green);
         }
         ChoiceButtonInfo.AssetBundleLink icon = new ChoiceButtonInfo.AssetBundleLink(HelperFunctions.GetCommonRewardsFilePath(), "icon_map");
         string heading = LocalizationMgr.GetText("[SHOP_TREASURE_MAPS]", new object[]
@@ -503,14 +503,14 @@ public static class ChoiceMenuLayoutData
         });
         // The turn count shown is the base LootTurns plus the bonus. For example, 10 base turns
         // and a bonus of 2 show 12.
-        string heading2 = LocalizationMgr.GetText("[MINIGAME_INTRO_3029]", new object[]
+        string turnsHeading = LocalizationMgr.GetText("[MINIGAME_INTRO_3029]", new object[]
         {
-            GWGameState.Inst.EconomyModel.LootTurns + num
+            GWGameState.Inst.EconomyModel.LootTurns + statueBonusTurns
         });
         choiceButtonInfo.HelpData = ChoiceMenuLayoutData.ConvertHelpData(new string[]
         {
             heading,
-            heading2
+            turnsHeading
         }, new ChoiceButtonInfo.AssetBundleLink[]
         {
             icon,
@@ -637,11 +637,11 @@ public static class ChoiceMenuLayoutData
         {
             HelperFunctions.LocalizeInt(vaultKeys)
         });
-        string heading2 = LocalizationMgr.GetText("[MINIGAME_HELP_VAULT]", new object[0]);
+        string helpHeading = LocalizationMgr.GetText("[MINIGAME_HELP_VAULT]", new object[0]);
         choiceButtonInfo.HelpData = ChoiceMenuLayoutData.ConvertHelpData(new string[]
         {
             heading,
-            heading2
+            helpHeading
         }, new ChoiceButtonInfo.AssetBundleLink[]
         {
             icon,
@@ -916,21 +916,21 @@ public static class ChoiceMenuLayoutData
         if (liveEventStartEndTime != null)
         {
             int factionEventLevelUnlock = GWGameState.Inst.Features.FactionEventLevelUnlock;
-            bool flag = GWGameState.Inst.UserData.IsMapUnlocked(WorldMapManager.MapType.Underworld) || factionEventLevelUnlock <= GWGameState.Inst.UserData.Level;
+            bool unlocked = GWGameState.Inst.UserData.IsMapUnlocked(WorldMapManager.MapType.Underworld) || factionEventLevelUnlock <= GWGameState.Inst.UserData.Level;
             long currentServerTime = GWGameState.Inst.CurrentServerTime;
             choiceButtonInfo.Disabled = (liveEventStartEndTime.EndDateMilliseconds < currentServerTime || liveEventStartEndTime.StartDateMilliseconds > currentServerTime);
             // The time-only state is captured before the unlock gate is applied, so the countdown
             // target and keys reflect the schedule, not the player's unlock status.
             bool disabled = choiceButtonInfo.Disabled;
-            choiceButtonInfo.Disabled = (choiceButtonInfo.Disabled || !flag);
+            choiceButtonInfo.Disabled = (choiceButtonInfo.Disabled || !unlocked);
             choiceButtonInfo.ExpiresTime = ((!disabled) ? liveEventStartEndTime.EndDateMilliseconds : liveEventStartEndTime.StartDateMilliseconds);
             choiceButtonInfo.Heading = string.Format("[DELVE_EVENT{0}]", (liveEventStartEndTime.EventDurationDays > 1) ? "_NEW" : string.Empty);
-            GWTroopData gwtroopData = GWTroopDataMgr.Inst.GetTroopData(liveEventStartEndTime.GachaTroop);
+            GWTroopData eventTroop = GWTroopDataMgr.Inst.GetTroopData(liveEventStartEndTime.GachaTroop);
             // The art switches to the first kingdom of the event troop, when that troop has
             // kingdoms.
-            if (gwtroopData != null && gwtroopData.GetKingdoms() != null)
+            if (eventTroop != null && eventTroop.GetKingdoms() != null)
             {
-                KingdomData kingdom = gwtroopData.GetKingdom(0);
+                KingdomData kingdom = eventTroop.GetKingdom(0);
                 choiceButtonInfo.BackgroundFileName = HelperFunctions.GetBackgroundTextureFilePath(kingdom.FileBase);
                 choiceButtonInfo.BackgroundFileBase = kingdom.FileBase;
                 icon.FileName = HelperFunctions.GetShieldTextureFilePath(false, kingdom.MapIndex);
@@ -938,7 +938,7 @@ public static class ChoiceMenuLayoutData
                 choiceButtonInfo.ShieldIconFileName = icon.FileName;
                 choiceButtonInfo.ShieldIconFileBase = icon.FileBase;
             }
-            if (flag)
+            if (unlocked)
             {
                 DateTime dateTime = TimeUtil.EpochToDateTime(choiceButtonInfo.ExpiresTime, true);
                 string textKey;
@@ -1055,8 +1055,8 @@ public static class ChoiceMenuLayoutData
             {
                 // Gold is checked at click time, so the button can be built before the player has
                 // enough and still work once they do.
-                bool flag = GWGameState.Inst.Gold >= GWGameState.Inst.EconomyModel.CreateGuild_Gold;
-                if (!flag)
+                bool hasEnoughGold = GWGameState.Inst.Gold >= GWGameState.Inst.EconomyModel.CreateGuild_Gold;
+                if (!hasEnoughGold)
                 {
                     MessageDialog.ShowMessage("[NOT_ENOUGH_GOLD]", "[NOT_ENOUGH_GOLD_CREATE_GUILD]", "[CANCEL]", "[STORE]", ChoiceMenuLayoutData.noGoldToCreateGuild_Action, null, null, null);
                 }
@@ -1188,7 +1188,7 @@ public static class ChoiceMenuLayoutData
         {
             return new BaseChoiceHelpData[0];
         }
-        BaseChoiceHelpData[] array = new BaseChoiceHelpData[texts.Length];
+        BaseChoiceHelpData[] helpData = new BaseChoiceHelpData[texts.Length];
         BaseChoiceHelpData.HelpType type = BaseChoiceHelpData.HelpType.Normal;
         for (int i = 0; i < texts.Length; i++)
         {
@@ -1205,8 +1205,8 @@ public static class ChoiceMenuLayoutData
             {
                 type = BaseChoiceHelpData.HelpType.Normal;
             }
-            array[i] = new BaseChoiceHelpData(texts[i], icon, type);
+            helpData[i] = new BaseChoiceHelpData(texts[i], icon, type);
         }
-        return array;
+        return helpData;
     }
 }
