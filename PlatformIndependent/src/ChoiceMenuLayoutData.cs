@@ -16,7 +16,7 @@ public static class ChoiceMenuLayoutData
     /// Shown only below the free-gem-keys level and only while the current kingdom is 3000, the
     /// same id that GetMinigameForKingdom maps to the Arena.
     /// </summary>
-    private static ChoiceButtonInfo.TutorialInfo.CanShowCondition questInfo_CanShowTutorialCondition = (() => GWGameState.Inst.UserData.Level < GWGameState.Inst.EconomyModel.TutorialFreeGemKeysLevel && GWGameState.Inst.UserData.CurrentKingdomId == 3000);
+    private static ChoiceButtonInfo.TutorialInfo.CanShowCondition questInfo_CanShowTutorialCondition = (() => GWGameState.Inst.UserData.Level < GWGameState.Inst.EconomyModel.TutorialFreeGemKeysLevel && GWGameState.Inst.UserData.CurrentKingdomId == KingdomIds.BrokenSpire);
 
     private static ChoiceButtonInfo.TutorialInfo.CanShowCondition challengesInfo_CanShowTutorialCondition = delegate()
     {
@@ -340,19 +340,19 @@ public static class ChoiceMenuLayoutData
     /// </summary>
     public static ChoiceButtonInfo GetMinigameForKingdom(int kingdomId)
     {
-        if (kingdomId == 3000)
+        if (kingdomId == KingdomIds.BrokenSpire)
         {
             return ChoiceMenuLayoutData.ArenaButton();
         }
-        if (kingdomId == 3029)
+        if (kingdomId == KingdomIds.ZhulKari)
         {
             return ChoiceMenuLayoutData.TreasureHuntButton();
         }
-        if (kingdomId == 3021)
+        if (kingdomId == KingdomIds.BlightedLands)
         {
             return ChoiceMenuLayoutData.SoulForgeButton();
         }
-        if (kingdomId == 3024)
+        if (kingdomId == KingdomIds.DriftingSands)
         {
             return ChoiceMenuLayoutData.DungeonButton();
         }
@@ -388,7 +388,7 @@ public static class ChoiceMenuLayoutData
         ChoiceButtonInfo choiceButtonInfo = new ChoiceButtonInfo();
         choiceButtonInfo.Heading = "[ARENA]";
         choiceButtonInfo.Description = "[MINIGAME_3000_DESCRIPTION]";
-        choiceButtonInfo.Kingdom = KingdomDataMgr.Inst.GetKingdomData(3000);
+        choiceButtonInfo.Kingdom = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
         if (!arenaInProgress)
         {
             choiceButtonInfo.CurrencyCost = new List<GWButtonCurrency.RewardCost>
@@ -432,7 +432,7 @@ public static class ChoiceMenuLayoutData
             new ChoiceButtonInfo.TutorialInfo
             {
                 TutorialStep = TutorialMenu.TutorialStep.LocationArena,
-                CanShowTutorial = (() => GWGameState.Inst.UserData.IsMiniGameAvailable(Minigame.Arena, -1) && GWGameState.Inst.UserData.CurrentKingdomId == 3000),
+                CanShowTutorial = (() => GWGameState.Inst.UserData.IsMiniGameAvailable(Minigame.Arena, -1) && GWGameState.Inst.UserData.CurrentKingdomId == KingdomIds.BrokenSpire),
                 ShowArrow = true
             }
         };
@@ -478,7 +478,7 @@ public static class ChoiceMenuLayoutData
         int treasureMaps = GWGameState.Inst.UserData.TreasureMaps;
         choiceButtonInfo.Heading = "[MENU_MINIGAME_3029]";
         choiceButtonInfo.Description = "[MINIGAME_3029_DESCRIPTION]";
-        choiceButtonInfo.Kingdom = KingdomDataMgr.Inst.GetKingdomData(3029);
+        choiceButtonInfo.Kingdom = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.ZhulKari);
         choiceButtonInfo.CurrencyCost = new List<GWButtonCurrency.RewardCost>
         {
             new GWButtonCurrency.RewardCost(RewardType.TreasureMaps, GWGameState.Inst.EconomyModel.MiniGameCost3029_TreasureMaps)
@@ -752,7 +752,7 @@ public static class ChoiceMenuLayoutData
             KingdomData kingdomData = KingdomDataMgr.Inst.GetKingdomData(petData.GetColourKingdom());
             if (kingdomData == null)
             {
-                kingdomData = KingdomDataMgr.Inst.GetKingdomData(3000);
+                kingdomData = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
             }
             choiceButtonInfo.BackgroundFileBase = kingdomData.FileBase;
             choiceButtonInfo.BackgroundFileName = HelperFunctions.GetBackgroundTextureFilePath(kingdomData.FileBase);
@@ -836,7 +836,7 @@ public static class ChoiceMenuLayoutData
             KingdomData kingdomData = KingdomDataMgr.Inst.GetKingdomData(heroClass.KingdomId);
             if (kingdomData == null)
             {
-                kingdomData = KingdomDataMgr.Inst.GetKingdomData(3000);
+                kingdomData = KingdomDataMgr.Inst.GetKingdomData(KingdomIds.BrokenSpire);
             }
             choiceButtonInfo.BackgroundFileBase = kingdomData.FileBase;
             choiceButtonInfo.BackgroundFileName = HelperFunctions.GetBackgroundTextureFilePath(kingdomData.FileBase);
