@@ -46,17 +46,17 @@ public class CheatEntry : GWButtonDraggable
     /// </summary>
     public static CheatEntry CreateCheatEntryCheckbox(CheatEntryCheckbox prefab, string sButtonText, CheatEntryCheckbox.CheatFn cheatFn, bool isCheckedByDefault, string sHelpText = null)
     {
-        CheatEntryCheckbox button = GameObject.Instantiate(prefab) as CheatEntryCheckbox;
+        CheatEntryCheckbox checkbox = GameObject.Instantiate(prefab) as CheatEntryCheckbox;
 
-        UILabel nameLabel = button.NameLabel;
+        UILabel nameLabel = checkbox.NameLabel;
         nameLabel.text = sButtonText;
 
-        button.DefaultToggleState = isCheckedByDefault;
+        checkbox.DefaultToggleState = isCheckedByDefault;
 
-        button.CheatFunction = cheatFn;
+        checkbox.CheatFunction = cheatFn;
 
-        CreateCheatEntryHelpLabel(sHelpText, button);
-        return button;
+        CreateCheatEntryHelpLabel(sHelpText, checkbox);
+        return checkbox;
     }
 
     public static CheatEntry CreateCheatEntryNumber(CheatEntryNumber prefab, string sButtonText, CheatEntryNumber.CheatFn cheatFn, int nDefault, string sHelpText = null)
