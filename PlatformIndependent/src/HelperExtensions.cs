@@ -50,12 +50,10 @@ public static class HelperExtensions
   /// </summary>
   public static PuzzleUI.MatchData FindMatch( this List<PuzzleUI.MatchData> matchList, GemColor desiredMatchColor, int minGemCount = 3 )
   {
-    PuzzleUI.MatchData foundMatch = null;
-    foundMatch = matchList.Find( delegate( PuzzleUI.MatchData el )
+    return matchList.Find( delegate( PuzzleUI.MatchData el )
     {
       return ( el.MatchColor == desiredMatchColor || desiredMatchColor == GemColor.None ) && ( el.Size >= minGemCount );
     } );
-    return foundMatch;
   }
 
   /// <summary>
@@ -73,7 +71,7 @@ public static class HelperExtensions
 
     // Each array index is cast to the enum, so only members whose values run from 0 to count-1
     // without gaps can be found.
-    for ( int enumIndex = (int)Enum.GetValues( typeof( RewardType ) ).GetLowerBound( 0 ); enumIndex <= Enum.GetValues( typeof( RewardType ) ).GetUpperBound( 0 ); enumIndex++ )
+    for ( int enumIndex = Enum.GetValues( typeof( RewardType ) ).GetLowerBound( 0 ); enumIndex <= Enum.GetValues( typeof( RewardType ) ).GetUpperBound( 0 ); enumIndex++ )
     {
       if ( lowerRewardTypeString == ( (RewardType)enumIndex ).ToString().ToLowerInvariant() )
       {
@@ -97,7 +95,7 @@ public static class HelperExtensions
     if ( lowerRewardTypeString == "petfood" )
       return UnlocksListEntry.ListTypes.PetFood;
 
-    for ( int enumIndex = (int)Enum.GetValues( typeof( UnlocksListEntry.ListTypes ) ).GetLowerBound( 0 ); enumIndex <= Enum.GetValues( typeof( UnlocksListEntry.ListTypes ) ).GetUpperBound( 0 ); enumIndex++ )
+    for ( int enumIndex = Enum.GetValues( typeof( UnlocksListEntry.ListTypes ) ).GetLowerBound( 0 ); enumIndex <= Enum.GetValues( typeof( UnlocksListEntry.ListTypes ) ).GetUpperBound( 0 ); enumIndex++ )
     {
       // Substring match, not equality: the first member whose lower-case name appears anywhere in
       // the string wins, so member order decides overlaps. Unknown strings give ERROR.
@@ -158,7 +156,7 @@ public static class HelperExtensions
     // each kind is kept. [8(2),5,8(3)] becomes [5,8(5)].
     for ( int i = newUnlockData.Count - 1; i >= 0; i-- )
     {
-      if ( newUnlockData[i].OrbId == 8 )
+      if ( newUnlockData[i].OrbId == (int)OrbType.Chaos )
       {
         if ( normalPile != null )
         {
@@ -170,7 +168,7 @@ public static class HelperExtensions
           normalPile = newUnlockData[i];
         }
       }
-      else if ( newUnlockData[i].OrbId == 9 )
+      else if ( newUnlockData[i].OrbId == (int)OrbType.ChaosMajor )
       {
         if ( majorPile != null )
         {
