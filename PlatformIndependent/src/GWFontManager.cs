@@ -33,32 +33,32 @@ public class GWFontManager : MonoBehaviour
 			return;
 		}
 		// Per-call cache so several reference fonts pointing at the same prefab load it only once.
-		Dictionary<string, UIFont> dictionary = new Dictionary<string, UIFont>();
+		Dictionary<string, UIFont> loadedFonts = new Dictionary<string, UIFont>();
 		for (int i = 0; i < this.FontList.Length; i++)
 		{
 			UIFont referenceFont = this.FontList[i].ReferenceFont;
 			// Entries with no reference font are skipped instead of failing.
 			if (!(referenceFont == null))
 			{
-				string text = "Prefabs/Fonts/" + this.FontList[i].GetStringForLanguage(newLanguage);
-				UIFont uifont = null;
-				if (dictionary.ContainsKey(text))
+				string fontPath = GWFontManager.FONT_RESOURCES_DIRECTORY + this.FontList[i].GetStringForLanguage(newLanguage);
+				UIFont font = null;
+				if (loadedFonts.ContainsKey(fontPath))
 				{
-					uifont = dictionary[text];
+					font = loadedFonts[fontPath];
 				}
 				else
 				{
-					uifont = Resources.Load<UIFont>(text);
+					font = Resources.Load<UIFont>(fontPath);
 					// A failed load is not cached and leaves the old replacement in place, so a
 					// missing prefab keeps the previous font.
-					if (uifont != null)
+					if (font != null)
 					{
-						dictionary.Add(text, uifont);
+						loadedFonts.Add(fontPath, font);
 					}
 				}
-				if (uifont != null && referenceFont.replacement != uifont)
+				if (font != null && referenceFont.replacement != font)
 				{
-					referenceFont.replacement = uifont;
+					referenceFont.replacement = font;
 				}
 			}
 		}
@@ -115,14 +115,14 @@ public class GWFontManager : MonoBehaviour
 	{
 		public string GetStringForLanguage(LocalizationMgr.Languages language)
 		{
-			string text = null;
+			string fileLocation = null;
 			switch (language)
 			{
 			case LocalizationMgr.Languages.Russian:
-				text = this.RussianFileLocation;
+				fileLocation = this.RussianFileLocation;
 				break;
 			case LocalizationMgr.Languages.Chinese:
-				text = this.SimplifiedChineseFileLocation;
+				fileLocation = this.SimplifiedChineseFileLocation;
 				break;
 			// Every language other than Russian, Chinese, Japanese and Korean, including Count,
 			// uses the EFIGS file.
@@ -131,20 +131,20 @@ public class GWFontManager : MonoBehaviour
 				{
 					if (language != LocalizationMgr.Languages.Korean)
 					{
-						text = this.EFIGSFileLocation;
+						fileLocation = this.EFIGSFileLocation;
 					}
 					else
 					{
-						text = this.KoreanFileLocation;
+						fileLocation = this.KoreanFileLocation;
 					}
 				}
 				else
 				{
-					text = this.JapaneseFileLocation;
+					fileLocation = this.JapaneseFileLocation;
 				}
 				break;
 			}
-			return text;
+			return fileLocation;
 		}
 
 		public UIFont ReferenceFont;
