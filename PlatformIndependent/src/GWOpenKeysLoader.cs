@@ -13,26 +13,26 @@ public class GWOpenKeysLoader : GWParseLoader<GWOpenKeysLoader.Data>
 		{
 			return;
 		}
-		Dictionary<string, GWOpenKeysLoader.DumpData> dictionary = new Dictionary<string, GWOpenKeysLoader.DumpData>();
+		Dictionary<string, GWOpenKeysLoader.DumpData> groups = new Dictionary<string, GWOpenKeysLoader.DumpData>();
 		foreach (SimpleReward simpleReward in rewards)
 		{
 			// Entries are grouped by "type : id"; duplicates add to one total. The tag is the text
 			// before the first colon, or the whole key if there is none.
-			string text = simpleReward.AsRewardTypeContainer.RewardType.ToString() + " : " + simpleReward.AsRewardTypeContainer.Id;
-			if (!dictionary.ContainsKey(text))
+			string key = simpleReward.AsRewardTypeContainer.RewardType.ToString() + " : " + simpleReward.AsRewardTypeContainer.Id;
+			if (!groups.ContainsKey(key))
 			{
-				dictionary.Add(text, new GWOpenKeysLoader.DumpData
+				groups.Add(key, new GWOpenKeysLoader.DumpData
 				{
 					Amount = 0,
 					Id = simpleReward.AsRewardTypeContainer.Id,
-					Description = text,
+					Description = key,
 					Rarity = simpleReward.GetRarity(),
-					Tag = text.Substring(0, (text.IndexOf(":") != -1) ? text.IndexOf(":") : text.Length)
+					Tag = key.Substring(0, (key.IndexOf(":") != -1) ? key.IndexOf(":") : key.Length)
 				});
 			}
-			dictionary[text].Amount += simpleReward.Amount;
+			groups[key].Amount += simpleReward.Amount;
 		}
-		GWOpenKeysLoader.LogRewardDump(dictionary);
+		GWOpenKeysLoader.LogRewardDump(groups);
 	}
 
 	public static void DumpUnlockData(UnlockData[] unlockData)
@@ -41,15 +41,15 @@ public class GWOpenKeysLoader : GWParseLoader<GWOpenKeysLoader.Data>
 		{
 			return;
 		}
-		Dictionary<string, GWOpenKeysLoader.DumpData> dictionary = new Dictionary<string, GWOpenKeysLoader.DumpData>();
+		Dictionary<string, GWOpenKeysLoader.DumpData> groups = new Dictionary<string, GWOpenKeysLoader.DumpData>();
 		foreach (UnlockData unlockEntry in unlockData)
 		{
 			// Grouping uses the id string, while the display uses the description, so two keys can
 			// print with the same label.
 			string idString = unlockEntry.GetIdString();
-			if (!dictionary.ContainsKey(idString))
+			if (!groups.ContainsKey(idString))
 			{
-				dictionary.Add(idString, new GWOpenKeysLoader.DumpData
+				groups.Add(idString, new GWOpenKeysLoader.DumpData
 				{
 					Amount = 0,
 					Id = unlockEntry.GetId(),
@@ -58,17 +58,17 @@ public class GWOpenKeysLoader : GWParseLoader<GWOpenKeysLoader.Data>
 					Tag = idString.Substring(0, (idString.IndexOf(":") != -1) ? idString.IndexOf(":") : idString.Length)
 				});
 			}
-			dictionary[idString].Amount += unlockEntry.GetAmount();
+			groups[idString].Amount += unlockEntry.GetAmount();
 		}
-		GWOpenKeysLoader.LogRewardDump(dictionary);
+		GWOpenKeysLoader.LogRewardDump(groups);
 	}
 
 	private static void LogRewardDump(Dictionary<string, GWOpenKeysLoader.DumpData> booty)
 	{
-		string text = "----- Unlock Data -----\n";
-		List<GWOpenKeysLoader.DumpData> list = booty.Values.ToList<GWOpenKeysLoader.DumpData>();
+		string log = "----- Unlock Data -----\n";
+		List<GWOpenKeysLoader.DumpData> entries = booty.Values.ToList<GWOpenKeysLoader.DumpData>();
 		// Highest rarity comes first, and equal rarities are ordered by description.
-		list.Sort(delegate(GWOpenKeysLoader.DumpData a, GWOpenKeysLoader.DumpData b)
+		entries.Sort(delegate(GWOpenKeysLoader.DumpData a, GWOpenKeysLoader.DumpData b)
 		{
 			int comparison = a.Rarity.CompareTo(b.Rarity);
 			if (comparison != 0)
@@ -78,14 +78,14 @@ public class GWOpenKeysLoader : GWParseLoader<GWOpenKeysLoader.Data>
 			return a.Description.CompareTo(b.Description);
 		});
 		int count = 0;
-		foreach (GWOpenKeysLoader.DumpData dumpData in list)
+		foreach (GWOpenKeysLoader.DumpData dumpData in entries)
 		{
-			text += string.Format("{0}: {1}\n", dumpData.Description, dumpData.Amount);
+			log += string.Format("{0}: {1}\n", dumpData.Description, dumpData.Amount);
 			// The count is the sum of amounts across all groups, not the number of distinct
 			// rewards.
 			count += dumpData.Amount;
 		}
-		Debug.Log(text + "----- Count: " + count + " -----\n");
+		Debug.Log(log + "----- Count: " + count + " -----\n");
 	}
 
 	public static GWOpenKeysLoader Inst
