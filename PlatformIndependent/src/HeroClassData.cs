@@ -333,14 +333,14 @@ public class WorldData
         // Troops are expected at index Id - 6000, so a troop with Id 6005 sits at index 5. If that
         // slot holds a different Id, a linear search is the fallback. Ids below 6000 always return
         // null.
-        int num = troopId - 6000;
-        if (num < 0)
+        int index = troopId - 6000;
+        if (index < 0)
         {
             return null;
         }
-        if (num < this.Troops.Length && this.Troops[num].Id == troopId)
+        if (index < this.Troops.Length && this.Troops[index].Id == troopId)
         {
-            return this.Troops[num];
+            return this.Troops[index];
         }
         return Array.Find<GWTroopData>(this.Troops, (GWTroopData e) => e.Id == troopId);
     }
@@ -350,14 +350,14 @@ public class WorldData
         // The id is normalised first so the same Id - 3000 index rule as for troops can be
         // applied.
         kingdomId = KingdomIds.GetKingdomId(kingdomId); //Get kingdom Id back to the form 3001 or 3002 so array works correctly. 
-        int num = kingdomId - 3000;
-        if (num < 0)
+        int index = kingdomId - 3000;
+        if (index < 0)
         {
             return null;
         }
-        if (num < this.Kingdoms.Length && this.Kingdoms[num].Id == kingdomId)
+        if (index < this.Kingdoms.Length && this.Kingdoms[index].Id == kingdomId)
         {
-            return this.Kingdoms[num];
+            return this.Kingdoms[index];
         }
         return Array.Find<KingdomData>(this.Kingdoms, (KingdomData e) => e.Id == kingdomId);
     }
@@ -371,14 +371,14 @@ public class WorldData
     {
         // Same indexing as troops, with spells based at 7000: Id 7012 is looked for at index 12,
         // then found by search if that slot does not match.
-        int num = spellId - 7000;
-        if (num < 0)
+        int index = spellId - 7000;
+        if (index < 0)
         {
             return null;
         }
-        if (num < this.Spells.Length && this.Spells[num].Id == spellId)
+        if (index < this.Spells.Length && this.Spells[index].Id == spellId)
         {
-            return this.Spells[num];
+            return this.Spells[index];
         }
         return Array.Find<Spell>(this.Spells, (Spell e) => e.Id == spellId);
     }
@@ -455,14 +455,14 @@ public class WorldData
         // Weapons are based at 1000, so Id 1003 is looked for at index 3. Unlike the troop and
         // spell lookups, a null slot at that index would throw instead of falling through to the
         // search.
-        int num = weaponId - 1000;
-        if (num < 0)
+        int index = weaponId - 1000;
+        if (index < 0)
         {
             return null;
         }
-        if (num < this.Weapons.Length && this.Weapons[num].Id == weaponId)
+        if (index < this.Weapons.Length && this.Weapons[index].Id == weaponId)
         {
-            return this.Weapons[num];
+            return this.Weapons[index];
         }
         return Array.Find<Weapon>(this.Weapons, (Weapon e) => e.Id == weaponId);
     }
