@@ -333,7 +333,7 @@ public class WorldData
         // Troops are expected at index Id - 6000, so a troop with Id 6005 sits at index 5. If that
         // slot holds a different Id, a linear search is the fallback. Ids below 6000 always return
         // null.
-        int index = troopId - 6000;
+        int index = troopId - GWTroopData.BASE_TROOP_ID;
         if (index < 0)
         {
             return null;
@@ -350,7 +350,7 @@ public class WorldData
         // The id is normalised first so the same Id - 3000 index rule as for troops can be
         // applied.
         kingdomId = KingdomIds.GetKingdomId(kingdomId); //Get kingdom Id back to the form 3001 or 3002 so array works correctly. 
-        int index = kingdomId - 3000;
+        int index = kingdomId - KingdomIds.BaseKingdomId;
         if (index < 0)
         {
             return null;
@@ -371,7 +371,7 @@ public class WorldData
     {
         // Same indexing as troops, with spells based at 7000: Id 7012 is looked for at index 12,
         // then found by search if that slot does not match.
-        int index = spellId - 7000;
+        int index = spellId - Spell.BASE_SPELL_ID;
         if (index < 0)
         {
             return null;
@@ -394,7 +394,7 @@ public class WorldData
                 // A weapon is released if its MasteryRequirement is below 1001, equal to 1003, or
                 // equal to 1002 and it is the weapon of a released class. Everything else starts
                 // out unreleased.
-                currentWeapon.IsReleased = (currentWeapon.MasteryRequirement == 1002 && GWGameState.Inst.WorldData.IsClassWeapon(currentWeapon.Id)) || currentWeapon.MasteryRequirement < 1001 || currentWeapon.MasteryRequirement == 1003;
+                currentWeapon.IsReleased = (currentWeapon.MasteryRequirement == Weapon.CLASS_WEAPON_MASTERY_REQUIREMENT && GWGameState.Inst.WorldData.IsClassWeapon(currentWeapon.Id)) || currentWeapon.MasteryRequirement < Weapon.UNRELEASED_MASTERY_REQUIREMENT || currentWeapon.MasteryRequirement == Weapon.SOULFORGE_MASTERY_REQUIREMENT;
             }
         }
 
@@ -455,7 +455,7 @@ public class WorldData
         // Weapons are based at 1000, so Id 1003 is looked for at index 3. Unlike the troop and
         // spell lookups, a null slot at that index would throw instead of falling through to the
         // search.
-        int index = weaponId - 1000;
+        int index = weaponId - Weapon.BASE_WEAPON_ID;
         if (index < 0)
         {
             return null;
