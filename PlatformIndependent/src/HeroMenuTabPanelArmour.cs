@@ -85,11 +85,11 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 		{
 			if (ArmourItems != null)
 			{
-				for (int num = ArmourItems.Length - 1; num >= 0; num--)
+				for (int index = ArmourItems.Length - 1; index >= 0; index--)
 				{
-					if (ArmourItems[num] != null)
+					if (ArmourItems[index] != null)
 					{
-						UnityEngine.Object.Destroy(ArmourItems[num].gameObject);
+						UnityEngine.Object.Destroy(ArmourItems[index].gameObject);
 					}
 				}
 			}
@@ -97,14 +97,14 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 		}
 		HeroMenuArmourDisplayItem heroMenuArmourDisplayItem = null;
 		// The panel's depth, or 0 without a panel, is the base for each item's clipping panels.
-		int num2 = ((GetComponent<UIPanel>() != null) ? GetComponent<UIPanel>().depth : 0);
+		int panelDepth = ((GetComponent<UIPanel>() != null) ? GetComponent<UIPanel>().depth : 0);
 		for (int i = 0; i < avatarSkins.Length; i++)
 		{
 			heroMenuArmourDisplayItem = UnityEngine.Object.Instantiate(HeroMenuArmourDisplayItemPrefab).GetComponent<HeroMenuArmourDisplayItem>();
 			ScrollingList.AddNewEntry(heroMenuArmourDisplayItem);
 			heroMenuArmourDisplayItem.Init(ParentTabPanelMenu);
 			heroMenuArmourDisplayItem.ParentDragScrollView = DragScrollViewParent;
-			heroMenuArmourDisplayItem.SetClippingPanelDepth(num2);
+			heroMenuArmourDisplayItem.SetClippingPanelDepth(panelDepth);
 			ArmourItems[i] = heroMenuArmourDisplayItem;
 		}
 		ScrollingList.ItemSizer.ForceRefresh();
@@ -148,17 +148,17 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 		for (int i = 0; i < ArmourItems.Length; i++)
 		{
 			// Wraps round the list, so every item is still visited once.
-			int num = (startIndex + i) % ArmourItems.Length;
-			if (avatarSkins[num].Id == skinBodyId)
+			int skinIndex = (startIndex + i) % ArmourItems.Length;
+			if (avatarSkins[skinIndex].Id == skinBodyId)
 			{
-				EquippedIndex = num;
+				EquippedIndex = skinIndex;
 			}
-			HeroMenuArmourDisplayItem heroMenuArmourDisplayItem = ArmourItems[num];
-			heroMenuArmourDisplayItem.InitialiseArmour(avatarSkins[num], avatarSkins[num].Id == skinBodyId, num, this);
-			if (!avatarSkins[num].Owned)
+			HeroMenuArmourDisplayItem heroMenuArmourDisplayItem = ArmourItems[skinIndex];
+			heroMenuArmourDisplayItem.InitialiseArmour(avatarSkins[skinIndex], avatarSkins[skinIndex].Id == skinBodyId, skinIndex, this);
+			if (!avatarSkins[skinIndex].Owned)
 			{
-				GWShopData gWShopData = Array.Find(allAvatarShopData, (GWShopData el) => ShopListEntry.GetRewardDataFromShopType(el, GWShopData.RewardTypes.Skin) == avatarSkins[num].Id);
-				if (gWShopData != null)
+				GWShopData shopData = Array.Find(allAvatarShopData, (GWShopData el) => ShopListEntry.GetRewardDataFromShopType(el, GWShopData.RewardTypes.Skin) == avatarSkins[skinIndex].Id);
+				if (shopData != null)
 				{
 					if (!heroMenuArmourDisplayItem.gameObject.activeSelf)
 					{
@@ -166,8 +166,8 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 						heroMenuArmourDisplayItem.SetHiddenFromLinks(false);
 						updateSizer = true;
 					}
-					heroMenuArmourDisplayItem.SetCost(gWShopData);
-					if (gWShopData.GetCostType() == GWShopData.CostTypes.Cash)
+					heroMenuArmourDisplayItem.SetCost(shopData);
+					if (shopData.GetCostType() == GWShopData.CostTypes.Cash)
 					{
 						RealMoneyArmourSetsAvailableForPurchase++;
 					}
@@ -181,7 +181,7 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 					updateSizer = true;
 					if (GWShopDataMgr.IsAllShopDataReady)
 					{
-						Debug.LogWarning("Failed to find shop data for: " + avatarSkins[num].ReferenceName);
+						Debug.LogWarning("Failed to find shop data for: " + avatarSkins[skinIndex].ReferenceName);
 					}
 				}
 			}
@@ -216,15 +216,15 @@ public class HeroMenuTabPanelArmour : GWHeroMenuTabPanel
 	private int SortAvatarSkins(AvatarSkin a, AvatarSkin b)
 	{
 		// Negated so owned skins (true) sort before unowned ones.
-		int num = -a.Owned.CompareTo(b.Owned);
-		if (num == 0)
+		int comparison = -a.Owned.CompareTo(b.Owned);
+		if (comparison == 0)
 		{
-			num = (a.Bonus_Gold + a.Bonus_Souls + a.Bonus_XP).CompareTo(b.Bonus_Gold + b.Bonus_Souls + b.Bonus_XP);
-			if (num == 0)
+			comparison = (a.Bonus_Gold + a.Bonus_Souls + a.Bonus_XP).CompareTo(b.Bonus_Gold + b.Bonus_Souls + b.Bonus_XP);
+			if (comparison == 0)
 			{
-				num = LocalizationMgr.GetText(a.Name).CompareTo(LocalizationMgr.GetText(b.Name));
+				comparison = LocalizationMgr.GetText(a.Name).CompareTo(LocalizationMgr.GetText(b.Name));
 			}
 		}
-		return num;
+		return comparison;
 	}
 }
