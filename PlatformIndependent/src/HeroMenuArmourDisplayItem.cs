@@ -88,9 +88,9 @@ public class HeroMenuArmourDisplayItem : GWButtonCurrency
 					{
 						// Wider than tall, such as 200 by 100 giving 2, sizes from the width;
 						// otherwise from the height.
-						float num = textureEntry.ScaledWidth / textureEntry.ScaledHeight;
-						ArmourTexture.aspectRatio = num;
-						ArmourTexture.keepAspectRatio = ((!(num > 1f)) ? UIWidget.AspectRatioSource.BasedOnHeight : UIWidget.AspectRatioSource.BasedOnWidth);
+						float aspectRatio = textureEntry.ScaledWidth / textureEntry.ScaledHeight;
+						ArmourTexture.aspectRatio = aspectRatio;
+						ArmourTexture.keepAspectRatio = ((!(aspectRatio > 1f)) ? UIWidget.AspectRatioSource.BasedOnHeight : UIWidget.AspectRatioSource.BasedOnWidth);
 						ArmourTexture.SetDimensions(ArmourTexture.width, ArmourTexture.height);
 					}
 				}
@@ -100,8 +100,8 @@ public class HeroMenuArmourDisplayItem : GWButtonCurrency
 		{
 			if (AvatarObject == null)
 			{
-				GameObject gameObject = NGUITools.AddChild(AvatarAnchor, AvatarPrefab.gameObject);
-				AvatarObject = gameObject.GetComponent<Avatar>();
+				GameObject avatarGameObject = NGUITools.AddChild(AvatarAnchor, AvatarPrefab.gameObject);
+				AvatarObject = avatarGameObject.GetComponent<Avatar>();
 				AvatarObject.InitialScale = AvatarScale;
 			}
 			// Starts from the player's current avatar and swaps in only this skin, so the preview
@@ -141,12 +141,12 @@ public class HeroMenuArmourDisplayItem : GWButtonCurrency
 	{
 		ArmourItemShopData = armourShopData;
 		RewardType type = RewardType.Gems;
-		bool flag = false;
+		bool isCashCost = false;
 		switch (armourShopData.GetCostType())
 		{
 		case GWShopData.CostTypes.Cash:
 			SetRealMoneyCost(armourShopData.GetCostString());
-			flag = true;
+			isCashCost = true;
 			break;
 		case GWShopData.CostTypes.Gems:
 			type = RewardType.Gems;
@@ -155,7 +155,7 @@ public class HeroMenuArmourDisplayItem : GWButtonCurrency
 			type = RewardType.Glory;
 			break;
 		}
-		if (!flag)
+		if (!isCashCost)
 		{
 			SetCurrency(new RewardCost(type, armourShopData.GetCost()), false);
 			if (Label != null)
