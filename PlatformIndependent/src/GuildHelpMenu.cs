@@ -179,12 +179,12 @@ public class GuildHelpMenu : HelpMenu
 
         float xLeft = GamesBackground.transform.localPosition.x - GamesBackground.width / 2f;
         float xRight = GamesBackground.transform.localPosition.x + GamesBackground.width / 2f;
-        float yTop = (float)GamesBackground.transform.localPosition.y + hMaxYDiff;
-        float yBottom = (float)GamesBackground.transform.localPosition.y - hMaxYDiff;
+        float yTop = GamesBackground.transform.localPosition.y + hMaxYDiff;
+        float yBottom = GamesBackground.transform.localPosition.y - hMaxYDiff;
 
         float width = xRight - xLeft;
         float height = yTop - yBottom;
-        var normalizedRect = GWTextureManager.FitToAtlasAspectRatio(fitToWidth, atlasEntry, (float)xLeft, (float)yBottom, width, height);
+        var normalizedRect = GWTextureManager.FitToAtlasAspectRatio(fitToWidth, atlasEntry, xLeft, yBottom, width, height);
         return normalizedRect;
     }
 
