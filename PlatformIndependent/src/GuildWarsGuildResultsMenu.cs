@@ -102,7 +102,7 @@ public class GuildWarsGuildResultsMenu : GWMenu
 			for (int rankIndex = 0; rankIndex < GuildWarsMemberData.Length; rankIndex++)
 			{
 				newDivider = UnityEngine.Object.Instantiate(ResultsDividerPrefab) as GWListDivider;
-				if ((bool)newDivider)
+				if (newDivider)
 				{
 					newDivider.Init(this);
 					ScrollListParent.AddNewEntry(newDivider);
@@ -117,7 +117,7 @@ public class GuildWarsGuildResultsMenu : GWMenu
 				for (int memberIndex = 0; memberIndex < GuildWarsMemberData[rankIndex].Length; memberIndex++)
 				{
 					newMemberEntry = UnityEngine.Object.Instantiate(ResultsMemberEntryPrefab) as GuildWarsResultsEntry;
-					if ((bool)newMemberEntry)
+					if (newMemberEntry)
 					{
 						newMemberEntry.Init(this);
 						ScrollListParent.AddNewEntry(newMemberEntry);
