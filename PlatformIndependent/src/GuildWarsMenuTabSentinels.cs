@@ -139,8 +139,8 @@ public class GuildWarsMenuTabSentinels : GuildWarsMenuTab
 		for (int i = 0; i < Sentinels.Length; i++)
 		{
 			sentinelDisplay = Object.Instantiate(SentinelDisplayPrefab, SentinelParent);
-			((Component)sentinelDisplay).transform.localScale = Vector3.one;
-			((Component)sentinelDisplay).transform.localPosition = new Vector3(HorizontalSentinelSpacing * (float)i, 0f);
+			sentinelDisplay.transform.localScale = Vector3.one;
+			sentinelDisplay.transform.localPosition = new Vector3(HorizontalSentinelSpacing * (float)i, 0f);
 			sentinelDisplay.Init(Parent);
 			if (previousButton != null)
 			{
