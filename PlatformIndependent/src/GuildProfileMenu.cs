@@ -447,7 +447,7 @@ public class GuildProfileMenu : GWMenu
 
     private string GetProfileTitle(string characterName, int level)
     {
-        string text = string.Empty;
+        string title = string.Empty;
 
         //determine which profile title to use
         int typeIndex = 0;
@@ -461,9 +461,9 @@ public class GuildProfileMenu : GWMenu
             typeIndex = 1;
 
         //get the appropriate profile title
-        text = LocalizationMgr.GetText("[PROFILE_HEADING_" + typeIndex.ToString() + "]", characterName);
+        title = LocalizationMgr.GetText("[PROFILE_HEADING_" + typeIndex.ToString() + "]", characterName);
 
-        return text;
+        return title;
     }
 
     /// <summary>
@@ -472,7 +472,7 @@ public class GuildProfileMenu : GWMenu
     /// <returns></returns>
     private string GetDescription(GWUserData userData)
     {
-        string text = string.Empty;
+        string description = string.Empty;
         string guildName = userData.GuildName;
         string timePeriodString;
 
@@ -480,7 +480,7 @@ public class GuildProfileMenu : GWMenu
         if (!string.IsNullOrEmpty(guildName) && guildName != "none")
         {
             // A missing join time falls back to 0.
-            text += LocalizationMgr.GetText("[MEMBER_OF_GUILD]", guildName, HelperFunctions.UTCTimeToShortTimePeriodString(userData.GuildJoinTime ?? 0)) + " ";
+            description += LocalizationMgr.GetText("[MEMBER_OF_GUILD]", guildName, HelperFunctions.UTCTimeToShortTimePeriodString(userData.GuildJoinTime ?? 0)) + " ";
         }
 
         //add when/where the player was last seen 
@@ -489,10 +489,10 @@ public class GuildProfileMenu : GWMenu
             timePeriodString = HelperFunctions.UTCTimeToShortTimePeriodString(userData.LastPlayed);
             var lastKingdom = KingdomDataMgr.Inst.GetKingdomData(userData.CurrentKingdomId);
             if (lastKingdom != null)
-                text += LocalizationMgr.GetText("[LAST_SEEN_IN]", timePeriodString, LocalizationMgr.GetText(lastKingdom.Name)) + " ";
+                description += LocalizationMgr.GetText("[LAST_SEEN_IN]", timePeriodString, LocalizationMgr.GetText(lastKingdom.Name)) + " ";
         }
 
-        return text;
+        return description;
     }
 
     /// <summary>
