@@ -163,7 +163,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 
 		int win = -1;
 		int loss = -1;
-		string text = "-";
+		string footerText = "-";
 		
 		for ( int i = 0; i < gwd.GuildWarsSchedule.Length; ++i )
 		{
@@ -217,7 +217,7 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 				
 				win = -1;
 				loss = -1;
-				text = "-";
+				footerText = "-";
 				
 				if(gwd.GuildWarsDefenseBattleResults != null  && gwd.GuildWarsDefenseBattleResults.Length > i)
 				{					
@@ -234,12 +234,12 @@ public class GuildWarsMenuTabDefense : GuildWarsMenuTab, TeamListParent
 					// Both counts must come from the results, else the footer keeps "-".
 					if(win != -1 && loss != -1)
 					{
-						text = string.Format("{0}: {1}", LocalizationMgr.GetText("[DEFENSE]"), LocalizationMgr.GetText("[WIN_LOSS_COMPARISON]", win, loss));
+						footerText = string.Format("{0}: {1}", LocalizationMgr.GetText("[DEFENSE]"), LocalizationMgr.GetText("[WIN_LOSS_COMPARISON]", win, loss));
 					}
 				}
 				
 				TeamLists[i].FooterHelpText.enabled = true;
-				TeamLists[i].FooterHelpText.text = text;
+				TeamLists[i].FooterHelpText.text = footerText;
 				
 				// Stores the copy actually displayed (locked or current), so the next refresh
 				// compares against that.
