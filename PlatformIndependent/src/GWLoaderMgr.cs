@@ -41,7 +41,7 @@ public class GWLoaderMgr : MonoBehaviour
 
 	public List<GWLoader> GetLoadersFromNames(List<string> loaderNames, bool ignoreNull, bool ignoreLoaded)
 	{
-		List<GWLoader> list = new List<GWLoader>();
+		List<GWLoader> loaders = new List<GWLoader>();
 		for (int i = 0; i < loaderNames.Count; i++)
 		{
 			// Matches on the Unity object name, not the type. With ignoreNull false an unknown
@@ -51,10 +51,10 @@ public class GWLoaderMgr : MonoBehaviour
 			// and ignoreLoaded is set.
 			if (!(ignoreNull && loader == null) && (!ignoreLoaded || !loader.Loaded))
 			{
-				list.Add(loader);
+				loaders.Add(loader);
 			}
 		}
-		return list;
+		return loaders;
 	}
 
 	public Coroutine LoadNamesOnce(List<string> loaderNames)
