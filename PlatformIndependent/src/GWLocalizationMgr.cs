@@ -11,10 +11,10 @@ public class GWLocalizationMgr : MonoBehaviour
 			{
 				// Looks for the scene object by its exact name if Awake has not run yet; returns
 				// null when it is absent.
-				GameObject gameObject = GameObject.Find("GWLocalizationMgr");
-				if (gameObject != null)
+				GameObject mgrObject = GameObject.Find("GWLocalizationMgr");
+				if (mgrObject != null)
 				{
-					GWLocalizationMgr._Inst = gameObject.GetComponent<GWLocalizationMgr>();
+					GWLocalizationMgr._Inst = mgrObject.GetComponent<GWLocalizationMgr>();
 				}
 			}
 			return GWLocalizationMgr._Inst;
@@ -61,8 +61,8 @@ public class GWLocalizationMgr : MonoBehaviour
 
 	public void OnLocalizationChanged()
 	{
-		GWLocalize[] array = UnityEngine.Object.FindObjectsOfType<GWLocalize>();
-		foreach (GWLocalize gwlocalize in array)
+		GWLocalize[] localizeComponents = UnityEngine.Object.FindObjectsOfType<GWLocalize>();
+		foreach (GWLocalize gwlocalize in localizeComponents)
 		{
 			gwlocalize.OnLocalizationChanged();
 		}
