@@ -33,59 +33,59 @@ public class GWKeyNavigation : UIKeyNavigation
 			{
 				return;
 			}
-			GameObject gameObject = this.onTab;
-			if (gameObject == null)
+			GameObject target = this.onTab;
+			if (target == null)
 			{
 				// Shift+Tab walks backwards: left, then up, down, right; plain Tab tries right,
 				// down, up, left.
 				if (UICamera.GetKey(KeyCode.LeftShift) || UICamera.GetKey(KeyCode.RightShift))
 				{
-					gameObject = base.GetLeft();
-					if (gameObject == null)
+					target = base.GetLeft();
+					if (target == null)
 					{
-						gameObject = base.GetUp();
+						target = base.GetUp();
 					}
-					if (gameObject == null)
+					if (target == null)
 					{
-						gameObject = base.GetDown();
+						target = base.GetDown();
 					}
-					if (gameObject == null)
+					if (target == null)
 					{
-						gameObject = base.GetRight();
+						target = base.GetRight();
 					}
 				}
 				else
 				{
-					gameObject = base.GetRight();
-					if (gameObject == null)
+					target = base.GetRight();
+					if (target == null)
 					{
-						gameObject = base.GetDown();
+						target = base.GetDown();
 					}
-					if (gameObject == null)
+					if (target == null)
 					{
-						gameObject = base.GetUp();
+						target = base.GetUp();
 					}
-					if (gameObject == null)
+					if (target == null)
 					{
-						gameObject = base.GetLeft();
+						target = base.GetLeft();
 					}
 				}
 			}
-			if (gameObject != null)
+			if (target != null)
 			{
 				// Switching to the controller scheme makes the hover highlight follow the new
 				// field as a controller selection would.
 				UICamera.currentScheme = UICamera.ControlScheme.Controller;
-				UICamera.hoveredObject = gameObject;
-				UIInput component = gameObject.GetComponent<UIInput>();
-				if (component != null)
+				UICamera.hoveredObject = target;
+				UIInput input = target.GetComponent<UIInput>();
+				if (input != null)
 				{
-					component.isSelected = true;
+					input.isSelected = true;
 				}
-				GWMenuElement component2 = gameObject.GetComponent<GWMenuElement>();
-				if (component2 != null)
+				GWMenuElement element = target.GetComponent<GWMenuElement>();
+				if (element != null)
 				{
-					this.Menu.SelectedElement = component2;
+					this.Menu.SelectedElement = element;
 				}
 			}
 		}
