@@ -48,11 +48,11 @@ public abstract class GameObjectPool : MonoBehaviour
 			return go;
 		}
 
-		GameObject gameObject = _freeList[0];
-		gameObject.SetActive(true);
+		GameObject pooled = _freeList[0];
+		pooled.SetActive(true);
 		_freeList.RemoveAt(0);
 
-		return gameObject;
+		return pooled;
 	}
 
 	public void Free(GameObject go)
