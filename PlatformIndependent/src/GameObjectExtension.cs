@@ -63,18 +63,18 @@ public static class GameObjectExtension
     /// <param name="name">Name.</param>
     public static GameObject CreateChild(this GameObject self, string name)
     {
-        GameObject obj = new GameObject(name);
-        Transform t = obj.transform;
+        GameObject child = new GameObject(name);
+        Transform t = child.transform;
 
         t.parent = self.transform;
         // Only CreateChild copies the parent's layer; the instantiate helpers keep the prefab's
         // layer.
-        obj.layer = self.layer;
+        child.layer = self.layer;
         t.localPosition = Vector3.zero;
         t.localRotation = Quaternion.identity;
         t.localScale = Vector3.one;
 
-        return obj;
+        return child;
     }
 
     /// <summary>
