@@ -43,7 +43,7 @@ public class GWBuyArenaTroopsLoader : GWParseLoader<GWBuyArenaTroopsLoader.Data>
         foreach (var arenaTroop in loadResult.result.UnlockData)
         {
             // Only ids of 6000 and above become unlock entries.
-            if (arenaTroop.TroopId >= 6000)
+            if (arenaTroop.TroopId >= GWTroopData.BASE_TROOP_ID)
             {
                 UnlockData.Add(new UnlockData { TroopId = arenaTroop.TroopId, Description = string.Empty });
             }
