@@ -444,7 +444,7 @@ public class GWMenuSuperSystem : MonoBehaviour
         // fourth argument together with the class code. Higher IDs go to the same overload as the
         // troop ID, with -1 in the fourth argument. Keep the 6000 threshold in step with the other
         // uses of that value.
-        if (troopID < 6000)
+        if (troopID < GWTroopData.BASE_TROOP_ID)
         {
             menu.Init(1, showState, slotIndex, troopID, runTutorialStep, classCode);
         }
@@ -2519,7 +2519,7 @@ public class GWMenuSuperSystem : MonoBehaviour
     {
         RichPresenceMgr.Inst.SetRichPresence("Treasure");
         // The kingdom ID is set before the kingdom data lookup below, which reads it.
-        GWGameState.Inst.BattleKingdomId = 3029;
+        GWGameState.Inst.BattleKingdomId = GWDataConstants.KINGDOM_ID_TREASURE_HUNT;
 
         GWUserData userData = GWGameState.Inst.UserData;
         KingdomData pKingdomData = userData.GetKingdomData(GWGameState.Inst.BattleKingdomId);
