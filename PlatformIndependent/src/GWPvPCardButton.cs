@@ -102,7 +102,7 @@ public class GWPvPCardButton : GWButton
 
                 // Ids under 6000 are skipped; a troop already used is skipped half the time, so it
                 // can still be picked.
-                if (walkthroughTroopId < 6000 || (previousUsedTroops.Contains(walkthroughTroopId) && UnityEngine.Random.value > 0.50f))
+                if (walkthroughTroopId < GWTroopData.BASE_TROOP_ID || (previousUsedTroops.Contains(walkthroughTroopId) && UnityEngine.Random.value > 0.50f))
                 {
                     continue;
                 }
