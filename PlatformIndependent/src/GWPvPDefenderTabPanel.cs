@@ -394,7 +394,7 @@ public class GWPvPDefenderTabPanel : GWPvPTabPanel, TeamListParent
 		GWUserData userData = UserData;
 		if (userData == null || userData.Teams == null)
 		{
-			return GWGameState.Inst.WorldData.GetKingdom(3000);
+			return GWGameState.Inst.WorldData.GetKingdom(KingdomIds.BrokenSpire);
 		}
 
 		Team[] teams = UserData.Teams;
@@ -428,7 +428,7 @@ public class GWPvPDefenderTabPanel : GWPvPTabPanel, TeamListParent
 			}
 		}
 
-		return GWGameState.Inst.WorldData.GetKingdom(3000);
+		return GWGameState.Inst.WorldData.GetKingdom(KingdomIds.BrokenSpire);
 	}
 
 	protected GWTroopData GetRandomTroopFromTeam()
@@ -478,7 +478,7 @@ public class GWPvPDefenderTabPanel : GWPvPTabPanel, TeamListParent
 			int realTroopIndex = (troopIndex + i) % numTroops;
 			int troopId = team.GetTroop(realTroopIndex).GetValueOrDefault(0);
 			// Empty slots read as 0; only ids of 6000 or more are accepted.
-			if (troopId >= 6000)
+			if (troopId >= GWTroopData.BASE_TROOP_ID)
 			{
 				return GWTroopDataMgr.Inst.GetTroopData(troopId);
 			}
