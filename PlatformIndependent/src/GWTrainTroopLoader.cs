@@ -45,7 +45,7 @@ public class GWTrainTroopLoader : GWParseLoader<GWTrainTroopLoader.Data>
 
         // Ids from 6000 up are troops and empty ClassCode means a troop, not a class; only then
         // are the analytics event, achievements and trophies updated.
-        if (TroopId >= 6000 && string.IsNullOrEmpty(ClassCode))
+        if (TroopId >= GWTroopData.BASE_TROOP_ID && string.IsNullOrEmpty(ClassCode))
         {
             GWTroopDataProgress troopProgress = GWGameState.Inst.UserData.GetTroopProgress(TroopId);
             if (troopProgress != null && troopProgress.TroopData != null)
@@ -98,7 +98,7 @@ public class GWTrainTroopLoader : GWParseLoader<GWTrainTroopLoader.Data>
 
         // Troop ids of 6000 and up win over classCode; below 6000 a non-empty classCode is needed,
         // otherwise nothing is sent and nothing is logged.
-        if (troopId >= 6000)
+        if (troopId >= GWTroopData.BASE_TROOP_ID)
         {
             GWTroopDataProgress troopData = GWGameState.Inst.UserData.GetTroopProgress(troopId, false);
             if (troopData != null)
