@@ -74,7 +74,7 @@ public class GWTroopDataMgr : MonoBehaviour {
     public GWTroopData GetTroopData(int troopId) {
         // Fast path assumes troop N sits at index N - 6000. When that slot holds another id, a
         // linear search takes over; ids below 6000 return null.
-        int index = troopId - 6000;
+        int index = troopId - GWTroopData.BASE_TROOP_ID;
         if (index < 0) {
             return null;
         }
