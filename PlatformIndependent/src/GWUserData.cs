@@ -1465,7 +1465,7 @@ public partial class GWUserData
             if (!forceUpdate)
             {
                 // Treasure gnome is a user version of the base troop. Its ID must not be changed
-                if (progress.TroopId >= 6000 && progress.TroopData != null && progress.TroopId == progress.TroopData.Id)
+                if (progress.TroopId >= GWTroopData.BASE_TROOP_ID && progress.TroopData != null && progress.TroopId == progress.TroopData.Id)
                 {
                     continue;
                 }
