@@ -73,7 +73,7 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 			// The loop ends when the loop variable is set to a troop id of 6000 or more, or after
 			// 20 tries; an accepted id below 6000 keeps drawing, so the last draw is used even if
 			// it failed the checks.
-			while (indexOfRandomEpicTroop < 6000)
+			while (indexOfRandomEpicTroop < GWTroopData.BASE_TROOP_ID)
 			{
 				// Random.Range with int bounds excludes the upper bound, so this stays inside the
 				// array; an empty list still throws here.
@@ -97,7 +97,7 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 		tries = 0;
 		if (Troop2 == null)
 		{
-			while (indexOfRandomEpicTroop < 6000)
+			while (indexOfRandomEpicTroop < GWTroopData.BASE_TROOP_ID)
 			{
 
 				id2 = allNonLegendaryTroopList[UnityEngine.Random.Range(0, allNonLegendaryTroopList.Length)];
