@@ -197,7 +197,7 @@ public class GuildTasksContribute : GWMenu
 		{
 			// Leaves the loop when a valid troop ID of 6000 or more is found, or after 20 tries;
 			// on failure the last troop drawn is kept, even if it did not pass the checks.
-			while(tempTroopID < 6000)
+			while(tempTroopID < GWTroopData.BASE_TROOP_ID)
 			{
 				// An empty relTroops array makes Random.Range return 0, and the index then throws.
 				troop1ID = relTroops[UnityEngine.Random.Range(0,relTroops.Length)];
@@ -221,7 +221,7 @@ public class GuildTasksContribute : GWMenu
 		tries = 0;
 		if(troop2 == null)
 		{
-			while(tempTroopID < 6000)
+			while(tempTroopID < GWTroopData.BASE_TROOP_ID)
 			{
 				troop2ID = epicTroops[UnityEngine.Random.Range(0,epicTroops.Length)];
 
