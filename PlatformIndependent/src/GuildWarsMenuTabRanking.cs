@@ -65,7 +65,7 @@ public class GuildWarsMenuTabRanking : GuildWarsMenuTab
 			return;
 		
 		// Only ids of 6000 or more get a reward card; below that no card is made.
-		if(GuildWarsData.GuildWarsTroopIdReward >= 6000)
+		if(GuildWarsData.GuildWarsTroopIdReward >= GWTroopData.BASE_TROOP_ID)
 		{
 			CreateRewardTroopCard(GuildWarsData.GuildWarsTroopIdReward);
 		}
