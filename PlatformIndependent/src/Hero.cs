@@ -301,7 +301,7 @@ public class Hero
 			foreach ( Weapon weapon in GWGameState.Inst.WorldData.Weapons )
 			{
 				// Mastery weapons are not available in Arena
-				if ( weapon.MasteryRequirement == 1001 )
+				if ( weapon.MasteryRequirement == Weapon.UNRELEASED_MASTERY_REQUIREMENT )
 					continue;
 
                 if ( !LocalizationMgr.Inst.EntryExists( string.Format( "[SPELL{0}_NAME]", weapon.SpellId ) ) )
@@ -432,7 +432,7 @@ public class Hero
 	{
 		// Ids below 6000 are looked up as weapons, others as troops; unknown ids give an empty
 		// string.
-		if( value < 6000 )
+		if( value < GWTroopData.BASE_TROOP_ID )
 		{
 			Weapon weapon = GWGameState.Inst.WorldData.GetWeapon( value );
 			if ( weapon != null )
