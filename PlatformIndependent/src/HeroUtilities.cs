@@ -287,7 +287,7 @@ public static class HeroUtilities
         {
             int troopId = possible.GetValueOrDefault();
             // Ids below 6000 are weapons (the hero), not troops.
-            if (troopId < 6000)
+            if (troopId < GWTroopData.BASE_TROOP_ID)
             {
                 continue;
             }
