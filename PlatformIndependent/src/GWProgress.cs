@@ -98,7 +98,7 @@ public class GWProgress
             int battleInt = battle.GetValueOrDefault(1);
             if (battleInt > 1 && battleInt < 6)
             {
-                uncompleted += ((int)battleInt - 1);
+                uncompleted += (battleInt - 1);
             }
         }
         return uncompleted;
