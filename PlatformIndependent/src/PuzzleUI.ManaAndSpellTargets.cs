@@ -51,10 +51,10 @@ public partial class PuzzleUI : GWMenu
 				TraitParams traitParams = new TraitParams();
 				traitParams.nManaCollected = manaCollected;
 				traitParams.nPlayerTurn = this.GetPlayerTurn();
-				TraitParams traitParams2 = this.ActivateTraits(sEffect, activeTroop, traitParams);
+				TraitParams matchManaResult = this.ActivateTraits(sEffect, activeTroop, traitParams);
 				// A trait may swap the array, so later steps must read the returned one rather
 				// than the original.
-				manaCollected = traitParams2.nManaCollected;
+				manaCollected = matchManaResult.nManaCollected;
 				activateManaMatchTraits = false;
 			}
 		}
@@ -105,44 +105,44 @@ public partial class PuzzleUI : GWMenu
 					skullDamage += manaCollected[7];
 					if (activateManaMatchTraits)
 					{
-						PuzzleTroop activeTroop2 = opponent.GetActiveTroop();
-						string sEffect2 = "match_skulls";
-						PuzzleTroop activeTroop3 = damageCause;
+						PuzzleTroop defender = opponent.GetActiveTroop();
+						string matchSkullsEffect = "match_skulls";
+						PuzzleTroop matchSkullsTroop = damageCause;
 						TraitParams traitParams = new TraitParams();
 						traitParams.nDamageAmount = skullDamage;
 						traitParams.bTrueDamage = trueDamage;
-						traitParams.pPuzzleTroop = activeTroop2;
-						TraitParams traitParams3 = this.ActivateTraits(sEffect2, activeTroop3, traitParams);
-						skullDamage = traitParams3.nDamageAmount;
-						trueDamage = traitParams3.bTrueDamage;
+						traitParams.pPuzzleTroop = defender;
+						TraitParams matchSkullsResult = this.ActivateTraits(matchSkullsEffect, matchSkullsTroop, traitParams);
+						skullDamage = matchSkullsResult.nDamageAmount;
+						trueDamage = matchSkullsResult.bTrueDamage;
 						// An enraged attacker skips the defender's "on_skull_attacked" traits.
 						if (damageCause != null && !damageCause.HasEnraged())
 						{
-							activeTroop2 = opponent.GetActiveTroop();
-							string sEffect3 = "on_skull_attacked";
-							PuzzleTroop activeTroop4 = activeTroop2;
-							TraitParams traitParams2 = new TraitParams();
-							traitParams2.nDamageAmount = skullDamage;
-							traitParams2.bTrueDamage = trueDamage;
-							traitParams2.pPuzzleTroop = damageCause;
-							TraitParams traitParams4 = this.ActivateTraits(sEffect3, activeTroop4, traitParams2);
-							skullDamage = traitParams4.nDamageAmount;
-							trueDamage = traitParams4.bTrueDamage;
+							defender = opponent.GetActiveTroop();
+							string skullAttackedEffect = "on_skull_attacked";
+							PuzzleTroop skullAttackedTroop = defender;
+							TraitParams skullAttackedParams = new TraitParams();
+							skullAttackedParams.nDamageAmount = skullDamage;
+							skullAttackedParams.bTrueDamage = trueDamage;
+							skullAttackedParams.pPuzzleTroop = damageCause;
+							TraitParams skullAttackedResult = this.ActivateTraits(skullAttackedEffect, skullAttackedTroop, skullAttackedParams);
+							skullDamage = skullAttackedResult.nDamageAmount;
+							trueDamage = skullAttackedResult.bTrueDamage;
 						}
-						activeTroop2 = opponent.GetActiveTroop();
+						defender = opponent.GetActiveTroop();
 						// The active troop is read again because earlier traits may have changed
 						// who is in front. Dodge, a barrier or zero damage skip "on_skull_damage".
-						if (skullDamage > 0 && !this.OtherPlayer.IsDodgeActive() && activeTroop2 != null && !activeTroop2.HasBarrier())
+						if (skullDamage > 0 && !this.OtherPlayer.IsDodgeActive() && defender != null && !defender.HasBarrier())
 						{
-							string sEffect4 = "on_skull_damage";
-							PuzzleTroop activeTroop5 = damageCause;
-							TraitParams traitParams5 = new TraitParams();
-							traitParams5.nDamageAmount = skullDamage;
-							traitParams5.bTrueDamage = trueDamage;
-							traitParams5.pPuzzleTroop = opponent.GetActiveTroop();
-							TraitParams traitParams6 = this.ActivateTraits(sEffect4, activeTroop5, traitParams5);
-							skullDamage = traitParams6.nDamageAmount;
-							trueDamage = traitParams6.bTrueDamage;
+							string skullDamageEffect = "on_skull_damage";
+							PuzzleTroop skullDamageTroop = damageCause;
+							TraitParams skullDamageParams = new TraitParams();
+							skullDamageParams.nDamageAmount = skullDamage;
+							skullDamageParams.bTrueDamage = trueDamage;
+							skullDamageParams.pPuzzleTroop = opponent.GetActiveTroop();
+							TraitParams skullDamageResult = this.ActivateTraits(skullDamageEffect, skullDamageTroop, skullDamageParams);
+							skullDamage = skullDamageResult.nDamageAmount;
+							trueDamage = skullDamageResult.bTrueDamage;
 						}
 						activateManaMatchTraits = false;
 					}
@@ -161,15 +161,15 @@ public partial class PuzzleUI : GWMenu
 					}
 					else if (skullDamage > 0 && !this.OtherPlayer.IsDodgeActive())
 					{
-						string sEffect5 = "received_skull_damage";
-						PuzzleTroop activeTroop6 = opponent.GetActiveTroop();
+						string receivedSkullDamageEffect = "received_skull_damage";
+						PuzzleTroop receivedSkullDamageTroop = opponent.GetActiveTroop();
 						TraitParams traitParams = new TraitParams();
 						traitParams.nDamageAmount = skullDamage;
 						traitParams.bTrueDamage = trueDamage;
 						traitParams.pPuzzleTroop = damageCause;
-						TraitParams traitParams7 = this.ActivateTraits(sEffect5, activeTroop6, traitParams);
-						skullDamage = traitParams7.nDamageAmount;
-						trueDamage = traitParams7.bTrueDamage;
+						TraitParams receivedSkullDamageResult = this.ActivateTraits(receivedSkullDamageEffect, receivedSkullDamageTroop, traitParams);
+						skullDamage = receivedSkullDamageResult.nDamageAmount;
+						trueDamage = receivedSkullDamageResult.bTrueDamage;
 					}
 					// Dodge wins over everything above it. Damage is zeroed after all traits have
 					// run, so traits still fire on the enraged path.
