@@ -467,8 +467,8 @@ public partial class PuzzleUI : GWMenu
 						int mastery = kingdomLevelEffect[kingdomLevel].Mastery;
 						if (mastery > 0 && kingdomLevelData.ContainsKey(kingdom))
 						{
-							KingdomLevelData kingdomLevelData2 = kingdomLevelData[kingdom];
-							gemMasteries[kingdomLevelData2.Color] += mastery;
+							KingdomLevelData kingdomData = kingdomLevelData[kingdom];
+							gemMasteries[kingdomData.Color] += mastery;
 						}
 					}
 				}
@@ -498,24 +498,24 @@ public partial class PuzzleUI : GWMenu
 						{
 							if (nTroopIndex == m || nTroopIndex == -1)
 							{
-								PuzzleTroop puzzleTroop2 = troops[m];
-								if (puzzleTroop2 != null)
+								PuzzleTroop bonusTroop = troops[m];
+								if (bonusTroop != null)
 								{
 									if (teamBonus.Data.Health != 0)
 									{
-										puzzleTroop2.AdjustHealth(teamBonus.Data.Health, false, false, false, 0, false, null, false);
+										bonusTroop.AdjustHealth(teamBonus.Data.Health, false, false, false, 0, false, null, false);
 									}
 									if (teamBonus.Data.Attack != 0)
 									{
-										puzzleTroop2.AdjustAttack(teamBonus.Data.Attack, false, null);
+										bonusTroop.AdjustAttack(teamBonus.Data.Attack, false, null);
 									}
 									if (teamBonus.Data.Armor != 0)
 									{
-										puzzleTroop2.AdjustArmor(teamBonus.Data.Armor, true, false, false, false, null);
+										bonusTroop.AdjustArmor(teamBonus.Data.Armor, true, false, false, false, null);
 									}
 									if (teamBonus.Data.SpellPower != 0)
 									{
-										puzzleTroop2.AdjustSpellPower(teamBonus.Data.SpellPower, null);
+										bonusTroop.AdjustSpellPower(teamBonus.Data.SpellPower, null);
 									}
 								}
 							}
