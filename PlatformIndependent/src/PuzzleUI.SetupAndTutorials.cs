@@ -390,8 +390,8 @@ public partial class PuzzleUI : GWMenu
 					// branches return the value read on entry.
 					if (m_nShowingTutorial == 0 && CountGemsOfType(GemColor.LootSafe, null, false) > 0 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.TreasureMapGameVault))
 					{
-						PuzzleGem[] gemsOfType = GetGemsOfType(GemColor.LootSafe, null);
-						GameObject highlightObject = gemsOfType[0].gameObject;
+						PuzzleGem[] lootSafeGems = GetGemsOfType(GemColor.LootSafe, null);
+						GameObject highlightObject = lootSafeGems[0].gameObject;
 						m_nShowingTutorial += ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.TreasureMapGameVault, ref highlightObject, 0f, 0f, TutorialMenu.HorizontalAlignments.Automatic, TutorialMenu.VerticalAlignments.Automatic, null)) ? 0 : 1);
 						if (m_nShowingTutorial > 0)
 						{
@@ -429,26 +429,26 @@ public partial class PuzzleUI : GWMenu
 				}
 				if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.PuzzleBoardDoomskull))
 				{
-					PuzzleGem[] gemsOfType2 = GetGemsOfType(GemColor.Doomskull, null);
-					if (gemsOfType2.Length > 0)
+					PuzzleGem[] doomskullGems = GetGemsOfType(GemColor.Doomskull, null);
+					if (doomskullGems.Length > 0)
 					{
-						GameObject[] doomskullObjects = new GameObject[gemsOfType2.Length];
-						for (int m = 0; m < gemsOfType2.Length; m++)
+						GameObject[] doomskullObjects = new GameObject[doomskullGems.Length];
+						for (int m = 0; m < doomskullGems.Length; m++)
 						{
-							doomskullObjects[m] = gemsOfType2[m].gameObject;
+							doomskullObjects[m] = doomskullGems[m].gameObject;
 						}
 						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardDoomskull, ref doomskullObjects, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
 					}
 				}
 				if (m_nShowingTutorial < 1 && !UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock))
 				{
-					PuzzleGem[] gemsOfType3 = GetGemsOfType(GemColor.Block, null);
-					if (gemsOfType3.Length > 0)
+					PuzzleGem[] blockGems = GetGemsOfType(GemColor.Block, null);
+					if (blockGems.Length > 0)
 					{
-						GameObject[] blockObjects = new GameObject[gemsOfType3.Length];
-						for (int n = 0; n < gemsOfType3.Length; n++)
+						GameObject[] blockObjects = new GameObject[blockGems.Length];
+						for (int n = 0; n < blockGems.Length; n++)
 						{
-							blockObjects[n] = gemsOfType3[n].gameObject;
+							blockObjects[n] = blockGems[n].gameObject;
 						}
 						m_nShowingTutorial = ((!GWMenuSuperSystem.Inst.LaunchHighlightTutorialMenu(TutorialMenu.TutorialStep.PuzzleBoardStoneBlock, ref blockObjects, -1000f, -1000f, TutorialMenu.HorizontalAlignments.Left, TutorialMenu.VerticalAlignments.Below, null)) ? 0 : 1);
 					}
@@ -783,8 +783,8 @@ public partial class PuzzleUI : GWMenu
 			}
 			if (!grouped)
 			{
-				SingleMoveMatchData singleMoveMatchData2 = new SingleMoveMatchData(matchData);
-				singleMoveMatches.Add(singleMoveMatchData2);
+				SingleMoveMatchData newMoveMatch = new SingleMoveMatchData(matchData);
+				singleMoveMatches.Add(newMoveMatch);
 			}
 		}
 		return singleMoveMatches;
