@@ -248,17 +248,17 @@ public class GuildTasksContribute : GWMenu
 		// Falls back to level 1 when the economy table has no entry for this rarity; troop2 uses
 		// the same level.
 		int maxLvlForRarity = GWGameState.Inst.EconomyModel.TroopMaxLevelPerRarity.Length > troop1.GetRarityIndex() ? GWGameState.Inst.EconomyModel.TroopMaxLevelPerRarity[troop1.GetRarityIndex()] : 1;
-		GWTroopDataProgress troopDataProgress = GWGameState.Inst.UserData.GetTroopAtLevel(troop1.Id, maxLvlForRarity);
+		GWTroopDataProgress troop1Progress = GWGameState.Inst.UserData.GetTroopAtLevel(troop1.Id, maxLvlForRarity);
 		
-		GWTroopDataProgress troopDataProgress2 = GWGameState.Inst.UserData.GetTroopAtLevel(troop2.Id, maxLvlForRarity);
+		GWTroopDataProgress troop2Progress = GWGameState.Inst.UserData.GetTroopAtLevel(troop2.Id, maxLvlForRarity);
 
-		newTroopCard1.Init( this, troopDataProgress, TroopCard.CardStyles.LargeTroop, 0, false , true);
+		newTroopCard1.Init( this, troop1Progress, TroopCard.CardStyles.LargeTroop, 0, false , true);
 		newTroopCard1.DisableProfileUpdates();
 		// Different depths keep the two cards from drawing at the same level.
 		newTroopCard1.SetUIDepth(TROOP1_UI_DEPTH);
 		newTroopCard1.SelectOnPress = false;
 		
-		newTroopCard2.Init( this, troopDataProgress2, TroopCard.CardStyles.LargeTroop, 0, false , true);
+		newTroopCard2.Init( this, troop2Progress, TroopCard.CardStyles.LargeTroop, 0, false , true);
 		newTroopCard2.DisableProfileUpdates();
 		newTroopCard2.SetUIDepth(TROOP2_UI_DEPTH);
 		newTroopCard2.SelectOnPress = false;
