@@ -56,10 +56,10 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 	/// </summary>
 	private void InstantiateTroops()
 	{
-		int id;
-		int id2;
-		id = 0;
-		id2 = 0;
+		int troop1ID;
+		int troop2ID;
+		troop1ID = 0;
+		troop2ID = 0;
 		int indexOfRandomEpicTroop = -1;
 		int tries = 0;
 		GWTroopData Troop1 = null;
@@ -77,12 +77,12 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 			{
 				// Random.Range with int bounds excludes the upper bound, so this stays inside the
 				// array; an empty list still throws here.
-				id = allLegendaryTroopList[UnityEngine.Random.Range(0, allLegendaryTroopList.Length)];
+				troop1ID = allLegendaryTroopList[UnityEngine.Random.Range(0, allLegendaryTroopList.Length)];
 				
-				Troop1 = GWGameState.Inst.WorldData.GetTroop(id);
+				Troop1 = GWGameState.Inst.WorldData.GetTroop(troop1ID);
 				if (Troop1 != null && Troop1.IsReleased == true && Troop1.Invisible == false && Troop1.GetRarityIndex() == 5)
 				{
-					indexOfRandomEpicTroop = id;
+					indexOfRandomEpicTroop = troop1ID;
 				}
 				if (++tries >= 20)
 				{
@@ -100,12 +100,12 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 			while (indexOfRandomEpicTroop < GWTroopData.BASE_TROOP_ID)
 			{
 
-				id2 = allNonLegendaryTroopList[UnityEngine.Random.Range(0, allNonLegendaryTroopList.Length)];
+				troop2ID = allNonLegendaryTroopList[UnityEngine.Random.Range(0, allNonLegendaryTroopList.Length)];
 				
-				Troop2 = GWGameState.Inst.WorldData.GetTroop(id2);
+				Troop2 = GWGameState.Inst.WorldData.GetTroop(troop2ID);
 				if (Troop2 != null && Troop2.IsReleased == true && Troop2.Invisible == false && Troop2.GetRarityIndex() == 4)
 				{
-					indexOfRandomEpicTroop = id2;
+					indexOfRandomEpicTroop = troop2ID;
 				}
 				if (++tries >= 20)
 				{
@@ -115,24 +115,24 @@ public class GuildTaskDisplayLegendary : GuildTaskDisplay
 			}
 		}
 
-		TroopCard troopCard = TroopCardMgr.InitTroopCard(Troop1Anchor, Troop1.Id);
-		TroopCard troopCard2 = TroopCardMgr.InitTroopCard(Troop2Anchor, Troop2.Id);
+		TroopCard troop1Card = TroopCardMgr.InitTroopCard(Troop1Anchor, Troop1.Id);
+		TroopCard troop2Card = TroopCardMgr.InitTroopCard(Troop2Anchor, Troop2.Id);
 
 		// Falls back to level 1 when the per-rarity max level table has no entry for this rarity;
 		// the same level is then used for both troops.
 		int maxLevel =  GWGameState.Inst.EconomyModel.TroopMaxLevelPerRarity.Length > Troop1.GetRarityIndex() ? GWGameState.Inst.EconomyModel.TroopMaxLevelPerRarity[Troop1.GetRarityIndex()] : 1;
-		GWTroopDataProgress progress = GWGameState.Inst.UserData.GetTroopAtLevel(Troop1.Id, maxLevel);
-		GWTroopDataProgress progress2 = GWGameState.Inst.UserData.GetTroopAtLevel(Troop2.Id, maxLevel);
-		troopCard.Init(guildMenu, progress, TroopCard.CardStyles.LargeTroop);
-		troopCard.DisableProfileUpdates();
+		GWTroopDataProgress troop1Progress = GWGameState.Inst.UserData.GetTroopAtLevel(Troop1.Id, maxLevel);
+		GWTroopDataProgress troop2Progress = GWGameState.Inst.UserData.GetTroopAtLevel(Troop2.Id, maxLevel);
+		troop1Card.Init(guildMenu, troop1Progress, TroopCard.CardStyles.LargeTroop);
+		troop1Card.DisableProfileUpdates();
 		// Depths 10 and 50 keep the second card drawn above the first where they overlap.
-		troopCard.SetUIDepth(10);
-		troopCard.SelectOnPress = false;
+		troop1Card.SetUIDepth(10);
+		troop1Card.SelectOnPress = false;
 
-		troopCard2.Init(guildMenu, progress2, TroopCard.CardStyles.LargeTroop);
-		troopCard2.DisableProfileUpdates();
-		troopCard2.SetUIDepth(50);
-		troopCard2.SelectOnPress = false;
+		troop2Card.Init(guildMenu, troop2Progress, TroopCard.CardStyles.LargeTroop);
+		troop2Card.DisableProfileUpdates();
+		troop2Card.SetUIDepth(50);
+		troop2Card.SelectOnPress = false;
 		}
 	private void SetBackgrounds()
 	{
