@@ -95,11 +95,11 @@ public partial class PuzzleUI : GWMenu
     {
         int nTotal = 0;
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
             if (nIncludedGrids == null || nIncludedGrids[i] != null)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < GRID_SIZE; j++)
                 {
                     if (nIncludedGrids == null || nIncludedGrids[i][j])
                     {
@@ -135,11 +135,11 @@ public partial class PuzzleUI : GWMenu
     {
         List<PuzzleGem> lGems = new List<PuzzleGem>();
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
             if (nIncludedGrids == null || nIncludedGrids[i] != null)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < GRID_SIZE; j++)
                 {
                     if (nIncludedGrids == null || nIncludedGrids[i][j])
                     {
@@ -181,9 +181,9 @@ public partial class PuzzleUI : GWMenu
         Dictionary<int, List<MatchData>> allMatches = new Dictionary<int, List<MatchData>>();
 
         int size;
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
 
                 PuzzleGem gem = GetGemYX(i, j);
@@ -397,7 +397,7 @@ public partial class PuzzleUI : GWMenu
         {
             for (int j = originalGemGrid.X - squareRange; j <= originalGemGrid.X + squareRange; j++)
             {
-                if (j >= 0 && j < 8 && i >= 0 && i < 8)
+                if (j >= 0 && j < GRID_SIZE && i >= 0 && i < GRID_SIZE)
                 {
                     PuzzleGem gemOfX = GetGem(new Point(j, i));
                     bool alreadyGonnaExplode = gemOfX != null && explodingGems != null && explodingGems.Contains(gemOfX);
@@ -434,7 +434,7 @@ public partial class PuzzleUI : GWMenu
         {
             for (int j = originalGemGrid.X - squareRange; j <= originalGemGrid.X + squareRange; j++)
             {
-                if (j >= 0 && j < 8 && i >= 0 && i < 8)
+                if (j >= 0 && j < GRID_SIZE && i >= 0 && i < GRID_SIZE)
                 {
                     PuzzleGem gemOfX = GetGem(new Point(j, i));
 
@@ -732,14 +732,14 @@ public partial class PuzzleUI : GWMenu
             }
         }
 
-        bool[,] grids = new bool[8, 8];
+        bool[,] grids = new bool[GRID_SIZE, GRID_SIZE];
         if (m_pMatchToShow != null)
         {
             // The bounds start at opposite extremes so that the first gem sets them all.
-            int left = 8;
+            int left = GRID_SIZE;
             int right = 0;
             int top = 0;
-            int bottom = 8;
+            int bottom = GRID_SIZE;
 
             Point grid = new Point();
             for (int j = 0; j < m_pMatchToShow.Grids.Count; j++)
@@ -905,9 +905,9 @@ public partial class PuzzleUI : GWMenu
 
     private void StopPulsingGems()
     {
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 PuzzleGem gemX = GetGem(new Point(j, i));
                 if (gemX != null)
@@ -949,7 +949,7 @@ public partial class PuzzleUI : GWMenu
         {
             // Preset rows are stored top row first, so y is flipped; for example x=2, y=7 gives
             // index 2 + 0*8 = 2, and x=0, y=0 gives 56.
-            int presetIndex = x + ((7 - y) * 8);
+            int presetIndex = x + ((7 - y) * GRID_SIZE);
 
             // A preset only counts when it holds all 64 cells; any other length leaves every cell
             // free to move. A "." cell is not fixed.
@@ -966,9 +966,9 @@ public partial class PuzzleUI : GWMenu
             List<Point> gridSpacesLeft = new List<Point>();
             List<PuzzleGem> gemPool = new List<PuzzleGem>();
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < GRID_SIZE; i++)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < GRID_SIZE; j++)
                 {
                     PuzzleGem gemY = GetGemYX(i, j);
                     bool isExplicitlyDefined = IsGemExplicitlyDefinedInPresetData(j, i);
@@ -1004,9 +1004,9 @@ public partial class PuzzleUI : GWMenu
             //Reposition the gems so they slide into place
             if (!completeMatchExists && possibleMatchExists)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < GRID_SIZE; i++)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < GRID_SIZE; j++)
                     {
                         PuzzleGem gemY = GetGemYX(i, j);
                         if (gemY != null)
@@ -1019,7 +1019,7 @@ public partial class PuzzleUI : GWMenu
                             {
                                 // Row 8 + i is above the visible board, so gems start off screen
                                 // and keep their order as they fall in.
-                                gemY.SetGrid(new Point(j, 8 + i));
+                                gemY.SetGrid(new Point(j, GRID_SIZE + i));
                                 gemY.UpdatePosition(true);
                             }
                             else
@@ -1035,9 +1035,9 @@ public partial class PuzzleUI : GWMenu
                 if (presetGemData != null)
                     Debug.LogWarning("Having difficulty generating a starting board. Does the preset layout already contain some gems that match?");
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < GRID_SIZE; i++)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < GRID_SIZE; j++)
                     {
                         if (CheckGridExists(i, j))
                         {
@@ -1075,11 +1075,11 @@ public partial class PuzzleUI : GWMenu
     {
         bool match = false;
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
             // The match arrays are reset for each row, so CheckMatch sees a fresh state per row.
             ResetMatchArrays();
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 MatchData data = CheckMatch(j, i, false, -1, -1, false);
                 if (data != null)
