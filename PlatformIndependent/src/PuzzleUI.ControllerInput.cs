@@ -455,9 +455,9 @@ public partial class PuzzleUI : GWMenu
                     if (selectedGem.GemColor == GemColor.Skull)
                     {
                         // set all gems to skulls
-                        for (int nX = 0; nX < 8; nX++)
+                        for (int nX = 0; nX < GRID_SIZE; nX++)
                         {
-                            for (int nY = 0; nY < 8; nY++)
+                            for (int nY = 0; nY < GRID_SIZE; nY++)
                             {
                                 selectedGem = GetGemYX(nX, nY);
                                 if (selectedGem != null)
