@@ -15,9 +15,9 @@ public partial class PuzzleUI : GWMenu
         List<PuzzleSpell.TargetData> listGems = new List<PuzzleSpell.TargetData>();
         List<PuzzleSpell.TargetData> listGrids = new List<PuzzleSpell.TargetData>();
 
-        for (int nY = 0; nY < 8; nY++)
+        for (int nY = 0; nY < GRID_SIZE; nY++)
         {
-            for (int nX = 0; nX < 8; nX++)
+            for (int nX = 0; nX < GRID_SIZE; nX++)
             {
                 // Only squares whose top-left corner holds a gem are candidates. Squares that
                 // reach past the board edge are counted too, because GetGemYX returns null off the
@@ -154,9 +154,9 @@ public partial class PuzzleUI : GWMenu
     {
         List<PuzzleSpell.TargetData> listTargets = new List<PuzzleSpell.TargetData>();
 
-        for (int y = 0; y < 8; y++)
+        for (int y = 0; y < GRID_SIZE; y++)
         {
-            for (int x = 0; x < 8; x++)
+            for (int x = 0; x < GRID_SIZE; x++)
             {
                 PuzzleGem pGem = GetGemYX(y, x);
                 // The delegate reads pGem when it is invoked, so it must only run after the null
@@ -192,9 +192,9 @@ public partial class PuzzleUI : GWMenu
     {
         List<PuzzleSpell.TargetData> listTargets = new List<PuzzleSpell.TargetData>();
 
-        for (int y = 0; y < 8; y++)
+        for (int y = 0; y < GRID_SIZE; y++)
         {
-            for (int x = 0; x < 8; x++)
+            for (int x = 0; x < GRID_SIZE; x++)
             {
                 PuzzleGem pGem = GetGemYX(y, x);
                 Predicate<GemColor> MatchesColor = delegate (GemColor compareColor)
@@ -263,9 +263,9 @@ public partial class PuzzleUI : GWMenu
         PlayAreaBlocker.SetActive(false);
         TroopAreaBlocker.SetActive(false);
 
-        for (int y = 0; y < 8; y++)
+        for (int y = 0; y < GRID_SIZE; y++)
         {
-            for (int x = 0; x < 8; x++)
+            for (int x = 0; x < GRID_SIZE; x++)
             {
                 PuzzleGem gem = GetGemYX(y, x);
                 if (gem != null)
@@ -592,9 +592,9 @@ public partial class PuzzleUI : GWMenu
             {
                 // Create a list of all the gems of the current loot type.
                 List<PuzzleGem> tempList = new List<PuzzleGem>();
-                for (int y = 0; y < 8; y++)
+                for (int y = 0; y < GRID_SIZE; y++)
                 {
-                    for (int x = 0; x < 8; x++)
+                    for (int x = 0; x < GRID_SIZE; x++)
                     {
                         PuzzleGem gem = GetGemYX(y, x);
                         if (gem != null && gem.GemColor == color)
@@ -653,13 +653,13 @@ public partial class PuzzleUI : GWMenu
     /// </summary>
     private int[][] GetGemTypes()
     {
-        int[][] nColors = new int[8][];
+        int[][] nColors = new int[GRID_SIZE][];
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            nColors[i] = new int[8];
+            nColors[i] = new int[GRID_SIZE];
 
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 PuzzleGem gem = GetGemYX(i, j);
                 if (gem != null)
@@ -1015,7 +1015,7 @@ public partial class PuzzleUI : GWMenu
     {
         // Anything off the board returns null instead of throwing, and the scan loops above rely
         // on that.
-        if (gridX < 0 || gridX >= 8 || gridY < 0 || gridY >= 8)
+        if (gridX < 0 || gridX >= GRID_SIZE || gridY < 0 || gridY >= GRID_SIZE)
         {
             return null;
         }
@@ -1035,7 +1035,7 @@ public partial class PuzzleUI : GWMenu
     public bool ValidGemPosition(Point grid) { return ValidGemPosition(grid.X, grid.Y); }
     public bool ValidGemPosition(int x, int y)
     {
-        if (x < 0 || x >= 8 || y < 0 || y >= 8)
+        if (x < 0 || x >= GRID_SIZE || y < 0 || y >= GRID_SIZE)
         {
             return false;
         }
