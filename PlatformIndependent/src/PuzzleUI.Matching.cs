@@ -1042,9 +1042,9 @@ public partial class PuzzleUI : GWMenu
         PuzzleGem tempGem;
 
         // Scans a fixed 8 by 8 board and also records the result in GemStateCheckData.
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 tempGem = GetGemYX(i, j);
 
@@ -1065,9 +1065,9 @@ public partial class PuzzleUI : GWMenu
     {
         PuzzleGem tempGem;
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 tempGem = GetGemYX(i, j);
 
@@ -1088,9 +1088,9 @@ public partial class PuzzleUI : GWMenu
     {
         PuzzleGem tempGem;
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < GRID_SIZE; i++)
         {
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 tempGem = GetGemYX(i, j);
 
@@ -1172,7 +1172,7 @@ public partial class PuzzleUI : GWMenu
         for (int gridX = 0; gridX < GridWidth; gridX++)
         {
             // find out how many to create
-            int blankSpace = 8;
+            int blankSpace = GRID_SIZE;
             PuzzleGem tempGem = null;
             // Scans down from the top row and stops at the first occupied cell. blankSpace ends as
             // the lowest existing empty cell above that gem, and it stays 8 when the top cell is
@@ -1187,7 +1187,7 @@ public partial class PuzzleUI : GWMenu
             }
 
             // create them off screen, then drop them to the right spot
-            for (int j = blankSpace; j < 8; j++)
+            for (int j = blankSpace; j < GRID_SIZE; j++)
             {
                 if (CheckGridExists(j, gridX))
                 {
@@ -1197,7 +1197,7 @@ public partial class PuzzleUI : GWMenu
                     // blankSpace 5 the gems for rows 5, 6 and 7 start at rows 10, 11 and 12 and
                     // each drops 5 rows. Every new gem falls the same distance and their order in
                     // the column is kept.
-                    int nStartGridY = 8 + j - blankSpace + 2;   // 8 is how many gems are on the board, 2 is the buffer
+                    int nStartGridY = GRID_SIZE + j - blankSpace + 2;   // GRID_SIZE is how many gems are on the board, 2 is the buffer
 
                     tempGem = CreateGem();
                     tempGem.SetupPuzzleGem(nType, false);
