@@ -31,9 +31,9 @@ public partial class PuzzleUI : GWMenu {
         // toggle; losing either reverts to normal art.
         EnableFestiveGems = GWGameState.Inst.UserData.Level >= Economy.FestiveGames_Minimum_Level && GWLocalSave.FestiveGem;
         //Handle new toggle of festive gems.. updating all the gems we currently have
-        for (int yIndex = 0; yIndex < 8; yIndex++)
+        for (int yIndex = 0; yIndex < GRID_SIZE; yIndex++)
         {
-            for (int xIndex = 0; xIndex < 8; xIndex++)
+            for (int xIndex = 0; xIndex < GRID_SIZE; xIndex++)
             {
                 PuzzleGem thisGem = GetGemYX(yIndex, xIndex);
                 // Empty cells, such as during refills, have no gem and are skipped.
