@@ -494,9 +494,9 @@ public partial class PuzzleUI : GWMenu
         GWLocalSave.FestiveGem = true;
         label.text = FestiveGemType.ToString();
         // Every cell of the 8 by 8 board takes the new festive type, and empty cells are skipped.
-        for (int y = 0; y < 8; y++)
+        for (int y = 0; y < GRID_SIZE; y++)
         {
-            for (int x = 0; x < 8; x++)
+            for (int x = 0; x < GRID_SIZE; x++)
             {
                 PuzzleGem gem = GetGemYX(y, x);
                 if (gem != null)
