@@ -33,10 +33,10 @@ public partial class PuzzleUI : GWMenu
 		m_bGridExists = new bool[m_pGridData.Length][];
 		// Sizes come from m_pGridData, but the loops always run over 8 by 8, so the data must be
 		// at least 8 rows of 8 cells.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < GRID_SIZE; i++)
 		{
 			m_bGridExists[i] = new bool[m_pGridData[i].Length];
-			for (int j = 0; j < 8; j++)
+			for (int j = 0; j < GRID_SIZE; j++)
 			{
 				m_bGridExists[i][j] = m_pGridData[i][j];
 			}
@@ -52,17 +52,17 @@ public partial class PuzzleUI : GWMenu
 	{
 		if (Gems == null)
 		{
-			Gems = new PuzzleGem[8][];
+			Gems = new PuzzleGem[GRID_SIZE][];
 		}
 		int y = 0;
-		while (y < 8)
+		while (y < GRID_SIZE)
 		{
 			if (Gems[y] == null)
 			{
-				Gems[y] = new PuzzleGem[8];
+				Gems[y] = new PuzzleGem[GRID_SIZE];
 			}
 			int x = 0;
-			while (x < 8)
+			while (x < GRID_SIZE)
 			{
 				if (CheckGridExists(y, x))
 				{
@@ -76,13 +76,13 @@ public partial class PuzzleUI : GWMenu
 					gem.SetupPuzzleGem(GemColor.None, false, initialSetup);
 					// Gems start 8 rows above their final row. StartGemAnimation later sets the
 					// real row and drops them into place.
-					gem.SetGrid(new Point(x, 8 + y));
+					gem.SetGrid(new Point(x, GRID_SIZE + y));
 					gem.UpdatePosition(true);
 					SetGemYX(gem, y, x);
 					// Yields after every batchCount-th cell so a large board is spread over
 					// several frames. The index counts all 64 cells, including missing ones, so a
 					// missing cell whose index falls on a multiple is never the one that yields.
-					int gemIndex = y * 8 + x;
+					int gemIndex = y * GRID_SIZE + x;
 					if (gemIndex != 0 && gemIndex % batchCount == 0)
 					{
 						yield return null;
@@ -101,9 +101,9 @@ public partial class PuzzleUI : GWMenu
 
 	public void StartGemAnimation()
 	{
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < GRID_SIZE; i++)
 		{
-			for (int j = 0; j < 8; j++)
+			for (int j = 0; j < GRID_SIZE; j++)
 			{
 				if (CheckGridExists(i, j))
 				{
@@ -114,7 +114,7 @@ public partial class PuzzleUI : GWMenu
 						gemYX.SetGrid(point);
 						// Each row starts its drop 0.05 seconds after the one below it. Example:
 						// row 7 waits 0.35 seconds.
-						gemYX.DropToGridPos(point, 8, true, (float)i * 0.05f);
+						gemYX.DropToGridPos(point, GRID_SIZE, true, (float)i * 0.05f);
 					}
 				}
 			}
@@ -568,21 +568,21 @@ public partial class PuzzleUI : GWMenu
 			{
 				// Reports the failing entry as (column, row) in the layout text's own order.
 				// Example: i = 19 reports (3,2).
-				int column = i % 8;
-				int row = i / 8;
+				int column = i % GRID_SIZE;
+				int row = i / GRID_SIZE;
 				Debug.LogError(string.Format("PuzzleLayout({0}) is not valid. Invalid GemColor at ({1},{2})", name, column, row));
 			}
 			gemColors[i] = gemColor;
 		}
-		for (int j = 0; j < 8; j++)
+		for (int j = 0; j < GRID_SIZE; j++)
 		{
-			for (int k = 0; k < 8; k++)
+			for (int k = 0; k < GRID_SIZE; k++)
 			{
 				PuzzleGem gemYX = GetGemYX(j, k);
 				// Layout text lists the top row first, so board row j reads text row 7 - j.
 				// Example: j = 0, k = 2 reads gemColors[2 + 56] = gemColors[58], the third entry of the
 				// last text row.
-				gemYX.SetGemColor(gemColors[k + (7 - j) * 8]);
+				gemYX.SetGemColor(gemColors[k + (7 - j) * GRID_SIZE]);
 			}
 		}
 	}
@@ -740,9 +740,9 @@ public partial class PuzzleUI : GWMenu
 	public List<MatchData> GetPossibleMatches(bool endOnceFound = false)
 	{
 		List<MatchData> possibleMatches = new List<MatchData>();
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < GRID_SIZE; i++)
 		{
-			for (int j = 0; j < 8; j++)
+			for (int j = 0; j < GRID_SIZE; j++)
 			{
 				// Match scratch state is cleared before every cell so one cell's check does not
 				// leak into the next.
@@ -806,9 +806,9 @@ public partial class PuzzleUI : GWMenu
 
 	private void DeselectAllGems()
 	{
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < GRID_SIZE; i++)
 		{
-			for (int j = 0; j < 8; j++)
+			for (int j = 0; j < GRID_SIZE; j++)
 			{
 				PuzzleGem gemYX = GetGemYX(i, j);
 				if (gemYX != null)
