@@ -378,9 +378,9 @@ public partial class PuzzleUI : GWMenu
 		List<PuzzleSpell.TargetData> cGridPool = new List<PuzzleSpell.TargetData>();
 		
 		// The board is 8x8. i is the row (Y) and j is the column (X), matching GetGemYX(y, x).
-		for(int i = 0; i < 8; i++)
+		for(int i = 0; i < GRID_SIZE; i++)
 		{
-			for(int j = 0; j < 8; j++)
+			for(int j = 0; j < GRID_SIZE; j++)
 			{
 				PuzzleGem pGem = GetGemYX(i,j);
 				System.Func<GemColor, bool> CheckTypes = compareColor =>
@@ -520,13 +520,13 @@ public partial class PuzzleUI : GWMenu
 		List<PuzzleSpell.TargetData> cGridPool = new List<PuzzleSpell.TargetData>();
 		// Create the prerequisite arrays.
 
-		bool[][] bSurroundingGemsToDestroy = new bool[8][];
-		bool[][] bDestroyedGems = new bool[8][];
-		for(int i = 0; i < 8; i++)
+		bool[][] bSurroundingGemsToDestroy = new bool[GRID_SIZE][];
+		bool[][] bDestroyedGems = new bool[GRID_SIZE][];
+		for(int i = 0; i < GRID_SIZE; i++)
 		{
-			bSurroundingGemsToDestroy[i] = new bool[8];
-			bDestroyedGems[i] = new bool[8];
-			for(int j = 0; j < 8; j++)
+			bSurroundingGemsToDestroy[i] = new bool[GRID_SIZE];
+			bDestroyedGems[i] = new bool[GRID_SIZE];
+			for(int j = 0; j < GRID_SIZE; j++)
 			{
 				bDestroyedGems[i][j] = false;
 				bSurroundingGemsToDestroy[i][j] = false;
@@ -787,9 +787,9 @@ public partial class PuzzleUI : GWMenu
 		List<GemColor> cConvertList = new List<GemColor>(nTypeToConvert);
 		List<GemColor> cCreateList = new List<GemColor>(nTypeToCreate);
 
-		for(int i = 0; i < 8; i++)
+		for(int i = 0; i < GRID_SIZE; i++)
 		{
-			for(int j = 0; j < 8; j++)
+			for(int j = 0; j < GRID_SIZE; j++)
 			{
 				PuzzleGem pGem = GetGemYX(i,j);
 				Predicate<GemColor> CheckTypes = color =>
@@ -917,10 +917,10 @@ public partial class PuzzleUI : GWMenu
 		// Add all gem surrounding grids 
 		List<PuzzleSpell.TargetData> cGridPool = new List<PuzzleSpell.TargetData>();
 
-		for(int i = 0; i < 8; i++)
+		for(int i = 0; i < GRID_SIZE; i++)
 		{
 			int nGemsInRow = 0;
-			for(int j = 0; j < 8; j++)
+			for(int j = 0; j < GRID_SIZE; j++)
 			{
 				PuzzleGem pGem = GetGemYX(i,j);
 				if(pGem != null) 
@@ -944,7 +944,7 @@ public partial class PuzzleUI : GWMenu
 		for(int nRow = 0; nRow < nGemsExploded; nRow++)
 		{
 			int nDestroyRow = cGridPool[nRow].nGridY;
-			for(int nDestGemInRow = 0; nDestGemInRow < 8; nDestGemInRow++)
+			for(int nDestGemInRow = 0; nDestGemInRow < GRID_SIZE; nDestGemInRow++)
 			{
 				PuzzleGem pGem = GetGemYX(nDestroyRow, nDestGemInRow);
 				if(pGem != null)
@@ -987,11 +987,11 @@ public partial class PuzzleUI : GWMenu
 		// Add all gem surrounding grids 
 		List<PuzzleSpell.TargetData> cGridPool = new List<PuzzleSpell.TargetData>();
 
-		for(int i = 0; i < 8; i++)
+		for(int i = 0; i < GRID_SIZE; i++)
 		{
 			int nGemsInRow = 0;
 
-			for(int j = 0; j < 8; j++)
+			for(int j = 0; j < GRID_SIZE; j++)
 			{
 				// Here i is the column and j is the row, which is the transpose of the row
 				// version.
@@ -1016,7 +1016,7 @@ public partial class PuzzleUI : GWMenu
 		for(int nColumn = 0; nColumn < nGemsExploded; nColumn++)
 		{
 			int nDestroyColumn = cGridPool[nColumn].nGridX;
-			for(int nDestGemInColumn = 0; nDestGemInColumn < 8; nDestGemInColumn++)
+			for(int nDestGemInColumn = 0; nDestGemInColumn < GRID_SIZE; nDestGemInColumn++)
 			{
 				PuzzleGem pGem = GetGemYX(nDestGemInColumn, nDestroyColumn);
 				if(pGem != null)
