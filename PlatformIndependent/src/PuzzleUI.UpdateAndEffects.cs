@@ -26,9 +26,9 @@ public partial class PuzzleUI : GWMenu
         //Check for garbage in column
         float fTime = Time.time;
 		bool bGridMissing = false;
-		for( int i = 0; i < 8; ++i )
+		for( int i = 0; i < GRID_SIZE; ++i )
 		{
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < GRID_SIZE; j++)
             {
                 PuzzleGem pGem = GetGemYX(i, j);
                 if (pGem != null)
