@@ -2137,8 +2137,8 @@ public class PuzzleAI
 			{
 				// The Fixed diagonals use an 8x8 mask. The others use a 15x15 mask so they span
 				// the board from any centre.
-				length = 8;
-				height = 8;
+				length = PuzzleUI.GRID_SIZE;
+				height = PuzzleUI.GRID_SIZE;
 			}
 			else
 			{
@@ -2224,10 +2224,10 @@ public class PuzzleAI
 		}
 		// The board is treated as 8 by 8 and indexed by row then column, matching GetGemYX(row,
 		// col).
-		int[][] affectedSpellArea = new int[8][];
+		int[][] affectedSpellArea = new int[PuzzleUI.GRID_SIZE][];
 		for (int idx = 0; idx < affectedSpellArea.Length; idx++)
 		{
-			affectedSpellArea[idx] = new int[8];
+			affectedSpellArea[idx] = new int[PuzzleUI.GRID_SIZE];
 		}
 
 		if (color2 == GemColor.None)
@@ -2428,10 +2428,10 @@ public class PuzzleAI
 		{
 			return null;
 		}
-		bool[][] returnBoard = new bool[8][];
+		bool[][] returnBoard = new bool[PuzzleUI.GRID_SIZE][];
 		for (int idx = 0; idx < returnBoard.Length; idx++)
 		{
-			returnBoard[idx] = new bool[8];
+			returnBoard[idx] = new bool[PuzzleUI.GRID_SIZE];
 		}
 		int centerX = affectedArea.CenterPosition.X;
 		int centerY = affectedArea.CenterPosition.Y;
@@ -2463,10 +2463,10 @@ public class PuzzleAI
 		{
 			return null;
 		}
-		bool[][] returnBoard = new bool[8][];
+		bool[][] returnBoard = new bool[PuzzleUI.GRID_SIZE][];
 		for (int idx = 0; idx < returnBoard.Length; idx++)
 		{
-			returnBoard[idx] = new bool[8];
+			returnBoard[idx] = new bool[PuzzleUI.GRID_SIZE];
 		}
 		numMatches = numMatches <= 0 ? int.MaxValue : numMatches;
 		for (int idx = 0; idx < returnBoard.Length; idx++)
