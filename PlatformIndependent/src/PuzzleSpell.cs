@@ -79,7 +79,7 @@ public class PuzzleSpell : MonoBehaviour
     /// </summary>
     private const int DEFAULT_GEM_COUNT_CONDITION = 13;
 
-    private const int ALL_GEMS = 8 * 8;
+    private const int ALL_GEMS = PuzzleUI.GRID_SIZE * PuzzleUI.GRID_SIZE;
 
     /// <summary>
     /// One cast, from DoSpell to its last step.
