@@ -59,8 +59,12 @@ namespace Tests.Dalnorex
             Vector3Class box;
             Assert.True(Vector3Class.TryParse("1,2,3", out box));
             Assert.Equal(3, box.Z);
+            Assert.True(Vector3Class.TryParse(box.ToString(), out box));
+            Assert.Equal(3, box.Z);
             Vector2Class box2;
-            Assert.False(Vector2Class.TryParse("(1,2)", out box2));
+            Assert.True(Vector2Class.TryParse(new Vector2Class { X = 1.5f, Y = -2 }.ToString(), out box2));
+            Assert.Equal(-2, box2.Y);
+            Assert.False(Vector2Class.TryParse("1", out box2));
             Assert.NotNull(box2);
         }
 

@@ -25,9 +25,8 @@ namespace Dalnorex.Math{
 			if(string.IsNullOrEmpty(input))
 				return false;
 
-			// ToString wraps the output in parentheses, so "(1,2)" fails to parse here because
-			// "(1" is not a float.
-			var splits = input.Split(',');
+			// ToString wraps the output in parentheses, so they are trimmed before splitting.
+			var splits = input.Trim('(', ')').Split(',');
 			if(splits.Length < 2)
 				return false;
 			
@@ -63,7 +62,7 @@ namespace Dalnorex.Math{
 			if(string.IsNullOrEmpty(input))
 				return false;
 
-			var splits = input.Split(',');
+			var splits = input.Trim('(', ')').Split(',');
 			if(splits.Length < 3)
 				return false;
 			
