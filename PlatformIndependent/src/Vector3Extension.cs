@@ -17,9 +17,8 @@ public static class Vector3Extension
 			return theVector.normalized * magnitude;
 		}
 		
-		public static Vector2 ClampedToMagnitude(this Vector3 theVector, float maxMagnitude)
+		public static Vector3 ClampedToMagnitude(this Vector3 theVector, float maxMagnitude)
 		{
-			// The Vector3 result is implicitly converted to Vector2, so z is discarded.
 			return (theVector.magnitude > maxMagnitude) ? ScaledToMagnitude(theVector, maxMagnitude) : theVector;
 		}
 		

@@ -69,6 +69,13 @@ namespace Tests.Dalnorex
         }
 
         [Fact]
+        public void ClampingAGameVectorKeepsItsDepth()
+        {
+            UnityEngine.Vector3 clamped = new UnityEngine.Vector3(0, 3, 4).ClampedToMagnitude(1);
+            Assert.Equal(0.8f, clamped.z, 4);
+        }
+
+        [Fact]
         public void CurvesMapByRegion()
         {
             var constant = new PiecewiseConstant { Regions = new[] { new PiecewiseConstant.Region { Range = 0.5f, Value = 1 }, new PiecewiseConstant.Region { Range = 1, Value = 2 } } };
