@@ -15,7 +15,7 @@ namespace Dalnorex.Utility
 		/// <summary>
 		/// This is the current write channel ID for this buffer
 		/// </summary>
-		private int _writeBuffer;
+		internal int _writeBuffer;
 		public int WriteBuffer
 		{ 
 			// Reading this property also claims write ownership for the calling thread if nobody
@@ -122,14 +122,16 @@ namespace Dalnorex.Utility
 		public void ChangeWriteBuffer()
 		{
 			// Order matters: the finished channel becomes LastWriteBuffer before the search, so
-			// the next write channel is never the one readers are about to claim.
+			// the next write channel is never the one readers are about to claim, and only after
+			// the write channel is cleared, so GetReadBuffer does not take it for the write channel.
 			if (!ClaimWritePrivilege())
 			{
 				Debug.Assert(false, "Attempted to write operation without write privileges");
 				return;
 			}
-			LastWriteBuffer = WriteBuffer;//for anyone who wants to read the last write buffer
+			int finished = WriteBuffer;
 			WriteBuffer = -1;
+			LastWriteBuffer = finished;//for anyone who wants to read the last write buffer
 			for (int i = 0; i < ChannelCount; i++)
 			{
 				if (i != LastWriteBuffer && ReaderCounts[i] == 0)
@@ -238,8 +240,8 @@ namespace Dalnorex.Utility
 		public ReadOnlyCollection<T> GetReadBuffer(int bufferid)
 		{
 			// Reading the current write channel is only allowed from the writing thread, so a
-			// reader cannot see half-written data.
-			if (bufferid == Manager.WriteBuffer)
+			// reader cannot see half-written data. The field is read so that no claim is made here.
+			if (bufferid == Manager._writeBuffer)
 			{
 				if (!Manager.ClaimWritePrivilege())
 				{

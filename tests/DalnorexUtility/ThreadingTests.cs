@@ -49,6 +49,19 @@ namespace Tests.DalnorexUtility
         }
 
         [Fact]
+        public void MultiBufferReaderThreadDoesNotTakeTheWriterRole()
+        {
+            var manager = new MultiBufferManager(3);
+            var buffer = manager.CreateBuffer<int>(4);
+            var read = manager.ClaimReadBufferID();
+            var reader = new Thread(() => buffer.GetReadBuffer(read));
+            reader.Start();
+            reader.Join();
+            Assert.Equal(0, buffer.Add(1));
+            manager.ReleaseBuffer(read);
+        }
+
+        [Fact]
         public void LinearTaskQueueRunsTasksInOrderAndSurvivesAThrowingOne()
         {
             var done = new List<int>();
