@@ -131,7 +131,7 @@ namespace Dalnorex.Utility
 			}
 			int finished = WriteBuffer;
 			WriteBuffer = -1;
-			LastWriteBuffer = finished;//for anyone who wants to read the last write buffer
+			Interlocked.Exchange(ref LastWriteBuffer, finished);//for anyone who wants to read the last write buffer
 			for (int i = 0; i < ChannelCount; i++)
 			{
 				if (i != LastWriteBuffer && ReaderCounts[i] == 0)
@@ -160,10 +160,18 @@ namespace Dalnorex.Utility
 		/// <returns>The ID of the claimed read buffer</returns>
 		public int ClaimReadBufferID()
 		{
-			// LastWriteBuffer is read once so that the same index is both incremented and
+			// LastWriteBuffer is kept in r so that the same index is both incremented and
 			// returned. Callers must pass it back to ReleaseBuffer.
 			var r = LastWriteBuffer;
 			Interlocked.Increment(ref ReaderCounts[r]);
+			// A swap between the read and the increment may have taken r to write. The swap sets
+			// LastWriteBuffer with a fence before its search, so a changed value shows it; claim again.
+			while (r != LastWriteBuffer)
+			{
+				Interlocked.Decrement(ref ReaderCounts[r]);
+				r = LastWriteBuffer;
+				Interlocked.Increment(ref ReaderCounts[r]);
+			}
 			return r;
 		}
 
