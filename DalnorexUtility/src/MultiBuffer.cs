@@ -129,6 +129,7 @@ namespace Dalnorex.Utility
 				Debug.Assert(false, "Attempted to write operation without write privileges");
 				return;
 			}
+			int prev_last = LastWriteBuffer;
 			int finished = WriteBuffer;
 			WriteBuffer = -1;
 			Interlocked.Exchange(ref LastWriteBuffer, finished);//for anyone who wants to read the last write buffer
@@ -141,10 +142,12 @@ namespace Dalnorex.Utility
 				}
 			}
 
-			// With every other channel held by a reader, writing stays on the channel just written.
+			// With every other channel held by a reader, writing stays on the channel just written
+			// and readers keep the channel they had.
 			if (_writeBuffer == -1)
 			{
 				WriteBuffer = LastWriteBuffer;
+				LastWriteBuffer = prev_last;
 				return;
 			}
 

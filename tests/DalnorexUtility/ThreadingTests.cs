@@ -45,6 +45,9 @@ namespace Tests.DalnorexUtility
             manager.ChangeWriteBuffer();
             Assert.Equal(1, manager.WriteBuffer);
             Assert.Equal(2, buffer.Add(3));
+            var next = manager.ClaimReadBufferID();
+            Assert.Equal(held, next);
+            manager.ReleaseBuffer(next);
             manager.ReleaseBuffer(held);
         }
 
