@@ -32,11 +32,11 @@ public class ClassEventFightTab : LiveEventsFightTab
 
 		for(int i = 0; i < FightStageDisplays.Length; ++i)
 		{
-			FightStageDisplays[i].Init(liveEventsData, new LiveEventsReward() { Index = i }, OnFightButtonClick);
-
 			var fightStage = FightStageDisplays[i] as ClassEventFightStage;
 			if(fightStage != null)
 				fightStage.SetHasClass(HasClass);
+
+			FightStageDisplays[i].Init(liveEventsData, new LiveEventsReward() { Index = i }, OnFightButtonClick);
         }
 
 		// Stage buttons are set up first so a missing energy label does not leave them without

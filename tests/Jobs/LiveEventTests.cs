@@ -123,6 +123,25 @@ namespace Tests.Jobs
 			}
 		}
 
+		/// <summary>
+		/// The class event's fights tab, its battles last set up while the hero lacked the event's class (as before the
+		/// overview's quest won it): shown now, every battle of the round not yet won is open.
+		/// </summary>
+		[Fact]
+		public void TheClassEventsBattlesOpenOnceTheHeroHasItsClass()
+		{
+			Host.ToMap();
+			LiveEventsMenu menu = OpenMinigameEvent(Host, LiveEventsData.EventType.Class, "right", "right", "right", "right");
+			ClassEventFightTab fights = menu.GetComponentInChildren<ClassEventFightTab>(true);
+			foreach (ClassEventFightStage stage in fights.FightStageDisplays)
+				stage.SetHasClass(false);
+			Host.Press("rb", 1f);
+			Assert.Same(fights, menu.ActivePanel);
+			Assert.True(fights.HasClass);
+			Assert.Equal(menu.EventData.BattleArray.Select(b => b.State == LiveEventsReward.RewardState.Complete), fights.FightStageDisplays.Select(s => s.Disabled));
+			BackToMap(Host);
+		}
+
 		[Fact]
 		public void ABountyBattleWonFromTheMapReachesARewardStageThatIsCollectedOnce()
 		{
