@@ -32,9 +32,8 @@ public static class RewardTypeHelperFunctions
 			return "[SOULS]";
 		case RewardType.Gems:
 			return "[GEMS]";
-		// XP shares the gems key, so XP rewards are named the same as gems.
 		case RewardType.XP:
-			return "[GEMS]";
+			return "[XP]";
 		case RewardType.GrowthPack:
 			return "[GROWTHPACK_GAINED_" + id + "]";
 		case RewardType.NewChallenges:
