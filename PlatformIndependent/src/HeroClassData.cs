@@ -676,9 +676,9 @@ public class WorldData
             usableIds.Add(0);
         }
 
-        // There is no clamp here, unlike the type-based picker, so a Random.value of exactly 1.0
-        // would index one past the end.
-        int index = Mathf.FloorToInt(UnityEngine.Random.value * usableIds.Count);
+        // Random.value can return exactly 1.0, so the index is clamped to the last entry, as in
+        // the type-based picker.
+        int index = Mathf.Min(Mathf.FloorToInt(UnityEngine.Random.value * usableIds.Count), usableIds.Count - 1);
 
         return usableIds[index];
     }
