@@ -49,13 +49,16 @@ public class MailItemElement : GWButtonDraggable {
         Message.text = MailData.GetMessage();
 
         // For collected mail this is the time since collection; otherwise it is the time until
-        // expiry. An expired mail gives a negative span that falls through to minutes.
+        // expiry. An expired mail gives a negative span that falls through to minutes, and mail
+        // with no expiry (EndTime 0) shows no expiry label.
         var timeTillExpiration = isCollectedMail ? GWGameState.Inst.ServerTime - mailData.CollectedDateTime : mailData.EndDateTime - GWGameState.Inst.ServerTime;
         var expireLabelPrefix = isCollectedMail ? "[COLLECTED_AGO" : "[EXPIRES_IN";
 
         // Shows only the largest nonzero unit. For example, 1 day 5 hours shows days, 3 hours
         // shows hours, and anything under an hour shows minutes.
-        if(timeTillExpiration.Days > 0) {
+        if(!isCollectedMail && mailData.EndTime == 0) {
+			Expires.text = string.Empty;
+        } else if(timeTillExpiration.Days > 0) {
 			Expires.TextId(expireLabelPrefix + "_DAYS]", timeTillExpiration.Days);
         } else if(timeTillExpiration.Hours > 0) {
 			Expires.TextId(expireLabelPrefix + "_HOURS]", timeTillExpiration.Hours);

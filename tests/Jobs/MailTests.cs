@@ -46,6 +46,21 @@ namespace Tests.Jobs
 			Assert.Equal((int)after.Hero["Gems"], (int)m_Host.Record().Hero["Gems"]);
 			m_Host.ToMap();
 		}
+
+		[Fact]
+		public void AMailThatNeverExpiresShowsNoExpiry()
+		{
+			m_Host.ToMap();
+			m_Host.MapButton("MailButton");
+			MailMenu mail = Assert.IsType<MailMenu>(m_Host.Primary.GetTopMenu());
+			// A row as the mail menu makes it, for a mail with no end time (EndTime 0).
+			MailItemElement row = UnityEngine.Object.Instantiate(mail.MailItemPrefab).GetComponent<MailItemElement>();
+			row.Init(mail);
+			row.InitMailData(new MailData { Title = "[WELCOME_MAIL_TITLE]", EndTime = 0 }, false);
+			Assert.Equal(string.Empty, row.Expires.text);
+			UnityEngine.Object.Destroy(row.gameObject);
+			m_Host.ToMap();
+		}
 	
 
 		[Fact]
