@@ -501,6 +501,7 @@ public class TaskProgress
     /// The task is looked up lazily across all tracks by Id and then cached. A null result is
     /// looked up again on each access.
     /// </summary>
+    [JsonIgnore]
     public UserTask UserTask
     {
         get

@@ -45,5 +45,18 @@ namespace Tests.Jobs
 			Assert.Equal(gold, (int)Host.Record().Hero["Gold"]);
 			Host.Press("back", 1f);
 		}
+
+		[Fact]
+		public void ATaskProgressWrittenAndReadBackLooksUpItsTaskInTheTaskData()
+		{
+			// The progress as the requests write it (GWJson) holds its task's id, not the task; read back, its task
+			// is the task data's.
+			TaskProgress progress = TaskManager.Inst.TaskProgresses.TaskPathA;
+			string json = GWJson.SerializeObject(progress);
+			Assert.DoesNotContain("\"UserTask\"", json);
+			TaskProgress read = GWJson.DeserializeObject<TaskProgress>(json);
+			Assert.Equal(progress.Id, read.Id);
+			Assert.Same(TaskManager.Inst.TaskData.GetTask(progress.Id), read.UserTask);
+		}
 	}
 }
