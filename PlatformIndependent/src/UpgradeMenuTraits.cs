@@ -308,15 +308,16 @@ public class UpgradeMenuTraits : UpgradeMenuPopup
         ConnectingMenuEffectPlaying = false;
         if(RunTutorial == TutorialMenu.TutorialStep.UpgradeMenuTraitTroopTraitsGeneral)
         {
-            GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete, 0f, 100f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Below, false);
+            RunTraitTutorialComplete();
             RunTutorial = TutorialMenu.TutorialStep.Unset;
         }
     }
 
     #region tutorial
     /// <summary>
-    /// Locks every trait and rune button before the tutorial bubbles. They are re-enabled in
-    /// TraitTutorial_UnlockTrait once the cost has been shown.
+    /// Locks every trait and rune button before the tutorial bubbles. The trait buttons are
+    /// re-enabled in TraitTutorial_UnlockTrait once the cost has been shown, and all of them in
+    /// RunTraitTutorialComplete when the tutorial ends.
     /// </summary>
     protected override void StartTutorial()
     {
@@ -391,7 +392,7 @@ public class UpgradeMenuTraits : UpgradeMenuPopup
         // finished right away.
         if (Troop.TraitsOwned >= 1)
         {
-            GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete, 0f, 100f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Below, false);
+            RunTraitTutorialComplete();
             RunTutorial = TutorialMenu.TutorialStep.Unset;
         }
         else
@@ -412,9 +413,10 @@ public class UpgradeMenuTraits : UpgradeMenuPopup
 
     void RunTraitTutorialComplete()
     {
-        GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete);
+        GWMenuSuperSystem.Inst.LaunchTutorialMenu(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete, 0f, 100f, TutorialMenu.HorizontalAlignments.Center, TutorialMenu.VerticalAlignments.Below, false);
         for (int index = 0; index < Traits.Length; index++)
         {
+            Traits[index].Button.Disabled = false;
             if (Traits[index].RunesRequired != null)
             {
                 for (int runeIndex = 0; runeIndex < Traits[index].RunesRequired.Length; runeIndex++)

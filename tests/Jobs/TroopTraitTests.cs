@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -52,6 +53,41 @@ namespace Tests.Jobs
 				Assert.Equal((int)before["Runes"][rune.Id.ToString()] - rune.Required, (int)after["Runes"][rune.Id.ToString()]);
 			Assert.Equal(owned + 1, GWGameState.Inst.UserData.GetTroopProgress(int.Parse(id)).TraitsOwned);
 			m_Host.ToMap();
+		}
+
+		[Fact]
+		public void TheTraitTutorialEndsWithTheTraitButtonsAndTheirTraitstonesOn()
+		{
+			// The upgrade menu of a troop that owns a trait (a new hero's 6000), reached card by card.
+			UpgradeMenu upgrade = null;
+			for (int card = 1; card < 12 && (upgrade == null || upgrade.Troop.GetTroopId() != 6000); card++)
+				upgrade = TroopUpgradeTests.OpenUpgrades(m_Host, card);
+			Assert.InRange(upgrade.Troop.TraitsOwned, 1, 2);
+			// The traits popup's tutorial, as the upgrade menu's trait step sets it on its traits button.
+			GWUserData user = GWGameState.Inst.UserData;
+			user.SetTutorialIncomplete(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopTraitsGeneral, TutorialMenu.TutorialStep.UpgradeMenuTraitTroopTraitsDescription,
+				TutorialMenu.TutorialStep.UpgradeMenuTraitTroopTraitsCost, TutorialMenu.TutorialStep.UpgradeMenuTraitTroopUpgradeTrait, TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete);
+			try
+			{
+				((UpgradeMenuTabPanelUpgrade)upgrade.TabButtons[0].ActivatedPanel).RunTutorialOnButtonSelect = TutorialMenu.TutorialStep.UpgradeMenuTraitTroopTraitsGeneral;
+				m_Host.Press("down", 1f);
+				m_Host.Press("confirm", 1f);
+				m_Host.Until(() => TutorialMenu.TutorialActive, 10f);
+				// Its steps: the traits, their descriptions, their costs, and (a trait owned) its end.
+				for (int presses = 0; TutorialMenu.TutorialActive && presses < 10; presses++)
+					m_Host.Press("confirm", 1f);
+				Assert.True(user.HasCompletedTutorial(TutorialMenu.TutorialStep.UpgradeMenuTraitTroopComplete));
+				UpgradeMenuTraits traits = Assert.IsType<UpgradeMenuTraits>(m_Host.Primary.GetTopMenu());
+				Assert.All(traits.Traits, t => Assert.False(t.Button.Disabled));
+				GWButton[] traitstones = traits.Traits.Where(t => t.RunesRequired != null).SelectMany(t => t.RunesRequired).ToArray();
+				Assert.NotEmpty(traitstones);
+				Assert.All(traitstones, b => Assert.False(b.Disabled));
+				m_Host.ToMap();
+			}
+			finally
+			{
+				user.MarkAllTutorialsComplete();
+			}
 		}
 	}
 }
