@@ -1035,11 +1035,11 @@ public class PuzzleGem : MonoBehaviour {
 			// initial RStickDown value is always overwritten.
 			if (Mathf.Abs(moveDistance.x) > Mathf.Abs(moveDistance.y))
 			{
-				input = moveDistance.x > 0 ? GameController.Buttons.DPadLeft : GameController.Buttons.DPadRight;
+				input = moveDistance.x > 0 ? GameController.Buttons.DPadRight : GameController.Buttons.DPadLeft;
 			}
 			else
 			{
-				input = moveDistance.y > 0 ? GameController.Buttons.DPadDown : GameController.Buttons.DPadUp;
+				input = moveDistance.y > 0 ? GameController.Buttons.DPadUp : GameController.Buttons.DPadDown;
 			}
 			
 			var controllerEvent = new ControllerEvent(input);

@@ -122,6 +122,23 @@ namespace Tests.Battle
 		}
 
 		[Fact]
+		public void APickedUpGemDraggedOntoANeighbourSwapsWithIt()
+		{
+			// Dragged right, (2,0) swaps with (3,0) and lines up three skulls on the bottom row; (2,1)
+			// dragged down lines up four.
+			foreach (var drag in new[] { (Gem: To, Delta: new UnityEngine.Vector2(1f, 0f)), (Gem: From, Delta: new UnityEngine.Vector2(0f, -1f)) })
+			{
+				PuzzleUI board = m_Host.Launch(FourSkulls, weights: BlockDrops);
+				PuzzleGem skull = board.GetGemYX(0, 0), gem = board.GetGemYX(drag.Gem.Y, drag.Gem.X);
+				gem.OnPress(true);
+				gem.OnClick();
+				gem.OnDragStart();
+				gem.OnDrag(drag.Delta * (gem.DragTolerance + 1f));
+				m_Host.Until(() => skull.MarkedForDestroy, 5f);
+			}
+		}
+
+		[Fact]
 		public void FourInARowGivesAnotherTurnAndThreeDoNot()
 		{
 			PuzzleUI board = m_Host.Launch(FourSkulls, weights: BlockDrops);
