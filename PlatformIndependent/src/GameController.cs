@@ -829,7 +829,7 @@ public class GameController : MonoBehaviour
         IsRepeating = false;
         // If we're not already tracking a press see if one has occurred this frame
         // Check normal buttons first since they're more reliable
-        for (int i = 0; i < KeyboardButtonEndIndex; i++)
+        for (int i = 0; i < KeyboardButtonStartIndex; i++)
         {
             if (ButtonStates[i])
             {

@@ -81,6 +81,38 @@ namespace Tests.Jobs
 			m_Host.ToMap();
 		}
 
+		/// <summary>A menu that counts the presses sent to it.</summary>
+		private sealed class PressCounter : GWMenu
+		{
+			public int Presses;
+
+			public override bool OnControllerEvent(ControllerEvent controllerEvent)
+			{
+				if (controllerEvent.IsPressedEvent)
+					Presses++;
+				return true;
+			}
+		}
+
+		[Fact]
+		public void AKeyboardKeyIsOnePressToTheMenus()
+		{
+			m_Host.ToMap();
+			GWMenuSystem webView = GWMenuSuperSystem.Inst.WebViewMenuSystem;
+			PressCounter counter = new UnityEngine.GameObject("PressCounter").AddComponent<PressCounter>();
+			webView.MenuStack.Add(counter);
+			try
+			{
+				m_Host.Press("key Q", 1f);
+				Assert.Equal(1, counter.Presses);
+			}
+			finally
+			{
+				webView.MenuStack.Remove(counter);
+				UnityEngine.Object.Destroy(counter.gameObject);
+			}
+		}
+
 		[Fact]
 		public void TheLeadersTabsSecondRowOpensItsPlayersHonourMenu()
 		{
