@@ -26,12 +26,11 @@ public class KingdomBackdrop : MonoBehaviour {
 
 	void Start () {
         GWMenuSuperSystem.Inst.KingdomBackdrop = this;
+        thisPanel = BackdropTexture.panel;          //cache the UIPanel component
         GWGameState.Inst.StartCoroutine(SetFirstKingdomAsync());
 
         Vector3 pos = BackgroundAvatar.transform.localPosition;
         BackgroundAvatar.Init(BackgroundAvatar.transform.parent, pos.x, pos.y, AvatarScale);
-
-        thisPanel = BackdropTexture.panel;          //cache the UIPanel component
 	}
 
     /// <summary>
