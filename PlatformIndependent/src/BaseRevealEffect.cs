@@ -80,6 +80,16 @@ public class BaseRevealEffect : MonoBehaviour
             RevealedName.TextId(displayText);
         }
 
+        // Clearing pending Skip and Spawn triggers keeps them from firing straight after the
+        // restart.
+        if (restartAnimation)
+        {
+            AnimatorController.ResetTrigger("Skip");
+            AnimatorController.ResetTrigger("Spawn");
+
+            AnimatorController.SetTrigger("Restart");
+        }
+
         // A positive delay schedules the reveal, zero plays it at once, and a negative value
         // leaves it to a later PlayRevealEffect call.
         if (playEffectInSeconds > 0f)
@@ -89,16 +99,6 @@ public class BaseRevealEffect : MonoBehaviour
         else if (playEffectInSeconds == 0f)
         {
             PlayRevealEffect();
-        }
-
-        // Clearing pending Skip and Spawn triggers keeps them from firing straight after the
-        // restart.
-        if (restartAnimation)
-        {
-            AnimatorController.ResetTrigger("Skip");
-            AnimatorController.ResetTrigger("Spawn");
-
-            AnimatorController.SetTrigger("Restart");
         }
 
         // Stored last; a reveal played at once above still completes later through
