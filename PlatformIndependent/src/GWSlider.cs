@@ -57,10 +57,12 @@ public class GWSlider : GWMenuChild {
         // While the user is not changing it, the reflected value is pulled back into the slider
         // each frame, so outside changes show up.
         if (Reflector != null && Selected) {
+            float min = Reflector.MinValueReflector == null ? 0f : Reflector.MinValueReflector.FloatValue;
+            float max = Reflector.MaxValueReflector == null ? 1f : Reflector.MaxValueReflector.FloatValue;
             if (UserModifying) {
-                Reflector.ValueReflector.SetFloatValuePercent(Slider.value);
+                Reflector.ValueReflector.SetFloatValuePercent(Mathf.Lerp(min, max, Slider.value));
             } else {
-                Slider.value = Reflector.ValueReflector.FloatValue;
+                Slider.value = min == max ? 1f : (Reflector.ValueReflector.FloatValue - min) / (max - min);
             }
         }
     }
