@@ -22,6 +22,7 @@ public class GWSearchGuildsLoader : GWParseLoader<GWSearchGuildsLoader.Data>
 	public int GuildStyle;
 	public int MinGuildLevel;
 	public string FilterName = string.Empty;
+	private int TieOrderSeed;
 
 	protected override void SetupRequestData(Port.GenericObject pData)
 	{
@@ -90,6 +91,7 @@ public class GWSearchGuildsLoader : GWParseLoader<GWSearchGuildsLoader.Data>
 		// meaningful reference point.
 		if (sort && UseFilters)
 		{
+			TieOrderSeed = Random.Range(int.MinValue, int.MaxValue);
 			ret.Sort(GuildJoinSortComparer);
 		}
 		return ret;
@@ -104,11 +106,11 @@ public class GWSearchGuildsLoader : GWParseLoader<GWSearchGuildsLoader.Data>
 		var distA = Mathf.Abs(GuildStyle - a.GuildStyle);
 		var distB = Mathf.Abs(GuildStyle - b.GuildStyle);
 		var ret = distA.CompareTo(distB);
-		// Equal distances get a random order, so tied guilds are shuffled on each sort. This
-		// comparer is not consistent between calls.
+		// Equal distances get a random order, so tied guilds are shuffled on each sort. The order
+		// comes from the sort's seed, so it stays the same for every comparison within one sort.
 		if (ret == 0)
 		{
-			ret = Random.value > 0.5f ? 1 : -1;
+			ret = (a.GetHashCode() ^ TieOrderSeed).CompareTo(b.GetHashCode() ^ TieOrderSeed);
 		}
 		return ret;
 	}

@@ -299,5 +299,18 @@ namespace Tests.Jobs
 			Assert.Equal("<recoverable_error>[GUILD_KICK_NO_AUTHORITY]", (string)CallAs(m_Host, member, new JObject { ["functionName"] = "guild_kick_user", ["Name"] = leader.Hero["NameCode"], ["HeroData"] = new JObject() })["error"]);
 			Assert.Equal(leader.Hero["GuildId"], m_Host.Record().Hero["GuildId"]);
 		}
+
+		[Fact]
+		public void GuildsFoundWithFiltersSortNearestStyleFirstAndTiedGuildsInOneOrder()
+		{
+			// The join menu's refined search sorts its guilds by how far their style is from the one asked for;
+			// a sort needs a guild equal to itself and two tied guilds in one order, or it can throw.
+			GWSearchGuildsLoader search = GWSearchGuildsLoader.Inst;
+			search.GuildStyle = 2;
+			GuildData near = new GuildData { Id = "near", GuildStyle = 2 }, tied = new GuildData { Id = "tied", GuildStyle = 2 }, far = new GuildData { Id = "far", GuildStyle = 0 };
+			Assert.True(search.GuildJoinSortComparer(near, far) < 0);
+			Assert.Equal(0, search.GuildJoinSortComparer(near, near));
+			Assert.Equal(-search.GuildJoinSortComparer(near, tied), search.GuildJoinSortComparer(tied, near));
+		}
 	}
 }
