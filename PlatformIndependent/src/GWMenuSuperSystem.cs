@@ -2834,11 +2834,11 @@ public class GWMenuSuperSystem : MonoBehaviour
 
         bool LaunchOrbSummary = false;
 
-        if (simpleRewards != null)
+        if (simpleRewards != null && simpleRewards.Length > 0)
         {
-            for (int i = 0; i < unlockData.Length; i++)
+            for (int i = 0; i < simpleRewards.Length; i++)
             {
-                if (unlockData[i].OrbId == (int)OrbType.Unholy || unlockData[i].OrbId == (int)OrbType.Wild)
+                if (simpleRewards[i].Type == "chaosOrb" || simpleRewards[i].Type == "chaosOrbMajor")
                 {
                     LaunchOrbSummary = true;
                     break;
@@ -2857,8 +2857,8 @@ public class GWMenuSuperSystem : MonoBehaviour
             }
         }
 
-        // The reveal menu opens only when an unholy or wild orb appears among the unlocks.
-        // Otherwise nothing is shown.
+        // The reveal menu opens only when an unholy or wild orb appears among the rewards (or, with
+        // none, among the unlocks), which the menu then reveals. Otherwise nothing is shown.
         if (!LaunchOrbSummary)
         {
             return null;
