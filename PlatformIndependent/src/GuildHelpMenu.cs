@@ -132,8 +132,9 @@ public class GuildHelpMenu : HelpMenu
     private void UpdateSealPanel()
     {
         var seals = GWGameState.Inst.EconomyModel.GuildSealsRewards;
-        // Completed counts per seal task, read by index; any index past the end counts as 0.
-        int [] completed = {2,0,3,0,0,1,0,7};
+        // The user's completed counts per seal task, read by index (none yet: 0 for each); any
+        // index past the end counts as 0.
+        int [] completed = GWGameState.Inst.UserData.SealsTasksCompleteWeekly ?? new int[seals.Length];
         GuildSealTaskDisplay newDisplay = null;
         var currentCompleted = 0;
         

@@ -31,6 +31,11 @@ namespace Tests.Jobs
 			m_Host.Until(() => m_Host.Primary.GetTopMenu() is GuildHelpMenu && !m_Host.Primary.Transitioning);
 			GuildHelpMenu help = (GuildHelpMenu)m_Host.Primary.GetTopMenu();
 			Assert.True(GWGameState.Inst.UserData.HasCompletedTutorial(TutorialMenu.TutorialStep.GuildHelp));
+			// Its seals panel counts the hero's seal tasks done (its battles won since its last claim).
+			m_Host.Until(() => help.SealTasksParent.GetComponentsInChildren<GuildSealTaskDisplay>(true).Length > 0);
+			int won = GWGameState.Inst.UserData.SealsTasksCompleteWeekly[0];
+			GuildSealTaskDisplay battles = help.SealTasksParent.GetComponentsInChildren<GuildSealTaskDisplay>(true)[0];
+			Assert.Equal(won > 0 ? "x" + won : null, battles.TimesCompleted.enabled ? battles.TimesCompleted.text : null);
 
 			// It opens on the open tab's panel (the last for a hero in no guild); right pages on, round to the first.
 			int first = help.PanelSelected;
