@@ -287,6 +287,9 @@ namespace Port {
 
 			if (pData != null) {
 				URLVariables pVars = new URLVariables();
+				foreach (var pField in pData.Fields) {
+					pVars.Set(pField.Key, pField.Value);
+				}
 				pRequest.data = pVars;
 			}
 			
