@@ -54,6 +54,11 @@ namespace Tests.Dalnorex
             Assert.True(IntVector2.TryParse("3, 4", out parsed));
             Assert.Equal(3, parsed.X);
             Assert.Equal(4, parsed.Y);
+            Assert.True(IntVector2.TryParse(parsed.ToString(), out parsed));
+            Assert.Equal(3, parsed.X);
+            IntVector3 parsed3;
+            Assert.True(IntVector3.TryParse(new IntVector3(1, 2, 3).ToString(), out parsed3));
+            Assert.Equal(1, parsed3.X);
             Assert.True(new IntVector3(1, 2, 3) == IntVector3.Add(new IntVector3(0, 1, 2), new IntVector3(1)));
             Assert.True(new IntVector3(2, 2, 2).InBounds(IntVector3.Zero, new IntVector3(2)));
             Vector3Class box;

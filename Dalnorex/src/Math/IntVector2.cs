@@ -112,8 +112,7 @@ namespace Dalnorex.Math
 
         public override string ToString()
         {
-            // The output has no space after the comma, and TryParse reads "x,y" without the
-            // brackets, so ToString output does not round-trip.
+            // The output has no space after the comma; TryParse trims the brackets, so it round-trips.
             return string.Format("({0},{1})", X, Y);
         }
 
@@ -123,7 +122,7 @@ namespace Dalnorex.Math
             result = new IntVector2();
             if (string.IsNullOrEmpty(input))
                 return false;
-            string[] values = input.Split(',');
+            string[] values = input.Trim('(', ')').Split(',');
             // Extra comma-separated values beyond the first two are ignored.
             if (values.Length < 2)
                 return false;

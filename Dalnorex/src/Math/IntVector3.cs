@@ -137,8 +137,7 @@ namespace Dalnorex.Math
 
         public override string ToString()
         {
-            // Output has brackets and spaces, so it cannot be fed back to TryParse, which expects
-            // "x,y,z".
+            // Output has brackets and spaces; TryParse trims the brackets, so it can be fed back.
             return string.Format("({0}, {1}, {2})", X, Y, Z);
         }
 
@@ -148,7 +147,7 @@ namespace Dalnorex.Math
             result = new IntVector3();
             if (string.IsNullOrEmpty(input))
                 return false;
-            string[] values = input.Split(',');
+            string[] values = input.Trim('(', ')').Split(',');
             // Values beyond the third are ignored.
             if (values.Length < 3)
                 return false;
