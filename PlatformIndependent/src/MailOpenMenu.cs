@@ -300,6 +300,12 @@ public class MailOpenMenu : GWMenu
 		// The text id is built in two parts. For example, "[EXPIRES_IN" + "_HOURS]" gives
 		// "[EXPIRES_IN_HOURS]".
 		string textId = isCollectedMail ? "[COLLECTED_AGO" : "[EXPIRES_IN";
+		// Mail with no expiry (EndTime 0) shows no expiry label.
+		if (!isCollectedMail && this.MailData.EndTime == 0)
+		{
+			ExpireTime.text = string.Empty;
+		}
+		else
 		if (dateDiff.Days > 0)
 		{
 			ExpireTime.TextId(textId + "_DAYS]", dateDiff.Days);

@@ -58,6 +58,11 @@ namespace Tests.Jobs
 			row.Init(mail);
 			row.InitMailData(new MailData { Title = "[WELCOME_MAIL_TITLE]", EndTime = 0 }, false);
 			Assert.Equal(string.Empty, row.Expires.text);
+			// Opened, it shows no expiry either.
+			mail.OpenMail(row);
+			MailOpenMenu open = null;
+			m_Host.Until(() => (open = m_Host.Primary.GetTopMenu() as MailOpenMenu) != null && !m_Host.Primary.Transitioning);
+			Assert.Equal(string.Empty, open.ExpireTime.text);
 			UnityEngine.Object.Destroy(row.gameObject);
 			m_Host.ToMap();
 		}
