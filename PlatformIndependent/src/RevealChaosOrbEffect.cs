@@ -35,6 +35,13 @@ public class RevealChaosOrbEffect : MonoBehaviour
         RevealedOrbNameParent.alpha = 0f;
         RevealedOrbName.TextId(revealingOrbType.GetLocalizedName());
 
+        if (restartAnimation)
+        {
+            AnimatorController.ResetTrigger("Skip");
+            AnimatorController.ResetTrigger("Spawn");
+            AnimatorController.SetTrigger("Restart");
+        }
+
         if (playEffectInSeconds > 0f)
         {
             HelperFunctions.DoActionAfterDelay(PlayRevealEffect, playEffectInSeconds);
@@ -42,13 +49,6 @@ public class RevealChaosOrbEffect : MonoBehaviour
         else if (playEffectInSeconds == 0f)
         {
             PlayRevealEffect();
-        }
-
-        if (restartAnimation)
-        {
-            AnimatorController.ResetTrigger("Skip");
-            AnimatorController.ResetTrigger("Spawn");
-            AnimatorController.SetTrigger("Restart");
         }
 
         OnAnimationComplete = onComplete;
