@@ -32,7 +32,7 @@ namespace Tests.Jobs
 			try
 			{
 				m_Host.Until(() => again.BackdropTexture.mainTexture != null, 5f);
-				Assert.Same(backdrop.Kingdom, again.Kingdom);
+				Assert.Same(GWGameState.Inst.UserData.GetKingdomData() ?? GWGameState.Inst.WorldData.Kingdoms[0], again.Kingdom);
 			}
 			finally
 			{
